@@ -1,0 +1,942 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using ZalvaRa.Terminal;
+
+namespace Charting
+{
+	public partial class ChartPanel : Control
+	{
+		[DllImport("uxtheme.dll", CharSet = CharSet.Unicode, SetLastError = false, ExactSpelling = false)]
+		private static extern int SetWindowTheme(IntPtr hWnd, string subAppName, string subIdList);
+
+		/// <summary>
+		/// Draws one indicator over the price panel, using the price scale (PriceToY). Custom
+		/// indicators go to DrawSeries; built-in ones are drawn by the shape chosen from their Tur.
+		/// </summary>
+		private void DrawIndicator(Graphics graphics, Rectangle rectangle, GostergeAyar gostergeAyar, int firstBar, int lastBar)
+		{
+			bool flag = IndicatorCatalog.IsCustom(gostergeAyar);
+			if (flag)
+			{
+				this.DrawSeries(graphics, rectangle, gostergeAyar, this.GetIndicatorResult(gostergeAyar), firstBar, lastBar, (double p0) => this.PriceToY(p0), false);
+			}
+			else
+			{
+				List<double[]> list = this.GetIndicatorLines(gostergeAyar);
+				Pen pen = new Pen(this.ToColor(gostergeAyar.Renk), (float)gostergeAyar.Kalinlik);
+				Pen pen2 = new Pen(this.ToColor(gostergeAyar.Renk2), (float)gostergeAyar.Kalinlik);
+				Pen pen3 = new Pen(this.ToColor(gostergeAyar.Renk3), (float)gostergeAyar.Kalinlik);
+				try
+				{
+					// The name-to-case table is built once on first use and shared after that.
+					// Each key must be unique, or Add throws.
+					if (IdTables.NameIdMap8 == null)
+					{
+						Dictionary<string, int> dictionary = new Dictionary<string, int>(7);
+						dictionary.Add(Resources.StringTable.tx(), 0);
+						dictionary.Add(Resources.StringTable.tX(), 1);
+						dictionary.Add(Resources.StringTable.tw(), 2);
+						dictionary.Add(Resources.StringTable.tY(), 3);
+						dictionary.Add(Resources.StringTable.UB(), 4);
+						dictionary.Add(Resources.StringTable.WZ(), 5);
+						dictionary.Add(Resources.StringTable.Wz(), 6);
+						IdTables.NameIdMap8 = dictionary;
+					}
+					int num3;
+					// A null or unknown Tur maps to -1, which falls to the default case and draws
+					// up to three plain lines.
+					if (gostergeAyar.Tur == null || !IdTables.NameIdMap8.TryGetValue(gostergeAyar.Tur, out num3))
+					{
+						num3 = -1;
+					}
+					switch (num3)
+					{
+					case 0:
+					{
+						SolidBrush solidBrush = new SolidBrush(this.ToColor(gostergeAyar.Renk));
+						try
+						{
+							// Bars past the end of the series are skipped, so firstBar..lastBar
+							// may run beyond the data.
+							for (int i = firstBar; i <= lastBar; i++)
+							{
+								bool flag2 = i < list[0].Length;
+								if (flag2)
+								{
+									double value = list[0][i];
+									bool flag3 = !double.IsNaN(value);
+									if (flag3)
+									{
+										graphics.FillEllipse(solidBrush, (float)(this.BarX(rectangle, i) - 2), this.PriceToY(value) - 2f, 4f, 4f);
+									}
+								}
+							}
+						}
+						finally
+						{
+							IDisposable disposable = solidBrush;
+							if (disposable != null)
+							{
+								disposable.Dispose();
+							}
+						}
+						break;
+					}
+					case 1:
+					{
+						// This case reads list[0] to list[2] without checking Count, so the
+						// indicator must return at least three lines.
+						for (int j = 0; j < 3; j++)
+						{
+							this.DrawPolyline(graphics, rectangle, list[j], firstBar, lastBar, 0, pen, (double p0) => this.PriceToY(p0));
+						}
+						break;
+					}
+					case 2:
+					{
+						this.DrawPolyline(graphics, rectangle, list[0], firstBar, lastBar, 0, pen, (double p0) => this.PriceToY(p0));
+						this.DrawPolyline(graphics, rectangle, list[1], firstBar, lastBar, 0, pen2, (double p0) => this.PriceToY(p0));
+						break;
+					}
+					case 3:
+					{
+						this.DrawPolyline(graphics, rectangle, list[0], firstBar, lastBar, 0, pen, (double p0) => this.PriceToY(p0));
+						this.DrawPolyline(graphics, rectangle, list[1], firstBar, lastBar, 0, pen2, (double p0) => this.PriceToY(p0));
+
+						Pen pen4 = new Pen(Color.FromArgb(0, 200, 0), (float)gostergeAyar.Kalinlik);
+						try
+						{
+							this.DrawPolyline(graphics, rectangle, list[4], firstBar, lastBar, 0, pen4, (double p0) => this.PriceToY(p0));
+						}
+						finally
+						{
+							bool flag4 = pen4 != null;
+							if (flag4)
+							{
+								pen4.Dispose();
+							}
+						}
+						Pen pen5 = new Pen(this.ToColor(gostergeAyar.Renk3))
+						{
+							DashStyle = DashStyle.Dot
+						};
+						try
+						{
+							Pen pen6 = new Pen(Color.Thistle)
+							{
+								DashStyle = DashStyle.Dot
+							};
+							try
+							{
+								// The last two lines are drawn shifted forward by Periyot2 bars.
+								// lastBar is extended by the same amount so the shifted tail still
+								// reaches the right edge. For example, with Periyot2 = 26 and
+								// lastBar = 500, source indices up to 526 are walked.
+								this.DrawPolyline(graphics, rectangle, list[2], firstBar, lastBar + gostergeAyar.Periyot2, gostergeAyar.Periyot2, pen5, (double p0) => this.PriceToY(p0));
+								this.DrawPolyline(graphics, rectangle, list[3], firstBar, lastBar + gostergeAyar.Periyot2, gostergeAyar.Periyot2, pen6, (double p0) => this.PriceToY(p0));
+							}
+							finally
+							{
+								bool flag4 = pen6 != null;
+								if (flag4)
+								{
+									pen6.Dispose();
+								}
+							}
+						}
+						finally
+						{
+							bool flag4 = pen5 != null;
+							if (flag4)
+							{
+								pen5.Dispose();
+							}
+						}
+						break;
+					}
+					case 4:
+					{
+						string[] array = new string[]
+						{
+							Resources.StringTable.wA(),
+							Resources.StringTable.wa(),
+							Resources.StringTable.wB(),
+							Resources.StringTable.wb(),
+							Resources.StringTable.wC(),
+							Resources.StringTable.wc(),
+							Resources.StringTable.wD()
+						};
+						// Stops at whichever is shorter, the lines or the label names, so extra
+						// lines get no label and are not drawn.
+						int k = 0;
+						while (k < list.Count && k < array.Length)
+						{
+							// Line 0 uses the main pen. Odd lines use pen2 and even lines from 2
+							// up use pen3, so the pens alternate around the first line.
+							Pen pen4 = ((k == 0) ? pen : (((k % 2 == 1) ? pen2 : pen3)));
+							double[] array2 = list[k];
+							for (int l = firstBar; l <= lastBar; l++)
+							{
+								bool flag4 = l < array2.Length;
+								if (flag4)
+								{
+									double value2 = array2[l];
+									bool flag5 = !double.IsNaN(value2);
+									if (flag5)
+									{
+										float num4 = this.PriceToY(value2);
+										// Each value is drawn as a flat tick one step wide,
+										// centred on its bar, not as a joined line.
+										graphics.DrawLine(pen4, (float)this.BarX(rectangle, l) - this.GetStepWidth() / 2f, num4, (float)this.BarX(rectangle, l) + this.GetStepWidth() / 2f, num4);
+									}
+								}
+							}
+							// The label goes next to the last visible bar, and only if that bar
+							// has a value.
+							bool flag6 = lastBar < array2.Length && !double.IsNaN(array2[lastBar]);
+							if (flag6)
+							{
+								DrawLabelIfVisible(graphics, rectangle, array[k], this.Font, new Point(this.BarX(rectangle, lastBar) + 4, (int)this.PriceToY(array2[lastBar]) - 6), this.IndicatorColor(gostergeAyar));
+							}
+							k++;
+						}
+						break;
+					}
+					case 5:
+					{
+						this.DrawPolyline(graphics, rectangle, list[0], firstBar, lastBar, 0, pen, (double p0) => this.PriceToY(p0));
+						this.DrawPolyline(graphics, rectangle, list[1], firstBar, lastBar, 0, pen2, (double p0) => this.PriceToY(p0));
+						this.DrawPolyline(graphics, rectangle, list[2], firstBar, lastBar, 0, pen3, (double p0) => this.PriceToY(p0));
+						break;
+					}
+					case 6:
+					{
+						SolidBrush solidBrush2 = new SolidBrush(this.ToColor(gostergeAyar.Renk));
+						try
+						{
+							// The up marker sits 6 px above list[0] and the down marker 6 px below
+							// list[1], so they do not hide the price. list[1] must be at least as
+							// long as list[0].
+							for (int m = firstBar; m <= lastBar; m++)
+							{
+								bool flag7 = m < list[0].Length;
+								if (flag7)
+								{
+									bool flag8 = !double.IsNaN(list[0][m]);
+									if (flag8)
+									{
+										int num5 = this.BarX(rectangle, m);
+										float num6 = this.PriceToY(list[0][m]) - 6f;
+										graphics.FillPolygon(solidBrush2, new PointF[]
+										{
+											new PointF((float)num5, num6 - 5f),
+											new PointF((float)(num5 + 4), num6 + 2f),
+											new PointF((float)(num5 - 4), num6 + 2f)
+										});
+									}
+									bool flag9 = !double.IsNaN(list[1][m]);
+									if (flag9)
+									{
+										int num7 = this.BarX(rectangle, m);
+										float num8 = this.PriceToY(list[1][m]) + 6f;
+										graphics.FillPolygon(solidBrush2, new PointF[]
+										{
+											new PointF((float)num7, num8 + 5f),
+											new PointF((float)(num7 + 4), num8 - 2f),
+											new PointF((float)(num7 - 4), num8 - 2f)
+										});
+									}
+								}
+							}
+						}
+						finally
+						{
+							IDisposable disposable2 = solidBrush2;
+							if (disposable2 != null)
+							{
+								disposable2.Dispose();
+							}
+						}
+
+						break;
+					}
+					default:
+					{
+						this.DrawPolyline(graphics, rectangle, list[0], firstBar, lastBar, 0, pen, (double p0) => this.PriceToY(p0));
+						bool flag12 = list.Count > 1;
+						if (flag12)
+						{
+							this.DrawPolyline(graphics, rectangle, list[1], firstBar, lastBar, 0, pen2, (double p0) => this.PriceToY(p0));
+						}
+						bool flag13 = list.Count > 2;
+						if (flag13)
+						{
+							this.DrawPolyline(graphics, rectangle, list[2], firstBar, lastBar, 0, pen3, (double p0) => this.PriceToY(p0));
+						}
+						break;
+					}
+					}
+				}
+				finally
+				{
+					// All three pens are disposed here, whichever case ran.
+					IDisposable disposable3 = pen;
+					if (disposable3 != null)
+					{
+						disposable3.Dispose();
+					}
+					bool flag10 = pen2 != null;
+					if (flag10)
+					{
+						pen2.Dispose();
+					}
+					bool flag11 = pen3 != null;
+					if (flag11)
+					{
+						pen3.Dispose();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Fills the band between lines 2 and 3. It uses the colour for Renk3 where line 2 is on
+		/// top, and the Thistle colour where it is not. Each segment is shifted forward by Periyot2
+		/// bars, the same shift DrawIndicator uses for these lines.
+		/// </summary>
+		private void DrawCloud(Graphics graphics, Rectangle rectangle, GostergeAyar gostergeAyar, int firstBar, int lastBar)
+		{
+			List<double[]> list = this.GetIndicatorLines(gostergeAyar);
+			int num3 = gostergeAyar.Periyot2;
+			double[] array = list[2];
+			double[] array2 = list[3];
+			SolidBrush solidBrush = new SolidBrush(Color.FromArgb(70, this.ToColor(gostergeAyar.Renk3)));
+			SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(70, Color.Thistle));
+			try
+			{
+				// Starts Periyot2 bars before firstBar, because those bars are shifted into view.
+				// It starts at 1 at the lowest, because each quad also reads index i - 1.
+				for (int i = Math.Max(1, firstBar - num3); i <= lastBar; i++)
+				{
+					// Only array's length is checked, so array2 must be at least as long as array.
+					bool flag = i < array.Length && !double.IsNaN(array[i]) && !double.IsNaN(array2[i]) && !double.IsNaN(array[i - 1]) && !double.IsNaN(array2[i - 1]);
+					if (flag)
+					{
+						PointF[] points = new PointF[]
+						{
+							new PointF((float)this.BarX(rectangle, i - 1 + num3), this.PriceToY(array[i - 1])),
+							new PointF((float)this.BarX(rectangle, i + num3), this.PriceToY(array[i])),
+							new PointF((float)this.BarX(rectangle, i + num3), this.PriceToY(array2[i])),
+							new PointF((float)this.BarX(rectangle, i - 1 + num3), this.PriceToY(array2[i - 1]))
+						};
+						// Colour follows the order of the two lines at bar i alone, so the quad
+						// where they cross takes one colour.
+						bool flag2 = array[i] >= array2[i];
+						graphics.FillPolygon(flag2 ? solidBrush : solidBrush2, points);
+					}
+				}
+			}
+			finally
+			{
+				IDisposable disposable = solidBrush;
+				if (disposable != null)
+				{
+					disposable.Dispose();
+				}
+				IDisposable disposable2 = solidBrush2;
+				if (disposable2 != null)
+				{
+					disposable2.Dispose();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Draws an indicator in its own panel with its own value scale. It works out the visible
+		/// min and max, pads them, and records them in indicatorRanges. Then it draws the scale
+		/// labels, the levels and the series, and finally the hover readout.
+		/// </summary>
+		private void DrawSeries(Graphics graphics, Rectangle rectangle, GostergeAyar gostergeAyar, int firstBar, int lastBar, int hoverBar)
+		{
+			PriceAxis axis = new PriceAxis();
+			axis.Bounds = rectangle;
+			axis.Indicator = gostergeAyar;
+			axis.Owner = this;
+			bool isCustom = IndicatorCatalog.IsCustom(axis.Indicator);
+			if (isCustom)
+			{
+				DrawIndicator(graphics, axis.Bounds, axis.Indicator, firstBar, lastBar, hoverBar);
+			}
+			else
+			{
+				axis.Model = IndicatorCatalog.GetInfo(axis.Indicator);
+				List<double[]> list = GetIndicatorLines(axis.Indicator);
+				Color color = ToColor(Settings.Renk.OnPlan);
+				// Starts inverted so that the first finite value sets both ends.
+				axis.MinValue = double.MaxValue;
+				axis.MaxValue = double.MinValue;
+				foreach (double[] array in list)
+				{
+					for (int i = firstBar; i <= lastBar; i++)
+					{
+						bool flag2 = i < array.Length;
+						if (flag2)
+						{
+							bool flag3 = !double.IsNaN(array[i]);
+							if (flag3)
+							{
+								axis.MinValue = Math.Min(axis.MinValue, array[i]);
+								axis.MaxValue = Math.Max(axis.MaxValue, array[i]);
+							}
+						}
+					}
+				}
+				bool flag = axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.UA();
+				if (flag)
+				{
+					// These types are drawn from a zero line, so the range must include 0.
+					axis.MinValue = Math.Min(axis.MinValue, 0.0);
+				}
+				// Fixed bounds from the model replace the computed ones. They are applied after
+				// the zero adjustment, so they override it.
+				bool flag4 = axis.Model.eai != null;
+				if (flag4)
+				{
+					axis.MinValue = axis.Model.eai.Value;
+				}
+				bool flag5 = axis.Model.eaj != null;
+				if (flag5)
+				{
+					axis.MaxValue = axis.Model.eaj.Value;
+				}
+				// MinValue still at double.MaxValue means no finite value was visible. A 0..1
+				// range is used so that ToY has a real span.
+				bool flag6 = axis.MinValue == 1.7976931348623157E+308;
+				if (flag6)
+				{
+					axis.MinValue = 0.0;
+					axis.MaxValue = 1.0;
+				}
+				// A flat series, for example all values 50, is widened to 50 ± 1e-6 so that the
+				// span is never zero.
+				bool flag7 = axis.MaxValue - axis.MinValue < 1E-12;
+				if (flag7)
+				{
+					axis.MaxValue += 1E-06;
+					axis.MinValue -= 1E-06;
+				}
+				bool flag8 = axis.Model.eai == null && axis.Model.eaj == null;
+				if (flag8)
+				{
+					// Adds 8% headroom when neither bound is fixed. A range of 10..20 becomes
+					// 9.2..20.8. For the first zero-based type only the top is padded, so its
+					// floor stays at 0.
+					double num4 = (axis.MaxValue - axis.MinValue) * 0.08;
+					axis.MaxValue += num4;
+					bool flag9 = axis.Indicator.Tur != Resources.StringTable.tz();
+					if (flag9)
+					{
+						axis.MinValue -= num4;
+					}
+				}
+				// Stores the final range per indicator so that other code can map values in this
+				// panel the same way.
+				indicatorRanges[axis.Indicator] = new double[]
+				{
+					axis.MinValue,
+					axis.MaxValue
+				};
+				Func<double, float> func = new Func<double, float>(axis.ToY);
+				// The current clip is saved so it can be put back once the series have been drawn
+				// inside axis.Bounds.
+				Region clip = graphics.Clip;
+				Func<double, string> func2 = new Func<double, string>(axis.FormatLabel);
+				// The scale labels sit to the right of Bounds. They are drawn before the clip is
+				// set, so the clip does not cut them off.
+				TextRenderer.DrawText(graphics, func2(axis.MaxValue), this.Font, new Point(axis.Bounds.Right + 5, axis.Bounds.Top), color);
+				TextRenderer.DrawText(graphics, func2(axis.MinValue), this.Font, new Point(axis.Bounds.Right + 5, axis.Bounds.Bottom - 12), color);
+				Pen pen = new Pen(this.ToColor(Settings.Renk.Izgara))
+				{
+					DashStyle = DashStyle.Dot
+				};
+				try
+				{
+					bool flag10 = axis.Indicator.Seviyeler != null;
+					if (flag10)
+					{
+						double[] seviyeler = axis.Indicator.Seviyeler;
+						for (int i = 0; i < seviyeler.Length; i++)
+						{
+							double num5 = seviyeler[i];
+							// Levels on or outside the range are skipped, so a level equal to a
+							// fixed bound draws no line.
+							bool flag11 = num5 <= axis.MinValue || num5 >= axis.MaxValue;
+							if (!flag11)
+							{
+								float num6 = func(num5);
+								graphics.DrawLine(pen, 0f, num6, (float)axis.Bounds.Right, num6);
+								TextRenderer.DrawText(graphics, func2(num5), this.Font, new Point(axis.Bounds.Right + 5, (int)num6 - 6), color);
+							}
+						}
+					}
+				}
+				finally
+				{
+					IDisposable disposable = pen;
+					if (disposable != null)
+					{
+						disposable.Dispose();
+					}
+				}
+				graphics.SetClip(axis.Bounds);
+				// Bar width is at least 1 px, so the histogram stays visible when zoomed far out.
+				int num7 = Math.Max(1, this.GetBarWidth());
+				bool flag12 = axis.Indicator.Tur == Resources.StringTable.wd();
+				if (flag12)
+				{
+					float num8 = func(0.0);
+					for (int j = 0; j < 2; j++)
+					{
+						bool flag13 = j >= list.Count;
+						if (flag13)
+						{
+							break;
+						}
+						double[] array2 = list[j];
+						SolidBrush solidBrush = new SolidBrush(this.ToColor((j == 0) ? axis.Indicator.Renk : axis.Indicator.Renk2));
+						try
+						{
+							for (int i = firstBar; i <= lastBar; i++)
+							{
+								bool flag14 = i < array2.Length;
+								if (flag14)
+								{
+									bool flag15 = !double.IsNaN(array2[i]);
+									if (flag15)
+									{
+										float num9 = func(array2[i]);
+										// Each bar runs from the zero line to the value and is at
+										// least 1 px tall, so a zero value still shows.
+										graphics.FillRectangle(solidBrush, (float)(this.BarX(axis.Bounds, i) - num7 / 2), Math.Min(num9, num8), (float)num7, Math.Max(1f, Math.Abs(num8 - num9)));
+									}
+								}
+							}
+						}
+						finally
+						{
+							IDisposable disposable2 = solidBrush;
+							if (disposable2 != null)
+							{
+								disposable2.Dispose();
+							}
+						}
+					}
+				}
+				else
+				{
+					bool flag16 = axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.UA() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.wE() || axis.Indicator.Tur == Resources.StringTable.we() || axis.Indicator.Tur == Resources.StringTable.wF();
+					if (flag16)
+					{
+						double[] array3 = list[0];
+						float num10 = func(0.0);
+						for (int i = firstBar; i <= lastBar; i++)
+						{
+							bool flag17 = i < array3.Length;
+							if (flag17)
+							{
+								bool flag18 = !double.IsNaN(array3[i]);
+								if (flag18)
+								{
+									bool flag19 = axis.Indicator.Tur == Resources.StringTable.ty() || i == 0 || double.IsNaN(array3[i - 1]);
+									// Both branches make the same test. The bar takes Renk when
+									// the value rose or held and Renk2 when it fell. The first
+									// bar, or one after a gap, always takes Renk.
+									bool flag20 = flag19 || ((axis.Indicator.Tur == Resources.StringTable.tz()) ? (array3[i] >= array3[i - 1]) : (array3[i] >= array3[i - 1]));
+									Color color2 = ((axis.Indicator.Tur == Resources.StringTable.ty()) ? ToColor(axis.Indicator.Renk) : (flag20 ? ToColor(axis.Indicator.Renk) : ToColor(axis.Indicator.Renk2)));
+									float num11 = func(array3[i]);
+									SolidBrush solidBrush2 = new SolidBrush(color2);
+									try
+									{
+										graphics.FillRectangle(solidBrush2, (float)(this.BarX(axis.Bounds, i) - num7 / 2), Math.Min(num11, num10), (float)num7, Math.Max(1f, Math.Abs(num10 - num11)));
+									}
+									finally
+									{
+										IDisposable disposable3 = solidBrush2;
+										if (disposable3 != null)
+										{
+											disposable3.Dispose();
+										}
+									}
+								}
+							}
+						}
+						bool flag21 = axis.Indicator.Tur == Resources.StringTable.ty();
+						if (flag21)
+						{
+							Pen pen2 = new Pen(this.ToColor(axis.Indicator.Renk2), (float)axis.Indicator.Kalinlik);
+							pen2.DashStyle = DashStyle.Dot;
+							try
+							{
+								// This type needs a second line, read from list[1] without a Count
+								// check.
+								this.DrawPolyline(graphics, axis.Bounds, list[1], firstBar, lastBar, 0, pen2, func);
+							}
+							finally
+							{
+								IDisposable disposable4 = pen2;
+								if (disposable4 != null)
+								{
+									disposable4.Dispose();
+								}
+							}
+						}
+					}
+					else
+					{
+						Pen pen3 = new Pen(this.ToColor(axis.Indicator.Renk), (float)axis.Indicator.Kalinlik);
+						try
+						{
+							this.DrawPolyline(graphics, axis.Bounds, list[0], firstBar, lastBar, 0, pen3, func);
+						}
+						finally
+						{
+							IDisposable disposable5 = pen3;
+							if (disposable5 != null)
+							{
+								disposable5.Dispose();
+							}
+						}
+						bool flag22 = list.Count > 1;
+						if (flag22)
+						{
+							Pen pen4 = new Pen(this.ToColor(axis.Indicator.Renk2), (float)axis.Indicator.Kalinlik)
+							{
+								DashStyle = DashStyle.Dash
+							};
+							try
+							{
+								this.DrawPolyline(graphics, axis.Bounds, list[1], firstBar, lastBar, 0, pen4, func);
+							}
+							finally
+							{
+								IDisposable disposable6 = pen4;
+								if (disposable6 != null)
+								{
+									disposable6.Dispose();
+								}
+							}
+						}
+						bool flag23 = list.Count > 2;
+						if (flag23)
+						{
+							Pen pen5 = new Pen(this.ToColor(axis.Indicator.Renk3), (float)axis.Indicator.Kalinlik)
+							{
+								DashStyle = DashStyle.Dash
+							};
+							try
+							{
+								this.DrawPolyline(graphics, axis.Bounds, list[2], firstBar, lastBar, 0, pen5, func);
+							}
+							finally
+							{
+								IDisposable disposable7 = pen5;
+								if (disposable7 != null)
+								{
+									disposable7.Dispose();
+								}
+							}
+						}
+					}
+				}
+				graphics.Clip = clip;
+				string text = IndicatorCatalog.BuildLabel(axis.Indicator);
+				foreach (double[] array4 in list)
+				{
+					// For each line that has a value at the hovered bar, that value is appended to
+					// the caption. A hoverBar below 0 leaves only the name.
+					bool flag24 = hoverBar >= 0 && hoverBar < array4.Length && !double.IsNaN(array4[hoverBar]);
+					if (flag24)
+					{
+						text = string.Concat(new string[]
+						{
+							text,
+							Resources.StringTable.GetString323(),
+							func2(array4[hoverBar])
+						});
+					}
+				}
+				TextRenderer.DrawText(graphics, text, this.Font, new Point(4, axis.Bounds.Top + 2), color);
+			}
+		}
+
+		/// <summary>
+		/// Returns true for every Tur in the table. It returns false for null or any other name.
+		/// </summary>
+		private static bool IsSupportedType(string tur)
+		{
+			string text;
+			if ((text = tur) != null)
+			{
+				// Built once, like NameIdMap8.
+				if (IdTables.NameIdMap9 == null)
+				{
+					Dictionary<string, int> dictionary = new Dictionary<string, int>(11);
+					dictionary.Add(Resources.StringTable.wf(), 0);
+					dictionary.Add(Resources.StringTable.ty(), 1);
+					dictionary.Add(Resources.StringTable.UA(), 2);
+					dictionary.Add(Resources.StringTable.wE(), 3);
+					dictionary.Add(Resources.StringTable.we(), 4);
+					dictionary.Add(Resources.StringTable.wG(), 5);
+					dictionary.Add(Resources.StringTable.wg(), 6);
+					dictionary.Add(Resources.StringTable.wH(), 7);
+					dictionary.Add(Resources.StringTable.wh(), 8);
+					dictionary.Add(Resources.StringTable.wd(), 9);
+					dictionary.Add(Resources.StringTable.wF(), 10);
+					
+					IdTables.NameIdMap9 = dictionary;
+				}
+				int num;
+				if (IdTables.NameIdMap9.TryGetValue(text, out num))
+				{
+					switch (num)
+					{
+					case 0:
+					case 1:
+					case 2:
+					case 3:
+					case 4:
+					case 5:
+					case 6:
+					case 7:
+					case 8:
+					case 9:
+					case 10:
+							return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		private void DrawRows(Graphics graphics, Rectangle rectangle, double baslangicMaliyetSeviyesi, double takipZararSeviyesi)
+		{
+			// Nothing is drawn when trade levels are off or when the row source or formatter is
+			// not set.
+			bool flag2 = !this.Settings.IslemSeviyeleri || this.RowProvider == null || this.Formatter == null;
+			if (!flag2)
+			{
+				List<Dictionary<string, object>> list2 = this.RowProvider();
+				foreach (Dictionary<string, object> current2 in list2)
+				{
+					// Only rows whose name matches the formatter's DefaultName are drawn.
+					bool flag3 = App.JsonHelper.GetString(current2, Resources.StringTable.dL()) != this.Formatter.DefaultName;
+					if (!flag3)
+					{
+						bool isPinned = App.JsonHelper.GetBool(current2, Resources.StringTable.fG());
+						string text = isPinned ? CaseConverter.ToSpacedWords(App.JsonHelper.GetString(current2, Resources.StringTable.GR())) : App.JsonHelper.GetString(current2, Resources.StringTable.GP()).ToLowerInvariant();
+						double num = isPinned ? App.JsonHelper.GetDouble(current2, Resources.StringTable.Gr()) : App.JsonHelper.GetDouble(current2, Resources.StringTable.lv());
+						// The key is cut to at most 8 characters for the label. Substring with
+						// Math.Min does not throw on shorter keys.
+						string text2 = isPinned ? App.JsonHelper.GetString(current2, Resources.StringTable.Gs()).Substring(0, Math.Min(8, App.JsonHelper.GetString(current2, Resources.StringTable.Gs()).Length)) : App.JsonHelper.GetString(current2, Resources.StringTable.GT());
+						// The row being edited draws at activeValue instead of its stored value,
+						// so the line follows the drag before it is saved.
+						bool flag4 = this.isActive && App.JsonHelper.GetString(current2, Resources.StringTable.Gs()) == this.activeKey;
+						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GX()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Formatter.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GX());
+						// The stop line is drawn when its stored value is above 0, or while it is
+						// being edited even if still 0.
+						bool flag5 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GW()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.Gt());
+						if (flag5)
+						{
+							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.Gt()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GW()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wI(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.Gt());
+						}
+						bool flag6 = App.JsonHelper.GetDouble(current2, Resources.StringTable.Gw()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GU());
+						if (flag6)
+						{
+							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GU()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.Gw()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wi(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GU());
+						}
+					}
+				}
+			}
+		}
+
+		public void AddScaleChanged(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
+		{
+			this.eof += handler;
+		}
+
+		public void RemoveScaleChanged(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
+		{
+			this.eof -= handler;
+		}
+
+		public void AddScaleChanged(Action<ChartPanel, bool, double> handler)
+		{
+			this.ScaleChanged2 += handler;
+		}
+
+		public void RemoveScaleChanged(Action<ChartPanel, bool, double> handler)
+		{
+			this.ScaleChanged2 -= handler;
+		}
+
+		public void AddScaleChanged(Action<ChartPanel, Point> handler)
+		{
+			this.ChartClicked += handler;
+		}
+
+		public void RemoveScaleChanged(Action<ChartPanel, Point> handler)
+		{
+			this.ChartClicked -= handler;
+		}
+
+		public bool GetPanelVisible()
+		{
+			return this.GripPanel.Visible;
+		}
+
+		public void SetPanelVisible(bool value)
+		{
+			this.GripPanel.Visible = value;
+			bool flag = value;
+			if (flag)
+			{
+				this.PositionPanel(this.GripPanel.Location);
+				this.UpdateButtonTexts();
+			}
+		}
+
+		/// <summary>
+		/// Rescales the zoom input when the display multiplier changes. Both the range and the
+		/// shown value are in scaled units.
+		/// </summary>
+		private void UpdateZoomRange()
+		{
+			Decimal num = (App.Formatter.IsScaled && this.Formatter != null && this.Formatter.Multiplier > 0.0) ? new Decimal(this.Formatter.Multiplier) : new Decimal(1);
+			// Returns early when the divisor is unchanged, so the input is not reset on every
+			// read.
+			bool flag = num == this.ScaleDivisor;
+			if (!flag)
+			{
+				this.ScaleDivisor = num;
+				// IsSyncing marks these changes as coming from code, so the input's change
+				// handling can tell them from user edits.
+				this.IsSyncing = true;
+				try
+				{
+					// Minimum is dropped to 0 first. NumericUpDown throws if Value is set below
+					// Minimum, so the real minimum is only put in after Value.
+					this.ScaleInput.Minimum = new Decimal(0);
+					this.ScaleInput.Maximum = 100000m * num;
+					this.ScaleInput.Increment = new Decimal(1, 0, 0, false, 2) * num;
+					int num2 = 0;
+					// Counts the decimals the step needs, up to 6. With divisor 1 the step is 0.01
+					// and 2 decimals are used. With divisor 1000 the step is 10 and 0 decimals are
+					// used.
+					while (num2 < 6 && Decimal.Remainder(this.ScaleInput.Increment * new Decimal(Math.Pow(10.0, (double)num2)), new Decimal(1)) != new Decimal(0))
+					{
+						num2++;
+					}
+					this.ScaleInput.DecimalPlaces = ((num == new Decimal(1)) ? 2 : num2);
+					this.ScaleInput.ThousandsSeparator = (num != new Decimal(1));
+					// Clamped to Maximum so the setter does not throw when the zoom is too big for
+					// the new range.
+					this.ScaleInput.Value = Math.Min(this.ScaleInput.Maximum, (Decimal)this.ScaleFactor * num);
+					this.ScaleInput.Minimum = new Decimal(1, 0, 0, false, 2) * num;
+				}
+				finally
+				{
+					this.IsSyncing = false;
+				}
+			}
+		}
+
+		public double GetZoomFactor()
+		{
+			this.UpdateZoomRange();
+			return this.ScaleFactor;
+		}
+
+		public void SetZoomFactor(double value)
+		{
+			try
+			{
+				// Values below 0.01 are ignored, which matches the input's lowest step.
+				bool flag = value >= 0.01;
+				if (flag)
+				{
+					this.ScaleFactor = value;
+					this.UpdateZoomRange();
+					this.IsSyncing = true;
+					// Clamped both ways, because the scaled value may fall outside the input's
+					// range.
+					this.ScaleInput.Value = Math.Max(this.ScaleInput.Minimum, Math.Min(this.ScaleInput.Maximum, (Decimal)value * this.ScaleDivisor));
+					this.IsSyncing = false;
+				}
+			}
+			catch
+			{
+				// If setting the input throws, IsSyncing is cleared here, so the input does not
+				// stay marked as syncing.
+				this.IsSyncing = false;
+			}
+		}
+
+		public Point GetPanelLocation()
+		{
+			return this.GripPanel.Location;
+		}
+
+		public void SetPanelLocation(Point value)
+		{
+			this.PositionPanel(value);
+		}
+
+		private void PositionPanel(Point point)
+		{
+			// Keeps the panel inside the control with a 4 px margin, but never left of x = 2 or
+			// above y = 16. If the control is smaller than the panel, it is pinned at (2, 16).
+			int x = Math.Max(2, Math.Min(point.X, Math.Max(2, base.Width - this.GripPanel.Width - 4)));
+			int y = Math.Max(16, Math.Min(point.Y, Math.Max(16, base.Height - this.GripPanel.Height - 4)));
+			this.GripPanel.Location = new Point(x, y);
+		}
+
+		private void ApplyTheme()
+		{
+			ColorShade shade = new ColorShade();
+			this.backgroundArgb = Settings.Renk.Zemin;
+			shade.BaseColor = Color.FromArgb(this.backgroundArgb);
+			// Perceived brightness is worked out with the 0.299/0.587/0.114 weights. Below 128
+			// counts as a dark background, and the panel colours are taken from the background
+			// instead of fixed light greys.
+			bool flag = (double)shade.BaseColor.R * 0.299 + (double)shade.BaseColor.G * 0.587 + (double)shade.BaseColor.B * 0.114 < 128.0;
+			Func<int, Color> darken = new Func<int, Color>(shade.Shade);
+
+			GripPanel.BackColor = flag ? darken(34) : Color.FromArgb(246, 246, 246);
+			ScaleInput.BackColor = flag ? darken(14) : Color.White;
+			ScaleInput.ForeColor = flag ? Color.FromArgb(235, 235, 235) : Color.Black;
+			GripDotColor = flag ? darken(95) : Color.FromArgb(150, 150, 150);
+			GripBorderColor = flag ? darken(70) : Color.FromArgb(160, 160, 160);
+			try
+			{
+				// The input's first child control gets a different window theme for dark and light
+				// backgrounds. Any failure in that call is ignored, so a failed theming call does
+				// not stop the rest of the theming.
+				if (ScaleInput.Controls.Count > 0)
+				{
+					Control control = ScaleInput.Controls[0];
+					SetWindowTheme(control.Handle, flag ? Resources.StringTable.wj() : Resources.StringTable.wJ(), null);
+					control.Invalidate();
+				}
+			}
+			catch
+			{
+			}
+			GripPanel.Invalidate();
+		}
+	}
+
+}

@@ -1,0 +1,859 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Media;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+
+namespace Charting
+{
+    public partial class MainForm : Form
+    {
+        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")] private static extern IntPtr WindowFromPoint(Point p0);
+        /// <summary>
+        /// With CharSet.Unicode the StringBuilder is a wide-character buffer, and the int argument
+        /// is its capacity in characters.
+        /// </summary>
+        [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)] private static extern int GetClassName(IntPtr p0, StringBuilder p1, int p2);
+        [DllImport("user32.dll", EntryPoint = "EnumWindows")] private static extern bool EnumWindows(WindowEnumProc p0, IntPtr p1);
+        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")] private static extern int GetWindowThreadProcessId(IntPtr p0, out int p1);
+        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")] private static extern bool IsWindowVisible(IntPtr p0);
+        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)] private static extern int GetWindowText(IntPtr p0, StringBuilder p1, int p2);
+        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
+        private static extern bool GetWindowRect(IntPtr p0, out WindowRect p1);
+        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
+        private static extern IntPtr SendMessageW(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
+        [DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
+        private static extern bool GetUpdateRect(IntPtr p0, out UpdateRect p1, bool p2);
+        [DllImport("user32.dll", EntryPoint = "SendMessage")] private static extern IntPtr SendMessage(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
+
+        private void OnTreeKeyDown(object cu, KeyEventArgs cv)
+        {
+            if (cv.KeyCode == Keys.Return && NavTree.SelectedNode != null)
+            {
+                var cw = NavTree.SelectedNode.Tag as String;
+                if (cw != null)
+                {
+                    // This is only reached for nodes whose Tag is a string; other nodes let Return
+                    // through untouched.
+                    cv.SuppressKeyPress = true;
+                    // The tag must be at least two characters long, or Substring throws. The first
+                    // two characters are dropped before the value is passed on, and the prefix
+                    // check decides the second argument. SuppressKeyPress keeps Return from going
+                    // on to the tree as a key press.
+                    this.cbn(cw.Substring(2), cw.StartsWith(Resources.StringTable.EB()));
+                }
+            }
+        }
+
+        private void OnRefreshRequested2(object cu, EventArgs cv)
+        {
+            this.Y();
+        }
+
+        private ToolStripMenuItem CreateLanguageMenuItem(String cu)
+        {
+            // Each item's lambda captures its own language code.
+            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(cu)), null, (_cu, _cv) => this.ChangeLanguage(cu));
+        }
+
+        private void ApplyItemToTab(ChartPanel cu, String cv, String cw)
+        {
+            global::App.Instrument cx;
+            lock (itemCatalog.SyncRoot)
+            {
+                // The lookup runs under the catalog's SyncRoot, like every other read of
+                // SortedInstruments here. An exact Ny match in the sorted list wins, and only when
+                // there is none does it fall back to itemCatalog.Find.
+                cx = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Ny == cv) ?? itemCatalog.Find(cv);
+            }
+            // An unknown symbol shows a message and leaves the chart as it was.
+            if (cx == null)
+            {
+                this.A(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + cv + Resources.StringTable.GJ(), Resources.StringTable.dw());
+                return;
+            }
+            // The symbol counts as changed when the chart has no formatter yet or its DefaultName
+            // differs. The timeframe counts as changed only when a non-empty value different from
+            // the current Tf is given, so a null or empty timeframe means keep the current one.
+            var cz = cu.Formatter == null || cu.Formatter.DefaultName != cx.DefaultName;
+            var da = !String.IsNullOrEmpty(cw) && cw != cu.Settings.Tf;
+            if (cz)
+            {
+                cu.Formatter = cx;
+                cu.Settings.Kod = cx.DefaultName;
+                double db;
+                // A stored zoom is applied only when settings hold a value for this instrument's
+                // DefaultName; otherwise the chart keeps its present zoom.
+                if (settings.SonLot.TryGetValue(cx.DefaultName, out db)) cu.SetZoomFactor(db);
+            }
+            if (cz || da)
+            {
+                // A symbol change alone still goes through ChangeChartTimeframe, with the current
+                // Tf, so both kinds of change share one path. The layout is saved and the chart
+                // repainted only when something actually changed.
+                this.ChangeChartTimeframe(cu, da ? cw : cu.Settings.Tf);
+                SaveChartLayout();
+                cu.Invalidate();
+            }
+        }
+
+        private void UpdateTabStatus(ChartPanel cu)
+        {
+            RefreshMenuState();
+            statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString313());
+        }
+
+        private void ApplyObjectSettings(ChartPanel cu, ZalvaRa.Terminal.NesneAyar cv)
+        {
+            this.OpenObjectSettings(cu, cv);
+        }
+
+        private void ApplyIndicatorSettings(ChartPanel cu, ZalvaRa.Terminal.GostergeAyar cv)
+        {
+            this.OpenDisplaySettings(cu, cv);
+        }
+
+        private void ProcessTypedCharacter(ChartPanel cu, char cv)
+        {
+            this.BeginPlacement(cu, cv);
+        }
+
+        private ChartPanel GetActiveTab()
+        {
+            return chartHost2.ActiveDocument();
+        }
+        
+        private static ZalvaRa.Terminal.GostergeAyar CreateIndicator(String cu, int cv, string cw)
+        {
+            var cx = global::Charting.IndicatorCatalog.CreateSettings(cu);
+            cx.Periyot = cv;
+            if (cw != null) cx.Yontem = cw;
+            return cx;
+        }
+
+        private void SetDefaultObjectTemplate(ZalvaRa.Terminal.NesneAyar cu)
+        {
+            // The template is stored both in settings and in the static FiboSablon, then
+            // persisted.
+            settings.FiboVarsayilan = cu;
+            ZalvaRa.Terminal.NesneAyar.FiboSablon = cu;
+            settings.Save();
+        }
+
+        private void CloseDataWindow()
+        {
+            // The flag is cleared before UpdateViewVisibility so it hides the data window.
+            settings.VeriPenceresiAcik = false;
+            this.UpdateViewVisibility();
+        }
+
+        private void ResetTabView(ChartPanel cu)
+        {
+            RefreshMenuState();
+            this.BuildWindowTitle();
+            infoPanel.ShowDetails(cu, -1);
+            // -1 stands for "no index" in infoPanel, selectedIndex and the status labels alike.
+            selectedIndex = -1;
+            this.UpdateStatusLabels(cu, -1);
+        }
+
+        private void SetChartLayout2(String cu)
+        {
+            settings.GrafikDuzen = cu;
+        }
+
+        private void BindToolbarButton(string cu, Action cv)
+        {
+            ToolStripButton cw;
+            // An unknown key is ignored and the button is left as it is. Each call adds one more
+            // Click handler, so binding the same key twice runs the action twice per click.
+            if (!ButtonsByKey.TryGetValue(cu, out cw)) return;
+            cw.Enabled = true;
+            cw.Click += (cx, cy) => cv();
+        }
+
+        private void RunPrimaryCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.GetString257());
+        }
+
+        private void RunSecondaryCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.GetString259());
+        }
+
+        private void RunTertiaryCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.GetString261());
+        }
+
+        private void RunQuaternaryCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.Fe());
+        }
+
+        private void StepChartForward()
+        {
+            var cu = chartHost2.ActiveDocument();
+            if (cu != null) cu.ChangeScale(+1);
+        }
+
+        private void StepChartBack()
+        {
+            var cu = chartHost2.ActiveDocument();
+            if (cu != null) cu.ChangeScale(-1);
+        }
+
+        private void RunNzCommand()
+        {
+            this.SetChartLayout(Resources.StringTable.NZ());
+        }
+
+        private void EnableAutoScroll()
+        {
+            // Only the OtoKaydir toggles pass true as the second argument; every other style
+            // toggle passes false.
+            UpdateChartStyle(cu => cu.OtoKaydir = !cu.OtoKaydir, true);
+        }
+
+        private void EnableScrolling()
+        {
+            UpdateChartStyle(cu => cu.Kaydirma = !cu.Kaydirma, false);
+        }
+
+        private void ClearSelection()
+        {
+            var cu = chartHost2.ActiveDocument();
+            if (cu != null)
+            {
+                cu.HasFocusLock = false;
+                cu.Invalidate();
+            }
+            // The drawing mode is cleared even when there is no active chart.
+            this.SetDrawingMode(null);
+        }
+
+        private void ToggleCrosshair()
+        {
+            var cu = chartHost2.ActiveDocument();
+            if (cu != null)
+            {
+                // Focus goes back to the chart so keyboard input reaches it after a toolbar or
+                // menu click.
+                cu.HasFocusLock = !cu.HasFocusLock;
+                cu.Invalidate();
+                cu.Focus();
+            }
+            RefreshMenuState();
+        }
+
+        private ToolStripMenuItem AddMenuItem(String cu, String cv, Action cw)
+        {
+            // Every item built here is also collected in buf.
+            var cx = CreateMenuItemWithShortcutText(cu, cv, (gst, gsu) => cw());
+            buf.Add(cx);
+            return cx;
+        }
+
+        private ToolStripMenuItem AddShortcutMenuItem(String cu, Keys cv, Action cw)
+        {
+            var cx = CreateMenuItem(cu, cv, (gst, gsu) => cw());
+            buf.Add(cx);
+            return cx;
+        }
+
+        private void RunPrimaryMenuCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.GetString257());
+        }
+
+        private void RunSecondaryMenuCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.GetString259());
+        }
+
+        private void RunTertiaryMenuCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.GetString261());
+        }
+
+        private void RunQuaternaryMenuCommand()
+        {
+            this.ApplyChartStyle(Resources.StringTable.Fe());
+        }
+
+        private void ToggleLogging()
+        {
+            UpdateChartStyle(cu => cu.Log = !cu.Log, false);
+        }
+
+        private void ToggleGridLines()
+        {
+            UpdateChartStyle(cu => cu.Izgara = !cu.Izgara, false);
+        }
+
+        private void EnableAutoScrollMode()
+        {
+            UpdateChartStyle(cu => cu.OtoKaydir = !cu.OtoKaydir, true);
+        }
+
+        private void ToggleScrollMode()
+        {
+            UpdateChartStyle(cu => cu.Kaydirma = !cu.Kaydirma, false);
+        }
+
+        private void ToggleVolume()
+        {
+            UpdateChartStyle(cu => cu.Hacim = !cu.Hacim, false);
+        }
+
+        private void ToggleTradeLevels()
+        {
+            UpdateChartStyle(cu => cu.IslemSeviyeleri = !cu.IslemSeviyeleri, false);
+        }
+
+        private void ApplyActiveTabSettings()
+        {
+            this.ShowSeriesSummary(chartHost2.ActiveDocument());
+        }
+
+        private void ApplyActiveTabTemplate()
+        {
+            this.ShowIndicatorDialog(chartHost2.ActiveDocument());
+        }
+
+        private void RefreshActiveTab()
+        {
+            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().RemoveLastObject();
+        }
+
+        private void ApplyStoredSelection()
+        {
+            var cu = chartHost2.ActiveDocument();
+            if (cu != null && cu.SelectedObject != null) cu.RemoveObject(cu.SelectedObject);
+        }
+
+        private void ApplySupportedObjectFilter()
+        {
+            var cv = chartHost2.ActiveDocument();
+            this.SetSelectedObjects(cv, gse => global::Charting.TokenClassifier.KnownTokens.Contains(gse.Tur));
+        }
+
+        private void ApplyAllObjectsFilter()
+        {
+            var cv = chartHost2.ActiveDocument();
+            this.SetSelectedObjects(cv, gse => true);
+        }
+
+        private void ClearActiveSelection()
+        {
+            var cu = chartHost2.ActiveDocument();
+            if (cu != null)
+            {
+                cu.SelectedObject = null;
+                cu.Invalidate();
+            }
+        }
+
+        private void OnRefreshSymbols(object cu, EventArgs cv)
+        {
+            this.ShowModuleDialog();
+        }
+
+        private void OnHistoryMenuOpening(object cu, EventArgs cv)
+        {
+            this.ToggleChart();
+            // ToggleChart runs first, so the check mark shows GecmisGrafikte as it stands
+            // afterwards.
+            ActiveMenu.Checked = settings.GecmisGrafikte;
+        }
+
+        private void StepActiveTabForward()
+        {
+            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().ChangeScale(+1);
+        }
+
+        private void StepActiveTabBack()
+        {
+            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().ChangeScale(-1);
+        }
+
+        private void ClearActiveTabCache()
+        {
+            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().MoveHoverNext();
+        }
+
+        private void ShowActiveTabDetails()
+        {
+            this.ShowChartSettings(chartHost2.ActiveDocument());
+        }
+        
+        private ToolStripMenuItem CreateSymbolMenuItem(string cu)
+        {
+            // The Tag keeps the raw period code, while the item shows its translated label.
+            var cv = new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TimeFrames.FormatPeriodLabel(cu))) { Tag = cu };
+            cv.Click += (cw, cx) => this.SetChartLayout(cu);
+            return cv;
+        }
+
+        private void OnNzItemClick(object cu, EventArgs cv)
+        {
+            this.SetChartLayout(Resources.StringTable.NZ());
+        }
+
+        private void OnFsItemClick(object cu, EventArgs cv)
+        {
+            this.SetChartLayout(Resources.StringTable.fS());
+        }
+
+        private void OnNzLowerItemClick(object cu, EventArgs cv)
+        {
+            this.SetChartLayout(Resources.StringTable.Nz());
+        }
+
+        private void OnNAItemClick(object cu, EventArgs cv)
+        {
+            this.SetChartLayout(Resources.StringTable.nA());
+        }
+
+        private void OnActiveTabRefresh(object cu, EventArgs cv)
+        {
+            this.chartHost2.CompactSlots();
+        }
+
+        private void OnClearRequested(object cu, EventArgs cv)
+        {
+            this.ResetWindowLayout();
+        }
+
+        private void AddChartTab(ChartPanel cu)
+        {
+            // The chart is activated before ConfigureExpert runs on it.
+            chartHost2.ActivateDocument(cu);
+            this.ConfigureExpert(cu);
+        }
+
+        private void UpdateTabIndex(ChartPanel cu, int cv)
+        {
+            // The details panel is refreshed only when it is visible and the event comes from the
+            // active chart. selectedIndex always tracks the active chart only, and events from
+            // other charts are dropped.
+            if (this.infoPanel.Visible && cu == chartHost2.ActiveDocument()) this.infoPanel.ShowDetails(cu, cv);
+            if (cu == chartHost2.ActiveDocument())
+            {
+                this.selectedIndex = cv;
+                this.UpdateStatusLabels(cu, cv);
+            }
+        }
+
+        private void SyncPanelPosition(ChartPanel cu, Point cv)
+        {
+            settings.IslemPaneliX = cv.X;
+            settings.IslemPaneliY = cv.Y;
+            settings.Save();
+            // The position is persisted before it is sent out. The chart it came from is skipped
+            // because it is already at that point.
+            foreach (ChartPanel cw in chartHost2.Documents)
+                if (cw != cu) cw.SetPanelLocation(cv);
+        }
+
+        private void OnTabActivated(ChartPanel cu)
+        {
+            this.RefreshMenuState();
+        }
+
+        private static string GetStatusText(ToolStripStatusLabel cu)
+        {
+            return cu.Text;
+        }
+
+        private void ScheduleUiAction(String cu)
+        {
+            // The label is set on the UI thread. Update repaints the strip at once, so the text
+            // shows even if the UI thread stays busy right after. The parent is null while the
+            // label sits on no strip, so that repaint is skipped then.
+            global::App.UiDispatch.BeginInvokeSafe(this, () =>
+            {
+                statusLabel.Text = cu;
+                if (statusLabel.GetCurrentParent() != null) statusLabel.GetCurrentParent().Update();
+            });
+        }
+
+        private static ZalvaRa.Terminal.GrafikAyar GetTabSettings(ChartPanel cu)
+        {
+            return cu.Settings;
+        }
+
+        /// <summary>
+        /// The walk is depth-first with an explicit stack rather than recursion. The form itself
+        /// comes first in the result, and children come out in reverse order of their Controls
+        /// collection because the stack pops the last one pushed.
+        /// </summary>
+        private static IEnumerable<Control> GetAllControls(Form cu)
+        {
+            var cv = new List<Control>();
+            var cw = new Stack<Control>();
+            cw.Push(cu);
+            while (cw.Count > 0)
+            {
+                var cx = cw.Pop();
+                cv.Add(cx);
+                foreach (Control cy in cx.Controls)
+                {
+                    cw.Push(cy);
+                }
+            }
+            return cv;
+        }
+
+        private String BuildWorkspaceSnapshot()
+        {
+            var cu = new StringBuilder();
+            // The header gives the chart count, the active chart (or a fixed placeholder when
+            // there is none) and the layout. Each open chart then adds one line with its type,
+            // scheme, background colour, scale, indicators and objects.
+            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument() != null ? chartHost2.ActiveDocument().B() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
+            foreach (ChartPanel cv in chartHost2.Documents)
+            {
+                cu.Append(Resources.StringTable.fj() + cv.B() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
+            }
+            return cu.ToString();
+        }
+
+        private Form ShowSettingsDialog()
+        {
+            // The active chart is removed first, then two stored chart entries are deleted.
+            this.RemoveChart(chartHost2.ActiveDocument());
+            global::App.ChartStorage.DeleteChart(Resources.StringTable.Jh(), Resources.StringTable.nf());
+            return this;
+        }
+
+        private String ExportSymbolList()
+        {
+            try
+            {
+                // Any exception from the request, the JSON conversion or the per-entry text is
+                // returned as a message string, so the caller always gets text and never an
+                // exception.
+                var cu = global::App.JsonHelper.AsDictionary(session.apiClient.A(Resources.StringTable.nG()));
+                // Only entries whose text passes HasStartPrefix are kept, joined with one
+                // separator.
+                return string.Join(Resources.StringTable.GetString333(), global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(cu, Resources.StringTable.ng())).Select(cv => GetObjectText(cv)).Where(cw => HasStartPrefix(cw)).ToArray());
+            }
+            catch (Exception cx)
+            {
+                return Resources.StringTable.nH() + cx.Message;
+            }
+        }
+
+        private static Form CreateNullDialog()
+        {
+            return null;
+        }
+
+        private static Form ShowNoticeDialog()
+        {
+            global::App.ChartStorage.DeleteChart(Resources.StringTable.iv(), Resources.StringTable.nh());
+            return null;
+        }
+
+        private static Form ShowDualNoticeDialog()
+        {
+            global::App.ChartStorage.DeleteChart(Resources.StringTable.iv(), Resources.StringTable.nh());
+            global::App.ChartStorage.DeleteChart(Resources.StringTable.Jh(), Resources.StringTable.nI());
+            return null;
+        }
+
+        private Form EnableTabLogging()
+        {
+            var cu = chartHost2.ActiveDocument();
+            this.ApplyChartStyle(Resources.StringTable.GetString259());
+            this.SetActiveTimeframe(Resources.StringTable.fb());
+            // Log is set after the style and timeframe calls, and the chart is repainted last.
+            cu.Settings.Log = true;
+            cu.Invalidate();
+            return this;
+        }
+
+        private static string GetIndicatorText(ZalvaRa.Terminal.GostergeAyar cu)
+        {
+            return global::Charting.IndicatorCatalog.BuildLabel(cu);
+        }
+
+        private static string GetObjectDisplayName(ZalvaRa.Terminal.NesneAyar cu)
+        {
+            // For one specific object type, the label and the length of FiboKullan are added.
+            // Every other type gets a fixed suffix.
+            return cu.Tur + (cu.Tur == Resources.StringTable.GetString129() ? Resources.StringTable.ni() + cu.FiboEtiket + Resources.StringTable.nJ() + cu.FiboKullan.Length : Resources.StringTable.GetString18());
+        }
+
+        private static string GetObjectText(object cu)
+        {
+            return global::App.JsonHelper.GetString(global::App.JsonHelper.AsDictionary(cu), Resources.StringTable.nj());
+        }
+
+        private static bool HasStartPrefix(string cu)
+        {
+            return cu.StartsWith(Resources.StringTable.nK());
+        }
+
+        /// <summary>
+        /// Any failure is swallowed, and LatestSnapshot then keeps its previous value. The new
+        /// value is only stored under cacheLock.
+        /// </summary>
+        private void CacheSnapshot(object cu)
+        {
+            try
+            {
+                var cv = session.GetStatusWithRetry();
+                lock (cacheLock) LatestSnapshot = cv;
+            }
+            catch
+            {
+            }
+        }
+
+        private void OnLoadSelectedSymbol(object cu, EventArgs cv)
+        {
+            var cw = this.GetSelectedWatchData();
+            // With no watch row selected, OpenChartWindow still runs, with a null instrument.
+            OpenChartWindow(cw != null ? this.itemCatalog.Find(global::App.JsonHelper.GetString(cw, Resources.StringTable.dL())) : null, null);
+        }
+
+        private void OnSymbolActivated(object cu, EventArgs cv)
+        {
+            var cw = this.GetSelectedWatchData();
+            if (cw == null) return;
+            // The fG flag takes priority. Without it, the TekTik setting sends the entry details
+            // directly instead of opening a chart.
+            if (global::App.JsonHelper.GetBool(cw, Resources.StringTable.fG())) this.OpenChartWindowFromData(cw, Resources.StringTable.nk());
+            else if (settings.TekTik) this.SendEntryDetails(cw);
+            else this.OpenChartWindowFromData(cw, Resources.StringTable.nL());
+        }
+
+        private void OnUpdateStatusFlag(object cu, EventArgs cv)
+        {
+            var cw = this.GetSelectedWatchData();
+            if (cw != null) this.OpenChartWindowFromData(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.fG()) ? Resources.StringTable.nM() : Resources.StringTable.nl());
+        }
+
+        private ToolStripMenuItem CreateTaggedMenuItem(String cu, String cv, String cw)
+        {
+            var cx = this.CreateMenuItem(cu, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
+            {
+                { Resources.StringTable.Gs(), cv },
+                { Resources.StringTable.JO(), cw }
+            }));
+            cx.Tag = true;
+            return cx;
+        }
+
+        private ToolStripMenuItem CreateFilteredMenuItem(String cu, Func<String, bool> cv)
+        {
+            // One dictionary is built per catalog instrument whose Ny passes the filter, and each
+            // carries this menu item's own text as its second value.
+            var cw = this.CreateMenuItem(cu, Keys.None, (cx, cy) => this.A(this.itemCatalog.A(gsh => cv(gsh.Ny)).Select(gsi => new Dictionary<string, object>
+            {
+                { Resources.StringTable.Gs(), gsi.Ny },
+                { Resources.StringTable.JO(), cu }
+            }).ToList()));
+            cw.Tag = true;
+            return cw;
+        }
+
+        private static bool AcceptAllText(String cu)
+        {
+            return true;
+        }
+
+        private static bool MatchesSearchTerm(String cu)
+        {
+            // This is a case-insensitive substring test, and names carrying the CaseConverter
+            // marker are always rejected.
+            return cu.IndexOf(Resources.StringTable.lN(), StringComparison.OrdinalIgnoreCase) >= 0 && !global::Charting.CaseConverter.ContainsMarker(cu);
+        }
+
+        private static bool MatchesAltTerm(string cu)
+        {
+            return cu.IndexOf(Resources.StringTable.nm(), StringComparison.OrdinalIgnoreCase) >= 0 && !global::Charting.CaseConverter.ContainsMarker(cu);
+        }
+
+        /// <summary>
+        /// This is the exact opposite of the marker test in the two matchers above.
+        /// </summary>
+        private static bool IsExcludedText(string cu)
+        {
+            return global::Charting.CaseConverter.ContainsMarker(cu);
+        }
+
+        private void OnSelectItemAtIndex(object cu, EventArgs cv)
+        {
+            var cw = this.GetSelectedWatchData();
+            // Rows flagged with fG are skipped. A prompt result of zero or less sends nothing.
+            if (cw == null || global::App.JsonHelper.GetBool(cw, Resources.StringTable.fG())) return;
+            var cx = PromptRowLimit();
+            if (cx > 0) this.SendRowLimitRequest(cx);
+        }
+
+        private void OnToggleTekTik(object cu, EventArgs cv)
+        {
+            this.SetFeatureEnabled(!settings.TekTik);
+        }
+
+        private void OnRefreshBrowser(object cu, EventArgs cv)
+        {
+            this.ShowHistory();
+        }
+
+        private static String GetSymbolName(Dictionary<string, object> cu)
+        {
+            return global::App.JsonHelper.GetString(cu, Resources.StringTable.Gs());
+        }
+
+        private static void OnFormatListItem(object cu, ListControlConvertEventArgs cv)
+        {
+            var cw = cv.ListItem as global::App.Instrument;
+            if (cw != null) cv.Value = cw.Name;
+        }
+
+        private static Dictionary<string, object> GetItemDictionary(ListViewItem cu)
+        {
+            return cu.Tag as Dictionary<string, object>;
+        }
+
+        private static bool HasValue(Dictionary<string, object> cu)
+        {
+            return cu != null;
+        }
+
+        private static String GetDisplayText(Dictionary<string, object> cu)
+        {
+            return global::App.JsonHelper.GetString(cu, Resources.StringTable.Gs());
+        }
+
+        private static void PlayAlertSound(object cu, EventArgs cv)
+        {
+            // A failure to play the sound is ignored so an alert never throws.
+            try
+            {
+                SystemSounds.Asterisk.Play();
+            }
+            catch
+            {
+            }
+        }
+
+        private static TextBox CreateInputBox(int cu)
+        {
+            // Every input box gets the same x position and width; only the vertical position
+            // varies.
+            return new TextBox { Location = new Point(190, cu), Width = 260 };
+        }
+
+        private global::App.Instrument DataSource(String cu)
+        {
+            lock (itemCatalog.SyncRoot)
+            {
+                // Unlike ApplyItemToTab, there is no fallback to Find here: null comes back unless
+                // Ny matches exactly.
+                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Ny == cu);
+            }
+        }
+
+        private void OnSelectedItemChanged(object cu, EventArgs cv)
+        {
+            var cw = this.GetSelectedSymbol();
+            if (cw != null)
+            {
+                // The selected name goes into settings but is not saved here. The details and
+                // quote view are refreshed after it is set.
+                this.settings.MwSecili = cw.DefaultName;
+                this.ShowDetails();
+                this.InfoView.SelectedQuote = cw;
+                InfoView.Invalidate();
+            }
+        }
+
+        private void OnItemDoubleClick(object cu, EventArgs cv)
+        {
+            var cw = this.GetSelectedSymbol();
+            if (cw != null) this.OpenChartWindow(cw, null);
+        }
+
+        private void OnDeleteKeyPressed(object cu, KeyEventArgs cv)
+        {
+            if (cv.KeyCode == Keys.Delete)
+            {
+                this.ToggleHidden(false);
+                // Handled stops Delete from reaching the list's own key handling.
+                cv.Handled = true;
+            }
+        }
+
+        private void OnRefreshSelectedItem(object cu, EventArgs cv)
+        {
+            this.OpenChartWindow(this.GetSelectedSymbol(), null);
+        }
+
+        private void OnResetSelectedItem(object cu, EventArgs cv)
+        {
+            this.OpenChart(this.GetSelectedSymbol(), null);
+        }
+
+        private void OnSwitchToViewThree(object cu, EventArgs cv)
+        {
+            this.Workspace.SelectPage(3);
+        }
+
+        private void OnApplySelectedTemplate(object cu, EventArgs cv)
+        {
+            this.ShowDetailDialog(this.GetSelectedSymbol());
+        }
+
+        private void OnPanelClosed(object cu, EventArgs cv)
+        {
+            this.ToggleSymbolWindow();
+        }
+
+        private void OnHidePanel(object cu, EventArgs cv)
+        {
+            this.ToggleHidden(false);
+        }
+
+        private void OnShowPanel(object cu, EventArgs cv)
+        {
+            this.ToggleHidden(true);
+        }
+
+        private void OnClearHiddenSymbols(object cu, EventArgs cv)
+        {
+            // The hidden set is cleared and saved before the list is rebuilt, so the rebuild
+            // already shows the formerly hidden symbols.
+            this.settings.GizliSemboller.Clear();
+            this.settings.Save();
+            this.RebuildSymbolList();
+        }
+
+        private void OnResetLayout(object cu, EventArgs cv)
+        {
+            this.ShowSubForm();
+        }
+
+        private void OnSearchCleared(object cu, EventArgs cv)
+        {
+            this.SortKey = Resources.StringTable.GetString18();
+            // The column sort is reapplied only while SearchCaret is non-negative. The list is
+            // rebuilt either way.
+            if (this.SearchCaret >= 0) this.ApplyColumnSort(-2);
+            this.RebuildSymbolList();
+        }
+
+        private void OnRefreshTabs(object cu, EventArgs cv)
+        {
+            this.ExportToCsv();
+        }
+    }
+}

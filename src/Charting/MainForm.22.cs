@@ -1,0 +1,45 @@
+using System;
+
+using App;
+using Resources;
+
+namespace Charting
+{
+    public partial class MainForm
+    {
+        private sealed partial class ModeSwitchHandler
+        {
+            /// <summary>
+            /// Derives LastMessage from the Symbol2 prefix and reacts only when that value changes.
+            /// The refresh timer restarts on every call.
+            /// </summary>
+            public void Apply()
+            {
+                // The previous value is kept so the checks below can tell a real change from a
+                // repeat call.
+                var d = Owner.LastMessage;
+
+                Owner.LastMessage = Symbol2.StartsWith(StringTable.GetString402()) ? StringTable.GetString402() : StringTable.GetString165();
+
+                // A reload happens only on a switch from the GetString165 value to the
+                // GetString402 value, and only when ListItemsByKey has entries.
+                if (d == StringTable.GetString165() && Owner.LastMessage == StringTable.GetString402() && Owner.ListItemsByKey.Count > 0)
+                {
+                    Owner.ReloadItems();
+                }
+
+                if (d != Owner.LastMessage)
+                {
+                    Owner.ShowNotification(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.ServerName + StringTable.GetString645() + (Owner.LastMessage == StringTable.GetString402() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol2.Length > 8 ? StringTable.GetString325() + Symbol2 : StringTable.GetString18())), Owner.LastMessage == StringTable.GetString402() ? StringTable.GetString324() : StringTable.GetString409());
+
+                    if (Owner.IsBusy)
+                    {
+                        Owner.PlayAlertSound(Owner.LastMessage == StringTable.GetString402() ? StringTable.GetString324() : StringTable.GetString320());
+                    }
+                }
+
+                Owner.StartRefreshTimer();
+            }
+        }
+    }
+}

@@ -1,0 +1,680 @@
+namespace Charting
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Drawing;
+	using System.Linq;
+	using System.Runtime.InteropServices;
+	using System.Text;
+	using System.Threading;
+	using System.Windows.Forms;
+
+	using global::App;
+
+	using global::Resources;
+
+	public partial class MainForm : global::System.Windows.Forms.Form
+	{
+		[DllImport("user32.dll", EntryPoint = "WindowFromPoint", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern IntPtr WindowFromPoint(global::System.Drawing.Point point);
+
+		[DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode, ExactSpelling = false)]
+		private static extern int GetClassName(IntPtr hWnd, global::System.Text.StringBuilder className, int maxCount);
+
+		[DllImport("user32.dll", EntryPoint = "EnumWindows", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
+
+		[DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
+
+		[DllImport("user32.dll", EntryPoint = "IsWindowVisible", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern bool IsWindowVisible(IntPtr hWnd);
+
+		[DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode, ExactSpelling = false)]
+		private static extern int GetWindowText(IntPtr hWnd, global::System.Text.StringBuilder text, int maxCount);
+
+		[DllImport("user32.dll", EntryPoint = "GetWindowRect", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
+
+		[DllImport("user32.dll", EntryPoint = "SendMessageW", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern IntPtr SendMessageW(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam);
+
+		[DllImport("user32.dll", EntryPoint = "GetUpdateRect", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
+
+		[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.None, ExactSpelling = false)]
+		private static extern IntPtr SendMessage(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam);
+
+		private void SendUsageRecord(ChartPanel chart, Dictionary<string, object> record, string kind, double amount)
+		{
+			if (record == null || chart.Formatter == null || !this.EnsureAuthorized())
+			{
+				return;
+			}
+			Instrument instrument = chart.Formatter;
+			double rounded = Math.Round(amount, instrument.Decimals);
+			// The negated comparison also rejects NaN, not just zero and negatives. With Decimals
+			// 2, an amount of 0.004 rounds to 0.0 and nothing is sent.
+			if (!(rounded > 0.0))
+			{
+				return;
+			}
+			string id = JsonHelper.GetString(record, StringTable.GetString661());
+			bool isPending = JsonHelper.GetBool(record, StringTable.GetString584());
+			// Math.Min keeps Substring in range for ids shorter than 8 characters. A 5-character
+			// id is used whole.
+			string label = (isPending ? id.Substring(0, Math.Min(8, id.Length)) : JsonHelper.GetString(record, StringTable.GetString662()));
+			string side = ((kind == StringTable.GetString663()) ? StringTable.GetString663() : ((kind == StringTable.GetString664()) ? StringTable.GetString664() : Translations.Translate(StringTable.GetString499()).ToLowerInvariant()));
+			string title = Translations.Translate(StringTable.GetString665()) + StringTable.GetString666() + label + StringTable.GetString323() + side + StringTable.GetString401() + instrument.FormatPrice(rounded);
+			if (!isPending)
+			{
+				HistoryFetcher fetcher = new HistoryFetcher();
+				fetcher.Owner = this;
+				// Non-pending records accept only these two kinds. Any other kind returns without
+				// queuing anything.
+				if (kind != StringTable.GetString663() && kind != StringTable.GetString664())
+				{
+					return;
+				}
+				// Both fields are always sent together. Only the one named by kind takes the new
+				// rounded value, and the other keeps the record's current value.
+				fetcher.Parameters = new global::System.Collections.Generic.Dictionary<string, object>
+				{
+					{ StringTable.GetString667(), id },
+					{ StringTable.GetString668(), (kind == StringTable.GetString663()) ? rounded : JsonHelper.GetDouble(record, StringTable.GetString668()) },
+					{ StringTable.GetString669(), (kind == StringTable.GetString664()) ? rounded : JsonHelper.GetDouble(record, StringTable.GetString669()) }
+				};
+				this.ProcessFilteredRecords(title, new global::System.Func<object>(fetcher.Fetch));
+				return;
+			}
+			NamedFetcher namedFetcher = new NamedFetcher();
+			namedFetcher.Owner = this;
+			// Any kind other than the first two falls through to the GetString669 key.
+			string key = ((kind == StringTable.GetString670()) ? StringTable.GetString659() : ((kind == StringTable.GetString663()) ? StringTable.GetString668() : StringTable.GetString669()));
+			namedFetcher.Parameters = new global::System.Collections.Generic.Dictionary<string, object>
+			{
+				{ key, rounded }
+			};
+			// The id is percent-escaped so reserved characters in it cannot change the structure
+			// of the request name.
+			namedFetcher.Name = StringTable.GetString671() + Uri.EscapeDataString(id);
+			this.ProcessFilteredRecords(title, new global::System.Func<object>(namedFetcher.Fetch));
+		}
+
+		/// <summary>
+		/// This returns as soon as the work is queued. TimedAction.Run executes on a thread-pool
+		/// thread, not the UI thread. StartTime is taken at queue time, not when the pool thread
+		/// starts.
+		/// </summary>
+		private void ProcessFilteredRecords(string title, Func<object> work)
+		{
+			TimedAction action = new TimedAction();
+			action.Title = title;
+			action.Work = work;
+			action.Owner = this;
+			action.StartTime = DateTime.Now;
+			ThreadPool.QueueUserWorkItem(new global::System.Threading.WaitCallback(action.Run));
+		}
+
+		private void StoreRecordForSync(Dictionary<string, object> record)
+		{
+			if (record == null)
+			{
+				return;
+			}
+			Dictionary<string, object> pending = JsonHelper.AsDictionary(JsonHelper.GetValue(record, StringTable.GetString672()));
+			Dictionary<string, object> existing = JsonHelper.AsDictionary(JsonHelper.GetValue(record, StringTable.GetString673()));
+			// The pending entry wins when both are present. It also decides which list the entry
+			// is appended to.
+			Dictionary<string, object> entry = ((pending != null) ? pending : existing);
+			if (entry == null || JsonHelper.GetString(entry, StringTable.GetString661()).Length == 0)
+			{
+				return;
+			}
+			lock (this.cacheLock)
+			{
+				Dictionary<string, object> dictionary = ((this.LatestSnapshot != null) ? this.LatestSnapshot : this.StateMap);
+				if (dictionary == null)
+				{
+					return;
+				}
+				// Copy-on-write: a new dictionary and a new array are built, then swapped in as
+				// LatestSnapshot in one assignment. Readers holding the previous snapshot never
+				// see it change. The copy is shallow, so only the top-level map and the touched
+				// list are new.
+				Dictionary<string, object> copy = new Dictionary<string, object>(dictionary);
+				string text = ((pending != null) ? StringTable.GetString582() : StringTable.GetString583());
+				List<object> list = new List<object>((IEnumerable<object>)JsonHelper.AsArray(JsonHelper.GetValue(copy, text)));
+				// An entry whose id is already in the list leaves the snapshot untouched, so
+				// storing the same record twice is a no-op.
+				foreach (object obj in list)
+				{
+					if (JsonHelper.GetString(JsonHelper.AsDictionary(obj), StringTable.GetString661()) == JsonHelper.GetString(entry, StringTable.GetString661()))
+					{
+						return;
+					}
+				}
+				list.Add(entry);
+				copy[text] = list.ToArray();
+				this.LatestSnapshot = copy;
+			}
+		}
+
+		/// <summary>
+		/// This writes statusLabel when permission is missing, so it must be called on the UI
+		/// thread. Every caller stops when it returns false.
+		/// </summary>
+		private bool EnsureAuthorized()
+		{
+			if (this.session.HasPermission(StringTable.GetString674()))
+			{
+				return true;
+			}
+			this.statusLabel.Text = Translations.Translate(this.session.IsRestricted ? StringTable.GetString676() : StringTable.GetString675());
+			return false;
+		}
+
+		private bool ConfirmAction(string message)
+		{
+			// No is the default button, so pressing Enter does not confirm.
+			DialogResult b = MessageDialogs.Show(this, message, this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+			return b == DialogResult.Yes;
+		}
+
+		private ToolStripItem[] BuildMenuItems()
+		{
+			ViewModeSwitch modeSwitch = new ViewModeSwitch();
+			modeSwitch.Owner = this;
+			ToolStripMenuItem b = this.CreateSubmenu(StringTable.GetString468(), new ToolStripItem[0]);
+			modeSwitch.OptionOne = new ToolStripMenuItem(Translations.Translate(StringTable.GetString677()))
+			{
+				Checked = true
+			};
+			modeSwitch.OptionTwo = new ToolStripMenuItem(Translations.Translate(StringTable.GetString678()));
+			modeSwitch.OptionOne.Click += new global::System.EventHandler(modeSwitch.SelectFirstMode);
+			modeSwitch.OptionTwo.Click += new global::System.EventHandler(modeSwitch.SelectSecondMode);
+			b.DropDownItems.Add(modeSwitch.OptionOne);
+			b.DropDownItems.Add(modeSwitch.OptionTwo);
+			b.Tag = true;
+			ToolStripMenuItem toolStripMenuItem3 = this.CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.GetString679(), new global::System.EventHandler(this.OnLoadSelectedSymbol));
+			toolStripMenuItem3.Tag = true;
+			ToolStripMenuItem toolStripMenuItem4 = this.CreateMenuItem(StringTable.GetString680(), Keys.None, new global::System.EventHandler(this.OnSymbolActivated));
+			ToolStripMenuItem toolStripMenuItem5 = this.CreateMenuItem(StringTable.GetString681(), Keys.None, new global::System.EventHandler(this.OnUpdateStatusFlag));
+			Func<string, string, string, ToolStripMenuItem> func = new Func<string, string, string, ToolStripMenuItem>(this.CreateTaggedMenuItem);
+			Func<string, Func<string, bool>, ToolStripMenuItem> func2 = new Func<string, Func<string, bool>, ToolStripMenuItem>(this.CreateFilteredMenuItem);
+			ToolStripMenuItem toolStripMenuItem6 = this.CreateSubmenu(StringTable.GetString682(), new ToolStripItem[]
+			{
+				func(StringTable.GetString683(), StringTable.GetString684(), StringTable.GetString685()),
+				func(StringTable.GetString686(), StringTable.GetString687(), StringTable.GetString688()),
+				func(StringTable.GetString689(), StringTable.GetString690(), StringTable.GetString691()),
+				this.CreateSeparator(),
+				func2(StringTable.GetString692(), new Func<string, bool>(MainForm.AcceptAllText)),
+				func2(StringTable.GetString693(), new Func<string, bool>(MainForm.MatchesSearchTerm)),
+				func2(StringTable.GetString694(), new Func<string, bool>(MainForm.MatchesAltTerm)),
+				func2(StringTable.GetString695(), new Func<string, bool>(MainForm.IsExcludedText))
+			});
+			toolStripMenuItem6.Tag = true;
+			ToolStripMenuItem toolStripMenuItem7 = this.CreateSubmenu(StringTable.GetString696(), new ToolStripItem[0]);
+			int[] array = new int[] { 15, 20, 25, 30, 50, 100, 200, 500 };
+			for (int i = 0; i < array.Length; i++)
+			{
+				// A new setter is created for each preset so every menu item keeps its own Mode
+				// value.
+				ViewModeSetter setter = new ViewModeSetter();
+				setter.Switch = modeSwitch;
+				setter.Mode = array[i];
+				ToolStripMenuItem toolStripMenuItem8 = new ToolStripMenuItem(setter.Mode + StringTable.GetString323() + Translations.Translate(StringTable.GetString697()));
+				toolStripMenuItem8.Click += new global::System.EventHandler(setter.SetMode);
+				toolStripMenuItem7.DropDownItems.Add(toolStripMenuItem8);
+			}
+			toolStripMenuItem7.DropDownItems.Add(this.CreateSeparator());
+			toolStripMenuItem7.DropDownItems.Add(this.CreateMenuItem(StringTable.GetString698(), Keys.None, new global::System.EventHandler(this.OnSelectItemAtIndex)));
+			ToolStripMenuItem toolStripMenuItem9 = new ToolStripMenuItem(Translations.Translate(StringTable.GetString531()))
+			{
+				Checked = this.settings.TekTik
+			};
+			toolStripMenuItem9.Tag = true;
+			toolStripMenuItem9.Click += new global::System.EventHandler(this.OnToggleTekTik);
+			return new ToolStripItem[]
+			{
+				toolStripMenuItem3,
+				toolStripMenuItem4,
+				toolStripMenuItem5,
+				this.CreateSeparator(),
+				toolStripMenuItem6,
+				this.CreateSeparator(),
+				toolStripMenuItem7,
+				global::App.Formatter.IsScaled ? this.CreateSeparator() : b,
+				this.CreateSeparator(),
+				toolStripMenuItem9,
+				this.CreateSubmenu(StringTable.GetString699(), new ToolStripItem[]
+				{
+					this.CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), new global::System.EventHandler(this.OnRefreshBrowser))
+				})
+			};
+		}
+
+		private void SendRowLimitRequest(int count)
+		{
+			RequestSender sender = new RequestSender();
+			sender.Value = count;
+			sender.Owner = this;
+			global::System.Collections.Generic.Dictionary<string, object> selected = this.GetSelectedWatchData();
+			// Nothing is sent when no row is selected or when the selected row is flagged pending.
+			if (selected == null || JsonHelper.GetBool(selected, StringTable.GetString584()) || !this.EnsureAuthorized())
+			{
+				return;
+			}
+			sender.Name = JsonHelper.GetString(selected, StringTable.GetString661());
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString696()) + StringTable.GetString666() + JsonHelper.GetString(selected, StringTable.GetString662()) + StringTable.GetString323() + sender.Value + StringTable.GetString323() + Translations.Translate(StringTable.GetString697()), new global::System.Func<object>(sender.Send));
+		}
+
+		private int PromptRowLimit()
+		{
+			global::System.Windows.Forms.Form form = new global::System.Windows.Forms.Form
+			{
+				Text = Translations.Translate(StringTable.GetString696()),
+				FormBorderStyle = FormBorderStyle.FixedDialog,
+				MaximizeBox = false,
+				MinimizeBox = false,
+				ShowInTaskbar = false,
+				StartPosition = FormStartPosition.CenterParent,
+				ClientSize = new global::System.Drawing.Size(300, 86),
+				Font = this.Font
+			};
+			int result;
+			try
+			{
+				FocusSelector selector = new FocusSelector();
+				Label label = new Label
+				{
+					Text = Translations.Translate(StringTable.GetString702()) + StringTable.GetString703(),
+					AutoSize = true,
+					Location = new Point(12, 16)
+				};
+				// Minimum and Maximum are assigned before Value on purpose, because object
+				// initializers run in order. DragIndex must lie within 1..1,000,000 here, or
+				// setting Value throws ArgumentOutOfRangeException.
+				selector.Input = new NumericUpDown
+				{
+					Minimum = 1m,
+					Maximum = 1000000m,
+					Value = (decimal)this.DragIndex,
+					Location = new Point(150, 12),
+					Width = 136,
+					TextAlign = HorizontalAlignment.Right
+				};
+				Button button = new Button
+				{
+					Text = Translations.Translate(StringTable.GetString330()),
+					DialogResult = DialogResult.OK,
+					Size = new Size(80, 26),
+					Location = new Point(120, 50)
+				};
+				Button button2 = new Button
+				{
+					Text = Translations.Translate(StringTable.GetString704()),
+					DialogResult = DialogResult.Cancel,
+					Size = new Size(80, 26),
+					Location = new Point(206, 50)
+				};
+				form.Controls.AddRange(new Control[]
+				{
+					label,
+					selector.Input,
+					button,
+					button2
+				});
+				form.AcceptButton = button;
+				form.CancelButton = button2;
+				// Focus is deferred to Shown because controls cannot take focus before the form is
+				// visible.
+				form.Shown += new global::System.EventHandler(selector.SelectAndFocus);
+				// Cancel returns 0. OK stores the chosen value in DragIndex so the next prompt
+				// starts from it.
+				if (form.ShowDialog(this) != DialogResult.OK)
+				{
+					result = 0;
+				}
+				else
+				{
+					this.DragIndex = (int)selector.Input.Value;
+					result = this.DragIndex;
+				}
+			}
+			finally
+			{
+				// A form shown with ShowDialog is not disposed when it closes, so it is disposed
+				// here.
+				if (form != null)
+				{
+					((IDisposable)form).Dispose();
+				}
+			}
+			return result;
+		}
+
+		private void ProcessFilteredRecords(string caption, global::System.Func<string, bool> filter)
+		{
+			BulkDeleter deleter = new BulkDeleter();
+			deleter.Filter = filter;
+			deleter.Owner = this;
+			if (!this.EnsureAuthorized() || this.StateMap == null)
+			{
+				return;
+			}
+			// Names are collected before the prompt. The deletion acts on the list as it was when
+			// the count was shown, not on later changes to StateMap.
+			deleter.Names = ((IEnumerable<object>)JsonHelper.AsArray(JsonHelper.GetValue(this.StateMap, StringTable.GetString583())))
+				.Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary))
+				.Where(new Func<Dictionary<string, object>, bool>(deleter.MatchesRecord))
+				.Select(new Func<Dictionary<string, object>, string>(MainForm.GetSymbolName))
+				.ToList<string>();
+			// When nothing matches, only a status message is shown. No prompt appears and no work
+			// is queued.
+			if (deleter.Names.Count == 0)
+			{
+				this.statusLabel.Text = Translations.Translate(StringTable.GetString705());
+				return;
+			}
+			object[] array = new object[4];
+			array[0] = Translations.Translate(caption);
+			array[1] = StringTable.GetString172();
+			array[2] = deleter.Names.Count;
+			array[3] = StringTable.GetString706();
+			if (!this.ConfirmAction(string.Concat(array)))
+			{
+				return;
+			}
+			// This uses the same caption and count as the question above, with a different suffix,
+			// to form the title of the background task.
+			object[] array2 = new object[4];
+			array2[0] = Translations.Translate(caption);
+			array2[1] = StringTable.GetString172();
+			array2[2] = deleter.Names.Count;
+			array2[3] = StringTable.GetString174();
+			this.ProcessFilteredRecords(string.Concat(array2), new Func<object>(deleter.DeleteAll));
+		}
+
+		private void SendEntryDetails(Dictionary<string, object> entry)
+		{
+			DeleteRequest request = new DeleteRequest();
+			request.Owner = this;
+			if (!this.EnsureAuthorized())
+			{
+				return;
+			}
+			request.Name = JsonHelper.GetString(entry, StringTable.GetString661());
+			string[] array = new string[9];
+			array[0] = Translations.Translate(StringTable.GetString12());
+			array[1] = StringTable.GetString666();
+			array[2] = JsonHelper.GetString(entry, StringTable.GetString662());
+			array[3] = StringTable.GetString323();
+			array[4] = JsonHelper.GetString(entry, StringTable.GetString654()).ToLowerInvariant();
+			array[5] = StringTable.GetString323();
+			array[6] = global::App.Formatter.FormatScaled(JsonHelper.GetDouble(entry, StringTable.GetString353()), this.GetEntryValue(entry));
+			array[7] = StringTable.GetString323();
+			array[8] = JsonHelper.GetString(entry, StringTable.GetString707());
+			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(request.Send));
+		}
+
+		private double GetEntryValue(Dictionary<string, object> entry)
+		{
+			// A positive value stored on the record wins. Otherwise the catalog instrument's
+			// multiplier is used, and 0.0 when the symbol is not in the catalog.
+			double num = JsonHelper.GetDouble(entry, StringTable.GetString708());
+			if (num > 0.0)
+			{
+				return num;
+			}
+			Instrument instrument = this.itemCatalog.Find(JsonHelper.GetString(entry, StringTable.GetString386()));
+			if (instrument == null)
+			{
+				return 0.0;
+			}
+			return instrument.Multiplier;
+		}
+
+		private void SubmitItemUpdate(Instrument instrument, int direction)
+		{
+			UpdateRequest request = new UpdateRequest();
+			request.Flag = direction;
+			request.Owner = this;
+			if (instrument == null)
+			{
+				return;
+			}
+			// With TekTik off, a chart window opens instead of sending an order.
+			if (!this.settings.TekTik)
+			{
+				this.OpenChartWindow(instrument, StringTable.GetString709());
+				return;
+			}
+			if (!this.EnsureAuthorized())
+			{
+				return;
+			}
+			request.Amount = this.chartView.GetPrice(instrument);
+			request.Name = instrument.DefaultName;
+			// The amount is remembered per name in settings before the request is queued, so it is
+			// kept even if the send later fails.
+			this.settings.SonLot[request.Name] = request.Amount;
+			string[] array = new string[7];
+			array[0] = Translations.Translate(StringTable.GetString655());
+			array[1] = StringTable.GetString323();
+			// Only a positive direction selects the first label. Zero and negatives both take the
+			// other one.
+			array[2] = ((request.Flag > 0) ? StringTable.GetString657() : StringTable.GetString656());
+			array[3] = StringTable.GetString323();
+			array[4] = global::App.Formatter.FormatScaled(request.Amount, instrument.Multiplier);
+			array[5] = StringTable.GetString323();
+			array[6] = instrument.Name;
+			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(request.Send));
+		}
+
+		private void SetFeatureEnabled(bool enabled)
+		{
+			// The warning appears only on the first enable. Accepting it is persisted through
+			// TekTikOnay, and disabling never prompts.
+			if (enabled && !this.settings.TekTikOnay)
+			{
+				DialogResult b = MessageDialogs.Show(this, Translations.Translate(StringTable.GetString710()), Translations.Translate(StringTable.GetString531()), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
+				// Cancel returns before anything changes, so the setting stays as it was.
+				if (b != DialogResult.OK)
+				{
+					return;
+				}
+				this.settings.TekTikOnay = true;
+			}
+			this.settings.TekTik = enabled;
+			this.settings.Save();
+			this.AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString531()) + StringTable.GetString401() + (enabled ? StringTable.GetString712() : StringTable.GetString711()), StringTable.GetString324());
+			// This repaints the chart so it is drawn with the new setting.
+			this.chartView.Invalidate();
+		}
+
+		private void ShowEditDialog(global::System.Collections.Generic.Dictionary<string, object> record = null)
+		{
+			Instrument found;
+			// The record's symbol is used when the catalog knows it, otherwise the selected
+			// symbol. With neither, no dialog is shown.
+			if (record == null)
+			{
+				found = this.GetSelectedSymbol();
+			}
+			else
+			{
+				Instrument match = this.itemCatalog.Find(JsonHelper.GetString(record, StringTable.GetString386()));
+				found = ((match != null) ? match : this.GetSelectedSymbol());
+			}
+			Instrument instrument = found;
+			if (instrument == null)
+			{
+				return;
+			}
+			// A positive record amount is used as the start value, otherwise instrument.Low().
+			// Negative start values are clamped to 0.
+			double initialAmount = ((record != null) ? JsonHelper.GetDouble(record, StringTable.GetString659()) : 0.0);
+			global::System.Windows.Forms.Form form = new global::System.Windows.Forms.Form
+			{
+				Text = Translations.Translate(StringTable.GetString713()),
+				FormBorderStyle = FormBorderStyle.FixedDialog,
+				MaximizeBox = false,
+				MinimizeBox = false,
+				StartPosition = FormStartPosition.CenterParent,
+				ClientSize = new global::System.Drawing.Size(360, 150),
+				Font = this.Font,
+				ShowInTaskbar = false
+			};
+			try
+			{
+				ValueUpdater updater = new ValueUpdater();
+				updater.Owner = this;
+				updater.Selector = new ComboBox
+				{
+					DropDownStyle = ComboBoxStyle.DropDownList,
+					Location = new Point(120, 14),
+					Width = 220
+				};
+				// The catalog is read under its own lock while its instruments are copied into the
+				// combo box.
+				lock (this.itemCatalog.SyncRoot)
+				{
+					foreach (Instrument item in this.itemCatalog.SortedInstruments)
+					{
+						updater.Selector.Items.Add(item);
+					}
+				}
+				updater.Selector.Format += new ListControlConvertEventHandler(MainForm.OnFormatListItem);
+				updater.Selector.SelectedItem = instrument;
+				// Maximum is set before Value so large starting amounts are accepted. The starting
+				// value must still stay at or below 100,000,000, or NumericUpDown throws.
+				// Increment is one unit of the last decimal: with Decimals 4 it is 0.0001.
+				updater.Input = new NumericUpDown
+				{
+					Location = new Point(120, 46),
+					Width = 120,
+					Maximum = 100000000m,
+					DecimalPlaces = instrument.Decimals,
+					Increment = (decimal)Math.Pow(10.0, (double)(-instrument.Decimals)),
+					Value = (decimal)Math.Max(0.0, (initialAmount > 0.0) ? initialAmount : instrument.Low())
+				};
+				// This is attached only after SelectedItem is set, so the initial selection does
+				// not run OnSelectionChanged.
+				updater.Selector.SelectedIndexChanged += new global::System.EventHandler(updater.OnSelectionChanged);
+				Label label = new Label
+				{
+					Location = new Point(12, 78),
+					Size = new Size(336, 30),
+					ForeColor = ThemeManager.currentTheme.b,
+					Text = Translations.Translate(StringTable.GetString714())
+				};
+				Button button = new Button
+				{
+					Text = Translations.Translate(StringTable.GetString330()),
+					DialogResult = DialogResult.OK,
+					Location = new Point(176, 114),
+					Size = new Size(80, 25)
+				};
+				Button button2 = new Button
+				{
+					Text = Translations.Translate(StringTable.GetString704()),
+					DialogResult = DialogResult.Cancel,
+					Location = new Point(264, 114),
+					Size = new Size(80, 25)
+				};
+				form.Controls.AddRange(new Control[]
+				{
+					new Label
+					{
+						Text = Translations.Translate(StringTable.GetString0()) + StringTable.GetString703(),
+						Location = new Point(12, 17),
+						AutoSize = true
+					},
+					updater.Selector,
+					new Label
+					{
+						Text = Translations.Translate(StringTable.GetString715()) + StringTable.GetString703(),
+						Location = new Point(12, 49),
+						AutoSize = true
+					},
+					updater.Input,
+					label,
+					button,
+					button2
+				});
+				form.AcceptButton = button;
+				form.CancelButton = button2;
+				if (form.ShowDialog(this) != DialogResult.OK)
+				{
+					return;
+				}
+				Instrument chosen = updater.Selector.SelectedItem as Instrument;
+				updater.Amount = (double)updater.Input.Value;
+				// A zero amount or a missing instrument sends nothing, even after OK.
+				if (chosen == null || updater.Amount <= 0.0)
+				{
+					return;
+				}
+				updater.Name = chosen.DefaultName;
+				updater.Id = ((record != null) ? JsonHelper.GetString(record, StringTable.GetString661()) : StringTable.GetString18());
+				string[] array = new string[6];
+				// When Id is empty, the title omits the GetString665 prefix.
+				array[0] = ((updater.Id.Length > 0) ? Translations.Translate(StringTable.GetString665()) + StringTable.GetString323() : StringTable.GetString18());
+				array[1] = Translations.Translate(StringTable.GetString716());
+				array[2] = StringTable.GetString323();
+				array[3] = chosen.Name;
+				array[4] = StringTable.GetString323();
+				array[5] = chosen.FormatPrice(updater.Amount);
+				this.ProcessFilteredRecords(string.Concat(array), new Func<object>(updater.Send));
+			}
+			finally
+			{
+				if (form != null)
+				{
+					((IDisposable)form).Dispose();
+				}
+			}
+		}
+
+		private void OpenSelectedItem()
+		{
+			if (this.DockHidden.SelectedItems.Count == 0)
+			{
+				return;
+			}
+			// Only the first selected row is opened. Rows whose Tag is not a dictionary are
+			// ignored.
+			Dictionary<string, object> record = this.DockHidden.SelectedItems[0].Tag as Dictionary<string, object>;
+			if (record != null)
+			{
+				this.ShowEditDialog(record);
+			}
+		}
+
+		private void ExportSelectedItems()
+		{
+			BulkRemover remover = new BulkRemover();
+			remover.Owner = this;
+			if (this.DockHidden.SelectedItems.Count == 0)
+			{
+				return;
+			}
+			// Rows without a value are dropped before display texts are collected. Unlike the
+			// filtered bulk delete, this queues RemoveAll without a confirmation prompt.
+			remover.day = this.DockHidden.SelectedItems.Cast<ListViewItem>()
+				.Select(new Func<ListViewItem, Dictionary<string, object>>(MainForm.GetItemDictionary))
+				.Where(new Func<Dictionary<string, object>, bool>(MainForm.HasValue))
+				.Select(new Func<Dictionary<string, object>, string>(MainForm.GetDisplayText))
+				.ToList<string>();
+			object[] array = new object[6];
+			array[0] = Translations.Translate(StringTable.GetString543());
+			array[1] = StringTable.GetString323();
+			array[2] = Translations.Translate(StringTable.GetString716());
+			array[3] = StringTable.GetString172();
+			array[4] = remover.day.Count;
+			array[5] = StringTable.GetString174();
+			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(remover.RemoveAll));
+		}
+	}
+}
