@@ -256,17 +256,17 @@ namespace ZalvaRa.Ea
     /// <summary>Bir çizim (plot) tanımı.</summary>
     public sealed class GostergeCizim
     {
-        public int Tur = GostergeSabit.DRAW_LINE;
+        public int DrawType = GostergeSabit.DRAW_LINE;
         public int Stil;
         public int Kalinlik = 1;
-        public int Ok = 159;
+        public int ArrowCode = 159;
         public int OkKaydir;
         public int Baslangic;
         public bool VeriGoster = true;
         public int Kaydirma;
         public int[] Renkler;
         public string Etiket;
-        public double Bos;
+        public double EmptyValue;
         /// <summary>Bu çizimin okuduğu tampon dizinleri.</summary>
         public int[] Tampon = new int[0];
     }
@@ -274,7 +274,7 @@ namespace ZalvaRa.Ea
     public sealed class GostergeCekirdek
     {
         private const int INDICATOR_CALCULATIONS = 2;
-        public readonly int Dil;
+        public readonly int Language;
         public bool AltPencere;
         public int Basamak = -1;
         public double? Min;
@@ -295,7 +295,7 @@ namespace ZalvaRa.Ea
 
         public GostergeCekirdek(int dil)
         {
-            Dil = dil;
+            Language = dil;
             // Dialect 4 uses int.MaxValue as the empty value, dialect 5 uses double.MaxValue, and
             // any other dialect uses NaN.
             VarsayilanBos = dil == 4 ? int.MaxValue : (dil == 5 ? double.MaxValue : double.NaN);
@@ -316,7 +316,7 @@ namespace ZalvaRa.Ea
         {
             if (i < 0 || i >= 512) return cop;
             while (Cizimler.Count <= i)
-                Cizimler.Add(new GostergeCizim { Bos = VarsayilanBos, Renkler = new[] { GostergeSabit.Palet[Cizimler.Count % GostergeSabit.Palet.Length] } });
+                Cizimler.Add(new GostergeCizim { EmptyValue = VarsayilanBos, Renkler = new[] { GostergeSabit.Palet[Cizimler.Count % GostergeSabit.Palet.Length] } });
             return Cizimler[i];
         }
 
@@ -329,7 +329,7 @@ namespace ZalvaRa.Ea
             if (a == null || i < 0 || i >= 512) return false;
             Tamponlar[i] = new GostergeTampon { Dizi = a, Tur = tur };
             a.Sabit = true;
-            if (Dil == 4)
+            if (Language == 4)
                 a.AsSeries = true;
             return true;
         }
@@ -364,7 +364,7 @@ namespace ZalvaRa.Ea
                     Cizim(i).Renkler = Regex.Matches(d, @"C'[^']*'|[^,]+").Cast<Match>().Select(x => GostergeSabit.Renk(x.Value)).ToArray();
                     if (Cizim(i).Renkler.Length == 0) Cizim(i).Renkler = new[] { -1 };
                     break;
-                case "type": Cizim(i).Tur = GostergeSabit.Sabit(v, GostergeSabit.DRAW_LINE); break;
+                case "type": Cizim(i).DrawType = GostergeSabit.Sabit(v, GostergeSabit.DRAW_LINE); break;
                 case "style": Cizim(i).Stil = GostergeSabit.Sabit(v, GostergeSabit.STYLE_SOLID); break;
                 case "width": Cizim(i).Kalinlik = Math.Max(1, Tam(v)); break;
                 case "label": Cizim(i).Etiket = v; break;
@@ -407,10 +407,10 @@ namespace ZalvaRa.Ea
             var c = Cizim(p);
             switch (prop)
             {
-                case GostergeSabit.PLOT_ARROW: c.Ok = v; return true;
+                case GostergeSabit.PLOT_ARROW: c.ArrowCode = v; return true;
                 case GostergeSabit.PLOT_ARROW_SHIFT: c.OkKaydir = v; return true;
                 case GostergeSabit.PLOT_DRAW_BEGIN: c.Baslangic = Math.Max(0, v); return true;
-                case GostergeSabit.PLOT_DRAW_TYPE: c.Tur = v; return true;
+                case GostergeSabit.PLOT_DRAW_TYPE: c.DrawType = v; return true;
                 case GostergeSabit.PLOT_SHOW_DATA: c.VeriGoster = v != 0; return true;
                 case GostergeSabit.PLOT_SHIFT: c.Kaydirma = v; return true;
                 case GostergeSabit.PLOT_LINE_STYLE: c.Stil = v; return true;
@@ -450,10 +450,10 @@ namespace ZalvaRa.Ea
             var c = Cizim(p);
             switch (prop)
             {
-                case GostergeSabit.PLOT_ARROW: return c.Ok;
+                case GostergeSabit.PLOT_ARROW: return c.ArrowCode;
                 case GostergeSabit.PLOT_ARROW_SHIFT: return c.OkKaydir;
                 case GostergeSabit.PLOT_DRAW_BEGIN: return c.Baslangic;
-                case GostergeSabit.PLOT_DRAW_TYPE: return c.Tur;
+                case GostergeSabit.PLOT_DRAW_TYPE: return c.DrawType;
                 case GostergeSabit.PLOT_SHOW_DATA: return c.VeriGoster ? 1 : 0;
                 case GostergeSabit.PLOT_SHIFT: return c.Kaydirma;
                 case GostergeSabit.PLOT_LINE_STYLE: return c.Stil;
@@ -492,7 +492,7 @@ namespace ZalvaRa.Ea
 
         public void Yerlestir()
         {
-            if (Dil == 4)
+            if (Language == 4)
             {
                 int say = TamponSayisi >= 0 ? TamponSayisi
                     : (Tamponlar.Count == 0 ? 0 : Tamponlar.Keys.Max() + 1);
@@ -505,16 +505,16 @@ namespace ZalvaRa.Ea
                 // and i++ keeps it from pairing again.
                 if (!AltPencere)
                     for (int i = 0; i + 1 < Cizimler.Count; i++)
-                        if (Cizimler[i].Tur == GostergeSabit.DRAW_HISTOGRAM && Cizimler[i + 1].Tur == GostergeSabit.DRAW_HISTOGRAM)
+                        if (Cizimler[i].DrawType == GostergeSabit.DRAW_HISTOGRAM && Cizimler[i + 1].DrawType == GostergeSabit.DRAW_HISTOGRAM)
                         {
-                            Cizimler[i].Tur = GostergeSabit.DRAW_HISTOGRAM2;
+                            Cizimler[i].DrawType = GostergeSabit.DRAW_HISTOGRAM2;
                             Cizimler[i].Tampon = new[] { i, i + 1 };
-                            Cizimler[i + 1].Tur = -1;
+                            Cizimler[i + 1].DrawType = -1;
                             i++;
                         }
                 return;
             }
-            if (Dil == 0) return;
+            if (Language == 0) return;
             // Other dialects hand out the non-calculation buffers in index order: each plot takes
             // as many as its draw type needs plus one colour-index buffer for colour types.
             // Example: a colour candle plot takes 4 + 1 = 5 buffers. If buffers run out, the plot
@@ -526,7 +526,7 @@ namespace ZalvaRa.Ea
             for (int i = 0; i < cizimSayisi; i++)
             {
                 var c = Cizim(i);
-                int n = GostergeSabit.VeriSayisi(c.Tur) + (GostergeSabit.Renkli(c.Tur) ? 1 : 0);
+                int n = GostergeSabit.VeriSayisi(c.DrawType) + (GostergeSabit.Renkli(c.DrawType) ? 1 : 0);
                 var liste = new List<int>();
                 for (int k = 0; k < n && p < sira.Count; k++) liste.Add(sira[p++]);
                 c.Tampon = liste.ToArray();
@@ -543,15 +543,15 @@ namespace ZalvaRa.Ea
         {
             var ac = new Dictionary<int, double>();
             foreach (var c in Cizimler)
-                if (c.Tur >= 0)
+                if (c.DrawType >= 0)
                 {
-                    int v = GostergeSabit.VeriSayisi(c.Tur);
-                    for (int k = 0; k < c.Tampon.Length && k < v; k++) ac[c.Tampon[k]] = c.Bos;
+                    int v = GostergeSabit.VeriSayisi(c.DrawType);
+                    for (int k = 0; k < c.Tampon.Length && k < v; k++) ac[c.Tampon[k]] = c.EmptyValue;
                 }
             double bos;
             foreach (var k in Tamponlar)
                 k.Value.Dizi.Boyutla(n, ac.TryGetValue(k.Key, out bos)
-                    ? bos : (k.Value.Tur == GostergeSabit.INDICATOR_DATA && Dil == 4 ? VarsayilanBos : 0), hepsi);
+                    ? bos : (k.Value.Tur == GostergeSabit.INDICATOR_DATA && Language == 4 ? VarsayilanBos : 0), hepsi);
         }
     }
 

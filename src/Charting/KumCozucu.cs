@@ -64,7 +64,7 @@ namespace Charting
 
 namespace ZalvaRa.Terminal
 {
-    public sealed class KumCozucu : MarshalByRefObject
+    public sealed class SymbolResolver : MarshalByRefObject
     {
         /// <summary>
         /// Called from the sandbox. Resolving and compiling run with full rights.

@@ -101,11 +101,11 @@ namespace Experts
         /// </summary>
         private volatile SembolAnlik pendingSymbol;
 
-        private volatile Mum[] pendingCandles;
+        private volatile Candle[] pendingCandles;
 
         private SembolAnlik symbol;
 
-        private Mum[] candles;
+        private Candle[] candles;
 
         private Bar[] bars;
 
@@ -136,7 +136,7 @@ namespace Experts
         /// Start must be called only once. The first snapshot is taken inside Run, on the new
         /// thread.
         /// </summary>
-        public void Start(SembolAnlik hr, Mum[] hs)
+        public void Start(SembolAnlik hr, Candle[] hs)
         {
             pendingSymbol = hr;
             pendingCandles = hs;
@@ -153,7 +153,7 @@ namespace Experts
         /// actually scheduled. A tick dropped while another runs still refreshes prices for the
         /// running handler.
         /// </summary>
-        public void Tick(SembolAnlik ht, Mum[] hu)
+        public void Tick(SembolAnlik ht, Candle[] hu)
         {
             if (!stopRequested)
             {
@@ -172,7 +172,7 @@ namespace Experts
         /// <summary>
         /// Updates the data without waking the worker; the next event of any kind picks it up.
         /// </summary>
-        public void SetData(SembolAnlik ht, Mum[] hu)
+        public void SetData(SembolAnlik ht, Candle[] hu)
         {
             pendingSymbol = ht;
             pendingCandles = hu;
@@ -388,7 +388,7 @@ namespace Experts
         private void TakeSnapshot()
         {
             symbol = pendingSymbol;
-            Mum[] array = pendingCandles;
+            Candle[] array = pendingCandles;
             // The check is by reference, so callers must pass a new array when the bars change;
             // changing an existing array in place would leave the bars and indicators stale.
             if (!ReferenceEquals(array, candles))
@@ -440,7 +440,7 @@ namespace Experts
         private KumEaSonuc InvokeEvent(int n, int opts)
         {
             TakeSnapshot();
-            Mum[] array = candles ?? new Mum[0];
+            Candle[] array = candles ?? new Candle[0];
             int num = array.Length;
             // Full resend when there is no history, the series shrank, the first bar moved, or the
             // former last bar's timestamp no longer matches. Otherwise only bars from the former
@@ -454,7 +454,7 @@ namespace Experts
             {
                 Symbol = symbol,
                 Hesap = account,
-                IslemIzni = IsTradingAllowed,
+                IslemIzni = TradeAllowed,
                 Candles = Slice(array, num2),
                 StartIndex = num2,
                 BarCount = num,
@@ -560,11 +560,11 @@ namespace Experts
             }
         }
 
-        private static Mum[] Slice(Mum[] source, int from)
+        private static Candle[] Slice(Candle[] source, int from)
         {
             // Returns an empty array when from equals or exceeds the length, so an empty series
             // gives an empty slice instead of an exception.
-            Mum[] array = new Mum[Math.Max(0, source.Length - from)];
+            Candle[] array = new Candle[Math.Max(0, source.Length - from)];
             Array.Copy(source, from, array, 0, array.Length);
             return array;
         }
@@ -640,6 +640,8 @@ namespace Experts
             }
         }
 
+        string IExpertHost.Symbol => symbol.Ad;
+
         internal SembolAnlik Symbol
         {
             get
@@ -648,11 +650,11 @@ namespace Experts
             }
         }
 
-        internal Mum[] RawBars
+        internal Candle[] RawBars
         {
             get
             {
-                return candles ?? new Mum[0];
+                return candles ?? new Candle[0];
             }
         }
 
@@ -672,7 +674,7 @@ namespace Experts
             }
         }
 
-        public string Timeframe
+        public string Period
         {
             get
             {
@@ -712,7 +714,7 @@ namespace Experts
             }
         }
 
-        public double MinLot
+        public double MinVolume
         {
             get
             {
@@ -720,7 +722,7 @@ namespace Experts
             }
         }
 
-        public double MaxLot
+        public double MaxVolume
         {
             get
             {
@@ -728,7 +730,7 @@ namespace Experts
             }
         }
 
-        public DateTime Time
+        public DateTime LastTick
         {
             get
             {
@@ -780,7 +782,7 @@ namespace Experts
             {
                 gostergeAyar.Maks = dblP[2];
             }
-            List<double[]> list = IndicatorCatalog.Calculate(new List<Mum>(candles ?? new Mum[0]), gostergeAyar);
+            List<double[]> list = IndicatorCatalog.Calculate(new List<Candle>(candles ?? new Candle[0]), gostergeAyar);
             // Every output series is cached, so later requests for another component of the same
             // indicator skip the calculation.
             for (int i = 0; i < list.Count; i++)
@@ -835,7 +837,7 @@ namespace Experts
             }
         }
 
-        public string AccountLogin
+        public string Login
         {
             get
             {
@@ -859,7 +861,7 @@ namespace Experts
             }
         }
 
-        public bool IsTradingAllowed
+        public bool TradeAllowed
         {
             get
             {
@@ -940,7 +942,7 @@ namespace Experts
                 tradeResult.Retcode = 10027;
                 tradeResult.Code = StringTable.GetString4880();
                 tradeResult.Message = Translations.Translate(StringTable.GetString4881());
-                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin() + StringTable.GetString645() + text + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
+                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + text + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
                 return tradeResult;
             }
             if (!monitor.IsRunning)
@@ -948,7 +950,7 @@ namespace Experts
                 tradeResult.Retcode = 10006;
                 tradeResult.Code = StringTable.GetString4882();
                 tradeResult.Message = Translations.Translate(StringTable.GetString675());
-                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin() + StringTable.GetString645() + text + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
+                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + text + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
                 return tradeResult;
             }
             DateTime utcNow = DateTime.UtcNow;
@@ -960,7 +962,7 @@ namespace Experts
             }
             try
             {
-                Dictionary<string, object> val = JsonHelper.AsDictionary(RestClient.SendRequest(monitor.ReadAccount(), islem, kaynak, akn, ProgramName));
+                Dictionary<string, object> val = JsonHelper.AsDictionary(RestClient.SendRequest(monitor.ReadAccount, islem, kaynak, akn, ProgramName));
                 tradeResult.Ok = true;
                 tradeResult.Retcode = 10009;
                 tradeResult.Message = JsonHelper.GetString(val, StringTable.GetString4265());
@@ -991,7 +993,7 @@ namespace Experts
             // Elapsed time covers the whole request, including the JSON parsing.
             int num = (int)(DateTime.UtcNow - utcNow).TotalMilliseconds;
             AccountMonitor q = monitor;
-            q.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin() + StringTable.GetString645() + text + (tradeResult.Ok ? (StringTable.GetString323() + Translations.Translate(StringTable.GetString646()) + ((tradeResult.Ticket != null && tradeResult.Ticket.Length > 0) ? (StringTable.GetString666() + tradeResult.Ticket) : StringTable.GetString18())) : (StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171())) + StringTable.GetString172() + num + StringTable.GetString4884() + ProgramName + StringTable.GetString174(), tradeResult.Ok ? StringTable.GetString324() : StringTable.GetString320());
+            q.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + text + (tradeResult.Ok ? (StringTable.GetString323() + Translations.Translate(StringTable.GetString646()) + ((tradeResult.Ticket != null && tradeResult.Ticket.Length > 0) ? (StringTable.GetString666() + tradeResult.Ticket) : StringTable.GetString18())) : (StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171())) + StringTable.GetString172() + num + StringTable.GetString4884() + ProgramName + StringTable.GetString174(), tradeResult.Ok ? StringTable.GetString324() : StringTable.GetString320());
             if (tradeResult.Ok)
             {
                 string text2 = (islem.EndsWith(StringTable.GetString4885()) ? tradeResult.PositionId : ((islem.EndsWith(StringTable.GetString4886()) && kaynak == StringTable.GetString1070()) ? tradeResult.OrderId : null));

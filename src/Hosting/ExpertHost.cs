@@ -102,14 +102,15 @@ namespace Hosting
         // ---- expert için sembol erişicileri
         public string SymbolName { get { return Symbol.Ad; } }
         public string SymbolLabel { get { return Symbol.Ad; } }
-        public string Timeframe { get { return Symbol.Tf; } }
+        string IExpertHost.Symbol { get { return Symbol.Ad; } }
+        public string Period { get { return Symbol.Tf; } }
         public int Digits { get { return Symbol.Fp; } }
         public double Bid { get { return Symbol.Bid; } }
         public double Ask { get { return Symbol.Ask; } }
-        public double Spread { get { return Symbol.Cs; } }
-        public double MinLot { get { return Symbol.MinLot; } }
-        public double MaxLot { get { return Symbol.MaxLot; } }
-        public DateTime ServerTime
+        public double ContractSize { get { return Symbol.Cs; } }
+        public double MinVolume { get { return Symbol.MinLot; } }
+        public double MaxVolume { get { return Symbol.MaxLot; } }
+        public DateTime LastTick
         {
             // A zero or negative server time falls back to the local UTC clock. Otherwise it is
             // Unix milliseconds.
@@ -152,7 +153,7 @@ namespace Hosting
         public double Margin { get { return Account.Marj; } }
         public double FreeMargin { get { return Account.Serbest; } }
         public string Currency { get { return Account.ParaBirimi; } }
-        public string AccountLogin { get { return Account.Login; } }
+        public string Login { get { return Account.Login; } }
 
         /// <summary>
         /// Null collections in the snapshot appear to the robot as empty arrays.

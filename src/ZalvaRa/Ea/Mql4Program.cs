@@ -299,7 +299,7 @@ namespace ZalvaRa.Ea
         {
             if (secili is Position p) return p.Type == PositionType.Buy ? OP_BUY : OP_SELL;
             if (secili is Order o) switch (o.Type) { case ZalvaRa.Ea.OrderType.BuyLimit: return OP_BUYLIMIT; case ZalvaRa.Ea.OrderType.SellLimit: return OP_SELLLIMIT; case ZalvaRa.Ea.OrderType.BuyStop: return OP_BUYSTOP; case ZalvaRa.Ea.OrderType.SellStop: return OP_SELLSTOP; default: return OP_BUYLIMIT; }
-            if (secili is Deal d) return d.Type == DealType.Buy ? OP_BUY : OP_SELL;
+            if (secili is Deal d) return d.Type == PositionType.Buy ? OP_BUY : OP_SELL;
             return -1;
         }
         protected double OrderLots()

@@ -155,12 +155,12 @@ namespace ZalvaRa.Ea
             // before BGR packing.
             if (s.StartsWith("#") && s.Length == 7 &&
                 int.TryParse(s.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out hex))
-                return GostergeSabit.ToBgr((hex >> 16) & 255, (hex >> 8) & 255, hex & 255);
+                return GostergeSabit.Bgr((hex >> 16) & 255, (hex >> 8) & 255, hex & 255);
             // Components are not clamped to 0..255, and a digit run too long for int makes
             // int.Parse throw.
             Match m = Regex.Match(s, @"^(\d+)\s*,\s*(\d+)\s*,\s*(\d+)$");
             if (m.Success)
-                return GostergeSabit.ToBgr(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value));
+                return GostergeSabit.Bgr(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value));
             return GostergeSabit.Renk(s);
         }
 

@@ -70,6 +70,31 @@ namespace ZalvaRa.Ea
         void SetTimer(int ms);
 
         void Remove();
+
+        /// <summary>Sembolün görünen adı.</summary>
+        string Symbol { get; }
+        string SymbolName { get; }
+        /// <summary>Zaman dilimi metni (H1, M15...).</summary>
+        string Period { get; }
+        int Digits { get; }
+        double Bid { get; }
+        double Ask { get; }
+        double ContractSize { get; }
+        double MinVolume { get; }
+        double MaxVolume { get; }
+        /// <summary>Son fiyatın sunucu zamanı (UTC).</summary>
+        DateTime LastTick { get; }
+        /// <summary>En eskiden en yeniye çubuklar.</summary>
+        Bar[] Bars { get; }
+        double Balance { get; }
+        double Equity { get; }
+        double Margin { get; }
+        double FreeMargin { get; }
+        string Currency { get; }
+        string Login { get; }
+        Position[] Positions { get; }
+        Order[] Orders { get; }
+        bool TradeAllowed { get; }
     }
 
     public struct MqlTick

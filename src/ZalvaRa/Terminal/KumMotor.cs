@@ -284,29 +284,35 @@ namespace ZalvaRa.Terminal
             /// return null.
             /// </summary>
             public SymbolHost(SembolAnlik sa, ZalvaRa.Ea.Bar[] cubuk) { anlik = sa ?? new SembolAnlik { Kod = "", Ad = "", Tf = "" }; cubuklar = cubuk; }
-            public string SymbolName() { return anlik.Ad; }
-            public string SymbolTitle() { return anlik.Ad; }
-            public string TickFormat() { return anlik.Tf; }
-            public int PriceDigits() { return anlik.Fp; }
-            public double BidPrice() { return anlik.Bid; }
-            public double AskPrice() { return anlik.Ask; }
-            public double ContractSize() { return anlik.Cs; }
-            public double MinimumLot() { return anlik.MinLot; }
-            public double MaximumLot() { return anlik.MaxLot; }
+            public string SymbolName { get { return anlik.Ad; } }
+            public string Symbol { get { return anlik.Ad; } }
+            public string Period { get { return anlik.Tf; } }
+            public int Digits { get { return anlik.Fp; } }
+            public double Bid { get { return anlik.Bid; } }
+            public double Ask { get { return anlik.Ask; } }
+            public double ContractSize { get { return anlik.Cs; } }
+            public double MinVolume { get { return anlik.MinLot; } }
+            public double MaxVolume { get { return anlik.MaxLot; } }
             /// <summary>
             /// No server clock is passed in, so local UTC time is used.
             /// </summary>
-            public DateTime ServerTimeUtc() { return DateTime.UtcNow; }
-            public ZalvaRa.Ea.Bar[] GetBars() { return cubuklar; }
+            public DateTime LastTick { get { return DateTime.UtcNow; } }
+            public ZalvaRa.Ea.Bar[] Bars { get { return cubuklar; } }
             public double[] Indicator(string ad, int[] tamsayilar, double[] sayilar, string metin, string periyot, int adet) { return new double[0]; }
             public double GetCommission() { return 0; }
             public double GetSwap() { return 0; }
             public double GetProfit() { return 0; }
             public double GetPointValue() { return 0; }
-            public string GetCurrency() { return ""; }
+            public string Currency { get { return ""; } }
+            public double Balance { get { return 0; } }
+            public double Equity { get { return 0; } }
+            public double Margin { get { return 0; } }
+            public double FreeMargin { get { return 0; } }
+            public string Login { get { return ""; } }
+            public bool TradeAllowed { get { return false; } }
             public string GetServerName() { return ""; }
-            public ZalvaRa.Ea.Position[] GetPositions() { return new ZalvaRa.Ea.Position[0]; }
-            public ZalvaRa.Ea.Order[] GetOrders() { return new ZalvaRa.Ea.Order[0]; }
+            public ZalvaRa.Ea.Position[] Positions { get { return new ZalvaRa.Ea.Position[0]; } }
+            public ZalvaRa.Ea.Order[] Orders { get { return new ZalvaRa.Ea.Order[0]; } }
             public bool IsTesting() { return false; }
             public ZalvaRa.Ea.TradeResult Trade(string islem, string sembol, Dictionary<string, object> secenekler, long bilet, string yorum) { return new ZalvaRa.Ea.TradeResult(); }
             public ZalvaRa.Ea.Deal[] History(DateTime bas, DateTime son) { return new ZalvaRa.Ea.Deal[0]; }
