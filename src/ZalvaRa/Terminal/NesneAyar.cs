@@ -9,7 +9,6 @@ namespace ZalvaRa.Terminal
     /// Grafik nesnesinin kaydedilen ayarları (GrafikAyar.Nesneler). JavaScriptSerializer okur ve
     /// yazar, ayar penceresi de alanları yansımayla geri kopyalar: hepsi açık alan olarak durur.
     /// </summary>
-    [Serializable]
     public class NesneAyar
     {
         /// <summary>Yeni fibo nesnelerine uygulanan şablon; null ise şablon yok.</summary>
