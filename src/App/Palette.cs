@@ -42,5 +42,71 @@ namespace App
         public System.Drawing.Color[] GetAll() {
             return new System.Drawing.Color[] { ColorSlot01, ColorSlot02, ColorSlot03, ColorSlot04, ColorSlot05, ColorSlot06, ColorSlot07, ColorSlot08, ColorSlot09, ColorSlot10, ColorSlot11, ColorSlot12, ColorSlot13, ColorSlot14, ColorSlot15, ColorSlot16, ColorSlot17, ColorSlot18, ColorSlot19, ColorSlot20, ColorSlot21, ColorSlot22, ColorSlot23, ColorSlot24 };
         }
+
+        // Named colours read by the forms. Each stands for one slot, so a name follows the light
+        // or dark palette it is read from. The single letters run A,a,B,b,... over the slots in
+        // order (a = ColorSlot02, B = ColorSlot03, ..., l = ColorSlot24).
+        public System.Drawing.Color fwd { get { return ColorSlot01; } }
+        public System.Drawing.Color a { get { return ColorSlot02; } }
+        public System.Drawing.Color B { get { return ColorSlot03; } }
+        public System.Drawing.Color b { get { return ColorSlot04; } }
+        public System.Drawing.Color C { get { return ColorSlot05; } }
+        public System.Drawing.Color c { get { return ColorSlot06; } }
+        public System.Drawing.Color D { get { return ColorSlot07; } }
+        public System.Drawing.Color d { get { return ColorSlot08; } }
+        public System.Drawing.Color E { get { return ColorSlot09; } }
+        public System.Drawing.Color e { get { return ColorSlot10; } }
+        public System.Drawing.Color G { get { return ColorSlot13; } }
+        public System.Drawing.Color g { get { return ColorSlot14; } }
+        public System.Drawing.Color H { get { return ColorSlot15; } }
+        public System.Drawing.Color h { get { return ColorSlot16; } }
+        public System.Drawing.Color i { get { return ColorSlot18; } }
+        public System.Drawing.Color fwe { get { return ColorSlot19; } }
+        public System.Drawing.Color j { get { return ColorSlot20; } }
+        public System.Drawing.Color K { get { return ColorSlot21; } }
+        public System.Drawing.Color k { get { return ColorSlot22; } }
+        public System.Drawing.Color L { get { return ColorSlot23; } }
+
+        public System.Drawing.Color Surface { get { return ColorSlot01; } }
+        public System.Drawing.Color Panel { get { return ColorSlot01; } }
+        public System.Drawing.Color PanelBackColor { get { return ColorSlot01; } }
+        public System.Drawing.Color Background { get { return ColorSlot02; } }
+        public System.Drawing.Color Back { get { return ColorSlot02; } }
+        public System.Drawing.Color ListBack { get { return ColorSlot02; } }
+        public System.Drawing.Color InputBack { get { return ColorSlot02; } }
+        public System.Drawing.Color Text { get { return ColorSlot03; } }
+        public System.Drawing.Color TextColor { get { return ColorSlot03; } }
+        public System.Drawing.Color ListFore { get { return ColorSlot03; } }
+        public System.Drawing.Color InputFore { get { return ColorSlot03; } }
+        public System.Drawing.Color ButtonText { get { return ColorSlot03; } }
+        public System.Drawing.Color MutedText { get { return ColorSlot04; } }
+        public System.Drawing.Color MutedFore { get { return ColorSlot04; } }
+        public System.Drawing.Color DimTextColor { get { return ColorSlot04; } }
+        public System.Drawing.Color TextDim { get { return ColorSlot04; } }
+        public System.Drawing.Color SecondaryForeColor { get { return ColorSlot04; } }
+        public System.Drawing.Color Subtle { get { return ColorSlot04; } }
+        public System.Drawing.Color Border { get { return ColorSlot10; } }
+        public System.Drawing.Color BorderColor { get { return ColorSlot10; } }
+        public System.Drawing.Color Hover { get { return ColorSlot11; } }
+        public System.Drawing.Color SelectionLight { get { return ColorSlot12; } }
+        public System.Drawing.Color Track { get { return ColorSlot13; } }
+        public System.Drawing.Color Grid { get { return ColorSlot14; } }
+        public System.Drawing.Color SeparatorLine { get { return ColorSlot14; } }
+        public System.Drawing.Color SelectedBack { get { return ColorSlot15; } }
+        public System.Drawing.Color HighlightBack { get { return ColorSlot15; } }
+        public System.Drawing.Color SelectedFore { get { return ColorSlot16; } }
+        public System.Drawing.Color HighlightFore { get { return ColorSlot16; } }
+        public System.Drawing.Color Selection { get { return ColorSlot17; } }
+        public System.Drawing.Color Up { get { return ColorSlot20; } }
+        public System.Drawing.Color PositiveColor { get { return ColorSlot20; } }
+        public System.Drawing.Color Success { get { return ColorSlot20; } }
+        public System.Drawing.Color Down { get { return ColorSlot21; } }
+        public System.Drawing.Color NegativeColor { get { return ColorSlot21; } }
+        public System.Drawing.Color Error { get { return ColorSlot21; } }
+        public System.Drawing.Color Accent { get { return ColorSlot22; } }
+        public System.Drawing.Color Link { get { return ColorSlot22; } }
+        public System.Drawing.Color LinkColor { get { return ColorSlot22; } }
+        public System.Drawing.Color HighlightText { get { return ColorSlot22; } }
+        public System.Drawing.Color Disabled { get { return ColorSlot23; } }
     }
 }

@@ -38,10 +38,10 @@ namespace App
             // This font is created on every paint and not disposed.
             TextRenderer.DrawText(graphics, instrument.Name, new Font(StringTable.GetString13(), 8.25f), new Point(3, 3), ThemeManager.currentTheme.B);
 
-            List<f> history;
+            List<PricePoint> history;
             // Copies History under its lock so painting works on a snapshot while the list may be
             // appended elsewhere.
-            lock ((instrument).History) history = new List<f>((instrument).History);
+            lock ((instrument).History) history = new List<PricePoint>((instrument).History);
 
             const int rightMargin = 46;
             const int bottomMargin = 18;
@@ -53,14 +53,14 @@ namespace App
             }
 
             // A single point is duplicated one second later so at least one segment can be drawn.
-            if (history.Count == 1) history.Add(new f { A = history[0].A + 1000, frw = history[0].frw, a = history[0].a });
+            if (history.Count == 1) history.Add(new PricePoint { Time = history[0].Time + 1000, Low = history[0].Low, High = history[0].High });
             // With no history but a live volume, a flat two-point series is built from the current
             // low and high.
             if (history.Count == 0 && (instrument).Volume > 0)
             {
                 long timestamp = (instrument).LastTimestamp > 0 ? (instrument).LastTimestamp : Charting.TimeFrames.ToUnixMs(DateTime.UtcNow);
-                history.Add(new f { A = timestamp, frw = (instrument).Low(), a = (instrument).High() });
-                history.Add(new f { A = timestamp + 1000, frw = (instrument).Low(), a = (instrument).High() });
+                history.Add(new PricePoint { Time = timestamp, Low = (instrument).Low, High = (instrument).High });
+                history.Add(new PricePoint { Time = timestamp + 1000, Low = (instrument).Low, High = (instrument).High });
             }
             // Fewer than two points or a plot under 20 px shows a message instead of a chart.
             if (history.Count < 2 || scale.PlotArea.Width < 20 || scale.PlotArea.Height < 20)
@@ -76,7 +76,7 @@ namespace App
             var visible = history.GetRange(history.Count - visibleCount, visibleCount);
             scale.MinValue = double.MaxValue;
             scale.MaxValue = double.MinValue;
-            foreach (f point in visible) { scale.MinValue = System.Math.Min(scale.MinValue, point.frw); scale.MaxValue = System.Math.Max(scale.MaxValue, point.a); }
+            foreach (PricePoint point in visible) { scale.MinValue = System.Math.Min(scale.MinValue, point.Low); scale.MaxValue = System.Math.Max(scale.MaxValue, point.High); }
             // A flat range is widened by one unit of the last decimal each way, so ToScreenY never
             // divides by zero.
             if (scale.MaxValue - scale.MinValue < 1e-12) { scale.MaxValue += System.Math.Pow(10, -(instrument).Decimals); scale.MinValue -= System.Math.Pow(10, -(instrument).Decimals); }
@@ -103,7 +103,7 @@ namespace App
                     // Time labels are skipped for the last vertical grid line so they do not
                     // collide with the final timestamp label.
                     if (pointIndex + 30 < visibleCount)
-                        TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(visible[pointIndex].A).Substring(11, 5), Font, new Point(x + 1, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.B);
+                        TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(visible[pointIndex].Time).Substring(11, 5), Font, new Point(x + 1, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.B);
                 }
             }
             using (Pen lowPen = new Pen(lowColor))
@@ -115,17 +115,17 @@ namespace App
                 {
                     float previousX = scale.PlotArea.Left + (pointIndex - 1) * pointSpacing;
                     float currentX = scale.PlotArea.Left + pointIndex * pointSpacing;
-                    graphics.DrawLine(lowPen, previousX, toY(visible[pointIndex - 1].frw), currentX, toY(visible[pointIndex - 1].frw));
-                    graphics.DrawLine(lowPen, currentX, toY(visible[pointIndex - 1].frw), currentX, toY(visible[pointIndex].frw));
-                    graphics.DrawLine(highPen, previousX, toY(visible[pointIndex - 1].a),   currentX, toY(visible[pointIndex - 1].a));
-                    graphics.DrawLine(highPen, currentX, toY(visible[pointIndex - 1].a),   currentX, toY(visible[pointIndex].a));
+                    graphics.DrawLine(lowPen, previousX, toY(visible[pointIndex - 1].Low), currentX, toY(visible[pointIndex - 1].Low));
+                    graphics.DrawLine(lowPen, currentX, toY(visible[pointIndex - 1].Low), currentX, toY(visible[pointIndex].Low));
+                    graphics.DrawLine(highPen, previousX, toY(visible[pointIndex - 1].High),   currentX, toY(visible[pointIndex - 1].High));
+                    graphics.DrawLine(highPen, currentX, toY(visible[pointIndex - 1].High),   currentX, toY(visible[pointIndex].High));
                 }
             }
 
-            f last = visible[visibleCount - 1];
-            DrawPriceTag(graphics, (instrument).FormatPrice(last.a),   toY(last.a),   scale.PlotArea.Right, highColor);
-            DrawPriceTag(graphics, (instrument).FormatPrice(last.frw), toY(last.frw), scale.PlotArea.Right, lowColor);
-            TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(last.A).Substring(11), Font, new Point(scale.PlotArea.Right - 2, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.B);
+            PricePoint last = visible[visibleCount - 1];
+            DrawPriceTag(graphics, (instrument).FormatPrice(last.High),   toY(last.High),   scale.PlotArea.Right, highColor);
+            DrawPriceTag(graphics, (instrument).FormatPrice(last.Low), toY(last.Low), scale.PlotArea.Right, lowColor);
+            TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(last.Time).Substring(11), Font, new Point(scale.PlotArea.Right - 2, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.B);
         }
 
         private void DrawPriceTag(Graphics graphics, string text, float y, int left, Color color)

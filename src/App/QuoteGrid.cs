@@ -65,7 +65,7 @@ namespace App
             double value = System.Math.Round(GetPrice(instrument) + steps * step, 2);
             // Clamped between max(MinStep, 0.01) and LotSize(); if LotSize() is below that floor
             // the floor wins.
-            adjustedValues[instrument.DefaultName] = System.Math.Max(System.Math.Max(instrument.MinStep, 0.01), System.Math.Min(instrument.LotSize(), value));
+            adjustedValues[instrument.DefaultName] = System.Math.Max(System.Math.Max(instrument.MinStep, 0.01), System.Math.Min(instrument.LotSize, value));
             Invalidate();
         }
 
@@ -144,7 +144,7 @@ namespace App
         {
             if (direction > 0) { border = Color.FromArgb(0, 0, 175); gradientTop = Color.FromArgb(47, 47, 222); gradientBottom = Color.FromArgb(16, 16, 191); buttonFill = Color.FromArgb(66, 66, 243); return; }
             if (direction < 0) { border = Color.FromArgb(160, 0, 0); gradientTop = Color.FromArgb(222, 47, 47); gradientBottom = Color.FromArgb(184, 9, 9); buttonFill = Color.FromArgb(241, 66, 66); return; }
-            if (ThemeManager.IsDarkThemeActive()) { border = Color.FromArgb(0x54, 0x54, 0x5a); gradientTop = Color.FromArgb(0x46, 0x46, 0x4c); gradientBottom = Color.FromArgb(0x38, 0x38, 0x3d); buttonFill = Color.FromArgb(0x40, 0x40, 0x46); }
+            if (ThemeManager.IsDarkThemeActive) { border = Color.FromArgb(0x54, 0x54, 0x5a); gradientTop = Color.FromArgb(0x46, 0x46, 0x4c); gradientBottom = Color.FromArgb(0x38, 0x38, 0x3d); buttonFill = Color.FromArgb(0x40, 0x40, 0x46); }
             else { border = Color.FromArgb(164, 164, 164); gradientTop = Color.FromArgb(208, 208, 208); gradientBottom = Color.FromArgb(173, 173, 173); buttonFill = Color.FromArgb(230, 230, 230); }
         }
 
@@ -182,8 +182,8 @@ namespace App
             var lowBox = new Rectangle(bounds.X + 3, bounds.Y + 44, priceBoxWidth, 43);
             var highBox = new Rectangle(bounds.Right - 4 - priceBoxWidth, bounds.Y + 44, priceBoxWidth, 43);
             DrawGradientBox(graphics, lowBox, border, gradientTop, gradientBottom); DrawGradientBox(graphics, highBox, border, gradientTop, gradientBottom);
-            DrawSplitPrice(graphics, instrument, instrument.Low(),  lowBox, active);
-            DrawSplitPrice(graphics, instrument, instrument.High(), highBox, active);
+            DrawSplitPrice(graphics, instrument, instrument.Low,  lowBox, active);
+            DrawSplitPrice(graphics, instrument, instrument.High, highBox, active);
 
             int footerTop = bounds.Y + 88;
             // Footer splits the inner width into three equal cells; the remainder of the division
@@ -193,7 +193,7 @@ namespace App
             var middleCell = new Rectangle(bounds.X + 3 + columnWidth, footerTop, columnWidth, 15);
             var rightCell = new Rectangle(bounds.X + 3 + 2 * columnWidth, footerTop, columnWidth, 15);
             TextRenderer.DrawText(graphics, Translations.Translate(StringTable.adP()), textFont, leftCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GetString3()) + StringTable.ds() + (instrument.Volume > 0 ? instrument.SpreadPoints().ToString() : StringTable.GetString239()), textFont, middleCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GetString3()) + StringTable.ds() + (instrument.Volume > 0 ? instrument.SpreadPoints.ToString() : StringTable.GetString239()), textFont, middleCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
             TextRenderer.DrawText(graphics, Translations.Translate(StringTable.adp()), textFont, rightCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 
             int valueTop = footerTop + 15;

@@ -98,6 +98,11 @@ namespace App
 		private static EventHandler _onIdle;
 		private static ControlEventHandler _onControlAdded;
 
+		public static Palette Palette
+		{
+			get { return currentTheme; }
+		}
+
 		public static bool IsDarkThemeActive
 		{
 			get { return currentTheme == DarkPalette; }
