@@ -64,7 +64,7 @@ namespace App
                 // Each category folder takes only the catalog entries whose Category matches its
                 // name exactly.
                 foreach (var al in Charting.IndicatorCatalog.Catalog.Where(x => x.Category == dal))
-                    sonKlasor.Nodes.Add(new TreeNode(Translations.Translate(al.Name)) { Tag = Resources.StringTable.GetString3262() + al.Id,
+                    sonKlasor.Nodes.Add(new TreeNode(Translations.Translate(al.Name)) { Tag = Resources.StringTable.GetString3262() + al.Key,
                         ImageKey = Resources.StringTable.GetString261(), SelectedImageKey = Resources.StringTable.GetString261() });
                 FilesRoot.Nodes.Add(sonKlasor);
             }
@@ -123,7 +123,7 @@ namespace App
             // together.
             var liste = new List<TreeNode>();
             foreach (var al in Charting.IndicatorCatalog.Catalog)
-                liste.Add(new TreeNode(Translations.Translate(al.Name)) { Name = Resources.StringTable.GetString3265(), Tag = Resources.StringTable.GetString3262() + al.Id,
+                liste.Add(new TreeNode(Translations.Translate(al.Name)) { Name = Resources.StringTable.GetString3265(), Tag = Resources.StringTable.GetString3262() + al.Key,
                     ImageKey = Resources.StringTable.GetString261(), SelectedImageKey = Resources.StringTable.GetString261() });
             foreach (var ad in indirilenler)
             {

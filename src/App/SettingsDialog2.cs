@@ -103,8 +103,8 @@ namespace App
                 // A stored colour of 0 counts as unset. The plot then falls back to its first
                 // declared colour, or red if it declares none.
                 Color mevcut = (ayar.CizimRenk != null && cizim.Indeks < ayar.CizimRenk.Length && ayar.CizimRenk[cizim.Indeks] != 0) ? Color.FromArgb(ayar.CizimRenk[cizim.Indeks]) : (cizim.Renkler.Length > 0 ? cizim.Renkler[0] : Color.Red);
-                var renk = new Charting.P(false) { Bounds = new Rectangle(200, y, 150, 24) };
-                renk.B(mevcut.ToArgb());
+                var renk = new Charting.ColorPickerControl(false) { Bounds = new Rectangle(200, y, 150, 24) };
+                renk.SelectedArgb = mevcut.ToArgb();
                 // NumericUpDown throws if Value is outside Minimum..Maximum, so the saved or
                 // declared width is clamped to 1..5 first.
                 var kalinlik = new NumericUpDown { Bounds = new Rectangle(300, y + 1, 56, 23), Minimum = 1, Maximum = 5, Value = Math.Max(1, Math.Min(5, (ayar.CizimKalinlik != null && cizim.Indeks < ayar.CizimKalinlik.Length && ayar.CizimKalinlik[cizim.Indeks] > 0) ? ayar.CizimKalinlik[cizim.Indeks] : cizim.Kalinlik)) };
@@ -188,11 +188,11 @@ namespace App
                 bool degisti = false;
                 foreach (KeyValuePair<OzelCizim, Control[]> kv in cizimKontrolleri)
                 {
-                    OzelCizim kayitCizim = kv.Key; var renk = (Charting.P)kv.Value[0]; var kalinlik = (NumericUpDown)kv.Value[1]; var stil = (ComboBox)kv.Value[2];
+                    OzelCizim kayitCizim = kv.Key; var renk = (Charting.ColorPickerControl)kv.Value[0]; var kalinlik = (NumericUpDown)kv.Value[1]; var stil = (ComboBox)kv.Value[2];
                     Color mevcut = kayitCizim.Renkler.Length > 0 ? kayitCizim.Renkler[0] : Color.Red;
                     // The colour is compared with the plot's declared colour, not the previously
                     // saved one. Picking the default again therefore clears the override.
-                    if (!Charting.P.A(renk.a()) && renk.a() != mevcut.ToArgb()) { renkDizisi[kayitCizim.Indeks] = renk.a(); degisti = true; }
+                    if (!Charting.ColorPickerControl.IsTransparent(renk.SelectedArgb) && renk.SelectedArgb != mevcut.ToArgb()) { renkDizisi[kayitCizim.Indeks] = renk.SelectedArgb; degisti = true; }
                     // The width is compared with the declared width, so choosing the default drops
                     // the override.
                     if ((int)kalinlik.Value != kayitCizim.Kalinlik) { kalinlikDizisi[kayitCizim.Indeks] = (int)kalinlik.Value; degisti = true; }
