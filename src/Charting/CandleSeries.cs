@@ -111,7 +111,7 @@ namespace Charting
                 var fetched = new List<Candle>();
                 string error = null;
                 try {
-                    var response = JsonHelper.AsDictionary(session.apiClient.A(url));
+                    var response = JsonHelper.AsDictionary(session.apiClient.Get(url));
                     foreach (var item in JsonHelper.AsArray(JsonHelper.GetValue(response, StringTable.Xy()))) {
                         var row = JsonHelper.AsDictionary(item);
                         if (row == null) continue;
@@ -236,7 +236,7 @@ namespace Charting
             string url = StringTable.Xw() + Uri.EscapeDataString(symbol) + StringTable.XX() + group + StringTable.Xx() + (long)((start - new DateTime(1970, 1, 1)).TotalSeconds) + StringTable.XY() + (long)((end - new DateTime(1970, 1, 1)).TotalSeconds);
 
             var bars = new List<Candle>();
-            var response = JsonHelper.AsDictionary(session.apiClient.A(url));
+            var response = JsonHelper.AsDictionary(session.apiClient.Get(url));
             foreach (var item in JsonHelper.AsArray(JsonHelper.GetValue(response, StringTable.Xy()))) {
                 var row = JsonHelper.AsDictionary(item);
                 if (row == null) continue;

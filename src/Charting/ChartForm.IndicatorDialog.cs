@@ -26,7 +26,7 @@ namespace Charting
     	{
     		indicator=settings;
     		info=IndicatorCatalog.FindInfo(indicator.Tur);
-    		Text=App.Translations.Translate(info.Title);
+    		Text=App.Translations.Translate(info.Name);
     		FormBorderStyle=System.Windows.Forms.FormBorderStyle.FixedDialog;
     		MaximizeBox=MinimizeBox=false;
     		ShowInTaskbar=false;
@@ -298,12 +298,12 @@ namespace Charting
     		// given setter.
     		System.Action<string,int,System.Action<int>> addColorRow=delegate(string colorLabel,int color,System.Action<int> apply)
             {
-                ColorPickerBox picker = new ColorPickerBox(false){Size=new System.Drawing.Size(160,23)};
-                picker.SetColor(color);
+                ColorPickerControl picker = new ColorPickerControl(false){Size=new System.Drawing.Size(160,23)};
+                picker.SelectedArgb = color;
                 addRow(styleTab,colorLabel,picker);
                 saveActions.Add(delegate
                 {
-                    apply(picker.GetColor());
+                    apply(picker.SelectedArgb);
                 });
     		};
     		// The first color row is always present, so info.ColorLabels needs at least one entry.

@@ -16,9 +16,6 @@ namespace Charting
 {
 	public partial class ChartPanel : Control
 	{
-		[DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
-		private static extern int SetWindowTheme(IntPtr hwnd, string subAppName, string subIdList);
-
 		private static void DrawMarker(Graphics g, Color color, float x, float y, int code, int width)
 		{
 			// Every shape grows with the line width, so width 0 still gives a 4-pixel base size.
@@ -205,7 +202,7 @@ namespace Charting
 				max += margin;
 				min -= margin;
 			}
-			IndicatorRanges[indicator] = new double[2]
+			indicatorRanges[indicator] = new double[2]
 			{
 				min,
 				max

@@ -20,7 +20,7 @@ namespace Charting
         {
             // Type 24 reads the second path slot only when flag 1018 is set and that slot exists;
             // otherwise it reads slot 0.
-            var tas = pne.Tur == 24 && pne.Int(1018) != 0 && pne.S.ContainsKey(PNesne.Anahtar(1034, 1)) ? 1 : 0;
+            var tas = pne.Tur == 24 && pne.Int(1018, 0) != 0 && pne.S.ContainsKey(PNesne.Anahtar(1034, 1)) ? 1 : 0;
             var yol = pne.Str(1034, tas, StringTable.GetString18()) ?? StringTable.GetString18();
             // A path with this prefix is rendered rather than loaded from disk; the first two
             // characters and any leading slashes are dropped before rendering.
@@ -106,13 +106,13 @@ namespace Charting
         }
         void DrawObjectsPass(Graphics grf, Rectangle rect, IList<PNesne> liste, Func<double, float> dffy, Boolean mod, Boolean gizle)
         {
-            if (liste == null || liste.Count == 0 || Series == null || Series.eua.Count == 0) return;
+            if (liste == null || liste.Count == 0 || Series == null || Series.Bars.Count == 0) return;
 
             var smodd = grf.SmoothingMode;
             grf.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
             foreach (PNesne pne in liste)
-                if (IsSupportedCode(pne.Tur) && (pne.Int(9) == 0) != mod)
+                if (IsSupportedCode(pne.Tur) && (pne.Int(9, 0) == 0) != mod)
                     if (IsObjectVisible(pne))
                         try { DrawObject(grf, rect, pne, dffy, gizle); }
                         catch { }
@@ -130,18 +130,18 @@ namespace Charting
             {
                 case 23: // ETİKET: köşeye göre konum
                     ReadFlags(pne, out bool tcs5sy7a_A, out bool tcs5a_A);
-                    float dxx = pne.Int(102), dyy = pne.Int(103);
+                    float dxx = pne.Int(102, 0), dyy = pne.Int(103, 0);
                     var pntk = new PointF(tcs5sy7a_A ? rect.Right - dxx : rect.Left + dxx, tcs5a_A ? rect.Bottom - dyy : rect.Top + dyy);
                     // With no explicit anchor, Dil 4 derives it from the corner: right and bottom
                     // gives 4, right and top 6, left and bottom 2, left and top 0.
-                    var dzz = pne.I.ContainsKey(PNesne.Anahtar(1009, 0)) ? (int)pne.Int(1009) : pne.Dil == 4 ? (tcs5sy7a_A ? (tcs5a_A ? 4 : 6) : tcs5a_A ? 2 : 0) : (int)0;
-                    DrawAlignedText(grf, pne.Str(1003, StringTable.GetString2392()), ReadFont(pne, 10), rnk, pntk, dzz, pne.Dbl(13, 0));
+                    var dzz = pne.I.ContainsKey(PNesne.Anahtar(1009, 0)) ? (int)pne.Int(1009, 0) : pne.Dil == 4 ? (tcs5sy7a_A ? (tcs5a_A ? 4 : 6) : tcs5a_A ? 2 : 0) : (int)0;
+                    DrawAlignedText(grf, pne.Str(1003, StringTable.GetString2392()), ReadFont(pne, 10), rnk, pntk, dzz, pne.Dbl(13, 0, 0));
                     break;
                 case 25: // PANEL/TABLO: zemin, çerçeve, hizalı başlık
                 case 27: // GÖRSEL DÜĞME: zemin + çerçeve + etiket
                 case 28: // DÜĞME: zemin + etiket renginde çerçeve
                     ReadFlags(pne, out bool tcs5sy7a_y, out bool tcs5a_y);
-                    float dsxx = pne.Int(102), dsyy = pne.Int(103);
+                    float dsxx = pne.Int(102, 0), dsyy = pne.Int(103, 0);
                     float gen = Math.Max(1, pne.Int(1010, pne.Tur == 28 ? 100 : 100));
                     float yuk = Math.Max(1, pne.Int(1011, pne.Tur == 28 ? 50 : 20));
                     var rfd = new RectangleF(tcs5sy7a_y ? rect.Right - dsxx : rect.Left + dsxx, tcs5a_y ? rect.Bottom - dsyy : rect.Top + dsyy, gen, yuk);
@@ -185,8 +185,8 @@ namespace Charting
                 case 43: // GÖMÜLÜ GRAFİK: gri çerçeve + kaynak ve periyot adı
                     var bne = Rectangle.Round(GetObjectBounds(pne, rect));
                     var ved = pne.Str(1035, StringTable.GetString18());
-                    if (string.IsNullOrEmpty(ved) && Formatter != null) ved = Formatter.fsa;
-                    var wed = TimeframeName((int)pne.Int(1030), pne.Dil) ?? Settings.Tf;
+                    if (string.IsNullOrEmpty(ved) && Formatter != null) ved = Formatter.DefaultName;
+                    var wed = TimeframeName((int)pne.Int(1030, 0), pne.Dil) ?? Settings.Tf;
                     // Embedded chart data is recorded only when drawing is not hidden; the caption
                     // sync reads it after the pass.
                     if (!gizle) extraData[pne.Ad] = new object[] { bne, ved, wed, (int)pne.Int(1033, 2), pne.Int(1031, 1) != 0, pne.Int(1032, 1) != 0, pne.Int(1040, 0) };
@@ -206,11 +206,11 @@ namespace Charting
                     var rco = pne.Tur == 24 ? GetObjectBounds(pne, rect) : new RectangleF(TimeToX(rect, pne.T[0]), dffy(pne.P[0]), gmd?.Width ?? 48, gmd?.Height ?? 48);
                     if (gmd != null)
                     {
-                        var sol = (int)pne.Int(1028); var ust = (int)pne.Int(1029);
+                        var sol = (int)pne.Int(1028, 0); var ust = (int)pne.Int(1029, 0);
                         // With no explicit size the visible part runs from the crop offset to the
                         // image edge, for example width 100 with offset 20 gives 80.
-                        var rgen = pne.I.ContainsKey(PNesne.Anahtar(1010, 0)) ? (int)pne.Int(1010) : gmd.Width - sol;
-                        var ryuk = pne.I.ContainsKey(PNesne.Anahtar(1011, 0)) ? (int)pne.Int(1011) : gmd.Height - ust;
+                        var rgen = pne.I.ContainsKey(PNesne.Anahtar(1010, 0)) ? (int)pne.Int(1010, 0) : gmd.Width - sol;
+                        var ryuk = pne.I.ContainsKey(PNesne.Anahtar(1011, 0)) ? (int)pne.Int(1011, 0) : gmd.Height - ust;
                         grf.DrawImage(gmd, new RectangleF(rco.X, rco.Y, rgen, ryuk), new RectangleF(sol, ust, rgen, ryuk), GraphicsUnit.Pixel);
                     }
                     else
@@ -223,15 +223,15 @@ namespace Charting
                     break;
                 case 21: // METİN
                     var gjj = new PointF(TimeToX(rect, pne.T[0]), dffy(pne.P[0]));
-                    var hke = pne.I.ContainsKey(PNesne.Anahtar(1009, 0)) ? (int)pne.Int(1009) : pne.Dil == 4 ? 8 : (int)0;
-                    DrawAlignedText(grf, pne.Str(1003, StringTable.GetString301()), ReadFont(pne, 10), rnk, gjj, hke, pne.Dbl(13, 0));
+                    var hke = pne.I.ContainsKey(PNesne.Anahtar(1009, 0)) ? (int)pne.Int(1009, 0) : pne.Dil == 4 ? 8 : (int)0;
+                    DrawAlignedText(grf, pne.Str(1003, StringTable.GetString301()), ReadFont(pne, 10), rnk, gjj, hke, pne.Dbl(13, 0, 0));
                     break;
                 case 35:
                 case 36: // FİYAT ETİKETİ: değer kutucuğu (35 solda, 36 sağda)
                     // A fully transparent colour means nothing is drawn for this object.
                     if (rnk.A == 0) return;
                     var manc = new PointF(TimeToX(rect, pne.T[0]), dffy(pne.P[0]));
-                    var metn = Formatter != null ? Formatter.a(pne.P[0]) : pne.P[0].ToString(StringTable.GetString2337(), System.Globalization.CultureInfo.InvariantCulture);
+                    var metn = Formatter != null ? Formatter.FormatPrice(pne.P[0]) : pne.P[0].ToString(StringTable.GetString2337(), System.Globalization.CultureInfo.InvariantCulture);
                     var met2 = TextRenderer.MeasureText(grf, metn, Font, Size.Empty, TextFormatFlags.NoPadding);
                     // Type 35 puts the box to the left of the anchor, type 36 to its right; the
                     // box is 8 px wider and 4 px taller than the text and centred on the price.
@@ -261,7 +261,7 @@ namespace Charting
                     // The y position is rounded so a 1 px line lands on whole pixels.
                     var muj = (float)Math.Round(dffy(pne.P[0]));
                     if (rnk.A > 0) using (var boj = new Pen(rnk, knl)) { ApplyDashStyle(boj, stl); grf.DrawLine(boj, rect.Left, muj, rect.Right, muj); }
-                    if (!gizle && Formatter != null && rnk.A > 0) { plotMarkers.Add(new DrawStyle { LineWidth = muj, Label = Formatter.a(pne.P[0]), ForeColor = rnk, BackColor = GetContrastColor(rnk) }); } // fiyat ekseninde etiket
+                    if (!gizle && Formatter != null && rnk.A > 0) { plotMarkers.Add(new DrawStyle { LineWidth = muj, Label = Formatter.FormatPrice(pne.P[0]), ForeColor = rnk, BackColor = GetContrastColor(rnk) }); } // fiyat ekseninde etiket
                     break;
                 case 0: // DİKEY
                     var rkd = (float)Math.Round(TimeToX(rect, pne.T[0]));
@@ -462,7 +462,7 @@ namespace Charting
 
         void UpdateRenderState(Rectangle rect, int bbc, int ebb)
         {
-            List<Candle> aox = Series.eua;
+            List<Candle> aox = Series.Bars;
             int bob = aox.Count;
             var gaf = Settings.Renk;
 
@@ -477,12 +477,12 @@ namespace Charting
                 tus[i] = aox[tyll + i].Ts / 1000L;
 
             var rlvm = new List<int>(); var rlvl = new List<int>(); var rlvk = new List<double>(); var rlvj = new List<double>();
-            foreach (var txl in env)
+            foreach (var txl in indicatorPanels)
             {
                 rlvm.Add(txl.Key.Top - rect.Top);
                 rlvl.Add(txl.Key.Height);
                 double[] rlvi;
-                if (txl.Value != null && IndicatorRanges.TryGetValue(txl.Value, out rlvi))
+                if (txl.Value != null && indicatorRanges.TryGetValue(txl.Value, out rlvi))
                 {
                     rlvk.Add(rlvi[0]);
                     rlvj.Add(rlvi[1]);
@@ -536,7 +536,7 @@ namespace Charting
 
             // This key holds every value that changes the layout; a change after the first frame
             // starts the debounce timer when indicators are present.
-            var hsb = string.Concat(rect.Width, StringTable.GetString609(), rect.Height, StringTable.GetString609(), hoverIndex, StringTable.GetString609(), GetStepWidth(), StringTable.GetString609(), RangeStart.ToString(StringTable.GetString1155()), StringTable.GetString609(), RangeEnd.ToString(StringTable.GetString1155()), StringTable.GetString609(), Settings.Tf, StringTable.GetString609(), Settings.Kod, StringTable.GetString609(), env.Count);
+            var hsb = string.Concat(rect.Width, StringTable.GetString609(), rect.Height, StringTable.GetString609(), hoverIndex, StringTable.GetString609(), GetStepWidth(), StringTable.GetString609(), RangeStart.ToString(StringTable.GetString1155()), StringTable.GetString609(), RangeEnd.ToString(StringTable.GetString1155()), StringTable.GetString609(), Settings.Tf, StringTable.GetString609(), Settings.Kod, StringTable.GetString609(), indicatorPanels.Count);
             if (hsb != prompt)
             {
                 // The first frame only records the key and does not start the timer.

@@ -132,13 +132,13 @@ namespace Charting
             // Objects in indicator sub-windows are tested only after the main plot finds nothing,
             // and only those whose Pencere is positive; on a match the out area becomes that
             // sub-window's rectangle.
-            foreach (KeyValuePair<Rectangle, GostergeAyar> entry in env)
+            foreach (KeyValuePair<Rectangle, GostergeAyar> entry in indicatorPanels)
             {
                 if (!entry.Key.Contains(location) || entry.Value == null || !IndicatorCatalog.IsCustom(entry.Value)) continue;
                 OzelSonuc result = global::App.ResultCache.GetCachedResult(entry.Value);
                 // A sub-window without a recorded value range is skipped, because its vertical
                 // mapping cannot be rebuilt.
-                if (result == null || result.Nesneler == null || !IndicatorRanges.TryGetValue(entry.Value, out double[] range)) continue;
+                if (result == null || result.Nesneler == null || !indicatorRanges.TryGetValue(entry.Value, out double[] range)) continue;
                 LinearScale scale = new LinearScale { Bounds = entry.Key, Min = range[0], Max = range[1] };
                 Func<double, float> toY = scale.ValueToY;
                 for (int i = result.Nesneler.Length - 1; i >= 0; i--)
@@ -149,12 +149,6 @@ namespace Charting
             }
             return null;
         }
-
-        [DllImport("uxtheme.dll", CharSet = CharSet.Unicode)]
-        private static extern int SetWindowTheme(IntPtr hwnd, string appName, string idList);
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr WindowFromPoint(Point point);
 
         private RectangleF GetObjectBounds(PNesne item, Rectangle area)
         {
@@ -242,7 +236,7 @@ namespace Charting
             MouseDownLocation = e.Location;
             // Clears any object left over from an earlier press so a stale one cannot be reused on
             // mouse up.
-            err = null;
+            pressedObject = null;
             if (e.Button != MouseButtons.Left || !HasIndicators()) return false;
             PNesne hit = HitTestObject(e.Location, out Rectangle _);
             if (hit == null) return false;
@@ -250,7 +244,7 @@ namespace Charting
             // was handled here.
             if (hit.Tur == 25 || hit.Tur == 27 || hit.Tur == 28 || hit.Tur == 24)
             {
-                err = hit;
+                pressedObject = hit;
                 return true;
             }
             return false;
@@ -264,7 +258,7 @@ namespace Charting
             // is also ignored while a label is pending or when no indicators are attached.
             if (Math.Abs(e.X - MouseDownLocation.X) > 3 || Math.Abs(e.Y - MouseDownLocation.Y) > 3 || PendingLabel != null || !HasIndicators())
             {
-                err = null;
+                pressedObject = null;
                 return;
             }
             // Coordinates are sent relative to the plot rectangle's top-left corner.
@@ -272,8 +266,8 @@ namespace Charting
             double y = e.Y - plotBounds.Top;
             // Prefers the object captured on mouse down, so a click still reaches it even if the
             // pointer or the layout has moved a little since.
-            PNesne clicked = err ?? HitTestObject(e.Location, out Rectangle _);
-            err = null;
+            PNesne clicked = pressedObject ?? HitTestObject(e.Location, out Rectangle _);
+            pressedObject = null;
             if (clicked != null)
             {
                 // A clicked object is reported as command 1; afterwards every click, on an object
@@ -421,7 +415,7 @@ namespace Charting
 
         private bool ShouldShowIndicator(GostergeAyar indicator)
         {
-            return IndicatorCatalog.GetInfo(indicator).eah && IsIndicatorVisible(indicator);
+            return IndicatorCatalog.GetInfo(indicator).SeparatePane && IsIndicatorVisible(indicator);
         }
 
         private void OnScaleChanged(object sender, EventArgs e)
@@ -512,7 +506,7 @@ namespace Charting
 
         private bool IsIndicatorEnabled(GostergeAyar indicator)
         {
-            return IndicatorCatalog.GetInfo(indicator).eah && IsIndicatorVisible(indicator);
+            return IndicatorCatalog.GetInfo(indicator).SeparatePane && IsIndicatorVisible(indicator);
         }
 
         private static string FormatPair(KeyValuePair<string, object[]> pair)
@@ -560,7 +554,7 @@ namespace Charting
         }
         private sealed class PriceAxis
         {
-            public J Model;
+            public IndicatorInfo Model;
             public double MinValue, MaxValue;
             public ChartPanel Owner;
             public Rectangle Bounds;
@@ -577,7 +571,7 @@ namespace Charting
             public string FormatLabel(double value)
             {
                 return Indicator.Tur == Resources.StringTable.GetString2079() ? ((long)value).ToString(CultureInfo.InvariantCulture) :
-                    (Math.Abs(value) >= 100 || Model.eaj.HasValue ? value.ToString(Resources.StringTable.GetString793(), CultureInfo.InvariantCulture) :
+                    (Math.Abs(value) >= 100 || Model.Max.HasValue ? value.ToString(Resources.StringTable.GetString793(), CultureInfo.InvariantCulture) :
                     (Owner.Formatter != null && ChartPanel.IsSupportedType(Indicator.Tur) ? value.ToString(Resources.StringTable.GetString2403() + (Owner.Formatter.Decimals + 2), CultureInfo.InvariantCulture) :
                     value.ToString(Resources.StringTable.GetString793(), CultureInfo.InvariantCulture)));
             }

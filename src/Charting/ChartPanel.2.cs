@@ -213,8 +213,6 @@ namespace Charting
 			this.cache[setting] = new KeyValuePair<string, List<double[]>>(text, list);
 			return list;
 		}
-		[DllImport("uxtheme.dll", CharSet = CharSet.Unicode)]
-		private static extern int SetWindowTheme(IntPtr hWnd, string appName, string idList);
 		/// <summary>
 		/// Paint order matters: the legend layout sets plotBounds, then the price range is
 		/// computed, then layers are drawn back to front, and finally labels and the crosshair go
@@ -253,17 +251,17 @@ namespace Charting
 					}
 				}
 			}
-			Rectangle rectangle = this.LayoutLegend(graphics, this.env);
+			Rectangle rectangle = this.LayoutLegend(graphics, this.indicatorPanels);
 			this.plotBounds = rectangle;
 			Color foreColor = this.ToColor(renk.OnPlan);
 			// The bottom edge is the last sub-pane's bottom when sub-panes exist, otherwise the
 			// main plot's bottom.
-			int bottom = (this.env.Count > 0) ? this.env[this.env.Count - 1].Key.Bottom : rectangle.Bottom;
+			int bottom = (this.indicatorPanels.Count > 0) ? this.indicatorPanels[this.indicatorPanels.Count - 1].Key.Bottom : rectangle.Bottom;
 			using (Pen borderPen = new Pen(foreColor))
 			{
 				graphics.DrawLine(borderPen, rectangle.Right, 0, rectangle.Right, bottom);
 				graphics.DrawLine(borderPen, 0, bottom, rectangle.Right, bottom);
-				foreach (KeyValuePair<Rectangle, GostergeAyar> pane in this.env)
+				foreach (KeyValuePair<Rectangle, GostergeAyar> pane in this.indicatorPanels)
 				{
 					graphics.DrawLine(borderPen, 0, pane.Key.Top - 1, base.Width, pane.Key.Top - 1);
 				}
@@ -323,17 +321,17 @@ namespace Charting
 			}
 			// Bid, and ask when its line is shown, are included only when the newest bar is
 			// visible, so the price lines stay on screen.
-			if (this.Formatter != null && this.Formatter.Low() > 0.0 && last == bars.Count - 1)
+			if (this.Formatter != null && this.Formatter.Low > 0.0 && last == bars.Count - 1)
 			{
-				min = Math.Min(min, this.Formatter.Low());
-				max = Math.Max(max, this.Settings.AskCizgi ? this.Formatter.High() : this.Formatter.Low());
+				min = Math.Min(min, this.Formatter.Low);
+				max = Math.Max(max, this.Settings.AskCizgi ? this.Formatter.High : this.Formatter.Low);
 			}
 			List<GostergeAyar> list2 = this.GetVisibleIndicators();
 			for (int l = 0; l < list2.Count; l++)
 			{
 				GostergeAyar gostergeAyar = list2[l];
 				// Indicators flagged eah and the UB type are left out of the price range.
-				if (!IndicatorCatalog.GetInfo(gostergeAyar).eah && !(gostergeAyar.Tur == StringTable.UB()))
+				if (!IndicatorCatalog.GetInfo(gostergeAyar).SeparatePane && !(gostergeAyar.Tur == StringTable.UB()))
 				{
 					if (IndicatorCatalog.IsCustom(gostergeAyar))
 					{
@@ -420,7 +418,7 @@ namespace Charting
 			this.UpdateRenderState(rectangle, first, last);
 			Func<double, float> priceToY = new Func<double, float>(this.PriceToY);
 			// Aims for a grid line about every 40 px, and at least 2 lines.
-			double step = this.NiceStep((max - min) / (double)Math.Max(2, rectangle.Height / 40));
+			double step = NiceStep((max - min) / (double)Math.Max(2, rectangle.Height / 40));
 			List<float> gridLines = new List<float>();
 			List<KeyValuePair<float, string>> gridLabels = new List<KeyValuePair<float, string>>();
 			double level = Math.Ceiling(min / step) * step;
@@ -500,7 +498,7 @@ namespace Charting
 			for (int i = 0; i < list9.Count; i++)
 			{
 				GostergeAyar overlay = list9[i];
-				if (!IndicatorCatalog.GetInfo(overlay).eah)
+				if (!IndicatorCatalog.GetInfo(overlay).SeparatePane)
 				{
 					this.DrawIndicator(graphics, rectangle, overlay, first, last);
 				}
@@ -520,15 +518,15 @@ namespace Charting
 					this.DrawLabel(graphics, new Point(rectangle.Right + 1, (int)Math.Round((double)marker.LineWidth)), marker.Label, marker.BackColor, marker.ForeColor, true);
 				}
 			}
-			if (this.Formatter != null && this.Formatter.Low() > 0.0)
+			if (this.Formatter != null && this.Formatter.Low > 0.0)
 			{
 				if (this.Settings.AskCizgi)
 				{
-					this.DrawPriceLine(graphics, rectangle, priceToY(this.Formatter.High()), this.ToColor(renk.AskCizgi), this.Formatter.FormatPrice(this.Formatter.High()), Color.White);
+					this.DrawPriceLine(graphics, rectangle, priceToY(this.Formatter.High), this.ToColor(renk.AskCizgi), this.Formatter.FormatPrice(this.Formatter.High), Color.White);
 				}
 				if (this.Settings.BidCizgi)
 				{
-					this.DrawPriceLine(graphics, rectangle, priceToY(this.Formatter.Low()), this.ToColor(renk.BidCizgi), this.Formatter.FormatPrice(this.Formatter.Low()), Color.Black);
+					this.DrawPriceLine(graphics, rectangle, priceToY(this.Formatter.Low), this.ToColor(renk.BidCizgi), this.Formatter.FormatPrice(this.Formatter.Low), Color.Black);
 				}
 			}
 			if (this.Settings.Kaydirma)
@@ -551,7 +549,7 @@ namespace Charting
 			{
 				hover = Math.Max(first, Math.Min(last, this.XToBarIndex(rectangle, this.lastMouse.X)));
 			}
-			foreach (KeyValuePair<Rectangle, GostergeAyar> keyValuePair in this.env)
+			foreach (KeyValuePair<Rectangle, GostergeAyar> keyValuePair in this.indicatorPanels)
 			{
 				// Sub-panes show values for the hovered bar, or for the last visible bar when
 				// nothing is hovered.

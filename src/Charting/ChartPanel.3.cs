@@ -10,9 +10,6 @@ namespace Charting
 {
 	public partial class ChartPanel : Control
 	{
-		[DllImport("uxtheme.dll", CharSet = CharSet.Unicode, SetLastError = false, ExactSpelling = false)]
-		private static extern int SetWindowTheme(IntPtr hWnd, string subAppName, string subIdList);
-
 		/// <summary>
 		/// Draws one indicator over the price panel, using the price scale (PriceToY). Custom
 		/// indicators go to DrawSeries; built-in ones are drawn by the shape chosen from their Tur.
@@ -403,15 +400,15 @@ namespace Charting
 				}
 				// Fixed bounds from the model replace the computed ones. They are applied after
 				// the zero adjustment, so they override it.
-				bool flag4 = axis.Model.eai != null;
+				bool flag4 = axis.Model.Min != null;
 				if (flag4)
 				{
-					axis.MinValue = axis.Model.eai.Value;
+					axis.MinValue = axis.Model.Min.Value;
 				}
-				bool flag5 = axis.Model.eaj != null;
+				bool flag5 = axis.Model.Max != null;
 				if (flag5)
 				{
-					axis.MaxValue = axis.Model.eaj.Value;
+					axis.MaxValue = axis.Model.Max.Value;
 				}
 				// MinValue still at double.MaxValue means no finite value was visible. A 0..1
 				// range is used so that ToY has a real span.
@@ -429,7 +426,7 @@ namespace Charting
 					axis.MaxValue += 1E-06;
 					axis.MinValue -= 1E-06;
 				}
-				bool flag8 = axis.Model.eai == null && axis.Model.eaj == null;
+				bool flag8 = axis.Model.Min == null && axis.Model.Max == null;
 				if (flag8)
 				{
 					// Adds 8% headroom when neither bound is fixed. A range of 10..20 becomes
@@ -765,12 +762,12 @@ namespace Charting
 
 		public void AddScaleChanged(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
 		{
-			this.eof += handler;
+			this.rowAction += handler;
 		}
 
 		public void RemoveScaleChanged(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
 		{
-			this.eof -= handler;
+			this.rowAction -= handler;
 		}
 
 		public void AddScaleChanged(Action<ChartPanel, bool, double> handler)
@@ -791,6 +788,36 @@ namespace Charting
 		public void RemoveScaleChanged(Action<ChartPanel, Point> handler)
 		{
 			this.ChartClicked -= handler;
+		}
+
+		public void AddScaleChanged(Action<ChartPanel> handler)
+		{
+			this.Redrawn += handler;
+		}
+
+		public void AddScaleChanged(Action<ChartPanel, int> handler)
+		{
+			this.ScaleChanged += handler;
+		}
+
+		public void AddScaleChanged(Action<ChartPanel, NesneAyar> handler)
+		{
+			this.ObjectSelected += handler;
+		}
+
+		public void AddSelectionChanged(Action<ChartPanel> handler)
+		{
+			this.selectionChanged += handler;
+		}
+
+		public void AddRefreshed(Action<ChartPanel> handler)
+		{
+			this.Refreshed += handler;
+		}
+
+		public void AddScrolled(Action<ChartPanel> handler)
+		{
+			this.Scrolled += handler;
 		}
 
 		public bool GetPanelVisible()

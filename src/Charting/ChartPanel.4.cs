@@ -12,9 +12,6 @@ namespace Charting
 {
     public partial class ChartPanel : Control
     {
-        [DllImport("uxtheme.dll", CharSet = CharSet.Unicode)]
-        private static extern int SetWindowTheme(IntPtr hWnd, string pszSubAppName, string pszSubIdList);
-
         private void WireControls()
         {
             GripPanel.Location = new Point(3, 18);
@@ -36,8 +33,8 @@ namespace Charting
             UpdateZoomRange();
             if (!GripPanel.Visible || Formatter == null) return;
             // A non-positive low or high shows the placeholder string instead of a price.
-            var lowText = Translations.Translate(Resources.StringTable.GetString650()) + Resources.StringTable.GetString323() + (Formatter.Low() > 0 ? Formatter.FormatPrice(Formatter.Low()) : Resources.StringTable.GetString833());
-            var highText = Translations.Translate(Resources.StringTable.GetString651()) + Resources.StringTable.GetString323() + (Formatter.High() > 0 ? Formatter.FormatPrice(Formatter.High()) : Resources.StringTable.GetString833());
+            var lowText = Translations.Translate(Resources.StringTable.GetString650()) + Resources.StringTable.GetString323() + (Formatter.Low > 0 ? Formatter.FormatPrice(Formatter.Low) : Resources.StringTable.GetString833());
+            var highText = Translations.Translate(Resources.StringTable.GetString651()) + Resources.StringTable.GetString323() + (Formatter.High > 0 ? Formatter.FormatPrice(Formatter.High) : Resources.StringTable.GetString833());
             // Text is set only when it changed, avoiding needless relayout and repaint of the
             // buttons.
             if (firstButton.Text != lowText) firstButton.Text = lowText;
@@ -166,7 +163,7 @@ namespace Charting
                 activeTarget = null;
                 activeKey = null;
                 Invalidate();
-                if (levelDragged != null) levelDragged(this, movedRow, target, newPrice);
+                if (rowAction != null) rowAction(this, movedRow, target, newPrice);
                 return Resources.StringTable.GetString2371() + Formatter.FormatPrice(oldPrice) + Resources.StringTable.GetString2372() + Formatter.FormatPrice(newPrice);
             }
             // Reached when no row for the current symbol has a positive price for the target,
@@ -221,7 +218,7 @@ namespace Charting
 
         private void DrawFiboLabel(Graphics g, Rectangle bounds, NesneAyar setting, string text, float left, float right, float y, Color color)
         {
-            if (ColorHelper.IsTransparent(color.ToArgb())) return;
+            if (ColorPickerControl.IsTransparent(color.ToArgb())) return;
             var width = TextRenderer.MeasureText(g, text, Font).Width;
             float x;
             if (setting.FiboEtiket == 1) x = (left + right) / 2 - width / 2f;
@@ -271,8 +268,8 @@ namespace Charting
                     DrawArrowMarker(g, brush, start, !trade.IsSell);
                     DrawArrowMarker(g, brush, end, trade.IsSell);
                 }
-                hitTargets.Add(new KeyValuePair<PointF, TradeRecord>(start, trade));
-                hitTargets.Add(new KeyValuePair<PointF, TradeRecord>(end, trade));
+                hitTargets.Add(new KeyValuePair<PointF, ChartRow>(start, trade));
+                hitTargets.Add(new KeyValuePair<PointF, ChartRow>(end, trade));
             }
             // Restoring the saved state drops the clip and antialiasing so later drawing is
             // unaffected.
@@ -289,7 +286,7 @@ namespace Charting
 
         private void UpdateHover(Point location)
         {
-            TradeRecord hovered = null;
+            ChartRow hovered = null;
             foreach (var target in hitTargets)
             {
                 var point = target.Key;
@@ -303,7 +300,7 @@ namespace Charting
             if (hovered == activeSeries) return;
             activeSeries = hovered;
             if (hovered == null) { tooltip.Hide(this); return; }
-            tooltip.Show(hovered.Text, this, location.X + 14, location.Y + 14, 6000);
+            tooltip.Show(hovered.Tooltip, this, location.X + 14, location.Y + 14, 6000);
         }
     }
 }

@@ -15,12 +15,6 @@ namespace Charting
 
 	public partial class ChartPanel : Control
 	{
-		[DllImport("uxtheme.dll", CharSet = CharSet.Unicode)]
-		private static extern int SetWindowTheme(IntPtr hwnd, string pszSubAppName, string pszSubIdList);
-
-		[DllImport("user32.dll")]
-		private static extern IntPtr WindowFromPoint(Point point);
-
 		#region Cizim
 
 		private void DrawRotatedLabel(Graphics buf, NesneAyar item, PointF start, PointF end)
@@ -196,9 +190,9 @@ namespace Charting
 			// This gives a signed price gap in points with one decimal.
 			Func<double, string> fark = v => (v / this.Resolution()).ToString("0.#", invariant);
 			Color mainColor = this.ToColor(this.Settings.Renk.OnPlan);
-			this.DrawLabelIfVisible(buf, bounds, Translations.Translate(StringTable.GetString2389()) + StringTable.GetString401() + fmt(item.P2) + StringTable.GetString591() + fark(item.P2 - item.P1), this.Font, new Point((int)left + 3, (int)(profit < origin ? profit - 13 : profit + 2)), Color.FromArgb(38, 166, 91));
-			this.DrawLabelIfVisible(buf, bounds, Translations.Translate(StringTable.GetString1429()) + StringTable.GetString401() + fmt(item.P3) + StringTable.GetString591() + fark(item.P3 - item.P1), this.Font, new Point((int)left + 3, (int)(loss < origin ? loss - 13 : loss + 2)), Color.FromArgb(222, 58, 58));
-			this.DrawLabelIfVisible(buf, bounds, Translations.Translate(TokenClassifier.Translate(item.Tur)) + StringTable.GetString591() + fmt(item.P1) + StringTable.GetString21() + Translations.Translate(StringTable.GetString2390()) + StringTable.GetString2391() + GetRatio(item).ToString(StringTable.GetString793(), invariant), this.Font, new Point((int)left + 3, (int)origin + 2), mainColor);
+			DrawLabelIfVisible(buf, bounds, Translations.Translate(StringTable.GetString2389()) + StringTable.GetString401() + fmt(item.P2) + StringTable.GetString591() + fark(item.P2 - item.P1), this.Font, new Point((int)left + 3, (int)(profit < origin ? profit - 13 : profit + 2)), Color.FromArgb(38, 166, 91));
+			DrawLabelIfVisible(buf, bounds, Translations.Translate(StringTable.GetString1429()) + StringTable.GetString401() + fmt(item.P3) + StringTable.GetString591() + fark(item.P3 - item.P1), this.Font, new Point((int)left + 3, (int)(loss < origin ? loss - 13 : loss + 2)), Color.FromArgb(222, 58, 58));
+			DrawLabelIfVisible(buf, bounds, Translations.Translate(TokenClassifier.Translate(item.Tur)) + StringTable.GetString591() + fmt(item.P1) + StringTable.GetString21() + Translations.Translate(StringTable.GetString2390()) + StringTable.GetString2391() + GetRatio(item).ToString(StringTable.GetString793(), invariant), this.Font, new Point((int)left + 3, (int)origin + 2), mainColor);
 		}
 
 		private static PointF ExtendToEdge(PointF e, PointF f, Rectangle g)

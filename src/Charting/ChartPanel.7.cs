@@ -13,9 +13,6 @@ namespace Charting;
 
 public partial class ChartPanel : Control
 {
-	[DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
-	private static extern int SetWindowTheme(IntPtr hwnd, string subAppName, string subIdList);
-
 	private NesneAyar HitTestObject(Point location, out int handleIndex)
 	{
 		handleIndex = -1;
@@ -506,7 +503,7 @@ public partial class ChartPanel : Control
 			return;
 		}
 		Color foreColor = ToColor(Settings.Renk.OnPlan);
-		string title = B().Replace(StringTable.fn(), StringTable.GetString333()) + StringTable.Xb() + (Formatter != null ? Formatter.Name + (Formatter.Suffix.Length > 0 ? StringTable.IL() + Formatter.Suffix : StringTable.GetString18()) : StringTable.GetString18());
+		string title = GetTitle().Replace(StringTable.fn(), StringTable.GetString333()) + StringTable.Xb() + (Formatter != null ? Formatter.Name + (Formatter.Suffix.Length > 0 ? StringTable.IL() + Formatter.Suffix : StringTable.GetString18()) : StringTable.GetString18());
 		if (Settings.OHLC && index >= 0 && Series != null && index < Series.Bars.Count && Formatter != null)
 		{
 			Candle bar = Series.Bars[index];
@@ -517,7 +514,7 @@ public partial class ChartPanel : Control
 		// Legend rows are 12 pixels apart, starting at Y = 16 below the title.
 		foreach (GostergeAyar indicator in GetVisibleIndicators())
 		{
-			if (IndicatorCatalog.GetInfo(indicator).eah)
+			if (IndicatorCatalog.GetInfo(indicator).SeparatePane)
 			{
 				continue;
 			}
@@ -725,7 +722,7 @@ public partial class ChartPanel : Control
 					GdiNative.MoveToEx(hdc, x, 0, IntPtr.Zero);
 					GdiNative.LineTo(hdc, x, bounds.Bottom - 1);
 					// Vertical grid lines are also drawn through each indicator panel.
-					foreach (KeyValuePair<Rectangle, GostergeAyar> panel in env)
+					foreach (KeyValuePair<Rectangle, GostergeAyar> panel in indicatorPanels)
 					{
 						GdiNative.MoveToEx(hdc, x, panel.Key.Top, IntPtr.Zero);
 						GdiNative.LineTo(hdc, x, panel.Key.Bottom);
@@ -785,7 +782,7 @@ public partial class ChartPanel : Control
 		{
 			var info = IndicatorCatalog.GetInfo(indicator);
 			List<double[]> lines = GetIndicatorLines(indicator);
-			for (int line = 0; line < lines.Count && line < info.eak.Length; line++)
+			for (int line = 0; line < lines.Count && line < info.LineNames.Length; line++)
 			{
 				// For this type, lines 2 and 3 are read Periyot2 bars earlier than the others.
 				int position = indicator.Tur == StringTable.tY() && (line == 2 || line == 3) ? index - indicator.Periyot2 : index;
@@ -793,8 +790,8 @@ public partial class ChartPanel : Control
 				double value = position >= 0 && position < lines[line].Length ? lines[line][position] : double.NaN;
 				rows.Add(new string[]
 				{
-					IndicatorCatalog.BuildLabel(indicator) + StringTable.GetString323() + info.eak[line],
-					double.IsNaN(value) ? StringTable.GetString18() : Formatter != null && !info.eah ? Formatter.FormatPrice(value) : value.ToString(StringTable.Wy(), CultureInfo.InvariantCulture)
+					IndicatorCatalog.BuildLabel(indicator) + StringTable.GetString323() + info.LineNames[line],
+					double.IsNaN(value) ? StringTable.GetString18() : Formatter != null && !info.SeparatePane ? Formatter.FormatPrice(value) : value.ToString(StringTable.Wy(), CultureInfo.InvariantCulture)
 				});
 			}
 		}

@@ -519,9 +519,9 @@ namespace Charting
                 Invalidate();
                 // The row value is reported only once, on release, using the value captured before
                 // the fields are cleared. Intermediate moves only repaint.
-                if (row != null && RowValueChanged != null)
+                if (row != null && rowAction != null)
                 {
-                    RowValueChanged(this, row, target, value);
+                    rowAction(this, row, target, value);
                 }
                 return;
             }
@@ -584,7 +584,7 @@ namespace Charting
             // Separate indicator panes are checked first, and each maps values with its own stored
             // range. A missing range, or one with zero or negative span, gives no hit, which
             // avoids dividing by zero.
-            foreach (KeyValuePair<Rectangle, GostergeAyar> item in indicatorAreas)
+            foreach (KeyValuePair<Rectangle, GostergeAyar> item in indicatorPanels)
             {
                 if (item.Key.Contains(point))
                 {
@@ -685,7 +685,7 @@ namespace Charting
                 if (!double.IsNaN(value))
                 {
                     stringBuilder.Append(StringTable.GetString453()).Append(Translations.Translate(info.LineNames[k])).Append(StringTable.GetString401())
-                        .Append((Formatter != null && !info.SeparatePane) ? Formatter.Format(value) : value.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture));
+                        .Append((Formatter != null && !info.SeparatePane) ? Formatter.FormatPrice(value) : value.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture));
                 }
             }
             tooltip = stringBuilder.ToString();
@@ -809,7 +809,7 @@ namespace Charting
             {
                 return Point.Round(new PointF(FractionalBarX(plotBounds, index), PriceToY(value)));
             }
-            foreach (KeyValuePair<Rectangle, GostergeAyar> item in indicatorAreas)
+            foreach (KeyValuePair<Rectangle, GostergeAyar> item in indicatorPanels)
             {
                 if (item.Value == indicator)
                 {
@@ -826,7 +826,7 @@ namespace Charting
 
         public int LegendCount()
         {
-            return indicatorAreas.Count;
+            return indicatorPanels.Count;
         }
 
         public string TooltipText()
@@ -1095,7 +1095,7 @@ namespace Charting
                 // press would start here.
                 Cursor = (IsOverScrollbar(e.Location) ? Cursors.SizeWE : ((PendingLabel != null) ? Cursors.Cross : ((HasFocusLock && HitTestLegend(e.Location)) ? LoadCustomCursor() : (IsOverRightAxis(e.Location) ? Cursors.SizeNS : (IsOverBottomAxis(e.Location) ? Cursors.SizeWE : ((plotBounds.Contains(e.Location) && HitTestObject(e.Location, out handle) != null) ? Cursors.SizeAll : ((FindRowAt(e.Location, out var _) != null) ? Cursors.SizeNS : Cursors.Default)))))));
             }
-            if (HasFocusLock || indicatorAreas.Count > 0)
+            if (HasFocusLock || indicatorPanels.Count > 0)
             {
                 Invalidate();
             }

@@ -12,9 +12,6 @@ namespace Charting
 {
     public partial class ChartPanel : Control
     {
-        [DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
-        private static extern int SetWindowTheme(IntPtr hwnd, string subAppName, string subIdList);
-
         public void AddScaleChanged(Action<ChartPanel, char> handler)
         {
             keyPressListeners += handler;

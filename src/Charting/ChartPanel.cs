@@ -76,8 +76,8 @@ namespace Charting
         private Point DragStartOrigin;
         private bool IsDragging;
         private bool IsSyncing;
-        public List<Z> Series2;
-        private Z activeSeries;
+        public List<ChartRow> Series2;
+        private ChartRow activeSeries;
         public static Func<string, string> PromptProvider;
         private bool IsDragging2;
         private Point resizeStart;
@@ -110,6 +110,8 @@ namespace Charting
         public Func<string, string, ChartPanel> GraphFactory;
         public bool HasYAxis;
         public bool HasXAxis;
+        // 1 while the chart's expert may trade (algo trading on and allowed): the caption icon is drawn enabled.
+        public int end;
         public Action<int, long, double, string, string> ActionInvoked;
         public Action<ChartPanel, string, string> TextRequested;
         private string prompt;
@@ -168,7 +170,7 @@ namespace Charting
         private int backgroundArgb = -2147483648;
         private Color GripDotColor = Color.FromArgb(150, 150, 150);
         private Color GripBorderColor = Color.FromArgb(160, 160, 160);
-        private readonly List<KeyValuePair<PointF, Z>> hitTargets = new List<KeyValuePair<PointF, Z>>();
+        private readonly List<KeyValuePair<PointF, ChartRow>> hitTargets = new List<KeyValuePair<PointF, ChartRow>>();
         private readonly ToolTip tooltip = new ToolTip
         {
             InitialDelay = 150,
@@ -634,7 +636,7 @@ namespace Charting
         /// </summary>
         private int MeasureYAxisWidth(Graphics graphics)
         {
-            string text = (this.Formatter != null) ? this.Formatter.FormatPrice((this.Formatter.Low() > 0.0) ? (this.Formatter.Low() * 10.0) : 100000.0) : Resources.StringTable.Wx();
+            string text = (this.Formatter != null) ? this.Formatter.FormatPrice((this.Formatter.Low > 0.0) ? (this.Formatter.Low * 10.0) : 100000.0) : Resources.StringTable.Wx();
             return TextRenderer.MeasureText(graphics, text, this.Font).Width + 10;
         }
 
@@ -899,6 +901,5 @@ namespace Charting
         private readonly ConditionalWeakTable<NesneAyar, PNesne> ownerByObject = new ConditionalWeakTable<NesneAyar, PNesne>();
         public volatile GrafikAnlik LiveFeed = new GrafikAnlik();
         private readonly Dictionary<object, int> indexByKey = new Dictionary<object, int>();
-        private readonly Dictionary<GostergeAyar, double[]> IndicatorRanges = new Dictionary<GostergeAyar, double[]>();
     }
 }

@@ -102,7 +102,7 @@ namespace Charting
                     tabTheme.Controls.Add(colorSchema);
 
                     //otomatik colors
-                    var colors = new List<KeyValuePair<P, Func<int>>>();
+                    var colors = new List<KeyValuePair<ColorPickerControl, Func<int>>>();
                     // Colour rows start below the scheme combo box and step 27 pixels apart. For
                     // example, the twelve rows run from 50 down to 50 + 11*27 = 347.
                     rowTop = 50;
@@ -111,16 +111,16 @@ namespace Charting
                     {
                         tabTheme.Controls.Add(new Label() { Text = Translations.Translate(a) + Resources.StringTable.gn(), Location = new Point(286, rowTop+4), AutoSize = true });
 
-                        var _ = new P(d) { Location = new Point(410, rowTop), Width = 200 };
-                        _.B(b.Invoke());
+                        var _ = new ColorPickerControl(d) { Location = new Point(410, rowTop), Width = 200 };
+                        _.SelectedArgb = b.Invoke();
                         // Each colour change writes to the working copy and then repaints the
                         // preview. The settings receive the colour only when the form closes with
                         // OK.
-                        _.A(delegate(int z) { c.Invoke(z); colorChoose.Invalidate(); });
+                        _.ValueChanged += delegate(int z) { c.Invoke(z); colorChoose.Invalidate(); };
                         tabTheme.Controls.Add(_);
                         // Each picker is kept together with its getter, so a scheme change can
                         // refresh every picker from the working copy.
-                        colors.Add(new KeyValuePair<P, Func<int>>(_, b));
+                        colors.Add(new KeyValuePair<ColorPickerControl, Func<int>>(_, b));
 
                         rowTop += 27;
                     };
@@ -153,7 +153,7 @@ namespace Charting
 
                         //update custom items
                         foreach (var w in colors)
-                            w.Key.B(w.Value.Invoke());
+                            w.Key.SelectedArgb = w.Value.Invoke();
 
                         colorChoose.Invalidate();
                     };
@@ -192,7 +192,7 @@ namespace Charting
                 var bIptal = new Button() { Text = Translations.Translate(Resources.StringTable.gO()), DialogResult = DialogResult.Cancel, Location = new Point(548, 416 + 20), Size = new Size(80, 26) };
 
                 // Son ayarlar
-                this.Text = Translations.Translate(Resources.StringTable.FQ()) + Resources.StringTable.GetString325() + chart.B();
+                this.Text = Translations.Translate(Resources.StringTable.FQ()) + Resources.StringTable.GetString325() + chart.GetTitle();
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 MaximizeBox = MinimizeBox = false;
                 ShowInTaskbar = false;

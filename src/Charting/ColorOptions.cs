@@ -16,10 +16,10 @@ namespace Charting
             var panel = new Panel() { Size = new Size(260, 25) };
             panel.Width = 300;
 
-            var colorPicker = new P(false) { Size = new Size(150, 23), Location = new Point(0, 0) };
+            var colorPicker = new ColorPickerControl(false) { Size = new Size(150, 23), Location = new Point(0, 0) };
             // A null value still needs a colour to show, so white is used while the "none" box
             // starts checked.
-            colorPicker.B(value.HasValue ? value.Value : Color.White.ToArgb());
+            colorPicker.SelectedArgb = value.HasValue ? value.Value : Color.White.ToArgb();
 
             var noneCheckBox = new CheckBox()
             {
@@ -29,11 +29,11 @@ namespace Charting
                 Checked = !value.HasValue
             };
             // Picking a colour clears "none", so a choice made in the picker is not lost.
-            colorPicker.A(_ => { noneCheckBox.Checked = false; });
+            colorPicker.ValueChanged += _ => { noneCheckBox.Checked = false; };
             panel.Controls.Add(colorPicker);
             panel.Controls.Add(noneCheckBox);
             panel.Tag = StringTable.UT();
-            getValue = () => noneCheckBox.Checked ? null : (int?)colorPicker.a();
+            getValue = () => noneCheckBox.Checked ? null : (int?)colorPicker.SelectedArgb;
             return panel;
         }
 

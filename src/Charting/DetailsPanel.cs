@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using App;
 using App.Hosting;
 using Resources;
+using ZalvaRa.Terminal;
 
 namespace Charting
 {
@@ -79,17 +80,17 @@ namespace Charting
         public void ShowDetails(ChartPanel tab, int selectedIndex)
         {
             // With no series or an empty one the grid is emptied and nothing is shown.
-            if (tab == null || tab.Series == null || tab.Series.Ticks.Count == 0)
+            if (tab == null || tab.Series == null || tab.Series.Bars.Count == 0)
             {
                 grid.Items.Clear();
                 return;
             }
             // An out-of-range index, including -1, falls back to the latest bar.
-            if (selectedIndex < 0 || selectedIndex >= tab.Series.Ticks.Count)
+            if (selectedIndex < 0 || selectedIndex >= tab.Series.Bars.Count)
             {
-                selectedIndex = tab.Series.Ticks.Count - 1;
+                selectedIndex = tab.Series.Bars.Count - 1;
             }
-            Candle tick = tab.Series.Ticks[selectedIndex];
+            Candle tick = tab.Series.Bars[selectedIndex];
             Instrument instrumentInfo = tab.Formatter;
             DateTime start = TimeFrames.FromUnixMs(tick.Ts);
             // The bar timestamp is Unix milliseconds converted to local time before formatting.
@@ -101,7 +102,7 @@ namespace Charting
             };
             string[][] itemsArray = new string[9][]
             {
-                new string[2] { tab.TabText(), StringTable.GetString18() },
+                new string[2] { tab.GetTitle(), StringTable.GetString18() },
                 new string[2]
                 {
                     Translations.Translate(StringTable.GetServerTimeLabel()),
@@ -140,7 +141,7 @@ namespace Charting
                 new string[2]
                 {
                     Translations.Translate(StringTable.GetString3()),
-                    (instrumentInfo != null && instrumentInfo.Volume > 0.0) ? instrumentInfo.SpreadPoints().ToString(CultureInfo.InvariantCulture) : StringTable.GetString18()
+                    (instrumentInfo != null && instrumentInfo.Volume > 0.0) ? instrumentInfo.SpreadPoints.ToString(CultureInfo.InvariantCulture) : StringTable.GetString18()
                 }
             };
             List<string[]> list = new List<string[]>(itemsArray);

@@ -21,7 +21,7 @@ namespace Charting
             private set => activeDocument = value;
         }
 
-        public readonly List<ChartPanel> Documents = new List<ChartPanel>();
+        public readonly List<ChartPanel> Charts = new List<ChartPanel>();
         public readonly TabStrip Strip;
 
         public string CurrentLayout = StringTable.fS();
@@ -68,12 +68,12 @@ namespace Charting
         /// </summary>
         public bool HasDocument(ChartPanel document) => minimized.ContainsKey(document);
         /// <summary>
-        /// Counts minimized documents only; Documents.Count is the total.
+        /// Counts minimized documents only; Charts.Count is the total.
         /// </summary>
         public int DocumentCount => minimized.Count;
 
         public bool IsSingleView => CurrentLayout == StringTable.fS();
-        public bool HasSiblings => CurrentLayout == StringTable.fS() && Documents.Count > 1;
+        public bool HasSiblings => CurrentLayout == StringTable.fS() && Charts.Count > 1;
 
         public void PlaceDocument(ChartPanel document)
         {
@@ -97,7 +97,7 @@ namespace Charting
             // shown. If every document is minimized, the active one keeps that role.
             if (ActiveDocument == document)
             {
-                var next = this.Documents.FirstOrDefault(o => !minimized.ContainsKey(o));
+                var next = this.Charts.FirstOrDefault(o => !minimized.ContainsKey(o));
                 if (next != null)
                 {
                     ActivateDocument(next);
@@ -141,7 +141,7 @@ namespace Charting
             {
                 return string.Join(StringTable.fn(), minimized
                     .OrderBy(kvp => kvp.Value)
-                    .Select(kvp => $"{kvp.Key.B()}{StringTable.TT()}{kvp.Value}")
+                    .Select(kvp => $"{kvp.Key.GetTitle()}{StringTable.TT()}{kvp.Value}")
                     .ToArray());
             }
         }
@@ -155,7 +155,7 @@ namespace Charting
 
         public void AddDocument(ChartPanel document)
         {
-            Documents.Add(document);
+            Charts.Add(document);
             content.Controls.Add(document);
 
             // Any scale change in a chart makes that chart active.
@@ -166,13 +166,13 @@ namespace Charting
 
         public void RemoveDocument(ChartPanel document)
         {
-            int index = Documents.IndexOf(document);
+            int index = Charts.IndexOf(document);
             if (index < 0)
                 return;
 
             // The document is removed from every list before Dispose, so Relayout never touches a
             // disposed control.
-            Documents.RemoveAt(index);
+            Charts.RemoveAt(index);
             content.Controls.Remove(document);
             minimized.Remove(document);
             document.Dispose();
@@ -183,8 +183,8 @@ namespace Charting
 
                 // Focus moves to the document that now holds the removed index, or to the last
                 // one. Removing index 2 of three activates the new index 1.
-                if (Documents.Count > 0)
-                    ActivateDocument(Documents[Math.Min(index, Documents.Count - 1)]);
+                if (Charts.Count > 0)
+                    ActivateDocument(Charts[Math.Min(index, Charts.Count - 1)]);
                 else
                     ActiveDocumentChanged?.Invoke(null);
             }
@@ -203,7 +203,7 @@ namespace Charting
             bool switched = this.ActiveDocument != document;
             ActiveDocument = document;
 
-            foreach (var scr in Documents)
+            foreach (var scr in Charts)
             {
                 bool active = scr == document;
                 // Only frames that change are invalidated, which avoids repainting every chart.
@@ -238,7 +238,7 @@ namespace Charting
         public void RestoreLayout()
         {
             // With fewer than two documents, leaving single view would show nothing new.
-            if (Documents.Count < 2) return;
+            if (Charts.Count < 2) return;
 
             CurrentLayout = previousLayout;
             Relayout();
@@ -263,7 +263,7 @@ namespace Charting
             tray.Clear();
 
             var area = content.ClientRectangle;
-            int count = Documents.Count;
+            int count = Charts.Count;
             if (count == 0 || area.Width < 10)
             {
                 content.Invalidate();
@@ -274,7 +274,7 @@ namespace Charting
 
             if (CurrentLayout == StringTable.fS())
             {
-                foreach (var document in Documents)
+                foreach (var document in Charts)
                 {
                     bool active = document == ActiveDocument;
                     document.Visible = active;
@@ -309,7 +309,7 @@ namespace Charting
                     area = new Rectangle(area.X, area.Y, area.Width, Math.Max(40, area.Height - trayRows * 22 - 2));
                 }
 
-                var visibleList = this.Documents.Where(o => !minimized.ContainsKey(o)).ToList();
+                var visibleList = this.Charts.Where(o => !minimized.ContainsKey(o)).ToList();
                 count = visibleList.Count;
                 if (count == 0)
                 {
@@ -375,7 +375,7 @@ namespace Charting
                 g.FillRectangle(fill, bounds);
 
                 var text = active ? ThemeManager.Palette.D : ThemeManager.Palette.E;
-                string seat = entry.Key.B();
+                string seat = entry.Key.GetTitle();
                 var font = active ? boldFont : regularFont;
 
                 TextRenderer.DrawText(g, seat, font,
@@ -396,7 +396,7 @@ namespace Charting
                 using var pen = new Pen(ThemeManager.Palette.e);
                 g.DrawRectangle(pen, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
 
-                string caption = entry.Key.B();
+                string caption = entry.Key.GetTitle();
                 TextRenderer.DrawText(g, caption, regularFont,
                     new Rectangle(bounds.X + 6, bounds.Y, Math.Max(0, bounds.Width - 50), bounds.Height),
                     ThemeManager.Palette.E, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);

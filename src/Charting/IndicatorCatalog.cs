@@ -23,63 +23,63 @@ namespace Charting
         /// bound. The line names must stay in the same order and count as the arrays that Calculate
         /// adds for that key, so the first name labels the first array, and so on.
         /// </summary>
-        public static readonly List<J> Catalog = new List<J>
+        public static readonly List<IndicatorInfo> Catalog = new List<IndicatorInfo>
         {
-            new J("ma", "Moving Average", "Trend", false, new[] { "MA" }, null, null),
-            new J("bb", "Bollinger Bands", "Trend", false, new[] { "Middle", "Upper", "Lower" }, null, null),
-            new J("env", "Envelopes", "Trend", false, new[] { "Upper", "Lower" }, null, null),
-            new J("sar", "Parabolic SAR", "Trend", false, new[] { "SAR" }, null, null),
-            new J("ichimoku", "Ichimoku Kinko Hyo", "Trend", false, new[] { "Tenkan-sen", "Kijun-sen", "Senkou Span A", "Senkou Span B", "Chikou Span" }, null, null),
-            new J("atr", "Average True Range", "Oscillators", true, new[] { "ATR" }, null, null),
-            new J("cci", "Commodity Channel Index", "Oscillators", true, new[] { "CCI" }, null, null),
-            new J("macd", "MACD", "Oscillators", true, new[] { "MACD", "Signal" }, null, null),
-            new J("mom", "Momentum", "Oscillators", true, new[] { "Momentum" }, null, null),
-            new J("rsi", "Relative Strength Index", "Oscillators", true, new[] { "RSI" }, 0.0, 100.0),
-            new J("stoch", "Stochastic Oscillator", "Oscillators", true, new[] { "Main", "Signal" }, 0.0, 100.0),
-            new J("wpr", "Williams' Percent Range", "Oscillators", true, new[] { "%R" }, -100.0, 0.0),
-            new J("vol", "Volumes", "Volumes", true, new[] { "Volumes" }, 0.0, null),
-            new J("ao", "Awesome Oscillator", "Bill Williams", true, new[] { "AO" }, null, null),
-            new J("ama", "Adaptive Moving Average", "Trend", false, new[] { "AMA" }, null, null),
-            new J("dema", "Double Exponential Moving Average", "Trend", false, new[] { "DEMA" }, null, null),
-            new J("tema", "Triple Exponential Moving Average", "Trend", false, new[] { "TEMA" }, null, null),
-            new J("frama", "Fractal Adaptive Moving Average", "Trend", false, new[] { "FRAMA" }, null, null),
-            new J("vidya", "Variable Index Dynamic Average", "Trend", false, new[] { "VIDYA" }, null, null),
-            new J("adx", "Average Directional Movement Index", "Trend", true, new[] { "ADX", "+DI", "-DI" }, 0.0, null),
-            new J("adxw", "Average Directional Movement Index Wilder", "Trend", true, new[] { "ADX", "+DI", "-DI" }, 0.0, null),
-            new J("stddev", "Standard Deviation", "Trend", true, new[] { "StdDev" }, 0.0, null),
-            new J("bears", "Bears Power", "Oscillators", true, new[] { "Bears" }, null, null),
-            new J("bulls", "Bulls Power", "Oscillators", true, new[] { "Bulls" }, null, null),
-            new J("cho", "Chaikin Oscillator", "Oscillators", true, new[] { "Chaikin" }, null, null),
-            new J("dem", "DeMarker", "Oscillators", true, new[] { "DeMarker" }, 0.0, 1.0),
-            new J("force", "Force Index", "Oscillators", true, new[] { "Force" }, null, null),
-            new J("osma", "Moving Average of Oscillator", "Oscillators", true, new[] { "OsMA" }, null, null),
-            new J("rvi", "Relative Vigor Index", "Oscillators", true, new[] { "RVI", "Signal" }, null, null),
-            new J("trix", "Triple Exponential Average", "Oscillators", true, new[] { "TRIX" }, null, null),
-            new J("ad", "Accumulation/Distribution", "Volumes", true, new[] { "A/D" }, null, null),
-            new J("mfi", "Money Flow Index", "Volumes", true, new[] { "MFI" }, 0.0, 100.0),
-            new J("obv", "On Balance Volume", "Volumes", true, new[] { "OBV" }, null, null),
-            new J("ac", "Accelerator Oscillator", "Bill Williams", true, new[] { "AC" }, null, null),
-            new J("alligator", "Alligator", "Bill Williams", false, new[] { "Jaws", "Teeth", "Lips" }, null, null),
-            new J("fractals", "Fractals", "Bill Williams", false, new[] { "Up", "Down" }, null, null),
-            new J("gator", "Gator Oscillator", "Bill Williams", true, new[] { "Upper", "Lower" }, null, null),
-            new J("bwmfi", "Market Facilitation Index", "Bill Williams", true, new[] { "MFI" }, 0.0, null),
-            new J("vwap", "VWAP", "Volumes", false, new[] { "VWAP" }, null, null),
-            new J("supertrend", "SuperTrend", "Trend", false, new[] { "Up", "Down" }, null, null),
-            new J("pivot", "Pivot Points (Standard)", "Trend", false, new[] { "P", "R1", "S1", "R2", "S2", "R3", "S3" }, null, null),
-            new J("keltner", "Keltner Channels", "Trend", false, new[] { "Middle", "Upper", "Lower" }, null, null),
-            new J("donchian", "Donchian Channels", "Trend", false, new[] { "Middle", "Upper", "Lower" }, null, null),
-            new J("hma", "Hull Moving Average", "Trend", false, new[] { "HMA" }, null, null)
+            new IndicatorInfo("ma", "Moving Average", "Trend", false, new[] { "MA" }, null, null),
+            new IndicatorInfo("bb", "Bollinger Bands", "Trend", false, new[] { "Middle", "Upper", "Lower" }, null, null),
+            new IndicatorInfo("env", "Envelopes", "Trend", false, new[] { "Upper", "Lower" }, null, null),
+            new IndicatorInfo("sar", "Parabolic SAR", "Trend", false, new[] { "SAR" }, null, null),
+            new IndicatorInfo("ichimoku", "Ichimoku Kinko Hyo", "Trend", false, new[] { "Tenkan-sen", "Kijun-sen", "Senkou Span A", "Senkou Span B", "Chikou Span" }, null, null),
+            new IndicatorInfo("atr", "Average True Range", "Oscillators", true, new[] { "ATR" }, null, null),
+            new IndicatorInfo("cci", "Commodity Channel Index", "Oscillators", true, new[] { "CCI" }, null, null),
+            new IndicatorInfo("macd", "MACD", "Oscillators", true, new[] { "MACD", "Signal" }, null, null),
+            new IndicatorInfo("mom", "Momentum", "Oscillators", true, new[] { "Momentum" }, null, null),
+            new IndicatorInfo("rsi", "Relative Strength Index", "Oscillators", true, new[] { "RSI" }, 0.0, 100.0),
+            new IndicatorInfo("stoch", "Stochastic Oscillator", "Oscillators", true, new[] { "Main", "Signal" }, 0.0, 100.0),
+            new IndicatorInfo("wpr", "Williams' Percent Range", "Oscillators", true, new[] { "%R" }, -100.0, 0.0),
+            new IndicatorInfo("vol", "Volumes", "Volumes", true, new[] { "Volumes" }, 0.0, null),
+            new IndicatorInfo("ao", "Awesome Oscillator", "Bill Williams", true, new[] { "AO" }, null, null),
+            new IndicatorInfo("ama", "Adaptive Moving Average", "Trend", false, new[] { "AMA" }, null, null),
+            new IndicatorInfo("dema", "Double Exponential Moving Average", "Trend", false, new[] { "DEMA" }, null, null),
+            new IndicatorInfo("tema", "Triple Exponential Moving Average", "Trend", false, new[] { "TEMA" }, null, null),
+            new IndicatorInfo("frama", "Fractal Adaptive Moving Average", "Trend", false, new[] { "FRAMA" }, null, null),
+            new IndicatorInfo("vidya", "Variable Index Dynamic Average", "Trend", false, new[] { "VIDYA" }, null, null),
+            new IndicatorInfo("adx", "Average Directional Movement Index", "Trend", true, new[] { "ADX", "+DI", "-DI" }, 0.0, null),
+            new IndicatorInfo("adxw", "Average Directional Movement Index Wilder", "Trend", true, new[] { "ADX", "+DI", "-DI" }, 0.0, null),
+            new IndicatorInfo("stddev", "Standard Deviation", "Trend", true, new[] { "StdDev" }, 0.0, null),
+            new IndicatorInfo("bears", "Bears Power", "Oscillators", true, new[] { "Bears" }, null, null),
+            new IndicatorInfo("bulls", "Bulls Power", "Oscillators", true, new[] { "Bulls" }, null, null),
+            new IndicatorInfo("cho", "Chaikin Oscillator", "Oscillators", true, new[] { "Chaikin" }, null, null),
+            new IndicatorInfo("dem", "DeMarker", "Oscillators", true, new[] { "DeMarker" }, 0.0, 1.0),
+            new IndicatorInfo("force", "Force Index", "Oscillators", true, new[] { "Force" }, null, null),
+            new IndicatorInfo("osma", "Moving Average of Oscillator", "Oscillators", true, new[] { "OsMA" }, null, null),
+            new IndicatorInfo("rvi", "Relative Vigor Index", "Oscillators", true, new[] { "RVI", "Signal" }, null, null),
+            new IndicatorInfo("trix", "Triple Exponential Average", "Oscillators", true, new[] { "TRIX" }, null, null),
+            new IndicatorInfo("ad", "Accumulation/Distribution", "Volumes", true, new[] { "A/D" }, null, null),
+            new IndicatorInfo("mfi", "Money Flow Index", "Volumes", true, new[] { "MFI" }, 0.0, 100.0),
+            new IndicatorInfo("obv", "On Balance Volume", "Volumes", true, new[] { "OBV" }, null, null),
+            new IndicatorInfo("ac", "Accelerator Oscillator", "Bill Williams", true, new[] { "AC" }, null, null),
+            new IndicatorInfo("alligator", "Alligator", "Bill Williams", false, new[] { "Jaws", "Teeth", "Lips" }, null, null),
+            new IndicatorInfo("fractals", "Fractals", "Bill Williams", false, new[] { "Up", "Down" }, null, null),
+            new IndicatorInfo("gator", "Gator Oscillator", "Bill Williams", true, new[] { "Upper", "Lower" }, null, null),
+            new IndicatorInfo("bwmfi", "Market Facilitation Index", "Bill Williams", true, new[] { "MFI" }, 0.0, null),
+            new IndicatorInfo("vwap", "VWAP", "Volumes", false, new[] { "VWAP" }, null, null),
+            new IndicatorInfo("supertrend", "SuperTrend", "Trend", false, new[] { "Up", "Down" }, null, null),
+            new IndicatorInfo("pivot", "Pivot Points (Standard)", "Trend", false, new[] { "P", "R1", "S1", "R2", "S2", "R3", "S3" }, null, null),
+            new IndicatorInfo("keltner", "Keltner Channels", "Trend", false, new[] { "Middle", "Upper", "Lower" }, null, null),
+            new IndicatorInfo("donchian", "Donchian Channels", "Trend", false, new[] { "Middle", "Upper", "Lower" }, null, null),
+            new IndicatorInfo("hma", "Hull Moving Average", "Trend", false, new[] { "HMA" }, null, null)
         };
         
         /// <summary>
         /// Looks a key up by exact, case-sensitive match. An unknown or null key never fails: it
         /// falls back to the first entry, so reordering Catalog changes that fallback.
         /// </summary>
-        public static J FindInfo(string key)
+        public static IndicatorInfo FindInfo(string key)
         {
-            foreach (J info in Catalog)
+            foreach (IndicatorInfo info in Catalog)
             {
-                if (info.A == key)
+                if (info.Key == key)
                 {
                     return info;
                 }
@@ -93,13 +93,13 @@ namespace Charting
         /// Optional hook that describes "ozel" (custom) indicators. It is only consulted by GetInfo
         /// when it has been assigned.
         /// </summary>
-        public static Func<GostergeAyar, J> CustomFactory;
+        public static Func<GostergeAyar, IndicatorInfo> CustomFactory;
 
         /// <summary>
         /// A null settings object resolves to the "ma" entry. An "ozel" type without a factory
         /// falls through to FindInfo, which also returns the first entry.
         /// </summary>
-        public static J GetInfo(GostergeAyar settings)
+        public static IndicatorInfo GetInfo(GostergeAyar settings)
         {
             if (settings != null && settings.Tur == "ozel" && CustomFactory != null)
             {

@@ -69,7 +69,7 @@ namespace Charting
             {
                 var notesBox = new TextBox { Width = 330, Text = settings.Aciklama ?? StringTable.GetString18(), Tag = StringTable.Nr() }; addRow(StringTable.Uu(), notesBox); saveActions.Add(() => settings.Aciklama = notesBox.Text.Trim());
             }
-            var colorPicker = new P(false) { Size = new Size(160, 23) }; colorPicker.B(settings.Renk);
+            var colorPicker = new ColorPickerControl(false) { Size = new Size(160, 23) }; colorPicker.SelectedArgb = settings.Renk;
             {
                 if (settings.Tur != StringTable.GetString150() && settings.Tur != StringTable.GetString144() && settings.Tur != StringTable.GetString145())
                 {
@@ -79,12 +79,12 @@ namespace Charting
                     colorPicker.Location = new Point(0, 0); styleBox.Location = new Point(166, 0); thicknessBox.Location = new Point(266, 0);
                     stylePanel.Controls.AddRange(new Control[] { colorPicker, styleBox, thicknessBox });
                     addRow(StringTable.Uv(), stylePanel);
-                    saveActions.Add(() => { settings.Renk = colorPicker.a(); settings.Stil = styleBox.SelectedIndex; settings.Kalinlik = thicknessBox.SelectedIndex + 1; });
+                    saveActions.Add(() => { settings.Renk = colorPicker.SelectedArgb; settings.Stil = styleBox.SelectedIndex; settings.Kalinlik = thicknessBox.SelectedIndex + 1; });
                 }
                 else
                 {
                     addRow(StringTable.UW(), colorPicker);
-                    saveActions.Add(() => settings.Renk = colorPicker.a());
+                    saveActions.Add(() => settings.Renk = colorPicker.SelectedArgb);
                     // The stored thickness is clamped to 1 to 5, because assigning an out-of-range
                     // Value would throw.
                     var thicknessUpDown = new NumericUpDown { Minimum = 1, Maximum = 5, Value = Math.Max(1, Math.Min(5, settings.Kalinlik)), Width = 60 };
@@ -130,7 +130,7 @@ namespace Charting
                     removeButton.Click += (s, e) => { if (levelGrid.CurrentRow != null) { levelGrid.Rows.Remove(levelGrid.CurrentRow); } };
                     resetButton.Click += (s, e) => { fillLevels(NesneAyar.FiboSeviyeleri, null); };
                     this.Controls.AddRange(new Control[] { addButton, removeButton, resetButton }); y += 34;
-                    var levelColor = new P(false) { Size = new Size(90, 23) }; levelColor.B(settings.SeviyeRenk ?? settings.Renk);
+                    var levelColor = new ColorPickerControl(false) { Size = new Size(90, 23) }; levelColor.SelectedArgb = settings.SeviyeRenk ?? settings.Renk;
                     // Level style and thickness fall back to the object's own values unless a
                     // level colour has been stored. The level colour's presence marks that level
                     // styling was set.
@@ -152,11 +152,11 @@ namespace Charting
                         // A stored value outside 0 to 3 falls back to index 1.
                         extendBox.Items.AddRange(new object[] { Translations.Translate(StringTable.uC()), Translations.Translate(StringTable.uc()), Translations.Translate(StringTable.uD()), Translations.Translate(StringTable.ud()) }); extendBox.SelectedIndex = settings.FiboUzat < 0 || settings.FiboUzat > 3 ? 1 : settings.FiboUzat;
                         addRow(StringTable.uE(), extendBox);
-                        var crossColor = new P(true) { Size = new Size(160, 23), Tag = StringTable.ue() };
-                        crossColor.B(settings.CaprazRenk ?? settings.Renk); addRow(StringTable.uF(), crossColor);
+                        var crossColor = new ColorPickerControl(true) { Size = new Size(160, 23), Tag = StringTable.ue() };
+                        crossColor.SelectedArgb = settings.CaprazRenk ?? settings.Renk; addRow(StringTable.uF(), crossColor);
                         // The cross colour is stored only when it differs from the main colour.
                         // Null means it follows the main colour.
-                        saveActions.Add(() => { settings.CaprazRenk = crossColor.a() != settings.Renk ? (int?)crossColor.a() : null; });
+                        saveActions.Add(() => { settings.CaprazRenk = crossColor.SelectedArgb != settings.Renk ? (int?)crossColor.SelectedArgb : null; });
                     }
                     saveActions.Add(() =>
                     {
@@ -182,7 +182,7 @@ namespace Charting
                         // arrays.
                         settings.FiboSeviye = levels.Count > 0 ? levels.ToArray() : null;
                         settings.FiboAciklama = levels.Count > 0 ? descriptions.ToArray() : null;
-                        settings.SeviyeRenk = levelColor.a();
+                        settings.SeviyeRenk = levelColor.SelectedArgb;
                         settings.SeviyeStil = levelStyle.SelectedIndex;
                         settings.SeviyeKalinlik = levelThickness.SelectedIndex + 1;
                         settings.FiboEtiket = labelBox.SelectedIndex;
@@ -282,12 +282,12 @@ namespace Charting
             var lineTextBox = new TextBox { Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical, Size = new Size(330, 54), Text = (settings.CizgiMetni ?? StringTable.GetString18()).Replace(StringTable.Es(), StringTable.GetString327()), Tag = StringTable.uj() };
             addRow(StringTable.GetString301(), lineTextBox); y += 30;
             var fontPanel = new Panel { Size = new Size(340, 25), Tag = StringTable.uK() };
-            var colorPicker = new P(false) { Size = new Size(120, 23), Location = new Point(0, 0) };
-            colorPicker.B(settings.CizgiMetinRenk ?? settings.Renk); bool hasLineColor = settings.CizgiMetinRenk.HasValue;
+            var colorPicker = new ColorPickerControl(false) { Size = new Size(120, 23), Location = new Point(0, 0) };
+            colorPicker.SelectedArgb = settings.CizgiMetinRenk ?? settings.Renk; bool hasLineColor = settings.CizgiMetinRenk.HasValue;
             // Any colour pick marks the caption colour as set, even if it equals the main colour.
             // Without a pick, saving keeps null so the caption continues to follow the main
             // colour.
-            colorPicker.A(color => hasLineColor = true);
+            colorPicker.ValueChanged += color => hasLineColor = true;
             var sizeBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 60, Location = new Point(126, 0), Tag = StringTable.uk() };
             foreach (int size in new[] { 10, 11, 12, 14, 16, 20, 24, 28, 32, 40 }) sizeBox.Items.Add(size);
             // A stored size outside the fixed list is added, so SelectedItem can select it and
@@ -310,7 +310,7 @@ namespace Charting
             // The line-break token is swapped for the editor's line break on load and back on
             // save. Trailing whitespace is trimmed, and empty text is stored as null.
             saveActions.Add(() => { string lineText = lineTextBox.Text.Replace(StringTable.GetString327(), StringTable.Es()).TrimEnd(); settings.CizgiMetni = lineText.Length > 0 ? lineText : null;
-                settings.CizgiMetinRenk = hasLineColor ? (int?)colorPicker.a() : null; settings.CizgiMetinBoyut = (int)sizeBox.SelectedItem;
+                settings.CizgiMetinRenk = hasLineColor ? (int?)colorPicker.SelectedArgb : null; settings.CizgiMetinBoyut = (int)sizeBox.SelectedItem;
                 settings.CizgiMetinKalin = boldCheckBox.Checked; settings.CizgiMetinItalik = italicCheckBox.Checked; settings.CizgiMetinDikey = verticalBox.SelectedIndex; settings.CizgiMetinYatay = horizontalBox.SelectedIndex; });
         }
 

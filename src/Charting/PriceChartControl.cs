@@ -49,7 +49,7 @@ namespace Charting
         }
 
         private static Color ColorOf(int argb) { return Color.FromArgb(argb); }
-        private static bool IsNone(int argb) { return P.A(argb); }
+        private static bool IsNone(int argb) { return ColorPickerControl.IsTransparent(argb); }
 
         protected override void OnPaint(PaintEventArgs e)
         {

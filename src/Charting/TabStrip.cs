@@ -64,20 +64,20 @@ namespace Charting
             Graphics g = pe.Graphics;
             g.Clear(BackColor);
             // Cleared here and refilled in document order, so index i of tabRects is always
-            // Documents[i] as of the last paint.
+            // Charts[i] as of the last paint.
             tabRects.Clear();
             int x = 2;
-            for (int i = 0; i < tabManager.Documents.Count; i++)
+            for (int i = 0; i < tabManager.Charts.Count; i++)
             {
-                ChartPanel tab = tabManager.Documents[i];
-                string text = tab.TabText();
+                ChartPanel tab = tabManager.Charts[i];
+                string text = tab.GetTitle();
                 // The 30px of padding covers the 4px left inset plus the close box. A 50px-wide
                 // caption gives an 80px tab.
                 int w = TextRenderer.MeasureText(g, text, Font).Width + 30;
                 Rectangle tabRect = new Rectangle(x, 0, w, Height - 2);
                 tabRects.Add(tabRect);
                 // Reference comparison: only the same panel instance counts as active.
-                bool isActive = (object)tab == (object)tabManager.ActiveDocument();
+                bool isActive = (object)tab == (object)tabManager.ActiveDocument;
                 var b2 = new SolidBrush(isActive ? ThemeManager.Palette.Selection : ((i == hoveredTabIndex) ? ThemeManager.Palette.SelectionLight : BackColor));
                 try
                 {
@@ -147,7 +147,7 @@ namespace Charting
             // Reset on every paint, so a stale rectangle cannot take clicks after the siblings go
             // away.
             addButtonRect = Rectangle.Empty;
-            if (tabManager.HasSiblings())
+            if (tabManager.HasSiblings)
             {
                 addButtonRect = new Rectangle(Width - 24, 2, 20, Height - 5);
                 if (isAddButtonHovered)
@@ -239,10 +239,10 @@ namespace Charting
             }
             int i = HitTest(e.Location);
             // The count check guards against documents removed since the last paint, which would
-            // make tabRects longer than Documents.
-            if (i >= 0 && i < tabManager.Documents.Count)
+            // make tabRects longer than Charts.
+            if (i >= 0 && i < tabManager.Charts.Count)
             {
-                var tab = tabManager.Documents[i];
+                var tab = tabManager.Charts[i];
                 // A middle click closes the tab anywhere on it, not just on the close box.
                 if (e.Button == MouseButtons.Middle)
                 {
@@ -260,14 +260,14 @@ namespace Charting
                 if (e.Button == MouseButtons.Right)
                 {
                     var menu = new ContextMenuStrip();
-                    if (!tabManager.IsSingleView())
+                    if (!tabManager.IsSingleView)
                     {
                         menu.Items.Add(Translations.Translate(StringTable.GetSingleViewText()), null, delegate
                         {
                             tabManager.ShowSingle(tab);
                         });
                     }
-                    if (tabManager.HasSiblings())
+                    if (tabManager.HasSiblings)
                     {
                         menu.Items.Add(Translations.Translate(StringTable.GetRestoreText()), null, delegate
                         {
@@ -300,17 +300,17 @@ namespace Charting
             int i = HitTest(e.Location);
             // Double-clicking the close box is excluded so that a fast double close does not also
             // toggle the view.
-            if (i >= 0 && i < tabManager.Documents.Count && !CloseRect((Rectangle)tabRects[i]).Contains(e.Location))
+            if (i >= 0 && i < tabManager.Charts.Count && !CloseRect((Rectangle)tabRects[i]).Contains(e.Location))
             {
                 // A double click toggles between the single view of this tab and the restored
                 // layout.
-                if (tabManager.IsSingleView())
+                if (tabManager.IsSingleView)
                 {
                     tabManager.RestoreLayout();
                 }
                 else
                 {
-                    tabManager.ShowSingle(tabManager.Documents[i]);
+                    tabManager.ShowSingle(tabManager.Charts[i]);
                 }
             }
         }
