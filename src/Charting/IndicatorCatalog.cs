@@ -101,7 +101,7 @@ namespace Charting
         /// </summary>
         public static IndicatorInfo GetInfo(GostergeAyar settings)
         {
-            if (settings != null && settings.Tur == "ozel" && CustomFactory != null)
+            if (settings != null && settings.Tur == Resources.StringTable.GetString920() && CustomFactory != null)
             {
                 return CustomFactory(settings);
             }
@@ -110,7 +110,7 @@ namespace Charting
 
         public static bool IsCustom(GostergeAyar settings)
         {
-            return settings != null && settings.Tur == "ozel";
+            return settings != null && settings.Tur == Resources.StringTable.GetString920();
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace Charting
         {
             // Custom indicators are named by the hook when it is set. Otherwise the Dosya file
             // name without its extension is used, or "?" when Dosya is null.
-            if (settings.Tur == "ozel")
+            if (settings.Tur == Resources.StringTable.GetString920())
             {
                 return CustomNameFactory != null ? CustomNameFactory(settings) : Path.GetFileNameWithoutExtension(settings.Dosya ?? "?");
             }
@@ -733,7 +733,7 @@ namespace Charting
         {
             int count = candles.Count;
             List<double[]> lines = new List<double[]>();
-            if (settings.Tur == "ozel")
+            if (settings.Tur == Resources.StringTable.GetString920())
             {
                 return lines;
             }
