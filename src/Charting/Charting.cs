@@ -435,10 +435,9 @@ namespace Charting
         private readonly Func<List<string>> loadItems;
         private readonly Action<List<string>> saveItems;
 
-        [global::System.Runtime.CompilerServices.SpecialName]
-        public List<string> Items()
+        public List<string> Items
         {
-            return OverrideItems ?? DefaultItems;
+            get { return OverrideItems ?? DefaultItems; }
         }
         public Setting(string name, List<string> defaultItems, Func<List<string>> load, Action<List<string>> save)
         {
