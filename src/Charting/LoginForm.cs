@@ -270,7 +270,7 @@ namespace Charting
                     {
                         Icon = icon;
                     }
-                    Translations.A(this, branding);
+                    BrandingApplier.Apply(this, branding);
                 });
             });
         }
