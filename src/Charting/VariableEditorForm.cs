@@ -54,6 +54,9 @@ namespace Charting
 
         public int ItemCount => liste.Items.Count;
 
+        /// <summary>The rows as "name=value" pairs, as the list shows them.</summary>
+        public string Summary() => string.Join("; ", liste.Items.Cast<ListViewItem>().Select(x => x.SubItems[0].Text + "=" + x.SubItems[1].Text).ToArray());
+
         void Yenile()
         {
             // The selected name is remembered by its Tag so the same row can be selected again
