@@ -15,30 +15,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern IntPtr WindowFromPoint(Point p);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr h, StringBuilder sb, int n);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool EnumWindows(WindowEnumProc p, IntPtr l);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern int GetWindowThreadProcessId(IntPtr h, out int pid);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr h);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr h, out WindowRect r);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern IntPtr SendMessageW(IntPtr h, int m, IntPtr w, IntPtr l);
-
-        [System.Runtime.InteropServices.DllImport("USER32.DLL")]
-        private static extern bool GetUpdateRect(IntPtr h, out UpdateRect r, bool e);
-
         private void RefreshHoldings()
         {
             var accumulator = new Accumulator();

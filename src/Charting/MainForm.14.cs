@@ -2,36 +2,6 @@ namespace Charting
 {
     public partial class MainForm : System.Windows.Forms.Form
     {
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-        private static extern nint WindowFromPoint(System.Drawing.Point p);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int GetClassName(nint p, System.Text.StringBuilder p1, int p2);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc p, nint p1);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern int GetWindowThreadProcessId(nint p, out int p1);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(nint p);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int GetWindowText(nint p, System.Text.StringBuilder p1, int p2);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(nint p, out WindowRect p1);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern nint SendMessageW(nint p, int p1, nint p2, nint p3);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(nint p, out UpdateRect p1, bool p2);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern nint SendMessage(nint p, int p1, nint p2, nint p3);
-
         /// <summary>
         /// Opens the settings dialog for the chart's expert. The chart changes only after OK. A
         /// restart happens only when the inputs differ; the permission flag and the saved layout

@@ -11,24 +11,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")] private static extern IntPtr WindowFromPoint(Point p0);
-        /// <summary>
-        /// With CharSet.Unicode the StringBuilder is a wide-character buffer, and the int argument
-        /// is its capacity in characters.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)] private static extern int GetClassName(IntPtr p0, StringBuilder p1, int p2);
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")] private static extern bool EnumWindows(WindowEnumProc p0, IntPtr p1);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")] private static extern int GetWindowThreadProcessId(IntPtr p0, out int p1);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")] private static extern bool IsWindowVisible(IntPtr p0);
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)] private static extern int GetWindowText(IntPtr p0, StringBuilder p1, int p2);
-        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(IntPtr p0, out WindowRect p1);
-        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern IntPtr SendMessageW(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
-        [DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(IntPtr p0, out UpdateRect p1, bool p2);
-        [DllImport("user32.dll", EntryPoint = "SendMessage")] private static extern IntPtr SendMessage(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
-
         private void OnTreeKeyDown(object cu, KeyEventArgs cv)
         {
             if (cv.KeyCode == Keys.Return && NavTree.SelectedNode != null)

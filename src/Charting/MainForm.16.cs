@@ -15,16 +15,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll")] private static extern nint WindowFromPoint(Point point);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetClassName(nint hWnd, StringBuilder buffer, int maxCount);
-        [DllImport("user32.dll")] private static extern bool EnumWindows(WindowEnumProc callback, nint lParam);
-        [DllImport("user32.dll")] private static extern int GetWindowThreadProcessId(nint hWnd, out int processId);
-        [DllImport("user32.dll")] private static extern bool IsWindowVisible(nint hWnd);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetWindowText(nint hWnd, StringBuilder buffer, int maxCount);
-        [DllImport("user32.dll")] private static extern bool GetWindowRect(nint hWnd, out WindowRect rect);
-        [DllImport("user32.dll")] private static extern nint SendMessageW(nint hWnd, int msg, nint wParam, nint lParam);
-        [DllImport("user32.dll")] private static extern bool GetUpdateRect(nint hWnd, out UpdateRect rect, [MarshalAs(UnmanagedType.Bool)] bool erase);
-        [DllImport("user32.dll")] private static extern nint SendMessage(nint hWnd, int msg, nint wParam, nint lParam);
         private List<Instrument> GetAllRecords() { return GetSortedSymbols(); }
         /// <summary>
         /// If the key is not in the map, the current selection is kept.

@@ -35,43 +35,6 @@ namespace Charting
         /// initialization fails.
         /// </summary>
         private static readonly Dictionary<string, string> codeNames = new Dictionary<string, string> { { StringTable.GetString1197(), StringTable.GetString1650() }, { StringTable.GetString1651(), StringTable.GetString1652() }, { StringTable.GetString1653(), StringTable.GetString1654() }, { StringTable.GetString1655(), StringTable.GetString1656() }, { StringTable.GetString1657(), StringTable.GetString1658() }, { StringTable.GetString1659(), StringTable.GetString1660() }, { StringTable.GetString1661(), StringTable.GetString1662() }, { StringTable.GetString1663(), StringTable.GetString1664() }, { StringTable.GetString1665(), StringTable.GetString1666() }, { StringTable.GetString1667(), StringTable.GetString1668() }, { StringTable.GetString1669(), StringTable.GetString1670() }, { StringTable.GetString1671(), StringTable.GetString1672() }, { StringTable.GetString1673(), StringTable.GetString1674() }, { StringTable.GetString1675(), StringTable.GetString1676() }, { StringTable.GetString1677(), StringTable.GetString1678() }, { StringTable.GetString1679(), StringTable.GetString1680() }, { StringTable.GetString1681(), StringTable.GetString1682() }, { StringTable.GetString1683(), StringTable.GetString1684() }, { StringTable.GetString1685(), StringTable.GetString1686() }, { StringTable.GetString1687(), StringTable.GetString1688() }, { StringTable.GetString1689(), StringTable.GetString1688() }, { StringTable.GetString1690(), StringTable.GetString1691() }, { StringTable.GetString1692(), StringTable.GetString1693() }, { StringTable.GetString1694(), StringTable.GetString1695() }, { StringTable.GetString1696(), StringTable.GetString1697() }, { StringTable.GetString1698(), StringTable.GetString1699() }, { StringTable.GetString1700(), StringTable.GetString1701() }, { StringTable.GetString1702(), StringTable.GetString1703() }, { StringTable.GetString1704(), StringTable.GetString1705() }, { StringTable.GetString1706(), StringTable.GetString1707() }, { StringTable.GetString1708(), StringTable.GetString1709() }, { StringTable.GetString1710(), StringTable.GetString1711() } };
-        [DllImport("user32.dll")]
-        private static extern IntPtr WindowFromPoint(Point point);
-
-        /// <summary>
-        /// maxCount is the capacity of the buffer passed in, so size the StringBuilder before the
-        /// call.
-        /// </summary>
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr hWnd, StringBuilder buffer, int maxCount);
-
-        [DllImport("user32.dll")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-        [DllImport("user32.dll")]
-        private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-
-        [DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder buffer, int maxCount);
-
-        [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr SendMessageW(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam);
-
-        /// <summary>
-        /// erase is marshalled as a four-byte Win32 BOOL, not a one-byte bool.
-        /// </summary>
-        [DllImport("user32.dll")]
-        private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, [MarshalAs(UnmanagedType.Bool)] bool erase);
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam);
-
         private void SelectPreviousPeriod()
         {
             // Each period selector only stores the period key and then reloads history, so the

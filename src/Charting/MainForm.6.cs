@@ -14,31 +14,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-        private static extern IntPtr WindowFromPoint(Point point);
-        /// <summary>
-        /// CharSet.Unicode makes the StringBuilder receive UTF-16 text. maxCount is its capacity in
-        /// characters.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxCount);
-        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
-        [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
         private ToolStripMenuItem BuildMainMenu()
         {
             RecentChartsMenuUpdater updater = new RecentChartsMenuUpdater();

@@ -15,36 +15,6 @@ namespace Charting
 
 	public partial class MainForm : global::System.Windows.Forms.Form
 	{
-		[DllImport("user32.dll", EntryPoint = "WindowFromPoint", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern IntPtr WindowFromPoint(global::System.Drawing.Point point);
-
-		[DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode, ExactSpelling = false)]
-		private static extern int GetClassName(IntPtr hWnd, global::System.Text.StringBuilder className, int maxCount);
-
-		[DllImport("user32.dll", EntryPoint = "EnumWindows", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-
-		[DllImport("user32.dll", EntryPoint = "IsWindowVisible", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern bool IsWindowVisible(IntPtr hWnd);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode, ExactSpelling = false)]
-		private static extern int GetWindowText(IntPtr hWnd, global::System.Text.StringBuilder text, int maxCount);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowRect", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-
-		[DllImport("user32.dll", EntryPoint = "SendMessageW", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern IntPtr SendMessageW(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "GetUpdateRect", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
-
-		[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.None, ExactSpelling = false)]
-		private static extern IntPtr SendMessage(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam);
-
 		private void SendUsageRecord(ChartPanel chart, Dictionary<string, object> record, string kind, double amount)
 		{
 			if (record == null || chart.Formatter == null || !this.EnsureAuthorized())

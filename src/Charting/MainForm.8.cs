@@ -9,30 +9,6 @@ namespace Charting {
     using Resources;
 
     public partial class MainForm : Form {
-        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-        private static extern IntPtr WindowFromPoint(Point point);
-
-        [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr handle, StringBuilder className, int maxCount);
-
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern int GetWindowThreadProcessId(IntPtr handle, out int processId);
-
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr handle);
-
-        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(IntPtr handle, out WindowRect rect);
-
-        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern IntPtr SendMessageW(IntPtr handle, int message, IntPtr wParam, IntPtr lParam);
-
-        [DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(IntPtr handle, out UpdateRect rect, bool erase);
-
         private static IntPtr MakeLParam(int low, int high) {
             // Shift binds tighter than & and |, so this is (high << 16) | (low & 65535). Only low
             // is masked to 16 bits; high is not. With low = 10 and high = 20 the result is

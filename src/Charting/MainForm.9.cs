@@ -14,18 +14,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll")] private static extern IntPtr WindowFromPoint(Point p);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetClassName(IntPtr h, StringBuilder s, int n);
-        [DllImport("user32.dll")] private static extern bool EnumWindows(WindowEnumProc ep, IntPtr lp);
-        [DllImport("user32.dll")] private static extern int GetWindowThreadProcessId(IntPtr h, out int pid);
-        [DllImport("user32.dll")] private static extern bool IsWindowVisible(IntPtr h);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetWindowText(IntPtr h, StringBuilder s, int n);
-        [DllImport("user32.dll")] private static extern bool GetWindowRect(IntPtr h, out WindowRect r);
-        [DllImport("user32.dll")]
-        private static extern IntPtr SendMessageW(IntPtr h, int m, IntPtr w, IntPtr l);
-        [DllImport("user32.dll")] private static extern bool GetUpdateRect(IntPtr h, out UpdateRect r, bool erase);
-        [DllImport("user32.dll")] private static extern IntPtr SendMessage(IntPtr h, int m, IntPtr w, IntPtr l);
-
         #region Sembol listesi
         public void ApplySymbolSet(string cu)
         {
