@@ -195,7 +195,7 @@ namespace App
                     log.AppendLine(StringTable.GetString3130() + serverName);
                     log.AppendLine(StringTable.GetString3131() + (LoginForm.LastMessage ?? StringTable.GetString3132()).Replace(StringTable.GetString453(), StringTable.GetString323()));
                     log.AppendLine(StringTable.GetString3133() + result);
-                    log.AppendLine(StringTable.GetString3134() + (login.SelectedServer != null ? login.SelectedServer.Ad + StringTable.GetString172() + login.SelectedServer.Tur + StringTable.GetString174() : StringTable.GetString239()));
+                    log.AppendLine(StringTable.GetString3134() + (login.CurrentServer != null ? login.CurrentServer.Ad + StringTable.GetString172() + login.CurrentServer.Tur + StringTable.GetString174() : StringTable.GetString239()));
                     log.AppendLine(StringTable.GetString3135() + (login.CurrentSession != null ? login.CurrentSession.GetRole() : StringTable.GetString239()));
                     log.AppendLine(StringTable.GetString3136() + (login.CurrentSession != null ? login.CurrentSession.UserCode : StringTable.GetString239()));
                     // The session is disconnected only to release it; a disconnect failure must
@@ -637,7 +637,7 @@ namespace App
                                 return;
                             }
                             session = login.CurrentSession;
-                            server = login.SelectedServer;
+                            server = login.CurrentServer;
                             branding = login.ServerIcon ?? ServerBranding.Load(server);
                         }
                     }
@@ -651,15 +651,15 @@ namespace App
                 catch
                 {
                 }
-                TerminalWindow window = new TerminalWindow(settings, session, server, branding);
+                MainForm window = new MainForm(settings, session, server, branding);
                 Application.Run(window);
-                if (!window.RestartRequested)
+                if (!window.AccountChanged)
                 {
                     return;
                 }
                 // A restart with no account chosen, or one without a stored password, goes to the
                 // login form.
-                pendingAccount = window.SwitchAccount;
+                pendingAccount = window.Account;
             }
         }
 

@@ -806,7 +806,7 @@ namespace Charting {
             public void Notify() {
                 // Nothing is shown once the host is closing.
                 if (!Host.IsClosing) {
-                    Host.A(Translations.Translate(StringTable.GetString319()), string.Concat(Translations.Translate(StringTable.aON()), StringTable.ds(), Title), StringTable.GetString324());
+                    Host.AddLogEntry(Translations.Translate(StringTable.GetString319()), string.Concat(Translations.Translate(StringTable.aON()), StringTable.ds(), Title), StringTable.GetString324());
                 }
             }
         }

@@ -27,16 +27,16 @@ namespace Charting {
 			logoItem.Click+=this.OnRefreshRequested;
 			// The quick menu starts with no items; PrepareDropDown gives it a disabled placeholder
 			// and fills it each time it opens.
-			var quickMenu = this.CreateSubmenu(StringTable.GetString176(), new ToolStripItem[0]);
+			var quickMenu = CreateSubmenu(StringTable.GetString176(), new ToolStripItem[0]);
 			this.PrepareDropDown(quickMenu);
-			var trackedItem = this.CreateMenuItem(StringTable.GetString177(), Keys.None, this.OnBdClicked);
+			var trackedItem = CreateMenuItem(StringTable.GetString177(), Keys.None, this.OnBdClicked);
 			// Kept in trackedMenuItems so this entry can still be reached after the menu is built.
 			this.trackedMenuItems.Add(trackedItem);
-			var beItem = this.CreateMenuItem(StringTable.GetString178(), Keys.None, this.OnBeClicked);
+			var beItem = CreateMenuItem(StringTable.GetString178(), Keys.None, this.OnBeClicked);
 			// Entries with a null handler show in the menu but run nothing when clicked. The
 			// shortcuts set here are Ctrl+F4, Ctrl+S and Ctrl+Shift+D.
-			var fileSubmenu = this.CreateSubmenu(StringTable.GetString179(), new ToolStripItem[] { quickMenu, this.BuildEmptyMenu(), trackedItem, beItem, this.BuildSettingsMenu(), this.CreateMenuItem(StringTable.GetString12(), Keys.F4|Keys.Control, this.OnActiveDocumentAction), this.CreateMenuItem(StringTable.GetString180(), Keys.S|Keys.Control, this.OnAgClicked), this.CreateMenuItem(StringTable.GetString181(), Keys.None, this.OnAhClicked), this.CreateMenuItem(StringTable.GetString182(), Keys.None, this.OnOpenMwPanel), this.CreateSeparator(), this.CreateMenuItem(StringTable.GetString183(), Keys.D|Keys.Shift|Keys.Control, this.OnSecondaryInvoke), this.CreateSeparator(), this.CreateMenuItemWithShortcutText(StringTable.GetString184(), StringTable.GetString185(), null), this.CreateMenuItem(StringTable.GetString186(), Keys.None, null), this.CreateMenuItem(StringTable.GetString187(), Keys.None, null), this.CreateSeparator(), this.CreateMenuItem(StringTable.GetString188(), Keys.None, this.OnNClicked), this.CreateMenuItem(StringTable.GetString189(), Keys.None, this.OnExitClicked), this.CreateMenuItem(StringTable.GetString190(), Keys.None, this.OnJClicked), this.CreateSeparator(), this.CreateMenuItem(StringTable.GetString191(), Keys.None, this.OnCloseClicked) });
-			var panelsSubmenu = this.CreateSubmenu(StringTable.GetString192(), new ToolStripItem[] { this.CreateMenuItem(StringTable.GetString193(), Keys.None, this.OnOpenPanelA), this.CreateMenuItem(StringTable.GetString194(), Keys.None, this.OnOpenPanelB), this.CreateSeparator(), this.CreateMenuItem(StringTable.GetString195(), Keys.None, this.OnRefreshLayout) });
+			var fileSubmenu = CreateSubmenu(StringTable.GetString179(), new ToolStripItem[] { quickMenu, this.BuildEmptyMenu(), trackedItem, beItem, this.BuildSettingsMenu(), CreateMenuItem(StringTable.GetString12(), Keys.F4|Keys.Control, this.OnActiveDocumentAction), CreateMenuItem(StringTable.GetString180(), Keys.S|Keys.Control, this.OnAgClicked), CreateMenuItem(StringTable.GetString181(), Keys.None, this.OnAhClicked), CreateMenuItem(StringTable.GetString182(), Keys.None, this.OnOpenMwPanel), CreateSeparator(), CreateMenuItem(StringTable.GetString183(), Keys.D|Keys.Shift|Keys.Control, this.OnSecondaryInvoke), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString184(), StringTable.GetString185(), null), CreateMenuItem(StringTable.GetString186(), Keys.None, null), CreateMenuItem(StringTable.GetString187(), Keys.None, null), CreateSeparator(), CreateMenuItem(StringTable.GetString188(), Keys.None, this.OnNClicked), CreateMenuItem(StringTable.GetString189(), Keys.None, this.OnExitClicked), CreateMenuItem(StringTable.GetString190(), Keys.None, this.OnJClicked), CreateSeparator(), CreateMenuItem(StringTable.GetString191(), Keys.None, this.OnCloseClicked) });
+			var panelsSubmenu = CreateSubmenu(StringTable.GetString192(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString193(), Keys.None, this.OnOpenPanelA), CreateMenuItem(StringTable.GetString194(), Keys.None, this.OnOpenPanelB), CreateSeparator(), CreateMenuItem(StringTable.GetString195(), Keys.None, this.OnRefreshLayout) });
 			// Each language entry is checked only when Translator.CurrentLanguage equals its code
 			// string. If the current language matches none of them, no entry is checked.
 			var firstLanguageItem = new ToolStripMenuItem(StringTable.GetString196()) {
@@ -76,53 +76,53 @@ namespace Charting {
 			this.ChartMenu.Click+=this.ToggleTimeToolbar;
 			this.AccountMenu = new ToolStripMenuItem(Translations.Translate(StringTable.GetString54())) { Checked = this.settings.AracIslem };
 			this.AccountMenu.Click+=this.ToggleOperationToolbar;
-			this.ToolsMenu = this.CreateMenuItem(StringTable.GetString205(), Keys.None, this.ToggleStatusBar);
-			this.FileMenu = this.CreateMenuItem(StringTable.GetString206(), Keys.M|Keys.Control, this.ToggleMwPanel);
-			this.ViewMenu = this.CreateMenuItem(StringTable.GetString207(), Keys.T|Keys.Control, this.ToggleToolbox);
-			this.WindowMenu = this.CreateMenuItem(StringTable.GetString208(), Keys.F11, this.OnShowMw);
+			this.ToolsMenu = CreateMenuItem(StringTable.GetString205(), Keys.None, this.ToggleStatusBar);
+			this.FileMenu = CreateMenuItem(StringTable.GetString206(), Keys.M|Keys.Control, this.ToggleMwPanel);
+			this.ViewMenu = CreateMenuItem(StringTable.GetString207(), Keys.T|Keys.Control, this.ToggleToolbox);
+			this.WindowMenu = CreateMenuItem(StringTable.GetString208(), Keys.F11, this.OnShowMw);
 			// ViewToggleItem and ThemeMenu are assigned inside the array initializer. The field
 			// keeps the same item that is placed in the submenu.
-			var viewSubmenu = this.CreateSubmenu(StringTable.GetString209(), new ToolStripItem[] {
-				this.CreateSubmenu(StringTable.GetString210(), new ToolStripItem[] {
+			var viewSubmenu = CreateSubmenu(StringTable.GetString209(), new ToolStripItem[] {
+				CreateSubmenu(StringTable.GetString210(), new ToolStripItem[] {
 					firstLanguageItem,
 					secondLanguageItem,
 					thirdLanguageItem
 				}),
-				this.CreateSubmenu(StringTable.GetString211(), new ToolStripItem[] {
+				CreateSubmenu(StringTable.GetString211(), new ToolStripItem[] {
 					menuHandlers.primaryThemeItem,
 					menuHandlers.secondaryThemeItem,
 					menuHandlers.tertiaryThemeItem
 				}),
-				this.CreateSeparator(),
-				this.CreateSubmenu(StringTable.GetString212(), new ToolStripItem[] {
+				CreateSeparator(),
+				CreateSubmenu(StringTable.GetString212(), new ToolStripItem[] {
 					this.HelpMenu,
 					this.AccountMenu,
 					this.OrdersMenu,
 					this.ChartMenu,
-					this.CreateSeparator(),
-					this.CreateMenuItem(StringTable.GetString59(), Keys.None, this.OnShowTools)
+					CreateSeparator(),
+					CreateMenuItem(StringTable.GetString59(), Keys.None, this.OnShowTools)
 				}),
 				this.ToolsMenu,
-				this.ViewToggleItem = this.CreateMenuItem(StringTable.GetString213(), Keys.None, this.ToggleGraphicToolbar),
-				this.CreateSeparator(),
-				this.CreateMenuItem(StringTable.GetString214(), Keys.U|Keys.Control, this.OnOpenTreeNav),
-				this.CreateMenuItem(StringTable.GetString215(), Keys.F|Keys.Control, this.OnRefreshTreeNav),
-				this.CreateMenuItem(StringTable.GetString216(), Keys.None, null),
-				this.CreateSeparator(),
+				this.ViewToggleItem = CreateMenuItem(StringTable.GetString213(), Keys.None, this.ToggleGraphicToolbar),
+				CreateSeparator(),
+				CreateMenuItem(StringTable.GetString214(), Keys.U|Keys.Control, this.OnOpenTreeNav),
+				CreateMenuItem(StringTable.GetString215(), Keys.F|Keys.Control, this.OnRefreshTreeNav),
+				CreateMenuItem(StringTable.GetString216(), Keys.None, null),
+				CreateSeparator(),
 				this.FileMenu,
-				this.ThemeMenu = this.CreateMenuItem(StringTable.GetString217(), Keys.D|Keys.Control, this.ToggleDataWindow),
+				this.ThemeMenu = CreateMenuItem(StringTable.GetString217(), Keys.D|Keys.Control, this.ToggleDataWindow),
 				this.CreateNavToggleItem(),
 				this.ViewMenu,
-				this.CreateMenuItem(StringTable.GetString218(), Keys.R|Keys.Control, null),
-				this.CreateMenuItem(StringTable.GetString219(), Keys.E|Keys.Alt, this.OnRefreshDataWindow),
-				this.CreateSeparator(),
+				CreateMenuItem(StringTable.GetString218(), Keys.R|Keys.Control, null),
+				CreateMenuItem(StringTable.GetString219(), Keys.E|Keys.Alt, this.OnRefreshDataWindow),
+				CreateSeparator(),
 				this.WindowMenu
 			});
 			var chartSubmenu = this.BuildChartMenu();
 			var shortcutSubmenu = this.BuildShortcutMenu();
-			var viewerSubmenu = this.CreateSubmenu(StringTable.GetString220(), new ToolStripItem[] { this.CreateMenuItem(StringTable.GetString221(), Keys.F9, this.OnOpenViewer), this.CreateSeparator(), this.CreateMenuItemWithShortcutText(StringTable.GetString222(), StringTable.GetString223(), this.OnBdCommand), this.CreateMenuItem(StringTable.GetString224(), Keys.F3, this.OnBgAction), this.CreateSeparator(), this.CreateMenuItem(StringTable.GetString225(), Keys.O|Keys.Control, this.OnAmAction) });
+			var viewerSubmenu = CreateSubmenu(StringTable.GetString220(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString221(), Keys.F9, this.OnOpenViewer), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString222(), StringTable.GetString223(), this.OnBdCommand), CreateMenuItem(StringTable.GetString224(), Keys.F3, this.OnBgAction), CreateSeparator(), CreateMenuItem(StringTable.GetString225(), Keys.O|Keys.Control, this.OnAmAction) });
 			var mainSubmenu = this.BuildMainMenu();
-			var helpSubmenu = this.CreateSubmenu(StringTable.GetString226(), new ToolStripItem[] { this.CreateMenuItemWithShortcutText(StringTable.GetString227(), StringTable.GetString228(), null), this.CreateMenuItem(StringTable.GetString229(), Keys.None, null), this.CreateMenuItem(StringTable.GetString230(), Keys.None, this.OnShowPanelTrue), this.CreateSeparator(), this.CreateMenuItem(StringTable.GetString231(), Keys.None, this.OnMRefresh), this.CreateMenuItem(StringTable.GetString232(), Keys.None, this.OnPRefresh) });
+			var helpSubmenu = CreateSubmenu(StringTable.GetString226(), new ToolStripItem[] { CreateMenuItemWithShortcutText(StringTable.GetString227(), StringTable.GetString228(), null), CreateMenuItem(StringTable.GetString229(), Keys.None, null), CreateMenuItem(StringTable.GetString230(), Keys.None, this.OnShowPanelTrue), CreateSeparator(), CreateMenuItem(StringTable.GetString231(), Keys.None, this.OnMRefresh), CreateMenuItem(StringTable.GetString232(), Keys.None, this.OnPRefresh) });
 			// The order in this array is the order on the menu bar, with the logo first.
 			this.MenuBar.Items.AddRange(new ToolStripItem[] {
 				logoItem,

@@ -369,7 +369,7 @@ namespace Charting
 
             public void ShowErrorAndClose()
             {
-                owner.AddEvent(Translations.Translate(StringTable.GetString1313()), message, StringTable.GetString320());
+                owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), message, StringTable.GetString320());
                 // With a startup argument the error is only logged; there is no dialog and no
                 // close.
                 if (Program.StartupArgument != null)
@@ -449,7 +449,7 @@ namespace Charting
 
             public void OnToolsButtonClick(object sender, EventArgs e)
             {
-                owner.BuildMainMenu(toolsButton.DropDownItems);
+                owner.BuildTemplatesMenu(toolsButton.DropDownItems);
             }
 
             public ToolStripButton CreateToolButton(string name, string text, string shortcut, Action onClick)
@@ -713,7 +713,7 @@ namespace Charting
                         VersionCheck.Latest = info;
                         owner.StatusExtra.Text = Translations.Translate(StringTable.GetString4918()) + StringTable.GetString323() + info.version;
                         owner.StatusExtra.Visible = true;
-                        owner.AddEvent(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString4918()) + StringTable.GetString323() + info.version, StringTable.GetString324());
+                        owner.AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString4918()) + StringTable.GetString323() + info.version, StringTable.GetString324());
                         // The update dialog appears only once per version unless forceShow; a
                         // minimised window is restored first so the modal dialog is visible.
                         if (forceShow || VersionCheck.LastShownVersion != info.version)
@@ -759,10 +759,10 @@ namespace Charting
                 }
                 if (errorMessage != null)
                 {
-                    owner.AddEvent(Translations.Translate(StringTable.GetString1313()), errorMessage, StringTable.GetString320());
+                    owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), errorMessage, StringTable.GetString320());
                     return;
                 }
-                owner.AddEvent(Translations.Translate(StringTable.GetString1313()),
+                owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()),
                     StringTable.GetString644() + (owner.session.DisplayName.Length > 0 ? owner.session.DisplayName : owner.session.UserName) +
                     StringTable.GetString645() + Translations.Translate(StringTable.GetString3878()) + StringTable.GetString323() + owner.server.Ad +
                     StringTable.GetString172() + itemCount + StringTable.GetString3879(),
@@ -777,7 +777,7 @@ namespace Charting
 
             public void ShowFailure()
             {
-                completion.owner.AddEvent(Translations.Translate(StringTable.GetString1313()), error.Message, StringTable.GetString409());
+                completion.owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), error.Message, StringTable.GetString409());
             }
         }
 

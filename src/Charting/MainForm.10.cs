@@ -68,7 +68,7 @@ namespace Charting
 			}
 			catch (Exception ex)
 			{
-				ReportStatus(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString409());
+				AddLogEntry(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString409());
 			}
 			try
 			{
@@ -174,7 +174,7 @@ namespace Charting
 				return;
 			}
 			chart.AddIndicator(indicator);
-			ReportStatus(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Path.GetFileNameWithoutExtension(fileName) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()), StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Path.GetFileNameWithoutExtension(fileName) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()), StringTable.GetString324());
 		}
 
 		private bool ConfirmGraphicEdit(GostergeAyar indicator, string title)
@@ -249,7 +249,7 @@ namespace Charting
 			}
 			catch (Exception ex)
 			{
-				ReportStatus(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString320());
+				AddLogEntry(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString320());
 				return;
 			}
 			RefreshSuggestions();
@@ -297,7 +297,7 @@ namespace Charting
 			}
 		}
 
-		private void BuildMainMenu(ToolStripItemCollection items)
+		private void BuildTemplatesMenu(ToolStripItemCollection items)
 		{
 			MenuContext context = new MenuContext();
 			context.Owner = this;
@@ -406,7 +406,7 @@ namespace Charting
 					? StringTable.GetString854() + Translations.Translate(StringTable.GetString936()) + StringTable.GetString401() + string.Join(StringTable.GetString333(), template.MissingNames.Distinct().ToArray())
 					: StringTable.GetString18()
 			});
-			ReportStatus(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Translations.Translate(StringTable.GetString929()) + StringTable.GetString937() + symbol.Code + StringTable.GetString938() + summary, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Translations.Translate(StringTable.GetString929()) + StringTable.GetString937() + symbol.Code + StringTable.GetString938() + summary, StringTable.GetString324());
 			return summary;
 		}
 
@@ -416,7 +416,7 @@ namespace Charting
 			handler.Owner = this;
 			handler.Menu = CreateSubmenu(StringTable.GetString238(), new ToolStripItem[0]);
 			handler.Menu.DropDownOpening += new EventHandler(handler.PopulateDropDown);
-			buf.Add(handler.Menu);
+			MenuItems.Add(handler.Menu);
 			return handler.Menu;
 		}
 
@@ -437,7 +437,7 @@ namespace Charting
 				return;
 			}
 			ChartStorage.SaveChart(name, chart.Settings);
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString926()) + StringTable.GetString401() + name, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString926()) + StringTable.GetString401() + name, StringTable.GetString324());
 		}
 
 		private void AppConfig(string name)
@@ -451,14 +451,14 @@ namespace Charting
 			OnAlgoGraphChanged(chart);
 			if (!ChartStorage.LoadChart(name, chart.Settings))
 			{
-				ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
+				AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
 				return;
 			}
 			chart.ResetCacheAndSave();
 			WireChartCallbacks(chart);
 			chart.Invalidate();
 			RefreshMenuState();
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name, StringTable.GetString324());
 		}
 
 		private ToolStripMenuItem BuildSettingsMenu()
@@ -544,7 +544,7 @@ namespace Charting
 				UpdateProfileLabel();
 			}
 			settings.Save();
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString950()), StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString950()), StringTable.GetString324());
 		}
 
 		private void ChangeProfile(string profile)
@@ -581,7 +581,7 @@ namespace Charting
 				ChartStorage.ProfilVeri data = ChartStorage.LoadProfile(profile);
 				if (data == null)
 				{
-					ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
+					AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
 					return;
 				}
 				charts = data.Grafikler ?? new List<GrafikAyar>();
@@ -615,7 +615,7 @@ namespace Charting
 			settings.Save();
 			RefreshMenuState();
 			BuildWindowTitle();
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile, StringTable.GetString324());
 		}
 
 		private void RenameChart()
@@ -636,7 +636,7 @@ namespace Charting
 				return;
 			}
 			ChartStorage.SaveChartTemplate(name, chart.Settings);
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString177()) + StringTable.GetString323() + name, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString177()) + StringTable.GetString323() + name, StringTable.GetString324());
 		}
 
 		private void PickGraphicFromList()
@@ -682,11 +682,11 @@ namespace Charting
 				Instrument instrument = chartSettings != null ? itemCatalog.Find(chartSettings.Kod) : null;
 				if (instrument == null)
 				{
-					ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
+					AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
 					return;
 				}
 				OpenChart(instrument, chartSettings);
-				ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name, StringTable.GetString324());
+				AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name, StringTable.GetString324());
 			}
 			finally
 			{

@@ -121,7 +121,7 @@ namespace Charting
             UpdateSummary();
         }
 
-        private ToolStripMenuItem CreateMenuItem(string key, string text, Action action)
+        private ToolStripMenuItem CreateGroupedMenuItem(string key, string text, Action action)
         {
             var handler = new ActionHandler2();
             handler.Callback = action;
@@ -238,19 +238,19 @@ namespace Charting
             var state = new ToolbarMenuState();
             state.Owner = this;
 
-            var resetItem = CreateMenuItem(StringTable.GetString1274(), StringTable.GetString474(), ResetHistory);
+            var resetItem = CreateGroupedMenuItem(StringTable.GetString1274(), StringTable.GetString474(), ResetHistory);
 
-            var clearItem = CreateMenuItem(StringTable.GetString1275(), StringTable.GetString1276(), ClearHistoryAndRefresh);
+            var clearItem = CreateGroupedMenuItem(StringTable.GetString1275(), StringTable.GetString1276(), ClearHistoryAndRefresh);
 
-            var previousItem = CreateMenuItem(StringTable.GetString1277(), StringTable.GetString1271(), SelectPreviousPeriod);
+            var previousItem = CreateGroupedMenuItem(StringTable.GetString1277(), StringTable.GetString1271(), SelectPreviousPeriod);
 
-            var currentItem = CreateMenuItem(StringTable.GetString1278(), StringTable.GetString1267(), SelectCurrentPeriod);
+            var currentItem = CreateGroupedMenuItem(StringTable.GetString1278(), StringTable.GetString1267(), SelectCurrentPeriod);
 
-            var nextItem = CreateMenuItem(StringTable.GetString1279(), StringTable.GetString1269(), SelectNextPeriod);
+            var nextItem = CreateGroupedMenuItem(StringTable.GetString1279(), StringTable.GetString1269(), SelectNextPeriod);
 
-            var accountsItem = CreateMenuItem(StringTable.GetString1280(), StringTable.GetString1281(), RefreshAccounts2);
+            var accountsItem = CreateGroupedMenuItem(StringTable.GetString1280(), StringTable.GetString1281(), RefreshAccounts2);
 
-            var reloadItem = CreateMenuItem(StringTable.GetString1265(), StringTable.GetString1282(), ReloadRecords);
+            var reloadItem = CreateGroupedMenuItem(StringTable.GetString1265(), StringTable.GetString1282(), ReloadRecords);
 
             var viewMenu = CreateSubmenu(StringTable.GetString468(), new ToolStripItem[0]);
             // Details mode starts checked.

@@ -81,7 +81,7 @@ namespace Charting
         }
         private void ReloadItems()
         {
-            A(new Func<Dictionary<string, object>>(FetchTaskRecord), new Action<Dictionary<string, object>>(FillTaskList));
+            RunInBackground(new Func<Dictionary<string, object>>(FetchTaskRecord), new Action<Dictionary<string, object>>(FillTaskList));
         }
 
         private void CheckAlertThresholds(HashSet<string> algoSemboller)
@@ -117,7 +117,7 @@ namespace Charting
             var kaydedici = new ReportSaver();
             kaydedici.Owner = this;
             var konu = ta.Name + " AlgoSinyal " + (buy ? "Alış" : "Satış") + ": " + ta.FormatPrice(f) + " @ " + ta.FormatPrice(ta.Low()) + StringTable.GetString174();
-            A(Translations.Translate("Bildirim"), konu, StringTable.dw());
+            AddLogEntry(Translations.Translate("Bildirim"), konu, StringTable.dw());
             PlayAlertSound(StringTable.dw());
             // The notice and sound always happen. Email is sent only when enabled, off the UI
             // thread.
@@ -136,7 +136,7 @@ namespace Charting
         #region Alarmlar
         private void ReloadWatchedItems()
         {
-            A(new Func<Dictionary<string, object>>(FetchCounters), new Action<Dictionary<string, object>>(FillAlertList));
+            RunInBackground(new Func<Dictionary<string, object>>(FetchCounters), new Action<Dictionary<string, object>>(FillAlertList));
         }
         #endregion
 
@@ -379,7 +379,7 @@ namespace Charting
             }
             catch (Exception ex)
             {
-                A(Translations.Translate("Uyarı"), ex.Message, StringTable.dw());
+                AddLogEntry(Translations.Translate("Uyarı"), ex.Message, StringTable.dw());
             }
         }
 
@@ -407,7 +407,7 @@ namespace Charting
             settings.AlgoAcik = !settings.AlgoAcik;
             settings.B();
             if (Selection != null) Selection.IsBusy = settings.AlgoAcik;
-            A(Translations.Translate("Uyarı"), Translations.Translate(settings.AlgoAcik ? "AlgoAcildi" : "AlgoKapatildi"), StringTable.GetString324());
+            AddLogEntry(Translations.Translate("Uyarı"), Translations.Translate(settings.AlgoAcik ? "AlgoAcildi" : "AlgoKapatildi"), StringTable.GetString324());
             UpdateAlgoButton();
         }
 

@@ -98,7 +98,7 @@ namespace Charting
         {
             TemplateMenuBuilder builder = new TemplateMenuBuilder { Owner = this };
             builder.Menu = CreateSubmenu(Resources.StringTable.GI(), new System.Windows.Forms.ToolStripItem[0]);
-            buf.Add(builder.Menu);
+            MenuItems.Add(builder.Menu);
             builder.Menu.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(Resources.StringTable.GetString239()));
             builder.Menu.DropDownOpening += builder.Populate;
             return builder.Menu;
@@ -136,7 +136,7 @@ namespace Charting
             // The folder is created first in case it does not exist yet. On failure the error is
             // logged, and the list refresh and editor opening are skipped.
             try { System.IO.Directory.CreateDirectory(global::App.ExpertCompiler.ExpertsFolder()); System.IO.File.WriteAllText(path, content); }
-            catch (System.Exception ex) { this.ReportMessage(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); return; }
+            catch (System.Exception ex) { this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); return; }
             RefreshSuggestions();
             // This passes the file name, not the full path.
             this.Localizer(name + Resources.StringTable.EI());
@@ -223,14 +223,14 @@ namespace Charting
                     }
                 }
             }
-            catch (System.Exception ex) { this.ReportMessage(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); }
+            catch (System.Exception ex) { this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); }
             // This runs even after an exception. The counts then reflect only the files handled
             // before the failure.
             RefreshSuggestions();
             // "Nothing found" is chosen when no source folder existed. The missing-source note is
             // appended only when the count is above zero.
             string summary = sources.Count == 0 ? global::App.Translations.Translate(Resources.StringTable.Nn()) : string.Format(global::App.Translations.Translate(Resources.StringTable.Nm()), copied, unchanged) + (missingSource > 0 ? Resources.StringTable.gV() + string.Format(global::App.Translations.Translate(Resources.StringTable.NN()), missingSource) : Resources.StringTable.GetString18());
-            this.ReportMessage(global::App.Translations.Translate(Resources.StringTable.GI()), summary.Replace(Resources.StringTable.GetString327(), Resources.StringTable.GetString323()), Resources.StringTable.GetString324());
+            this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), summary.Replace(Resources.StringTable.GetString327(), Resources.StringTable.GetString323()), Resources.StringTable.GetString324());
             global::App.MessageDialogs.Show(this, summary, global::App.Translations.Translate(Resources.StringTable.mp()), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
         }
 

@@ -37,8 +37,8 @@ namespace Charting
 
         private ToolStripMenuItem CreateLanguageMenuItem(String cu)
         {
-            // Each item's lambda captures its own language code.
-            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(cu)), null, (_cu, _cv) => this.ChangeLanguage(cu));
+            // Each item's lambda captures its own object type.
+            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(cu)), null, (_cu, _cv) => this.SetDrawingMode(cu));
         }
 
         private void ApplyItemToTab(ChartPanel cu, String cv, String cw)
@@ -54,7 +54,7 @@ namespace Charting
             // An unknown symbol shows a message and leaves the chart as it was.
             if (cx == null)
             {
-                this.A(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + cv + Resources.StringTable.GJ(), Resources.StringTable.dw());
+                this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + cv + Resources.StringTable.GJ(), Resources.StringTable.dw());
                 return;
             }
             // The symbol counts as changed when the chart has no formatter yet or its DefaultName
@@ -234,16 +234,16 @@ namespace Charting
 
         private ToolStripMenuItem AddMenuItem(String cu, String cv, Action cw)
         {
-            // Every item built here is also collected in buf.
+            // Every item built here is also collected in MenuItems.
             var cx = CreateMenuItemWithShortcutText(cu, cv, (gst, gsu) => cw());
-            buf.Add(cx);
+            MenuItems.Add(cx);
             return cx;
         }
 
         private ToolStripMenuItem AddShortcutMenuItem(String cu, Keys cv, Action cw)
         {
             var cx = CreateMenuItem(cu, cv, (gst, gsu) => cw());
-            buf.Add(cx);
+            MenuItems.Add(cx);
             return cx;
         }
 
@@ -377,7 +377,7 @@ namespace Charting
         {
             // The Tag keeps the raw period code, while the item shows its translated label.
             var cv = new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TimeFrames.FormatPeriodLabel(cu))) { Tag = cu };
-            cv.Click += (cw, cx) => this.SetChartLayout(cu);
+            cv.Click += (cw, cx) => this.SetActiveTimeframe(cu);
             return cv;
         }
 
@@ -624,7 +624,7 @@ namespace Charting
 
         private ToolStripMenuItem CreateTaggedMenuItem(String cu, String cv, String cw)
         {
-            var cx = this.CreateMenuItem(cu, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
+            var cx = CreateMenuItem(cu, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
             {
                 { Resources.StringTable.Gs(), cv },
                 { Resources.StringTable.JO(), cw }
@@ -637,7 +637,7 @@ namespace Charting
         {
             // One dictionary is built per catalog instrument whose Ny passes the filter, and each
             // carries this menu item's own text as its second value.
-            var cw = this.CreateMenuItem(cu, Keys.None, (cx, cy) => this.A(this.itemCatalog.A(gsh => cv(gsh.Ny)).Select(gsi => new Dictionary<string, object>
+            var cw = CreateMenuItem(cu, Keys.None, (cx, cy) => this.A(this.itemCatalog.A(gsh => cv(gsh.Ny)).Select(gsi => new Dictionary<string, object>
             {
                 { Resources.StringTable.Gs(), gsi.Ny },
                 { Resources.StringTable.JO(), cu }

@@ -139,18 +139,18 @@ namespace Charting {
             this.PrimaryPane.DoubleClick += this.OnItemDoubleClick;
             this.PrimaryPane.KeyDown += this.OnDeleteKeyPressed;
             var ctxItems = new List<ToolStripItem>();
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString221(), Keys.None, this.OnRefreshSelectedItem));
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString768(), Keys.None, this.OnResetSelectedItem));
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString769(), Keys.None, this.OnSwitchToViewThree));
-            ctxItems.Add(this.CreateMenuItemWithShortcutText(StringTable.GetString216(), StringTable.GetString537(), null));
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString770(), Keys.None, this.OnApplySelectedTemplate));
-            ctxItems.Add(this.CreateMenuItemWithShortcutText(StringTable.GetString5(), StringTable.GetString771(), this.OnPanelClosed));
-            ctxItems.Add(this.CreateSeparator());
-            ctxItems.Add(this.CreateMenuItemWithShortcutText(StringTable.GetString772(), StringTable.GetString543(), this.OnHidePanel));
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString773(), Keys.None, this.OnShowPanel));
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString774(), Keys.None, this.OnClearHiddenSymbols));
-            ctxItems.Add(this.CreateMenuItemWithShortcutText(StringTable.GetString214(), StringTable.GetString775(), this.OnResetLayout));
-            var mi = this.CreateSubmenu(StringTable.GetString776(), new ToolStripItem[0]);
+            ctxItems.Add(CreateMenuItem(StringTable.GetString221(), Keys.None, this.OnRefreshSelectedItem));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString768(), Keys.None, this.OnResetSelectedItem));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString769(), Keys.None, this.OnSwitchToViewThree));
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString216(), StringTable.GetString537(), null));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString770(), Keys.None, this.OnApplySelectedTemplate));
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString5(), StringTable.GetString771(), this.OnPanelClosed));
+            ctxItems.Add(CreateSeparator());
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString772(), StringTable.GetString543(), this.OnHidePanel));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString773(), Keys.None, this.OnShowPanel));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString774(), Keys.None, this.OnClearHiddenSymbols));
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString214(), StringTable.GetString775(), this.OnResetLayout));
+            var mi = CreateSubmenu(StringTable.GetString776(), new ToolStripItem[0]);
             {
                 // Element [0] is a label key that gets translated. Element [1] is the filter text
                 // and is passed through untranslated.
@@ -170,7 +170,7 @@ namespace Charting {
                         _ = mi.DropDownItems.Add(mimItem2);
                     }
                 }
-                _ = mi.DropDownItems.Add(this.CreateSeparator());
+                _ = mi.DropDownItems.Add(CreateSeparator());
                 {
                     var mimItem1 = new ToolStripMenuItem(Translations.Translate(StringTable.GetString25()));
                     {
@@ -182,8 +182,8 @@ namespace Charting {
             mi.Tag = true;
             ctxItems.Add(this.CreateHelpMenu());
             ctxItems.Add(mi);
-            ctxItems.Add(this.CreateMenuItem(StringTable.GetString782(), Keys.None, this.OnRefreshTabs));
-            ctxItems.Add(this.CreateSeparator());
+            ctxItems.Add(CreateMenuItem(StringTable.GetString782(), Keys.None, this.OnRefreshTabs));
+            ctxItems.Add(CreateSeparator());
             toggle.ToggleMenuItem = new ToolStripMenuItem(Translations.Translate(StringTable.GetString783()));
             toggle.ToggleMenuItem.Click += toggle.OnToggleClick;
             ctxItems.Add(toggle.ToggleMenuItem);
@@ -245,7 +245,7 @@ namespace Charting {
         private ToolStripMenuItem CreateHelpMenu() {
             var builder = new SetsMenuBuilder();
             builder.Owner = this;
-            builder.SetsMenu = this.CreateSubmenu(StringTable.GetString784(), new ToolStripItem[0]);
+            builder.SetsMenu = CreateSubmenu(StringTable.GetString784(), new ToolStripItem[0]);
             // The disabled entry is only a placeholder. OnDropDownOpening fills the submenu each
             // time it opens.
             _ = builder.SetsMenu.DropDownItems.Add(new ToolStripMenuItem(StringTable.GetString789()) {

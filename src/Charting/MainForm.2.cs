@@ -49,7 +49,7 @@ namespace Charting
 			this.Documents = new Dictionary<string, CodeEditor>(StringComparer.OrdinalIgnoreCase);
 			this.ButtonsByKey = new Dictionary<string, ToolStripButton>();
 			this.SecondaryButtonsByKey = new Dictionary<string, ToolStripButton>();
-			this.buf = new List<ToolStripMenuItem>();
+			this.MenuItems = new List<ToolStripMenuItem>();
 			this.selectedIndex = -1;
 			this.ItemsList = new List<ChartPanel>();
 			this.DragIndex = 40;

@@ -327,7 +327,7 @@ namespace Charting
 			public MainForm Owner;
 			public void PopulateDropDown(object sender, EventArgs e)
 			{
-				Owner.BuildMainMenu(Menu.DropDownItems);
+				Owner.BuildTemplatesMenu(Menu.DropDownItems);
 			}
 		}
 		private sealed class DropDownSaveHandler

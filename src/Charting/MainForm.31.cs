@@ -471,7 +471,7 @@ namespace Charting
                 public void Finish()
                 {
                     Parent.Owner.BaseTitle = Path ?? StringTable.ast();
-                    Parent.Owner.A(
+                    Parent.Owner.AddLogEntry(
                         Translations.Translate(StringTable.Hf()),
                         Path == null ? Translations.Translate(StringTable.GetString4949()) + StringTable.ds() + Parent.FileName : Path,
                         Path == null ? StringTable.GetString324() : StringTable.GetString320());
@@ -524,7 +524,7 @@ namespace Charting
 
             public void Run()
             {
-                Owner.A(Translations.Translate(StringTable.Gj()), Path, Label);
+                Owner.AddLogEntry(Translations.Translate(StringTable.Gj()), Path, Label);
             }
         }
 
@@ -606,7 +606,7 @@ namespace Charting
                 }
                 catch (Exception ex)
                 {
-                    Owner.A(Translations.Translate(StringTable.GI()), ex.Message, StringTable.GetString320());
+                    Owner.AddLogEntry(Translations.Translate(StringTable.GI()), ex.Message, StringTable.GetString320());
                     // A failed copy stops here, before the suggestion list is refreshed or
                     // settings are opened.
                     return;

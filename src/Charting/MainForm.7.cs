@@ -155,7 +155,7 @@ namespace Charting
 		{
 			ViewModeSwitch modeSwitch = new ViewModeSwitch();
 			modeSwitch.Owner = this;
-			ToolStripMenuItem b = this.CreateSubmenu(StringTable.GetString468(), new ToolStripItem[0]);
+			ToolStripMenuItem b = CreateSubmenu(StringTable.GetString468(), new ToolStripItem[0]);
 			modeSwitch.OptionOne = new ToolStripMenuItem(Translations.Translate(StringTable.GetString677()))
 			{
 				Checked = true
@@ -166,25 +166,25 @@ namespace Charting
 			b.DropDownItems.Add(modeSwitch.OptionOne);
 			b.DropDownItems.Add(modeSwitch.OptionTwo);
 			b.Tag = true;
-			ToolStripMenuItem toolStripMenuItem3 = this.CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.GetString679(), new global::System.EventHandler(this.OnLoadSelectedSymbol));
+			ToolStripMenuItem toolStripMenuItem3 = CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.GetString679(), new global::System.EventHandler(this.OnLoadSelectedSymbol));
 			toolStripMenuItem3.Tag = true;
-			ToolStripMenuItem toolStripMenuItem4 = this.CreateMenuItem(StringTable.GetString680(), Keys.None, new global::System.EventHandler(this.OnSymbolActivated));
-			ToolStripMenuItem toolStripMenuItem5 = this.CreateMenuItem(StringTable.GetString681(), Keys.None, new global::System.EventHandler(this.OnUpdateStatusFlag));
+			ToolStripMenuItem toolStripMenuItem4 = CreateMenuItem(StringTable.GetString680(), Keys.None, new global::System.EventHandler(this.OnSymbolActivated));
+			ToolStripMenuItem toolStripMenuItem5 = CreateMenuItem(StringTable.GetString681(), Keys.None, new global::System.EventHandler(this.OnUpdateStatusFlag));
 			Func<string, string, string, ToolStripMenuItem> func = new Func<string, string, string, ToolStripMenuItem>(this.CreateTaggedMenuItem);
 			Func<string, Func<string, bool>, ToolStripMenuItem> func2 = new Func<string, Func<string, bool>, ToolStripMenuItem>(this.CreateFilteredMenuItem);
-			ToolStripMenuItem toolStripMenuItem6 = this.CreateSubmenu(StringTable.GetString682(), new ToolStripItem[]
+			ToolStripMenuItem toolStripMenuItem6 = CreateSubmenu(StringTable.GetString682(), new ToolStripItem[]
 			{
 				func(StringTable.GetString683(), StringTable.GetString684(), StringTable.GetString685()),
 				func(StringTable.GetString686(), StringTable.GetString687(), StringTable.GetString688()),
 				func(StringTable.GetString689(), StringTable.GetString690(), StringTable.GetString691()),
-				this.CreateSeparator(),
+				CreateSeparator(),
 				func2(StringTable.GetString692(), new Func<string, bool>(MainForm.AcceptAllText)),
 				func2(StringTable.GetString693(), new Func<string, bool>(MainForm.MatchesSearchTerm)),
 				func2(StringTable.GetString694(), new Func<string, bool>(MainForm.MatchesAltTerm)),
 				func2(StringTable.GetString695(), new Func<string, bool>(MainForm.IsExcludedText))
 			});
 			toolStripMenuItem6.Tag = true;
-			ToolStripMenuItem toolStripMenuItem7 = this.CreateSubmenu(StringTable.GetString696(), new ToolStripItem[0]);
+			ToolStripMenuItem toolStripMenuItem7 = CreateSubmenu(StringTable.GetString696(), new ToolStripItem[0]);
 			int[] array = new int[] { 15, 20, 25, 30, 50, 100, 200, 500 };
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -197,8 +197,8 @@ namespace Charting
 				toolStripMenuItem8.Click += new global::System.EventHandler(setter.SetMode);
 				toolStripMenuItem7.DropDownItems.Add(toolStripMenuItem8);
 			}
-			toolStripMenuItem7.DropDownItems.Add(this.CreateSeparator());
-			toolStripMenuItem7.DropDownItems.Add(this.CreateMenuItem(StringTable.GetString698(), Keys.None, new global::System.EventHandler(this.OnSelectItemAtIndex)));
+			toolStripMenuItem7.DropDownItems.Add(CreateSeparator());
+			toolStripMenuItem7.DropDownItems.Add(CreateMenuItem(StringTable.GetString698(), Keys.None, new global::System.EventHandler(this.OnSelectItemAtIndex)));
 			ToolStripMenuItem toolStripMenuItem9 = new ToolStripMenuItem(Translations.Translate(StringTable.GetString531()))
 			{
 				Checked = this.settings.TekTik
@@ -210,16 +210,16 @@ namespace Charting
 				toolStripMenuItem3,
 				toolStripMenuItem4,
 				toolStripMenuItem5,
-				this.CreateSeparator(),
+				CreateSeparator(),
 				toolStripMenuItem6,
-				this.CreateSeparator(),
+				CreateSeparator(),
 				toolStripMenuItem7,
-				global::App.Formatter.IsScaled ? this.CreateSeparator() : b,
-				this.CreateSeparator(),
+				global::App.Formatter.IsScaled ? CreateSeparator() : b,
+				CreateSeparator(),
 				toolStripMenuItem9,
-				this.CreateSubmenu(StringTable.GetString699(), new ToolStripItem[]
+				CreateSubmenu(StringTable.GetString699(), new ToolStripItem[]
 				{
-					this.CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), new global::System.EventHandler(this.OnRefreshBrowser))
+					CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), new global::System.EventHandler(this.OnRefreshBrowser))
 				})
 			};
 		}

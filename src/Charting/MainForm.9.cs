@@ -271,7 +271,7 @@ namespace Charting
                     cv.AppendLine(string.Join(StringTable.hJ(), cw.Name, cw.FormatPrice(cw.Low()), cw.FormatPrice(cw.High()), cw.Volume > 0 ? cw.SpreadPoints().ToString() : StringTable.GetString18(), cw.LastTimestamp > 0 ? Formatter.FormatTimestamp(cw.LastTimestamp) : StringTable.GetString18()));
                 }
                 try { File.WriteAllText(cu.FileName, cv.ToString(), Encoding.UTF8); }
-                catch (Exception cw) { ShowError(Translations.Translate(StringTable.GetString319()), cw.Message, StringTable.GetString320()); }
+                catch (Exception cw) { AddLogEntry(Translations.Translate(StringTable.GetString319()), cw.Message, StringTable.GetString320()); }
             }
         }
         #endregion

@@ -72,25 +72,6 @@ namespace Charting
                 return CurrentForm;
             }
 
-            public Form BuildSummary()
-            {
-                var updater = new RowUpdater();
-                updater.Owner = this;
-                // Rows are sorted top to bottom, so setRow indices mean visual position. Calls are
-                // out of order and rows 3 and 4 get the same text.
-                updater.Rows = ControlFinder(CurrentForm).OfType<ColorPickerControl>().OrderBy(row => GetTop(row)).ToList();
-                Action<int, string> setRow = new Action<int, string>(updater.SetRowText);
-                setRow(0, StringTable.WQ());
-                setRow(1, StringTable.Vg());
-                setRow(2, StringTable.Wo());
-                setRow(5, StringTable.Vz());
-                setRow(6, StringTable.vG());
-                setRow(3, StringTable.vh());
-                setRow(4, StringTable.vh());
-                Log.AppendLine(StringTable.aOn() + string.Join(StringTable.GetString333(), updater.Rows.Select(row => GetText(row)).ToArray()));
-                return CurrentForm;
-            }
-
             public Form ResetChart()
             {
                 OnComplete();
