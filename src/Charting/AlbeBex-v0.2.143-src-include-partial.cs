@@ -321,7 +321,7 @@ namespace Charting {
             public MainForm Host;
 
             public void ApplySelectedTemplate() {
-                ChartPanel chart = Host.chartHost2.A();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // Choosing the template that is already pending on the chart returned by
                 // chartHost2.A() passes null instead, so a second click toggles it off.
                 Host.SetDrawingMode(chart != null && chart.PendingLabel == TemplateName ? null : TemplateName);
@@ -367,7 +367,7 @@ namespace Charting {
             public MainForm Host;
 
             public void OnDropDownOpening(object sender, EventArgs e) {
-                ChartPanel chart = Host.chartHost2.A();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // With no chart, the check marks keep whatever state they had when the menu was
                 // last opened.
                 if (chart == null) {
@@ -433,15 +433,15 @@ namespace Charting {
                     RecentChartsMenu.DropDownItems.RemoveAt(RecentChartsMenu.DropDownItems.Count - 1);
                 }
                 // The separator is hidden when there are no charts to list below it.
-                Separator.Visible = Host.chartHost2.eiu.Count > 0;
+                Separator.Visible = Host.chartHost2.Charts.Count > 0;
                 int number = 0;
-                foreach (ChartPanel chart in Host.chartHost2.eiu) {
+                foreach (ChartPanel chart in Host.chartHost2.Charts) {
                     RecentChartItemHandler handler = new RecentChartItemHandler();
                     handler.Owner = this;
                     handler.Chart = chart;
                     // Numbering starts at 1 because of the pre-increment.
                     ToolStripMenuItem item = new ToolStripMenuItem(string.Concat(new object[] { StringTable.aBn(), ++number, StringTable.GetString323(), chart.B() }));
-                    item.Checked = chart == Host.chartHost2.A();
+                    item.Checked = chart == Host.chartHost2.ActiveDocument;
                     item.Click += new EventHandler(handler.OnClick);
                     RecentChartsMenu.DropDownItems.Add(item);
                 }
@@ -546,11 +546,11 @@ namespace Charting {
                 // Price-level items need a formatter and both Zoom and Formatter.Low() above zero.
                 // When Zoom is below Low(), the first pair of kinds is used, otherwise the second
                 // pair.
-                if (Chart.Formatter != null && Chart.Zoom > 0d && Chart.Formatter.Low() > 0d) {
+                if (Chart.Formatter != null && Chart.Zoom > 0d && Chart.Formatter.Low > 0d) {
                     // Both level items share one holder. Each click uses the Zoom value captured
                     // when the menu opened, not the value at click time.
                     ValueHolder price = new ValueHolder();
-                    bool below = Chart.Zoom < Chart.Formatter.Low();
+                    bool below = Chart.Zoom < Chart.Formatter.Low;
                     price.Value = Chart.Zoom;
                     string priceText = Chart.Formatter.FormatPrice(price.Value);
                     chartMenu.DropDownItems.Add(MainForm.CreateSeparator());
@@ -759,18 +759,18 @@ namespace Charting {
             public ChartPanel Chart;
 
             public double GetSpread() {
-                return Instrument.HalfSpread();
+                return Instrument.HalfSpread;
             }
 
             public void Refresh() {
                 Chart.Invalidate();
                 // The info panel is updated only for the chart returned by chartHost2.A() and only
                 // while the panel is visible. Both calls pass -1.
-                if (Chart == Host.chartHost2.A() && Host.infoPanel.Visible) {
+                if (Chart == Host.chartHost2.ActiveDocument && Host.infoPanel.Visible) {
                     Host.infoPanel.A(Chart, -1);
                 }
                 // Status labels are updated only while selectedIndex is negative.
-                if (Chart == Host.chartHost2.A() && Host.selectedIndex < 0) {
+                if (Chart == Host.chartHost2.ActiveDocument && Host.selectedIndex < 0) {
                     Host.UpdateStatusLabels(Chart, -1);
                 }
             }

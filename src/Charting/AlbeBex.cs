@@ -8,7 +8,7 @@ private sealed partial class PresetTimerSetup
 {
 public System.Windows.Forms.Form RunMenuItemSweep()
 {
-ChartPanel chart = this.Owner.chartHost2.A();
+ChartPanel chart = this.Owner.chartHost2.ActiveDocument;
 chart.Settings.Nesneler.Clear();
 chart.SelectedObject = null;
 chart.Invalidate();
@@ -227,10 +227,10 @@ return this.Owner;
 /// </summary>
 public System.Windows.Forms.Form TestLineDrawing()
 {
-ChartPanel chart = this.Owner.chartHost2.A();
+ChartPanel chart = this.Owner.chartHost2.ActiveDocument;
 chart.Settings.Nesneler.Clear();
 chart.SelectedObject = null;
-var bars = chart.Series.eua;
+var bars = chart.Series.Bars;
 int barCount = bars.Count;
 double high = double.MinValue;
 double low = double.MaxValue;

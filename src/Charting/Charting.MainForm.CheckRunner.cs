@@ -142,7 +142,7 @@ public partial class MainForm : Form {
             var qg = CreateChart();
             ChartUpdated(qg);
             var qqz = qg.PlotArea();
-            List<Candle> qx = qg.Series.eua;
+            List<Candle> qx = qg.Series.Bars;
             var qrc = qx.Count;
             // Indexes 70 and 50 bars back, so the series needs at least 70 candles or the indexing
             // throws.
@@ -229,7 +229,7 @@ public partial class MainForm : Form {
             var qg = CreateChart();
             qg.ClearHover();
             ChartUpdated(qg);
-            List<Candle> qx = qg.Series.eua;
+            List<Candle> qx = qg.Series.Bars;
             var qrc = qx.Count;
             var qqz = qg.PlotArea();
             // P1 sits at two thirds of the height and P2 at half, so the line starts out rising.

@@ -19,7 +19,7 @@ namespace Charting
         {
             public Form RunTestCommand()
             {
-                List<Candle> candles = ContextProvider().Series.Candles;
+                List<Candle> candles = ContextProvider().Series.Bars;
                 Stopwatch watch = Stopwatch.StartNew();
                 OzelSonuc result = IndicatorRunner(StringTable.Op(), null, candles);
                 // This check passes only when the run reports an error and does so in under 13
@@ -158,7 +158,7 @@ namespace Charting
                         string path = Path.Combine(ResultCache.GetCacheDirectory(), item[0]);
                         File.WriteAllText(path, item[2]);
 
-                        OzelSonuc result = IndicatorRunner(item[0], null, ContextProvider().Series.Candles);
+                        OzelSonuc result = IndicatorRunner(item[0], null, ContextProvider().Series.Bars);
                         // A null error becomes GetString18, so the Contains checks below never run
                         // on null.
                         string error = result.Hata ?? StringTable.GetString18();
@@ -290,7 +290,7 @@ namespace Charting
                 {
                     ExpertHost host;
                     bool found = ChartViews.TryGetValue(entry.Key, out host);
-                    bool running = found && host.IsRunning();
+                    bool running = found && host.IsRunning;
                     string error = found ? host.LastError : StringTable.anG();
                     bool expectFailure = entry.Key.Contains(StringTable.anE());
                     // Files whose name contains the anE marker are expected to fail: they pass
@@ -309,7 +309,7 @@ namespace Charting
 
                 // -1 stands in for the bar count when no chart was loaded or the first chart has
                 // no series.
-                int barCount = Contexts.Count > 0 && Contexts[0].Value.Series != null ? Contexts[0].Value.Series.Candles.Count : -1;
+                int barCount = Contexts.Count > 0 && Contexts[0].Value.Series != null ? Contexts[0].Value.Series.Bars.Count : -1;
                 ctx.AppendLine(string.Format(Culture, StringTable.anh(),
                     hasFirst ? first : -1d,
                     hasSecond ? second : -1d,
@@ -463,7 +463,7 @@ namespace Charting
                 double value, count;
                 bool hasValue = GlobalDegiskenler.TryGet(StringTable.anq(), out value);
                 bool hasCount = GlobalDegiskenler.TryGet(StringTable.anR(), out count);
-                double[] series = IndicatorCatalog.Calculate(ContextProvider().Series.Candles, IndicatorFactory(StringTable.nq(), 14, null))[0];
+                double[] series = IndicatorCatalog.Calculate(ContextProvider().Series.Bars, IndicatorFactory(StringTable.nq(), 14, null))[0];
                 // Needs at least one computed value; an empty first series makes the index -1 and
                 // throws.
                 double last = series[series.Length - 1];

@@ -52,7 +52,7 @@ namespace Charting
                     { StringTable.GetString654(), StringTable.GetString650() },
                     { StringTable.GetString353(), 0.01 },
                     { StringTable.GetString708(), gr.Multiplier },
-                    { StringTable.GetString1239(), gr.Low() + 0.0002 },
+                    { StringTable.GetString1239(), gr.Low + 0.0002 },
                     { StringTable.GetString687(), 0.0 },
                     { StringTable.GetString1247(), (double)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
                     { StringTable.GetString1240(), 0.0 },
@@ -467,7 +467,7 @@ namespace Charting
                 // The menu is rebuilt on every opening, so timeframe checks follow the active
                 // chart. Without an active chart, every timeframe entry is disabled.
                 pageSelectButton.DropDownItems.Clear();
-                ChartPanel active = owner.chartHost2.ActiveChart();
+                ChartPanel active = owner.chartHost2.ActiveDocument;
                 foreach (string period in TimeFrames.AllPeriodCodes)
                 {
                     string code = period;
@@ -494,7 +494,7 @@ namespace Charting
 
             public void OnSplitItemClick(object sender, EventArgs e)
             {
-                ChartPanel active = owner.chartHost2.ActiveChart();
+                ChartPanel active = owner.chartHost2.ActiveDocument;
                 // Choosing the tool that is already pending passes null, which turns drawing mode
                 // off.
                 owner.SetDrawingMode(active != null && active.PendingLabel == selectedKey ? null : selectedKey);
@@ -513,7 +513,7 @@ namespace Charting
                 splitHandler.selectedKey = itemKey;
                 splitHandler.splitButton.Image = IconFactory.GetIcon(itemKey);
                 splitHandler.splitButton.ToolTipText = Translations.Translate(TokenClassifier.Translate(itemKey));
-                ChartPanel active = splitHandler.owner.chartHost2.ActiveChart();
+                ChartPanel active = splitHandler.owner.chartHost2.ActiveDocument;
                 splitHandler.owner.SetDrawingMode(active != null && active.PendingLabel == itemKey ? null : itemKey);
             }
         }
@@ -693,12 +693,12 @@ namespace Charting
 
             public void CheckVersion(object state)
             {
-                VersionCheck.AboutInfo info = null;
+                Updater.AboutInfo info = null;
                 string error = null;
                 try
                 {
                     // Errors are kept as their message for the UI callback below.
-                    info = VersionCheck.Fetch(owner.server.Url);
+                    info = Updater.Fetch(owner.server.Url);
                 }
                 catch (Exception ex)
                 {
@@ -710,15 +710,15 @@ namespace Charting
                         return;
                     if (info != null)
                     {
-                        VersionCheck.Latest = info;
+                        Updater.Latest = info;
                         owner.StatusExtra.Text = Translations.Translate(StringTable.GetString4918()) + StringTable.GetString323() + info.version;
                         owner.StatusExtra.Visible = true;
                         owner.AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString4918()) + StringTable.GetString323() + info.version, StringTable.GetString324());
                         // The update dialog appears only once per version unless forceShow; a
                         // minimised window is restored first so the modal dialog is visible.
-                        if (forceShow || VersionCheck.LastShownVersion != info.version)
+                        if (forceShow || Updater.LastShownVersion != info.version)
                         {
-                            VersionCheck.LastShownVersion = info.version;
+                            Updater.LastShownVersion = info.version;
                             if (owner.WindowState == FormWindowState.Minimized)
                                 owner.WindowState = owner.settings.PencereMax ? FormWindowState.Maximized : FormWindowState.Normal;
                             using (UpdateDialog dialog = new UpdateDialog(info))
@@ -730,7 +730,7 @@ namespace Charting
                     else if (forceShow)
                     {
                         MessageDialogs.Show(owner,
-                            error != null ? error : Translations.Translate(StringTable.GetString4919()) + StringTable.GetString172() + VersionCheck.DownloadUrl() + StringTable.GetString174(),
+                            error != null ? error : Translations.Translate(StringTable.GetString4919()) + StringTable.GetString172() + Updater.DownloadUrl() + StringTable.GetString174(),
                             Translations.Translate(StringTable.GetString4920()),
                             MessageBoxButtons.OK,
                             error != null ? MessageBoxIcon.Exclamation : MessageBoxIcon.Information);

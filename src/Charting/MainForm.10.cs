@@ -303,7 +303,7 @@ namespace Charting
 			context.Owner = this;
 			items.Clear();
 			ToolStripMenuItem saveItem = CreateMenuItem(StringTable.GetString926(), Keys.None, new EventHandler(OnRefreshClicked));
-			saveItem.Enabled = chartHost2.ActiveDocument() != null;
+			saveItem.Enabled = chartHost2.ActiveDocument != null;
 			items.Add(saveItem);
 			List<string> names = ChartStorage.ListNames(StringTable.GetString927());
 			ToolStripMenuItem openMenu = CreateSubmenu(StringTable.GetString928(), new ToolStripItem[0]);
@@ -327,10 +327,10 @@ namespace Charting
 					GraphicItemContext itemContext = new GraphicItemContext();
 					itemContext.Context = context;
 					itemContext.ItemName = name;
-					items.Add(new ToolStripMenuItem(itemContext.ItemName, (Image)null, new EventHandler(itemContext.Apply)) { Enabled = chartHost2.ActiveDocument() != null });
+					items.Add(new ToolStripMenuItem(itemContext.ItemName, (Image)null, new EventHandler(itemContext.Apply)) { Enabled = chartHost2.ActiveDocument != null });
 				}
 			}
-			context.Position = chartHost2.ActiveDocument();
+			context.Position = chartHost2.ActiveDocument;
 			// The history submenu appears only with an active chart and a live API client. It
 			// holds a disabled placeholder until DropDownOpening fills it.
 			if (context.Position != null && session != null && session.apiClient != null)
@@ -422,7 +422,7 @@ namespace Charting
 
 		private void SaveCurrentChart()
 		{
-			ChartPanel chart = chartHost2.ActiveDocument();
+			ChartPanel chart = chartHost2.ActiveDocument;
 			if (chart == null)
 			{
 				return;
@@ -442,7 +442,7 @@ namespace Charting
 
 		private void AppConfig(string name)
 		{
-			ChartPanel chart = chartHost2.ActiveDocument();
+			ChartPanel chart = chartHost2.ActiveDocument;
 			if (chart == null)
 			{
 				return;
@@ -620,7 +620,7 @@ namespace Charting
 
 		private void RenameChart()
 		{
-			ChartPanel chart = chartHost2.ActiveDocument();
+			ChartPanel chart = chartHost2.ActiveDocument;
 			if (chart == null)
 			{
 				return;

@@ -153,15 +153,15 @@ namespace Charting
                     bitis = DateTime.Now.AddSeconds(20);
                     // Waits up to 20 s for the form to be idle with the expected status marker,
                     // then a further 800 ms before counting again.
-                    while ((islem.IsBusy() || !islem.StatusText().Contains(StringTable.GetString833())) && DateTime.Now <= bitis)
+                    while ((islem.IsBusy || !islem.StatusText.Contains(StringTable.GetString833())) && DateTime.Now <= bitis)
                         baglam.ProgressReporter(200);
                     baglam.ProgressReporter(800);
                     int sonrakiSayi = icerikSayisi();
                     // Passes when the status holds the marker and not the translated text, so a
                     // status that contains both fails.
                     S(StringTable.GetString1061() + ad + StringTable.GetString333() + enstruman.Name + StringTable.GetString323() + parca[2] + StringTable.GetString1062(),
-                      islem.StatusText().Contains(StringTable.GetString833()) && !islem.StatusText().Contains(Translations.Translate(StringTable.GetString646())),
-                      islem.StatusText());
+                      islem.StatusText.Contains(StringTable.GetString833()) && !islem.StatusText.Contains(Translations.Translate(StringTable.GetString646())),
+                      islem.StatusText);
                     S(ad + StringTable.GetString1063(), oncekiSayi >= 0 && sonrakiSayi == oncekiSayi, oncekiSayi + StringTable.GetString1064() + sonrakiSayi);
                     // The screenshot is taken before Close and Dispose, while the form still
                     // exists.
@@ -212,7 +212,7 @@ namespace Charting
                     // expert has stopped.
                     File.WriteAllText(onayDosyasi, StringTable.GetString1076());
                     Instrument hedef = itemCatalog.Find(hedefSembol);
-                    ChartPanel grafik = chartHost2.GetActive();
+                    ChartPanel grafik = chartHost2.ActiveDocument;
                     if (hedef != null && grafik != null)
                     {
                         ApplyStoredItem(grafik, hedef);

@@ -80,7 +80,7 @@ namespace Charting
                     }
 
                     if (match != null)
-                        price = match.Low() * itemCatalog.GetConversionFactor(match, match.Low());
+                        price = match.Low * itemCatalog.GetConversionFactor(match, match.Low);
                 }
 
                 prices[filter.Name] = price;
@@ -532,7 +532,7 @@ namespace Charting
                 }, record);
                 // Gains take the chart line color, losses the chart back color, and exactly zero
                 // the theme text color.
-                item.SubItems[13].ForeColor = changePercent > 0 ? ChartLineColor() : changePercent < 0 ? ChartBackColor() : ThemeManager.currentTheme.TextColor;
+                item.SubItems[13].ForeColor = changePercent > 0 ? ChartLineColor : changePercent < 0 ? ChartBackColor : ThemeManager.currentTheme.TextColor;
             }
 
             double deposits = 0, withdrawals = 0, bonus = 0;

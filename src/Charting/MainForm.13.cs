@@ -116,7 +116,7 @@ namespace Charting
         {
             var kaydedici = new ReportSaver();
             kaydedici.Owner = this;
-            var konu = ta.Name + " AlgoSinyal " + (buy ? "Alış" : "Satış") + ": " + ta.FormatPrice(f) + " @ " + ta.FormatPrice(ta.Low()) + StringTable.GetString174();
+            var konu = ta.Name + " AlgoSinyal " + (buy ? "Alış" : "Satış") + ": " + ta.FormatPrice(f) + " @ " + ta.FormatPrice(ta.Low) + StringTable.GetString174();
             AddLogEntry(Translations.Translate("Bildirim"), konu, StringTable.dw());
             PlayAlertSound(StringTable.dw());
             // The notice and sound always happen. Email is sent only when enabled, off the UI
@@ -285,7 +285,7 @@ namespace Charting
         private void RefreshExpertFiles()
         {
             if (Selection == null || chartHost2 == null) return;
-            foreach (ChartPanel chart in chartHost2.eiu)
+            foreach (ChartPanel chart in chartHost2.Charts)
             {
                 if (chart.Settings.Uzman == null || string.IsNullOrEmpty(chart.Settings.Uzman.Dosya)) continue;
                 // Charts already running or already queued are skipped, so repeated calls add no
@@ -306,7 +306,7 @@ namespace Charting
             var s = Outline != null ? (Outline.GetSelectedPagePath() ?? Outline.GetSelectedFolderPath()) : null;
             if (s == null)
             {
-                ChartPanel aktif = chartHost2.A();
+                ChartPanel aktif = chartHost2.ActiveDocument;
                 if (aktif != null && aktif.Settings.Uzman != null) s = aktif.Settings.Uzman.Dosya;
             }
             if (s != null) LoadExpertFile(s, false); else W();
@@ -509,7 +509,7 @@ namespace Charting
                 return;
             }
 
-            if (!uzman.IsScript())
+            if (!uzman.IsScript)
             {
                 MessageDialogs.Show(this, Translations.Translate("TerminalModuleIslemci64"), Translations.Translate(StringTable.En()), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 Caption = "UzmanSonuclandirilamadi_2";
@@ -541,7 +541,7 @@ namespace Charting
             // The account snapshot is rebuilt before Start so the host begins with current account
             // state.
             Selection.Snapshot = Selection.BuildAccountSnapshot(StateMap, new Func<Dictionary<string, object>, double>(EvaluateCurrent), new Func<Dictionary<string, object>, double>(EvaluateDefault));
-            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Formatter, grafik.Settings.Tf), grafik.Series.eua.ToArray());
+            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Formatter, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
             Caption = "UzmanUygulamaGeriye";
         }
 
@@ -562,7 +562,7 @@ namespace Charting
             ScriptRecord uzman = LoadExpertFile(dosya, false);
             if (uzman == null) return;
             // Script-type experts are run through RunExpert instead of being attached.
-            if (uzman.IsScript())
+            if (uzman.IsScript)
             {
                 RunExpert(grafik, dosya);
                 return;
@@ -608,7 +608,7 @@ namespace Charting
             // HandleExpertFinished set this back to null.
             grafik.ActionInvoked = new Action<int, long, double, string, string>(p.QueueGraphEvent);
             grafik.Caption = p.ProgramName;
-            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Formatter, grafik.Settings.Tf), grafik.Series.eua.ToArray());
+            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Formatter, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
             UpdateExpertState(grafik);
         }
 
@@ -656,7 +656,7 @@ namespace Charting
         private void UpdateExpertState(ChartPanel grafik)
         {
             ExpertHost u;
-            bool ac = ExtraMap.TryGetValue(grafik, out u) && u.IsRunning();
+            bool ac = ExtraMap.TryGetValue(grafik, out u) && u.IsRunning;
             // The flag is 1 only when a host is running on the chart, algo trading is on globally,
             // and the chart's expert has AlgoIzin.
             grafik.end = ac && settings.AlgoAcik && grafik.Settings.Uzman != null && grafik.Settings.Uzman.AlgoIzin ? 1 : 0;

@@ -291,7 +291,7 @@ namespace Charting
                 ChartPanel chart = entry.Key;
                 // Only charts whose formatter key is in changedSymbols get a tick.
                 if (chart.Formatter == null || chart.Series == null || !changedSymbols.Contains(chart.Formatter.frz)) { continue; }
-                entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), chart.Series.eua.ToArray());
+                entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), chart.Series.Bars.ToArray());
             }
         }
 
@@ -386,7 +386,7 @@ namespace Charting
         /// </summary>
         internal void OpenExpertFile(string file)
         {
-            ChartPanel chart = this.chartHost2.ActiveDocument();
+            ChartPanel chart = this.chartHost2.ActiveDocument;
             if (chart == null) { return; }
             ScriptRecord script = this.LoadExpertFile(file, false, true);
             if (script == null) { return; }
@@ -446,7 +446,7 @@ namespace Charting
         /// </summary>
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControls(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private ChartPanel GetActiveDocument() { return this.chartHost2.ActiveDocument(); }
+        private ChartPanel GetActiveDocument() { return this.chartHost2.ActiveDocument; }
 
         /// <summary>
         /// Invalidate then Update repaints synchronously, before the call returns.
@@ -490,7 +490,7 @@ namespace Charting
 
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControlList(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private ChartPanel GetSelectedDocument() { return this.chartHost2.ActiveDocument(); }
+        private ChartPanel GetSelectedDocument() { return this.chartHost2.ActiveDocument; }
 
         private static void RefreshDocumentView(ChartPanel chart) { chart.Invalidate(); chart.Update(); }
 
@@ -507,6 +507,6 @@ namespace Charting
 
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControlSet(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private System.Windows.Forms.Form RedrawDocument() { ChartPanel chart = this.chartHost2.ActiveDocument(); chart.HasFocusLock = false; chart.RaiseMouseLeave(); chart.Invalidate(); return this; }
+        private System.Windows.Forms.Form RedrawDocument() { ChartPanel chart = this.chartHost2.ActiveDocument; chart.HasFocusLock = false; chart.RaiseMouseLeave(); chart.Invalidate(); return this; }
     }
 }

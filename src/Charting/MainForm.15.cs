@@ -105,7 +105,7 @@ namespace Charting
 
         private ChartPanel GetActiveTab()
         {
-            return chartHost2.ActiveDocument();
+            return chartHost2.ActiveDocument;
         }
         
         private static ZalvaRa.Terminal.GostergeAyar CreateIndicator(String cu, int cv, string cw)
@@ -179,13 +179,13 @@ namespace Charting
 
         private void StepChartForward()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null) cu.ChangeScale(+1);
         }
 
         private void StepChartBack()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null) cu.ChangeScale(-1);
         }
 
@@ -208,7 +208,7 @@ namespace Charting
 
         private void ClearSelection()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
                 cu.HasFocusLock = false;
@@ -220,7 +220,7 @@ namespace Charting
 
         private void ToggleCrosshair()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
                 // Focus goes back to the chart so keyboard input reaches it after a toolbar or
@@ -299,40 +299,40 @@ namespace Charting
 
         private void ApplyActiveTabSettings()
         {
-            this.ShowSeriesSummary(chartHost2.ActiveDocument());
+            this.ShowSeriesSummary(chartHost2.ActiveDocument);
         }
 
         private void ApplyActiveTabTemplate()
         {
-            this.ShowIndicatorDialog(chartHost2.ActiveDocument());
+            this.ShowIndicatorDialog(chartHost2.ActiveDocument);
         }
 
         private void RefreshActiveTab()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().RemoveLastObject();
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.RemoveLastObject();
         }
 
         private void ApplyStoredSelection()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null && cu.SelectedObject != null) cu.RemoveObject(cu.SelectedObject);
         }
 
         private void ApplySupportedObjectFilter()
         {
-            var cv = chartHost2.ActiveDocument();
+            var cv = chartHost2.ActiveDocument;
             this.SetSelectedObjects(cv, gse => global::Charting.TokenClassifier.KnownTokens.Contains(gse.Tur));
         }
 
         private void ApplyAllObjectsFilter()
         {
-            var cv = chartHost2.ActiveDocument();
+            var cv = chartHost2.ActiveDocument;
             this.SetSelectedObjects(cv, gse => true);
         }
 
         private void ClearActiveSelection()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
                 cu.SelectedObject = null;
@@ -355,22 +355,22 @@ namespace Charting
 
         private void StepActiveTabForward()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().ChangeScale(+1);
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.ChangeScale(+1);
         }
 
         private void StepActiveTabBack()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().ChangeScale(-1);
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.ChangeScale(-1);
         }
 
         private void ClearActiveTabCache()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().MoveHoverNext();
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.MoveHoverNext();
         }
 
         private void ShowActiveTabDetails()
         {
-            this.ShowChartSettings(chartHost2.ActiveDocument());
+            this.ShowChartSettings(chartHost2.ActiveDocument);
         }
         
         private ToolStripMenuItem CreateSymbolMenuItem(string cu)
@@ -423,8 +423,8 @@ namespace Charting
             // The details panel is refreshed only when it is visible and the event comes from the
             // active chart. selectedIndex always tracks the active chart only, and events from
             // other charts are dropped.
-            if (this.infoPanel.Visible && cu == chartHost2.ActiveDocument()) this.infoPanel.ShowDetails(cu, cv);
-            if (cu == chartHost2.ActiveDocument())
+            if (this.infoPanel.Visible && cu == chartHost2.ActiveDocument) this.infoPanel.ShowDetails(cu, cv);
+            if (cu == chartHost2.ActiveDocument)
             {
                 this.selectedIndex = cv;
                 this.UpdateStatusLabels(cu, cv);
@@ -497,7 +497,7 @@ namespace Charting
             // The header gives the chart count, the active chart (or a fixed placeholder when
             // there is none) and the layout. Each open chart then adds one line with its type,
             // scheme, background colour, scale, indicators and objects.
-            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument() != null ? chartHost2.ActiveDocument().B() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
+            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.B() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
             foreach (ChartPanel cv in chartHost2.Documents)
             {
                 cu.Append(Resources.StringTable.fj() + cv.B() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
@@ -508,7 +508,7 @@ namespace Charting
         private Form ShowSettingsDialog()
         {
             // The active chart is removed first, then two stored chart entries are deleted.
-            this.RemoveChart(chartHost2.ActiveDocument());
+            this.RemoveChart(chartHost2.ActiveDocument);
             global::App.ChartStorage.DeleteChart(Resources.StringTable.Jh(), Resources.StringTable.nf());
             return this;
         }
@@ -551,7 +551,7 @@ namespace Charting
 
         private Form EnableTabLogging()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             this.ApplyChartStyle(Resources.StringTable.GetString259());
             this.SetActiveTimeframe(Resources.StringTable.fb());
             // Log is set after the style and timeframe calls, and the chart is repainted last.

@@ -34,8 +34,8 @@ namespace Charting
         private void SwitchMainTab(int index) { settings.MwSekme = index; this.RefreshGridIfReady(Workspace.GetPageControl(index) as SortableListView); if (index == 1) { ShowDetails(); } if (index == 2) { chartView.Invalidate(); } if (index == 3) { InfoView.SelectedQuote = GetSelectedSymbol(); InfoView.Invalidate(); } }
         private bool IsNotHidden(Instrument record) { return !settings.GizliSemboller.Contains(record.DefaultName); }
         private static string GetRecordName(Instrument record) { return record.Name; }
-        private static double CanvasView(Instrument record) { return record.ChangePercent(); }
-        private static double GetRecordTotal(Instrument record) { return record.ChangePercent(); }
+        private static double CanvasView(Instrument record) { return record.ChangePercent; }
+        private static double GetRecordTotal(Instrument record) { return record.ChangePercent; }
         private static Button CreateActionButton(string text, int top) { return new Button { Text = Translations.Translate(text), Size = new System.Drawing.Size(96, 26), Location = new System.Drawing.Point(8, top), Anchor = AnchorStyles.Top | AnchorStyles.Left }; }
         private static string GetHeaderText(ColumnHeader header) { return header.Text; }
         private void OnColumnClick(object sender, ColumnClickEventArgs e) { this.ApplyColumnSort(e.Column); }
@@ -88,15 +88,15 @@ namespace Charting
         private static string GetRecordCode(Instrument record) { return record.DefaultName; }
         private static string GetRecordIdentifier(Instrument record) { return record.DefaultName; }
         private static string GetRecordLabel(Instrument record) { return record.Name; }
-        private static IComparable GetSortByCount(Instrument record) { return record.Low(); }
-        private static IComparable GetSortByValue(Instrument record) { return record.High(); }
-        private static IComparable GetSortByScore(Instrument record) { return (double)record.SpreadPoints(); }
+        private static IComparable GetSortByCount(Instrument record) { return record.Low; }
+        private static IComparable GetSortByValue(Instrument record) { return record.High; }
+        private static IComparable GetSortByScore(Instrument record) { return (double)record.SpreadPoints; }
         private static IComparable GetSortByOrder(Instrument record) { return record.MaxPrice; }
         private static IComparable GetSortByDate(Instrument record) { return record.MinPrice; }
         private static IComparable GetSortByLevel(Instrument record) { return record.LastTimestamp; }
-        private static IComparable About(Instrument record) { return record.ChangePercent(); }
+        private static IComparable About(Instrument record) { return record.ChangePercent; }
         private static IComparable AboutDialog(Instrument record) { return record.Name.ToUpperInvariant(); }
-        private ChartPanel GetCurrentState() { return chartHost2.ActiveDocument(); }
+        private ChartPanel GetCurrentState() { return chartHost2.ActiveDocument; }
         /// <summary>
         /// A null array gives null, and only the first match is returned.
         /// </summary>

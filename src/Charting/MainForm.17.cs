@@ -289,12 +289,12 @@ namespace Charting
 
         private void DictionaryHelper(string name)
         {
-            EditExpertSettings(chartHost2.ActiveDocument(), name);
+            EditExpertSettings(chartHost2.ActiveDocument, name);
         }
 
         private void FormatHelper(string name)
         {
-            RunExpert(chartHost2.ActiveDocument(), name);
+            RunExpert(chartHost2.ActiveDocument, name);
         }
 
         private void OpenPath(string name)
@@ -304,7 +304,7 @@ namespace Charting
 
         private void OpenFolderItem(string path)
         {
-            LoadGraphicFile(chartHost2.ActiveDocument(), path);
+            LoadGraphicFile(chartHost2.ActiveDocument, path);
         }
 
         private void ReloadPending()
@@ -349,13 +349,13 @@ namespace Charting
             var filePath = Outline.GetSelectedFilePath();
             if (filePath != null)
             {
-                LoadGraphicFile(chartHost2.ActiveDocument(), filePath);
+                LoadGraphicFile(chartHost2.ActiveDocument, filePath);
                 return;
             }
             var pagePath = Outline.GetSelectedPagePath();
             if (pagePath != null)
             {
-                EditExpertSettings(chartHost2.ActiveDocument(), pagePath);
+                EditExpertSettings(chartHost2.ActiveDocument, pagePath);
             }
         }
 
@@ -364,7 +364,7 @@ namespace Charting
             var folderPath = Outline.GetSelectedFolderPath();
             if (folderPath != null)
             {
-                RunExpert(chartHost2.ActiveDocument(), folderPath);
+                RunExpert(chartHost2.ActiveDocument, folderPath);
             }
         }
 
@@ -612,7 +612,7 @@ namespace Charting
             // The status checks run in order. A running host outranks membership in OrderedItems.
             // A running host shows the algo label only when the global switch and the expert's own
             // permission are both on.
-            var status = ExtraMap.TryGetValue(panel, out host) && host.IsRunning()
+            var status = ExtraMap.TryGetValue(panel, out host) && host.IsRunning
                 ? (settings.AlgoAcik && panel.Settings.Uzman.AlgoIzin ? Translations.Translate(StringTable.GetString1478()) : Translations.Translate(StringTable.GetString1477()))
                 : OrderedItems.Contains(panel)
                     ? Translations.Translate(StringTable.GetString1476())

@@ -118,7 +118,7 @@ namespace Charting
             public Form CheckFiboSettings()
             {
                 ChartPanel chart = CreateDriver();
-                List<Candle> candles = chart.Series.eua;
+                List<Candle> candles = chart.Series.Bars;
                 int count = candles.Count;
                 chart.ClearHover();
                 double high = double.MinValue;
@@ -153,7 +153,7 @@ namespace Charting
                 ActiveDialog = new ObjectSettingsForm(SecondaryObjectSetting, chart.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 60) };
                 ActiveDialog.Show(Owner);
                 ColorPickerControl picker = FindListBoxes(ActiveDialog).OfType<ColorPickerControl>().FirstOrDefault(IsTargetPicker);
-                LogCheck(StringTable.aiI(), picker != null && picker.SelectByName(StringTable.uC()) && ColorPickerControl.IsTransparent(picker.SelectedArgb()), picker == null ? StringTable.qF() : picker.Text);
+                LogCheck(StringTable.aiI(), picker != null && picker.SelectByName(StringTable.uC()) && ColorPickerControl.IsTransparent(picker.SelectedArgb), picker == null ? StringTable.qF() : picker.Text);
                 return ActiveDialog;
             }
 
@@ -383,7 +383,7 @@ namespace Charting
             // Tüm grafiklerden test çizimlerini kaldırır.
             public Form ResetAllCharts()
             {
-                foreach (ChartPanel chart in Owner.chartHost2.eiu)
+                foreach (ChartPanel chart in Owner.chartHost2.Charts)
                     chart.Settings.Nesneler.RemoveAll(IsPrefixedObjectAlt);
                 ChartUpdated(CreateChart());
                 return Owner;
@@ -393,7 +393,7 @@ namespace Charting
             public Form TestAutoScroll()
             {
                 ChartPanel chart = CreateChart();
-                int count = chart.Series.eua.Count;
+                int count = chart.Series.Bars.Count;
                 chart.Settings.OtoKaydir = true;
                 chart.ClearHover();
                 ChartUpdated(chart);
@@ -407,8 +407,8 @@ namespace Charting
                 ChartUpdated(chart);
 
                 // Compares against the current count, because a refresh may have added candles.
-                Report(StringTable.aim(), chart.HoverIndex() == chart.Series.eua.Count - 1,
-                    chart.HoverIndex() + StringTable.du() + (chart.Series.eua.Count - 1));
+                Report(StringTable.aim(), chart.HoverIndex() == chart.Series.Bars.Count - 1,
+                    chart.HoverIndex() + StringTable.du() + (chart.Series.Bars.Count - 1));
 
                 chart.Settings.OtoKaydir = false;
                 chart.SetHoverIndex(count - 80);
@@ -435,15 +435,15 @@ namespace Charting
                 Owner.RefreshVisibleCharts(symbols);
                 ChartUpdated(chart);
 
-                Report(StringTable.ain(), keptWhileHeld && chart.HoverIndex() == chart.Series.eua.Count - 1, heldIndex + StringTable.KM() + chart.HoverIndex());
+                Report(StringTable.ain(), keptWhileHeld && chart.HoverIndex() == chart.Series.Bars.Count - 1, heldIndex + StringTable.KM() + chart.HoverIndex());
 
-                chart.SetHoverIndex(chart.Series.eua.Count - 80);
+                chart.SetHoverIndex(chart.Series.Bars.Count - 80);
                 ChartUpdated(chart);
                 var started = DateTime.Now;
                 // Waits up to 20 s, pumping messages every 50 ms, for the hover to reach the
                 // newest candle. The count is reread on each pass because candles may be added
                 // meanwhile. A negative hover index ends the wait early.
-                while ((DateTime.Now - started).TotalSeconds < 20 && chart.HoverIndex() != chart.Series.eua.Count - 1)
+                while ((DateTime.Now - started).TotalSeconds < 20 && chart.HoverIndex() != chart.Series.Bars.Count - 1)
                 {
                     Application.DoEvents();
                     Thread.Sleep(50);
@@ -452,7 +452,7 @@ namespace Charting
                 }
                 ChartUpdated(chart);
 
-                Report(StringTable.aiO(), chart.HoverIndex() == chart.Series.eua.Count - 1,
+                Report(StringTable.aiO(), chart.HoverIndex() == chart.Series.Bars.Count - 1,
                     chart.Formatter.frz + StringTable.GetString323() + (DateTime.Now - started).TotalSeconds.ToString(StringTable.Kb(), Culture) + StringTable.KC());
 
                 return Owner;
@@ -500,7 +500,7 @@ namespace Charting
                 // checked here.
                 Report(StringTable.aiq(), Math.Abs(chart.Settings.KaydirmaOran - 0.5) < 1e-9, chart.Settings.KaydirmaOran.ToString(StringTable.aIw(), Culture));
 
-                var candles = chart.Series.eua;
+                var candles = chart.Series.Bars;
                 int candleCount = candles.Count;
                 float lastX = chart.IndexToPixelX(candles[candleCount - 1].Ts);
                 // Both points lie in the empty space right of the last candle, so the new line's

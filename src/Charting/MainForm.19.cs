@@ -107,7 +107,7 @@ namespace Charting
                 chart.ClearHover();
                 ChartUpdated(chart);
 
-                List<Candle> candles = chart.Series.eua;
+                List<Candle> candles = chart.Series.Bars;
                 int count = candles.Count;
                 chart.PlotArea();
 
@@ -354,8 +354,8 @@ namespace Charting
 
             public Form ScanPatternObject()
             {          
-                ChartPanel chart = Owner.chartHost2.A();
-                List<Candle> candles = chart.Series.eua;
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
+                List<Candle> candles = chart.Series.Bars;
                 int count = candles.Count;
 
                 double high = double.MinValue;
@@ -387,7 +387,7 @@ namespace Charting
             public void RunNamedStep(int index, string name)
             {
                 RunStep(name, () => {
-                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.A().Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
 
                 ComboBox combo = FindControls(CurrentForm).OfType<ComboBox>().FirstOrDefault(box => box.Tag as string == StringTable.uS());
@@ -400,7 +400,7 @@ namespace Charting
 
             public Form ShowStepDialog()
             {
-                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.A().Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
 
                 // The dialog is expected to open with index 3 selected. It is then switched to 2,
@@ -421,7 +421,7 @@ namespace Charting
                 CurrentForm = null;
                 LogEntry(StringTable.ajc(), PatternObject.FiboUzat == 2, PatternObject.FiboUzat.ToString());
 
-                Owner.chartHost2.A().Invalidate();
+                Owner.chartHost2.ActiveDocument.Invalidate();
 
                 return Owner;
             }
@@ -440,7 +440,7 @@ namespace Charting
                 target.A(source);
                 LogEntry(StringTable.aje(), target.FiboUzat == 3, target.FiboUzat.ToString());
 
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 chart.Settings.Nesneler.Remove(PatternObject);
                 chart.RequestReset();
                 chart.Invalidate();
@@ -450,7 +450,7 @@ namespace Charting
 
             public Form CheckCursorBehavior()
             {
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 // The axis point is 15 px in from the right edge, in the price axis strip. The
                 // inside point is a third of the width in and half the height down.
                 Point inside = new Point(chart.Width / 3, chart.Height / 2);
@@ -486,8 +486,8 @@ namespace Charting
 
             public Form ApplyColorScheme()
             {
-                ChartPanel chart = Owner.chartHost2.A();
-                List<Candle> candles = chart.Series.eua;
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
+                List<Candle> candles = chart.Series.Bars;
                 int count = candles.Count;
 
                 // A clone of the palette is kept so VerifyCheckBoxes can put it back after the
@@ -524,7 +524,7 @@ namespace Charting
 
             public Form CheckTextColor()
             {
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
 
                 AuxObject.YaziRenk = Color.DeepSkyBlue.ToArgb();
                 chart.Invalidate();
@@ -539,7 +539,7 @@ namespace Charting
 
             public Form CheckColorRestore()
             {          
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
          
                 chart.Settings.Renk = GrafikRenk.FromName(StringTable.WW());
                 NesneAyar probe = new NesneAyar() { Tur = StringTable.GetString120(), P1 = AuxObject.P1 };
@@ -556,18 +556,18 @@ namespace Charting
             public Form VerifyCheckBoxes()
             {
                 // Restores the palette saved in ApplyColorScheme before any dialog is opened.
-                Owner.chartHost2.A().Settings.Renk = SavedPalette;
-                Owner.chartHost2.A().Invalidate();
+                Owner.chartHost2.ActiveDocument.Settings.Renk = SavedPalette;
+                Owner.chartHost2.ActiveDocument.Invalidate();
 
                 bool found = false;
                 // This throwaway form is for another object type and is never shown. It must not
                 // contain the tagged control.
-                ObjectSettingsForm form = new ObjectSettingsForm(new NesneAyar() { Tur = StringTable.GetString119() }, Owner.chartHost2.A().Formatter, null);
+                ObjectSettingsForm form = new ObjectSettingsForm(new NesneAyar() { Tur = StringTable.GetString119() }, Owner.chartHost2.ActiveDocument.Formatter, null);
                 found = FindControls(form).Any(HasMatchingTag);
                 form.Dispose();
                 LogEntry(StringTable.ajj(),  found == false, found.ToString());
 
-                CurrentForm = new ObjectSettingsForm(AuxObject, Owner.chartHost2.A().Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(AuxObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
 
                 Control control = FindControls(CurrentForm).FirstOrDefault(HasMatchingTagControl);
@@ -597,7 +597,7 @@ namespace Charting
                 // null text colour.
                 LogEntry(StringTable.ajL(), copy.YaziRenk == Color.Red.ToArgb() && copy.YaziRenk != null && serializer.Deserialize<NesneAyar>(StringTable.ajl()).YaziRenk == null, copy.YaziRenk.ToString());
                 
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 chart.Settings.Nesneler.Remove(AuxObject);
                 chart.RequestReset();
                 chart.Invalidate();
@@ -620,7 +620,7 @@ namespace Charting
                 LogEntry(StringTable.ajM(), control != null, StringTable.GetString18());
                 // A new indicator with no colour set is expected to draw in the palette's OnPlan
                 // colour.
-                LogEntry(StringTable.ajm(),  Owner.chartHost2.A().GetIndicatorColor(indicator).ToArgb() == Owner.chartHost2.A().Settings.Renk.OnPlan, Owner.chartHost2.A().GetIndicatorColor(indicator).Name);
+                LogEntry(StringTable.ajm(),  Owner.chartHost2.ActiveDocument.GetIndicatorColor(indicator).ToArgb() == Owner.chartHost2.ActiveDocument.Settings.Renk.OnPlan, Owner.chartHost2.ActiveDocument.GetIndicatorColor(indicator).Name);
 
                 return CurrentForm;
             }

@@ -235,7 +235,7 @@ namespace Charting
                 // Context and chart are fetched fresh on every tick.
                 ChartContext context = new ChartContext();
                 TickCount++;
-                context.Chart = Closer.Owner.chartHost2.GetActiveChart();
+                context.Chart = Closer.Owner.chartHost2.ActiveDocument;
                 StringBuilder log = new StringBuilder();
                 try
                 {
@@ -243,7 +243,7 @@ namespace Charting
                     factory.Context = context;
                     factory.Parent = this;
                     factory.Closer = Closer;
-                    factory.Candles = context.Chart.Series.Candles;
+                    factory.Bars = context.Chart.Series.Bars;
                     factory.Count = factory.Candles.Count;
 
                     // High and low of the last 70 candles. With fewer than 70 the index goes
@@ -472,9 +472,9 @@ namespace Charting
                 context.Parent = this;
                 context.Closer = Closer;
                 DrawTimer.Stop();
-                context.Chart = Closer.Owner.chartHost2.GetActiveChart();
+                context.Chart = Closer.Owner.chartHost2.ActiveDocument;
                 context.Log = new StringBuilder();
-                context.Candles = context.Chart != null && context.Chart.Series != null ? context.Chart.Series.Candles : null;
+                context.Bars = context.Chart != null && context.Chart.Series != null ? context.Chart.Series.Bars : null;
                 // Requires more than 80 candles. The 70-bar range below is the deepest lookback in
                 // the fixed list.
                 if (context.Candles != null && context.Candles.Count > 80)
@@ -614,8 +614,8 @@ namespace Charting
                 StatsTimer.Stop();
 
                 StringBuilder log = new StringBuilder();
-                ChartPanel chart = Closer.Owner.chartHost2.GetActiveChart();
-                List<Candle> dataList = chart != null && chart.Series != null ? chart.Series.Candles : null;
+                ChartPanel chart = Closer.Owner.chartHost2.ActiveDocument;
+                List<Candle> dataList = chart != null && chart.Series != null ? chart.Series.Bars : null;
                 log.AppendLine(StringTable.GetString3898() + (dataList == null ? 0 : dataList.Count));
                 // Calculations run only with more than 50 candles; otherwise the log holds just
                 // the candle count.
@@ -702,7 +702,7 @@ namespace Charting
                 StringBuilder log = new StringBuilder();
                 try
                 {
-                    ChartPanel c = Closer.Owner.chartHost2.GetActiveChart();
+                    ChartPanel c = Closer.Owner.chartHost2.ActiveDocument;
                     // Saved with this Tur and one indicator, then changed and emptied. The check
                     // after AppConfig can then tell the saved state from the current one.
                     c.Settings.Tur = StringTable.GetString261();

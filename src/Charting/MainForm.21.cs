@@ -33,7 +33,7 @@ namespace Charting
                 // per period code. The first checked entry must start with the active chart's
                 // timeframe plus a separator.
                 LogEntry(StringTable.GetString3760(),
-                    items.Count == TimeFrames.AllPeriodCodes.Length && checkedItem != null && checkedItem.Text.StartsWith(Owner.chartHost2.ActiveChart().Settings.Tf + StringTable.GetString323()),
+                    items.Count == TimeFrames.AllPeriodCodes.Length && checkedItem != null && checkedItem.Text.StartsWith(Owner.chartHost2.ActiveDocument.Settings.Tf + StringTable.GetString323()),
                     string.Concat(items.Count, StringTable.GetString854(), checkedItem == null ? StringTable.GetString1726() : checkedItem.Text));
                 DropDownSelected(StringTable.GetString3761(), button);
 
@@ -43,7 +43,7 @@ namespace Charting
                 // the menu closed.
                 button.HideDropDown();
                 target.PerformClick();
-                LogEntry(StringTable.GetString3762(), Owner.chartHost2.ActiveChart().Settings.Tf == StringTable.GetString555(), Owner.chartHost2.ActiveChart().Settings.Tf);
+                LogEntry(StringTable.GetString3762(), Owner.chartHost2.ActiveDocument.Settings.Tf == StringTable.GetString555(), Owner.chartHost2.ActiveDocument.Settings.Tf);
                 return Owner;
             }
 
@@ -101,7 +101,7 @@ namespace Charting
 
             public Form ExportSettingsReport()
             {
-                ChartPanel chart = Owner.chartHost2.ActiveChart();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 // The environment variable overrides the default source name. When the instrument
                 // is not in the catalog, the current chart is used unchanged.
                 string sourceName = Environment.GetEnvironmentVariable(StringTable.GetString3766()) ?? StringTable.GetString3767();
@@ -114,7 +114,7 @@ namespace Charting
                     if (instrument != null)
                     {
                         Owner.OpenChart(instrument, null);
-                        chart = Owner.chartHost2.ActiveChart();
+                        chart = Owner.chartHost2.ActiveDocument;
                     }
                 }
 
@@ -133,7 +133,7 @@ namespace Charting
                 Owner.IsPublished = false;
                 // The active chart is read again, so the checks run against whatever chart is
                 // active after the template is applied.
-                chart = Owner.chartHost2.ActiveChart();
+                chart = Owner.chartHost2.ActiveDocument;
 
                 var labels = chart.Settings.Gostergeler.Select(GetGaugeKey).ToArray();
                 var types = chart.Settings.Nesneler.Select(GetObjectType).ToArray();
@@ -279,7 +279,7 @@ namespace Charting
                 /// </summary>
                 public Form Run()
                 {
-                    ChartPanel chart = Context.Owner.chartHost2.ActiveChart();
+                    ChartPanel chart = Context.Owner.chartHost2.ActiveDocument;
                     Context.PatternObject.FiboUzat = Mode;
                     // Invalidate plus Update forces a synchronous repaint before the object is
                     // described and hit-tested, instead of waiting for the message loop.

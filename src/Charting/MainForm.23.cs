@@ -135,7 +135,7 @@ namespace Charting
                 Program.SaveFormScreenshot(Dialog, prefix + StringTable.GetString3939());
                 try
                 {
-                    File.WriteAllText(prefix + StringTable.GetString749(), StringTable.GetString3940() + ThemeManager.osVersionText + StringTable.GetString3941() + ThemeManager.IsDarkModeSupported());
+                    File.WriteAllText(prefix + StringTable.GetString749(), StringTable.GetString3940() + ThemeManager.osVersionText + StringTable.GetString3941() + ThemeManager.IsDarkModeSupported);
                 }
                 catch
                 {
@@ -189,13 +189,13 @@ namespace Charting
                 Timer.Stop();
                 // With no active chart, the dereference below throws. The exception is logged and
                 // the window still closes.
-                ChartPanel chart = Owner.Owner.chartHost2.A();
+                ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                 try
                 {
                     string path = (Program.TestArgA ?? StringTable.GetString3945()).Replace(StringTable.GetString164(), StringTable.GetString600());
                     // UTF8Encoding(false) writes no byte-order mark. The candle count and
                     // chart.B() are appended after the CSV body.
-                    File.WriteAllText(path, BuildChartCsv(chart) + StringTable.GetString3946() + chart.Series.eua.Count + StringTable.GetString3947() + chart.B(), new UTF8Encoding(false));
+                    File.WriteAllText(path, BuildChartCsv(chart) + StringTable.GetString3946() + chart.Series.Bars.Count + StringTable.GetString3947() + chart.B(), new UTF8Encoding(false));
                 }
                 catch (Exception ex)
                 {
@@ -222,7 +222,7 @@ namespace Charting
                 context.Parent = this;
                 context.Owner = Owner;
                 Timer.Stop();
-                context.Terminal = Owner.Owner.chartHost2.A();
+                context.Terminal = Owner.Owner.chartHost2.ActiveDocument;
                 StringBuilder log = new StringBuilder();
                 try
                 {
@@ -233,7 +233,7 @@ namespace Charting
                     // The depth before any change is the baseline. Line 214 logs how many undo
                     // entries the changes added.
                     int initialDepth = context.Terminal.UndoDepth();
-                    List<ZalvaRa.Terminal.Candle> candles = context.Terminal.Series.eua;
+                    List<ZalvaRa.Terminal.Candle> candles = context.Terminal.Series.Bars;
                     int count = candles.Count;
                     // Needs at least 30 candles, because the loop reads candles[count - 30]. With
                     // fewer, or none, the index throws and the exception goes into the report.
@@ -362,7 +362,7 @@ namespace Charting
                     handlers.SecondTimer.Tick += handlers.OnSecondTick;
                     handlers.SecondTimer.Start();
                     Owner.Owner.ShowSettingsDialog2();
-                    ChartPanel chart = Owner.Owner.chartHost2.A();
+                    ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                     // No active chart, or a chart without a context menu, skips the menu capture
                     // only.
                     if (chart != null && chart.ContextMenuStrip != null)
@@ -488,7 +488,7 @@ namespace Charting
                 // three characters are swapped for a fixed suffix, and line 407 logs whether the
                 // token still differs from the original.
                 Owner.Owner.session.gdv.ges = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
-                worker.CurrentTerminal = Owner.Owner.chartHost2.A();
+                worker.CurrentTerminal = Owner.Owner.chartHost2.ActiveDocument;
                 // Without a chart or formatter, the queries use a fixed key.
                 worker.TerminalKey = worker.CurrentTerminal != null && worker.CurrentTerminal.Formatter != null ? worker.CurrentTerminal.Formatter.DefaultName : StringTable.GetString604();
                 worker.SuccessCount = 0;
@@ -564,7 +564,7 @@ namespace Charting
                     Timer.Stop();
                     // -1 marks a missing chart or series, so it is not confused with an empty
                     // series.
-                    Parent.Log.AppendLine(StringTable.GetString4928() + (CurrentTerminal != null && CurrentTerminal.Series != null ? CurrentTerminal.Series.eua.Count : -1));
+                    Parent.Log.AppendLine(StringTable.GetString4928() + (CurrentTerminal != null && CurrentTerminal.Series != null ? CurrentTerminal.Series.Bars.Count : -1));
                     Program.SaveFormScreenshot(Owner.Owner, Parent.OutputPrefix + StringTable.GetString4700());
                     try
                     {
@@ -593,7 +593,7 @@ namespace Charting
 
             public void OnTick10(object sender, EventArgs e)
             {
-                ChartPanel chart = Owner.Owner.chartHost2.A();
+                ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                 Step++;
                 try
                 {
@@ -749,7 +749,7 @@ namespace Charting
                 closer.Parent = this;
                 closer.Owner = Owner;
                 Timer.Stop();
-                ChartPanel chart = Owner.Owner.chartHost2.A();
+                ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                 if (Program.TestArgA != null)
                 {
                     Program.SaveFormScreenshot(Owner.Owner, Program.TestArgA);
@@ -829,7 +829,7 @@ namespace Charting
                 closer.Parent = this;
                 closer.Owner = Owner;
                 Timer.Stop();
-                ChartPanel chart = Owner.Owner.chartHost2.A();
+                ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                 // Describes up to 40 entries for a fixed level name, or writes a fixed text
                 // without a chart.
                 string report = chart == null ? StringTable.GetString930() : chart.DescribeLevel(StringTable.GetString663(), 40);

@@ -154,7 +154,7 @@ namespace Charting
         {
             public string Name;
 
-            public bool MatchesName(J series) { return series.B == Name; }
+            public bool MatchesName(IndicatorInfo series) { return series.B == Name; }
         }
 
         private sealed class NodeSelectHandler
@@ -351,7 +351,7 @@ namespace Charting
                 ChartHost.RefreshSuggestions();
 
                 // A null Series is reported as zero bars.
-                Report.AppendLine(StringTable.aMs() + ContextProvider().B() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.eua.Count : 0) + StringTable.aMt() +
+                Report.AppendLine(StringTable.aMs() + ContextProvider().B() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.Bars.Count : 0) + StringTable.aMt() +
                                ResultCache.GetCachedFiles().Count(A));
                 return null;
             }
@@ -373,7 +373,7 @@ namespace Charting
             public Form WriteIndicatorTable()
             {
                 // Unlike the export step, this step reads Series without a null check.
-                var bars = ContextProvider().Series.eua;
+                var bars = ContextProvider().Series.Bars;
                 var count = bars.Count;
                 Report.AppendLine(StringTable.aMV() + count);
                 // The reference series are computed once from the built-in calculations and reused
@@ -454,7 +454,7 @@ namespace Charting
 
             public Form WriteTimingReport()
             {
-                var bars = ContextProvider().Series.eua;
+                var bars = ContextProvider().Series.Bars;
                 var count = bars.Count;
                 // Holds every bar but the last, so count must be at least 2; index count - 2 below
                 // is the last bar of this list.

@@ -24,17 +24,17 @@ namespace Charting
             {
                 // Each count is taken right after the profile step before it, and the log prints
                 // them in that order. Moving a call changes what each number means.
-                int pataBas = Owner.chartHost2.eiu.Count;
+                int pataBas = Owner.chartHost2.Charts.Count;
                 Owner.SwitchProfile(StringTable.aoX(), true);
                 // At least one chart must exist; an empty eiu list throws here.
-                Owner.RemoveChart(Owner.chartHost2.eiu[Owner.chartHost2.eiu.Count - 1]);
-                int pywZaman = Owner.chartHost2.eiu.Count;
+                Owner.RemoveChart(Owner.chartHost2.Charts[Owner.chartHost2.Charts.Count - 1]);
+                int pywZaman = Owner.chartHost2.Charts.Count;
                 Owner.ChangeProfile(StringTable.GetString314());
-                int pywJRS = Owner.chartHost2.eiu.Count;
+                int pywJRS = Owner.chartHost2.Charts.Count;
                 Owner.ChangeProfile(StringTable.aoX());
-                int pywGFF = Owner.chartHost2.eiu.Count;
+                int pywGFF = Owner.chartHost2.Charts.Count;
                 Owner.ChangeProfile(StringTable.GetString314());
-                int pataSon = Owner.chartHost2.eiu.Count;
+                int pataSon = Owner.chartHost2.Charts.Count;
                 ChartStorage.DeleteChart(StringTable.Jg(), StringTable.aoX());
                 Log.AppendLine(StringTable.aox() + pataBas + StringTable.aoY() + pywZaman + StringTable.aoy() + pywJRS + StringTable.aoZ()
                     + pataBas + StringTable.aoz() + pywGFF + StringTable.aoZ() + pywZaman + StringTable.aPA() + pataSon);
@@ -172,7 +172,7 @@ namespace Charting
 
             public double GetItemValue()
             {
-                return this.Item.HalfSpread();
+                return this.Item.HalfSpread;
             }
 
             public void RefreshPanel()
@@ -415,7 +415,7 @@ namespace Charting
                 // precision. Increment is one unit of the last digit, so 2 decimals give 0.01. A
                 // negative Low() is raised to 0. Value must lie within the box's Minimum and
                 // Maximum or the setter throws.
-                if (this.Selector.SelectedItem is Instrument instrument) { this.Input.DecimalPlaces = instrument.Decimals; this.Input.Increment = (decimal)Math.Pow(10, -instrument.Decimals); this.Input.Value = (decimal)Math.Max(0, instrument.Low()); }
+                if (this.Selector.SelectedItem is Instrument instrument) { this.Input.DecimalPlaces = instrument.Decimals; this.Input.Increment = (decimal)Math.Pow(10, -instrument.Decimals); this.Input.Value = (decimal)Math.Max(0, instrument.Low); }
             }
             public object Send()
             {
@@ -520,7 +520,7 @@ namespace Charting
             public MainForm Owner;
             public void ExportItem(TradeForm form, string label)
             {
-                var box = form.QuantityBox();
+                var box = form.QuantityBox;
                 var textBox = box.Controls.OfType<TextBox>().FirstOrDefault();
                 var button = box.Controls.Cast<Control>().FirstOrDefault(control => !(control is TextBox));
                 Log.AppendLine(StringTable.aPD() + label + StringTable.Ii() + form.Text + StringTable.GetString174());
@@ -651,7 +651,7 @@ namespace Charting
             public TextBox Input;
             public void EnterText()
             {
-                var box = Exporter.Current.QuantityBox();
+                var box = Exporter.Current.QuantityBox;
                 // First throws if the box has no TextBox.
                 Input = box.Controls.OfType<TextBox>().First();
                 Exporter.Log.AppendLine(StringTable.aPQ() + Exporter.Current.Text + StringTable.aPq() + Input.Text + StringTable.GK());
@@ -670,7 +670,7 @@ namespace Charting
             }
             public void CloseWithValue()
             {
-                Exporter.Log.AppendLine(StringTable.aPs() + Input.Text + StringTable.aPT() + Exporter.Current.QuantityBox().Value);
+                Exporter.Log.AppendLine(StringTable.aPs() + Input.Text + StringTable.aPT() + Exporter.Current.QuantityBox.Value);
                 Exporter.Current.Close();
                 Exporter.Current = null;
             }
@@ -692,7 +692,7 @@ namespace Charting
                     { StringTable.dL(), instrument.DefaultName },
                     { StringTable.GP(), StringTable.Gn() },
                     { StringTable.GetString353(), (Name == StringTable.Hl() ? 1.0 : 0.01) },
-                    { StringTable.lv(), (instrument.Low() > 0 ? instrument.Low() : 1.0) },
+                    { StringTable.lv(), (instrument.Low > 0 ? instrument.Low : 1.0) },
                     { StringTable.GW(), 0.0 },
                     { StringTable.Gw(), 0.0 }
                 };

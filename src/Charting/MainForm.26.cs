@@ -301,15 +301,15 @@ namespace Charting
                 ChartPanel panel = chart.GetPanel(StringTable.GetString4530());
                 // The panel count goes into the report so that a failure shows how many panels
                 // exist.
-                ReportCheck(StringTable.GetString4531(), panel != null && panel.Visible, chart.PanelCount().ToString());
+                ReportCheck(StringTable.GetString4531(), panel != null && panel.Visible, chart.PanelCount.ToString());
                 ReportCheck(StringTable.GetString4532(), panel != null && panel.Formatter != null && panel.Formatter.fsa == StringTable.GetString605() && panel.Settings.Tf == StringTable.GetString562() &&
                              panel.Width == 420 && panel.Height == 240,
                     panel == null
                         ? StringTable.GetString18()
                         : (panel.Formatter != null ? panel.Formatter.fsa : StringTable.GetString925()) + StringTable.GetString323() +
                           panel.Settings.Tf + StringTable.GetString323() + panel.Size);
-                ReportCheck(StringTable.GetString4533(), panel != null && panel.Series != null && panel.Series.eua.Count > 50,
-                    panel == null || panel.Series == null ? StringTable.GetString18() : panel.Series.eua.Count + StringTable.GetString4534());
+                ReportCheck(StringTable.GetString4533(), panel != null && panel.Series != null && panel.Series.Bars.Count > 50,
+                    panel == null || panel.Series == null ? StringTable.GetString18() : panel.Series.Bars.Count + StringTable.GetString4534());
                 Func<string, double> values = ReadGlobalHeight;
                 // The 420 expected here matches the panel width checked above.
                 ReportCheck(StringTable.GetString4535(), values(StringTable.GetString4395()) == 1 && values(StringTable.GetString4396()) == 420 &&

@@ -139,7 +139,7 @@ namespace Charting
                 // The value is saved before the expert runs, so Cleanup can put it back
                 // afterwards.
                 GlobalDegiskenler.TryGet(StringTable.GetString4647(), out SavedValue);
-                Host.RunExpert(Host.chartHost2.ActiveChart(), StringTable.GetString4648());
+                Host.RunExpert(Host.chartHost2.ActiveDocument, StringTable.GetString4648());
                 Log.AppendLine(StringTable.GetString4649() + Host.Caption);
             }
 
@@ -147,7 +147,7 @@ namespace Charting
             {
                 double value;
                 GlobalDegiskenler.TryGet(StringTable.GetString4647(), out value);
-                ChartPanel chart = Host.chartHost2.ActiveChart();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 Log.AppendLine(StringTable.GetString4650() + SavedValue + StringTable.GetString1064() + value
                     + StringTable.GetString4651()
                     + (chart.StatusText ?? StringTable.GetString18()).Replace(StringTable.GetString453(), StringTable.GetString405())
@@ -198,8 +198,8 @@ namespace Charting
                 {
                 }
                 // Clears the status text left by the expert and repaints the chart.
-                Host.chartHost2.ActiveChart().StatusText = null;
-                Host.chartHost2.ActiveChart().Invalidate();
+                Host.chartHost2.ActiveDocument.StatusText = null;
+                Host.chartHost2.ActiveDocument.Invalidate();
                 StepTimer.Stop();
             }
 
@@ -304,7 +304,7 @@ namespace Charting
                     { StringTable.GetString661(), StringTable.GetString4668() },
                     { StringTable.GetString386(), instrument.DefaultName },
                     { StringTable.GetString1320(), StringTable.GetString4669() },
-                    { StringTable.GetString659(), instrument.Low() * 1.01 }
+                    { StringTable.GetString659(), instrument.Low * 1.01 }
                 });
                 // Checks only the instrument added above.
                 Host.CheckAlertThresholds(new HashSet<string> { instrument.DefaultName });
@@ -319,7 +319,7 @@ namespace Charting
                 // the rows added by ConfigureMailTest.
                 Host.pendingRecords.RemoveAll(IsNotTestRow);
                 Host.HistoryKeys.Remove(StringTable.GetString4668());
-                ChartPanel chart = Host.chartHost2.ActiveChart();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // The bar limit is lowered only for this LoadMore call and restored from the
                 // snapshot a few lines below.
                 CandleSeries.MaxBars = 300;
@@ -334,16 +334,16 @@ namespace Charting
                 // Needs at least four symbols; First throws otherwise.
                 Instrument instrument = Host.GetSortedSymbols().Skip(3).First();
                 Host.OpenChart(instrument, null);
-                Log.AppendLine(StringTable.GetString4675() + Host.chartHost2.ActiveChart().Settings.Sema + StringTable.GetString4676());
+                Log.AppendLine(StringTable.GetString4675() + Host.chartHost2.ActiveDocument.Settings.Sema + StringTable.GetString4676());
                 Program.SaveFormScreenshot(Host, BasePath + StringTable.GetString4677());
                 // The chart opened for the check is removed again, so later steps use the previous
                 // active chart.
-                Host.RemoveChart(Host.chartHost2.ActiveChart());
+                Host.RemoveChart(Host.chartHost2.ActiveDocument);
             }
 
             public void RunAlgorithmTest()
             {
-                ChartPanel chart = Host.chartHost2.ActiveChart();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // If no expert file matches, file is null and is passed on as is.
                 string file = ExpertCompiler.ListExpertFiles().FirstOrDefault(ContainsTestName);
                 ScriptRecord expert = Host.LoadExpertFile(file, false, false);
@@ -360,7 +360,7 @@ namespace Charting
 
             public void RestoreSettings()
             {
-                ChartPanel chart = Host.chartHost2.ActiveChart();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // The expert is stopped before the timeframe and settings are restored.
                 Host.StopExpert(chart, 1);
                 Host.SetActiveTimeframe(StringTable.GetString566());
@@ -409,7 +409,7 @@ namespace Charting
 
             private static bool HasPositiveValue(Instrument instrument)
             {
-                return instrument.Low() > 0d;
+                return instrument.Low > 0d;
             }
 
             private static bool IsNotTestRow(Dictionary<string, object> row)
@@ -603,10 +603,10 @@ namespace Charting
 
             public void WriteSelection()
             {
-                ChartPanel chart = Host.chartHost2.ActiveChart();
+                ChartPanel chart = Host.chartHost2.ActiveDocument;
                 Log.AppendLine(StringTable.GetString4697() + (chart != null ? chart.GetSymbol() : StringTable.GetString239())
                     + StringTable.GetString4698() + (chart != null && chart.Series2 != null)
-                    + StringTable.GetString4699() + (chart != null ? chart.HitCount() : -1));
+                    + StringTable.GetString4699() + (chart != null ? chart.HitCount : -1));
                 Program.SaveFormScreenshot(Host, BasePath + StringTable.GetString4700());
             }
 

@@ -30,7 +30,7 @@ namespace Charting
 			}
 			public void CaptureFormState()
 			{
-				Log.AppendLine(StringTable.aTN() + (Host.ActiveSymbol != null && !Host.ActiveSymbol.IsDisposed) + StringTable.aTn() + (Host.ActiveSymbol != null ? Host.ActiveSymbol.ItemCount() : 0) + StringTable.aTO() + (Host.ActiveSymbol != null ? Host.ActiveSymbol.TopMost : false));
+				Log.AppendLine(StringTable.aTN() + (Host.ActiveSymbol != null && !Host.ActiveSymbol.IsDisposed) + StringTable.aTn() + (Host.ActiveSymbol != null ? Host.ActiveSymbol.ItemCount : 0) + StringTable.aTO() + (Host.ActiveSymbol != null ? Host.ActiveSymbol.TopMost : false));
 				if (Host.ActiveSymbol != null)
 				{
 					Program.SaveFormScreenshot(Host.ActiveSymbol, BasePath + StringTable.aTo());
@@ -72,7 +72,7 @@ namespace Charting
 				{
 					ExistingKeys.Add(JsonHelper.GetString(JsonHelper.AsDictionary(entry), StringTable.Gs()));
 				}
-				Dictionary<string, object> response = JsonHelper.AsDictionary(Host.session.gdv.A(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), instrument.DefaultName }, { StringTable.Gr(), Math.Round(instrument.Low() * 1.05, instrument.Decimals) } }));
+				Dictionary<string, object> response = JsonHelper.AsDictionary(Host.session.gdv.A(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), instrument.DefaultName }, { StringTable.Gr(), Math.Round(instrument.Low * 1.05, instrument.Decimals) } }));
 				// The response may wrap the record under a key or be the record itself; both forms
 				// are accepted.
 				Dictionary<string, object> order = JsonHelper.AsDictionary(JsonHelper.GetValue(response, StringTable.aTr())) ?? response;
@@ -86,7 +86,7 @@ namespace Charting
 				};
 				// Example: Low() = 100 with 2 decimals gives 107.00, while the order below was
 				// created at 105.00, so the edit visibly changes the value.
-				double targetValue = Math.Round(instrument.Low() * 1.07, instrument.Decimals);
+				double targetValue = Math.Round(instrument.Low * 1.07, instrument.Decimals);
 				// The timer is started before ShowEditDialog because that call may not return
 				// until the dialog closes. After 800 ms the tick finds the dialog by its
 				// translated title, enters the target value and sets DialogResult to OK, which
@@ -142,7 +142,7 @@ namespace Charting
 			public void TestPositionClosing()
 			{
 				Host.SetChartLayout(StringTable.NZ());
-				List<ChartPanel> charts = Host.chartHost2.eiu.ToList();
+				List<ChartPanel> charts = Host.chartHost2.Charts.ToList();
 				Log.AppendLine(StringTable.aTv() + charts.Count);
 				// With fewer than four panels both guarded blocks are skipped and only the counts
 				// are logged.
@@ -166,7 +166,7 @@ namespace Charting
 				Log.AppendLine(StringTable.aTx() + Host.chartHost2.b());
 				Program.SaveFormScreenshot(Host, BasePath + StringTable.aTY());
 				// The loop iterates a snapshot so it is unaffected if the calls change eiu.
-				foreach (ChartPanel chart in Host.chartHost2.eiu.ToList())
+				foreach (ChartPanel chart in Host.chartHost2.Charts.ToList())
 				{
 					Host.chartHost2.b(chart);
 				}
@@ -246,7 +246,7 @@ namespace Charting
 					{
 						// In C# 5 and later each foreach iteration has its own variable, so each
 						// item loads its own file.
-						Owner.LoadGraphicFile(Owner.chartHost2.A(), file);
+						Owner.LoadGraphicFile(Owner.chartHost2.ActiveDocument, file);
 					}));
 				}
 				// A disabled placeholder is shown when there are no cached files. The separator
@@ -511,7 +511,7 @@ namespace Charting
 			}
 			public void BuildBaseIndicators()
 			{
-				ChartPanel chart = Owner.chartHost2.A();
+				ChartPanel chart = Owner.chartHost2.ActiveDocument;
 				Owner.SetActiveTimeframe(StringTable.FX());
 				Annotator(chart, StringTable.tW());
 				Annotator(chart, StringTable.tX());
@@ -520,7 +520,7 @@ namespace Charting
 			}
 			public void ClearIndicators()
 			{
-				ChartPanel chart = Owner.chartHost2.A();
+				ChartPanel chart = Owner.chartHost2.ActiveDocument;
 				// The loop iterates a copy so removal cannot disturb it if RemoveIndicator touches
 				// the same list.
 				foreach (GostergeAyar setting in new List<GostergeAyar>(Indicators))
@@ -537,11 +537,11 @@ namespace Charting
 			}
 			public void DrawAnnotations()
 			{
-				ChartPanel chart = Owner.chartHost2.A();
+				ChartPanel chart = Owner.chartHost2.ActiveDocument;
 				// The data window is hidden while drawing. ClearIndicators turns it back on.
 				Owner.settings.VeriPenceresiAcik = false;
 				Owner.UpdateViewVisibility();
-				List<Candle> candles = chart.Series.eua;
+				List<Candle> candles = chart.Series.Bars;
 				int count = candles.Count;
 				// Every offset below reaches back at most 60 candles (count-60 in the loop), so at
 				// least 60 are required.

@@ -22,7 +22,7 @@ public partial class MainForm : Form
 			IndicatorRowBuilder rows = new IndicatorRowBuilder();
 			rows.Runner = this;
 			ChartWindow.Close();
-			rows.Sheet = Owner.chartHost2.A();
+			rows.Sheet = Owner.chartHost2.ActiveDocument;
 			// BuildIndicatorRows reads Sheet when the dialog calls it, so Sheet must be set before
 			// the dialog is shown. The column widths are 220 and 160.
 			ChartWindow = new ItemPickerDialog(StringTable.Em(), new MenuOption[2]
@@ -36,7 +36,7 @@ public partial class MainForm : Form
 		public void ShowObjectEditor()
 		{
 			ChartWindow.Close();
-			ChartWindow = new ObjectSettingsForm(Objects[3], Owner.chartHost2.A().Formatter, null);
+			ChartWindow = new ObjectSettingsForm(Objects[3], Owner.chartHost2.ActiveDocument.Formatter, null);
 			ChartWindow.Show(Owner);
 		}
 
@@ -48,7 +48,7 @@ public partial class MainForm : Form
 		{
 			ChartWindow.Close();
 			ChartWindow = null;
-			ChartPanel chart = Owner.chartHost2.A();
+			ChartPanel chart = Owner.chartHost2.ActiveDocument;
 			foreach (GostergeAyar indicator in Indicators)
 			{
 				chart.RemoveIndicator(indicator);
@@ -293,11 +293,11 @@ public partial class MainForm : Form
 		/// </summary>
 		public bool CompleteCheck(string name)
 		{
-			if (ActiveWindow == null || ActiveWindow.IsBusy())
+			if (ActiveWindow == null || ActiveWindow.IsBusy)
 			{
 				return false;
 			}
-			string text = ActiveWindow.StatusText();
+			string text = ActiveWindow.StatusText;
 			bool passed = text.Contains(Translations.Translate(StringTable.GL()));
 			Logger(name, passed, text);
 			StatusReporter(name + StringTable.GetString4739());
@@ -334,7 +334,7 @@ public partial class MainForm : Form
 			}
 			SeenKeys = new HashSet<string>(from row in GetPrimaryRows().Concat(GetSecondaryRows())
 				select JsonHelper.GetString(row, StringTable.Gs()));
-			Log.AppendLine(StringTable.aPN() + Instrument.DefaultName + StringTable.GetString4740() + Instrument.FormatPrice(Instrument.Low()) + StringTable.GetString4741() + SeenKeys.Count);
+			Log.AppendLine(StringTable.aPN() + Instrument.DefaultName + StringTable.GetString4740() + Instrument.FormatPrice(Instrument.Low) + StringTable.GetString4741() + SeenKeys.Count);
 			return true;
 		}
 
@@ -381,7 +381,7 @@ public partial class MainForm : Form
 		public bool CaptureChartView()
 		{
 			Owner.BackupWorkspace.a(0);
-			ChartPanel chart = Owner.chartHost2.eiu.FirstOrDefault((ChartPanel panel) => panel.Formatter == Instrument);
+			ChartPanel chart = Owner.chartHost2.Charts.FirstOrDefault((ChartPanel panel) => panel.Formatter == Instrument);
 			if (chart != null)
 			{
 				Owner.chartHost2.eiy = StringTable.fS();
@@ -393,7 +393,7 @@ public partial class MainForm : Form
 
 		public bool SetTargetBand()
 		{
-			double num = Instrument.Low();
+			double num = Instrument.Low;
 			ActiveWindow = Owner.OpenChartWindowFromData(SelectedRow, StringTable.nl());
 			// This sets a band 0.005 either side of Low, rounded to Instrument.Decimals with
 			// banker's rounding. For example, Low 1.2345 with 4 decimals gives 1.2295 and 1.2395.
@@ -488,7 +488,7 @@ public partial class MainForm : Form
 			ActiveWindow = Owner.OpenChartWindow(Instrument, StringTable.Jz());
 			// The price is set 0.01 above High. For example, High 1.2400 with 4 decimals gives
 			// 1.2500.
-			ActiveWindow.Prefill(StringTable.Jz(), 0.01, 0.0, 0.0, Math.Round(Instrument.High() + 0.01, Instrument.Decimals));
+			ActiveWindow.Prefill(StringTable.Jz(), 0.01, 0.0, 0.0, Math.Round(Instrument.High + 0.01, Instrument.Decimals));
 			StatusReporter(StringTable.GetString4758());
 			ActiveWindow.PlaceOrder(-1);
 			return true;
@@ -510,7 +510,7 @@ public partial class MainForm : Form
 				return false;
 			}
 			PendingRow[StringTable.fG()] = true;
-			Logger(StringTable.GetString4760(), arg2: true, JsonHelper.GetString(PendingRow, StringTable.GR()) + StringTable.GetString4761() + JsonHelper.GetDouble(PendingRow, StringTable.Gr()) + StringTable.GetString4762() + Instrument.FormatPrice(Instrument.Low()));
+			Logger(StringTable.GetString4760(), arg2: true, JsonHelper.GetString(PendingRow, StringTable.GR()) + StringTable.GetString4761() + JsonHelper.GetDouble(PendingRow, StringTable.Gr()) + StringTable.GetString4762() + Instrument.FormatPrice(Instrument.Low));
 			return true;
 		}
 
@@ -835,7 +835,7 @@ public partial class MainForm : Form
 		/// </summary>
 		public void RunSyntheticTest()
 		{
-			List<Candle> candles = Chart.Series.eua;
+			List<Candle> candles = Chart.Series.Bars;
 			TestObject = new NesneAyar
 			{
 				Tur = StringTable.GetString129(),

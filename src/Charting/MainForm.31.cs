@@ -497,9 +497,9 @@ namespace Charting
                 bool hasThird = Owner.Outline.A() != null;
                 EditMenu.Enabled = DeleteMenu.Enabled = hasFirst || hasSecond || hasThird;
                 SelectionMenu.Visible = !hasSecond;
-                SelectionMenu.Enabled = (hasFirst || hasThird) && Owner.chartHost2.A() != null;
+                SelectionMenu.Enabled = (hasFirst || hasThird) && Owner.chartHost2.ActiveDocument != null;
                 ClearMenu.Visible = hasSecond;
-                ClearMenu.Enabled = hasSecond && Owner.chartHost2.A() != null;
+                ClearMenu.Enabled = hasSecond && Owner.chartHost2.ActiveDocument != null;
             }
         }
 
@@ -710,7 +710,7 @@ namespace Charting
 
                 public void OnClick(object sender, EventArgs e)
                 {
-                    Parent.Owner.RunExpert(Parent.Owner.chartHost2.A(), Path);
+                    Parent.Owner.RunExpert(Parent.Owner.chartHost2.ActiveDocument, Path);
                 }
             }
         }
@@ -746,7 +746,7 @@ namespace Charting
 
                 public void OnClick(object sender, EventArgs e)
                 {
-                    Parent.Owner.EditExpertSettings(Parent.Owner.chartHost2.A(), Path);
+                    Parent.Owner.EditExpertSettings(Parent.Owner.chartHost2.ActiveDocument, Path);
                 }
             }
         }
@@ -875,9 +875,9 @@ namespace Charting
                     Parent.Owner.AddLogEntry(Translations.Translate(StringTable.hY()), name + StringTable.GetString323() + Translations.Translate(StringTable.GetString4951()), StringTable.GetString324());
                     // Settings open only if a chart is currently selected. Otherwise the file is
                     // just saved and listed.
-                    if (Parent.Owner.chartHost2.A() != null)
+                    if (Parent.Owner.chartHost2.ActiveDocument != null)
                     {
-                        Parent.Owner.EditExpertSettings(Parent.Owner.chartHost2.A(), relativePath);
+                        Parent.Owner.EditExpertSettings(Parent.Owner.chartHost2.ActiveDocument, relativePath);
                     }
                 }
             }

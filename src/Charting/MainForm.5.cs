@@ -143,7 +143,7 @@ namespace Charting
         private void OpenDisplaySettingsByName(string ad)
         {
             // With no active chart nothing happens, including the OnMessage path below.
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             if (gt == null) return;
             //
             if (OnMessage != null)
@@ -171,7 +171,7 @@ namespace Charting
         private void SetDrawingMode(string tur)
         {
             // Without an active chart the drawing mode is not stored anywhere.
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             if (gt == null) return;
             //
             gt.PendingLabel = tur;
@@ -479,7 +479,7 @@ namespace Charting
         {
             // chartHost2 may not exist yet. A null snapshot disables the timeframe buttons and
             // chart menus and unchecks every button.
-            var durum = new ToolButtonUpdater { Host = this, Snapshot = chartHost2 != null ? chartHost2.ActiveDocument() : null };
+            var durum = new ToolButtonUpdater { Host = this, Snapshot = chartHost2 != null ? chartHost2.ActiveDocument : null };
             //
             foreach (var dugme in SecondaryButtonsByKey)
             {
@@ -519,7 +519,7 @@ namespace Charting
         //
         private void UpdateChartStyle(Action<ZalvaRa.Terminal.GrafikAyar> degistir, bool kaydir)
         {
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             if (gt == null) return;
             //
             degistir(gt.Settings);
@@ -573,7 +573,7 @@ namespace Charting
             ThemeMenu.Checked = settings.VeriPenceresiAcik;
             SyncViewMenuChecks();
             // The details are refreshed only while the panel is visible.
-            if (infoPanel.Visible) infoPanel.ShowDetails(chartHost2.ActiveDocument(), -1);
+            if (infoPanel.Visible) infoPanel.ShowDetails(chartHost2.ActiveDocument, -1);
             settings.B();
         }
         //
@@ -691,7 +691,7 @@ namespace Charting
         private void UpdateMenuCheckState(ToolStripDropDownItem menu)
         {
             // With no active chart, every item tagged with a string ends up unchecked.
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             foreach (ToolStripItem bilesen in menu.DropDownItems)
             {
                 var oge = bilesen as ToolStripMenuItem;

@@ -74,7 +74,7 @@ namespace Charting
             // Timeframe and scale are copied from the active chart when there is one.
             if (setting == null)
             {
-                ChartPanel active = chartHost2.ActiveDocument();
+                ChartPanel active = chartHost2.ActiveDocument;
                 setting = new ZalvaRa.Terminal.GrafikAyar {
                     Kod = instrument.DefaultName, Tf = active != null ? active.Settings.Tf : Resources.StringTable.GetString566(),
                     Sema = settings.VarsSema, Tur = settings.VarsTur, Izgara = settings.VarsIzgara,
@@ -121,7 +121,7 @@ namespace Charting
             chartHost2.Strip.Invalidate();
             // Menu state and title follow the active chart only. A background chart changing
             // timeframe leaves them alone.
-            if (invalidator.Panel == chartHost2.ActiveDocument())
+            if (invalidator.Panel == chartHost2.ActiveDocument)
             {
                 this.RefreshMenuState();
                 this.BuildWindowTitle();
@@ -129,7 +129,7 @@ namespace Charting
         }
         private void SetActiveTimeframe(string timeframe)
         {
-            ChartPanel chart = chartHost2.ActiveDocument();
+            ChartPanel chart = chartHost2.ActiveDocument;
             // Choosing the current timeframe again returns early, so history is not reloaded.
             if (chart == null || chart.Settings.Tf == timeframe) return;
             this.ChangeChartTimeframe(chart, timeframe);
@@ -166,13 +166,13 @@ namespace Charting
             foreach (ChartPanel chart in chartHost2.Documents)
             {
                 if (chart.Formatter == null || !symbols.Contains(chart.Formatter.DefaultName) || chart.Series == null) continue;
-                chart.Series.UpdateLastBar(chart.Formatter.Low(), chart.Formatter.LastTimestamp);
+                chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
                 chart.ResetHoverIfAllowed();
                 if (chart.Visible) chart.Invalidate();
                 // Status labels follow live prices only while no bar is selected, so a selected
                 // bar's values stay on display.
-                if (chart == chartHost2.ActiveDocument() && selectedIndex < 0) this.UpdateStatusLabels(chart, -1);
-                if (chart == chartHost2.ActiveDocument() && infoPanel.Visible) infoPanel.ShowDetails(chart, -1);
+                if (chart == chartHost2.ActiveDocument && selectedIndex < 0) this.UpdateStatusLabels(chart, -1);
+                if (chart == chartHost2.ActiveDocument && infoPanel.Visible) infoPanel.ShowDetails(chart, -1);
             }
         }
         private void UpdateStatusLabels(ChartPanel chart, int index)
@@ -231,7 +231,7 @@ namespace Charting
         {
             // An empty or missing series only sets a status message. BuildChartCsv is never
             // reached without bars.
-            ChartPanel chart = chartHost2.ActiveDocument(); if (chart == null || chart.Series == null || chart.Series.Bars.Count == 0) { statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString596()); return; }
+            ChartPanel chart = chartHost2.ActiveDocument; if (chart == null || chart.Series == null || chart.Series.Bars.Count == 0) { statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString596()); return; }
             using (SaveFileDialog dialog = new SaveFileDialog { Filter = Resources.StringTable.GetString597() + global::App.Translations.Translate(Resources.StringTable.GetString301()) + Resources.StringTable.GetString598(), FileName = chart.GetTitle().Replace(Resources.StringTable.GetString599(), Resources.StringTable.GetString18()) + Resources.StringTable.GetString600() })
             if (dialog.ShowDialog(this) == DialogResult.OK)
             try { File.WriteAllText(dialog.FileName, BuildChartCsv(chart), new UTF8Encoding(false)); this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GetString319()), chart.GetTitle() + Resources.StringTable.GetString349() + chart.Series.Bars.Count + Resources.StringTable.GetString323() + global::App.Translations.Translate(Resources.StringTable.GetString601()) + Resources.StringTable.GetString325() + dialog.FileName, Resources.StringTable.GetString324()); }
@@ -239,7 +239,7 @@ namespace Charting
         }
         private void SaveChartImage()
         {
-            ChartPanel chart = chartHost2.ActiveDocument();
+            ChartPanel chart = chartHost2.ActiveDocument;
             if (chart == null) { this.CheckForUpdates(); return; }
             using (SaveFileDialog dialog = new SaveFileDialog { Filter = Resources.StringTable.GetString602(), FileName = chart.GetTitle().Replace(Resources.StringTable.GetString599(), Resources.StringTable.GetString603()) + Resources.StringTable.GetString164() }) if (dialog.ShowDialog(this) == DialogResult.OK)
             using (Bitmap image = chart.CaptureBitmap()) image.Save(dialog.FileName, dialog.FilterIndex == 2 ? System.Drawing.Imaging.ImageFormat.Gif : System.Drawing.Imaging.ImageFormat.Png);
@@ -280,7 +280,7 @@ namespace Charting
             settings.Grafikler = chartHost2.Documents.Select<ChartPanel, ZalvaRa.Terminal.GrafikAyar>(GetTabSettings).ToList();
             // When no chart is active, index 0 is stored. RestoreCharts clamps this value back
             // into range.
-            settings.AktifGrafik = chartHost2.ActiveDocument() != null ? chartHost2.Documents.IndexOf(chartHost2.ActiveDocument()) : 0; settings.GrafikDuzen = chartHost2.CurrentLayout;
+            settings.AktifGrafik = chartHost2.ActiveDocument != null ? chartHost2.Documents.IndexOf(chartHost2.ActiveDocument) : 0; settings.GrafikDuzen = chartHost2.CurrentLayout;
         }
         private void InitializeMenuActions()
         {
@@ -376,7 +376,7 @@ namespace Charting
             foreach (ChartPanel chart in this.ItemsList.ToList())
             {
                 if (chart.IsDisposed || chart.Formatter == null || chart.Series == null || !symbols.Contains(chart.Formatter.DefaultName)) continue;
-                chart.Series.UpdateLastBar(chart.Formatter.Low(), chart.Formatter.LastTimestamp);
+                chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
                 chart.ResetHoverIfAllowed();
                 if (chart.Visible) chart.Invalidate();
             }

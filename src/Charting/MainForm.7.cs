@@ -527,7 +527,7 @@ namespace Charting
 					Maximum = 100000000m,
 					DecimalPlaces = instrument.Decimals,
 					Increment = (decimal)Math.Pow(10.0, (double)(-instrument.Decimals)),
-					Value = (decimal)Math.Max(0.0, (initialAmount > 0.0) ? initialAmount : instrument.Low())
+					Value = (decimal)Math.Max(0.0, (initialAmount > 0.0) ? initialAmount : instrument.Low)
 				};
 				// This is attached only after SelectedItem is set, so the initial selection does
 				// not run OnSelectionChanged.

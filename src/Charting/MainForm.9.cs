@@ -52,7 +52,7 @@ namespace Charting
             // A matching sort key replaces the saved order. These sorts are stable, so ties keep
             // their previous order.
             if (this.SortKey == StringTable.Hy()) { cu = cu.OrderBy(cv => cv.Name, StringComparer.OrdinalIgnoreCase).ToList(); }
-            else if (this.SortKey == StringTable.Hz()) { cu = cu.OrderByDescending(cv => cv.ChangePercent()).ToList(); }
+            else if (this.SortKey == StringTable.Hz()) { cu = cu.OrderByDescending(cv => cv.ChangePercent).ToList(); }
             else if (this.SortKey == StringTable.ha()) { cu = cu.OrderBy(cv => cv.LastTimestamp).ToList(); }
             return cu;
         }
@@ -135,13 +135,13 @@ namespace Charting
         #region Satır dizgeleri ve koloru
         private string[] GetRowValues(Instrument cu)
         {
-            double cv = cu.ChangePercent();
+            double cv = cu.ChangePercent;
             string[] cw = new string[8];
             cw[0] = cu.Name;
-            cw[1] = cu.FormatPrice(cu.Low());
-            cw[2] = cu.FormatPrice(cu.High());
+            cw[1] = cu.FormatPrice(cu.Low);
+            cw[2] = cu.FormatPrice(cu.High);
             // Spread and change percent are shown only for instruments with positive Volume.
-            cw[3] = cu.Volume > 0 ? cu.SpreadPoints().ToString(System.Globalization.CultureInfo.InvariantCulture) : StringTable.GetString18();
+            cw[3] = cu.Volume > 0 ? cu.SpreadPoints.ToString(System.Globalization.CultureInfo.InvariantCulture) : StringTable.GetString18();
             cw[4] = cu.FormatPrice(cu.MaxPrice);
             cw[5] = cu.FormatPrice(cu.MinPrice);
             // LastTimestamp is in milliseconds since the Unix epoch and is shown in local time.
@@ -154,7 +154,7 @@ namespace Charting
         private void UpdateRow(ListViewItem cu, Instrument cv)
         {
             string[] cw = GetRowValues(cv);
-            Color cx = cv.Direction > 0 ? ChartLineColor() : cv.Direction < 0 ? ChartBackColor() : ThemeManager.currentTheme.B;
+            Color cx = cv.Direction > 0 ? ChartLineColor : cv.Direction < 0 ? ChartBackColor : ThemeManager.currentTheme.B;
             String cz = cv.Direction > 0 ? StringTable.HN() : cv.Direction < 0 ? StringTable.Hn() : StringTable.dX();
             // da collects whether anything changed, so the row is invalidated only when it differs
             // from what is drawn.
@@ -166,10 +166,10 @@ namespace Charting
             da |= UpdateSubItem(cu, 4, cw[4], ThemeManager.currentTheme.B);
             da |= UpdateSubItem(cu, 5, cw[5], ThemeManager.currentTheme.B);
             da |= UpdateSubItem(cu, 6, cw[6], ThemeManager.currentTheme.B);
-            double db = cv.ChangePercent();
+            double db = cv.ChangePercent;
             // The change column is coloured by the sign of ChangePercent, independently of
             // Direction.
-            da |= UpdateSubItem(cu, 7, cw[7], db > 0 ? ChartLineColor() : db < 0 ? ChartBackColor() : ThemeManager.currentTheme.B);
+            da |= UpdateSubItem(cu, 7, cw[7], db > 0 ? ChartLineColor : db < 0 ? ChartBackColor : ThemeManager.currentTheme.B);
             if (cv.IsReadOnly || cv.IsHidden)
             {
                 if (cu.SubItems[0].ForeColor != ThemeManager.currentTheme.b) { cu.SubItems[0].ForeColor = ThemeManager.currentTheme.b; da = true; }
@@ -268,7 +268,7 @@ namespace Charting
                 var cv = new StringBuilder(StringTable.hi());
                 foreach (var cw in GetSortedSymbols())
                 {
-                    cv.AppendLine(string.Join(StringTable.hJ(), cw.Name, cw.FormatPrice(cw.Low()), cw.FormatPrice(cw.High()), cw.Volume > 0 ? cw.SpreadPoints().ToString() : StringTable.GetString18(), cw.LastTimestamp > 0 ? Formatter.FormatTimestamp(cw.LastTimestamp) : StringTable.GetString18()));
+                    cv.AppendLine(string.Join(StringTable.hJ(), cw.Name, cw.FormatPrice(cw.Low), cw.FormatPrice(cw.High), cw.Volume > 0 ? cw.SpreadPoints.ToString() : StringTable.GetString18(), cw.LastTimestamp > 0 ? Formatter.FormatTimestamp(cw.LastTimestamp) : StringTable.GetString18()));
                 }
                 try { File.WriteAllText(cu.FileName, cv.ToString(), Encoding.UTF8); }
                 catch (Exception cw) { AddLogEntry(Translations.Translate(StringTable.GetString319()), cw.Message, StringTable.GetString320()); }
@@ -284,15 +284,15 @@ namespace Charting
             // cv is one price step, 10^-Decimals, and cw scales it by Multiplier and the
             // conversion factor at Low(). With Decimals 5, Multiplier 100000 and factor 1, cv is
             // 0.00001 and cw is 1, shown with 2 decimals; a cw below 1 gets 5.
-            double cv = Math.Pow(10, -cu.Decimals), cw = cu.Multiplier * cv * itemCatalog.GetConversionFactor(cu, cu.Low());
+            double cv = Math.Pow(10, -cu.Decimals), cw = cu.Multiplier * cv * itemCatalog.GetConversionFactor(cu, cu.Low);
             var cx = new List<string[]>
             {
                 new[] { StringTable.dX(), Translations.Translate(StringTable.hj()), cu.FormatPrice(cv), StringTable.GetString18() },
                 new[] { StringTable.dX(), Translations.Translate(StringTable.hK()), cw > 0 ? Formatter.FormatFixed(cw, cw < 1 ? 5 : 2) : StringTable.GetString18(), StringTable.GetString18() },
-                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString1()), cu.FormatPrice(cu.Low()), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
+                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString1()), cu.FormatPrice(cu.Low), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
                 new[] { StringTable.HN(), Translations.Translate(StringTable.hl()), cu.FormatPrice(cu.MaxPrice), StringTable.hk() },
                 new[] { StringTable.Hn(), Translations.Translate(StringTable.hM()), cu.FormatPrice(cu.MinPrice), StringTable.hL() },
-                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString2()), cu.FormatPrice(cu.High()), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
+                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString2()), cu.FormatPrice(cu.High), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
                 new[] { StringTable.HN(), Translations.Translate(StringTable.hm()), cu.FormatPrice(cu.MaxUpperBound), StringTable.hk() },
                 new[] { StringTable.Hn(), Translations.Translate(StringTable.hN()), cu.FormatPrice(cu.MinLowerBound), StringTable.hL() },
                 new[] { StringTable.dX(), Translations.Translate(StringTable.hn()), cu.FormatPrice(cu.DayOpen), StringTable.GetString18() },
@@ -328,7 +328,7 @@ namespace Charting
                 if (da.ImageKey != cx[i][0]) { da.ImageKey = cx[i][0]; }
                 // The fourth entry of each row picks the value colour: hk gives ChartLineColor, hL
                 // gives ChartBackColor, and anything else the theme colour.
-                RefreshItem(da, UpdateSubItem(da, 1, cx[i][2], cx[i][3] == StringTable.hk() ? ChartLineColor() : cx[i][3] == StringTable.hL() ? ChartBackColor() : ThemeManager.currentTheme.B));
+                RefreshItem(da, UpdateSubItem(da, 1, cx[i][2], cx[i][3] == StringTable.hk() ? ChartLineColor : cx[i][3] == StringTable.hL() ? ChartBackColor : ThemeManager.currentTheme.B));
             }
         }
 

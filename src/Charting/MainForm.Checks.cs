@@ -285,7 +285,7 @@ namespace Charting
                 Rectangle area = chart.PlotArea();
                 ColorSample sample = new ColorSample();
                 sample.Color = Color.FromArgb(chart.Settings.Renk.BidCizgi);
-                sample.LineY = chart.ValueToPixelY(chart.Formatter.Low());
+                sample.LineY = chart.ValueToPixelY(chart.Formatter.Low);
                 ColumnScanner scanner = new ColumnScanner();
                 scanner.Sample = sample;
                 scanner.Context = this;

@@ -16,8 +16,8 @@ namespace Charting
             public void RunLayoutChecks()
             {
                 OnResult(Owner.settings.AyarSurumu >= 3, StringTable.aPw() + Owner.settings.AyarSurumu);
-                OnResult(!Owner.settings.IslemPaneli && Owner.chartHost2.eiu.All(q => !q.GetPanelVisible()), StringTable.aPX() + Owner.chartHost2.eiu.Count + StringTable.aPx());
-                OnResult(!Owner.settings.VarsHacim && Owner.chartHost2.eiu.All(q => !q.Settings.Hacim), StringTable.aPY());
+                OnResult(!Owner.settings.IslemPaneli && Owner.chartHost2.Charts.All(q => !q.GetPanelVisible()), StringTable.aPX() + Owner.chartHost2.Charts.Count + StringTable.aPx());
+                OnResult(!Owner.settings.VarsHacim && Owner.chartHost2.Charts.All(q => !q.Settings.Hacim), StringTable.aPY());
                 OnResult(Owner.MainSplit.SplitterWidth >= 7, StringTable.aPy() + Owner.MainSplit.SplitterWidth + StringTable.aPZ());
                 var menuTexts = Owner.MenuBar.Items.Cast<ToolStripItem>().Select(item => item.Text).ToList();
                 var menuOk = menuTexts.Contains(Translations.Translate(StringTable.GetString192())) && !menuTexts.Contains(Translations.Translate(StringTable.QZ())) && !menuTexts.Contains(StringTable.all());

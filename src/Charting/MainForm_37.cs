@@ -64,7 +64,7 @@ namespace Charting
                 // The static is set only for this construction and put back to -1 immediately, so
                 // later instances do not inherit tab 2.
                 ChartSettingsForm.InitialTabIndex = 2;
-                CurrentForm = new ChartSettingsForm(Owner.chartHost2.A());
+                CurrentForm = new ChartSettingsForm(Owner.chartHost2.ActiveDocument);
                 ChartSettingsForm.InitialTabIndex = -1;
                 CurrentForm.StartPosition = FormStartPosition.Manual;
                 CurrentForm.Location = new Point(Owner.Left + 80, Owner.Top + 80);
@@ -80,24 +80,24 @@ namespace Charting
 
             public Form AppendPriceAtCursor()
             {
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 // Fixed probe point at half width and one third height. The index returned is used
                 // without a bounds check.
                 var point = new Point(chart.Width / 2, chart.Height / 3);
                 chart.SimulateMouseMove(point);
                 int index = chart.PointToIndex(point);
-                Candle candle = chart.Series.eua[index];
+                Candle candle = chart.Series.Bars[index];
                 Log.AppendLine(StringTable.aOO() + Owner.GetStatusText() + StringTable.aOo() + index + StringTable.aOP() + candle.O + StringTable.aOp() + candle.H + StringTable.aOQ() + candle.L + StringTable.aOq() + candle.C + StringTable.aOR() + candle.V);
                 return Owner;
             }
 
             public Form AppendLastCandle()
             {
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 // Leaving the chart first so the status text reflects the last bar rather than a
                 // hover position.
                 chart.RaiseMouseLeave();
-                Candle last = chart.Series.eua[chart.Series.eua.Count - 1];
+                Candle last = chart.Series.Bars[chart.Series.Bars.Count - 1];
                 Log.AppendLine(StringTable.aOr() + Owner.GetStatusText() + StringTable.aOS() + last.C);
                 return Owner;
             }
@@ -106,8 +106,8 @@ namespace Charting
             {
                 var labeler = new AxisLabeler();
                 labeler.Owner = this;
-                labeler.Data = Owner.chartHost2.A();
-                List<Candle> candles = labeler.Data.Series.eua;
+                labeler.Data = Owner.chartHost2.ActiveDocument;
+                List<Candle> candles = labeler.Data.Series.Bars;
                 int count = candles.Count;
                 double high = double.MinValue;
                 double low = double.MaxValue;
@@ -146,13 +146,13 @@ namespace Charting
             public Form HideFiboLabels()
             {
                 CurrentObject.FiboEtiket = 1;
-                Owner.chartHost2.A().Invalidate();
+                Owner.chartHost2.ActiveDocument.Invalidate();
                 return Owner;
             }
 
             public Form OpenObjectSettings()
             {
-                CurrentForm = new ObjectSettingsForm(CurrentObject, Owner.chartHost2.A().Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(CurrentObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
                 return CurrentForm;
             }
@@ -178,7 +178,7 @@ namespace Charting
 
             public Form AddSampleObjects()
             {
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 var candles = chart.Series.eua;
                 var count = candles.Count;
                 Owner.SetActiveTimeframe(StringTable.FV());
@@ -204,18 +204,18 @@ namespace Charting
 
             public Form SaveAndReloadChartSettings()
             {
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 // Counts are captured before the save and reload so the log can compare before and
                 // after.
-                var chartCount = Owner.chartHost2.eiu.Count;
+                var chartCount = Owner.chartHost2.Charts.Count;
                 var objectCount = chart.Settings.Nesneler.Count;
                 var indicatorCount = chart.Settings.Gostergeler.Count;
                 ChartStorage.SaveChartTemplate(StringTable.nf(), chart.Settings);
                 var loaded = ChartStorage.LoadChartTemplate(StringTable.nf());
                 Owner.OpenChart(Owner.itemCatalog.A(loaded.Kod), loaded);
                 // Read again because OpenChart changes which chart A() returns.
-                var reloaded = Owner.chartHost2.A();
-                Log.AppendLine(StringTable.aoc() + ChartStorage.ListNames(StringTable.Jh()).Contains(StringTable.nf()) + StringTable.aoD() + reloaded.B() + StringTable.aod() + chartCount + StringTable.aoE() + Owner.chartHost2.eiu.Count + StringTable.aoe() + objectCount + StringTable.np() + reloaded.Settings.Nesneler.Count + StringTable.aoF() + indicatorCount + StringTable.np() + reloaded.Settings.Gostergeler.Count + StringTable.nc() + reloaded.Settings.Sema);
+                var reloaded = Owner.chartHost2.ActiveDocument;
+                Log.AppendLine(StringTable.aoc() + ChartStorage.ListNames(StringTable.Jh()).Contains(StringTable.nf()) + StringTable.aoD() + reloaded.B() + StringTable.aod() + chartCount + StringTable.aoE() + Owner.chartHost2.Charts.Count + StringTable.aoe() + objectCount + StringTable.np() + reloaded.Settings.Nesneler.Count + StringTable.aoF() + indicatorCount + StringTable.np() + reloaded.Settings.Gostergeler.Count + StringTable.nc() + reloaded.Settings.Sema);
                 return Owner;
             }
 
@@ -238,8 +238,8 @@ namespace Charting
 
             public Form SaveChartTemplate()
             {
-                ChartStorage.SaveChart(StringTable.nh(), Owner.chartHost2.A().Settings);
-                ChartStorage.SaveChartTemplate(StringTable.nI(), Owner.chartHost2.A().Settings);
+                ChartStorage.SaveChart(StringTable.nh(), Owner.chartHost2.ActiveDocument.Settings);
+                ChartStorage.SaveChartTemplate(StringTable.nI(), Owner.chartHost2.ActiveDocument.Settings);
                 Log.AppendLine(StringTable.aog() + SettingsSync.LastStatus + StringTable.aoH() + SettingsSync.BuildFileName(StringTable.GetString237(), StringTable.nh()));
                 return Owner;
             }
@@ -252,7 +252,7 @@ namespace Charting
 
             public Form AppendOhlcReport()
             {
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 Owner.SetActiveTimeframe(StringTable.FX());
                 Owner.ApplyChartStyle(StringTable.Fe());
                 var candles = chart.Series.eua;
@@ -268,7 +268,7 @@ namespace Charting
 
             public Form SaveContextMenuScreenshot()
             {
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 ContextMenuStrip menu = chart.ContextMenuStrip;
                 // The menu is shown before reading the item and drawing, so its size and check
                 // state are current.
@@ -292,7 +292,7 @@ namespace Charting
             {
                 var labeler = new SettingLabeler();
                 labeler.Owner = this;
-                labeler.Data = Owner.chartHost2.A();
+                labeler.Data = Owner.chartHost2.ActiveDocument;
                 labeler.Data.Settings.Nesneler.RemoveAll(setting => IsTypeOne(setting));
                 // Counted after the removal so the logged difference reflects only the two clicks
                 // below.
@@ -320,7 +320,7 @@ namespace Charting
 
             public Form OpenFirstObjectSettings()
             {
-                var setting = Owner.chartHost2.A().Settings.Nesneler.FirstOrDefault(item => IsTypeTwoAlt(item));
+                var setting = Owner.chartHost2.ActiveDocument.Settings.Nesneler.FirstOrDefault(item => IsTypeTwoAlt(item));
                 // No matching object means no form; callers get null.
                 if (setting == null)
                 {
@@ -328,7 +328,7 @@ namespace Charting
                 }
                 else
                 {
-                    CurrentForm = new ObjectSettingsForm(setting, Owner.chartHost2.A().Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 150, Owner.Top + 120) };
+                    CurrentForm = new ObjectSettingsForm(setting, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 150, Owner.Top + 120) };
                     CurrentForm.Show(Owner);
                     return CurrentForm;
                 }
@@ -339,7 +339,7 @@ namespace Charting
                 // OnComplete runs before the removal, so the removal acts on whatever chart A()
                 // returns afterwards.
                 OnComplete();
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 chart.Settings.Nesneler.RemoveAll(setting => IsKnownType(setting));
                 chart.Invalidate();
                 return null;
@@ -349,14 +349,14 @@ namespace Charting
             {
                 var setting = IndicatorCatalog.CreateSettings(name);
                 Indicators.Add(setting);
-                Owner.chartHost2.A().AddIndicator(setting);
+                Owner.chartHost2.ActiveDocument.AddIndicator(setting);
             }
 
             public Form AppendTrendAnalysis()
             {
                 var calculator = new SeriesCalculator();
                 calculator.Owner = this;
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 Owner.SetActiveTimeframe(StringTable.FX());
                 chart.Settings.Nesneler.Clear();
                 chart.Settings.Gostergeler.Clear();
@@ -430,7 +430,7 @@ namespace Charting
 
             public Form AppendPivotReport()
             {
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 // Iterates a copy so the list can change during removal without breaking
                 // enumeration.
                 foreach (var indicator in Indicators.ToList())
@@ -522,7 +522,7 @@ namespace Charting
 
             public Form ClearIndicators()
             {
-                var chart = Owner.chartHost2.A();
+                var chart = Owner.chartHost2.ActiveDocument;
                 foreach (var indicator in Indicators.ToList())
                 {
                     chart.RemoveIndicator(indicator);
