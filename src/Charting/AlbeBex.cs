@@ -184,10 +184,10 @@ this.LogEntry(global::Resources.StringTable.akF(), System.Linq.Enumerable.Any<Sy
 System.Windows.Forms.ToolStripButton toolStripButton = this.Owner.ButtonsByKey[global::Resources.StringTable.GetString253()];
 this.LogEntry(global::Resources.StringTable.akf() + toolStripButton.Text + global::Resources.StringTable.OI(), toolStripButton.Visible && toolStripButton.Enabled && toolStripButton.DisplayStyle == System.Windows.Forms.ToolStripItemDisplayStyle.ImageAndText && toolStripButton.Text == global::App.Translations.Translate(global::Resources.StringTable.GetString275()) && toolStripButton.Width > 60, global::Resources.StringTable.akG() + toolStripButton.Width);
 toolStripButton.PerformClick();
-this.LogEntry(global::Resources.StringTable.akg(), this.Owner.v() != null && this.Owner.v().Visible, global::Resources.StringTable.GetString18());
-if (this.Owner.v() != null)
+this.LogEntry(global::Resources.StringTable.akg(), this.Owner.EditorForm != null && this.Owner.EditorForm.Visible, global::Resources.StringTable.GetString18());
+if (this.Owner.EditorForm != null)
 {
-this.Owner.v().Close();
+this.Owner.EditorForm.Close();
 }
 this.LogEntry(global::Resources.StringTable.akH(), !System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(System.Linq.Enumerable.Cast<System.Windows.Forms.ToolStripItem>(this.Owner.toolStrip.Items), IsVisibleOverflow), global::Resources.StringTable.GetString18());
 return this.Owner;

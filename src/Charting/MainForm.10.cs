@@ -207,7 +207,7 @@ namespace Charting
 
 		private void OpenSavedFile(string fileName)
 		{
-			OpenScriptFile(fileName, true);
+			OpenEditor(fileName, true);
 		}
 
 		private void SaveNewTemplate()

@@ -25,14 +25,14 @@ namespace Charting
                     // two characters are dropped before the value is passed on, and the prefix
                     // check decides the second argument. SuppressKeyPress keeps Return from going
                     // on to the tree as a key press.
-                    this.cbn(cw.Substring(2), cw.StartsWith(Resources.StringTable.EB()));
+                    this.OpenEditor(cw.Substring(2), cw.StartsWith(Resources.StringTable.EB()));
                 }
             }
         }
 
         private void OnRefreshRequested2(object cu, EventArgs cv)
         {
-            this.Y();
+            this.RefreshFileTree();
         }
 
         private ToolStripMenuItem CreateLanguageMenuItem(String cu)

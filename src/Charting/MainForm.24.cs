@@ -61,7 +61,7 @@ namespace Charting
             public void UpdateTab(CodeEditor editor)
             {
                 Page.Text = Holder.Result.Title();
-                Holder.Host.X();
+                Holder.Host.UpdateEditorTitle();
             }
         }
 
@@ -128,7 +128,7 @@ namespace Charting
 
                 public void OnClick(System.Object sender, EventArgs e)
                 {
-                    Parent.Host.cbn(Section, Option, (string)null);
+                    Parent.Host.CreateScriptFile(Section, Option, (string)null);
                 }
             }
         }

@@ -448,13 +448,13 @@ namespace Charting
                     Dock = DockStyle.Fill
                 };
                 holder.Result.ProblemProvider = new Func<CodeEditor, List<string>>(this.CheckDocument);
-                tabState.css = new TabPage(holder.Result.Title());
-                tabState.css.Tag = holder.Result;
-                tabState.css.ToolTipText = path;
-                tabState.css.Padding = new Padding(0);
-                tabState.css.Controls.Add(holder.Result);
+                tabState.Page = new TabPage(holder.Result.Title());
+                tabState.Page.Tag = holder.Result;
+                tabState.Page.ToolTipText = path;
+                tabState.Page.Padding = new Padding(0);
+                tabState.Page.Controls.Add(holder.Result);
                 holder.Result.AddSavedHandler(new Action<CodeEditor>(tabState.UpdateTab));
-                this.btn.TabPages.Add(tabState.css);
+                this.btn.TabPages.Add(tabState.Page);
                 this.Documents[key] = holder.Result;
                 this.RefreshFileTree();
             }

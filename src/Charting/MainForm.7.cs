@@ -632,7 +632,7 @@ namespace Charting
 			}
 			// Rows without a value are dropped before display texts are collected. Unlike the
 			// filtered bulk delete, this queues RemoveAll without a confirmation prompt.
-			remover.day = this.DockHidden.SelectedItems.Cast<ListViewItem>()
+			remover.Ids = this.DockHidden.SelectedItems.Cast<ListViewItem>()
 				.Select(new Func<ListViewItem, Dictionary<string, object>>(MainForm.GetItemDictionary))
 				.Where(new Func<Dictionary<string, object>, bool>(MainForm.HasValue))
 				.Select(new Func<Dictionary<string, object>, string>(MainForm.GetDisplayText))
@@ -642,7 +642,7 @@ namespace Charting
 			array[1] = StringTable.GetString323();
 			array[2] = Translations.Translate(StringTable.GetString716());
 			array[3] = StringTable.GetString172();
-			array[4] = remover.day.Count;
+			array[4] = remover.Ids.Count;
 			array[5] = StringTable.GetString174();
 			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(remover.RemoveAll));
 		}
