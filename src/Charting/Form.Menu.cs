@@ -24,19 +24,19 @@ namespace Charting {
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				Enabled = true
 			};
-			logoItem.Click+=this.OnRefreshRequested;
+			logoItem.Click+=(s, e) => this.ShowAboutDialog();
 			// The quick menu starts with no items; PrepareDropDown gives it a disabled placeholder
 			// and fills it each time it opens.
 			var quickMenu = CreateSubmenu(StringTable.GetString176(), new ToolStripItem[0]);
 			this.PrepareDropDown(quickMenu);
-			var trackedItem = CreateMenuItem(StringTable.GetString177(), Keys.None, this.OnBdClicked);
+			var trackedItem = CreateMenuItem(StringTable.GetString177(), Keys.None, (s, e) => this.RenameChart());
 			// Kept in trackedMenuItems so this entry can still be reached after the menu is built.
 			this.trackedMenuItems.Add(trackedItem);
-			var beItem = CreateMenuItem(StringTable.GetString178(), Keys.None, this.OnBeClicked);
+			var beItem = CreateMenuItem(StringTable.GetString178(), Keys.None, (s, e) => this.PickGraphicFromList());
 			// Entries with a null handler show in the menu but run nothing when clicked. The
 			// shortcuts set here are Ctrl+F4, Ctrl+S and Ctrl+Shift+D.
-			var fileSubmenu = CreateSubmenu(StringTable.GetString179(), new ToolStripItem[] { quickMenu, this.BuildEmptyMenu(), trackedItem, beItem, this.BuildSettingsMenu(), CreateMenuItem(StringTable.GetString12(), Keys.F4|Keys.Control, this.OnActiveDocumentAction), CreateMenuItem(StringTable.GetString180(), Keys.S|Keys.Control, this.OnAgClicked), CreateMenuItem(StringTable.GetString181(), Keys.None, this.OnAhClicked), CreateMenuItem(StringTable.GetString182(), Keys.None, this.OnOpenMwPanel), CreateSeparator(), CreateMenuItem(StringTable.GetString183(), Keys.D|Keys.Shift|Keys.Control, this.OnSecondaryInvoke), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString184(), StringTable.GetString185(), null), CreateMenuItem(StringTable.GetString186(), Keys.None, null), CreateMenuItem(StringTable.GetString187(), Keys.None, null), CreateSeparator(), CreateMenuItem(StringTable.GetString188(), Keys.None, this.OnNClicked), CreateMenuItem(StringTable.GetString189(), Keys.None, this.OnExitClicked), CreateMenuItem(StringTable.GetString190(), Keys.None, this.OnJClicked), CreateSeparator(), CreateMenuItem(StringTable.GetString191(), Keys.None, this.OnCloseClicked) });
-			var panelsSubmenu = CreateSubmenu(StringTable.GetString192(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString193(), Keys.None, this.OnOpenPanelA), CreateMenuItem(StringTable.GetString194(), Keys.None, this.OnOpenPanelB), CreateSeparator(), CreateMenuItem(StringTable.GetString195(), Keys.None, this.OnRefreshLayout) });
+			var fileSubmenu = CreateSubmenu(StringTable.GetString179(), new ToolStripItem[] { quickMenu, this.BuildEmptyMenu(), trackedItem, beItem, this.BuildSettingsMenu(), CreateMenuItem(StringTable.GetString12(), Keys.F4|Keys.Control, this.OnActiveDocumentAction), CreateMenuItem(StringTable.GetString180(), Keys.S|Keys.Control, (s, e) => this.SaveChartCsvFile()), CreateMenuItem(StringTable.GetString181(), Keys.None, (s, e) => this.SaveChartImage()), CreateMenuItem(StringTable.GetString182(), Keys.None, (s, e) => this.CheckForUpdates()), CreateSeparator(), CreateMenuItem(StringTable.GetString183(), Keys.D|Keys.Shift|Keys.Control, this.OnShowDetails), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString184(), StringTable.GetString185(), null), CreateMenuItem(StringTable.GetString186(), Keys.None, null), CreateMenuItem(StringTable.GetString187(), Keys.None, null), CreateSeparator(), CreateMenuItem(StringTable.GetString188(), Keys.None, (s, e) => this.RefreshView()), CreateMenuItem(StringTable.GetString189(), Keys.None, (s, e) => this.ShowImportDialog()), CreateMenuItem(StringTable.GetString190(), Keys.None, (s, e) => this.ShowCatalogDialog()), CreateSeparator(), CreateMenuItem(StringTable.GetString191(), Keys.None, (s, e) => this.Close()) });
+			var panelsSubmenu = CreateSubmenu(StringTable.GetString192(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString193(), Keys.None, (s, e) => this.ApplyModeFirst()), CreateMenuItem(StringTable.GetString194(), Keys.None, (s, e) => this.ApplyModeSecond()), CreateSeparator(), CreateMenuItem(StringTable.GetString195(), Keys.None, (s, e) => this.ApplyModeThird()) });
 			// Each language entry is checked only when Translator.CurrentLanguage equals its code
 			// string. If the current language matches none of them, no entry is checked.
 			var firstLanguageItem = new ToolStripMenuItem(StringTable.GetString196()) {
@@ -48,9 +48,9 @@ namespace Charting {
 			var thirdLanguageItem = new ToolStripMenuItem(StringTable.GetString200()) {
 				Checked = Translator.CurrentLanguage == StringTable.GetString201()
 			};
-			firstLanguageItem.Click += this.OnToolbarBu;
-			secondLanguageItem.Click += this.OnToolbarBv;
-			thirdLanguageItem.Click += this.OnToolbarBw;
+			firstLanguageItem.Click += (s, e) => this.ChangeLanguage(StringTable.GetString197());
+			secondLanguageItem.Click += (s, e) => this.ChangeLanguage(StringTable.GetString199());
+			thirdLanguageItem.Click += (s, e) => this.ChangeLanguage(StringTable.GetString201());
 			// The three theme entries must exist before themeChanged() runs below, because
 			// UpdateThemeChecks sets their check marks.
 			menuHandlers.primaryThemeItem = new ToolStripMenuItem(Translations.Translate(StringTable.GetString202()));
@@ -69,17 +69,17 @@ namespace Charting {
 			// The four toolbar entries take their starting check state from settings, so the menu
 			// matches the toolbar visibility that ApplyToolbarVisibility sets at the end.
 			this.HelpMenu = new ToolStripMenuItem(Translations.Translate(StringTable.GetString53())) { Checked = this.settings.AracStandart };
-			this.HelpMenu.Click+=this.ToggleStandardToolbar;
+			this.HelpMenu.Click+=(s, e) => this.ToggleStandardTools();
 			this.OrdersMenu = new ToolStripMenuItem(Translations.Translate(StringTable.GetString55())) { Checked = this.settings.AracCizim };
-			this.OrdersMenu.Click+=this.ToggleDrawToolbar;
+			this.OrdersMenu.Click+=(s, e) => this.ToggleDrawingTools();
 			this.ChartMenu = new ToolStripMenuItem(Translations.Translate(StringTable.GetString56())) { Checked = this.settings.AracZaman };
-			this.ChartMenu.Click+=this.ToggleTimeToolbar;
+			this.ChartMenu.Click+=(s, e) => this.ToggleTimeTools();
 			this.AccountMenu = new ToolStripMenuItem(Translations.Translate(StringTable.GetString54())) { Checked = this.settings.AracIslem };
-			this.AccountMenu.Click+=this.ToggleOperationToolbar;
+			this.AccountMenu.Click+=(s, e) => this.ToggleProcessTools();
 			this.ToolsMenu = CreateMenuItem(StringTable.GetString205(), Keys.None, this.ToggleStatusBar);
-			this.FileMenu = CreateMenuItem(StringTable.GetString206(), Keys.M|Keys.Control, this.ToggleMwPanel);
-			this.ViewMenu = CreateMenuItem(StringTable.GetString207(), Keys.T|Keys.Control, this.ToggleToolbox);
-			this.WindowMenu = CreateMenuItem(StringTable.GetString208(), Keys.F11, this.OnShowMw);
+			this.FileMenu = CreateMenuItem(StringTable.GetString206(), Keys.M|Keys.Control, (s, e) => this.FlipMwPanel());
+			this.ViewMenu = CreateMenuItem(StringTable.GetString207(), Keys.T|Keys.Control, (s, e) => this.FlipToolbox());
+			this.WindowMenu = CreateMenuItem(StringTable.GetString208(), Keys.F11, (s, e) => this.AppInfo());
 			// ViewToggleItem and ThemeMenu are assigned inside the array initializer. The field
 			// keeps the same item that is placed in the submenu.
 			var viewSubmenu = CreateSubmenu(StringTable.GetString209(), new ToolStripItem[] {
@@ -100,29 +100,29 @@ namespace Charting {
 					this.OrdersMenu,
 					this.ChartMenu,
 					CreateSeparator(),
-					CreateMenuItem(StringTable.GetString59(), Keys.None, this.OnShowTools)
+					CreateMenuItem(StringTable.GetString59(), Keys.None, (s, e) => this.Localizer())
 				}),
 				this.ToolsMenu,
 				this.ViewToggleItem = CreateMenuItem(StringTable.GetString213(), Keys.None, this.ToggleGraphicToolbar),
 				CreateSeparator(),
-				CreateMenuItem(StringTable.GetString214(), Keys.U|Keys.Control, this.OnOpenTreeNav),
-				CreateMenuItem(StringTable.GetString215(), Keys.F|Keys.Control, this.OnRefreshTreeNav),
+				CreateMenuItem(StringTable.GetString214(), Keys.U|Keys.Control, this.OnResetLayout),
+				CreateMenuItem(StringTable.GetString215(), Keys.F|Keys.Control, (s, e) => this.ShowSearch()),
 				CreateMenuItem(StringTable.GetString216(), Keys.None, null),
 				CreateSeparator(),
 				this.FileMenu,
-				this.ThemeMenu = CreateMenuItem(StringTable.GetString217(), Keys.D|Keys.Control, this.ToggleDataWindow),
+				this.ThemeMenu = CreateMenuItem(StringTable.GetString217(), Keys.D|Keys.Control, (s, e) => this.FlipDataWindow()),
 				this.CreateNavToggleItem(),
 				this.ViewMenu,
 				CreateMenuItem(StringTable.GetString218(), Keys.R|Keys.Control, null),
-				CreateMenuItem(StringTable.GetString219(), Keys.E|Keys.Alt, this.OnRefreshDataWindow),
+				CreateMenuItem(StringTable.GetString219(), Keys.E|Keys.Alt, (s, e) => this.ShowModuleDialog()),
 				CreateSeparator(),
 				this.WindowMenu
 			});
 			var chartSubmenu = this.BuildChartMenu();
 			var shortcutSubmenu = this.BuildShortcutMenu();
-			var viewerSubmenu = CreateSubmenu(StringTable.GetString220(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString221(), Keys.F9, this.OnOpenViewer), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString222(), StringTable.GetString223(), this.OnBdCommand), CreateMenuItem(StringTable.GetString224(), Keys.F3, this.OnBgAction), CreateSeparator(), CreateMenuItem(StringTable.GetString225(), Keys.O|Keys.Control, this.OnAmAction) });
+			var viewerSubmenu = CreateSubmenu(StringTable.GetString220(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString221(), Keys.F9, this.OnRefreshSelectedItem), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString222(), StringTable.GetString223(), (s, e) => this.ShowEditorWindow()), CreateMenuItem(StringTable.GetString224(), Keys.F3, (s, e) => this.ShowExpertCatalog()), CreateSeparator(), CreateMenuItem(StringTable.GetString225(), Keys.O|Keys.Control, (s, e) => this.ShowSettingsDialog2()) });
 			var mainSubmenu = this.BuildMainMenu();
-			var helpSubmenu = CreateSubmenu(StringTable.GetString226(), new ToolStripItem[] { CreateMenuItemWithShortcutText(StringTable.GetString227(), StringTable.GetString228(), null), CreateMenuItem(StringTable.GetString229(), Keys.None, null), CreateMenuItem(StringTable.GetString230(), Keys.None, this.OnShowPanelTrue), CreateSeparator(), CreateMenuItem(StringTable.GetString231(), Keys.None, this.OnMRefresh), CreateMenuItem(StringTable.GetString232(), Keys.None, this.OnPRefresh) });
+			var helpSubmenu = CreateSubmenu(StringTable.GetString226(), new ToolStripItem[] { CreateMenuItemWithShortcutText(StringTable.GetString227(), StringTable.GetString228(), null), CreateMenuItem(StringTable.GetString229(), Keys.None, null), CreateMenuItem(StringTable.GetString230(), Keys.None, (s, e) => this.StartBackgroundTask(true)), CreateSeparator(), CreateMenuItem(StringTable.GetString231(), Keys.None, (s, e) => this.MessageService()), CreateMenuItem(StringTable.GetString232(), Keys.None, (s, e) => this.ShowAboutDialog()) });
 			// The order in this array is the order on the menu bar, with the logo first.
 			this.MenuBar.Items.AddRange(new ToolStripItem[] {
 				logoItem,
@@ -169,7 +169,7 @@ namespace Charting {
             menuHandlers.viewButton.DropDownOpening+=menuHandlers.OnViewButtonClick;
             var refreshButton = createButton(StringTable.GetString236(), StringTable.GetString181(), false);
             refreshButton.Enabled = true;
-            refreshButton.Click+=this.OnAhRefresh;
+            refreshButton.Click+=(s, e) => this.SaveChartImage();
             menuHandlers.toolsButton = new ToolStripDropDownButton(IconFactory.GetIcon(StringTable.GetString237())) {
                 Name = StringTable.GetString237(),
                 ToolTipText = Translations.Translate(StringTable.GetString238()),
@@ -182,11 +182,11 @@ namespace Charting {
             var leftButton = createButton(StringTable.GetString240(), StringTable.GetString241(), true);
             var viewerButton = createButton(StringTable.GetString242(), StringTable.GetString221(), true);
             viewerButton.Enabled = true;
-            viewerButton.Click+=this.OnOpenViewerAlt;
+            viewerButton.Click+=this.OnRefreshSelectedItem;
             Func<string, string, string, Action, ToolStripButton> createToggleButton = menuHandlers.CreateToolButton;
             var mwButton = createToggleButton(StringTable.GetString243(), StringTable.GetString206(), StringTable.GetString244(), this.FlipMwPanel);
             var dataWindowButton = createToggleButton(StringTable.GetString245(), StringTable.GetString217(), StringTable.GetString246(), this.FlipDataWindow);
-            var navButton = createToggleButton(StringTable.GetString247(), StringTable.GetString248(), StringTable.GetString249(), this.FlipNavPanel);
+            var navButton = createToggleButton(StringTable.GetString247(), StringTable.GetString248(), StringTable.GetString249(), () => this.OnToggleNavigation(this, EventArgs.Empty));
             navButton.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             navButton.Text = Translations.Translate(StringTable.GetString248());
             navButton.TextImageRelation = TextImageRelation.ImageBeforeText;
@@ -205,7 +205,7 @@ namespace Charting {
             // The left and viewer buttons form their own group under QuaternaryKeys.
             action(this.QuaternaryKeys, new ToolStripItem[] { leftButton, viewerButton, new ToolStripSeparator() });
             this.ButtonsByKey[StringTable.GetString252()].Enabled = true;
-            this.ButtonsByKey[StringTable.GetString252()].Click+=this.OnOpenTreeNavAlt;
+            this.ButtonsByKey[StringTable.GetString252()].Click+=this.OnResetLayout;
 			// Takes a key, the button text and the codes of the drop-down entries.
 			var createSplitButton = new Func<string, string, string[], ToolStripSplitButton>(this.CreateSplitButton);
 			var firstSplit = createSplitButton(StringTable.GetString277(), StringTable.GetString278(), new [] {
@@ -245,7 +245,7 @@ namespace Charting {
 			// The separator and the settings entry are appended after the standard entries, so
 			// they always sit at the bottom of this split button's list.
 			fifthSplit.DropDownItems.Add(new ToolStripSeparator());
-            fifthSplit.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(StringTable.GetString288()), null, this.OnSelectSettingsFromTree) {
+            fifthSplit.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(StringTable.GetString288()), null, (s, e) => this.ApplySupportedObjectFilter()) {
                 Name = StringTable.GetString289()
             });
             // The split buttons are listed here in the order first, second, fourth, third. That
@@ -316,7 +316,7 @@ namespace Charting {
 			});
 			this.ClockLabel = clockLabel;
 			this.ProfileStore();
-			((RightClickToolStrip)this.toolStrip).AddRightClick(this.ShowToolStripMenu);
+			((RightClickToolStrip)this.toolStrip).RightClick += this.ShowToolStripMenu;
             this.StatusBar = new StatusStrip(){
 				SizingGrip = true,
 				RenderMode = ToolStripRenderMode.System
@@ -366,7 +366,7 @@ namespace Charting {
                 BorderSides = ToolStripStatusLabelBorderSides.Left,
                 BorderStyle = Border3DStyle.Etched
             };
-            this.StatusExtra.Click+=this.OnShowPanelTrueAlt;
+            this.StatusExtra.Click+=(s, e) => this.StartBackgroundTask(true);
             // The insertion order here is the left-to-right order on the status bar. StatusExtra
             // sits just before StatusMessage.
             this.StatusBar.Items.Add(this.statusLabel);
@@ -429,16 +429,16 @@ namespace Charting {
             this.Controls.Add(this.StatusBar);
 			// Subscribed only after all building is done, so items added to the toolbar above
 			// raise no ItemAdded here.
-			this.toolStrip.SizeChanged+=this.OnHeaderHide;
-			this.toolStrip.ItemAdded+=this.OnToolItemClicked;
+			this.toolStrip.SizeChanged+=(s, e) => this.StartupArgs();
+			this.toolStrip.ItemAdded+=(s, e) => this.StartupArgs();
             this.ResumeLayout();
             // Runs after ResumeLayout so the toolbar visibility from settings is applied to the
             // finished layout.
             this.ApplyToolbarVisibility();
             this.RegisterCommands();
             // Timer handlers are attached last, once the whole layout is in place.
-            this.RefreshTimer.Tick+=this.OnRefreshAll;
-            this.PollTimer.Tick+=this.OnRefreshDocs;
+            this.RefreshTimer.Tick+=(s, e) => this.ProcessPendingUpdates();
+            this.PollTimer.Tick+=(s, e) => this.AppSettings();
 		}
 	}
 }

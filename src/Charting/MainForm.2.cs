@@ -221,7 +221,7 @@ namespace Charting
 			return new ToolStripSeparator();
 		}
 
-		private void RefreshStatusText()
+		private void RefreshStatusText(object sender, EventArgs e)
 		{
 			this.statusLabel.Text = Translations.Translate(Resources.StringTable.GetString175());
 		}

@@ -291,6 +291,38 @@ namespace Charting
             this.ClockLabel.ToolTipText = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), (this.LastRefreshMs >= 0L) ? string.Concat(StringTable.GetString21(), this.LastRefreshMs, StringTable.dv()) : StringTable.GetString18(), StringTable.GetString21(), this.session.apiClient.gev, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
         }
 
+        public void AppendLogEntry(string source, string message, string kind)
+        {
+            if ((this.DockSpare != null) && !this.DockSpare.IsDisposed)
+            {
+                ListViewItem item = new ListViewItem(new string[] { DateTime.Now.ToString(StringTable.dW()), source, message }) {
+                    // Any kind other than the two named ones gets the dX() image.
+                    ImageKey = (kind == StringTable.GetString320()) ? StringTable.GetString320() : ((kind == StringTable.dw()) ? StringTable.dw() : StringTable.dX())
+                };
+                this.DockSpare.Items.Add(item);
+                // Removing one entry per add keeps the list at 3000 items, dropping the oldest.
+                if (this.DockSpare.Items.Count > 3000)
+                {
+                    this.DockSpare.Items.RemoveAt(0);
+                }
+                item.EnsureVisible();
+                // The file log is written only when SinamaModu is off, the opposite of the column
+                // diagnostics. Its timestamp is the same text as the list's first column.
+                if (!TAyar.SinamaModu)
+                {
+                    try
+                    {
+                        string folder = Path.Combine(TAyar.Klasor, StringTable.dx());
+                        Directory.CreateDirectory(folder);
+                        File.AppendAllText(Path.Combine(folder, DateTime.Now.ToString(StringTable.dY()) + StringTable.dy()), string.Join(StringTable.dZ(), new string[] { item.SubItems[0].Text, source, message }) + StringTable.GetString327());
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+        }
+
         public bool IsEditorMinimized
         {
             get

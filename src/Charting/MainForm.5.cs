@@ -436,9 +436,9 @@ namespace Charting
             BottomPanel.Controls.Add(new Splitter { Dock = DockStyle.Right, Width = 4, BackColor = ThemeManager.currentTheme.fwd });
             BottomPanel.Controls.Add(infoPanel);
             //
-            chartHost2.ActiveDocumentChanged(new Action<ChartPanel>(ResetTabView));
-            chartHost2.CloseRequested(new Action<ChartPanel>(RemoveChart));
-            chartHost2.ActiveDocumentChanged(new Action<string>(SetChartLayout2));
+            chartHost2.ActiveDocumentChanged += ResetTabView;
+            chartHost2.CloseRequested += RemoveChart;
+            chartHost2.LayoutChanged += SetChartLayout2;
             //
             var zamanlayici = new System.Windows.Forms.Timer { Interval = 30000 };
             // With no previous snapshot, the first tick has nothing to compare against.
