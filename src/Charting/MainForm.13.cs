@@ -552,7 +552,7 @@ namespace Charting
         {
             // Only one catalog window exists at a time. A second request activates it.
             if (Mode != null && !Mode.IsDisposed) { Mode.Activate(); return; }
-            Mode = new VariableEditorForm(new Func<string, string, string>(PromptForText));
+            Mode = new VariableEditorForm(new Func<string, string, string>(PromptForName));
             Mode.Show(this);
         }
 

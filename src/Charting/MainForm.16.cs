@@ -225,7 +225,7 @@ namespace Charting
         /// the modal form off screen.
         /// </summary>
         private void ShowOptionsDialog() { using (LoginForm form = new LoginForm(settings)) { form.StartPosition = FormStartPosition.Manual; form.Location = new Point(-3000, 100); form.ShowDialog(this); } }
-        private void OnOpenSelected(object sender, System.EventArgs e) { this.OpenChartWindow(GetSelectedWatchData(), null); }
+        private void OnOpenSelected(object sender, System.EventArgs e) { this.OpenChartWindowFromData(GetSelectedWatchData(), null); }
         /// <summary>
         /// Only links with the expected prefix are launched. A launch failure is swallowed, so a
         /// bad link does nothing.

@@ -243,7 +243,7 @@ namespace Charting
                     factory.Context = context;
                     factory.Parent = this;
                     factory.Closer = Closer;
-                    factory.Bars = context.Chart.Series.Bars;
+                    factory.Candles = context.Chart.Series.Bars;
                     factory.Count = factory.Candles.Count;
 
                     // High and low of the last 70 candles. With fewer than 70 the index goes
@@ -474,7 +474,7 @@ namespace Charting
                 DrawTimer.Stop();
                 context.Chart = Closer.Owner.chartHost2.ActiveDocument;
                 context.Log = new StringBuilder();
-                context.Bars = context.Chart != null && context.Chart.Series != null ? context.Chart.Series.Bars : null;
+                context.Candles = context.Chart != null && context.Chart.Series != null ? context.Chart.Series.Bars : null;
                 // Requires more than 80 candles. The 70-bar range below is the deepest lookback in
                 // the fixed list.
                 if (context.Candles != null && context.Candles.Count > 80)

@@ -56,7 +56,7 @@ namespace Charting {
                 // steps cannot touch it. Two fresh pickers, built with true and with false, are
                 // given the same name. The check passes only if the true one accepts the name and
                 // yields a transparent colour, and the false one rejects it.
-                Context.SelectedArgb; MainDialog.DialogResult = DialogResult.OK; MainDialog.Close(); MainDialog.Dispose(); MainDialog = null; ColorPickerControl cu = new ColorPickerControl(true); bool cv = cu.SelectByName(Resources.StringTable.uC()); ColorPickerControl cw = new ColorPickerControl(false); bool cx = cw.SelectByName(Resources.StringTable.uC()); LogEntry(Resources.StringTable.ajs(), cv && ColorPickerControl.IsTransparent(cu.SelectedArgb) && !cx, cv + Resources.StringTable.GetString318() + cx);
+                _ = Context.SelectedArgb; MainDialog.DialogResult = DialogResult.OK; MainDialog.Close(); MainDialog.Dispose(); MainDialog = null; ColorPickerControl cu = new ColorPickerControl(true); bool cv = cu.SelectByName(Resources.StringTable.uC()); ColorPickerControl cw = new ColorPickerControl(false); bool cx = cw.SelectByName(Resources.StringTable.uC()); LogEntry(Resources.StringTable.ajs(), cv && ColorPickerControl.IsTransparent(cu.SelectedArgb) && !cx, cv + Resources.StringTable.GetString318() + cx);
                 return Owner;
             }
             public Form OpenOptionsPopup () {

@@ -287,5 +287,215 @@ namespace Charting
         }
 
         #endregion
+
+        #region Toolbox grids
+
+        /// <summary>
+        /// The toolbox: one page per grid. Pages 0 (trade), 1 (exposure), 2 (history), 6 (welcome),
+        /// 8 (experts) and 10 (profile) are the indexes the other pieces select.
+        /// </summary>
+        private void BuildGrids()
+        {
+            DockLeft = BuildGrid(StringTable.GetString4732() + "trade", "Order", "Time", "Type", "Volume", "Symbol", "Price", "S/L", "T/P", "Price", "Commission", "Swap", "Profit");
+            DockLeft.ContextMenuStrip = SortableListView.BuildContextMenu(DockLeft, BuildMenuItems());
+            DockLeft.DoubleClick += OnSymbolActivated;
+            DockRight = BuildGrid(StringTable.GetString4732() + "exposure", "Asset", "Volume", "Rate", "Size", "Graph");
+            DockTop = BuildGrid(StringTable.GetString4732() + "history", "Time", "Symbol", "Order", "Type", "Volume", "Price", "S/L", "T/P", "Time", "Price", "Commission", "Swap", "Profit", "Change");
+            FocusedPane = BuildGrid(StringTable.GetString4732() + "deals", "Time", "Deal", "Symbol", "Type", "Direction", "Volume", "Price", "Order", "Commission", "Swap", "Profit", "Comment");
+            ToolStripItem[] historyItems = BuildToolbarItems();
+            DockTop.ContextMenuStrip = SortableListView.BuildContextMenu(DockTop, historyItems);
+            FocusedPane.ContextMenuStrip = SortableListView.BuildContextMenu(FocusedPane, BuildToolbarItems());
+            var history = new Panel { Dock = DockStyle.Fill };
+            history.Controls.Add(DockTop);
+            history.Controls.Add(FocusedPane);
+            DockFloating = BuildGrid(StringTable.GetString4732() + "calendar", "Time", "Country", "Event", "Level", "Period", "Actual", "Forecast", "Previous");
+            DockHidden = BuildGrid(StringTable.GetString4732() + "alerts", "Symbol", "Condition", "Counter", "Limit", "Timeout", "Expiration", "Event");
+            DockHidden.DoubleClick += OnOpenClicked;
+            DockHidden.KeyDown += OnGridKeyDown;
+            DockHidden.ContextMenuStrip = SortableListView.BuildContextMenu(DockHidden, new ToolStripItem[] {
+                CreateMenuItem(StringTable.GetString221(), Keys.Insert, OnInsertClicked),
+                CreateMenuItem(StringTable.GetString770(), Keys.None, OnEditClicked),
+                CreateMenuItem(StringTable.GetString12(), Keys.Delete, OnDeleteClicked) });
+            DockCenter = BuildGrid(StringTable.GetString4732() + "mailbox", "Subject", "From", "To", "Time");
+            DockCenter.DoubleClick += OnPreviewActivated;
+            DockCenter.KeyDown += OnPreviewKeyDown;
+            ScrollPanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
+            DockBottom = BuildGrid(StringTable.GetString4732() + "links", "Title", "Category", "Date");
+            DockBottom.DoubleClick += OnLinkDoubleClick;
+            DockPinned = BuildGrid(StringTable.GetString4732() + "experts", "Time", "Source", "Message");
+            DockSpare = BuildGrid(StringTable.GetString4732() + "journal", "Time", "Source", "Message");
+            DockSpare.ContextMenuStrip = SortableListView.BuildContextMenu(DockSpare, new ToolStripItem[] { CreateMenuItem(StringTable.GetString25(), Keys.None, OnClearLog) });
+            DockPinned.SmallImageList = DockSpare.SmallImageList = DockLeft.SmallImageList = DockHidden.SmallImageList = DockCenter.SmallImageList = DockBottom.SmallImageList = DockRight.SmallImageList = DockTop.SmallImageList = iconList;
+            SummaryPane = BuildGrid(StringTable.GetString4732() + "profile", "Name", "Value");
+            ContentSplit = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Vertical, SplitterWidth = 4 };
+            DetailView = new CardControl { Dock = DockStyle.Fill };
+            ContentSplit.Panel1.Controls.Add(DetailView);
+            ContentSplit.Panel2.Controls.Add(SummaryPane);
+            BackupWorkspace = new TabbedPanel { Dock = DockStyle.Fill };
+            BackupWorkspace.AddPage("Trade", DockLeft);
+            BackupWorkspace.AddPage("Exposure", DockRight);
+            BackupWorkspace.AddPage("History", history);
+            BackupWorkspace.AddPage("Calendar", DockFloating);
+            BackupWorkspace.AddPage("Alerts", DockHidden);
+            BackupWorkspace.AddPage("Mailbox", DockCenter);
+            BackupWorkspace.AddPage(AppContext.Title, ScrollPanel);
+            BackupWorkspace.AddPage("Links", DockBottom);
+            BackupWorkspace.AddPage("Experts", DockPinned);
+            BackupWorkspace.AddPage("Journal", DockSpare);
+            BackupWorkspace.AddPage("Profile", ContentSplit);
+            BackupWorkspace.AddTabSelectedHandler(SwitchToolboxTab);
+            ToggleListViews();
+        }
+
+        private ReportGrid BuildGrid(string stateKey, params string[] columns)
+        {
+            ReportGrid grid = ReportGrid.Build(stateKey, columns.Select(column => MenuOption.Create(column, 90)).ToArray());
+            int[] widths;
+            if (settings.ListeSutunlari.TryGetValue(stateKey, out widths)) grid.SetColumnWidths(widths);
+            return grid;
+        }
+
+        private void RefreshGridIfReady(SortableListView list)
+        {
+            if (list != null && !list.IsDisposed && list.IsHandleCreated && list.Visible && list.AutoFit()) list.FitColumns();
+        }
+
+        /// <summary>
+        /// Rebuilds the trade grid from the account snapshot: open positions, then pending orders,
+        /// then the account summary row, which SelectedItem keeps.
+        /// </summary>
+        private void RefreshItems()
+        {
+            if (DockLeft == null || DockLeft.IsDisposed) return;
+            DockLeft.BeginUpdate();
+            DockLeft.Items.Clear();
+            double profit = 0;
+            foreach (Dictionary<string, object> row in BuildChartDataRows())
+            {
+                var instrument = itemCatalog.Find(JsonHelper.GetString(row, StringTable.GetString386()));
+                int decimals = instrument != null ? instrument.Decimals : 5;
+                bool pending = JsonHelper.GetBool(row, StringTable.GetString584());
+                double rowProfit = pending ? 0 : EvaluateCurrent(row);
+                if (!double.IsNaN(rowProfit)) profit += rowProfit;
+                ListViewItem item = DockLeft.AddRow(new[]
+                {
+                    JsonHelper.GetString(row, StringTable.GetString661()),
+                    Formatter.FormatTimestamp(JsonHelper.GetDouble(row, StringTable.GetString1247())),
+                    FormatLabel(JsonHelper.GetString(row, StringTable.GetString654()), null),
+                    FormatValue(JsonHelper.GetDouble(row, StringTable.GetString353()), instrument != null ? instrument.Multiplier : 1d),
+                    JsonHelper.GetString(row, StringTable.GetString386()),
+                    Formatter.FormatFixed(JsonHelper.GetDouble(row, StringTable.GetString1239()), decimals),
+                    JsonHelper.GetDouble(row, StringTable.GetString668()) > 0 ? Formatter.FormatFixed(JsonHelper.GetDouble(row, StringTable.GetString668()), decimals) : StringTable.GetString18(),
+                    JsonHelper.GetDouble(row, StringTable.GetString669()) > 0 ? Formatter.FormatFixed(JsonHelper.GetDouble(row, StringTable.GetString669()), decimals) : StringTable.GetString18(),
+                    pending ? StringTable.GetString18() : Formatter.FormatFixed(EvaluateDefault(row), decimals),
+                    Formatter.FormatNumber(JsonHelper.GetDouble(row, StringTable.GetString1241())),
+                    Formatter.FormatNumber(JsonHelper.GetDouble(row, StringTable.GetString1240())),
+                    pending || double.IsNaN(rowProfit) ? StringTable.GetString18() : Formatter.FormatNumber(rowProfit)
+                }, row);
+                item.UseItemStyleForSubItems = false;
+                item.ImageKey = JsonHelper.GetString(row, StringTable.GetString654()) == StringTable.GetString650() ? StringTable.GetString761() : StringTable.GetString760();
+                item.SubItems[11].ForeColor = rowProfit >= 0 ? ChartLineColor : ChartBackColor;
+            }
+            SelectedItem = DockLeft.CreateItem(Translations.Translate(StringTable.GetString1314()), Formatter.FormatNumber(profit));
+            DockLeft.EndUpdate();
+            RefreshGridIfReady(DockLeft);
+        }
+
+        /// <summary>
+        /// Refreshes the price and profit cells of the trade rows whose symbol changed, and the
+        /// summary total. Only cells whose text changes are repainted.
+        /// </summary>
+        private void RefreshChangedItems(HashSet<string> symbols)
+        {
+            if (DockLeft == null || DockLeft.IsDisposed) return;
+            double profit = 0;
+            foreach (ListViewItem item in DockLeft.Items)
+            {
+                var row = item.Tag as Dictionary<string, object>;
+                if (row == null || JsonHelper.GetBool(row, StringTable.GetString584())) continue;
+                double rowProfit = EvaluateCurrent(row);
+                if (!double.IsNaN(rowProfit)) profit += rowProfit;
+                if (!symbols.Contains(JsonHelper.GetString(row, StringTable.GetString386())) || double.IsNaN(rowProfit)) continue;
+                var instrument = itemCatalog.Find(JsonHelper.GetString(row, StringTable.GetString386()));
+                SortableListView.SetSubItemText(item, 8, Formatter.FormatFixed(EvaluateDefault(row), instrument != null ? instrument.Decimals : 5), false);
+                if (SortableListView.SetSubItemText(item, 11, Formatter.FormatNumber(rowProfit), false))
+                    item.SubItems[11].ForeColor = rowProfit >= 0 ? ChartLineColor : ChartBackColor;
+            }
+            if (SelectedItem != null && SelectedItem.SubItems.Count > 11)
+                SortableListView.SetSubItemText(SelectedItem, 11, Formatter.FormatNumber(profit), false);
+        }
+
+        private void MarkPendingRefresh()
+        {
+            RefreshItems();
+            RefreshHoldings();
+        }
+
+        private void RefreshSnapshot(object state)
+        {
+            try
+            {
+                Dictionary<string, object> snapshot = session.GetStatusWithRetry();
+                if (snapshot != null)
+                    lock (cacheLock) LatestSnapshot = snapshot;
+            }
+            catch (Exception ex)
+            {
+                LastMessage = ex.Message;
+            }
+        }
+
+        private void RunBackgroundRefresh(object state)
+        {
+            try { session.SendHeartbeat(); }
+            catch (Exception ex) { LastMessage = ex.Message; }
+        }
+
+        private void RunInBackground<T>(Func<T> producer, Action<T> consumer) where T : class
+        {
+            var runner = new BackgroundRunner<T> { Owner = this, Producer = producer, Consumer = consumer };
+            ThreadPool.QueueUserWorkItem(runner.Run);
+        }
+
+        private sealed partial class BackgroundRunner<T0> where T0 : class
+        {
+            private sealed partial class ErrorHolder
+            {
+                public void ReportError()
+                {
+                    Owner.Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), Exception.Message, StringTable.GetString409());
+                }
+            }
+        }
+
+        private string FormatLabel(string side, object detail)
+        {
+            return Translations.Translate(side) + (detail != null ? StringTable.GetString323() + detail : StringTable.GetString18());
+        }
+
+        private string FormatValue(double amount, double multiplier)
+        {
+            return Formatter.FormatScaled(amount, multiplier);
+        }
+
+        private ToolStripMenuItem MarkAsChecked(ToolStripMenuItem item)
+        {
+            item.Font = new Font(item.Font, FontStyle.Bold);
+            return item;
+        }
+
+        /// <summary>
+        /// The exposure page's last row totals the absolute sizes.
+        /// </summary>
+        private void UpdateSummary()
+        {
+            double total = 0;
+            foreach (ListViewItem item in DockRight.Items)
+                if (item.Tag is string) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
+            if (FocusedItem != null && FocusedItem.SubItems.Count > 3)
+                SortableListView.SetSubItemText(FocusedItem, 3, Formatter.FormatNumber(total), false);
+        }
+
+        #endregion
     }
 }
