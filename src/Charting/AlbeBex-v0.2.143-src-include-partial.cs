@@ -35,7 +35,7 @@ namespace Charting {
                 ChartHost.SaveChartLayout();
                 ChartHost.settings.B();
                 // Only custom indicators are counted, as IndicatorCatalog.IsCustom decides.
-                ctx.AppendLine(string.Concat(StringTable.anx(), chart.Settings.Gostergeler.Count(IndicatorCatalog.IsCustom), StringTable.anY()));
+                Report.AppendLine(string.Concat(StringTable.anx(), chart.Settings.Gostergeler.Count(IndicatorCatalog.IsCustom), StringTable.anY()));
                 return ChartHost;
             }
 
@@ -55,7 +55,7 @@ namespace Charting {
                 // The final element is a verdict. It takes the first value only when there are
                 // exactly 3 custom indicators, a template indicator exists, and that indicator's
                 // label contains the input value written by AppendSummary (StringTable.anX()).
-                ctx.AppendLine(string.Concat(new object[] {
+                Report.AppendLine(string.Concat(new object[] {
                     StringTable.any(),
                     customIndicators.Count,
                     StringTable.amQ(),
@@ -115,7 +115,7 @@ namespace Charting {
                 if (PageIndex >= Entries.Count) {
                     PollTimer.Stop();
                     try {
-                        File.WriteAllText(Path.Combine(Folder, StringTable.ann()), ctx.ToString());
+                        File.WriteAllText(Path.Combine(Folder, StringTable.ann()), Report.ToString());
                     } catch {
                     }
                     BeforeStep();
@@ -128,7 +128,7 @@ namespace Charting {
                 try {
                     CurrentForm = Entries[PageIndex].Value();
                 } catch (Exception ex) {
-                    ctx.AppendLine(Entries[PageIndex].Key + StringTable.aiL() + ex);
+                    Report.AppendLine(Entries[PageIndex].Key + StringTable.aiL() + ex);
                     CurrentForm = null;
                 }
                 // This sets the delay before the next tick, which is the time this page has before
@@ -155,7 +155,7 @@ namespace Charting {
             /// </summary>
             public double[] GetLineValues(OzelSonuc result, int line) {
                 if (result.Hata != null) {
-                    ctx.AppendLine(StringTable.aOa() + result.Hata);
+                    Report.AppendLine(StringTable.aOa() + result.Hata);
                     return null;
                 }
                 if (line >= result.Duz.Count) {
@@ -767,7 +767,7 @@ namespace Charting {
                 // The info panel is updated only for the chart returned by chartHost2.A() and only
                 // while the panel is visible. Both calls pass -1.
                 if (Chart == Host.chartHost2.ActiveDocument && Host.infoPanel.Visible) {
-                    Host.infoPanel.A(Chart, -1);
+                    Host.infoPanel.ShowDetails(Chart, -1);
                 }
                 // Status labels are updated only while selectedIndex is negative.
                 if (Chart == Host.chartHost2.ActiveDocument && Host.selectedIndex < 0) {

@@ -24,22 +24,22 @@ namespace Charting
                 OzelSonuc result = IndicatorRunner(StringTable.Op(), null, candles);
                 // This check passes only when the run reports an error and does so in under 13
                 // seconds. An error that arrives later still counts as a failure.
-                ctx.AppendLine(string.Format(Culture, StringTable.amN(), watch.Elapsed.TotalSeconds, result.Hata,
+                Report.AppendLine(string.Format(Culture, StringTable.amN(), watch.Elapsed.TotalSeconds, result.Hata,
                     result.Hata != null && watch.Elapsed.TotalSeconds < 13d ? StringTable.GetString330() : StringTable.aLr()));
 
                 result = IndicatorRunner(StringTable.Oq(), null, candles);
                 // This run is also expected to produce an error; an empty Hata means failure.
-                ctx.AppendLine(StringTable.amn() + result.Hata + StringTable.amO() + (result.Hata != null ? StringTable.GetString330() : StringTable.aLr()));
+                Report.AppendLine(StringTable.amn() + result.Hata + StringTable.amO() + (result.Hata != null ? StringTable.GetString330() : StringTable.aLr()));
 
                 List<string> messages = new List<string>();
                 string error = ResultCache.LoadScript(StringTable.Or(), messages, true);
                 // Only the first two valid message lines are kept so the report line stays short.
                 // Here a null error means pass.
-                ctx.AppendLine(StringTable.amo() + (error == null ? StringTable.amp() : StringTable.amP()) + StringTable.amQ()
+                Report.AppendLine(StringTable.amo() + (error == null ? StringTable.amp() : StringTable.amP()) + StringTable.amQ()
                     + string.Join(StringTable.jZ(), messages.Where(IsValidLine).Take(2).ToArray())
                     + StringTable.amO() + (error == null ? StringTable.GetString330() : StringTable.aLr()));
                 // Reports whether the main chart window survived the runs above.
-                ctx.AppendLine(StringTable.amq() + (ChartHost.IsHandleCreated && !ChartHost.IsDisposed));
+                Report.AppendLine(StringTable.amq() + (ChartHost.IsHandleCreated && !ChartHost.IsDisposed));
                 return null;
             }
 
@@ -91,7 +91,7 @@ namespace Charting
 
                     // The detail is cut to 90 characters and shown only for files that loaded;
                     // failures show a fixed text.
-                    ctx.AppendLine(StringTable.amu() + label + StringTable.ds()
+                    Report.AppendLine(StringTable.amu() + label + StringTable.ds()
                         + (error == null ? StringTable.amv() + (detail.Length > 90 ? detail.Substring(0, 90) : detail) + StringTable.GetString174() : StringTable.amV()));
                     // A file that cannot be deleted is left behind rather than aborting the
                     // remaining files.
@@ -103,7 +103,7 @@ namespace Charting
                     {
                     }
                 }
-                ctx.AppendLine(StringTable.amW() + passed + StringTable.amw() + failed + (failed == 0 ? StringTable.amh() : StringTable.amH()));
+                Report.AppendLine(StringTable.amW() + passed + StringTable.amw() + failed + (failed == 0 ? StringTable.amh() : StringTable.amH()));
                 return null;
             }
 
@@ -139,7 +139,7 @@ namespace Charting
                     ChartHost.settings.Hesaplar.Add(new THesap { SunucuAd = StringTable.aNI(), Email = StringTable.aNi(), Parola = StringTable.aNJ() });
                     ChartHost.settings.Save();
                 }
-                ctx.AppendLine(StringTable.aNj() + ChartHost.settings.Hesaplar.Count);
+                Report.AppendLine(StringTable.aNj() + ChartHost.settings.Hesaplar.Count);
 
                 try
                 {
@@ -189,7 +189,7 @@ namespace Charting
 
                         // Passing cases cut the error text to 110 characters; failing cases print
                         // it in full.
-                        ctx.AppendLine(StringTable.aNU() + item[1] + StringTable.ds()
+                        Report.AppendLine(StringTable.aNU() + item[1] + StringTable.ds()
                             + (ok ? StringTable.aNV() + (error.Length > 110 ? error.Substring(0, 110) : error) + StringTable.GetString171()
                                   : StringTable.aNu() + error + StringTable.GetString171()));
                         try
@@ -201,7 +201,7 @@ namespace Charting
                         }
                     }
 
-                    ctx.AppendLine(StringTable.aNv() + File.Exists(Path.Combine(Path.GetTempPath(), StringTable.aNW()))
+                    Report.AppendLine(StringTable.aNv() + File.Exists(Path.Combine(Path.GetTempPath(), StringTable.aNW()))
                         + StringTable.aNw() + SandboxHost.IsSandboxed());
 
                     if (addedAccount)
@@ -216,7 +216,7 @@ namespace Charting
                 }
                 // The overall verdict needs both zero failed cases and a sandboxed process, so all
                 // cases passing still reports a failure outside the sandbox.
-                ctx.AppendLine(StringTable.aNX() + passed + StringTable.aNx() + failed
+                Report.AppendLine(StringTable.aNX() + passed + StringTable.aNx() + failed
                     + (failed == 0 && SandboxHost.IsSandboxed() ? StringTable.amh() : StringTable.amH()));
                 return null;
             }
@@ -256,7 +256,7 @@ namespace Charting
                         {
                             // A load failure is still a pass when the file name carries the anE
                             // marker, matching the expected-failure rule in CloseCharts.
-                            ctx.AppendLine(StringTable.anD() + file + StringTable.@and()
+                            Report.AppendLine(StringTable.anD() + file + StringTable.@and()
                                 + (file.Contains(StringTable.anE()) ? StringTable.ane() : StringTable.aLr()));
                         }
                         else
@@ -280,7 +280,7 @@ namespace Charting
                 {
                     ExpertCompiler.AllowFileAccess = false;
                 }
-                ctx.AppendLine(StringTable.anF() + Contexts.Count + StringTable.anf());
+                Report.AppendLine(StringTable.anF() + Contexts.Count + StringTable.anf());
                 return null;
             }
 
@@ -297,7 +297,7 @@ namespace Charting
                     // only when not running and the error contains aNo. Any other file passes just
                     // by running.
                     bool ok = expectFailure ? !running && (error ?? StringTable.GetString18()).Contains(StringTable.aNo()) : running;
-                    ctx.AppendLine(StringTable.anD() + entry.Key + StringTable.ang() + running + StringTable.anH() + error
+                    Report.AppendLine(StringTable.anD() + entry.Key + StringTable.ang() + running + StringTable.anH() + error
                         + StringTable.amO() + (ok ? StringTable.GetString330() : StringTable.aLr()));
                 }
 
@@ -310,7 +310,7 @@ namespace Charting
                 // -1 stands in for the bar count when no chart was loaded or the first chart has
                 // no series.
                 int barCount = Contexts.Count > 0 && Contexts[0].Value.Series != null ? Contexts[0].Value.Series.Bars.Count : -1;
-                ctx.AppendLine(string.Format(Culture, StringTable.anh(),
+                Report.AppendLine(string.Format(Culture, StringTable.anh(),
                     hasFirst ? first : -1d,
                     hasSecond ? second : -1d,
                     barCount,
@@ -349,7 +349,7 @@ namespace Charting
                 {
                     result = StringTable.anI() + SandboxHost.DescribeException(ex);
                 }
-                ctx.AppendLine(StringTable.ani() + result);
+                Report.AppendLine(StringTable.ani() + result);
 
                 try
                 {
@@ -359,7 +359,7 @@ namespace Charting
                 {
                     result = StringTable.anI() + SandboxHost.DescribeException(ex);
                 }
-                ctx.AppendLine(StringTable.anj() + result);
+                Report.AppendLine(StringTable.anj() + result);
                 return null;
             }
 
@@ -382,12 +382,12 @@ namespace Charting
                         failed++;
                         // Only failures are listed, each with at most two detail lines; passes
                         // appear only in the totals.
-                        ctx.AppendLine(StringTable.anK() + file + StringTable.ds()
+                        Report.AppendLine(StringTable.anK() + file + StringTable.ds()
                             + (type == null ? StringTable.ank() : StringTable.GetString18())
                             + string.Join(StringTable.jZ(), messages.Where(IsDetailLine).Take(2).ToArray()));
                     }
                 }
-                ctx.AppendLine(StringTable.anL() + passed + StringTable.anl() + failed + (failed == 0 ? StringTable.amh() : StringTable.amH()));
+                Report.AppendLine(StringTable.anL() + passed + StringTable.anl() + failed + (failed == 0 ? StringTable.amh() : StringTable.amH()));
                 return null;
             }
 
@@ -411,7 +411,7 @@ namespace Charting
                 // reuse an older result.
                 chart.ClearIndicatorCache();
                 chart.Update();
-                ctx.AppendLine(StringTable.ano());
+                Report.AppendLine(StringTable.ano());
                 return null;
             }
 
@@ -425,7 +425,7 @@ namespace Charting
                 chart.Update();
 
                 OzelSonuc result = indicator != null ? ResultCache.GetCachedResult(indicator) : null;
-                ctx.AppendLine(StringTable.anP() + (indicator == null ? StringTable.alA() : StringTable.yp())
+                Report.AppendLine(StringTable.anP() + (indicator == null ? StringTable.alA() : StringTable.yp())
                     + StringTable.anp() + ResultCache.IsKeyActive(StringTable.anN())
                     + StringTable.anQ() + (result != null ? result.Hata : StringTable.GetString239()) + StringTable.GetString171()
                     + (indicator != null && ResultCache.IsKeyActive(StringTable.anN()) && result != null && result.Hata != null ? StringTable.amh() : StringTable.amH()));
@@ -454,7 +454,7 @@ namespace Charting
                 // RunExpert, so any later edit to the file changes the hash.
                 ChartHost.settings.OnayliEalar.Add(MainForm.ComputeSha256(File.ReadAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.aMr()))));
                 ChartHost.RunExpert(ContextProvider(), StringTable.aMr());
-                ctx.AppendLine(StringTable.anr() + ChartHost.Caption);
+                Report.AppendLine(StringTable.anr() + ChartHost.Caption);
                 return null;
             }
 
@@ -467,7 +467,7 @@ namespace Charting
                 // Needs at least one computed value; an empty first series makes the index -1 and
                 // throws.
                 double last = series[series.Length - 1];
-                ctx.AppendLine(string.Format(Culture, StringTable.anS(),
+                Report.AppendLine(string.Format(Culture, StringTable.anS(),
                     hasCount ? count : -1d,
                     hasValue ? value : double.NaN,
                     last,
@@ -493,7 +493,7 @@ namespace Charting
             {
                 SaveFiles(new string[] { StringTable.aMW(), StringTable.amI(), StringTable.amA(), StringTable.amD() });
                 ChartPanel chart = ContextProvider();
-                ctx.AppendLine(StringTable.ans() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(GetIndicatorName).ToArray()));
+                Report.AppendLine(StringTable.ans() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(GetIndicatorName).ToArray()));
                 return ChartHost;
             }
 
@@ -501,7 +501,7 @@ namespace Charting
             {
                 SaveFiles(new string[] { StringTable.aMY(), StringTable.ame(), StringTable.aMZ(), StringTable.amB(), StringTable.amb() });
                 ChartPanel chart = ContextProvider();
-                ctx.AppendLine(StringTable.anT() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(GetIndicatorFile).ToArray()));
+                Report.AppendLine(StringTable.anT() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(GetIndicatorFile).ToArray()));
                 return ChartHost;
             }
 
@@ -520,7 +520,7 @@ namespace Charting
                     ChartHost.Outline.Tree.SelectedNode = target;
                     target.EnsureVisible();
                 }
-                ctx.AppendLine(StringTable.ant() + ChartHost.Outline.ExpertsNode.Nodes.Count + StringTable.anU() + ChartHost.Outline.Describe());
+                Report.AppendLine(StringTable.ant() + ChartHost.Outline.ExpertsNode.Nodes.Count + StringTable.anU() + ChartHost.Outline.Describe());
                 return ChartHost;
             }
 
@@ -550,7 +550,7 @@ namespace Charting
                 // Clamped to the last tab: a request for tab 3 on a dialog with three tabs selects
                 // index 2.
                 tabs.SelectedIndex = Math.Min(tabIndex, tabs.TabCount - 1);
-                ctx.AppendLine(StringTable.anu() + fileName + StringTable.anV()
+                Report.AppendLine(StringTable.anu() + fileName + StringTable.anV()
                     + string.Join(StringTable.fn(), tabs.TabPages.Cast<TabPage>().Select(GetTabTitle).ToArray())
                     + StringTable.anv() + isShort + StringTable.anW() + meta.Cizimler.Count);
                 return ActiveForm;

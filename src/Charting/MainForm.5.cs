@@ -362,7 +362,7 @@ namespace Charting
             // commas are dropped.
             kayit.Filters = (Environment.GetEnvironmentVariable(StringTable.GetString29()) ?? StringTable.GetString18())
                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            kayit.Log = new StringBuilder();
+            kayit.Report = new StringBuilder();
             // Invariant culture keeps the number and date formatting in the output the same
             // whatever the user's locale is.
             kayit.Culture = CultureInfo.InvariantCulture;
@@ -488,7 +488,7 @@ namespace Charting
                 dugme.Value.Checked = durum.Snapshot != null && durum.Snapshot.Settings.Tf == dugme.Key;
             }
             //
-            Action<string, bool> isaretle = durum.SetChecked;
+            Action<string, bool> isaretle = durum.SetButtonState;
             isaretle(StringTable.GetString257(), durum.Snapshot != null && durum.Snapshot.Settings.Tur == StringTable.GetString257());
             isaretle(StringTable.GetString259(), durum.Snapshot != null && durum.Snapshot.Settings.Tur == StringTable.GetString259());
             isaretle(StringTable.GetString261(), durum.Snapshot != null && durum.Snapshot.Settings.Tur == StringTable.GetString261());
@@ -581,11 +581,11 @@ namespace Charting
         {
             var gorunum = new ViewMenuBuilder { Host = this };
             //
-            gorunum.PrimaryItem = AddShortcutMenuItem(StringTable.GetString258(), Keys.Alt | Keys.D1, RunPrimaryMenuCommand);
-            gorunum.SecondaryItem = AddShortcutMenuItem(StringTable.GetString260(), Keys.Alt | Keys.D2, RunSecondaryMenuCommand);
-            gorunum.TertiaryItem = AddShortcutMenuItem(StringTable.GetString262(), Keys.Alt | Keys.D3, RunTertiaryMenuCommand);
-            gorunum.QuaternaryItem = AddShortcutMenuItem(StringTable.GetString264(), Keys.Alt | Keys.D4, RunQuaternaryMenuCommand);
-            gorunum.LoggingItem = AddMenuItem(StringTable.GetString532(), StringTable.GetString18(), ToggleLogging);
+            gorunum.FirstTypeItem = AddShortcutMenuItem(StringTable.GetString258(), Keys.Alt | Keys.D1, RunPrimaryMenuCommand);
+            gorunum.SecondTypeItem = AddShortcutMenuItem(StringTable.GetString260(), Keys.Alt | Keys.D2, RunSecondaryMenuCommand);
+            gorunum.ThirdTypeItem = AddShortcutMenuItem(StringTable.GetString262(), Keys.Alt | Keys.D3, RunTertiaryMenuCommand);
+            gorunum.FourthTypeItem = AddShortcutMenuItem(StringTable.GetString264(), Keys.Alt | Keys.D4, RunQuaternaryMenuCommand);
+            gorunum.LogItem = AddMenuItem(StringTable.GetString532(), StringTable.GetString18(), ToggleLogging);
             gorunum.GridItem = AddShortcutMenuItem(StringTable.GetString533(), Keys.Control | Keys.G, ToggleGridLines);
             gorunum.AutoScrollItem = AddMenuItem(StringTable.GetString272(), StringTable.GetString18(), EnableAutoScrollMode);
             gorunum.ScrollItem = AddMenuItem(StringTable.GetString274(), StringTable.GetString18(), ToggleScrollMode);
@@ -609,10 +609,10 @@ namespace Charting
                 }),
                 CreateMenuItemWithShortcutText(StringTable.GetString546(), StringTable.GetString547(), OnRefreshSymbols),
                 CreateSeparator(),
-                gorunum.PrimaryItem,
-                gorunum.SecondaryItem,
-                gorunum.TertiaryItem,
-                gorunum.QuaternaryItem,
+                gorunum.FirstTypeItem,
+                gorunum.SecondTypeItem,
+                gorunum.ThirdTypeItem,
+                gorunum.FourthTypeItem,
                 CreateSeparator(),
                 BuildToolsMenu(),
                 BuildDynamicMenu(),
@@ -620,7 +620,7 @@ namespace Charting
                 gorunum.GridItem,
                 gorunum.AutoScrollItem,
                 gorunum.ScrollItem,
-                gorunum.LoggingItem,
+                gorunum.LogItem,
                 CreateSeparator(),
                 CreateMenuItemWithShortcutText(StringTable.GetString468(), StringTable.GetString548(), null),
                 gorunum.VolumeItem,
@@ -684,7 +684,7 @@ namespace Charting
                 olusur(StringTable.GetString575())
             });
             // Check states are updated whenever the menu opens.
-            acilir.MenuItem.DropDownOpening += acilir.OnDropDownOpening;
+            acilir.MenuItem.DropDownOpening += acilir.OnClick;
             return acilir.MenuItem;
         }
         //

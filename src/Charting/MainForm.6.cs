@@ -29,7 +29,7 @@ namespace Charting
             // runs each time the submenu opens.
             updater.Separator = CreateSeparator();
             updater.RecentChartsMenu.DropDownItems.Add(updater.Separator);
-            updater.RecentChartsMenu.DropDownOpening += updater.OnDropDownOpening;
+            updater.RecentChartsMenu.DropDownOpening += updater.Populate;
             return updater.RecentChartsMenu;
         }
         private ToolStripMenuItem BuildEmptyMenu()
@@ -39,7 +39,7 @@ namespace Charting
             updater.DeletedMenu = CreateSubmenu(Resources.StringTable.GetString581(), new ToolStripItem[0]);
             // A disabled placeholder item is shown until the first opening runs the handler.
             updater.DeletedMenu.DropDownItems.Add(new ToolStripMenuItem(Resources.StringTable.GetString239()) { Enabled = false });
-            updater.DeletedMenu.DropDownOpening += updater.OnDropDownOpening;
+            updater.DeletedMenu.DropDownOpening += updater.Populate;
             return updater.DeletedMenu;
         }
         private ContextMenuStrip CreateChartContextMenu(ChartPanel chart)
@@ -105,23 +105,23 @@ namespace Charting
         private void ChangeChartTimeframe(ChartPanel chart, string timeframe)
         {
             GraphInvalidator invalidator = new GraphInvalidator();
-            invalidator.Panel = chart;
-            invalidator.Owner = this;
+            invalidator.Chart = chart;
+            invalidator.Host = this;
             // Runs while the panel still carries its previous timeframe and series.
-            this.OnAlgoGraphChanged(invalidator.Panel);
-            invalidator.Panel.Settings.Tf = timeframe;
-            invalidator.Panel.ResetZoom();
-            invalidator.Item = invalidator.Panel.Formatter;
-            invalidator.Panel.Series = new CandleSeries(session, invalidator.Panel, invalidator.Item.DefaultName, timeframe, invalidator.GetItemValue);
+            this.OnAlgoGraphChanged(invalidator.Chart);
+            invalidator.Chart.Settings.Tf = timeframe;
+            invalidator.Chart.ResetZoom();
+            invalidator.Instrument = invalidator.Chart.Formatter;
+            invalidator.Chart.Series = new CandleSeries(session, invalidator.Chart, invalidator.Instrument.DefaultName, timeframe, invalidator.GetSpread);
             // The handler is attached before LoadHistory, so updates raised while history loads
             // reach the panel.
-            invalidator.Panel.Series.AddUpdatedHandler(invalidator.RefreshPanel);
-            invalidator.Panel.ClearHover();
-            invalidator.Panel.Series.LoadHistory();
+            invalidator.Chart.Series.AddUpdatedHandler(invalidator.Refresh);
+            invalidator.Chart.ClearHover();
+            invalidator.Chart.Series.LoadHistory();
             chartHost2.Strip.Invalidate();
             // Menu state and title follow the active chart only. A background chart changing
             // timeframe leaves them alone.
-            if (invalidator.Panel == chartHost2.ActiveDocument)
+            if (invalidator.Chart == chartHost2.ActiveDocument)
             {
                 this.RefreshMenuState();
                 this.BuildWindowTitle();

@@ -85,11 +85,11 @@ namespace Charting
             public void AddScenario(string name, Func<Form> run)
             {
                 PrefixMatcher matcher = new PrefixMatcher();
-                matcher.Context = this;
-                matcher.Name = name;
-                if (TitleFilters.Length == 0 || TitleFilters.Any(matcher.Matches))
+                matcher.Parent = this;
+                matcher.Text = name;
+                if (TitleFilters.Length == 0 || TitleFilters.Any(matcher.MatchesPrefix))
                 {
-                    Scenarios.Add(new KeyValuePair<string, Func<Form>>(matcher.Name, run));
+                    Scenarios.Add(new KeyValuePair<string, Func<Form>>(matcher.Text, run));
                 }
             }
 
@@ -195,7 +195,7 @@ namespace Charting
                 // This lets the messages from Show be processed before the items are read and the
                 // menu is drawn to a bitmap.
                 Application.DoEvents();
-                string[] items = menu.Items.Cast<ToolStripItem>().Select(item => ItemText(item)).ToArray();
+                string[] items = menu.Items.Cast<ToolStripItem>().Select(item => GetItemText(item)).ToArray();
                 LogCheck(Strings.GetString3543(), items.Length == 4 && items[0].StartsWith(IndicatorCatalog.BuildLabel(GaugeSetting)) && !items.Contains(Translations.Translate(Strings.GetString54())), string.Join(Strings.GetString1038(), items));
                 using (Bitmap bitmap = new Bitmap(menu.Width, menu.Height))
                 {
@@ -241,7 +241,7 @@ namespace Charting
                 Owner.PopulateToolItems(menu.Items, menu);
                 menu.Show(Owner, new Point(300, 60));
                 Application.DoEvents();
-                int toolItems = menu.Items.OfType<ToolStripMenuItem>().Count(item => IsToolItem(item));
+                int toolItems = menu.Items.OfType<ToolStripMenuItem>().Count(item => IsChecked(item));
                 LogCheck(Strings.GetString3549(), menu.Items.OfType<ToolStripMenuItem>().Count() == 23 && toolItems == names.Count, toolItems + Strings.GetString3550());
                 ToolStripMenuItem toggled = (ToolStripMenuItem)menu.Items[Strings.GetString3551()];
                 toggled.PerformClick();
@@ -258,13 +258,13 @@ namespace Charting
                 {
                     new Setting(Strings.GetString56(), Owner.TertiaryKeys, GetTimeToolOrder, SetTimeToolOrder) { OverrideItems = Owner.QuinaryKeys }
                 };
-                using (PageOrderDialog dialog = new PageOrderDialog(entries, Owner.ToolItemsByKey, ResetTimeToolOrder))
+                using (PageOrderDialog dialog = new PageOrderDialog(entries, Owner.ToolItemsByKey, RefreshToolbars))
                 {
                     // Show is used rather than ShowDialog, so the method keeps running and can
                     // count the list items before closing the dialog.
                     dialog.Show(Owner);
                     List<ListBox> lists = FindListBoxes(dialog).OfType<ListBox>().ToList();
-                    int total = lists.Sum(list => ItemCount(list));
+                    int total = lists.Sum(list => CountListEntries(list));
                     // The dialog is expected to hold 21 items across all its list boxes.
                     LogCheck(Strings.GetString3554(), total == 21, total.ToString());
                     dialog.Close();
@@ -284,19 +284,19 @@ namespace Charting
                 PrepareDriver(chart);
                 Rectangle area = chart.PlotArea();
                 ColorSample sample = new ColorSample();
-                sample.Color = Color.FromArgb(chart.Settings.Renk.BidCizgi);
-                sample.LineY = chart.ValueToPixelY(chart.Formatter.Low);
+                sample.Target = Color.FromArgb(chart.Settings.Renk.BidCizgi);
+                sample.Y = chart.ValueToPixelY(chart.Formatter.Low);
                 ColumnScanner scanner = new ColumnScanner();
                 scanner.Sample = sample;
-                scanner.Context = this;
-                scanner.Snapshot = chart.CaptureBitmap();
+                scanner.Parent = this;
+                scanner.Image = chart.CaptureBitmap();
                 try
                 {
                     // A column 4 pixels inside the plot's right edge must cross the line in
                     // exactly one row. The column 4 pixels outside must hit a band whose centre is
                     // within half a pixel of it.
-                    List<int> inside = scanner.Scan(area.Right - 4);
-                    List<int> outside = scanner.Scan(area.Right + 4);
+                    List<int> inside = scanner.FindMatchingRows(area.Right - 4);
+                    List<int> outside = scanner.FindMatchingRows(area.Right + 4);
                     // -1 marks "not found". The checks below test Count, or labelCenter >= 0,
                     // before using these centres.
                     double insideCenter = inside.Count > 0 ? inside.Average() : -1d;
@@ -313,9 +313,9 @@ namespace Charting
                             // A row counts as label when any pixel from 6 to 59 pixels right of
                             // the plot edge differs from the line colour. The scan stays 2 pixels
                             // inside the snapshot.
-                            for (int x = area.Right + 6; x < Math.Min(scanner.Snapshot.Width - 2, area.Right + 60); x++)
+                            for (int x = area.Right + 6; x < Math.Min(scanner.Image.Width - 2, area.Right + 60); x++)
                             {
-                                if (!ColorsMatch(scanner.Snapshot.GetPixel(x, y), sample.Color))
+                                if (!ColorsMatch(scanner.Image.GetPixel(x, y), sample.Target))
                                 {
                                     labelRows.Add(y);
                                     break;
@@ -327,13 +327,13 @@ namespace Charting
                     Log.AppendLine(Strings.GetString3555() + string.Join(Strings.GetString599(), inside)
                         + Strings.GetString3556() + (outside.Count > 0 ? outside.Min() + Strings.GetString2361() + outside.Max() : Strings.GetString1726())
                         + Strings.GetString3557() + (labelRows.Count > 0 ? labelRows.Min() + Strings.GetString2361() + labelRows.Max() : Strings.GetString1726())
-                        + Strings.GetString3558() + sample.LineY.ToString(Strings.GetString793(), Culture));
+                        + Strings.GetString3558() + sample.Y.ToString(Strings.GetString793(), Culture));
                     LogCheck(Strings.GetString3559(), inside.Count == 1, inside.Count + Strings.GetString1036());
                     LogCheck(Strings.GetString3560(), inside.Count > 0 && outside.Count > 0 && Math.Abs(insideCenter - outsideCenter) <= 0.5, Strings.GetString3561() + insideCenter + Strings.GetString3562() + outsideCenter);
                     LogCheck(Strings.GetString3563(), labelCenter >= 0d && Math.Abs(insideCenter - labelCenter) <= 1d, Strings.GetString3561() + insideCenter + Strings.GetString3564() + labelCenter);
-                    scanner.Snapshot.Save(Path.Combine(OutputDirectory, Strings.GetString3565()));
-                    Rectangle zoomArea = new Rectangle(Math.Max(0, area.Right - 120), Math.Max(0, (int)sample.LineY - 30), Math.Min(scanner.Snapshot.Width - Math.Max(0, area.Right - 120), 200), 60);
-                    using (Bitmap crop = scanner.Snapshot.Clone(zoomArea, scanner.Snapshot.PixelFormat))
+                    scanner.Image.Save(Path.Combine(OutputDirectory, Strings.GetString3565()));
+                    Rectangle zoomArea = new Rectangle(Math.Max(0, area.Right - 120), Math.Max(0, (int)sample.Y - 30), Math.Min(scanner.Image.Width - Math.Max(0, area.Right - 120), 200), 60);
+                    using (Bitmap crop = scanner.Image.Clone(zoomArea, scanner.Image.PixelFormat))
                     using (Bitmap zoomed = new Bitmap(crop.Width * 4, crop.Height * 4))
                     {
                         using (Graphics graphics = Graphics.FromImage(zoomed))
@@ -352,9 +352,9 @@ namespace Charting
                 {
                     // The capture is disposed in finally so it is released even when a check or a
                     // save throws.
-                    if (scanner.Snapshot != null)
+                    if (scanner.Image != null)
                     {
-                        scanner.Snapshot.Dispose();
+                        scanner.Image.Dispose();
                     }
                 }
                 return Owner;

@@ -288,7 +288,7 @@ namespace Charting
             checks.EndPoint = Point.Empty;
 
             addScenario(StringTable.GetString30(), checks.CheckGaugeScale);
-            addScenario(StringTable.GetString31(), checks.CheckGaugeSettings);
+            addScenario(StringTable.GetString31(), checks.CheckMeasureRelease);
             checks.GaugeSetting = null;
             addScenario(StringTable.GetString32(), checks.CheckContextMenu);
             addScenario(StringTable.GetString33(), checks.ApplyGaugeSetting);
@@ -308,18 +308,18 @@ namespace Charting
             addScenario(StringTable.GetString45(), checks.ResetView);
             checks.TargetGaugeSetting = null;
             addScenario(StringTable.GetString46(), checks.CheckWindowCapture);
-            addScenario(StringTable.GetString47(), checks.CheckTargetGauge);
+            addScenario(StringTable.GetString47(), checks.RemoveTargetGauge);
             checks.PrimaryObjectSetting = null;
-            addScenario(StringTable.GetString48(), checks.CreatePrimaryObject);
-            addScenario(StringTable.GetString49(), checks.CheckPrimaryObject);
+            addScenario(StringTable.GetString48(), checks.CheckPriceLineLabel);
+            addScenario(StringTable.GetString49(), checks.RemovePriceLine);
             checks.SecondaryObjectSetting = null;
             checks.ReadObjectValue = null;
             checks.IsHighlightColor = IsOrangeColor;
 
-            checks.ReadObjectValue = checks.GetObjectValue;
-            addScenario(StringTable.GetString50(), checks.CreateSecondaryObject);
-            addScenario(StringTable.GetString51(), checks.CheckSecondaryObject);
-            addScenario(StringTable.GetString52(), checks.CheckObjectCleanup);
+            checks.ReadObjectValue = checks.CountLinePixels;
+            addScenario(StringTable.GetString50(), checks.CheckFiboSettings);
+            addScenario(StringTable.GetString51(), checks.CloseFiboSettings);
+            addScenario(StringTable.GetString52(), checks.RemoveFiboObject);
             checks.Attempts = -1;
             checks.HostForm = null;
             // A Windows Forms timer ticks on the UI thread, so each tick can touch the forms
