@@ -470,7 +470,7 @@ this.LogEntry(global::Resources.StringTable.aLf(), !findForm.Visible && this.Key
 // Iterates a copy, so documents leaving Documents during the loop cannot break the enumeration.
 foreach (CodeEditor document in System.Linq.Enumerable.ToList<CodeEditor>(this.Owner.Documents.Values))
 {
-this.Owner.A(document);
+this.Owner.CloseDocument(document);
 }
 // Delete errors are swallowed so a locked or missing file does not fail cleanup.
 try

@@ -36,7 +36,7 @@ namespace Charting
                 // Only the first two valid message lines are kept so the report line stays short.
                 // Here a null error means pass.
                 Report.AppendLine(StringTable.amo() + (error == null ? StringTable.amp() : StringTable.amP()) + StringTable.amQ()
-                    + string.Join(StringTable.jZ(), messages.Where(IsValidLine).Take(2).ToArray())
+                    + string.Join(StringTable.jZ(), messages.Where(ContainsFirstMarkerAlt).Take(2).ToArray())
                     + StringTable.amO() + (error == null ? StringTable.GetString330() : StringTable.aLr()));
                 // Reports whether the main chart window survived the runs above.
                 Report.AppendLine(StringTable.amq() + (ChartHost.IsHandleCreated && !ChartHost.IsDisposed));
@@ -82,12 +82,12 @@ namespace Charting
                     // Error lines take precedence over warnings. When a warning exists, there must
                     // also be a result line containing the NY separator, or First or the [1] index
                     // throws.
-                    if (messages.FirstOrDefault(IsErrorLine) != null)
+                    if (messages.FirstOrDefault(ContainsSecondMarker) != null)
                         detail = StringTable.amU();
-                    else if (messages.FirstOrDefault(IsWarningLine) == null)
+                    else if (messages.FirstOrDefault(ContainsThirdMarker) == null)
                         detail = StringTable.GetString18();
                     else
-                        detail = StringTable.amt() + messages.First(IsResultLine).Split(new string[] { StringTable.NY() }, StringSplitOptions.None)[1];
+                        detail = StringTable.amt() + messages.First(ContainsThirdMarkerAlt).Split(new string[] { StringTable.NY() }, StringSplitOptions.None)[1];
 
                     // The detail is cut to 90 characters and shown only for files that loaded;
                     // failures show a fixed text.
@@ -148,7 +148,7 @@ namespace Charting
 
                     // Every case needs three entries: file name, label shown in the report, and
                     // file content.
-                    List<string[]> cases = samples.Select(TakeColumns).ToList();
+                    List<string[]> cases = samples.Select(BuildScriptLines).ToList();
                     cases.Add(new string[] { StringTable.aNK(), StringTable.aNk(), StringTable.aNL() });
                     cases.Add(new string[] { StringTable.aNl(), StringTable.aNM(), StringTable.aNm() });
                     cases.Add(new string[] { StringTable.aNN(), StringTable.aNn(), StringTable.aNO() });
@@ -206,7 +206,7 @@ namespace Charting
 
                     if (addedAccount)
                     {
-                        ChartHost.settings.Hesaplar.RemoveAll(IsTemporaryAccount);
+                        ChartHost.settings.Hesaplar.RemoveAll(IsOnTargetServer);
                         ChartHost.settings.Save();
                     }
                 }
@@ -242,7 +242,7 @@ namespace Charting
                 {
                     List<string> files = new List<string> { StringTable.anC(), StringTable.anc() };
                     // At most three settings files are added, so up to five files are tried.
-                    files.AddRange(ExpertCompiler.ListExpertFiles().Where(IsSettingsFile).Take(3));
+                    files.AddRange(ExpertCompiler.ListExpertFiles().Where(IsMarkedNonScript).Take(3));
                     List<ChartPanel> charts = ChartHost.chartHost2.Charts.ToList();
 
                     // Files are paired with charts by position. With five files and three charts,
@@ -367,12 +367,12 @@ namespace Charting
             {
                 int passed = 0;
                 int failed = 0;
-                foreach (string file in ExpertCompiler.ListExpertFiles().Where(IsProfile))
+                foreach (string file in ExpertCompiler.ListExpertFiles().Where(ContainsMarker))
                 {
                     List<string> messages = new List<string>();
                     Type type = ExpertCompiler.FindExpertType(file, messages, true);
                     // Any message with data fails the profile even when a type was found.
-                    bool hasErrors = messages.Any(HasData);
+                    bool hasErrors = messages.Any(ContainsFourthMarker);
                     if (type != null && !hasErrors)
                     {
                         passed++;
@@ -384,7 +384,7 @@ namespace Charting
                         // appear only in the totals.
                         Report.AppendLine(StringTable.anK() + file + StringTable.ds()
                             + (type == null ? StringTable.ank() : StringTable.GetString18())
-                            + string.Join(StringTable.jZ(), messages.Where(IsDetailLine).Take(2).ToArray()));
+                            + string.Join(StringTable.jZ(), messages.Where(ContainsFifthOrFirstMarker).Take(2).ToArray()));
                     }
                 }
                 Report.AppendLine(StringTable.anL() + passed + StringTable.anl() + failed + (failed == 0 ? StringTable.amh() : StringTable.amH()));
@@ -418,7 +418,7 @@ namespace Charting
             public Form RemoveIndicator()
             {
                 ChartPanel chart = ContextProvider();
-                GostergeAyar indicator = chart.Settings.Gostergeler.FirstOrDefault(IsSelected);
+                GostergeAyar indicator = chart.Settings.Gostergeler.FirstOrDefault(UsesSecondFile);
                 // Repainting first lets the cached result reflect a fresh calculation before it is
                 // read.
                 chart.Invalidate();
@@ -493,7 +493,7 @@ namespace Charting
             {
                 SaveFiles(new string[] { StringTable.aMW(), StringTable.amI(), StringTable.amA(), StringTable.amD() });
                 ChartPanel chart = ContextProvider();
-                Report.AppendLine(StringTable.ans() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(GetIndicatorName).ToArray()));
+                Report.AppendLine(StringTable.ans() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(DescribeWithError).ToArray()));
                 return ChartHost;
             }
 
@@ -501,7 +501,7 @@ namespace Charting
             {
                 SaveFiles(new string[] { StringTable.aMY(), StringTable.ame(), StringTable.aMZ(), StringTable.amB(), StringTable.amb() });
                 ChartPanel chart = ContextProvider();
-                Report.AppendLine(StringTable.anT() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(GetIndicatorFile).ToArray()));
+                Report.AppendLine(StringTable.anT() + string.Join(StringTable.jZ(), chart.Settings.Gostergeler.Select(DescribeWithErrorAlt).ToArray()));
                 return ChartHost;
             }
 
@@ -514,7 +514,7 @@ namespace Charting
                 foreach (TreeNode node in ChartHost.Outline.ExpertsNode.Nodes)
                     node.Expand();
 
-                TreeNode target = ChartHost.Outline.ExpertsNode.Nodes.Cast<TreeNode>().SelectMany(GetChildNodes).FirstOrDefault(IsTarget);
+                TreeNode target = ChartHost.Outline.ExpertsNode.Nodes.Cast<TreeNode>().SelectMany(ChildNodes).FirstOrDefault(HasStringTag);
                 if (target != null)
                 {
                     ChartHost.Outline.Tree.SelectedNode = target;
@@ -551,7 +551,7 @@ namespace Charting
                 // index 2.
                 tabs.SelectedIndex = Math.Min(tabIndex, tabs.TabCount - 1);
                 Report.AppendLine(StringTable.anu() + fileName + StringTable.anV()
-                    + string.Join(StringTable.fn(), tabs.TabPages.Cast<TabPage>().Select(GetTabTitle).ToArray())
+                    + string.Join(StringTable.fn(), tabs.TabPages.Cast<TabPage>().Select(TabText).ToArray())
                     + StringTable.anv() + isShort + StringTable.anW() + meta.Cizimler.Count);
                 return ActiveForm;
             }

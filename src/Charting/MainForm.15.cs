@@ -635,13 +635,9 @@ namespace Charting
 
         private ToolStripMenuItem CreateFilteredMenuItem(String cu, Func<String, bool> cv)
         {
-            // One dictionary is built per catalog instrument whose Ny passes the filter, and each
-            // carries this menu item's own text as its second value.
-            var cw = CreateMenuItem(cu, Keys.None, (cx, cy) => this.A(this.itemCatalog.A(gsh => cv(gsh.Ny)).Select(gsi => new Dictionary<string, object>
-            {
-                { Resources.StringTable.Gs(), gsi.Ny },
-                { Resources.StringTable.JO(), cu }
-            }).ToList()));
+            // The item's own text is the caption of the bulk action over the records whose name
+            // passes the filter.
+            var cw = CreateMenuItem(cu, Keys.None, (cx, cy) => this.ProcessFilteredRecords(cu, cv));
             cw.Tag = true;
             return cw;
         }

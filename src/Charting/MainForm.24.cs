@@ -89,7 +89,7 @@ namespace Charting
 
             public void ResetTest(System.Object sender, EventArgs e) { Editor.RefreshProblems(); }
 
-            public void ShowReport(System.Object sender, EventArgs e) { Host.A(Editor); }
+            public void ShowReport(System.Object sender, EventArgs e) { Host.CloseDocument(Editor); }
         }
 
         private sealed class ResultMatcher
@@ -352,19 +352,19 @@ namespace Charting
 
                 // A null Series is reported as zero bars.
                 Report.AppendLine(StringTable.aMs() + ContextProvider().B() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.Bars.Count : 0) + StringTable.aMt() +
-                               ResultCache.GetCachedFiles().Count(A));
+                               ResultCache.GetCachedFiles().Count(StartsWithMarker));
                 return null;
             }
 
             public Form WriteIndicatorReport()
             {
-                foreach (var file in ResultCache.GetCachedFiles().Where(a))
+                foreach (var file in ResultCache.GetCachedFiles().Where(StartsWithMarkerAlt))
                 {
                     var messages = new List<string>();
                     var watch = Stopwatch.StartNew();
                     var error = ResultCache.LoadScript(file, messages, true);
                     Report.AppendLine(StringTable.aMU() + file + StringTable.ds() +
-                        (error == null ? StringTable.nH() + string.Join(StringTable.jZ(), messages.Where(B).Take(4).ToArray())
+                        (error == null ? StringTable.nH() + string.Join(StringTable.jZ(), messages.Where(ContainsFirstMarker).Take(4).ToArray())
                                     : StringTable.aMu() + watch.ElapsedMilliseconds + StringTable.aLp()));
                 }
                 return null;
@@ -384,7 +384,7 @@ namespace Charting
                 double[] oscillator14 = IndicatorCatalog.Calculate(bars, IndicatorFactory(StringTable.nq(), 14, null))[0];
                 var bands = IndicatorCatalog.Calculate(bars, IndicatorCatalog.CreateSettings(StringTable.ty()));
                 var fractals = IndicatorCatalog.Calculate(bars, IndicatorCatalog.CreateSettings(StringTable.Wz()));
-                Func<OzelSonuc, int, double[]> selectSeries = A;
+                Func<OzelSonuc, int, double[]> selectSeries = GetLineValues;
 
                 Report.AppendLine(StringTable.fj() + SeriesComparer(StringTable.aMv(), selectSeries(IndicatorRunner(StringTable.aMW(), null, bars), 0), average14, count, 1e-9));
                 // Only the last 200 bars are compared, at a looser 1e-6 than the other average
@@ -404,9 +404,9 @@ namespace Charting
                     // Checks that Duz[0] equals bands[0] minus Duz[1] over the last 300 bars;
                     // positions where that difference is NaN are skipped.
                     var drawing = colorResult.Cizimler[0];
-                    var valueCount = drawing.V[0].Count(A);
+                    var valueCount = drawing.V[0].Count(IsNumber);
                     // -1 when RenkIdx is null, which fails the colorCount > 0 condition below.
-                    var colorCount = drawing.RenkIdx != null ? drawing.RenkIdx.Count(a) : -1;
+                    var colorCount = drawing.RenkIdx != null ? drawing.RenkIdx.Count(IsOne) : -1;
                     double maxDiff = 0;
                     for (int i = Math.Max(0, count - 300); i < count; i++)
                     {
@@ -440,9 +440,9 @@ namespace Charting
                 var signalResult = IndicatorRunner(StringTable.amI(), null, bars);
                 // ?? binds more loosely than +, so a non-null Hata replaces the whole count text
                 // rather than being prefixed to it.
-                Report.AppendLine(StringTable.ami() + (signalResult.Hata ?? StringTable.amJ() + signalResult.Duz[0].Count(B) +
-                    StringTable.amj() + signalResult.Duz[1].Count(b) +
-                    (signalResult.Duz[0].Any(C) ? StringTable.amh() : StringTable.amK())));
+                Report.AppendLine(StringTable.ami() + (signalResult.Hata ?? StringTable.amJ() + signalResult.Duz[0].Count(IsNumber2) +
+                    StringTable.amj() + signalResult.Duz[1].Count(IsNumber3) +
+                    (signalResult.Duz[0].Any(IsNumber4) ? StringTable.amh() : StringTable.amK())));
 
                 var shiftedResult = IndicatorRunner(StringTable.Om(), null, bars);
                 // The window of count - 20 leaves out the first 20 bars.
