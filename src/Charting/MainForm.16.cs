@@ -15,16 +15,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll")] private static extern nint WindowFromPoint(Point point);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetClassName(nint hWnd, StringBuilder buffer, int maxCount);
-        [DllImport("user32.dll")] private static extern bool EnumWindows(WindowEnumProc callback, nint lParam);
-        [DllImport("user32.dll")] private static extern int GetWindowThreadProcessId(nint hWnd, out int processId);
-        [DllImport("user32.dll")] private static extern bool IsWindowVisible(nint hWnd);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetWindowText(nint hWnd, StringBuilder buffer, int maxCount);
-        [DllImport("user32.dll")] private static extern bool GetWindowRect(nint hWnd, out WindowRect rect);
-        [DllImport("user32.dll")] private static extern nint SendMessageW(nint hWnd, int msg, nint wParam, nint lParam);
-        [DllImport("user32.dll")] private static extern bool GetUpdateRect(nint hWnd, out UpdateRect rect, [MarshalAs(UnmanagedType.Bool)] bool erase);
-        [DllImport("user32.dll")] private static extern nint SendMessage(nint hWnd, int msg, nint wParam, nint lParam);
         private List<Instrument> GetAllRecords() { return GetSortedSymbols(); }
         /// <summary>
         /// If the key is not in the map, the current selection is kept.
@@ -44,8 +34,8 @@ namespace Charting
         private void SwitchMainTab(int index) { settings.MwSekme = index; this.RefreshGridIfReady(Workspace.GetPageControl(index) as SortableListView); if (index == 1) { ShowDetails(); } if (index == 2) { chartView.Invalidate(); } if (index == 3) { InfoView.SelectedQuote = GetSelectedSymbol(); InfoView.Invalidate(); } }
         private bool IsNotHidden(Instrument record) { return !settings.GizliSemboller.Contains(record.DefaultName); }
         private static string GetRecordName(Instrument record) { return record.Name; }
-        private static double CanvasView(Instrument record) { return record.ChangePercent(); }
-        private static double GetRecordTotal(Instrument record) { return record.ChangePercent(); }
+        private static double CanvasView(Instrument record) { return record.ChangePercent; }
+        private static double GetRecordTotal(Instrument record) { return record.ChangePercent; }
         private static Button CreateActionButton(string text, int top) { return new Button { Text = Translations.Translate(text), Size = new System.Drawing.Size(96, 26), Location = new System.Drawing.Point(8, top), Anchor = AnchorStyles.Top | AnchorStyles.Left }; }
         private static string GetHeaderText(ColumnHeader header) { return header.Text; }
         private void OnColumnClick(object sender, ColumnClickEventArgs e) { this.ApplyColumnSort(e.Column); }
@@ -98,15 +88,15 @@ namespace Charting
         private static string GetRecordCode(Instrument record) { return record.DefaultName; }
         private static string GetRecordIdentifier(Instrument record) { return record.DefaultName; }
         private static string GetRecordLabel(Instrument record) { return record.Name; }
-        private static IComparable GetSortByCount(Instrument record) { return record.Low(); }
-        private static IComparable GetSortByValue(Instrument record) { return record.High(); }
-        private static IComparable GetSortByScore(Instrument record) { return (double)record.SpreadPoints(); }
+        private static IComparable GetSortByCount(Instrument record) { return record.Low; }
+        private static IComparable GetSortByValue(Instrument record) { return record.High; }
+        private static IComparable GetSortByScore(Instrument record) { return (double)record.SpreadPoints; }
         private static IComparable GetSortByOrder(Instrument record) { return record.MaxPrice; }
         private static IComparable GetSortByDate(Instrument record) { return record.MinPrice; }
         private static IComparable GetSortByLevel(Instrument record) { return record.LastTimestamp; }
-        private static IComparable About(Instrument record) { return record.ChangePercent(); }
+        private static IComparable About(Instrument record) { return record.ChangePercent; }
         private static IComparable AboutDialog(Instrument record) { return record.Name.ToUpperInvariant(); }
-        private ChartPanel GetCurrentState() { return chartHost2.ActiveDocument(); }
+        private ChartPanel GetCurrentState() { return chartHost2.ActiveDocument; }
         /// <summary>
         /// A null array gives null, and only the first match is returned.
         /// </summary>
@@ -235,7 +225,7 @@ namespace Charting
         /// the modal form off screen.
         /// </summary>
         private void ShowOptionsDialog() { using (LoginForm form = new LoginForm(settings)) { form.StartPosition = FormStartPosition.Manual; form.Location = new Point(-3000, 100); form.ShowDialog(this); } }
-        private void OnOpenSelected(object sender, System.EventArgs e) { this.OpenChartWindow(GetSelectedWatchData(), null); }
+        private void OnOpenSelected(object sender, System.EventArgs e) { this.OpenChartWindowFromData(GetSelectedWatchData(), null); }
         /// <summary>
         /// Only links with the expected prefix are launched. A launch failure is swallowed, so a
         /// bad link does nothing.
