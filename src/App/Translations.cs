@@ -43,6 +43,23 @@ namespace App
             return Translator.Translate(key);
         }
 
+        /// <summary>
+        /// Puts a server's own title in place of the product name in a form's texts and in its
+        /// controls' texts, once the server's branding is known.
+        /// </summary>
+        public static void A(System.Windows.Forms.Form form, Charting.ServerBranding branding)
+        {
+            if (branding == null || !branding.HasCustomTitle() || string.IsNullOrEmpty(Master.ProductName)) return;
+            var pending = new Stack<System.Windows.Forms.Control>();
+            pending.Push(form);
+            while (pending.Count > 0)
+            {
+                System.Windows.Forms.Control control = pending.Pop();
+                if (!string.IsNullOrEmpty(control.Text)) control.Text = control.Text.Replace(Master.ProductName, branding.Title);
+                foreach (System.Windows.Forms.Control child in control.Controls) pending.Push(child);
+            }
+        }
+
         private static readonly Dictionary<string, string> TurkishTexts = new Dictionary<string, string>
         {
             {"File","Dosya"},{"View","Görünüm"},{"Insert","Ekle"},{"Charts","Grafikler"},{"Tools","Araçlar"},

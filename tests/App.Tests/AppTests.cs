@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Resources;
 using Xunit;
 
 namespace App.Tests
@@ -23,5 +25,76 @@ namespace App.Tests
             }
             finally { Translator.CurrentLanguage = saved; }
         }
+
+        static Dictionary<string, object> Quote(string code, double bid, int digits, double spread, string baseCurrency, string quoteCurrency)
+        {
+            return new Dictionary<string, object> { { "Kod", code }, { "Bid", bid }, { "Digits", digits }, { "Spread", spread }, { "SonGuncelleme", 1000.0 },
+                { "ProfitCalcMode", baseCurrency }, { "MarginCalcMode", quoteCurrency } };
+        }
+
+        [Fact]
+        public void OpenProfitIsPricedAtTheClosingSideAndConvertedToDollars()
+        {
+            var set = new InstrumentSet();
+            set.Refresh(new object[] { Quote("EURUSD", 1.1, 5, 20, "EUR", "USD"), Quote("USDJPY", 150, 3, 0, "USD", "JPY"), Quote("EURJPY", 165, 3, 0, "EUR", "JPY") });
+            double price;
+            var buy = new Dictionary<string, object> { { "Kod", "EURUSD" }, { "IslemTipi", "ALIS" }, { "eFiyat", 1.09 }, { "KarZararKatsayisi", 1.0 }, { "Kontrat", 100000.0 } };
+            Assert.Equal(990.0, set.CalculateProfit(buy, out price), 6);
+            Assert.Equal(1.0999, price, 9);
+            buy["IslemTipi"] = "SATIS";
+            Assert.Equal(-1010.0, set.CalculateProfit(buy, out price), 6);
+            Assert.Equal(1.1001, price, 9);
+            // A yen-quoted pair converts through USDJPY; a dollar-based pair through its own price.
+            Assert.Equal(1 / set.Find("USDJPY").Volume, set.GetConversionFactor(set.Find("EURJPY"), 165), 12);
+            Assert.Equal(1 / 150.0, set.GetConversionFactor(set.Find("USDJPY"), 150), 12);
+            Assert.Equal(0, set.GetPriceOf("CHF"));
+        }
+
+        [Fact]
+        public void FindStripsTradingSuffixesAndRefreshDropsWhatTheFeedNoLongerHas()
+        {
+            var set = new InstrumentSet();
+            set.Refresh(new object[] { Quote("EURUSD", 1.1, 5, 20, "EUR", "USD"), Quote("USDJPY", 150, 3, 0, "USD", "JPY") });
+            Assert.Same(set.Find("EURUSD"), set.Find("EURUSD#"));
+            Assert.Same(set.Find("EURUSD"), set.Find("EURUSD.5"));
+            Assert.Null(set.Find("EURUSD.m"));
+            set.Refresh(new object[] { Quote("USDJPY", 151, 3, 0, "USD", "JPY") });
+            Assert.Null(set.Find("EURUSD"));
+            Assert.Equal(new[] { "USDJPY" }, set.SortedInstruments.ConvertAll(i => i.DefaultName));
+            double price;
+            var order = new Dictionary<string, object> { { "Kod", "GBPUSD" }, { "eFiyat", 1.25 }, { "Kar", 12.5 } };
+            Assert.Equal(12.5, set.CalculateProfit(order, out price));
+            Assert.True(double.IsNaN(set.CalculateProfit(new Dictionary<string, object> { { "Kod", "GBPUSD" } }, out price)));
+        }
+
+        [Fact]
+        public void ScheduledPriceMovesWithItsDailyWindowAndKeepsTheWholeStepAfterExpiry()
+        {
+            var daily = new Dictionary<string, object> { { "issueTime", "10:00" }, { "expiryTime", "12:00" }, { "repeat", "daily" }, { "oreFlat", 0.5 } };
+            var item = new Dictionary<string, object> { { "priceByHour", new object[] { 1.0, 2.0 } }, { "ohlc", new object[] { daily } } };
+            Func<int, long> at = hour => ScheduleCalculator.ToUtcMilliseconds(2024, 0, 15, hour, 0, 0);
+            Assert.Equal(1.5, ScheduleCalculator.GetNominalValue(item, at(9)));
+            Assert.Equal(1.75, ScheduleCalculator.GetNominalValue(item, at(11)));
+            Assert.Equal(2.0, ScheduleCalculator.GetNominalValue(item, at(13)));
+            daily["dropAfterExpiry"] = false;
+            Assert.Equal(1.5, ScheduleCalculator.GetNominalValue(item, at(13)));
+            daily["delisted"] = true;
+            Assert.Equal(1.5, ScheduleCalculator.GetNominalValue(item, at(11)));
+            Assert.Null(ScheduleCalculator.GetNominalValue(new Dictionary<string, object> { { "priceByHour", new object[] { 1.0 } } }, at(11)));
+        }
+
+        [Fact]
+        public void WindowsCrossingMidnightStillRunAfterMidnight()
+        {
+            var night = new Dictionary<string, object> { { "issueTime", "23:00" }, { "expiryTime", "02:00" }, { "repeat", "daily" } };
+            long one = ScheduleCalculator.ToUtcMilliseconds(2024, 0, 16, 1, 0, 0);
+            var window = ScheduleCalculator.ResolveWindow(night, one, 0);
+            Assert.True(window.CrossesMidnight);
+            Assert.Equal(ScheduleCalculator.ToUtcMilliseconds(2024, 0, 15, 23, 0, 0), window.StartMilliseconds);
+            Assert.Equal(ScheduleCalculator.ToUtcMilliseconds(2024, 0, 16, 2, 0, 0), window.EndMilliseconds);
+            Assert.Null(ScheduleCalculator.ParseDateParts("2024-02-30"));
+            Assert.Null(ScheduleCalculator.ParseTimeOfDay("24:00"));
+        }
+
     }
 }
