@@ -37,7 +37,7 @@ namespace Backend
         }
 
         public void Start() { market.Start(); http.Start(); }
-        public void Stop() { http.Stop(); }
+        public void Stop() { http.Stop(); market.Stop(); }
 
         public IEnumerable<string> Servers()
         {

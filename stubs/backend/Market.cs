@@ -92,6 +92,8 @@ namespace Backend
             }, null, 1000, 1000);
         }
 
+        public void Stop() { if (timer != null) timer.Dispose(); }
+
         public Quote Find(string code)
         {
             return Quotes.Find(q => string.Equals(q.Spec.Code, code, StringComparison.OrdinalIgnoreCase));
