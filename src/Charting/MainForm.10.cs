@@ -15,36 +15,6 @@ namespace Charting
 {
 	public partial class MainForm : Form
 	{
-		[DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-		private static extern IntPtr WindowFromPoint(Point point);
-
-		[DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)]
-		private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
-
-		[DllImport("user32.dll", EntryPoint = "EnumWindows")]
-		private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-		private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-
-		[DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-		private static extern bool IsWindowVisible(IntPtr hWnd);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
-		private static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxCount);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-		private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-
-		[DllImport("user32.dll", EntryPoint = "SendMessageW")]
-		private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-		private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
-
-		[DllImport("user32.dll", EntryPoint = "SendMessage")]
-		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
 		private void SetupWindowAndTimer2()
 		{
 			InitializeContext context = new InitializeContext();
@@ -98,7 +68,7 @@ namespace Charting
 			}
 			catch (Exception ex)
 			{
-				ReportStatus(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString409());
+				AddLogEntry(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString409());
 			}
 			try
 			{
@@ -204,7 +174,7 @@ namespace Charting
 				return;
 			}
 			chart.AddIndicator(indicator);
-			ReportStatus(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Path.GetFileNameWithoutExtension(fileName) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()), StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Path.GetFileNameWithoutExtension(fileName) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()), StringTable.GetString324());
 		}
 
 		private bool ConfirmGraphicEdit(GostergeAyar indicator, string title)
@@ -237,7 +207,7 @@ namespace Charting
 
 		private void OpenSavedFile(string fileName)
 		{
-			OpenScriptFile(fileName, true);
+			OpenEditor(fileName, true);
 		}
 
 		private void SaveNewTemplate()
@@ -279,7 +249,7 @@ namespace Charting
 			}
 			catch (Exception ex)
 			{
-				ReportStatus(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString320());
+				AddLogEntry(Translations.Translate(StringTable.GetString640()), ex.Message, StringTable.GetString320());
 				return;
 			}
 			RefreshSuggestions();
@@ -327,13 +297,13 @@ namespace Charting
 			}
 		}
 
-		private void BuildMainMenu(ToolStripItemCollection items)
+		private void BuildTemplatesMenu(ToolStripItemCollection items)
 		{
 			MenuContext context = new MenuContext();
 			context.Owner = this;
 			items.Clear();
 			ToolStripMenuItem saveItem = CreateMenuItem(StringTable.GetString926(), Keys.None, new EventHandler(OnRefreshClicked));
-			saveItem.Enabled = chartHost2.ActiveDocument() != null;
+			saveItem.Enabled = chartHost2.ActiveDocument != null;
 			items.Add(saveItem);
 			List<string> names = ChartStorage.ListNames(StringTable.GetString927());
 			ToolStripMenuItem openMenu = CreateSubmenu(StringTable.GetString928(), new ToolStripItem[0]);
@@ -357,10 +327,10 @@ namespace Charting
 					GraphicItemContext itemContext = new GraphicItemContext();
 					itemContext.Context = context;
 					itemContext.ItemName = name;
-					items.Add(new ToolStripMenuItem(itemContext.ItemName, (Image)null, new EventHandler(itemContext.Apply)) { Enabled = chartHost2.ActiveDocument() != null });
+					items.Add(new ToolStripMenuItem(itemContext.ItemName, (Image)null, new EventHandler(itemContext.Apply)) { Enabled = chartHost2.ActiveDocument != null });
 				}
 			}
-			context.Position = chartHost2.ActiveDocument();
+			context.Position = chartHost2.ActiveDocument;
 			// The history submenu appears only with an active chart and a live API client. It
 			// holds a disabled placeholder until DropDownOpening fills it.
 			if (context.Position != null && session != null && session.apiClient != null)
@@ -436,7 +406,7 @@ namespace Charting
 					? StringTable.GetString854() + Translations.Translate(StringTable.GetString936()) + StringTable.GetString401() + string.Join(StringTable.GetString333(), template.MissingNames.Distinct().ToArray())
 					: StringTable.GetString18()
 			});
-			ReportStatus(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Translations.Translate(StringTable.GetString929()) + StringTable.GetString937() + symbol.Code + StringTable.GetString938() + summary, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), chart.GetTitle() + StringTable.GetString401() + Translations.Translate(StringTable.GetString929()) + StringTable.GetString937() + symbol.Code + StringTable.GetString938() + summary, StringTable.GetString324());
 			return summary;
 		}
 
@@ -446,13 +416,13 @@ namespace Charting
 			handler.Owner = this;
 			handler.Menu = CreateSubmenu(StringTable.GetString238(), new ToolStripItem[0]);
 			handler.Menu.DropDownOpening += new EventHandler(handler.PopulateDropDown);
-			buf.Add(handler.Menu);
+			MenuItems.Add(handler.Menu);
 			return handler.Menu;
 		}
 
 		private void SaveCurrentChart()
 		{
-			ChartPanel chart = chartHost2.ActiveDocument();
+			ChartPanel chart = chartHost2.ActiveDocument;
 			if (chart == null)
 			{
 				return;
@@ -467,12 +437,12 @@ namespace Charting
 				return;
 			}
 			ChartStorage.SaveChart(name, chart.Settings);
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString926()) + StringTable.GetString401() + name, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString926()) + StringTable.GetString401() + name, StringTable.GetString324());
 		}
 
 		private void AppConfig(string name)
 		{
-			ChartPanel chart = chartHost2.ActiveDocument();
+			ChartPanel chart = chartHost2.ActiveDocument;
 			if (chart == null)
 			{
 				return;
@@ -481,14 +451,14 @@ namespace Charting
 			OnAlgoGraphChanged(chart);
 			if (!ChartStorage.LoadChart(name, chart.Settings))
 			{
-				ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
+				AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
 				return;
 			}
 			chart.ResetCacheAndSave();
 			WireChartCallbacks(chart);
 			chart.Invalidate();
 			RefreshMenuState();
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString941()) + StringTable.GetString401() + name, StringTable.GetString324());
 		}
 
 		private ToolStripMenuItem BuildSettingsMenu()
@@ -574,7 +544,7 @@ namespace Charting
 				UpdateProfileLabel();
 			}
 			settings.Save();
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString950()), StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString950()), StringTable.GetString324());
 		}
 
 		private void ChangeProfile(string profile)
@@ -611,7 +581,7 @@ namespace Charting
 				ChartStorage.ProfilVeri data = ChartStorage.LoadProfile(profile);
 				if (data == null)
 				{
-					ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
+					AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
 					return;
 				}
 				charts = data.Grafikler ?? new List<GrafikAyar>();
@@ -645,12 +615,12 @@ namespace Charting
 			settings.Save();
 			RefreshMenuState();
 			BuildWindowTitle();
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString192()) + StringTable.GetString401() + profile, StringTable.GetString324());
 		}
 
 		private void RenameChart()
 		{
-			ChartPanel chart = chartHost2.ActiveDocument();
+			ChartPanel chart = chartHost2.ActiveDocument;
 			if (chart == null)
 			{
 				return;
@@ -666,7 +636,7 @@ namespace Charting
 				return;
 			}
 			ChartStorage.SaveChartTemplate(name, chart.Settings);
-			ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString177()) + StringTable.GetString323() + name, StringTable.GetString324());
+			AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString177()) + StringTable.GetString323() + name, StringTable.GetString324());
 		}
 
 		private void PickGraphicFromList()
@@ -712,11 +682,11 @@ namespace Charting
 				Instrument instrument = chartSettings != null ? itemCatalog.Find(chartSettings.Kod) : null;
 				if (instrument == null)
 				{
-					ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
+					AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name + StringTable.GetString325() + Translations.Translate(StringTable.GetString942()), StringTable.GetString409());
 					return;
 				}
 				OpenChart(instrument, chartSettings);
-				ReportStatus(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name, StringTable.GetString324());
+				AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString178()) + StringTable.GetString323() + name, StringTable.GetString324());
 			}
 			finally
 			{

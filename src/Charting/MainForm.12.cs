@@ -15,30 +15,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern IntPtr WindowFromPoint(Point p);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr h, StringBuilder sb, int n);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool EnumWindows(WindowEnumProc p, IntPtr l);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern int GetWindowThreadProcessId(IntPtr h, out int pid);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr h);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr h, out WindowRect r);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern IntPtr SendMessageW(IntPtr h, int m, IntPtr w, IntPtr l);
-
-        [System.Runtime.InteropServices.DllImport("USER32.DLL")]
-        private static extern bool GetUpdateRect(IntPtr h, out UpdateRect r, bool e);
-
         private void RefreshHoldings()
         {
             var accumulator = new Accumulator();
@@ -104,7 +80,7 @@ namespace Charting
                     }
 
                     if (match != null)
-                        price = match.Low() * itemCatalog.GetConversionFactor(match, match.Low());
+                        price = match.Low * itemCatalog.GetConversionFactor(match, match.Low);
                 }
 
                 prices[filter.Name] = price;
@@ -145,7 +121,7 @@ namespace Charting
             UpdateSummary();
         }
 
-        private ToolStripMenuItem CreateMenuItem(string key, string text, Action action)
+        private ToolStripMenuItem CreateGroupedMenuItem(string key, string text, Action action)
         {
             var handler = new ActionHandler2();
             handler.Callback = action;
@@ -262,19 +238,19 @@ namespace Charting
             var state = new ToolbarMenuState();
             state.Owner = this;
 
-            var resetItem = CreateMenuItem(StringTable.GetString1274(), StringTable.GetString474(), ResetHistory);
+            var resetItem = CreateGroupedMenuItem(StringTable.GetString1274(), StringTable.GetString474(), ResetHistory);
 
-            var clearItem = CreateMenuItem(StringTable.GetString1275(), StringTable.GetString1276(), ClearHistoryAndRefresh);
+            var clearItem = CreateGroupedMenuItem(StringTable.GetString1275(), StringTable.GetString1276(), ClearHistoryAndRefresh);
 
-            var previousItem = CreateMenuItem(StringTable.GetString1277(), StringTable.GetString1271(), SelectPreviousPeriod);
+            var previousItem = CreateGroupedMenuItem(StringTable.GetString1277(), StringTable.GetString1271(), SelectPreviousPeriod);
 
-            var currentItem = CreateMenuItem(StringTable.GetString1278(), StringTable.GetString1267(), SelectCurrentPeriod);
+            var currentItem = CreateGroupedMenuItem(StringTable.GetString1278(), StringTable.GetString1267(), SelectCurrentPeriod);
 
-            var nextItem = CreateMenuItem(StringTable.GetString1279(), StringTable.GetString1269(), SelectNextPeriod);
+            var nextItem = CreateGroupedMenuItem(StringTable.GetString1279(), StringTable.GetString1269(), SelectNextPeriod);
 
-            var accountsItem = CreateMenuItem(StringTable.GetString1280(), StringTable.GetString1281(), RefreshAccounts2);
+            var accountsItem = CreateGroupedMenuItem(StringTable.GetString1280(), StringTable.GetString1281(), RefreshAccounts2);
 
-            var reloadItem = CreateMenuItem(StringTable.GetString1265(), StringTable.GetString1282(), ReloadRecords);
+            var reloadItem = CreateGroupedMenuItem(StringTable.GetString1265(), StringTable.GetString1282(), ReloadRecords);
 
             var viewMenu = CreateSubmenu(StringTable.GetString468(), new ToolStripItem[0]);
             // Details mode starts checked.
@@ -556,7 +532,7 @@ namespace Charting
                 }, record);
                 // Gains take the chart line color, losses the chart back color, and exactly zero
                 // the theme text color.
-                item.SubItems[13].ForeColor = changePercent > 0 ? ChartLineColor() : changePercent < 0 ? ChartBackColor() : ThemeManager.currentTheme.TextColor;
+                item.SubItems[13].ForeColor = changePercent > 0 ? ChartLineColor : changePercent < 0 ? ChartBackColor : ThemeManager.currentTheme.TextColor;
             }
 
             double deposits = 0, withdrawals = 0, bonus = 0;

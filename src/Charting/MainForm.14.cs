@@ -2,36 +2,6 @@ namespace Charting
 {
     public partial class MainForm : System.Windows.Forms.Form
     {
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-        private static extern nint WindowFromPoint(System.Drawing.Point p);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int GetClassName(nint p, System.Text.StringBuilder p1, int p2);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc p, nint p1);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern int GetWindowThreadProcessId(nint p, out int p1);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(nint p);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int GetWindowText(nint p, System.Text.StringBuilder p1, int p2);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(nint p, out WindowRect p1);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern nint SendMessageW(nint p, int p1, nint p2, nint p3);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(nint p, out UpdateRect p1, bool p2);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern nint SendMessage(nint p, int p1, nint p2, nint p3);
-
         /// <summary>
         /// Opens the settings dialog for the chart's expert. The chart changes only after OK. A
         /// restart happens only when the inputs differ; the permission flag and the saved layout
@@ -128,7 +98,7 @@ namespace Charting
         {
             TemplateMenuBuilder builder = new TemplateMenuBuilder { Owner = this };
             builder.Menu = CreateSubmenu(Resources.StringTable.GI(), new System.Windows.Forms.ToolStripItem[0]);
-            buf.Add(builder.Menu);
+            MenuItems.Add(builder.Menu);
             builder.Menu.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(Resources.StringTable.GetString239()));
             builder.Menu.DropDownOpening += builder.Populate;
             return builder.Menu;
@@ -166,7 +136,7 @@ namespace Charting
             // The folder is created first in case it does not exist yet. On failure the error is
             // logged, and the list refresh and editor opening are skipped.
             try { System.IO.Directory.CreateDirectory(global::App.ExpertCompiler.ExpertsFolder()); System.IO.File.WriteAllText(path, content); }
-            catch (System.Exception ex) { this.ReportMessage(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); return; }
+            catch (System.Exception ex) { this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); return; }
             RefreshSuggestions();
             // This passes the file name, not the full path.
             this.Localizer(name + Resources.StringTable.EI());
@@ -253,14 +223,14 @@ namespace Charting
                     }
                 }
             }
-            catch (System.Exception ex) { this.ReportMessage(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); }
+            catch (System.Exception ex) { this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); }
             // This runs even after an exception. The counts then reflect only the files handled
             // before the failure.
             RefreshSuggestions();
             // "Nothing found" is chosen when no source folder existed. The missing-source note is
             // appended only when the count is above zero.
             string summary = sources.Count == 0 ? global::App.Translations.Translate(Resources.StringTable.Nn()) : string.Format(global::App.Translations.Translate(Resources.StringTable.Nm()), copied, unchanged) + (missingSource > 0 ? Resources.StringTable.gV() + string.Format(global::App.Translations.Translate(Resources.StringTable.NN()), missingSource) : Resources.StringTable.GetString18());
-            this.ReportMessage(global::App.Translations.Translate(Resources.StringTable.GI()), summary.Replace(Resources.StringTable.GetString327(), Resources.StringTable.GetString323()), Resources.StringTable.GetString324());
+            this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), summary.Replace(Resources.StringTable.GetString327(), Resources.StringTable.GetString323()), Resources.StringTable.GetString324());
             global::App.MessageDialogs.Show(this, summary, global::App.Translations.Translate(Resources.StringTable.mp()), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
         }
 
@@ -321,7 +291,7 @@ namespace Charting
                 ChartPanel chart = entry.Key;
                 // Only charts whose formatter key is in changedSymbols get a tick.
                 if (chart.Formatter == null || chart.Series == null || !changedSymbols.Contains(chart.Formatter.frz)) { continue; }
-                entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), chart.Series.eua.ToArray());
+                entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), chart.Series.Bars.ToArray());
             }
         }
 
@@ -416,7 +386,7 @@ namespace Charting
         /// </summary>
         internal void OpenExpertFile(string file)
         {
-            ChartPanel chart = this.chartHost2.ActiveDocument();
+            ChartPanel chart = this.chartHost2.ActiveDocument;
             if (chart == null) { return; }
             ScriptRecord script = this.LoadExpertFile(file, false, true);
             if (script == null) { return; }
@@ -476,7 +446,7 @@ namespace Charting
         /// </summary>
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControls(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private ChartPanel GetActiveDocument() { return this.chartHost2.ActiveDocument(); }
+        private ChartPanel GetActiveDocument() { return this.chartHost2.ActiveDocument; }
 
         /// <summary>
         /// Invalidate then Update repaints synchronously, before the call returns.
@@ -520,7 +490,7 @@ namespace Charting
 
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControlList(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private ChartPanel GetSelectedDocument() { return this.chartHost2.ActiveDocument(); }
+        private ChartPanel GetSelectedDocument() { return this.chartHost2.ActiveDocument; }
 
         private static void RefreshDocumentView(ChartPanel chart) { chart.Invalidate(); chart.Update(); }
 
@@ -537,6 +507,6 @@ namespace Charting
 
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControlSet(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private System.Windows.Forms.Form RedrawDocument() { ChartPanel chart = this.chartHost2.ActiveDocument(); chart.HasFocusLock = false; chart.RaiseMouseLeave(); chart.Invalidate(); return this; }
+        private System.Windows.Forms.Form RedrawDocument() { ChartPanel chart = this.chartHost2.ActiveDocument; chart.HasFocusLock = false; chart.RaiseMouseLeave(); chart.Invalidate(); return this; }
     }
 }

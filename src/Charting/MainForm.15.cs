@@ -11,24 +11,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")] private static extern IntPtr WindowFromPoint(Point p0);
-        /// <summary>
-        /// With CharSet.Unicode the StringBuilder is a wide-character buffer, and the int argument
-        /// is its capacity in characters.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)] private static extern int GetClassName(IntPtr p0, StringBuilder p1, int p2);
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")] private static extern bool EnumWindows(WindowEnumProc p0, IntPtr p1);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")] private static extern int GetWindowThreadProcessId(IntPtr p0, out int p1);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")] private static extern bool IsWindowVisible(IntPtr p0);
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)] private static extern int GetWindowText(IntPtr p0, StringBuilder p1, int p2);
-        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(IntPtr p0, out WindowRect p1);
-        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern IntPtr SendMessageW(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
-        [DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(IntPtr p0, out UpdateRect p1, bool p2);
-        [DllImport("user32.dll", EntryPoint = "SendMessage")] private static extern IntPtr SendMessage(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
-
         private void OnTreeKeyDown(object cu, KeyEventArgs cv)
         {
             if (cv.KeyCode == Keys.Return && NavTree.SelectedNode != null)
@@ -43,20 +25,20 @@ namespace Charting
                     // two characters are dropped before the value is passed on, and the prefix
                     // check decides the second argument. SuppressKeyPress keeps Return from going
                     // on to the tree as a key press.
-                    this.cbn(cw.Substring(2), cw.StartsWith(Resources.StringTable.EB()));
+                    this.OpenEditor(cw.Substring(2), cw.StartsWith(Resources.StringTable.EB()));
                 }
             }
         }
 
         private void OnRefreshRequested2(object cu, EventArgs cv)
         {
-            this.Y();
+            this.RefreshFileTree();
         }
 
         private ToolStripMenuItem CreateLanguageMenuItem(String cu)
         {
-            // Each item's lambda captures its own language code.
-            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(cu)), null, (_cu, _cv) => this.ChangeLanguage(cu));
+            // Each item's lambda captures its own object type.
+            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(cu)), null, (_cu, _cv) => this.SetDrawingMode(cu));
         }
 
         private void ApplyItemToTab(ChartPanel cu, String cv, String cw)
@@ -72,7 +54,7 @@ namespace Charting
             // An unknown symbol shows a message and leaves the chart as it was.
             if (cx == null)
             {
-                this.A(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + cv + Resources.StringTable.GJ(), Resources.StringTable.dw());
+                this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + cv + Resources.StringTable.GJ(), Resources.StringTable.dw());
                 return;
             }
             // The symbol counts as changed when the chart has no formatter yet or its DefaultName
@@ -123,7 +105,7 @@ namespace Charting
 
         private ChartPanel GetActiveTab()
         {
-            return chartHost2.ActiveDocument();
+            return chartHost2.ActiveDocument;
         }
         
         private static ZalvaRa.Terminal.GostergeAyar CreateIndicator(String cu, int cv, string cw)
@@ -197,13 +179,13 @@ namespace Charting
 
         private void StepChartForward()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null) cu.ChangeScale(+1);
         }
 
         private void StepChartBack()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null) cu.ChangeScale(-1);
         }
 
@@ -226,7 +208,7 @@ namespace Charting
 
         private void ClearSelection()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
                 cu.HasFocusLock = false;
@@ -238,7 +220,7 @@ namespace Charting
 
         private void ToggleCrosshair()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
                 // Focus goes back to the chart so keyboard input reaches it after a toolbar or
@@ -252,16 +234,16 @@ namespace Charting
 
         private ToolStripMenuItem AddMenuItem(String cu, String cv, Action cw)
         {
-            // Every item built here is also collected in buf.
+            // Every item built here is also collected in MenuItems.
             var cx = CreateMenuItemWithShortcutText(cu, cv, (gst, gsu) => cw());
-            buf.Add(cx);
+            MenuItems.Add(cx);
             return cx;
         }
 
         private ToolStripMenuItem AddShortcutMenuItem(String cu, Keys cv, Action cw)
         {
             var cx = CreateMenuItem(cu, cv, (gst, gsu) => cw());
-            buf.Add(cx);
+            MenuItems.Add(cx);
             return cx;
         }
 
@@ -317,40 +299,40 @@ namespace Charting
 
         private void ApplyActiveTabSettings()
         {
-            this.ShowSeriesSummary(chartHost2.ActiveDocument());
+            this.ShowSeriesSummary(chartHost2.ActiveDocument);
         }
 
         private void ApplyActiveTabTemplate()
         {
-            this.ShowIndicatorDialog(chartHost2.ActiveDocument());
+            this.ShowIndicatorDialog(chartHost2.ActiveDocument);
         }
 
         private void RefreshActiveTab()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().RemoveLastObject();
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.RemoveLastObject();
         }
 
         private void ApplyStoredSelection()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null && cu.SelectedObject != null) cu.RemoveObject(cu.SelectedObject);
         }
 
         private void ApplySupportedObjectFilter()
         {
-            var cv = chartHost2.ActiveDocument();
+            var cv = chartHost2.ActiveDocument;
             this.SetSelectedObjects(cv, gse => global::Charting.TokenClassifier.KnownTokens.Contains(gse.Tur));
         }
 
         private void ApplyAllObjectsFilter()
         {
-            var cv = chartHost2.ActiveDocument();
+            var cv = chartHost2.ActiveDocument;
             this.SetSelectedObjects(cv, gse => true);
         }
 
         private void ClearActiveSelection()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
                 cu.SelectedObject = null;
@@ -373,29 +355,29 @@ namespace Charting
 
         private void StepActiveTabForward()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().ChangeScale(+1);
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.ChangeScale(+1);
         }
 
         private void StepActiveTabBack()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().ChangeScale(-1);
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.ChangeScale(-1);
         }
 
         private void ClearActiveTabCache()
         {
-            if (chartHost2.ActiveDocument() != null) chartHost2.ActiveDocument().MoveHoverNext();
+            if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.MoveHoverNext();
         }
 
         private void ShowActiveTabDetails()
         {
-            this.ShowChartSettings(chartHost2.ActiveDocument());
+            this.ShowChartSettings(chartHost2.ActiveDocument);
         }
         
         private ToolStripMenuItem CreateSymbolMenuItem(string cu)
         {
             // The Tag keeps the raw period code, while the item shows its translated label.
             var cv = new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TimeFrames.FormatPeriodLabel(cu))) { Tag = cu };
-            cv.Click += (cw, cx) => this.SetChartLayout(cu);
+            cv.Click += (cw, cx) => this.SetActiveTimeframe(cu);
             return cv;
         }
 
@@ -441,8 +423,8 @@ namespace Charting
             // The details panel is refreshed only when it is visible and the event comes from the
             // active chart. selectedIndex always tracks the active chart only, and events from
             // other charts are dropped.
-            if (this.infoPanel.Visible && cu == chartHost2.ActiveDocument()) this.infoPanel.ShowDetails(cu, cv);
-            if (cu == chartHost2.ActiveDocument())
+            if (this.infoPanel.Visible && cu == chartHost2.ActiveDocument) this.infoPanel.ShowDetails(cu, cv);
+            if (cu == chartHost2.ActiveDocument)
             {
                 this.selectedIndex = cv;
                 this.UpdateStatusLabels(cu, cv);
@@ -515,7 +497,7 @@ namespace Charting
             // The header gives the chart count, the active chart (or a fixed placeholder when
             // there is none) and the layout. Each open chart then adds one line with its type,
             // scheme, background colour, scale, indicators and objects.
-            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument() != null ? chartHost2.ActiveDocument().B() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
+            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.B() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
             foreach (ChartPanel cv in chartHost2.Documents)
             {
                 cu.Append(Resources.StringTable.fj() + cv.B() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
@@ -526,7 +508,7 @@ namespace Charting
         private Form ShowSettingsDialog()
         {
             // The active chart is removed first, then two stored chart entries are deleted.
-            this.RemoveChart(chartHost2.ActiveDocument());
+            this.RemoveChart(chartHost2.ActiveDocument);
             global::App.ChartStorage.DeleteChart(Resources.StringTable.Jh(), Resources.StringTable.nf());
             return this;
         }
@@ -569,7 +551,7 @@ namespace Charting
 
         private Form EnableTabLogging()
         {
-            var cu = chartHost2.ActiveDocument();
+            var cu = chartHost2.ActiveDocument;
             this.ApplyChartStyle(Resources.StringTable.GetString259());
             this.SetActiveTimeframe(Resources.StringTable.fb());
             // Log is set after the style and timeframe calls, and the chart is repainted last.
@@ -642,7 +624,7 @@ namespace Charting
 
         private ToolStripMenuItem CreateTaggedMenuItem(String cu, String cv, String cw)
         {
-            var cx = this.CreateMenuItem(cu, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
+            var cx = CreateMenuItem(cu, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
             {
                 { Resources.StringTable.Gs(), cv },
                 { Resources.StringTable.JO(), cw }
@@ -653,13 +635,9 @@ namespace Charting
 
         private ToolStripMenuItem CreateFilteredMenuItem(String cu, Func<String, bool> cv)
         {
-            // One dictionary is built per catalog instrument whose Ny passes the filter, and each
-            // carries this menu item's own text as its second value.
-            var cw = this.CreateMenuItem(cu, Keys.None, (cx, cy) => this.A(this.itemCatalog.A(gsh => cv(gsh.Ny)).Select(gsi => new Dictionary<string, object>
-            {
-                { Resources.StringTable.Gs(), gsi.Ny },
-                { Resources.StringTable.JO(), cu }
-            }).ToList()));
+            // The item's own text is the caption of the bulk action over the records whose name
+            // passes the filter.
+            var cw = CreateMenuItem(cu, Keys.None, (cx, cy) => this.ProcessFilteredRecords(cu, cv));
             cw.Tag = true;
             return cw;
         }

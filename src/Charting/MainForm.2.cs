@@ -16,30 +16,6 @@ namespace Charting
 {
 	public partial class MainForm : Form
 	{
-		[DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-		private static extern IntPtr WindowFromPoint(Point point);
-
-		[DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)]
-		private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
-
-		[DllImport("user32.dll", EntryPoint = "EnumWindows")]
-		private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-		private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-
-		[DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-		private static extern bool IsWindowVisible(IntPtr hWnd);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-		private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-
-		[DllImport("user32.dll", EntryPoint = "SendMessageW")]
-		private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-		private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
-
 		public MainForm(ZalvaRa.Terminal.TAyar appSettings, ApiSession apiSession, ZalvaRa.Terminal.TSunucu serverInfo, ServerBranding branding)
 		{
 			this.HeaderNote = Resources.StringTable.GetString18();
@@ -73,7 +49,7 @@ namespace Charting
 			this.Documents = new Dictionary<string, CodeEditor>(StringComparer.OrdinalIgnoreCase);
 			this.ButtonsByKey = new Dictionary<string, ToolStripButton>();
 			this.SecondaryButtonsByKey = new Dictionary<string, ToolStripButton>();
-			this.buf = new List<ToolStripMenuItem>();
+			this.MenuItems = new List<ToolStripMenuItem>();
 			this.selectedIndex = -1;
 			this.ItemsList = new List<ChartPanel>();
 			this.DragIndex = 40;
@@ -197,7 +173,7 @@ namespace Charting
 			list.Add(this.AppContext.Title);
 			// The active document's name is appended only when a document is open. The restricted
 			// note is appended only for restricted sessions.
-			this.Text = string.Join(Resources.StringTable.GetString169(), list.ToArray()) + ((this.chartHost2 != null && this.chartHost2.ActiveDocument() != null) ? (Resources.StringTable.GetString170() + this.chartHost2.ActiveDocument().B() + Resources.StringTable.GetString171()) : Resources.StringTable.GetString18()) + (this.session.IsRestricted ? (Resources.StringTable.GetString172() + Translations.Translate(Resources.StringTable.GetString173()) + Resources.StringTable.GetString174()) : Resources.StringTable.GetString18());
+			this.Text = string.Join(Resources.StringTable.GetString169(), list.ToArray()) + ((this.chartHost2 != null && this.chartHost2.ActiveDocument != null) ? (Resources.StringTable.GetString170() + this.chartHost2.ActiveDocument.B() + Resources.StringTable.GetString171()) : Resources.StringTable.GetString18()) + (this.session.IsRestricted ? (Resources.StringTable.GetString172() + Translations.Translate(Resources.StringTable.GetString173()) + Resources.StringTable.GetString174()) : Resources.StringTable.GetString18());
 		}
 
 		private static ToolStripMenuItem CreateMenuItem(string text, Keys shortcut, EventHandler handler)
@@ -245,7 +221,7 @@ namespace Charting
 			return new ToolStripSeparator();
 		}
 
-		private void RefreshStatusText()
+		private void RefreshStatusText(object sender, EventArgs e)
 		{
 			this.statusLabel.Text = Translations.Translate(Resources.StringTable.GetString175());
 		}

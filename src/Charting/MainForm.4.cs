@@ -16,27 +16,6 @@ namespace Charting
 
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll", EntryPoint="WindowFromPoint")]
-        private static extern IntPtr WindowFromPoint(Point point);
-        [DllImport("user32.dll", EntryPoint="GetClassName", CharSet=CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
-        [DllImport("user32.dll", EntryPoint="EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint="GetWindowThreadProcessId")]
-        private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-        [DllImport("user32.dll", EntryPoint="IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll", EntryPoint="GetWindowText", CharSet=CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxCount);
-        [DllImport("user32.dll", EntryPoint="GetWindowRect")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-        [DllImport("user32.dll", EntryPoint="SendMessageW")]
-        private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint="GetUpdateRect")]
-        private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
-        [DllImport("user32.dll", EntryPoint="SendMessage")]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
         private void HandleServerMessage(string topic, object payload)
         {
             if (IsClosing)
@@ -501,13 +480,13 @@ namespace Charting
                     Dock = DockStyle.Fill
                 };
                 holder.Result.ProblemProvider = new Func<CodeEditor, List<string>>(this.CheckDocument);
-                tabState.css = new TabPage(holder.Result.Title());
-                tabState.css.Tag = holder.Result;
-                tabState.css.ToolTipText = path;
-                tabState.css.Padding = new Padding(0);
-                tabState.css.Controls.Add(holder.Result);
+                tabState.Page = new TabPage(holder.Result.Title());
+                tabState.Page.Tag = holder.Result;
+                tabState.Page.ToolTipText = path;
+                tabState.Page.Padding = new Padding(0);
+                tabState.Page.Controls.Add(holder.Result);
                 holder.Result.AddSavedHandler(new Action<CodeEditor>(tabState.UpdateTab));
-                this.btn.TabPages.Add(tabState.css);
+                this.btn.TabPages.Add(tabState.Page);
                 this.Documents[key] = holder.Result;
                 this.RefreshFileTree();
             }

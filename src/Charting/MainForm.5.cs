@@ -143,7 +143,7 @@ namespace Charting
         private void OpenDisplaySettingsByName(string ad)
         {
             // With no active chart nothing happens, including the OnMessage path below.
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             if (gt == null) return;
             //
             if (OnMessage != null)
@@ -171,7 +171,7 @@ namespace Charting
         private void SetDrawingMode(string tur)
         {
             // Without an active chart the drawing mode is not stored anywhere.
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             if (gt == null) return;
             //
             gt.PendingLabel = tur;
@@ -362,7 +362,7 @@ namespace Charting
             // commas are dropped.
             kayit.Filters = (Environment.GetEnvironmentVariable(StringTable.GetString29()) ?? StringTable.GetString18())
                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            kayit.Log = new StringBuilder();
+            kayit.Report = new StringBuilder();
             // Invariant culture keeps the number and date formatting in the output the same
             // whatever the user's locale is.
             kayit.Culture = CultureInfo.InvariantCulture;
@@ -436,9 +436,9 @@ namespace Charting
             BottomPanel.Controls.Add(new Splitter { Dock = DockStyle.Right, Width = 4, BackColor = ThemeManager.currentTheme.fwd });
             BottomPanel.Controls.Add(infoPanel);
             //
-            chartHost2.ActiveDocumentChanged(new Action<ChartPanel>(ResetTabView));
-            chartHost2.CloseRequested(new Action<ChartPanel>(RemoveChart));
-            chartHost2.ActiveDocumentChanged(new Action<string>(SetChartLayout2));
+            chartHost2.ActiveDocumentChanged += ResetTabView;
+            chartHost2.CloseRequested += RemoveChart;
+            chartHost2.LayoutChanged += SetChartLayout2;
             //
             var zamanlayici = new System.Windows.Forms.Timer { Interval = 30000 };
             // With no previous snapshot, the first tick has nothing to compare against.
@@ -479,7 +479,7 @@ namespace Charting
         {
             // chartHost2 may not exist yet. A null snapshot disables the timeframe buttons and
             // chart menus and unchecks every button.
-            var durum = new ToolButtonUpdater { Host = this, Snapshot = chartHost2 != null ? chartHost2.ActiveDocument() : null };
+            var durum = new ToolButtonUpdater { Host = this, Snapshot = chartHost2 != null ? chartHost2.ActiveDocument : null };
             //
             foreach (var dugme in SecondaryButtonsByKey)
             {
@@ -488,7 +488,7 @@ namespace Charting
                 dugme.Value.Checked = durum.Snapshot != null && durum.Snapshot.Settings.Tf == dugme.Key;
             }
             //
-            Action<string, bool> isaretle = durum.SetChecked;
+            Action<string, bool> isaretle = durum.SetButtonState;
             isaretle(StringTable.GetString257(), durum.Snapshot != null && durum.Snapshot.Settings.Tur == StringTable.GetString257());
             isaretle(StringTable.GetString259(), durum.Snapshot != null && durum.Snapshot.Settings.Tur == StringTable.GetString259());
             isaretle(StringTable.GetString261(), durum.Snapshot != null && durum.Snapshot.Settings.Tur == StringTable.GetString261());
@@ -519,7 +519,7 @@ namespace Charting
         //
         private void UpdateChartStyle(Action<ZalvaRa.Terminal.GrafikAyar> degistir, bool kaydir)
         {
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             if (gt == null) return;
             //
             degistir(gt.Settings);
@@ -573,7 +573,7 @@ namespace Charting
             ThemeMenu.Checked = settings.VeriPenceresiAcik;
             SyncViewMenuChecks();
             // The details are refreshed only while the panel is visible.
-            if (infoPanel.Visible) infoPanel.ShowDetails(chartHost2.ActiveDocument(), -1);
+            if (infoPanel.Visible) infoPanel.ShowDetails(chartHost2.ActiveDocument, -1);
             settings.B();
         }
         //
@@ -581,11 +581,11 @@ namespace Charting
         {
             var gorunum = new ViewMenuBuilder { Host = this };
             //
-            gorunum.PrimaryItem = AddShortcutMenuItem(StringTable.GetString258(), Keys.Alt | Keys.D1, RunPrimaryMenuCommand);
-            gorunum.SecondaryItem = AddShortcutMenuItem(StringTable.GetString260(), Keys.Alt | Keys.D2, RunSecondaryMenuCommand);
-            gorunum.TertiaryItem = AddShortcutMenuItem(StringTable.GetString262(), Keys.Alt | Keys.D3, RunTertiaryMenuCommand);
-            gorunum.QuaternaryItem = AddShortcutMenuItem(StringTable.GetString264(), Keys.Alt | Keys.D4, RunQuaternaryMenuCommand);
-            gorunum.LoggingItem = AddMenuItem(StringTable.GetString532(), StringTable.GetString18(), ToggleLogging);
+            gorunum.FirstTypeItem = AddShortcutMenuItem(StringTable.GetString258(), Keys.Alt | Keys.D1, RunPrimaryMenuCommand);
+            gorunum.SecondTypeItem = AddShortcutMenuItem(StringTable.GetString260(), Keys.Alt | Keys.D2, RunSecondaryMenuCommand);
+            gorunum.ThirdTypeItem = AddShortcutMenuItem(StringTable.GetString262(), Keys.Alt | Keys.D3, RunTertiaryMenuCommand);
+            gorunum.FourthTypeItem = AddShortcutMenuItem(StringTable.GetString264(), Keys.Alt | Keys.D4, RunQuaternaryMenuCommand);
+            gorunum.LogItem = AddMenuItem(StringTable.GetString532(), StringTable.GetString18(), ToggleLogging);
             gorunum.GridItem = AddShortcutMenuItem(StringTable.GetString533(), Keys.Control | Keys.G, ToggleGridLines);
             gorunum.AutoScrollItem = AddMenuItem(StringTable.GetString272(), StringTable.GetString18(), EnableAutoScrollMode);
             gorunum.ScrollItem = AddMenuItem(StringTable.GetString274(), StringTable.GetString18(), ToggleScrollMode);
@@ -609,10 +609,10 @@ namespace Charting
                 }),
                 CreateMenuItemWithShortcutText(StringTable.GetString546(), StringTable.GetString547(), OnRefreshSymbols),
                 CreateSeparator(),
-                gorunum.PrimaryItem,
-                gorunum.SecondaryItem,
-                gorunum.TertiaryItem,
-                gorunum.QuaternaryItem,
+                gorunum.FirstTypeItem,
+                gorunum.SecondTypeItem,
+                gorunum.ThirdTypeItem,
+                gorunum.FourthTypeItem,
                 CreateSeparator(),
                 BuildToolsMenu(),
                 BuildDynamicMenu(),
@@ -620,7 +620,7 @@ namespace Charting
                 gorunum.GridItem,
                 gorunum.AutoScrollItem,
                 gorunum.ScrollItem,
-                gorunum.LoggingItem,
+                gorunum.LogItem,
                 CreateSeparator(),
                 CreateMenuItemWithShortcutText(StringTable.GetString468(), StringTable.GetString548(), null),
                 gorunum.VolumeItem,
@@ -684,14 +684,14 @@ namespace Charting
                 olusur(StringTable.GetString575())
             });
             // Check states are updated whenever the menu opens.
-            acilir.MenuItem.DropDownOpening += acilir.OnDropDownOpening;
+            acilir.MenuItem.DropDownOpening += acilir.OnClick;
             return acilir.MenuItem;
         }
         //
         private void UpdateMenuCheckState(ToolStripDropDownItem menu)
         {
             // With no active chart, every item tagged with a string ends up unchecked.
-            ChartPanel gt = chartHost2.ActiveDocument();
+            ChartPanel gt = chartHost2.ActiveDocument;
             foreach (ToolStripItem bilesen in menu.DropDownItems)
             {
                 var oge = bilesen as ToolStripMenuItem;

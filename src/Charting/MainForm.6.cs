@@ -14,31 +14,6 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
-        private static extern IntPtr WindowFromPoint(Point point);
-        /// <summary>
-        /// CharSet.Unicode makes the StringBuilder receive UTF-16 text. maxCount is its capacity in
-        /// characters.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "GetClassName", CharSet = CharSet.Unicode)]
-        private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxCount);
-        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect rect);
-        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
-        private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "GetUpdateRect")]
-        private static extern bool GetUpdateRect(IntPtr hWnd, out UpdateRect rect, bool erase);
-        [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
         private ToolStripMenuItem BuildMainMenu()
         {
             RecentChartsMenuUpdater updater = new RecentChartsMenuUpdater();
@@ -54,7 +29,7 @@ namespace Charting
             // runs each time the submenu opens.
             updater.Separator = CreateSeparator();
             updater.RecentChartsMenu.DropDownItems.Add(updater.Separator);
-            updater.RecentChartsMenu.DropDownOpening += updater.OnDropDownOpening;
+            updater.RecentChartsMenu.DropDownOpening += updater.Populate;
             return updater.RecentChartsMenu;
         }
         private ToolStripMenuItem BuildEmptyMenu()
@@ -64,7 +39,7 @@ namespace Charting
             updater.DeletedMenu = CreateSubmenu(Resources.StringTable.GetString581(), new ToolStripItem[0]);
             // A disabled placeholder item is shown until the first opening runs the handler.
             updater.DeletedMenu.DropDownItems.Add(new ToolStripMenuItem(Resources.StringTable.GetString239()) { Enabled = false });
-            updater.DeletedMenu.DropDownOpening += updater.OnDropDownOpening;
+            updater.DeletedMenu.DropDownOpening += updater.Populate;
             return updater.DeletedMenu;
         }
         private ContextMenuStrip CreateChartContextMenu(ChartPanel chart)
@@ -99,7 +74,7 @@ namespace Charting
             // Timeframe and scale are copied from the active chart when there is one.
             if (setting == null)
             {
-                ChartPanel active = chartHost2.ActiveDocument();
+                ChartPanel active = chartHost2.ActiveDocument;
                 setting = new ZalvaRa.Terminal.GrafikAyar {
                     Kod = instrument.DefaultName, Tf = active != null ? active.Settings.Tf : Resources.StringTable.GetString566(),
                     Sema = settings.VarsSema, Tur = settings.VarsTur, Izgara = settings.VarsIzgara,
@@ -130,23 +105,23 @@ namespace Charting
         private void ChangeChartTimeframe(ChartPanel chart, string timeframe)
         {
             GraphInvalidator invalidator = new GraphInvalidator();
-            invalidator.Panel = chart;
-            invalidator.Owner = this;
+            invalidator.Chart = chart;
+            invalidator.Host = this;
             // Runs while the panel still carries its previous timeframe and series.
-            this.OnAlgoGraphChanged(invalidator.Panel);
-            invalidator.Panel.Settings.Tf = timeframe;
-            invalidator.Panel.ResetZoom();
-            invalidator.Item = invalidator.Panel.Formatter;
-            invalidator.Panel.Series = new CandleSeries(session, invalidator.Panel, invalidator.Item.DefaultName, timeframe, invalidator.GetItemValue);
+            this.OnAlgoGraphChanged(invalidator.Chart);
+            invalidator.Chart.Settings.Tf = timeframe;
+            invalidator.Chart.ResetZoom();
+            invalidator.Instrument = invalidator.Chart.Formatter;
+            invalidator.Chart.Series = new CandleSeries(session, invalidator.Chart, invalidator.Instrument.DefaultName, timeframe, invalidator.GetSpread);
             // The handler is attached before LoadHistory, so updates raised while history loads
             // reach the panel.
-            invalidator.Panel.Series.AddUpdatedHandler(invalidator.RefreshPanel);
-            invalidator.Panel.ClearHover();
-            invalidator.Panel.Series.LoadHistory();
+            invalidator.Chart.Series.AddUpdatedHandler(invalidator.Refresh);
+            invalidator.Chart.ClearHover();
+            invalidator.Chart.Series.LoadHistory();
             chartHost2.Strip.Invalidate();
             // Menu state and title follow the active chart only. A background chart changing
             // timeframe leaves them alone.
-            if (invalidator.Panel == chartHost2.ActiveDocument())
+            if (invalidator.Chart == chartHost2.ActiveDocument)
             {
                 this.RefreshMenuState();
                 this.BuildWindowTitle();
@@ -154,7 +129,7 @@ namespace Charting
         }
         private void SetActiveTimeframe(string timeframe)
         {
-            ChartPanel chart = chartHost2.ActiveDocument();
+            ChartPanel chart = chartHost2.ActiveDocument;
             // Choosing the current timeframe again returns early, so history is not reloaded.
             if (chart == null || chart.Settings.Tf == timeframe) return;
             this.ChangeChartTimeframe(chart, timeframe);
@@ -191,13 +166,13 @@ namespace Charting
             foreach (ChartPanel chart in chartHost2.Documents)
             {
                 if (chart.Formatter == null || !symbols.Contains(chart.Formatter.DefaultName) || chart.Series == null) continue;
-                chart.Series.UpdateLastBar(chart.Formatter.Low(), chart.Formatter.LastTimestamp);
+                chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
                 chart.ResetHoverIfAllowed();
                 if (chart.Visible) chart.Invalidate();
                 // Status labels follow live prices only while no bar is selected, so a selected
                 // bar's values stay on display.
-                if (chart == chartHost2.ActiveDocument() && selectedIndex < 0) this.UpdateStatusLabels(chart, -1);
-                if (chart == chartHost2.ActiveDocument() && infoPanel.Visible) infoPanel.ShowDetails(chart, -1);
+                if (chart == chartHost2.ActiveDocument && selectedIndex < 0) this.UpdateStatusLabels(chart, -1);
+                if (chart == chartHost2.ActiveDocument && infoPanel.Visible) infoPanel.ShowDetails(chart, -1);
             }
         }
         private void UpdateStatusLabels(ChartPanel chart, int index)
@@ -256,7 +231,7 @@ namespace Charting
         {
             // An empty or missing series only sets a status message. BuildChartCsv is never
             // reached without bars.
-            ChartPanel chart = chartHost2.ActiveDocument(); if (chart == null || chart.Series == null || chart.Series.Bars.Count == 0) { statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString596()); return; }
+            ChartPanel chart = chartHost2.ActiveDocument; if (chart == null || chart.Series == null || chart.Series.Bars.Count == 0) { statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString596()); return; }
             using (SaveFileDialog dialog = new SaveFileDialog { Filter = Resources.StringTable.GetString597() + global::App.Translations.Translate(Resources.StringTable.GetString301()) + Resources.StringTable.GetString598(), FileName = chart.GetTitle().Replace(Resources.StringTable.GetString599(), Resources.StringTable.GetString18()) + Resources.StringTable.GetString600() })
             if (dialog.ShowDialog(this) == DialogResult.OK)
             try { File.WriteAllText(dialog.FileName, BuildChartCsv(chart), new UTF8Encoding(false)); this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GetString319()), chart.GetTitle() + Resources.StringTable.GetString349() + chart.Series.Bars.Count + Resources.StringTable.GetString323() + global::App.Translations.Translate(Resources.StringTable.GetString601()) + Resources.StringTable.GetString325() + dialog.FileName, Resources.StringTable.GetString324()); }
@@ -264,7 +239,7 @@ namespace Charting
         }
         private void SaveChartImage()
         {
-            ChartPanel chart = chartHost2.ActiveDocument();
+            ChartPanel chart = chartHost2.ActiveDocument;
             if (chart == null) { this.CheckForUpdates(); return; }
             using (SaveFileDialog dialog = new SaveFileDialog { Filter = Resources.StringTable.GetString602(), FileName = chart.GetTitle().Replace(Resources.StringTable.GetString599(), Resources.StringTable.GetString603()) + Resources.StringTable.GetString164() }) if (dialog.ShowDialog(this) == DialogResult.OK)
             using (Bitmap image = chart.CaptureBitmap()) image.Save(dialog.FileName, dialog.FilterIndex == 2 ? System.Drawing.Imaging.ImageFormat.Gif : System.Drawing.Imaging.ImageFormat.Png);
@@ -305,7 +280,7 @@ namespace Charting
             settings.Grafikler = chartHost2.Documents.Select<ChartPanel, ZalvaRa.Terminal.GrafikAyar>(GetTabSettings).ToList();
             // When no chart is active, index 0 is stored. RestoreCharts clamps this value back
             // into range.
-            settings.AktifGrafik = chartHost2.ActiveDocument() != null ? chartHost2.Documents.IndexOf(chartHost2.ActiveDocument()) : 0; settings.GrafikDuzen = chartHost2.CurrentLayout;
+            settings.AktifGrafik = chartHost2.ActiveDocument != null ? chartHost2.Documents.IndexOf(chartHost2.ActiveDocument) : 0; settings.GrafikDuzen = chartHost2.CurrentLayout;
         }
         private void InitializeMenuActions()
         {
@@ -401,7 +376,7 @@ namespace Charting
             foreach (ChartPanel chart in this.ItemsList.ToList())
             {
                 if (chart.IsDisposed || chart.Formatter == null || chart.Series == null || !symbols.Contains(chart.Formatter.DefaultName)) continue;
-                chart.Series.UpdateLastBar(chart.Formatter.Low(), chart.Formatter.LastTimestamp);
+                chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
                 chart.ResetHoverIfAllowed();
                 if (chart.Visible) chart.Invalidate();
             }
