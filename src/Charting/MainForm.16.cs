@@ -139,8 +139,8 @@ namespace Charting
         /// A null name means the prompt was cancelled, and the profile stays unchanged.
         /// </summary>
         private void OnSaveProfileAs(object sender, System.EventArgs e) { string name = this.PromptForName(Resources.StringTable.Jf(), settings.Profil); if (name != null) { this.SwitchProfile(name, true); } }
-        private void OnExportClicked(object sender, System.EventArgs e) { ApplySplitterDistance(); }
-        private void OnImportClicked(object sender, System.EventArgs e) { OnTick2(); }
+        private void OnExportClicked(object sender, System.EventArgs e) { ExportToCsv(); }
+        private void OnImportClicked(object sender, System.EventArgs e) { ShowImportDialog(); }
         private void OnFormClosing2(object sender, FormClosingEventArgs e) { refreshTimer.Stop(); }
         /// <summary>
         /// Meant to run off the interface thread, so it touches no controls. Path doubles as the

@@ -327,10 +327,6 @@ namespace Charting
             DockSpare.ContextMenuStrip = SortableListView.BuildContextMenu(DockSpare, new ToolStripItem[] { CreateMenuItem(StringTable.GetString25(), Keys.None, OnClearLog) });
             DockPinned.SmallImageList = DockSpare.SmallImageList = DockLeft.SmallImageList = DockHidden.SmallImageList = DockCenter.SmallImageList = DockBottom.SmallImageList = DockRight.SmallImageList = DockTop.SmallImageList = iconList;
             SummaryPane = BuildGrid(StringTable.GetString4732() + "profile", "Name", "Value");
-            ContentSplit = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Vertical, SplitterWidth = 4 };
-            DetailView = new CardControl { Dock = DockStyle.Fill };
-            ContentSplit.Panel1.Controls.Add(DetailView);
-            ContentSplit.Panel2.Controls.Add(SummaryPane);
             BackupWorkspace = new TabbedPanel { Dock = DockStyle.Fill };
             BackupWorkspace.AddPage("Trade", DockLeft);
             BackupWorkspace.AddPage("Exposure", DockRight);
@@ -342,7 +338,7 @@ namespace Charting
             BackupWorkspace.AddPage("Links", DockBottom);
             BackupWorkspace.AddPage("Experts", DockPinned);
             BackupWorkspace.AddPage("Journal", DockSpare);
-            BackupWorkspace.AddPage("Profile", ContentSplit);
+            BackupWorkspace.AddPage("Profile", SummaryPane);
             BackupWorkspace.AddTabSelectedHandler(SwitchToolboxTab);
             ToggleListViews();
         }
@@ -494,6 +490,384 @@ namespace Charting
                 if (item.Tag is string) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
             if (FocusedItem != null && FocusedItem.SubItems.Count > 3)
                 SortableListView.SetSubItemText(FocusedItem, 3, Formatter.FormatNumber(total), false);
+        }
+
+        #endregion
+
+        #region Market watch list: search, column sort, reordering
+
+        /// <summary>
+        /// Wires the list's search box (Ctrl+F), column sort and drag reordering.
+        /// </summary>
+        private void InitializeListView()
+        {
+            SearchBox = new TextBox { Visible = false, BorderStyle = BorderStyle.FixedSingle };
+            SearchBox.TextChanged += OnSearchChanged;
+            SearchBox.KeyDown += OnListKeyDown;
+            PrimaryPane.Controls.Add(SearchBox);
+            PrimaryPane.Resize += (sender, e) => LayoutSearchBox();
+            PrimaryPane.KeyDown += OnSearchShortcut;
+            PrimaryPane.ColumnClick += OnColumnClick;
+            PrimaryPane.AllowDrop = true;
+            PrimaryPane.ItemDrag += OnItemDrag;
+            PrimaryPane.DragOver += OnListDragOver;
+            PrimaryPane.DragLeave += OnDragLeave;
+            PrimaryPane.DragDrop += OnListDragDrop;
+        }
+
+        private void ShowSearch()
+        {
+            LayoutSearchBox();
+            SearchBox.Visible = true;
+            SearchBox.BringToFront();
+            SearchBox.Focus();
+        }
+
+        private void HideSearch()
+        {
+            SearchBox.Visible = false;
+            // Clearing the text rebuilds the list without the search.
+            SearchBox.Text = StringTable.GetString18();
+            SearchText = StringTable.GetString18();
+            RebuildSymbolList();
+            PrimaryPane.Focus();
+        }
+
+        /// <summary>
+        /// Return in the search box: the search closes and the row that was selected in the
+        /// results stays selected.
+        /// </summary>
+        private void SelectItemByKey()
+        {
+            Instrument selected = GetSelectedSymbol();
+            HideSearch();
+            ListViewItem item;
+            if (selected == null || !ListItemsByKey.TryGetValue(selected.DefaultName, out item)) return;
+            PrimaryPane.SelectedItems.Clear();
+            item.Selected = item.Focused = true;
+            item.EnsureVisible();
+        }
+
+        /// <summary>
+        /// The rows the list shows: the search results while a search text is entered (hidden
+        /// symbols included), else the visible symbols; then the column sort when one is set.
+        /// </summary>
+        private List<Instrument> GetSortedItems()
+        {
+            List<Instrument> items;
+            if (SearchText.Length > 0)
+                lock (itemCatalog.SyncRoot)
+                    items = itemCatalog.SortedInstruments.Where(instrument => instrument.Name.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0 || instrument.DefaultName.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            else
+                items = GetSortedSymbols();
+            if (SearchCaret < 0) return items;
+            Func<Instrument, IComparable>[] keys = { AboutDialog, GetSortByCount, GetSortByValue, GetSortByScore, GetSortByOrder, GetSortByDate, GetSortByLevel, About };
+            Func<Instrument, IComparable> key = keys[Math.Min(SearchCaret, keys.Length - 1)];
+            return (HasSearch ? items.OrderBy(key) : items.OrderByDescending(key)).ToList();
+        }
+
+        /// <summary>
+        /// Clicking a column sorts ascending, again descending, a third time removes the sort.
+        /// -2 removes the sort without rebuilding the list.
+        /// </summary>
+        private void ApplyColumnSort(int column)
+        {
+            if (column >= 0 && column == SearchCaret && HasSearch) HasSearch = false;
+            else if (column >= 0 && column != SearchCaret) { SearchCaret = column; HasSearch = true; }
+            else SearchCaret = -1;
+            foreach (ColumnHeader header in PrimaryPane.Columns)
+            {
+                string text = header.Text;
+                if (text.EndsWith(StringTable.apG())) text = text.Substring(0, text.Length - StringTable.apG().Length);
+                if (text.EndsWith(StringTable.aph())) text = text.Substring(0, text.Length - StringTable.aph().Length);
+                header.Text = header.Index == SearchCaret ? text + (HasSearch ? StringTable.apG() : StringTable.aph()) : text;
+            }
+            if (column >= 0) RebuildSymbolList();
+        }
+
+        /// <summary>
+        /// Moves the given symbols before (or after) the target in the saved order; a null target
+        /// moves them to the end.
+        /// </summary>
+        private void ReorderSelected(List<string> keys, string targetKey, bool after)
+        {
+            List<string> order = GetSortedSymbols().Select(instrument => instrument.DefaultName).ToList();
+            order.RemoveAll(keys.Contains);
+            int index = targetKey == null ? -1 : order.IndexOf(targetKey);
+            if (index < 0) order.AddRange(keys);
+            else order.InsertRange(after ? index + 1 : index, keys);
+            settings.MwSira = order;
+            settings.Save();
+            RebuildSymbolList();
+        }
+
+        /// <summary>
+        /// The symbols that "hide all" keeps: those with open positions or orders, and those shown
+        /// on a chart.
+        /// </summary>
+        private IEnumerable<string> EnumerateRows()
+        {
+            foreach (Dictionary<string, object> row in BuildChartDataRows())
+                yield return JsonHelper.GetString(row, StringTable.GetString386());
+            foreach (ChartPanel chart in chartHost2.Charts)
+                if (chart.Formatter != null) yield return chart.Formatter.DefaultName;
+        }
+
+        /// <summary>
+        /// The symbols dialog: every catalog symbol, checked while shown in the market watch.
+        /// </summary>
+        private Form BuildSelectionDialog()
+        {
+            var form = new Form { Text = Translations.Translate(StringTable.GetString214()), StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(640, 480), Font = Font, ShowInTaskbar = false, MinimizeBox = false };
+            var list = new ListView { Dock = DockStyle.Fill, View = View.Details, CheckBoxes = true, FullRowSelect = true };
+            list.Columns.Add(Translations.Translate(StringTable.GetString0()), 200);
+            list.Columns.Add(Translations.Translate(StringTable.GetString1()), 120);
+            lock (itemCatalog.SyncRoot)
+                foreach (Instrument instrument in itemCatalog.SortedInstruments)
+                    list.Items.Add(new ListViewItem(new[] { instrument.Name, instrument.FormatPrice(instrument.Low) }) { Tag = instrument, Checked = !settings.GizliSemboller.Contains(instrument.DefaultName) });
+            list.ItemChecked += (sender, e) =>
+            {
+                var instrument = (Instrument)e.Item.Tag;
+                if (e.Item.Checked) settings.GizliSemboller.Remove(instrument.DefaultName);
+                else if (!settings.GizliSemboller.Contains(instrument.DefaultName)) settings.GizliSemboller.Add(instrument.DefaultName);
+            };
+            var close = new Button { Text = Translations.Translate(StringTable.GetString12()), DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom, Height = 28 };
+            form.Controls.Add(list);
+            form.Controls.Add(close);
+            form.CancelButton = close;
+            form.FormClosed += (sender, e) => { settings.Save(); RebuildSymbolList(); };
+            return form;
+        }
+
+        #endregion
+
+        #region Profile page (toolbox page 10)
+
+        /// <summary>
+        /// The profile page loads the signed-in user's profile in the background when selected.
+        /// </summary>
+        private void RedrawPanels()
+        {
+            if (IsRunning) return;
+            IsRunning = true;
+            ThreadPool.QueueUserWorkItem(LoadInBackground);
+        }
+
+        private void RefreshListView()
+        {
+            SummaryPane.BeginUpdate();
+            SummaryPane.Items.Clear();
+            if (Properties != null)
+                foreach (KeyValuePair<string, object> entry in Properties)
+                    SummaryPane.AddRow(new[] { entry.Key, Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture) }, entry.Value);
+            if (Theme != null) SummaryPane.CreateItem(Theme, StringTable.GetString18());
+            SummaryPane.EndUpdate();
+            RefreshGridIfReady(SummaryPane);
+        }
+
+        private CardControl.CardModel BuildChartModel()
+        {
+            var model = new CardControl.CardModel { Detail = CurrentFile ?? StringTable.GetString18(), Subtitle = session.FullUserName, Footer = Theme ?? StringTable.GetString18(), Items = new List<CardControl.MetricItem>() };
+            if (Properties != null)
+                foreach (KeyValuePair<string, object> entry in Properties)
+                    if (entry.Value is string || entry.Value is ValueType)
+                        model.Items.Add(new CardControl.MetricItem { Caption = entry.Key, Value = Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture) });
+            return model;
+        }
+
+        /// <summary>
+        /// The profile's first numeric value, NaN when it has none.
+        /// </summary>
+        private double ReadLatestDouble()
+        {
+            if (Properties != null)
+                foreach (object value in Properties.Values)
+                    if (value is ValueType && !(value is bool)) return Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
+            return double.NaN;
+        }
+
+        /// <summary>
+        /// The value the data holds under the key, or under the key in its first row that has
+        /// one; null when none does.
+        /// </summary>
+        private string FindRowValue(Dictionary<string, object> data, string key)
+        {
+            if (data == null || string.IsNullOrEmpty(key)) return null;
+            if (JsonHelper.HasKey(data, key)) return JsonHelper.GetString(data, key);
+            foreach (object value in data.Values)
+                foreach (object row in JsonHelper.AsArray(value))
+                {
+                    Dictionary<string, object> entry = JsonHelper.AsDictionary(row);
+                    if (entry != null && JsonHelper.HasKey(entry, key)) return JsonHelper.GetString(entry, key);
+                }
+            return null;
+        }
+
+        #endregion
+
+        #region Code editor window
+
+        private void OnAbClicked(object sender, EventArgs e) { RestoreEditorWindow(); }
+
+        private void OnCloseChildForm(object sender, EventArgs e) { if (ChildForm != null) ChildForm.Close(); }
+
+        private void OnRefreshViews(object sender, EventArgs e) { PositionDocumentHost(); }
+
+        private void OnFocusActiveDocument(object sender, EventArgs e)
+        {
+            UpdateEditorTitle();
+            CodeEditor editor = UiInvoker;
+            if (editor != null) editor.Editor.Focus();
+        }
+
+        /// <summary>
+        /// A middle click on a tab closes its document.
+        /// </summary>
+        private void OnTabMouseClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Middle) return;
+            for (int i = 0; i < btn.TabPages.Count; i++)
+                if (btn.GetTabRect(i).Contains(e.Location) && btn.TabPages[i].Tag is CodeEditor)
+                {
+                    CloseDocument((CodeEditor)btn.TabPages[i].Tag);
+                    return;
+                }
+        }
+
+        private void OnCtrlWCloseTab(object sender, KeyEventArgs e)
+        {
+            if (e.Control && e.KeyCode == Keys.W && UiInvoker != null)
+            {
+                CloseDocument(UiInvoker);
+                e.Handled = e.SuppressKeyPress = true;
+            }
+        }
+
+        /// <summary>
+        /// Closing the editor window asks about every unsaved document, as closing its tab does:
+        /// Cancel keeps the window open, and a failed save keeps it open too.
+        /// </summary>
+        private void ConfirmSaveOnClose(object sender, FormClosingEventArgs e)
+        {
+            foreach (CodeEditor editor in Documents.Values.ToList())
+            {
+                if (!editor.IsDirty()) continue;
+                DialogResult answer = MessageDialogs.Show(this, string.Format(Translations.Translate(StringTable.ED()), System.IO.Path.GetFileName(editor.SourceName)), ChildForm.Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+                if (answer == DialogResult.Cancel || (answer == DialogResult.Yes && !editor.SaveFile()))
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Minimising the editor window turns it into the strip at the bottom of the chart area.
+        /// </summary>
+        private void OnChildFormRestored(object sender, EventArgs e)
+        {
+            if (ChildForm.WindowState != FormWindowState.Minimized) return;
+            ChildForm.WindowState = FormWindowState.Normal;
+            MessageReader();
+        }
+
+        private void OnDocPanelClosed(object sender, FormClosedEventArgs e)
+        {
+            if (DocumentHost == null) return;
+            BottomPanel.Controls.Remove(DocumentHost);
+            DocumentHost.Dispose();
+            DocumentHost = null;
+        }
+
+        private void ResetDocumentState(object sender, FormClosedEventArgs e)
+        {
+            Documents.Clear();
+            btn = null;
+            ChildForm = null;
+        }
+
+        /// <summary>
+        /// The main window closes the editor first, so its unsaved documents are asked about; a
+        /// cancel there cancels closing the main window.
+        /// </summary>
+        private void ConfirmDiscardOnClose(object sender, FormClosingEventArgs e)
+        {
+            if (ChildForm == null || e.Cancel) return;
+            ChildForm.Close();
+            if (ChildForm != null) e.Cancel = true;
+        }
+
+        private void OnNavNodeClicked(object sender, TreeNodeMouseClickEventArgs e)
+        {
+            var tag = e.Node.Tag as string;
+            if (tag != null) OpenEditor(tag.Substring(2), tag.StartsWith(StringTable.EB()));
+        }
+
+        /// <summary>
+        /// Prepares the folders the editor's file tree lists, off the UI thread.
+        /// </summary>
+        private static void RunBootstrap(object state)
+        {
+            try
+            {
+                System.IO.Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+                System.IO.Directory.CreateDirectory(ResultCache.GetCacheDirectory());
+            }
+            catch (Exception ex)
+            {
+                Program.LogException(ex);
+            }
+        }
+
+        /// <summary>
+        /// A problem line that points into a source file.
+        /// </summary>
+        private static bool ContainsMarker(string problem)
+        {
+            return problem.Contains(StringTable.Ed());
+        }
+
+        #endregion
+
+        #region Lookups used by the self-test runners
+
+        /// <summary>
+        /// Like FindToolItem, but also looks inside the drop-downs of the toolbar's buttons.
+        /// </summary>
+        private ToolStripItem FindToolItem2(string name)
+        {
+            var pending = new Stack<ToolStripItem>(toolStrip.Items.Cast<ToolStripItem>());
+            while (pending.Count > 0)
+            {
+                ToolStripItem item = pending.Pop();
+                if (item.Name == name) return item;
+                var dropDown = item as ToolStripDropDownItem;
+                if (dropDown != null)
+                    foreach (ToolStripItem child in dropDown.DropDownItems) pending.Push(child);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The contrast problems of a form and its controls, one line each.
+        /// </summary>
+        private List<string> CollectControlPaths(Form form)
+        {
+            var checker = new ContrastChecker { Warnings = new List<string>() };
+            checker.ChildVisitor = checker.CheckControl;
+            checker.CheckControl(form);
+            return checker.Warnings;
+        }
+
+        /// <summary>
+        /// The control's place in its form, as the names (or type names) from the form down.
+        /// </summary>
+        private static string BuildControlPath(Control control)
+        {
+            var parts = new List<string>();
+            for (Control current = control; current != null; current = current.Parent)
+                parts.Insert(0, string.IsNullOrEmpty(current.Name) ? current.GetType().Name : current.Name);
+            return string.Join("/", parts);
         }
 
         #endregion

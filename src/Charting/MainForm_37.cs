@@ -520,6 +520,21 @@ namespace Charting
                 return Owner;
             }
 
+            /// <summary>
+            /// One line per indicator on the active chart: its label, then its error or the count
+            /// of values its lines hold.
+            /// </summary>
+            public Form AppendIndicatorStatistics()
+            {
+                var chart = Owner.chartHost2.ActiveDocument;
+                foreach (GostergeAyar indicator in chart.Settings.Gostergeler)
+                {
+                    OzelSonuc result = ResultCache.GetCachedResult(indicator);
+                    Log.AppendLine(IndicatorCatalog.BuildLabel(indicator) + ": " + (result == null ? "-" : result.Hata ?? result.Duz.Sum(line => line.Count(value => !double.IsNaN(value))).ToString()));
+                }
+                return Owner;
+            }
+
             public Form ClearIndicators()
             {
                 var chart = Owner.chartHost2.ActiveDocument;
