@@ -351,9 +351,14 @@ namespace Charting
             return grid;
         }
 
+        /// <summary>
+        /// Refits the list's columns once the pending layout has run, when the list is shown.
+        /// </summary>
         private void RefreshGridIfReady(SortableListView list)
         {
-            if (list != null && !list.IsDisposed && list.IsHandleCreated && list.Visible && list.AutoFit()) list.FitColumns();
+            if (list == null || list.IsDisposed || !list.IsHandleCreated || !IsHandleCreated) return;
+            var refresher = new WindowRefresher { Window = list };
+            BeginInvoke(new Action(refresher.RefreshWindow));
         }
 
         /// <summary>
@@ -614,28 +619,71 @@ namespace Charting
         }
 
         /// <summary>
-        /// The symbols dialog: every catalog symbol, checked while shown in the market watch.
+        /// The symbols dialog: catalog symbols grouped by suffix, known index symbols first in
+        /// each group, with buttons to show or hide the selected symbol (or group) in the market
+        /// watch and to open its specification. Return toggles the selected symbol.
         /// </summary>
         private Form BuildSelectionDialog()
         {
-            var form = new Form { Text = Translations.Translate(StringTable.GetString214()), StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(640, 480), Font = Font, ShowInTaskbar = false, MinimizeBox = false };
-            var list = new ListView { Dock = DockStyle.Fill, View = View.Details, CheckBoxes = true, FullRowSelect = true };
-            list.Columns.Add(Translations.Translate(StringTable.GetString0()), 200);
-            list.Columns.Add(Translations.Translate(StringTable.GetString1()), 120);
+            var form = new Form { Text = Translations.Translate(StringTable.GetString214()), StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(520, 480), Font = Font, ShowInTaskbar = false, MinimizeBox = false };
+            var images = new ImageList();
+            images.Images.Add(StringTable.Ik(), (Image)IconFactory.GetIcon(StringTable.Ik()));
+            images.Images.Add(StringTable.IK(), (Image)IconFactory.GetIcon(StringTable.IK()));
+            var tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, ImageList = images };
+            var groups = new Dictionary<string, TreeNode>();
             lock (itemCatalog.SyncRoot)
-                foreach (Instrument instrument in itemCatalog.SortedInstruments)
-                    list.Items.Add(new ListViewItem(new[] { instrument.Name, instrument.FormatPrice(instrument.Low) }) { Tag = instrument, Checked = !settings.GizliSemboller.Contains(instrument.DefaultName) });
-            list.ItemChecked += (sender, e) =>
+                foreach (Instrument instrument in itemCatalog.SortedInstruments.OrderBy(item => IsKnownIndexSymbol(item) ? 0 : 1))
+                {
+                    string group = instrument.Suffix.Length > 0 ? instrument.Suffix : StringTable.GetString833();
+                    TreeNode groupNode;
+                    if (!groups.TryGetValue(group, out groupNode)) groups[group] = groupNode = tree.Nodes.Add(group);
+                    groupNode.Nodes.Add(new TreeNode(GetDisplayName(instrument)) { Tag = instrument });
+                }
+            var buttons = new Panel { Dock = DockStyle.Bottom, Height = 34 };
+            var show = new Button { Text = Translations.Translate(StringTable.Il()), Bounds = new Rectangle(8, 4, 110, 26) };
+            var hide = new Button { Text = Translations.Translate(StringTable.HW()), Bounds = new Rectangle(124, 4, 110, 26) };
+            var details = new Button { Text = Translations.Translate(StringTable.HV()), Bounds = new Rectangle(240, 4, 110, 26) };
+            var close = new Button { Text = Translations.Translate(StringTable.GetString12()), DialogResult = DialogResult.Cancel, Bounds = new Rectangle(402, 4, 110, 26) };
+            buttons.Controls.AddRange(new Control[] { show, hide, details, close });
+            Func<TreeNode, IEnumerable<TreeNode>> symbolsOf = node => node == null ? Enumerable.Empty<TreeNode>() : node.Tag is Instrument ? new[] { node } : node.Nodes.Cast<TreeNode>();
+            Action refresh = () =>
             {
-                var instrument = (Instrument)e.Item.Tag;
-                if (e.Item.Checked) settings.GizliSemboller.Remove(instrument.DefaultName);
-                else if (!settings.GizliSemboller.Contains(instrument.DefaultName)) settings.GizliSemboller.Add(instrument.DefaultName);
+                foreach (TreeNode group in tree.Nodes)
+                    foreach (TreeNode node in group.Nodes)
+                        node.ImageKey = node.SelectedImageKey = settings.GizliSemboller.Contains(((Instrument)node.Tag).DefaultName) ? StringTable.Ik() : StringTable.IK();
+                bool hidden = tree.SelectedNode != null && symbolsOf(tree.SelectedNode).Any(node => settings.GizliSemboller.Contains(((Instrument)node.Tag).DefaultName));
+                bool shown = tree.SelectedNode != null && symbolsOf(tree.SelectedNode).Any(node => !settings.GizliSemboller.Contains(((Instrument)node.Tag).DefaultName));
+                show.Enabled = hidden;
+                hide.Enabled = shown;
+                details.Enabled = tree.SelectedNode != null && tree.SelectedNode.Tag is Instrument;
             };
-            var close = new Button { Text = Translations.Translate(StringTable.GetString12()), DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom, Height = 28 };
-            form.Controls.Add(list);
-            form.Controls.Add(close);
+            Action<IEnumerable<TreeNode>, bool> setHidden = (nodes, hideThem) =>
+            {
+                foreach (TreeNode node in nodes.ToList())
+                {
+                    string name = ((Instrument)node.Tag).DefaultName;
+                    if (hideThem && !settings.GizliSemboller.Contains(name)) settings.GizliSemboller.Add(name);
+                    if (!hideThem) settings.GizliSemboller.Remove(name);
+                }
+                settings.Save();
+                RebuildSymbolList();
+                refresh();
+            };
+            show.Click += (sender, e) => setHidden(symbolsOf(tree.SelectedNode), false);
+            hide.Click += (sender, e) => setHidden(symbolsOf(tree.SelectedNode), true);
+            details.Click += (sender, e) => ShowDetailDialog(tree.SelectedNode.Tag as Instrument);
+            tree.AfterSelect += (sender, e) => refresh();
+            tree.KeyDown += (sender, e) =>
+            {
+                var instrument = tree.SelectedNode == null ? null : tree.SelectedNode.Tag as Instrument;
+                if (e.KeyCode != Keys.Return || instrument == null) return;
+                setHidden(new[] { tree.SelectedNode }, !settings.GizliSemboller.Contains(instrument.DefaultName));
+                e.Handled = true;
+            };
+            form.Controls.Add(tree);
+            form.Controls.Add(buttons);
             form.CancelButton = close;
-            form.FormClosed += (sender, e) => { settings.Save(); RebuildSymbolList(); };
+            refresh();
             return form;
         }
 
