@@ -19,7 +19,7 @@ namespace Charting
             public Form VerifyDeviceState()
             {
                 OzelSonuc result = RunScript(StringTable.GetString4489());
-                Func<string, double> values = ReadGlobalWidth;
+                Func<string, double> values = ReadGlobal;
                 ReportCheck(StringTable.GetString4490(), result != null && result.Hata == null, result == null ? StringTable.GetString4450() : result.Hata);
                 PNesne first = result == null || result.Nesneler == null ? null : result.Nesneler.FirstOrDefault(IsNamedFirstObject);
                 // Reading property 1034 with a fallback ensures StartsWith always has a string to
@@ -102,7 +102,7 @@ namespace Charting
 
                 // The check passes only if the window returned by v() is visible and no documents
                 // remain open.
-                ReportCheck(StringTable.GetString4503(), Owner.v() != null && Owner.v().Visible && !Owner.Documents.Any(), StringTable.GetString18());
+                ReportCheck(StringTable.GetString4503(), Owner.EditorForm != null && Owner.EditorForm.Visible && !Owner.Documents.Any(), StringTable.GetString18());
                 return Owner;
             }
 
@@ -125,8 +125,8 @@ namespace Charting
 
                 lines[123] = StringTable.GetString4505() + lines[123];
                 File.WriteAllLines(Path.Combine(DataFolder, StringTable.GetString4506()), lines.ToArray());
-                Host = Owner.cbn(StringTable.GetString4507(), true);
-                ReportCheck(StringTable.GetString4508(), Host != null && Owner.v() != null && Owner.v().Visible && Owner.chartHost2.Visible, StringTable.GetString18());
+                Host = Owner.OpenEditor(StringTable.GetString4507(), true);
+                ReportCheck(StringTable.GetString4508(), Host != null && Owner.EditorForm != null && Owner.EditorForm.Visible && Owner.chartHost2.Visible, StringTable.GetString18());
                 // The caret is put four lines above the changed line. CheckCursorLine then expects
                 // RefreshProblems to move it to line 124.
                 Host.GoToLine(120, 1);
@@ -161,7 +161,7 @@ namespace Charting
 
             public Form VerifyTwoWindows()
             {
-                CodeEditor editor = Owner.cbn(StringTable.GetString4495(), false);
+                CodeEditor editor = Owner.OpenEditor(StringTable.GetString4495(), false);
                 editor.RefreshProblems();
                 ReportCheck(StringTable.GetString4514(), editor.ErrorCount() == 0, editor.StatusText());
                 // Exactly two documents must be open: this one and one other.
@@ -204,9 +204,9 @@ namespace Charting
                 for (int i = 0; i < cases.Length; i++)
                 {
                     row = cases[i];
-                    // Each case gives three strings to cbn. The first two also appear in the
+                    // Each case gives three strings to CreateScriptFile. The first two also appear in the
                     // report label.
-                    editor = Owner.cbn(row[0], row[1], row[2]);
+                    editor = Owner.CreateScriptFile(row[0], row[1], row[2]);
                     if (editor == null)
                     {
                         // A null editor counts as a failed check, and that case skips the delete.
@@ -235,20 +235,20 @@ namespace Charting
 
             public Form MinimizeWindow()
             {
-                Form window = Owner.v();
+                Form window = Owner.EditorForm;
                 window.WindowState = FormWindowState.Minimized;
-                // Minimizing is expected to hide the window and make T() return true.
-                ReportCheck(StringTable.GetString4526(), !window.Visible && Owner.T(), StringTable.GetString18());
+                // Minimizing is expected to hide the window and show the minimised strip.
+                ReportCheck(StringTable.GetString4526(), !window.Visible && Owner.IsEditorMinimized, StringTable.GetString18());
                 return Owner;
             }
 
             public Form CheckWindowBounds()
             {
-                Form window = Owner.v();
-                Owner.u();
-                // After u(), the window must be visible again, T() must be false, and the height
+                Form window = Owner.EditorForm;
+                Owner.RestoreEditorWindow();
+                // After the restore, the window must be visible again, the strip hidden, and the height
                 // must exceed 200.
-                ReportCheck(StringTable.GetString4527(), window.Visible && !Owner.T() && window.Height > 200, window.Bounds.ToString());
+                ReportCheck(StringTable.GetString4527(), window.Visible && !Owner.IsEditorMinimized && window.Height > 200, window.Bounds.ToString());
                 return null;
             }
 
@@ -259,10 +259,10 @@ namespace Charting
                 // InvalidOperationException.
                 foreach (CodeEditor editor in Owner.Documents.Values.ToList())
                 {
-                    Owner.A(editor);
+                    Owner.CloseDocument(editor);
                 }
 
-                ReportCheck(StringTable.GetString4528(), Owner.Documents.Count == 0 && Owner.v() == null, StringTable.GetString18());
+                ReportCheck(StringTable.GetString4528(), Owner.Documents.Count == 0 && Owner.EditorForm == null, StringTable.GetString18());
                 try
                 {
                     // This removes the copy that PrepareInputFile wrote under the same folder and
@@ -310,7 +310,7 @@ namespace Charting
                           panel.Settings.Tf + StringTable.GetString323() + panel.Size);
                 ReportCheck(StringTable.GetString4533(), panel != null && panel.Series != null && panel.Series.Bars.Count > 50,
                     panel == null || panel.Series == null ? StringTable.GetString18() : panel.Series.Bars.Count + StringTable.GetString4534());
-                Func<string, double> values = ReadGlobalHeight;
+                Func<string, double> values = ReadGlobal;
                 // The 420 expected here matches the panel width checked above.
                 ReportCheck(StringTable.GetString4535(), values(StringTable.GetString4395()) == 1 && values(StringTable.GetString4396()) == 420 &&
                              values(StringTable.GetString4397()) == 1,
@@ -337,7 +337,7 @@ namespace Charting
             public Form VerifyViewCount()
             {
                 // Both the count and the lookup by name must show the panel is gone.
-                ReportCheck(StringTable.GetString4538(), GetChart().PanelCount() == 0 && GetChart().GetPanel(StringTable.GetString4530()) == null, GetChart().PanelCount().ToString());
+                ReportCheck(StringTable.GetString4538(), GetChart().PanelCount == 0 && GetChart().GetPanel(StringTable.GetString4530()) == null, GetChart().PanelCount.ToString());
                 return null;
             }
 
@@ -346,7 +346,7 @@ namespace Charting
                 ApplyFiles(new[] { StringTable.GetString4539() });
                 OzelSonuc result = RunScript(StringTable.GetString4539());
                 ReportCheck(StringTable.GetString4540(), result != null && result.Hata == null, result == null ? StringTable.GetString4450() : result.Hata);
-                Func<string, double> values = ReadGlobalDepth;
+                Func<string, double> values = ReadGlobal;
                 ReportCheck(StringTable.GetString4541(), values(StringTable.GetString4375()) == 15, values(StringTable.GetString4375()).ToString(Culture));
                 ReportCheck(StringTable.GetString4542(), values(StringTable.GetString4376()) == 4, values(StringTable.GetString4376()).ToString(Culture));
                 ReportCheck(StringTable.GetString4543(), values(StringTable.GetString4377()) == 107, values(StringTable.GetString4377()).ToString(Culture));
@@ -363,7 +363,7 @@ namespace Charting
                 ApplyFiles(new[] { StringTable.GetString4549() });
                 OzelSonuc result = RunScript(StringTable.GetString4549());
                 ReportCheck(StringTable.GetString4550(), result != null && result.Hata == null, result == null ? StringTable.GetString4450() : result.Hata);
-                Func<string, double> values = ReadGlobalOffset;
+                Func<string, double> values = ReadGlobal;
                 ReportCheck(StringTable.GetString4551(), values(StringTable.GetString4372()) == 111, values(StringTable.GetString4372()).ToString(Culture));
                 // NaN never compares equal to anything, so it needs its own IsNaN test to be
                 // accepted alongside 0.
@@ -381,7 +381,7 @@ namespace Charting
                 ApplyFiles(new[] { StringTable.GetString4554() });
                 OzelSonuc result = RunScript(StringTable.GetString4554());
                 ReportCheck(StringTable.GetString4555(), result != null && result.Hata == null, result == null ? StringTable.GetString4450() : result.Hata);
-                Func<string, double> values = ReadGlobalScale;
+                Func<string, double> values = ReadGlobal;
                 ReportCheck(StringTable.GetString4556(), values(StringTable.GetString4358()) == 5 && values(StringTable.GetString4359()) == 4,
                     values(StringTable.GetString4358()) + StringTable.GetString405() + values(StringTable.GetString4359()));
                 ReportCheck(StringTable.GetString4557(), values(StringTable.GetString4360()) == 11, values(StringTable.GetString4360()).ToString(Culture));
@@ -407,7 +407,7 @@ namespace Charting
                 ApplyFiles(new[] { StringTable.GetString4563() });
                 OzelSonuc result = RunScript(StringTable.GetString4563());
                 ReportCheck(StringTable.GetString4564(), result != null && result.Hata == null, result == null ? StringTable.GetString4450() : result.Hata);
-                Func<string, double> values = ReadGlobalLimit;
+                Func<string, double> values = ReadGlobal;
                 // Exact equality on 274.5, 23.5 and 3.5 can work because halves are exact in
                 // binary floating point, provided the script produces them without rounding.
                 ReportCheck(StringTable.GetString4565(), values(StringTable.GetString4350()) == 274.5, values(StringTable.GetString4350()).ToString(Culture));
@@ -436,11 +436,11 @@ namespace Charting
                     objects != null
                         ? objects.Length + StringTable.GetString401() + string.Join(StringTable.GetString599(), objects.Select(x => GetObjectName(x)).ToArray())
                         : StringTable.GetString1726());
-                PNesne first = FindObject(objects, StringTable.GetString4572());
+                PNesne first = MainForm.FindEntryByName(objects, StringTable.GetString4572());
                 // T and P must each have at least three entries, or the index 2 throws.
                 ReportCheck(StringTable.GetString4573(), first != null && first.T[2] > 0 && first.P[2] > 0,
                     StringTable.GetString18());
-                PNesne second = FindObject(objects, StringTable.GetString4574());
+                PNesne second = MainForm.FindEntryByName(objects, StringTable.GetString4574());
                 ReportCheck(StringTable.GetString4575(), second != null && second.Int(1016, 0L) == 1, StringTable.GetString18());
                 return null;
             }
@@ -455,7 +455,7 @@ namespace Charting
             {
                 OzelSonuc result = RunScript(StringTable.GetString4576());
                 ReportCheck(StringTable.GetString4577(), result != null && result.Hata == null, result == null ? StringTable.GetString4450() : result.Hata);
-                Func<string, double> values = ReadGlobalTotal;
+                Func<string, double> values = ReadGlobal;
                 ReportCheck(StringTable.GetString4578(), values(StringTable.GetString4429()) == 6, values(StringTable.GetString4429()).ToString(Culture));
                 ReportCheck(StringTable.GetString4579(), values(StringTable.GetString4430()) == 2, values(StringTable.GetString4430()).ToString(Culture));
                 ReportCheck(StringTable.GetString4580(), values(StringTable.GetString4431()) == 1, values(StringTable.GetString4431()).ToString(Culture));
@@ -473,7 +473,7 @@ namespace Charting
                 // A tolerance of 1e-9 is used here instead of exact equality when comparing the
                 // global with the object's first P value.
                 ReportCheck(StringTable.GetString4584(), plot != null && Math.Abs(values(StringTable.GetString4437()) - plot.P[0]) < 1e-9, values(StringTable.GetString4437()).ToString(Culture));
-                PNesne marker = result != null ? FindObject(result.Nesneler, StringTable.GetString4585()) : null;
+                PNesne marker = result != null ? MainForm.FindEntryByName(result.Nesneler, StringTable.GetString4585()) : null;
                 // All three marker properties must match for this check to pass.
                 ReportCheck(StringTable.GetString4586(), marker != null && marker.Int(100, 0L) == 12 &&
                              marker.Int(6, 0L) == 65535 && marker.Dil == 4, StringTable.GetString18());
@@ -514,9 +514,9 @@ namespace Charting
                 // On failure, the detail lists the names of the chart's objects.
                 ReportCheck(StringTable.GetString4588(), objects != null && objects.Length == 5,
                     objects != null
-                        ? string.Join(StringTable.GetString599(), objects.Select(x => GetObjectNameAlt(x)).ToArray())
+                        ? string.Join(StringTable.GetString599(), objects.Select(x => GetObjectName(x)).ToArray())
                         : StringTable.GetString1726());
-                Func<string, double> values = ReadGlobalRatio;
+                Func<string, double> values = ReadGlobal;
                 // Both globals must equal the live feed width and each other.
                 ReportCheck(StringTable.GetString4589(), values(StringTable.GetString4441()) == CurrentChart.LiveFeed.Genislik && values(StringTable.GetString4443()) == values(StringTable.GetString4441()),
                     values(StringTable.GetString4441()) + StringTable.GetString405() + CurrentChart.LiveFeed.Genislik + StringTable.GetString4590() + values(StringTable.GetString4443())

@@ -70,7 +70,7 @@ namespace Charting
                 // In each group, known index symbols must all come before the others. For example,
                 // [known, known, other] passes and [known, other, known] fails. An empty group
                 // passes because IndexOf returns -1.
-                TreeView cu = GetTree(); List<string> cv = cu.Nodes.Cast<TreeNode>().Select((n) => n.Text).ToList(); bool cw = cu.Nodes.Cast<TreeNode>().All((n) => { List<bool> known = n.Nodes.Cast<TreeNode>().Select((c) => MainForm.IsKnownIndexSymbol((Instrument)c.Tag)).ToList(); int first = known.IndexOf(false); return first < 0 || !known.Skip(first).Contains(true); });
+                TreeView cu = GetTreeView(); List<string> cv = cu.Nodes.Cast<TreeNode>().Select((n) => n.Text).ToList(); bool cw = cu.Nodes.Cast<TreeNode>().All((n) => { List<bool> known = n.Nodes.Cast<TreeNode>().Select((c) => MainForm.IsKnownIndexSymbol((Instrument)c.Tag)).ToList(); int first = known.IndexOf(false); return first < 0 || !known.Skip(first).Contains(true); });
                 ReportCheck(StringTable.aSq(), cv.Count > 0 && !cv.Any((s) => s.EndsWith(StringTable.asE()) || s.EndsWith(StringTable.ase())) && cw, string.Join(StringTable.jZ(), cv.Take(8).ToArray()));
                 TreeNode cx = null;
                 // The loop does not break, so the last matching child wins.
@@ -78,36 +78,36 @@ namespace Charting
                 // && binds tighter than ||. An absent symbol passes; otherwise it must be at index
                 // 0–6 and contain the marker text.
                 ReportCheck(StringTable.aSR(), cx == null || cx.Index < 7 && cx.Text.Contains(StringTable.aSr()), cx == null ? StringTable.aSS() : cx.Parent.Text + StringTable.GV() + cx.Index + StringTable.du() + cx.Text);
-                ReportCheck(StringTable.aSs(), FindButton(StringTable.Il()) != null && FindButton(StringTable.HW()) != null && FindButton(StringTable.HV()) != null && FindButton(StringTable.GetString12()) != null, StringTable.GetString18()); Window.PerformLayout();
+                ReportCheck(StringTable.aSs(), FindButtonByText(StringTable.Il()) != null && FindButtonByText(StringTable.HW()) != null && FindButtonByText(StringTable.HV()) != null && FindButtonByText(StringTable.GetString12()) != null, StringTable.GetString18()); Window.PerformLayout();
                 // PerformLayout runs first so that Bounds are current. The button must lie fully
                 // inside its parent's client area.
-                Button da = FindButton(StringTable.GetString12()); ReportCheck(StringTable.aST(), da != null && da.Visible && da.Parent.ClientRectangle.Contains(da.Bounds), da == null ? StringTable.GetString18() : da.Bounds + StringTable.du() + da.Parent.ClientSize);
+                Button da = FindButtonByText(StringTable.GetString12()); ReportCheck(StringTable.aST(), da != null && da.Visible && da.Parent.ClientRectangle.Contains(da.Bounds), da == null ? StringTable.GetString18() : da.Bounds + StringTable.du() + da.Parent.ClientSize);
                 LogBuilder.AppendLine(StringTable.aSt() + string.Join(StringTable.IL(), cu.Nodes.Cast<TreeNode>().Select((n) => n.Text + StringTable.ds() + string.Join(StringTable.fn(), n.Nodes.Cast<TreeNode>().Take(12).Select((c) => ((Instrument)c.Tag).Name).ToArray())).ToArray())); return Window;
             }
 
             public Form UnhideFirstSymbol()
             {
                 // Only the first non-hidden child, in tree order, is kept.
-                TreeView cu = GetTree(); TreeNode cv = null; foreach (TreeNode cw in cu.Nodes) foreach (TreeNode cx in cw.Nodes) if (cv == null && !Owner.settings.GizliSemboller.Contains(((Instrument)cx.Tag).DefaultName)) cv = cx;
+                TreeView cu = GetTreeView(); TreeNode cv = null; foreach (TreeNode cw in cu.Nodes) foreach (TreeNode cx in cw.Nodes) if (cv == null && !Owner.settings.GizliSemboller.Contains(((Instrument)cx.Tag).DefaultName)) cv = cx;
                 // With no candidate, the check is recorded as failed and the window is still
                 // returned for the screenshot.
                 if (cv == null) { ReportCheck(StringTable.aSU(), false, StringTable.qF()); return Window; }
                 // A missing button throws here. OnStepTimerTick logs the exception as that step's
                 // failure.
-                Instrument cy = (Instrument)cv.Tag; cu.SelectedNode = cv; ReportCheck(StringTable.aSu(), !FindButton(StringTable.Il()).Enabled && FindButton(StringTable.HW()).Enabled, StringTable.GetString18()); FindButton(StringTable.HW()).PerformClick();
+                Instrument cy = (Instrument)cv.Tag; cu.SelectedNode = cv; ReportCheck(StringTable.aSu(), !FindButtonByText(StringTable.Il()).Enabled && FindButtonByText(StringTable.HW()).Enabled, StringTable.GetString18()); FindButtonByText(StringTable.HW()).PerformClick();
                 // The hidden count must be exactly one more than the snapshot in Names.
                 ReportCheck(StringTable.aSV(), Owner.settings.GizliSemboller.Contains(cy.DefaultName) && !Owner.ListItemsByKey.ContainsKey(cy.DefaultName) && Owner.settings.GizliSemboller.Count == Names.Count + 1 && cv.ImageKey == StringTable.Ik(), cy.Name + StringTable.aSv() + Names.Count + StringTable.ajz() + Owner.settings.GizliSemboller.Count);
                 // The second click must undo the first, both in the list and in the node's image.
-                FindButton(StringTable.Il()).PerformClick(); ReportCheck(StringTable.aSW(), !Owner.settings.GizliSemboller.Contains(cy.DefaultName) && Owner.ListItemsByKey.ContainsKey(cy.DefaultName) && cv.ImageKey == StringTable.IK(), cy.Name);
+                FindButtonByText(StringTable.Il()).PerformClick(); ReportCheck(StringTable.aSW(), !Owner.settings.GizliSemboller.Contains(cy.DefaultName) && Owner.ListItemsByKey.ContainsKey(cy.DefaultName) && cv.ImageKey == StringTable.IK(), cy.Name);
                 return Window;
             }
 
             public Form CheckSymbolChildren()
             {
-                TreeView cu = GetTree(); TreeNode cv = cu.Nodes.Cast<TreeNode>().FirstOrDefault((n) => n.Nodes.Count >= 2);
+                TreeView cu = GetTreeView(); TreeNode cv = cu.Nodes.Cast<TreeNode>().FirstOrDefault((n) => n.Nodes.Count >= 2);
                 if (cv == null) { ReportCheck(StringTable.aSw(), false, StringTable.qF()); return Window; }
-                cu.SelectedNode = cv; List<string> cw = cv.Nodes.Cast<TreeNode>().Select((n) => ((Instrument)n.Tag).DefaultName).ToList(); FindButton(StringTable.HW()).PerformClick();
-                bool cx = cw.All(IsVisibleSymbol); FindButton(StringTable.Il()).PerformClick(); bool cy = cw.All(IsHiddenSymbol);
+                cu.SelectedNode = cv; List<string> cw = cv.Nodes.Cast<TreeNode>().Select((n) => ((Instrument)n.Tag).DefaultName).ToList(); FindButtonByText(StringTable.HW()).PerformClick();
+                bool cx = cw.All(IsVisibleSymbol); FindButtonByText(StringTable.Il()).PerformClick(); bool cy = cw.All(IsHiddenSymbol);
                 ReportCheck(StringTable.aSX(), !cx ? false : cy, cv.Text + StringTable.GetString172() + cw.Count + StringTable.GetString174()); TreeNode cz = cv.Nodes[0]; string da = ((Instrument)cz.Tag).DefaultName; cu.SelectedNode = cz;
                 // If the method name is not found, db is null and Invoke throws, which the step
                 // handler logs.
