@@ -30,10 +30,10 @@ namespace Charting {
                 // The cache is cleared after the inputs and colour are replaced, so the indicator
                 // is computed again with the new values.
                 chart.ClearIndicatorCache();
-                // The layout is saved before settings.B() runs, so that call sees the changed
+                // The layout is saved before settings.Save() runs, so that call sees the changed
                 // indicator.
                 ChartHost.SaveChartLayout();
-                ChartHost.settings.B();
+                ChartHost.settings.Save();
                 // Only custom indicators are counted, as IndicatorCatalog.IsCustom decides.
                 Report.AppendLine(string.Concat(StringTable.anx(), chart.Settings.Gostergeler.Count(IndicatorCatalog.IsCustom), StringTable.anY()));
                 return ChartHost;
@@ -294,14 +294,14 @@ namespace Charting {
                     // MaxJsonLength is raised because JavaScriptSerializer throws once output
                     // exceeds its default limit, and large chart lists could reach it.
                     string snapshot = string.Concat(new JavaScriptSerializer() { MaxJsonLength = int.MaxValue }.Serialize(Chart.settings.Grafikler), Chart.settings.AktifGrafik, Chart.settings.GrafikDuzen);
-                    // settings.B() is called only when the snapshot differs from the last one, so
+                    // settings.Save() is called only when the snapshot differs from the last one, so
                     // ticks with no change do nothing further.
                     if (snapshot != LastSnapshot) {
-                        // LastSnapshot is stored before settings.B(). If B() throws, the same
+                        // LastSnapshot is stored before settings.Save(). If B() throws, the same
                         // snapshot is not tried again until something changes. An exception thrown
                         // earlier leaves LastSnapshot unchanged, so the next tick retries.
                         LastSnapshot = snapshot;
-                        Chart.settings.B();
+                        Chart.settings.Save();
                     }
                 } catch {
                 }
@@ -323,7 +323,7 @@ namespace Charting {
             public void ApplySelectedTemplate() {
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // Choosing the template that is already pending on the chart returned by
-                // chartHost2.A() passes null instead, so a second click toggles it off.
+                // chartHost2.ActiveDocument passes null instead, so a second click toggles it off.
                 Host.SetDrawingMode(chart != null && chart.PendingLabel == TemplateName ? null : TemplateName);
             }
         }
@@ -471,7 +471,7 @@ namespace Charting {
                     RestoreItemHandler handler = new RestoreItemHandler();
                     handler.Owner = this;
                     handler.Settings = deleted;
-                    Instrument instrument = Chart.itemCatalog.A(deleted.Kod);
+                    Instrument instrument = Chart.itemCatalog.Find(deleted.Kod);
                     // Entries whose code is not found in itemCatalog show the raw code and are
                     // disabled, so OpenChart is never called without an instrument.
                     ToolStripMenuItem item = new ToolStripMenuItem((instrument != null ? instrument.Name : deleted.Kod) + StringTable.fn() + TimeFrames.GetPeriodUnitName(deleted.Tf)) { Enabled = instrument != null };
@@ -493,7 +493,7 @@ namespace Charting {
                     // The entry is removed from the deleted list before the chart is reopened, so
                     // it does not appear there again.
                     Owner.Chart.settings.SilinenGrafikler.Remove(Settings);
-                    Owner.Chart.OpenChart(Owner.Chart.itemCatalog.A(Settings.Kod), Settings);
+                    Owner.Chart.OpenChart(Owner.Chart.itemCatalog.Find(Settings.Kod), Settings);
                 }
             }
         }
@@ -764,7 +764,7 @@ namespace Charting {
 
             public void Refresh() {
                 Chart.Invalidate();
-                // The info panel is updated only for the chart returned by chartHost2.A() and only
+                // The info panel is updated only for the chart returned by chartHost2.ActiveDocument and only
                 // while the panel is visible. Both calls pass -1.
                 if (Chart == Host.chartHost2.ActiveDocument && Host.infoPanel.Visible) {
                     Host.infoPanel.ShowDetails(Chart, -1);

@@ -28,7 +28,7 @@ namespace Charting
 
                 // Lookup by name comes first, then the first catalogue instrument with positive
                 // Volume; gr is null when neither exists.
-                Instrument gr = Owner.itemCatalog.Find(StringTable.GetString604()) ?? Owner.itemCatalog.Items.FirstOrDefault(delegate(Instrument q) { return q.Volume > 0; });
+                Instrument gr = Owner.itemCatalog.Find(StringTable.GetString604()) ?? Owner.itemCatalog.SortedInstruments.FirstOrDefault(delegate(Instrument q) { return q.Volume > 0; });
                 // Failure is logged and Owner is still returned, so the sequence carries on;
                 // Values stays untouched, so RestoreSettings has nothing new to restore.
                 if (gr == null || Owner.StateMap == null)
@@ -542,7 +542,7 @@ namespace Charting
                 // private lists.
                 lock (owner.itemCatalog.SyncRoot)
                 {
-                    foreach (Instrument item in owner.itemCatalog.Items)
+                    foreach (Instrument item in owner.itemCatalog.SortedInstruments)
                     {
                         if (owner.settings.GizliSemboller.Contains(item.DefaultName))
                             continue;
@@ -666,7 +666,7 @@ namespace Charting
                 string text = StringTable.GetString18();
                 try
                 {
-                    text = JsonHelper.GetString(JsonHelper.AsDictionary(owner.session.Api.Get(StringTable.GetString3422(), Translator.CurrentLanguage)), StringTable.GetString344()).Trim();
+                    text = JsonHelper.GetString(JsonHelper.AsDictionary(owner.session.apiClient.GetWithHeader(StringTable.GetString3422(), Translator.CurrentLanguage)), StringTable.GetString344()).Trim();
                 }
                 catch { }
                 UiDispatch.BeginInvokeSafe(windowHolder.Window, delegate
@@ -763,7 +763,7 @@ namespace Charting
                     return;
                 }
                 owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()),
-                    StringTable.GetString644() + (owner.session.DisplayName.Length > 0 ? owner.session.DisplayName : owner.session.UserName) +
+                    StringTable.GetString644() + (owner.session.FullUserName.Length > 0 ? owner.session.FullUserName : owner.session.UserCode) +
                     StringTable.GetString645() + Translations.Translate(StringTable.GetString3878()) + StringTable.GetString323() + owner.server.Ad +
                     StringTable.GetString172() + itemCount + StringTable.GetString3879(),
                     StringTable.GetString324());

@@ -135,7 +135,7 @@ namespace Charting
                                 // Each opened order's id is kept for closing after the scenario; a
                                 // failed post is only logged, so the list can be shorter than
                                 // adet.
-                                var cevap = JsonHelper.AsDictionary(session.Api.Post(StringTable.GetString1059(), new Dictionary<string, object> { { StringTable.GetString386(), enstruman.DefaultName }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }));
+                                var cevap = JsonHelper.AsDictionary(session.apiClient.Post(StringTable.GetString1059(), new Dictionary<string, object> { { StringTable.GetString386(), enstruman.DefaultName }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }));
                                 acilanlar.Add(JsonHelper.GetString(JsonHelper.AsDictionary(JsonHelper.GetValue(cevap, StringTable.GetString672())), StringTable.GetString661()));
                             }
                             catch (Exception postEx) { baglam.Log.AppendLine(StringTable.GetString1060() + postEx.Message); }
@@ -173,7 +173,7 @@ namespace Charting
                     foreach (string id in acilanlar)
                     {
                         if (string.IsNullOrEmpty(id)) continue;
-                        try { session.Api.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
+                        try { session.apiClient.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
                         catch (Exception kapatEx) { baglam.Log.AppendLine(StringTable.GetString1067() + id + StringTable.GetString401() + kapatEx.Message); }
                     }
                     if (acilanlar.Count > 0)
@@ -268,7 +268,7 @@ namespace Charting
                     }
                 }
 
-                string anahtar = session.Api.Token ?? StringTable.GetString18();
+                string anahtar = session.apiClient.AuthToken ?? StringTable.GetString18();
                 string parola = Environment.GetEnvironmentVariable(StringTable.GetString1085()) ?? StringTable.GetString18();
                 var sizintilar = new List<string>();
                 foreach (string dosya in Directory.GetFiles(TAyar.Klasor, StringTable.GetString1086(), SearchOption.AllDirectories))
@@ -372,7 +372,7 @@ namespace Charting
             tarama.Logger = tarama.AppendLogLine;
             // An instrument matching IsPositiveOfKind is preferred, else one matching
             // IsActivePositive; the result can be null.
-            tarama.Instrument = itemCatalog.Items.FirstOrDefault(IsPositiveOfKind) ?? itemCatalog.Items.FirstOrDefault(IsActivePositive);
+            tarama.Instrument = itemCatalog.SortedInstruments.FirstOrDefault(IsPositiveOfKind) ?? itemCatalog.SortedInstruments.FirstOrDefault(IsActivePositive);
             tarama.ActiveWindow = null;
             tarama.SelectedRow = null;
             tarama.PendingRow = null;
@@ -431,13 +431,13 @@ namespace Charting
             foreach (Dictionary<string, object> kayit in JsonHelper.AsArray(JsonHelper.GetValue(StateMap, StringTable.GetString582())).Select(JsonHelper.AsDictionary).Where(filtre.IsUnseenRow))
             {
                 string id = JsonHelper.GetString(kayit, StringTable.GetString661());
-                try { session.Api.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
+                try { session.apiClient.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
                 catch { }
             }
             foreach (Dictionary<string, object> kayit in JsonHelper.AsArray(JsonHelper.GetValue(StateMap, StringTable.GetString583())).Select(JsonHelper.AsDictionary).Where(filtre.IsNotSeen))
             {
                 string id = JsonHelper.GetString(kayit, StringTable.GetString661());
-                try { session.Api.Delete(StringTable.GetString671() + Uri.EscapeDataString(id)); }
+                try { session.apiClient.Delete(StringTable.GetString671() + Uri.EscapeDataString(id)); }
                 catch { }
             }
             QueueBackgroundWork();

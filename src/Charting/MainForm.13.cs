@@ -39,7 +39,7 @@ namespace Charting
                     Padding = new Padding(10, 8, 10, 0),
                     BackColor = ThemeManager.currentTheme.a,
                     Text = Translations.Translate(StringTable.Hi()) + ": " + AppContext.fdu + "\r\n"
-                         + Translations.Translate(StringTable.HJ()) + ": " + session.geb + "\r\n"
+                         + Translations.Translate(StringTable.HJ()) + ": " + session.FullUserName + "\r\n"
                          + Translations.Translate(StringTable.GetString4()) + ": " + Formatter.FormatDateStringLong(JsonHelper.GetString(sinyal, StringTable.MA()))
                 };
                 secim.TextBox = new TextBox
@@ -71,7 +71,7 @@ namespace Charting
             }
             // Runs after the dialog closes. The send is queued on the thread pool so the UI does
             // not wait for it.
-            if (!JsonHelper.GetBool(sinyal, "Dagitildi") && !session.gec)
+            if (!JsonHelper.GetBool(sinyal, "Dagitildi") && !session.IsRestricted)
             {
                 var gonderici = new RemoteSender();
                 gonderici.Owner = this;
@@ -93,7 +93,7 @@ namespace Charting
             {
                 var aid = JsonHelper.GetString(s, StringTable.Gs());
                 if (HistoryKeys.Contains(aid)) continue;
-                var ta = itemCatalog.A(JsonHelper.GetString(s, "Talimat"));
+                var ta = itemCatalog.Find(JsonHelper.GetString(s, "Talimat"));
                 // Skips unknown instruments, symbols not in the given set, and instruments whose
                 // low is still zero or negative.
                 if (ta == null || !algoSemboller.Contains(ta.DefaultName) || ta.Low() <= 0) continue;
@@ -127,8 +127,8 @@ namespace Charting
                 Host = settings.SmtpSunucu, Port = settings.SmtpPort, EnableSsl = settings.SmtpSsl,
                 UserName = settings.SmtpKullanici, Password = settings.SmtpParola, FromAddress = settings.EpostaKimden, ToAddress = settings.EpostaKime
             };
-            kaydedici.FileName = Master.a + StringTable.GetString325() + Translations.Translate("AlgoSinyal") + ": " + ta.Name;
-            kaydedici.Target = konu + "\r\n" + Translations.Translate(StringTable.mM()) + ": " + session.gdz + StringTable.fj() + server.Ad + "\r\n" + DateTime.Now.ToString("d MMMM yyyy dddd HH:mm:ss:fff");
+            kaydedici.FileName = Master.ProductName + StringTable.GetString325() + Translations.Translate("AlgoSinyal") + ": " + ta.Name;
+            kaydedici.Target = konu + "\r\n" + Translations.Translate(StringTable.mM()) + ": " + session.UserCode + StringTable.fj() + server.Ad + "\r\n" + DateTime.Now.ToString("d MMMM yyyy dddd HH:mm:ss:fff");
             ThreadPool.QueueUserWorkItem(kaydedici.Save);
         }
         #endregion
@@ -242,7 +242,7 @@ namespace Charting
         {
             Selection = new AccountMonitor(session, itemCatalog);
             Selection.IsBusy = settings.AlgoAcik;
-            Selection.IsRunning = session.C(StringTable.GZ());
+            Selection.IsRunning = session.HasPermission(StringTable.GZ());
             Selection.TradeNotified = new Action<ExpertHost, string, string>(OpenNodeDocument);
             Selection.MessageLogged = new Action<string, string>(OpenRecordAt);
             Selection.PositionNotified = new Action<ExpertHost, string>(ApplyNodeName);
@@ -349,7 +349,7 @@ namespace Charting
         public void RefreshAccounts()
         {
             if (Outline == null) return;
-            Outline.RebuildAccountTree(settings.Hesaplar, server.Ad, session.gea, session.gdz, session.geb);
+            Outline.RebuildAccountTree(settings.Hesaplar, server.Ad, session.gea, session.UserCode, session.FullUserName);
         }
         private void ExtractEmbeddedResources()
         {
@@ -405,7 +405,7 @@ namespace Charting
         private void ToggleAlgorithm(object nesne, EventArgs e)
         {
             settings.AlgoAcik = !settings.AlgoAcik;
-            settings.B();
+            settings.Save();
             if (Selection != null) Selection.IsBusy = settings.AlgoAcik;
             AddLogEntry(Translations.Translate("Uyarı"), Translations.Translate(settings.AlgoAcik ? "AlgoAcildi" : "AlgoKapatildi"), StringTable.GetString324());
             UpdateAlgoButton();
@@ -488,7 +488,7 @@ namespace Charting
                 string iletisim = string.Format(StringTable.mU(), dosya, toplam, Translations.Translate("Cokusu"), indeks, Translations.Translate("MsAdim"), sw.ElapsedMilliseconds);
                 AddLogEntry(baslik, iletisim, (sonuc == null) ? StringTable.GetString320() : StringTable.GetString324());
                 // A failure outside a refresh opens the toolbox so the messages are visible.
-                if (sonuc == null && !IsRefreshing) { settings.ToolboxAcik = true; ApplyPanelVisibility(); BackupWorkspace.a(8); }
+                if (sonuc == null && !IsRefreshing) { settings.ToolboxAcik = true; ApplyPanelVisibility(); BackupWorkspace.SelectPage(8); }
             }
             RefreshSuggestions();
             return sonuc;
@@ -531,7 +531,7 @@ namespace Charting
                     if (d.ShowDialog(this) != DialogResult.OK) return;
             }
 
-            if (grafik.Formatter == null || grafik.Series == null || !grafik.Series.euf) { statusLabel.Text = Translations.Translate("GrafikVeriUzmanGelecek"); return; }
+            if (grafik.Formatter == null || grafik.Series == null || !grafik.Series.IsLoaded) { statusLabel.Text = Translations.Translate("GrafikVeriUzmanGelecek"); return; }
 
             // Test runs are kept in PublicPanels, not ExtraMap, so they never bind to the chart.
             // HandleExpertFinished only removes them from that list.
@@ -592,7 +592,7 @@ namespace Charting
             if (grafik.Formatter == null || grafik.Series == null) return;
             // Until series data is ready, the chart is queued in OrderedItems with the file stem
             // as its caption instead of being started.
-            if (!grafik.Series.euf)
+            if (!grafik.Series.IsLoaded)
             {
                 if (!OrderedItems.Contains(grafik)) OrderedItems.Add(grafik);
                 grafik.Caption = ExpertCompiler.GetFileStem(grafik.Settings.Uzman.Dosya);

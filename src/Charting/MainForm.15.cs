@@ -520,7 +520,7 @@ namespace Charting
                 // Any exception from the request, the JSON conversion or the per-entry text is
                 // returned as a message string, so the caller always gets text and never an
                 // exception.
-                var cu = global::App.JsonHelper.AsDictionary(session.apiClient.A(Resources.StringTable.nG()));
+                var cu = global::App.JsonHelper.AsDictionary(session.apiClient.Get(Resources.StringTable.nG()));
                 // Only entries whose text passes HasStartPrefix are kept, joined with one
                 // separator.
                 return string.Join(Resources.StringTable.GetString333(), global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(cu, Resources.StringTable.ng())).Select(cv => GetObjectText(cv)).Where(cw => HasStartPrefix(cw)).ToArray());

@@ -91,7 +91,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchAccountRecord()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1452()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1452()));
         }
 
         private void FillAccountList(Dictionary<string, object> data)
@@ -119,7 +119,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchProfile()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1457()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1457()));
         }
 
         private void FillMessageList(Dictionary<string, object> data)
@@ -171,7 +171,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchTaskRecord()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1458()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1458()));
         }
 
         private void FillTaskList(Dictionary<string, object> data)
@@ -225,7 +225,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchCounters()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1467()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1467()));
         }
 
         private void FillAlertList(Dictionary<string, object> data)
@@ -638,7 +638,7 @@ namespace Charting
             try
             {
                 // The request runs on the calling thread. Only the result is posted to the UI.
-                closure.Data = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1479())), StringTable.GetString1480()));
+                closure.Data = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1479())), StringTable.GetString1480()));
             }
             catch (Exception ex)
             {

@@ -397,7 +397,7 @@ namespace Charting
                 chart.Settings.OtoKaydir = true;
                 chart.ClearHover();
                 ChartUpdated(chart);
-                var symbols = new HashSet<string> { chart.Formatter.frz };
+                var symbols = new HashSet<string> { chart.Formatter.DefaultName };
                 // Uses the count taken at the start, so this stays 80 candles back from the series
                 // length at that moment.
                 chart.SetHoverIndex(count - 80);
@@ -453,7 +453,7 @@ namespace Charting
                 ChartUpdated(chart);
 
                 Report(StringTable.aiO(), chart.HoverIndex() == chart.Series.Bars.Count - 1,
-                    chart.Formatter.frz + StringTable.GetString323() + (DateTime.Now - started).TotalSeconds.ToString(StringTable.Kb(), Culture) + StringTable.KC());
+                    chart.Formatter.DefaultName + StringTable.GetString323() + (DateTime.Now - started).TotalSeconds.ToString(StringTable.Kb(), Culture) + StringTable.KC());
 
                 return Owner;
             }

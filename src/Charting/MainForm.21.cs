@@ -110,7 +110,7 @@ namespace Charting
                     Instrument instrument;
                     // The catalog is searched only while holding its SyncRoot.
                     lock (Owner.itemCatalog.SyncRoot)
-                        instrument = Owner.itemCatalog.Items.FirstOrDefault(x => x.DefaultName == sourceName);
+                        instrument = Owner.itemCatalog.SortedInstruments.FirstOrDefault(x => x.DefaultName == sourceName);
                     if (instrument != null)
                     {
                         Owner.OpenChart(instrument, null);
@@ -118,7 +118,7 @@ namespace Charting
                     }
                 }
 
-                var symbols = ChartDataLoader.FetchSymbols(Owner.session.Client, chart.Settings.Kod);
+                var symbols = ChartDataLoader.FetchSymbols(Owner.session.apiClient, chart.Settings.Kod);
                 LogEntry(StringTable.GetString3768(), symbols.Any(IsBndMatch), string.Join(StringTable.GetString333(), symbols.Select(GetBndCode).ToArray()));
 
                 var symbol = symbols.FirstOrDefault(IsBndMatchAlt);

@@ -482,12 +482,12 @@ namespace Charting
                 // Milliseconds since the Unix epoch, in UTC.
                 worker.StartMillis = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
                 // Clock difference in minutes, rounded to one decimal: 90,000 ms gives 1.5.
-                Log.AppendLine(StringTable.GetString3960() + Math.Round((Owner.Owner.session.A() - worker.StartMillis) / 60000d, 1));
-                string originalToken = Owner.Owner.session.gdv.ges;
+                Log.AppendLine(StringTable.GetString3960() + Math.Round((Owner.Owner.session.GetTokenExpiry() - worker.StartMillis) / 60000d, 1));
+                string originalToken = Owner.Owner.session.apiClient.AuthToken;
                 // The token must have at least three characters, or Substring throws. Its last
                 // three characters are swapped for a fixed suffix, and line 407 logs whether the
                 // token still differs from the original.
-                Owner.Owner.session.gdv.ges = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
+                Owner.Owner.session.apiClient.AuthToken = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
                 worker.CurrentTerminal = Owner.Owner.chartHost2.ActiveDocument;
                 // Without a chart or formatter, the queries use a fixed key.
                 worker.TerminalKey = worker.CurrentTerminal != null && worker.CurrentTerminal.Formatter != null ? worker.CurrentTerminal.Formatter.DefaultName : StringTable.GetString604();
@@ -507,7 +507,7 @@ namespace Charting
                     thread.Join(30000);
                 }
                 Log.AppendLine(StringTable.GetString3962() + worker.SuccessCount + StringTable.GetString3963() + string.Join(StringTable.GetString599(), worker.Errors.ToArray()));
-                Log.AppendLine(StringTable.GetString3964() + Counter + StringTable.GetString3965() + (Owner.Owner.session.gdv.ges != originalToken));
+                Log.AppendLine(StringTable.GetString3964() + Counter + StringTable.GetString3965() + (Owner.Owner.session.apiClient.AuthToken != originalToken));
                 if (worker.CurrentTerminal != null)
                 {
                     // Applying the chart's own timeframe again forces it to reload. The timer
@@ -542,7 +542,7 @@ namespace Charting
                         // seconds. A start of 1,700,000,000 s gives 1,699,740,800 to
                         // 1,700,000,000.
                         string query = StringTable.GetString2437() + Uri.EscapeDataString(TerminalKey) + StringTable.GetString4926() + (StartMillis / 1000L - 259200L) + StringTable.GetString2440() + StartMillis / 1000L;
-                        Dictionary<string, object> response = JsonHelper.AsDictionary(Owner.Owner.session.gdv.A(query));
+                        Dictionary<string, object> response = JsonHelper.AsDictionary(Owner.Owner.session.apiClient.Get(query));
                         // A response with an empty array counts as an error, not as a success.
                         if (((IEnumerable<object>)JsonHelper.AsArray(JsonHelper.GetValue(response, StringTable.GetString2441()))).Count() > 0)
                         {
@@ -771,7 +771,7 @@ namespace Charting
                             { StringTable.GetString654(), StringTable.GetString651() },
                             { StringTable.GetString353(), 0.01 }
                         };
-                        Dictionary<string, object> response = JsonHelper.AsDictionary(Owner.Owner.session.gdv.A(StringTable.GetString1059(), (object)request));
+                        Dictionary<string, object> response = JsonHelper.AsDictionary(Owner.Owner.session.apiClient.Post(StringTable.GetString1059(), (object)request));
                         timings.Append(watch.ElapsedMilliseconds + StringTable.GetString323());
                         Dictionary<string, object> order = JsonHelper.AsDictionary(JsonHelper.GetValue(response, StringTable.GetString672()));
                         // A missing order object gives an empty id, so no close request is sent
@@ -780,7 +780,7 @@ namespace Charting
                         if (orderId.Length > 0)
                         {
                             Stopwatch closeWatch = Stopwatch.StartNew();
-                            Owner.Owner.session.gdv.A(StringTable.GetString1066(), (object)new Dictionary<string, object> { { StringTable.GetString667(), orderId } });
+                            Owner.Owner.session.apiClient.Post(StringTable.GetString1066(), (object)new Dictionary<string, object> { { StringTable.GetString667(), orderId } });
                             timings.Append(StringTable.GetString3981() + closeWatch.ElapsedMilliseconds + StringTable.GetString3160());
                         }
                     }

@@ -29,11 +29,11 @@ namespace Charting
                     var separatorBefore = StringTable.fs();
                     // Keys are sorted before joining so the before/after comparison depends only
                     // on which keys exist, not on the dictionary's enumeration order.
-                    var keysBefore = Owner.Owner.itemCatalog.ftc.Keys.OrderBy(key => key).ToArray();
+                    var keysBefore = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedBefore = string.Join(separatorBefore, keysBefore);
-                    Owner.Owner.itemCatalog.A(Arguments);
+                    Owner.Owner.itemCatalog.Find(Arguments);
                     var separatorAfter = StringTable.fs();
-                    var keysAfter = Owner.Owner.itemCatalog.ftc.Keys.OrderBy(key => key).ToArray();
+                    var keysAfter = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedAfter = string.Join(separatorAfter, keysAfter);
                     // A changed key set rebuilds the symbol list; an unchanged set only refreshes
                     // the existing items, passing null.
@@ -42,7 +42,7 @@ namespace Charting
                     // Runs only when StateMap exists, and then passes every current catalog key,
                     // not just the changed ones.
                     if (Owner.Owner.StateMap != null)
-                        Owner.Owner.RefreshChangedItems(new HashSet<string>(Owner.Owner.itemCatalog.ftc.Keys));
+                        Owner.Owner.RefreshChangedItems(new HashSet<string>(Owner.Owner.itemCatalog.Instruments.Keys));
                 }
             }
         }

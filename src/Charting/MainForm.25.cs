@@ -191,7 +191,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.gdv.A(StringTable.Kj(), this.Parameters);
+                return Owner.session.apiClient.Post(StringTable.Kj(), this.Parameters);
             }
         }
         private sealed class ProfileFetcher
@@ -200,7 +200,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.gdv.A(StringTable.xv(), this.Parameters);
+                return Owner.session.apiClient.Post(StringTable.xv(), this.Parameters);
             }
         }
         private sealed class HistoryFetcher
@@ -209,7 +209,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.gdv.A(StringTable.xw(), this.Parameters);
+                return Owner.session.apiClient.Post(StringTable.xw(), this.Parameters);
             }
         }
         private sealed class NamedFetcher
@@ -219,7 +219,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.gdv.a(Name, this.Parameters);
+                return Owner.session.apiClient.Delete(Name, this.Parameters);
             }
         }
         private sealed class TimedAction
@@ -302,7 +302,7 @@ namespace Charting
                 if (!this.Owner.EnsureAuthorized() || !this.Owner.ConfirmAction(Translations.Translate(this.Key)))
                     return;
                 string value = this.Value;
-                this.Owner.ProcessFilteredRecords(Translations.Translate(this.Title), () => this.Owner.session.gdv.A(StringTable.GetString4937(), new Dictionary<string, object> { { StringTable.GetString4895(), value } }));
+                this.Owner.ProcessFilteredRecords(Translations.Translate(this.Title), () => this.Owner.session.apiClient.Post(StringTable.GetString4937(), new Dictionary<string, object> { { StringTable.GetString4895(), value } }));
             }
         }
         private sealed class FilterAction
@@ -331,7 +331,7 @@ namespace Charting
             public int Value;
             public object Send()
             {
-                return this.Owner.session.gdv.A(StringTable.aPB(), new Dictionary<string, object> { { StringTable.Gv(), this.Name }, { StringTable.aPb(), this.Value } });
+                return this.Owner.session.apiClient.Post(StringTable.aPB(), new Dictionary<string, object> { { StringTable.Gv(), this.Name }, { StringTable.aPb(), this.Value } });
             }
         }
         private sealed class FocusSelector
@@ -367,7 +367,7 @@ namespace Charting
                 foreach (string no in this.Names)
                 {
                     // Names are escaped because they become part of the request path.
-                    try { this.Owner.session.gdv.a(StringTable.Gx() + Uri.EscapeDataString(no)); silindi++; }
+                    try { this.Owner.session.apiClient.Delete(StringTable.Gx() + Uri.EscapeDataString(no)); silindi++; }
                     catch (Exception ex) { sonHata = ex.Message; }
                 }
                 if (silindi == 0 && sonHata != null) throw new Exception(sonHata);
@@ -380,7 +380,7 @@ namespace Charting
             public MainForm Owner;
             public object Send()
             {
-                return this.Owner.session.gdv.A(StringTable.KN(), new Dictionary<string, object> { { StringTable.Gv(), this.Name } });
+                return this.Owner.session.apiClient.Post(StringTable.KN(), new Dictionary<string, object> { { StringTable.Gv(), this.Name } });
             }
         }
         private sealed class UpdateRequest
@@ -398,7 +398,7 @@ namespace Charting
                     { StringTable.GP(), (this.Flag > 0 ? StringTable.Gn() : StringTable.GN()) },
                     { StringTable.GetString353(), this.Amount }
                 };
-                return this.Owner.session.gdv.A(StringTable.Kj(), istek);
+                return this.Owner.session.apiClient.Post(StringTable.Kj(), istek);
             }
         }
         private sealed class ValueUpdater
@@ -421,9 +421,9 @@ namespace Charting
             {
                 // If this request throws, the deletion and the reload are skipped. Id must not be
                 // null; an empty Id skips the deletion.
-                object sonuc = this.Owner.session.gdv.A(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), this.Name }, { StringTable.Gr(), this.Amount } });
+                object sonuc = this.Owner.session.apiClient.Post(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), this.Name }, { StringTable.Gr(), this.Amount } });
                 if (this.Id.Length > 0)
-                    this.Owner.session.gdv.a(StringTable.aPC() + Uri.EscapeDataString(this.Id));
+                    this.Owner.session.apiClient.Delete(StringTable.aPC() + Uri.EscapeDataString(this.Id));
                 // The reload is posted to the owner's UI thread.
                 UiDispatch.BeginInvokeSafe(this.Owner, this.Owner.ReloadWatchedItems);
                 return sonuc;
@@ -439,7 +439,7 @@ namespace Charting
                 // posted.
                 foreach (string no in this.Ids)
                 {
-                    this.Owner.session.gdv.a(StringTable.aPC() + Uri.EscapeDataString(no));
+                    this.Owner.session.apiClient.Delete(StringTable.aPC() + Uri.EscapeDataString(no));
                 }
                 UiDispatch.BeginInvokeSafe(this.Owner, this.Owner.ReloadWatchedItems);
                 return null;
@@ -491,7 +491,7 @@ namespace Charting
                 var olusturucu = this.Holder.Form;
                 ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    string sonuc = MailSender.Send(arka, Master.a + StringTable.GetString325() + Translations.Translate(StringTable.gz()), Translations.Translate(StringTable.GetString4938()));
+                    string sonuc = MailSender.Send(arka, Master.ProductName + StringTable.GetString325() + Translations.Translate(StringTable.gz()), Translations.Translate(StringTable.GetString4938()));
                     UiDispatch.BeginInvokeSafe(olusturucu, () =>
                     {
                         this.SaveButton.Enabled = true;

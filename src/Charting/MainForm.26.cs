@@ -81,10 +81,10 @@ namespace Charting
             {
                 if (Owner.Outline != null)
                 {
-                    Owner.Outline.fyn.SelectedNode = null;
+                    Owner.Outline.NavTree.SelectedNode = null;
                 }
 
-                ChartPanel chart = Owner.chartHost2.A();
+                ChartPanel chart = Owner.chartHost2.ActiveDocument;
                 // The chart's expert setting is set aside and cleared only for the duration of
                 // OpenSelectedFile, then put back. The chart therefore ends with the expert it
                 // started with.

@@ -39,8 +39,8 @@ namespace Charting
             {
                 // Only the top-level nodes are expanded. If loading returns null, no expert is
                 // activated and the step still returns null.
-                Owner.Outline.fyn.ContextMenuStrip.Close(); foreach (TreeNode cu in Owner.Outline.fyv.Nodes) cu.Expand(); ScriptRecord cv = Owner.LoadExpertFile(StringTable.aRl(), true, false);
-                if (cv != null) { CurrentChart.emk.Uzman = new UzmanAyar { Dosya = StringTable.aRl() }; Owner.ActivateExpert(CurrentChart, cv); }
+                Owner.Outline.NavTree.ContextMenuStrip.Close(); foreach (TreeNode cu in Owner.Outline.fyv.Nodes) cu.Expand(); ScriptRecord cv = Owner.LoadExpertFile(StringTable.aRl(), true, false);
+                if (cv != null) { CurrentChart.Settings.Uzman = new UzmanAyar { Dosya = StringTable.aRl() }; Owner.ActivateExpert(CurrentChart, cv); }
                 return null;
             }
 
@@ -124,7 +124,7 @@ namespace Charting
                 DialogWatcher cz = new DialogWatcher(); cz.Owner = this;
                 // The dialog closes before the snapshot is restored. The selection is cleared so
                 // the menu below is checked with nothing selected.
-                Window.Close(); Window.Dispose(); Window = null; Owner.settings.GizliSemboller = Names; Owner.settings.B(); Owner.RebuildSymbolList(); Owner.PrimaryPane.SelectedItems.Clear(); Owner.PrimaryPane.Focus();
+                Window.Close(); Window.Dispose(); Window = null; Owner.settings.GizliSemboller = Names; Owner.settings.Save(); Owner.RebuildSymbolList(); Owner.PrimaryPane.SelectedItems.Clear(); Owner.PrimaryPane.Focus();
                 // y is clamped to at least 40. For example, height 300 gives 280 and height 50
                 // gives 40.
                 cz.Menu = Owner.PrimaryPane.ContextMenuStrip; cz.Menu.Show(Owner.PrimaryPane, new Point(40, Math.Max(40, Owner.PrimaryPane.ClientSize.Height - 20)));

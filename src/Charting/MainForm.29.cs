@@ -54,7 +54,7 @@ namespace Charting
 				Host.settings.MwSetleri.Remove(StringTable.aTp());
 				Host.settings.GizliSemboller = hiddenSymbols;
 				Host.settings.MwSira = symbolOrder;
-				Host.settings.B();
+				Host.settings.Save();
 				Host.RebuildSymbolList();
 				Log.AppendLine(StringTable.aTq() + Host.GetSortedSymbols().Count);
 			}
@@ -68,11 +68,11 @@ namespace Charting
 				}
 				// Records every id that exists before this run. DeleteStaleFiles later removes
 				// only ids that are not in this set.
-				foreach (object entry in JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Host.session.gdv.A(StringTable.Of())), StringTable.ll())))
+				foreach (object entry in JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Host.session.apiClient.Get(StringTable.Of())), StringTable.ll())))
 				{
 					ExistingKeys.Add(JsonHelper.GetString(JsonHelper.AsDictionary(entry), StringTable.Gs()));
 				}
-				Dictionary<string, object> response = JsonHelper.AsDictionary(Host.session.gdv.A(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), instrument.DefaultName }, { StringTable.Gr(), Math.Round(instrument.Low * 1.05, instrument.Decimals) } }));
+				Dictionary<string, object> response = JsonHelper.AsDictionary(Host.session.apiClient.Post(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), instrument.DefaultName }, { StringTable.Gr(), Math.Round(instrument.Low * 1.05, instrument.Decimals) } }));
 				// The response may wrap the record under a key or be the record itself; both forms
 				// are accepted.
 				Dictionary<string, object> order = JsonHelper.AsDictionary(JsonHelper.GetValue(response, StringTable.aTr())) ?? response;
@@ -114,7 +114,7 @@ namespace Charting
 			}
 			public void DeleteStaleFiles()
 			{
-				List<Dictionary<string, object>> records = (from entry in JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Host.session.gdv.A(StringTable.Of())), StringTable.ll()))
+				List<Dictionary<string, object>> records = (from entry in JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Host.session.apiClient.Get(StringTable.Of())), StringTable.ll()))
 													   select JsonHelper.AsDictionary(entry) into record
 													   where record != null
 													   select record).ToList();
@@ -131,7 +131,7 @@ namespace Charting
 					// id is escaped because it is appended into a path.
 					try
 					{
-						Host.session.gdv.a(StringTable.aPC() + Uri.EscapeDataString(JsonHelper.GetString(item, StringTable.Gs())));
+						Host.session.apiClient.Delete(StringTable.aPC() + Uri.EscapeDataString(JsonHelper.GetString(item, StringTable.Gs())));
 					}
 					catch
 					{
@@ -298,7 +298,7 @@ namespace Charting
 				List<ChartDataLoader.SymbolInfo> records = null;
 				try
 				{
-					records = ChartDataLoader.FetchSymbols(Context.Owner.session.gdv, Context.Position.Settings.Kod);
+					records = ChartDataLoader.FetchSymbols(Context.Owner.session.apiClient, Context.Position.Settings.Kod);
 				}
 				catch (Exception ex)
 				{

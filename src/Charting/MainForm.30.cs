@@ -216,8 +216,8 @@ public partial class MainForm : Form
 
 		public void UpdateProgress()
 		{
-			Runner.Owner.Workspace.a(0);
-			Runner.Owner.BackupWorkspace.a(ProgressValue);
+			Runner.Owner.Workspace.SelectPage(0);
+			Runner.Owner.BackupWorkspace.SelectPage(ProgressValue);
 		}
 	}
 
@@ -380,7 +380,7 @@ public partial class MainForm : Form
 		/// </summary>
 		public bool CaptureChartView()
 		{
-			Owner.BackupWorkspace.a(0);
+			Owner.BackupWorkspace.SelectPage(0);
 			ChartPanel chart = Owner.chartHost2.Charts.FirstOrDefault((ChartPanel panel) => panel.Formatter == Instrument);
 			if (chart != null)
 			{
@@ -576,7 +576,7 @@ public partial class MainForm : Form
 
 		public bool CaptureResultsView()
 		{
-			Owner.Workspace.a(2);
+			Owner.Workspace.SelectPage(2);
 			Program.SaveFormScreenshot(Owner, Path.Combine(OutputFolder, StringTable.GetString4769()));
 			return true;
 		}

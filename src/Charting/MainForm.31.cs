@@ -287,7 +287,7 @@ namespace Charting
                     // requests and 5000 rows, whatever the server reports.
                     for (int start = 0; start < 5000; start += 100)
                     {
-                        Dictionary<string, object> page = Owner.session.A(Offset, Cursor, start, 100);
+                        Dictionary<string, object> page = Owner.session.QueryPage(Offset, Cursor, start, 100);
                         if (start == 0)
                         {
                             // The total is read from the first page only. Later pages are not
@@ -319,7 +319,7 @@ namespace Charting
                     // still shown.
                     try
                     {
-                        completion.Metadata = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Owner.session.gdv.A(StringTable.aHc())), StringTable.lb()));
+                        completion.Metadata = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Owner.session.apiClient.Get(StringTable.aHc())), StringTable.lb()));
                     }
                     catch
                     {
@@ -437,7 +437,7 @@ namespace Charting
                 {
                     // Failures are ignored. The detail query below runs either way, so the list
                     // shows whatever the server now holds.
-                    Owner.session.gdv.A(StringTable.GetString4788() + Uri.EscapeDataString(Name) + StringTable.GetString4789(), (object)null);
+                    Owner.session.apiClient.Post(StringTable.GetString4788() + Uri.EscapeDataString(Name) + StringTable.GetString4789(), (object)null);
                 }
                 catch
                 {
@@ -796,7 +796,7 @@ namespace Charting
                 {
                     Owner.Outline.fyz.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.b });
                 }
-                Owner.Outline.fyn.ShowNodeToolTips = true;
+                Owner.Outline.NavTree.ShowNodeToolTips = true;
             }
         }
 
@@ -813,7 +813,7 @@ namespace Charting
                 completion.Error = null;
                 try
                 {
-                    completion.Data = JsonHelper.AsDictionary(Owner.session.gdv.A(StringTable.GetString4798() + Uri.EscapeDataString(Id)));
+                    completion.Data = JsonHelper.AsDictionary(Owner.session.apiClient.Get(StringTable.GetString4798() + Uri.EscapeDataString(Id)));
                 }
                 catch (Exception ex)
                 {
@@ -869,7 +869,7 @@ namespace Charting
                     if (!Parent.Owner.settings.OnayliEalar.Contains(hash))
                     {
                         Parent.Owner.settings.OnayliEalar.Add(hash);
-                        Parent.Owner.settings.B();
+                        Parent.Owner.settings.Save();
                     }
                     Parent.Owner.RefreshSuggestions();
                     Parent.Owner.AddLogEntry(Translations.Translate(StringTable.hY()), name + StringTable.GetString323() + Translations.Translate(StringTable.GetString4951()), StringTable.GetString324());
@@ -897,7 +897,7 @@ namespace Charting
                 completion.Title = StringTable.GetString324();
                 try
                 {
-                    response = JsonHelper.AsDictionary(Owner.session.gdv.A(StringTable.GetString4799(), (object)Parameters));
+                    response = JsonHelper.AsDictionary(Owner.session.apiClient.Post(StringTable.GetString4799(), (object)Parameters));
                     // The response flag only chooses between two success texts. The title stays
                     // the success value set above.
                     completion.Message = JsonHelper.GetBool(response, StringTable.GetString4800()) ? Translations.Translate(StringTable.GetString4802()) : Translations.Translate(StringTable.GetString4801());

@@ -194,7 +194,7 @@ namespace Charting
                 {
                     if (((chart.Formatter != null) && (chart.Series != null)) && seen.Contains(chart.Formatter.DefaultName))
                     {
-                        chart.Series.a();
+                        chart.Series.RefreshLatest();
                     }
                 }
             }

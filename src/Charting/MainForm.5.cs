@@ -552,7 +552,7 @@ namespace Charting
             }
             //
             settings.TekTik = !settings.TekTik;
-            settings.B();
+            settings.Save();
         }
         //
         private void ToggleOrderPanel()
@@ -561,7 +561,7 @@ namespace Charting
             // The new state applies to every open chart, not just the active one.
             foreach (ChartPanel gt in chartHost2.Documents)
                 gt.SetPanelVisible(settings.IslemPaneli);
-            settings.B();
+            settings.Save();
         }
         //
         private void UpdateViewVisibility()
@@ -574,7 +574,7 @@ namespace Charting
             SyncViewMenuChecks();
             // The details are refreshed only while the panel is visible.
             if (infoPanel.Visible) infoPanel.ShowDetails(chartHost2.ActiveDocument, -1);
-            settings.B();
+            settings.Save();
         }
         //
         private ToolStripMenuItem BuildShortcutMenu()

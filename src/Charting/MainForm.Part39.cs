@@ -29,7 +29,7 @@ namespace Charting
                     // closes it. RunLayoutChecks must run first.
                     toolsMenu.ShowDropDown();
                 }
-                Owner.BackupWorkspace.a(0);
+                Owner.BackupWorkspace.SelectPage(0);
                 Owner.settings.ToolboxAcik = true;
                 Owner.ApplyPanelVisibility();
             }
@@ -49,7 +49,7 @@ namespace Charting
                     catch { }
                     toolsMenu.HideDropDown();
                 }
-                var candidate = Owner.itemCatalog.A(StringTable.fQ()) ?? Owner.itemCatalog.ftd.FirstOrDefault();
+                var candidate = Owner.itemCatalog.Find(StringTable.fQ()) ?? Owner.itemCatalog.SortedInstruments.FirstOrDefault();
                 // Parameters stays unset on this path, so RestoreSnapshot leaves StateMap alone.
                 if (candidate == null || Owner.StateMap == null) { Log.AppendLine(StringTable.apB()); return; }
                 // The original map is kept here so RestoreSnapshot can put it back after the two
@@ -65,8 +65,8 @@ namespace Charting
                 var sonSiparis = siparisler.FirstOrDefault(item => JsonHelper.GetString((Dictionary<string, object>)item.Tag, StringTable.GP()) == StringTable.GN());
                 // Sub-item 11 must show the Palette.i colour for the Gn order and Palette.fwe for
                 // the GN order.
-                OnResult(ilkSiparis != null && ilkSiparis.SubItems[11].ForeColor == ThemeManager.Palette.i, StringTable.apb() + (ilkSiparis != null ? ilkSiparis.SubItems[11].Text + StringTable.GetString323() + ilkSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
-                OnResult(sonSiparis != null && sonSiparis.SubItems[11].ForeColor == ThemeManager.Palette.fwe, StringTable.apC() + (sonSiparis != null ? sonSiparis.SubItems[11].Text + StringTable.GetString323() + sonSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
+                OnResult(ilkSiparis != null && ilkSiparis.SubItems[11].ForeColor == ThemeManager.currentTheme.i, StringTable.apb() + (ilkSiparis != null ? ilkSiparis.SubItems[11].Text + StringTable.GetString323() + ilkSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
+                OnResult(sonSiparis != null && sonSiparis.SubItems[11].ForeColor == ThemeManager.currentTheme.fwe, StringTable.apC() + (sonSiparis != null ? sonSiparis.SubItems[11].Text + StringTable.GetString323() + sonSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
             }
 
             public void RestoreSnapshot()
@@ -134,7 +134,7 @@ namespace Charting
                 }
                 // The backed-up order is restored and saved whether or not the reorder ran.
                 Owner.settings.MwSira = Names;
-                Owner.settings.B();
+                Owner.settings.Save();
                 Owner.RebuildSymbolList();
                 Log.AppendLine(StringTable.apK());
             }
@@ -224,7 +224,7 @@ namespace Charting
                     // name overwrites that set.
                     if (string.IsNullOrWhiteSpace(setAdi)) return;
                     Owner.settings.MwSetleri[setAdi.Trim()] = Owner.GetSortedSymbols().Select(g => g.DefaultName).ToList();
-                    Owner.settings.B();
+                    Owner.settings.Save();
                     Owner.statusLabel.Text = Translations.Translate(StringTable.apl()) + StringTable.ds() + setAdi.Trim();
                 }));
                 var favsetlerItem = MainForm.CreateSubmenu(StringTable.JG(), new ToolStripItem[0]);
@@ -233,7 +233,7 @@ namespace Charting
                 foreach (var set in Owner.settings.MwSetleri.Keys.OrderBy(name => name, StringComparer.CurrentCultureIgnoreCase))
                 {
                     var menuItem = new ToolStripMenuItem(set);
-                    menuItem.Click += (s, args) => { Owner.settings.MwSetleri.Remove(set); Owner.settings.B(); };
+                    menuItem.Click += (s, args) => { Owner.settings.MwSetleri.Remove(set); Owner.settings.Save(); };
                     favsetlerItem.DropDownItems.Add(menuItem);
                 }
                 liste.Add(favsetlerItem);

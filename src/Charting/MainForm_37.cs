@@ -179,7 +179,7 @@ namespace Charting
             public Form AddSampleObjects()
             {
                 var chart = Owner.chartHost2.ActiveDocument;
-                var candles = chart.Series.eua;
+                var candles = chart.Series.Bars;
                 var count = candles.Count;
                 Owner.SetActiveTimeframe(StringTable.FV());
                 chart.AddIndicator(IndicatorCatalog.CreateSettings(StringTable.nq()));
@@ -212,7 +212,7 @@ namespace Charting
                 var indicatorCount = chart.Settings.Gostergeler.Count;
                 ChartStorage.SaveChartTemplate(StringTable.nf(), chart.Settings);
                 var loaded = ChartStorage.LoadChartTemplate(StringTable.nf());
-                Owner.OpenChart(Owner.itemCatalog.A(loaded.Kod), loaded);
+                Owner.OpenChart(Owner.itemCatalog.Find(loaded.Kod), loaded);
                 // Read again because OpenChart changes which chart A() returns.
                 var reloaded = Owner.chartHost2.ActiveDocument;
                 Log.AppendLine(StringTable.aoc() + ChartStorage.ListNames(StringTable.Jh()).Contains(StringTable.nf()) + StringTable.aoD() + reloaded.B() + StringTable.aod() + chartCount + StringTable.aoE() + Owner.chartHost2.Charts.Count + StringTable.aoe() + objectCount + StringTable.np() + reloaded.Settings.Nesneler.Count + StringTable.aoF() + indicatorCount + StringTable.np() + reloaded.Settings.Gostergeler.Count + StringTable.nc() + reloaded.Settings.Sema);
@@ -255,7 +255,7 @@ namespace Charting
                 var chart = Owner.chartHost2.ActiveDocument;
                 Owner.SetActiveTimeframe(StringTable.FX());
                 Owner.ApplyChartStyle(StringTable.Fe());
-                var candles = chart.Series.eua;
+                var candles = chart.Series.Bars;
                 int count = candles.Count;
                 double[][] heikinAshi = chart.GetHeikinAshi();
                 var average = (candles[count - 1].O + candles[count - 1].H + candles[count - 1].L + candles[count - 1].C) / 4d;
@@ -365,7 +365,7 @@ namespace Charting
                 {
                     LogAction(name);
                 }
-                calculator.Measurements = chart.Series.eua;
+                calculator.Measurements = chart.Series.Bars;
                 // Period is the full candle count here, not a look-back length.
                 calculator.Period = calculator.Measurements.Count;
                 var candles = calculator.Measurements;
@@ -440,7 +440,7 @@ namespace Charting
                 Indicators.Clear();
                 LogAction(StringTable.Ub());
                 LogAction(StringTable.UB());
-                var candles = chart.Series.eua;
+                var candles = chart.Series.Bars;
                 var count = candles.Count;
                 var lastDay = candles[count - 1].Ts / 86400000L;
                 var high = double.MinValue;
