@@ -440,7 +440,7 @@ namespace Charting {
                     handler.Owner = this;
                     handler.Chart = chart;
                     // Numbering starts at 1 because of the pre-increment.
-                    ToolStripMenuItem item = new ToolStripMenuItem(string.Concat(new object[] { StringTable.aBn(), ++number, StringTable.GetString323(), chart.B() }));
+                    ToolStripMenuItem item = new ToolStripMenuItem(string.Concat(new object[] { StringTable.aBn(), ++number, StringTable.GetString323(), chart.GetTitle() }));
                     item.Checked = chart == Host.chartHost2.ActiveDocument;
                     item.Click += new EventHandler(handler.OnClick);
                     RecentChartsMenu.DropDownItems.Add(item);

@@ -527,7 +527,7 @@ namespace Charting
             // startup argument.
             if (uzman.Definition.Girdiler.Length > 0 && Program.StartupArgument == null)
             {
-                using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.B()))
+                using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.GetTitle()))
                     if (d.ShowDialog(this) != DialogResult.OK) return;
             }
 
@@ -577,7 +577,7 @@ namespace Charting
                 ayar.Girdiler = new Dictionary<string, string>(grafik.Settings.Uzman.Girdiler);
                 ayar.AlgoIzin = grafik.Settings.Uzman.AlgoIzin;
             }
-            using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.B()))
+            using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.GetTitle()))
                 if (d.ShowDialog(this) != DialogResult.OK) return;
             // Stopping with reset 1 clears and saves the old expert before the new settings are
             // stored and saved.

@@ -24,7 +24,7 @@ namespace Charting
                 AlgoIzin = chart.Settings.Uzman.AlgoIzin,
                 Girdiler = new System.Collections.Generic.Dictionary<string, string>(chart.Settings.Uzman.Girdiler)
             };
-            using (global::App.SettingsDialog dialog = new global::App.SettingsDialog(edited, script.Definition, chart.B()))
+            using (global::App.SettingsDialog dialog = new global::App.SettingsDialog(edited, script.Definition, chart.GetTitle()))
             {
                 // Edits live in the copy created above it, so they can still be read after the
                 // dialog is disposed.

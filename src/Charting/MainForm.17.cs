@@ -619,7 +619,7 @@ namespace Charting
                     : Translations.Translate(StringTable.GetString1475());
             // The row holds the expert file stem, the panel's B() text and the status. The panel
             // object is the key, so clicks can cast it back to ChartPanel.
-            return new KeyValuePair<object, string[]>(panel, new[] { ExpertCompiler.GetFileStem(panel.Settings.Uzman.Dosya), panel.B(), status });
+            return new KeyValuePair<object, string[]>(panel, new[] { ExpertCompiler.GetFileStem(panel.Settings.Uzman.Dosya), panel.GetTitle(), status });
         }
 
         private void OnReloadClick(object sender, EventArgs e)

@@ -173,7 +173,7 @@ namespace Charting
 			list.Add(this.AppContext.Title);
 			// The active document's name is appended only when a document is open. The restricted
 			// note is appended only for restricted sessions.
-			this.Text = string.Join(Resources.StringTable.GetString169(), list.ToArray()) + ((this.chartHost2 != null && this.chartHost2.ActiveDocument != null) ? (Resources.StringTable.GetString170() + this.chartHost2.ActiveDocument.B() + Resources.StringTable.GetString171()) : Resources.StringTable.GetString18()) + (this.session.IsRestricted ? (Resources.StringTable.GetString172() + Translations.Translate(Resources.StringTable.GetString173()) + Resources.StringTable.GetString174()) : Resources.StringTable.GetString18());
+			this.Text = string.Join(Resources.StringTable.GetString169(), list.ToArray()) + ((this.chartHost2 != null && this.chartHost2.ActiveDocument != null) ? (Resources.StringTable.GetString170() + this.chartHost2.ActiveDocument.GetTitle() + Resources.StringTable.GetString171()) : Resources.StringTable.GetString18()) + (this.session.IsRestricted ? (Resources.StringTable.GetString172() + Translations.Translate(Resources.StringTable.GetString173()) + Resources.StringTable.GetString174()) : Resources.StringTable.GetString18());
 		}
 
 		private static ToolStripMenuItem CreateMenuItem(string text, Keys shortcut, EventHandler handler)

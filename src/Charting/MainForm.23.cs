@@ -195,7 +195,7 @@ namespace Charting
                     string path = (Program.TestArgA ?? StringTable.GetString3945()).Replace(StringTable.GetString164(), StringTable.GetString600());
                     // UTF8Encoding(false) writes no byte-order mark. The candle count and
                     // chart.B() are appended after the CSV body.
-                    File.WriteAllText(path, BuildChartCsv(chart) + StringTable.GetString3946() + chart.Series.Bars.Count + StringTable.GetString3947() + chart.B(), new UTF8Encoding(false));
+                    File.WriteAllText(path, BuildChartCsv(chart) + StringTable.GetString3946() + chart.Series.Bars.Count + StringTable.GetString3947() + chart.GetTitle(), new UTF8Encoding(false));
                 }
                 catch (Exception ex)
                 {

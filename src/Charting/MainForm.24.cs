@@ -351,7 +351,7 @@ namespace Charting
                 ChartHost.RefreshSuggestions();
 
                 // A null Series is reported as zero bars.
-                Report.AppendLine(StringTable.aMs() + ContextProvider().B() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.Bars.Count : 0) + StringTable.aMt() +
+                Report.AppendLine(StringTable.aMs() + ContextProvider().GetTitle() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.Bars.Count : 0) + StringTable.aMt() +
                                ResultCache.GetCachedFiles().Count(StartsWithMarker));
                 return null;
             }

@@ -866,7 +866,7 @@ public partial class MainForm : Form
 				SettingsDialog dialog = new SettingsDialog(new UzmanAyar
 				{
 					Dosya = text
-				}, record.Definition, Chart.B());
+				}, record.Definition, Chart.GetTitle());
 				try
 				{
 					dialog.ShowDialog(Owner);

@@ -512,7 +512,7 @@ namespace Charting
 
             public void Execute()
             {
-                Owner.AddLogEntry(Printer.ProgramName + StringTable.GetString172() + Printer.Chart.B() + StringTable.GetString174(), Caption, Detail);
+                Owner.AddLogEntry(Printer.ProgramName + StringTable.GetString172() + Printer.Chart.GetTitle() + StringTable.GetString174(), Caption, Detail);
             }
         }
 

@@ -164,7 +164,7 @@ namespace Charting
             // The notification is built from the chart's B() text, the indicator label and a
             // translated suffix.
             NotifyUser(Translations.Translate(StringTable.GetString319()),
-                gt.B() + StringTable.GetString401() + IndicatorCatalog.BuildLabel(ayar) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()),
+                gt.GetTitle() + StringTable.GetString401() + IndicatorCatalog.BuildLabel(ayar) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()),
                 StringTable.GetString324());
         }
         //
@@ -225,7 +225,7 @@ namespace Charting
             {
                 // Custom indicators skip SettingsForm. The cache is cleared and the layout saved
                 // only if the edit is confirmed.
-                if (ConfirmGraphicEdit(ayar, gt.B()))
+                if (ConfirmGraphicEdit(ayar, gt.GetTitle()))
                 {
                     gt.ClearIndicatorCache();
                     SaveChartLayout();

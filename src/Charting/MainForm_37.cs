@@ -215,7 +215,7 @@ namespace Charting
                 Owner.OpenChart(Owner.itemCatalog.Find(loaded.Kod), loaded);
                 // Read again because OpenChart changes which chart A() returns.
                 var reloaded = Owner.chartHost2.ActiveDocument;
-                Log.AppendLine(StringTable.aoc() + ChartStorage.ListNames(StringTable.Jh()).Contains(StringTable.nf()) + StringTable.aoD() + reloaded.B() + StringTable.aod() + chartCount + StringTable.aoE() + Owner.chartHost2.Charts.Count + StringTable.aoe() + objectCount + StringTable.np() + reloaded.Settings.Nesneler.Count + StringTable.aoF() + indicatorCount + StringTable.np() + reloaded.Settings.Gostergeler.Count + StringTable.nc() + reloaded.Settings.Sema);
+                Log.AppendLine(StringTable.aoc() + ChartStorage.ListNames(StringTable.Jh()).Contains(StringTable.nf()) + StringTable.aoD() + reloaded.GetTitle() + StringTable.aod() + chartCount + StringTable.aoE() + Owner.chartHost2.Charts.Count + StringTable.aoe() + objectCount + StringTable.np() + reloaded.Settings.Nesneler.Count + StringTable.aoF() + indicatorCount + StringTable.np() + reloaded.Settings.Gostergeler.Count + StringTable.nc() + reloaded.Settings.Sema);
                 return Owner;
             }
 
