@@ -452,8 +452,8 @@ namespace Charting {
                 public ChartPanel Chart;
 
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.eiy = StringTable.fS();
-                    Owner.Host.chartHost2.d(Chart);
+                    Owner.Host.chartHost2.CurrentLayout = StringTable.fS();
+                    Owner.Host.chartHost2.ActivateDocument(Chart);
                 }
             }
         }
@@ -720,7 +720,7 @@ namespace Charting {
                 /// repaint, then the menu-state refresh.
                 /// </summary>
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.d(Owner.Chart);
+                    Owner.Host.chartHost2.ActivateDocument(Owner.Chart);
                     Callback();
                     Owner.Chart.Invalidate();
                     Owner.Host.RefreshMenuState();
@@ -732,7 +732,7 @@ namespace Charting {
                 public string Timeframe;
 
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.d(Owner.Chart);
+                    Owner.Host.chartHost2.ActivateDocument(Owner.Chart);
                     Owner.Host.SetActiveTimeframe(Timeframe);
                 }
             }
@@ -747,7 +747,7 @@ namespace Charting {
                 public string Kind;
 
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.d(Owner.Chart);
+                    Owner.Host.chartHost2.ActivateDocument(Owner.Chart);
                     Owner.Host.RecordTrade(Owner.Chart, Kind, Holder.Value);
                 }
             }

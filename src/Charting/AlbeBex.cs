@@ -380,7 +380,7 @@ global::Resources.StringTable.akV(),
 global::Resources.StringTable.akv(),
 global::Resources.StringTable.aks()
 });
-this.ActiveEditor = this.Owner.LoadExpertFile(global::Resources.StringTable.akW(), true);
+this.ActiveEditor = this.Owner.OpenEditor(global::Resources.StringTable.akW(), true);
 this.ActiveEditor.GoToLine(5, 12);
 // Captured before Ctrl+F, so the next check confirms the shortcut opened the find window and not
 // the search box.

@@ -225,7 +225,7 @@ namespace Charting
             {
                 ChartHost.settings.AlgoAcik = false;
                 if (ChartHost.Selection != null)
-                    ChartHost.Selection.Active = false;
+                    ChartHost.Selection.IsBusy = false;
 
                 // These four globals are the ones CloseCharts reads, so clearing them here makes
                 // its report reflect only experts started in this run.
@@ -538,7 +538,7 @@ namespace Charting
                 OzelSonuc meta = definition.Meta;
                 bool isShort = definition.Kisa;
 
-                ActiveForm = new SettingsDialog2(indicator, definition, ContextProvider().GetSnapshot())
+                ActiveForm = new SettingsDialog2(indicator, definition, ContextProvider().GetTitle())
                 {
                     StartPosition = FormStartPosition.Manual,
                     Location = new Point(ChartHost.Left + 120, ChartHost.Top + 100)

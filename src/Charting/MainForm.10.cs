@@ -149,7 +149,7 @@ namespace Charting
 			// match this file.
 			if (result != null && invalidateCharts)
 			{
-				foreach (ChartPanel chart in chartHost2.Documents)
+				foreach (ChartPanel chart in chartHost2.Charts)
 				{
 					if (chart.Settings.Gostergeler.Any(context.MatchesFileName))
 					{
@@ -588,7 +588,7 @@ namespace Charting
 				activeIndex = data.Aktif;
 				layout = data.Duzen ?? StringTable.GetString608();
 			}
-			foreach (ChartPanel chart in chartHost2.Documents.ToList())
+			foreach (ChartPanel chart in chartHost2.Charts.ToList())
 			{
 				// Each chart's expert is stopped before the chart is removed from the host.
 				StopExpert(chart, 4);
@@ -602,12 +602,12 @@ namespace Charting
 					OpenChart(instrument, chartSettings);
 				}
 			}
-			if (chartHost2.Documents.Count > 0)
+			if (chartHost2.Charts.Count > 0)
 			{
 				// Charts whose code is missing from the catalog were skipped, so the saved index
 				// is clamped into range. Example: index 5 with 3 open charts selects 2, and -1
 				// selects 0.
-				chartHost2.ActivateDocument(chartHost2.Documents[Math.Max(0, Math.Min(activeIndex, chartHost2.Documents.Count - 1))]);
+				chartHost2.ActivateDocument(chartHost2.Charts[Math.Max(0, Math.Min(activeIndex, chartHost2.Charts.Count - 1))]);
 			}
 			chartHost2.SetLayout(layout ?? StringTable.GetString608());
 			settings.Profil = profile;

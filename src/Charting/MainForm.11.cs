@@ -468,7 +468,7 @@ namespace Charting
             CultureInfo kultur = CultureInfo.InvariantCulture;
             try
             {
-                HesapAnlik anlik = Selection.Compute(StateMap, EvaluateCurrent, EvaluateDefault);
+                HesapAnlik anlik = Selection.BuildAccountSnapshot(StateMap, EvaluateCurrent, EvaluateDefault);
                 // ToDictionary throws on a duplicate id; the catch below then writes an error line
                 // in place of the rows.
                 Dictionary<string, ZalvaRa.Ea.Position> pozisyonlar = anlik.Pozisyonlar.ToDictionary(GetPositionId, PassThroughPosition);

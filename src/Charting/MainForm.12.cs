@@ -215,7 +215,7 @@ namespace Charting
                 ZList.Add(row);
             }
 
-            foreach (ChartPanel chart in chartHost2.Documents)
+            foreach (ChartPanel chart in chartHost2.Charts)
             {
                 // With the option off, charts get null rather than an empty list.
                 chart.Series2 = settings.GecmisGrafikte ? ZList : null;

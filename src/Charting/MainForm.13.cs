@@ -96,13 +96,13 @@ namespace Charting
                 var ta = itemCatalog.Find(JsonHelper.GetString(s, "Talimat"));
                 // Skips unknown instruments, symbols not in the given set, and instruments whose
                 // low is still zero or negative.
-                if (ta == null || !algoSemboller.Contains(ta.DefaultName) || ta.Low() <= 0) continue;
+                if (ta == null || !algoSemboller.Contains(ta.DefaultName) || ta.Low <= 0) continue;
                 var f = JsonHelper.GetDouble(s, "Fiyat");
                 var buy = JsonHelper.GetString(s, "Taraf") == "Buy";
                 // A buy alert fires once the low is at or above the alert price, and a sell alert
                 // once it is at or below it. With Fiyat 10.50, a low of 10.60 fires a buy and
                 // 10.40 does not.
-                if ((buy && ta.Low() >= f) || (!buy && ta.Low() <= f))
+                if ((buy && ta.Low >= f) || (!buy && ta.Low <= f))
                 {
                     // The id is recorded before sending, so each alert fires at most once even if
                     // the price stays past the level.
@@ -163,13 +163,13 @@ namespace Charting
         private Control CreateContentPanel()
         {
             Outline = new NavigationPanel(AppContext.fdu) { Dock = DockStyle.Fill };
-            Outline.InfoBar.A(new Action(CollapseNavigation));
-            Outline.AddAccountSelected(new Action<string>(DictionaryHelper));
-            Outline.AddFolderActivated(new Action<string>(FormatHelper));
-            Outline.AddItemActivated(new Action<string>(OpenPath));
-            Outline.AddFileActivated(new Action<string>(OpenFolderItem));
-            Outline.AddAccountSelected(new Action(ReloadPending));
-            Outline.AddProfileActivated(new Action<string>(OpenSearch));
+            Outline.InfoBar.AddCloseHandler(new Action(CollapseNavigation));
+            Outline.PageActivated += DictionaryHelper;
+            Outline.FolderActivated += FormatHelper;
+            Outline.ItemActivated += OpenPath;
+            Outline.FileActivated += OpenFolderItem;
+            Outline.ArchiveExpanding += ReloadPending;
+            Outline.ProfileActivated += OpenSearch;
             Outline.NavTree.ContextMenuStrip = CreateContextMenu();
             // Panel2 keeps its height when the split is resized, so the navigator does not grow
             // with the window.
@@ -254,7 +254,7 @@ namespace Charting
             ExtractEmbeddedResources();
             WatchCacheFolder();
             RefreshAccounts();
-            Outline.AddAccountSelected(new Action<THesap>(ChangeAccount));
+            Outline.AccountSelected += ChangeAccount;
             RefreshSuggestions();
             BindRefreshButton();
             try
@@ -447,7 +447,7 @@ namespace Charting
                         cozucu.Motor = SandboxHost.GetOrCreateMotor();
                         // Resolving is limited to 5000 ms. A null result becomes a definition that
                         // carries the error text, so the check below treats it as a failure.
-                        kum = ResultCache.A(new Func<KumTanim>(cozucu.ResolveTanim), 5000, out hata) ?? new KumTanim { Meta = new OzelSonuc { Hata = hata } };
+                        kum = ResultCache.Alinmazken(new Func<KumTanim>(cozucu.ResolveTanim), 5000, out hata) ?? new KumTanim { Meta = new OzelSonuc { Hata = hata } };
                     }
                     if (kum.Meta != null && kum.Meta.Hata != null)
                     {

@@ -340,7 +340,7 @@ namespace Charting
             string extension = global::App.FileExtensions.GetExtension(file).TrimStart('.');
             string code = extension == Resources.StringTable.No() ? source : Resources.StringTable.GetString18();
             // If preprocessing fails, the error is ignored and code keeps its initial value.
-            if (extension != Resources.StringTable.No()) { try { code = global::Charting.ShaderPreprocessor.PreprocessFile(System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), file), extension == Resources.StringTable.NP() ? 4 : 5).fdz; } catch { } }
+            if (extension != Resources.StringTable.No()) { try { code = global::Charting.ShaderPreprocessor.PreprocessFile(System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), file), extension == Resources.StringTable.NP() ? 4 : 5).Description; } catch { } }
             System.Collections.Generic.List<object> inputs = new System.Collections.Generic.List<object>();
             foreach (ZalvaRa.Terminal.KumGirdi input in script.Definition.Girdiler) { inputs.Add(new System.Collections.Generic.Dictionary<string, object> { { Resources.StringTable.Hy(), input.Ad }, { Resources.StringTable.Np(), input.Varsayilan } }); }
             string about = script.Definition.Hakkinda ?? Resources.StringTable.GetString18();

@@ -438,7 +438,7 @@ namespace Charting
             settings.Save();
             // The position is persisted before it is sent out. The chart it came from is skipped
             // because it is already at that point.
-            foreach (ChartPanel cw in chartHost2.Documents)
+            foreach (ChartPanel cw in chartHost2.Charts)
                 if (cw != cu) cw.SetPanelLocation(cv);
         }
 
@@ -497,8 +497,8 @@ namespace Charting
             // The header gives the chart count, the active chart (or a fixed placeholder when
             // there is none) and the layout. Each open chart then adds one line with its type,
             // scheme, background colour, scale, indicators and objects.
-            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.GetTitle() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
-            foreach (ChartPanel cv in chartHost2.Documents)
+            cu.Append(Resources.StringTable.na() + chartHost2.Charts.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.GetTitle() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
+            foreach (ChartPanel cv in chartHost2.Charts)
             {
                 cu.Append(Resources.StringTable.fj() + cv.GetTitle() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
             }

@@ -593,7 +593,7 @@ namespace Charting
         private List<KeyValuePair<object, string[]>> BuildNodeStatusList()
         {
             // Only panels with an expert attached are listed, in document order.
-            return chartHost2.Documents.Where(panel => panel.Settings.Uzman != null).Select(BuildNodeStatus).ToList();
+            return chartHost2.Charts.Where(panel => panel.Settings.Uzman != null).Select(BuildNodeStatus).ToList();
         }
 
         private void OnNodeClicked(object node)

@@ -213,8 +213,8 @@ namespace Charting {
             this.detailList.ContextMenuStrip = SortableListView.BuildContextMenu((SortableListView)this.detailList, null);
             this.chartView = new QuoteGrid();
             this.chartView.ItemsProvider = new Func<List<Instrument>>(this.GetAllRecords);
-            this.chartView.AddItemSelected(new Action<Instrument>(this.SelectRecord));
-            this.chartView.AddItemSelected(new Action<Instrument, int>(this.OpenRecordAt));
+            this.chartView.ItemSelected += this.SelectRecord;
+            this.chartView.TradeRequested += this.OpenRecordAt;
             this.chartView.ValueProvider = new Func<Instrument, double>(this.GetRecordWeight);
             this.chartView.IsDarkTheme = new Func<bool>(this.IsTekTikEnabled);
             this.InfoView = new PriceChart();

@@ -644,8 +644,8 @@ namespace Charting
                             lastValues.Add(last < 0 ? StringTable.GetString3900() : line[last].ToString(StringTable.GetString3899(), CultureInfo.InvariantCulture) + StringTable.GetString2014() + (line.Length - 1 - last));
                         }
                         // Each row is marked by whether the number of lines matches the count
-                        // info.Outputs declares.
-                        log.AppendLine((lines.Count == info.Outputs.Length ? StringTable.GetString3902() : StringTable.GetString3901()) + info.Name.PadRight(10) + string.Join(StringTable.GetString854(), lastValues.ToArray()));
+                        // info.LineNames declares.
+                        log.AppendLine((lines.Count == info.LineNames.Length ? StringTable.GetString3902() : StringTable.GetString3901()) + info.Name.PadRight(10) + string.Join(StringTable.GetString854(), lastValues.ToArray()));
                     }
 
                     string[] names = new string[] { StringTable.GetString2338(), StringTable.GetString2339(), StringTable.GetString3350(), StringTable.GetString2348() };

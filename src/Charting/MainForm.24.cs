@@ -31,7 +31,7 @@ namespace Charting
                     // on which keys exist, not on the dictionary's enumeration order.
                     var keysBefore = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedBefore = string.Join(separatorBefore, keysBefore);
-                    Owner.Owner.itemCatalog.Find(Arguments);
+                    Owner.Owner.itemCatalog.Load(Arguments);
                     var separatorAfter = StringTable.fs();
                     var keysAfter = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedAfter = string.Join(separatorAfter, keysAfter);
@@ -154,7 +154,7 @@ namespace Charting
         {
             public string Name;
 
-            public bool MatchesName(IndicatorInfo series) { return series.B == Name; }
+            public bool MatchesName(IndicatorInfo series) { return series.Category == Name; }
         }
 
         private sealed class NodeSelectHandler
@@ -192,9 +192,9 @@ namespace Charting
 
             private static KeyValuePair<object, string[]> ToRow(GostergeAyar indicator)
             {
-                // The second column shows one of two translated texts, chosen by the eah flag.
+                // The second column shows one of two translated texts, chosen by SeparatePane.
                 return new KeyValuePair<object, string[]>(indicator, new[] { IndicatorCatalog.BuildLabel(indicator),
-                    IndicatorCatalog.GetInfo(indicator).eah ? Translations.Translate(StringTable.aDV()) : Translations.Translate(StringTable.aDu()) });
+                    IndicatorCatalog.GetInfo(indicator).SeparatePane ? Translations.Translate(StringTable.aDV()) : Translations.Translate(StringTable.aDu()) });
             }
         }
 

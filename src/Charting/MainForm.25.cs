@@ -219,7 +219,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.apiClient.Delete(Name, this.Parameters);
+                return Owner.session.apiClient.Put(Name, this.Parameters);
             }
         }
         private sealed class TimedAction

@@ -23,15 +23,15 @@ namespace Charting
             public Form RunChecks()
             {
                 // A missing global value reads as NaN. NaN compares false with everything, so the
-                // == 11 and >= 1 checks below fail instead of throwing. If eqt is null, all three
+                // == 11 and >= 1 checks below fail instead of throwing. If Objects is null, all three
                 // objects are null and their checks fail.
-                Func<string, double> cu = (s) => { double dd; return GlobalDegiskenler.TryGet(s, out dd) ? dd : double.NaN; }; PNesne[] cv = CurrentChart.eqt; PNesne cw = cv?.FirstOrDefault((p) => p.Ad == StringTable.asd()); PNesne cx = cv?.FirstOrDefault((p) => p.Ad == StringTable.aSJ()); PNesne cy = cv?.FirstOrDefault((p) => p.Ad == StringTable.aSK());
+                Func<string, double> cu = (s) => { double dd; return GlobalDegiskenler.TryGet(s, out dd) ? dd : double.NaN; }; PNesne[] cv = CurrentChart.Objects; PNesne cw = cv?.FirstOrDefault((p) => p.Ad == StringTable.asd()); PNesne cx = cv?.FirstOrDefault((p) => p.Ad == StringTable.aSJ()); PNesne cy = cv?.FirstOrDefault((p) => p.Ad == StringTable.aSK());
                 ReportCheck(StringTable.aSN(), cx != null && cx.Int(1018, 0L) == 1, StringTable.GetString18());
                 ReportCheck(StringTable.aSn(), cy != null && cy.Str(1003, StringTable.GetString18()) == StringTable.aSm() && cw != null && cw.Str(1003, StringTable.GetString18()) == StringTable.aSO(), cw == null ? StringTable.GetString18() : cw.Str(1003, StringTable.GetString18()));
                 ReportCheck(StringTable.aSo(), cu(StringTable.aqj()) == 11D, cu(StringTable.aqj()).ToString(Culture)); ReportCheck(StringTable.aSP(), cu(StringTable.aqm()) >= 1D, cu(StringTable.aqm()).ToString(Culture));
                 ReportCheck(StringTable.aSp(), cu(StringTable.aqN()) >= 1D && cu(StringTable.aqK()) >= 1D, cu(StringTable.aqN()) + StringTable.du() + cu(StringTable.aqK()));
                 // After StopExpert, eqt must be empty. A null array counts as empty.
-                CurrentChart.a(-1); Owner.StopExpert(CurrentChart, 1); Owner.StopExpert(CurrentChart, 1); ReportCheck(StringTable.aSQ(), CurrentChart.eqt == null || CurrentChart.eqt.Length == 0, StringTable.GetString18());
+                CurrentChart.SetHoverIndex(-1); Owner.StopExpert(CurrentChart, 1); Owner.StopExpert(CurrentChart, 1); ReportCheck(StringTable.aSQ(), CurrentChart.Objects == null || CurrentChart.Objects.Length == 0, StringTable.GetString18());
                 return null;
             }
 

@@ -496,7 +496,7 @@ namespace Charting
                 // Unlike the step runners, this writes only the history report to the log file and
                 // then closes the application.
                 StringBuilder report = new StringBuilder(StringTable.GetString4682() + Host.Layout.Text + StringTable.GetString4683());
-                foreach (KeyValuePair<string, string> entry in Host.Layout.Entries)
+                foreach (KeyValuePair<string, string> entry in Host.Layout.metrics)
                 {
                     report.AppendLine(StringTable.GetString21() + entry.Key + StringTable.GetString2755() + entry.Value);
                 }
@@ -604,7 +604,7 @@ namespace Charting
             public void WriteSelection()
             {
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
-                Log.AppendLine(StringTable.GetString4697() + (chart != null ? chart.GetSymbol() : StringTable.GetString239())
+                Log.AppendLine(StringTable.GetString4697() + (chart != null ? chart.Settings.Kod : StringTable.GetString239())
                     + StringTable.GetString4698() + (chart != null && chart.Series2 != null)
                     + StringTable.GetString4699() + (chart != null ? chart.HitCount : -1));
                 Program.SaveFormScreenshot(Host, BasePath + StringTable.GetString4700());

@@ -148,27 +148,27 @@ namespace Charting
 				// are logged.
 				if (charts.Count >= 4)
 				{
-					Host.chartHost2.B(charts[0]);
-					Host.chartHost2.B(charts[1]);
-					Host.chartHost2.B(charts[2]);
+					Host.chartHost2.PlaceDocument(charts[0]);
+					Host.chartHost2.PlaceDocument(charts[1]);
+					Host.chartHost2.PlaceDocument(charts[2]);
 				}
-				Log.AppendLine(StringTable.aTW() + Host.chartHost2.b());
+				Log.AppendLine(StringTable.aTW() + Host.chartHost2.SlotSummary);
 				if (charts.Count >= 4)
 				{
-					Host.chartHost2.b(charts[1]);
+					Host.chartHost2.HideDocument(charts[1]);
 				}
-				Log.AppendLine(StringTable.aTw() + Host.chartHost2.b());
+				Log.AppendLine(StringTable.aTw() + Host.chartHost2.SlotSummary);
 				Program.SaveFormScreenshot(Host, BasePath + StringTable.aTX());
 			}
 			public void CloseAllPositions()
 			{
-				Host.chartHost2.B();
-				Log.AppendLine(StringTable.aTx() + Host.chartHost2.b());
+				Host.chartHost2.CompactSlots();
+				Log.AppendLine(StringTable.aTx() + Host.chartHost2.SlotSummary);
 				Program.SaveFormScreenshot(Host, BasePath + StringTable.aTY());
 				// The loop iterates a snapshot so it is unaffected if the calls change eiu.
 				foreach (ChartPanel chart in Host.chartHost2.Charts.ToList())
 				{
-					Host.chartHost2.b(chart);
+					Host.chartHost2.HideDocument(chart);
 				}
 				Host.SetChartLayout(StringTable.fS());
 			}

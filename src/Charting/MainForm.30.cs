@@ -200,7 +200,7 @@ public partial class MainForm : Form
 					list.Add(new KeyValuePair<object, string[]>(gostergeler, new string[2]
 					{
 						IndicatorCatalog.BuildLabel(gostergeler),
-						Translations.Translate(IndicatorCatalog.GetInfo(gostergeler).eah ? StringTable.aDV() : StringTable.aDu())
+						Translations.Translate(IndicatorCatalog.GetInfo(gostergeler).SeparatePane ? StringTable.aDV() : StringTable.aDu())
 					}));
 				}
 				return list;
@@ -384,8 +384,8 @@ public partial class MainForm : Form
 			ChartPanel chart = Owner.chartHost2.Charts.FirstOrDefault((ChartPanel panel) => panel.Formatter == Instrument);
 			if (chart != null)
 			{
-				Owner.chartHost2.eiy = StringTable.fS();
-				Owner.chartHost2.d(chart);
+				Owner.chartHost2.CurrentLayout = StringTable.fS();
+				Owner.chartHost2.ActivateDocument(chart);
 			}
 			Program.SaveFormScreenshot(Owner, Path.Combine(OutputFolder, StringTable.GetString4746()));
 			return true;

@@ -558,7 +558,7 @@ namespace Charting
             {
                 // Dropping on a chart selects it first, even if the payload turns out to be
                 // unusable.
-                Owner.chartHost2.d(Target);
+                Owner.chartHost2.ActivateDocument(Target);
                 string text = e.Data.GetData(DataFormats.StringFormat) as string;
                 // Each marker prefix is removed with Substring(9), so these prefixes must be
                 // exactly nine characters long. They are tested in this order, and the first match

@@ -190,7 +190,7 @@ namespace Charting
             {
                 // Charts are matched by Formatter.DefaultName; charts without a formatter or
                 // series are skipped.
-                foreach (ChartPanel chart in chartHost2.Documents)
+                foreach (ChartPanel chart in chartHost2.Charts)
                 {
                     if (((chart.Formatter != null) && (chart.Series != null)) && seen.Contains(chart.Formatter.DefaultName))
                     {
@@ -283,12 +283,12 @@ namespace Charting
             bool connected = this.LastMessage == StringTable.dT();
             this.StatusMessage.Image = (Image) IconFactory.GetIcon(connected ? StringTable.dt() : StringTable.GetString307());
             this.ClockLabel.Image = this.StatusMessage.Image;
-            long received = this.session.apiClient.gew;
+            long received = this.session.apiClient.BytesReceived;
             // Integer division floors the kilobytes, so 5000 bytes shows as 4.
-            this.StatusMessage.Text = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), StringTable.GetString21(), this.session.apiClient.gev, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
+            this.StatusMessage.Text = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), StringTable.GetString21(), this.session.apiClient.RequestCount, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
             this.StatusMessage.ForeColor = connected ? ThemeManager.currentTheme.j : ThemeManager.currentTheme.K;
             // A negative LastRefreshMs leaves that part out of the tooltip.
-            this.ClockLabel.ToolTipText = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), (this.LastRefreshMs >= 0L) ? string.Concat(StringTable.GetString21(), this.LastRefreshMs, StringTable.dv()) : StringTable.GetString18(), StringTable.GetString21(), this.session.apiClient.gev, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
+            this.ClockLabel.ToolTipText = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), (this.LastRefreshMs >= 0L) ? string.Concat(StringTable.GetString21(), this.LastRefreshMs, StringTable.dv()) : StringTable.GetString18(), StringTable.GetString21(), this.session.apiClient.RequestCount, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
         }
 
         public void AppendLogEntry(string source, string message, string kind)

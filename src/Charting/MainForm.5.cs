@@ -31,10 +31,10 @@ namespace Charting
                 // empty.
                 foreach (var j in IndicatorCatalog.Catalog.Where(filter.MatchesName))
                 {
-                    // Each item gets its own handler that holds the filter and the path j.A, so a
+                    // Each item gets its own handler that holds the filter and the path j.Key, so a
                     // click acts on that one entry.
-                    var handler = new NodeSelectHandler { Filter = filter, Host = this, Path = j.A };
-                    parent.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(j.a), null, handler.OnSelect));
+                    var handler = new NodeSelectHandler { Filter = filter, Host = this, Path = j.Key };
+                    parent.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(j.Name), null, handler.OnSelect));
                 }
                 ms.DropDownItems.Add(parent);
             }
@@ -161,9 +161,9 @@ namespace Charting
                 if (f.ShowDialog(this) != DialogResult.OK) return;
             //
             gt.AddIndicator(ayar);
-            // The notification is built from the chart's B() text, the indicator label and a
+            // The journal entry is built from the chart's title, the indicator label and a
             // translated suffix.
-            NotifyUser(Translations.Translate(StringTable.GetString319()),
+            AddLogEntry(Translations.Translate(StringTable.GetString319()),
                 gt.GetTitle() + StringTable.GetString401() + IndicatorCatalog.BuildLabel(ayar) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()),
                 StringTable.GetString324());
         }
@@ -262,7 +262,7 @@ namespace Charting
             kaldir.Click += islem.RemoveAndRefresh;
             sonuc.Add(kaldir);
             //
-            if (IndicatorCatalog.GetInfo(islem.Indicator).eah)
+            if (IndicatorCatalog.GetInfo(islem.Indicator).SeparatePane)
             {
                 // The delete item exists only for indicators whose catalog info has eah set.
                 var sil = new ToolStripMenuItem(Translations.Translate(StringTable.GetString494()));
@@ -559,7 +559,7 @@ namespace Charting
         {
             settings.IslemPaneli = !settings.IslemPaneli;
             // The new state applies to every open chart, not just the active one.
-            foreach (ChartPanel gt in chartHost2.Documents)
+            foreach (ChartPanel gt in chartHost2.Charts)
                 gt.SetPanelVisible(settings.IslemPaneli);
             settings.Save();
         }

@@ -163,7 +163,7 @@ namespace Charting
             // Detached charts created by CreateChart are not hosted documents, so they are
             // refreshed separately.
             this.RefreshDetachedCharts(symbols);
-            foreach (ChartPanel chart in chartHost2.Documents)
+            foreach (ChartPanel chart in chartHost2.Charts)
             {
                 if (chart.Formatter == null || !symbols.Contains(chart.Formatter.DefaultName) || chart.Series == null) continue;
                 chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
@@ -204,7 +204,7 @@ namespace Charting
         }
         private void InvalidateVisibleCharts()
         {
-            if (chartHost2 != null) foreach (ChartPanel chart in chartHost2.Documents) if (chart.Visible) chart.Invalidate();
+            if (chartHost2 != null) foreach (ChartPanel chart in chartHost2.Charts) if (chart.Visible) chart.Invalidate();
         }
         /// <summary>
         /// Requires chart.Series to be non-null, because Bars is read without a check. Without a
@@ -267,7 +267,7 @@ namespace Charting
             // Clamps the stored active index to the charts that actually opened. For example,
             // AktifGrafik 5 with 3 open charts activates index 2, and a negative value activates
             // index 0.
-            if (chartHost2.Documents.Count > 0) chartHost2.ActivateDocument(chartHost2.Documents[Math.Max(0, Math.Min(settings.AktifGrafik, chartHost2.Documents.Count - 1))]);
+            if (chartHost2.Charts.Count > 0) chartHost2.ActivateDocument(chartHost2.Charts[Math.Max(0, Math.Min(settings.AktifGrafik, chartHost2.Charts.Count - 1))]);
             chartHost2.SetLayout(settings.GrafikDuzen ?? Resources.StringTable.GetString608());
             UpdateViewVisibility(); RefreshMenuState(); this.BuildWindowTitle(); UpdateProfileLabel();
             if (!ZalvaRa.Terminal.TAyar.SinamaModu) { SettingsSync.AddChangeListener(new Action<string>(ScheduleUiAction)); SettingsSync.StartSync(session.apiClient, server.Ad + Resources.StringTable.GetString609() + session.UserCode); }
@@ -277,10 +277,10 @@ namespace Charting
             // Until RestoreCharts has run, the stored chart list is left untouched rather than
             // replaced by whatever is open.
             if (chartHost2 == null || !IsCompact) return;
-            settings.Grafikler = chartHost2.Documents.Select<ChartPanel, ZalvaRa.Terminal.GrafikAyar>(GetTabSettings).ToList();
+            settings.Grafikler = chartHost2.Charts.Select<ChartPanel, ZalvaRa.Terminal.GrafikAyar>(GetTabSettings).ToList();
             // When no chart is active, index 0 is stored. RestoreCharts clamps this value back
             // into range.
-            settings.AktifGrafik = chartHost2.ActiveDocument != null ? chartHost2.Documents.IndexOf(chartHost2.ActiveDocument) : 0; settings.GrafikDuzen = chartHost2.CurrentLayout;
+            settings.AktifGrafik = chartHost2.ActiveDocument != null ? chartHost2.Charts.IndexOf(chartHost2.ActiveDocument) : 0; settings.GrafikDuzen = chartHost2.CurrentLayout;
         }
         private void InitializeMenuActions()
         {

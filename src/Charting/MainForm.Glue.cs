@@ -715,7 +715,7 @@ namespace Charting
 
         private CardControl.CardModel BuildChartModel()
         {
-            var model = new CardControl.CardModel { Detail = CurrentFile ?? StringTable.GetString18(), Subtitle = session.FullUserName, Footer = Theme ?? StringTable.GetString18(), Items = new List<CardControl.MetricItem>() };
+            var model = new CardControl.CardModel { Detail = CurrentFile ?? StringTable.GetString18(), Subtitle = session.FullUserName, Footer = Theme ?? StringTable.GetString18() };
             if (Properties != null)
                 foreach (KeyValuePair<string, object> entry in Properties)
                     if (entry.Value is string || entry.Value is ValueType)

@@ -181,8 +181,8 @@ namespace Charting
             // A space as the first character opens the box with the fixed text from GetString18 in
             // place of the typed character.
             activeView = new SuggestBox(handler.Node, instruments, firstChar == ' ' ? StringTable.GetString18() : firstChar.ToString());
-            activeView.AddClosed(handler.OnResolved);
-            activeView.AddClosed(ClearChildWindow);
+            activeView.OnPicked += handler.OnResolved;
+            activeView.Closed += ClearChildWindow;
         }
 
         public SuggestBox GetActiveTool()
