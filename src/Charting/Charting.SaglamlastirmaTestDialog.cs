@@ -517,7 +517,7 @@ namespace Charting
                 TreeNode target = ChartHost.Outline.ExpertsNode.Nodes.Cast<TreeNode>().SelectMany(ChildNodes).FirstOrDefault(HasStringTag);
                 if (target != null)
                 {
-                    ChartHost.Outline.Tree.SelectedNode = target;
+                    ChartHost.Outline.NavTree.SelectedNode = target;
                     target.EnsureVisible();
                 }
                 Report.AppendLine(StringTable.ant() + ChartHost.Outline.ExpertsNode.Nodes.Count + StringTable.anU() + ChartHost.Outline.Describe());

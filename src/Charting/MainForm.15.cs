@@ -47,9 +47,9 @@ namespace Charting
             lock (itemCatalog.SyncRoot)
             {
                 // The lookup runs under the catalog's SyncRoot, like every other read of
-                // SortedInstruments here. An exact Ny match in the sorted list wins, and only when
+                // SortedInstruments here. An exact Name match in the sorted list wins, and only when
                 // there is none does it fall back to itemCatalog.Find.
-                cx = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Ny == cv) ?? itemCatalog.Find(cv);
+                cx = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Name == cv) ?? itemCatalog.Find(cv);
             }
             // An unknown symbol shows a message and leaves the chart as it was.
             if (cx == null)
@@ -736,8 +736,8 @@ namespace Charting
             lock (itemCatalog.SyncRoot)
             {
                 // Unlike ApplyItemToTab, there is no fallback to Find here: null comes back unless
-                // Ny matches exactly.
-                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Ny == cu);
+                // Name matches exactly.
+                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Name == cu);
             }
         }
 

@@ -111,7 +111,7 @@ namespace Charting
                 {
                     // Percent maps linearly from P2 at 0 to P1 at 100. With P2 = 100, P1 = 110 and
                     // percent 61.8 the price is 106.18.
-                    return this.Owner.CurrentObject.A(level, percent, this.Data.Formatter.a(this.Owner.CurrentObject.P2 + (this.Owner.CurrentObject.P1 - this.Owner.CurrentObject.P2) * percent / 100.0));
+                    return this.Owner.CurrentObject.A(level, percent, this.Data.Formatter.FormatPrice(this.Owner.CurrentObject.P2 + (this.Owner.CurrentObject.P1 - this.Owner.CurrentObject.P2) * percent / 100.0));
                 }
             }
             private sealed class SettingLabeler
@@ -123,7 +123,7 @@ namespace Charting
                     // The distance is given in steps of Data.Resolution(): P1 = 1.2000, P2 =
                     // 1.2050 and a resolution of 0.0001 give 50. A null setting yields the
                     // placeholder text instead.
-                    return setting == null ? StringTable.alA() : setting.Tur + StringTable.GetString4932() + this.Data.Formatter.a(setting.P1) + StringTable.GetString4933() + this.Data.Formatter.a(setting.P2) + StringTable.GetString4934() + this.Data.Formatter.a(setting.P3) + StringTable.GetString4935() + (Math.Abs(setting.P2 - setting.P1) / this.Data.Resolution()).ToString(StringTable.Kb()) + StringTable.GetString4936() + ChartPanel.GetRatio(setting).ToString(StringTable.hg());
+                    return setting == null ? StringTable.alA() : setting.Tur + StringTable.GetString4932() + this.Data.Formatter.FormatPrice(setting.P1) + StringTable.GetString4933() + this.Data.Formatter.FormatPrice(setting.P2) + StringTable.GetString4934() + this.Data.Formatter.FormatPrice(setting.P3) + StringTable.GetString4935() + (Math.Abs(setting.P2 - setting.P1) / this.Data.Resolution()).ToString(StringTable.Kb()) + StringTable.GetString4936() + ChartPanel.GetRatio(setting).ToString(StringTable.hg());
                 }
             }
             private sealed class SeriesCalculator

@@ -39,7 +39,7 @@ namespace Charting
             {
                 // Only the top-level nodes are expanded. If loading returns null, no expert is
                 // activated and the step still returns null.
-                Owner.Outline.NavTree.ContextMenuStrip.Close(); foreach (TreeNode cu in Owner.Outline.fyv.Nodes) cu.Expand(); ScriptRecord cv = Owner.LoadExpertFile(StringTable.aRl(), true, false);
+                Owner.Outline.NavTree.ContextMenuStrip.Close(); foreach (TreeNode cu in Owner.Outline.NavTree.Nodes) cu.Expand(); ScriptRecord cv = Owner.LoadExpertFile(StringTable.aRl(), true, false);
                 if (cv != null) { CurrentChart.Settings.Uzman = new UzmanAyar { Dosya = StringTable.aRl() }; Owner.ActivateExpert(CurrentChart, cv); }
                 return null;
             }

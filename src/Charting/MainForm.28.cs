@@ -135,7 +135,7 @@ namespace Charting
                 Host.RefreshSuggestions();
                 List<string> files = ExpertCompiler.ListExpertFiles().Where(file => ExpertCompiler.IsScriptsPath(file)).ToList();
                 Log.AppendLine(StringTable.GetString4645() + string.Join(StringTable.GetString333(), files.ToArray())
-                    + StringTable.GetString4646() + Host.Outline.Tree.Nodes.Count);
+                    + StringTable.GetString4646() + Host.Outline.NavTree.Nodes.Count);
                 // The value is saved before the expert runs, so Cleanup can put it back
                 // afterwards.
                 GlobalDegiskenler.TryGet(StringTable.GetString4647(), out SavedValue);

@@ -492,9 +492,9 @@ namespace Charting
                 // Edit and Delete need any of the three outline selections. The selection item and
                 // the clear item replace each other depending on whether the second kind is
                 // selected. Both also need an active chart.
-                bool hasFirst = Owner.Outline.b() != null;
-                bool hasSecond = Owner.Outline.B() != null;
-                bool hasThird = Owner.Outline.A() != null;
+                bool hasFirst = Owner.Outline.GetSelectedFilePath() != null;
+                bool hasSecond = Owner.Outline.GetSelectedFolderPath() != null;
+                bool hasThird = Owner.Outline.GetSelectedPagePath() != null;
                 EditMenu.Enabled = DeleteMenu.Enabled = hasFirst || hasSecond || hasThird;
                 SelectionMenu.Visible = !hasSecond;
                 SelectionMenu.Enabled = (hasFirst || hasThird) && Owner.chartHost2.ActiveDocument != null;
@@ -760,12 +760,12 @@ namespace Charting
             public void Refresh()
             {
                 Owner.IsEditing = false;
-                Owner.Outline.fyz.Nodes.Clear();
+                Owner.Outline.ArchiveRoot.Nodes.Clear();
                 // An error replaces the whole list with a single coloured node. Rows are not
                 // shown.
                 if (ErrorText != null)
                 {
-                    Owner.Outline.fyz.Nodes.Add(new TreeNode(Translations.Translate(StringTable.GetString4794()) + StringTable.ds() + ErrorText) { ForeColor = ThemeManager.currentTheme.K });
+                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.GetString4794()) + StringTable.ds() + ErrorText) { ForeColor = ThemeManager.currentTheme.K });
                     return;
                 }
                 Dictionary<string, object> row;
@@ -787,14 +787,14 @@ namespace Charting
                         node.ImageKey = StringTable.dd();
                         node.SelectedImageKey = StringTable.dd();
                         node.ToolTipText = JsonHelper.GetString(row, StringTable.Nr());
-                        Owner.Outline.fyz.Nodes.Add(node);
+                        Owner.Outline.ArchiveRoot.Nodes.Add(node);
                     }
                 }
                 // An empty or fully unusable list shows one placeholder node instead of an empty
                 // tree.
-                if (Owner.Outline.fyz.Nodes.Count == 0)
+                if (Owner.Outline.ArchiveRoot.Nodes.Count == 0)
                 {
-                    Owner.Outline.fyz.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.b });
+                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.b });
                 }
                 Owner.Outline.NavTree.ShowNodeToolTips = true;
             }
