@@ -91,13 +91,13 @@ namespace Charting
                     // kod starts at 200, so a request that succeeds fails the check; only a 404
                     // from the API passes.
                     int kod = 200; string detay = StringTable.GetString18();
-                    try { session.Request(yol); }
+                    try { session.apiClient.Get(yol); }
                     catch (ApiException apiEx) { kod = apiEx.StatusCode; detay = apiEx.Message; }
                     S(StringTable.GetString1048(), kod == 404, kod + StringTable.GetString323() + detay);
                     string engel = StringTable.GetString1049();
                     // This request passes only when it throws ArgumentException; an ApiException
                     // records its status code instead.
-                    try { session.Request(StringTable.GetString1050()); }
+                    try { session.apiClient.Get(StringTable.GetString1050()); }
                     catch (ApiException engelEx) { engel = StringTable.GetString1051() + engelEx.StatusCode; }
                     catch (ArgumentException) { engel = StringTable.GetString1052(); }
                     S(StringTable.GetString1053(), engel == StringTable.GetString1052(), engel);
@@ -195,7 +195,7 @@ namespace Charting
                     filtre.Filter = StringTable.GetString18();
                     try
                     {
-                        RestClient.SendRequest(session.Api, StringTable.GetString1059(), StringTable.GetString1070(), new Dictionary<string, object> { { StringTable.GetString386(), hedefSembol }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }, StringTable.GetString1071());
+                        RestClient.SendRequest(session.apiClient, StringTable.GetString1059(), StringTable.GetString1070(), new Dictionary<string, object> { { StringTable.GetString386(), hedefSembol }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }, StringTable.GetString1071());
                     }
                     catch (ApiException yetkiEx)
                     {
@@ -248,8 +248,8 @@ namespace Charting
                         int bekleyen = 0;
                         try
                         {
-                            var durum = session.FetchState();
-                            // If FetchState throws, bekleyen stays 0 and the check below passes.
+                            var durum = session.GetStatusWithRetry();
+                            // If the status request throws, bekleyen stays 0 and the check below passes.
                             bekleyen = JsonHelper.AsArray(JsonHelper.GetValue(durum, StringTable.GetString582())).Length;
                         }
                         catch { }
@@ -268,7 +268,7 @@ namespace Charting
                     }
                 }
 
-                string anahtar = session.apiClient.AuthToken ?? StringTable.GetString18();
+                string anahtar = session.apiClient.SessionToken ?? StringTable.GetString18();
                 string parola = Environment.GetEnvironmentVariable(StringTable.GetString1085()) ?? StringTable.GetString18();
                 var sizintilar = new List<string>();
                 foreach (string dosya in Directory.GetFiles(TAyar.Klasor, StringTable.GetString1086(), SearchOption.AllDirectories))

@@ -30,7 +30,7 @@ namespace Charting
 
                 if (d != Owner.LastMessage)
                 {
-                    Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.ServerName + StringTable.GetString645() + (Owner.LastMessage == StringTable.GetString402() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol2.Length > 8 ? StringTable.GetString325() + Symbol2 : StringTable.GetString18())), Owner.LastMessage == StringTable.GetString402() ? StringTable.GetString324() : StringTable.GetString409());
+                    Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.server.Ad + StringTable.GetString645() + (Owner.LastMessage == StringTable.GetString402() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol2.Length > 8 ? StringTable.GetString325() + Symbol2 : StringTable.GetString18())), Owner.LastMessage == StringTable.GetString402() ? StringTable.GetString324() : StringTable.GetString409());
 
                     if (Owner.IsBusy)
                     {

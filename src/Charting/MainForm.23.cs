@@ -483,11 +483,11 @@ namespace Charting
                 worker.StartMillis = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
                 // Clock difference in minutes, rounded to one decimal: 90,000 ms gives 1.5.
                 Log.AppendLine(StringTable.GetString3960() + Math.Round((Owner.Owner.session.GetTokenExpiry() - worker.StartMillis) / 60000d, 1));
-                string originalToken = Owner.Owner.session.apiClient.AuthToken;
+                string originalToken = Owner.Owner.session.apiClient.SessionToken;
                 // The token must have at least three characters, or Substring throws. Its last
                 // three characters are swapped for a fixed suffix, and line 407 logs whether the
                 // token still differs from the original.
-                Owner.Owner.session.apiClient.AuthToken = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
+                Owner.Owner.session.apiClient.SessionToken = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
                 worker.CurrentTerminal = Owner.Owner.chartHost2.ActiveDocument;
                 // Without a chart or formatter, the queries use a fixed key.
                 worker.TerminalKey = worker.CurrentTerminal != null && worker.CurrentTerminal.Formatter != null ? worker.CurrentTerminal.Formatter.DefaultName : StringTable.GetString604();
@@ -507,7 +507,7 @@ namespace Charting
                     thread.Join(30000);
                 }
                 Log.AppendLine(StringTable.GetString3962() + worker.SuccessCount + StringTable.GetString3963() + string.Join(StringTable.GetString599(), worker.Errors.ToArray()));
-                Log.AppendLine(StringTable.GetString3964() + Counter + StringTable.GetString3965() + (Owner.Owner.session.apiClient.AuthToken != originalToken));
+                Log.AppendLine(StringTable.GetString3964() + Counter + StringTable.GetString3965() + (Owner.Owner.session.apiClient.SessionToken != originalToken));
                 if (worker.CurrentTerminal != null)
                 {
                     // Applying the chart's own timeframe again forces it to reload. The timer
@@ -909,7 +909,7 @@ namespace Charting
             public MainForm Owner;
 
             /// <summary>
-            /// The object parameter matches the thread-pool callback signature. If session.D()
+            /// The object parameter matches the thread-pool callback signature. If session.GetMenuItems()
             /// throws, the check ends silently and no UI work is queued.
             /// </summary>
             public void RunAsync(object state)
@@ -919,7 +919,7 @@ namespace Charting
                 action.Arguments = null;
                 try
                 {
-                    action.Arguments = Owner.session.D();
+                    action.Arguments = Owner.session.GetMenuItems();
                 }
                 catch
                 {

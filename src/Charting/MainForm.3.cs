@@ -528,7 +528,7 @@ namespace Charting
                 latency.Log = new StringBuilder();
                 latency.Counter = 0;
                 // The counter increment is queued on the session before the timer starts.
-                session.Enqueue(latency.IncrementCounter);
+                session.AddErrorListener(latency.IncrementCounter);
                 latency.Timer = new Timer { Interval = 5000 }; latency.Timer.Tick += latency.OnTick8; latency.Timer.Start();
                 return;
             }

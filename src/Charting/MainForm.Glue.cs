@@ -104,7 +104,7 @@ namespace Charting
             var completion = new SaveCompletion { owner = this };
             try
             {
-                completion.savedArgs = session.D();
+                completion.savedArgs = session.GetMenuItems();
                 completion.itemCount = completion.savedArgs.Length;
                 UiDispatch.BeginInvokeSafe(this, completion.FinishSave);
             }

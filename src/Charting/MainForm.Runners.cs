@@ -205,6 +205,20 @@ namespace Charting
             private static Func<ToolStripItem, int> sumSelector;
         }
 
+        private sealed partial class CheckRunner
+        {
+            /// <summary>
+            /// A step is kept when its name starts with one of the filter texts.
+            /// </summary>
+            private sealed class PrefixFilter
+            {
+                public CheckRunner Parent;
+                public string Prefix;
+
+                public bool MatchesPrefix(string text) { return Prefix.StartsWith(text); }
+            }
+        }
+
         private sealed partial class ModalDialogHandler
         {
             public MainForm Owner;
