@@ -43,7 +43,7 @@ namespace Charting
                 // the menu closed.
                 button.HideDropDown();
                 target.PerformClick();
-                LogEntry(StringTable.GetString3762(), Owner.chartHost2.ActiveDocument.Settings.Tf == StringTable.GetString555(), Owner.chartHost2.ActiveDocument.Settings.Tf);
+                LogEntry(StringTable.GetString3762(), Owner.chartHost2.ActiveDocument.Settings.Tf == StringTable.Fr(), Owner.chartHost2.ActiveDocument.Settings.Tf);
                 return Owner;
             }
 
@@ -51,7 +51,7 @@ namespace Charting
             {
                 // Fixes a known timeframe first, so the list read below does not depend on earlier
                 // steps.
-                Owner.SetActiveTimeframe(StringTable.GetString566());
+                Owner.SetActiveTimeframe(StringTable.FX());
                 var button = (ToolStripDropDownButton)Owner.ToolItemsByKey[StringTable.GetString237()];
                 button.ShowDropDown();
                 Application.DoEvents();
@@ -153,7 +153,7 @@ namespace Charting
                 LogEntry(StringTable.GetString3775(),
                     marker != null && Color.FromArgb(marker.Renk).R == 255 && Color.FromArgb(marker.Renk).G == 152 && marker.T1 > 0 && marker.T2 > marker.T1,
                     marker == null ? StringTable.GetString1726() : string.Concat(Color.FromArgb(marker.Renk).Name, StringTable.GetString323(), marker.T1, StringTable.GetString3743(), marker.T2));
-                LogEntry(StringTable.GetString3776(), chart.Settings.Tf == StringTable.GetString566(), chart.Settings.Tf);
+                LogEntry(StringTable.GetString3776(), chart.Settings.Tf == StringTable.FX(), chart.Settings.Tf);
                 chart.Invalidate();
                 return Owner;
             }

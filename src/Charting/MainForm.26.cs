@@ -302,7 +302,7 @@ namespace Charting
                 // The panel count goes into the report so that a failure shows how many panels
                 // exist.
                 ReportCheck(StringTable.GetString4531(), panel != null && panel.Visible, chart.PanelCount.ToString());
-                ReportCheck(StringTable.GetString4532(), panel != null && panel.Formatter != null && panel.Formatter.DefaultName == StringTable.GetString605() && panel.Settings.Tf == StringTable.GetString562() &&
+                ReportCheck(StringTable.GetString4532(), panel != null && panel.Formatter != null && panel.Formatter.DefaultName == StringTable.GetString605() && panel.Settings.Tf == StringTable.FV() &&
                              panel.Width == 420 && panel.Height == 240,
                     panel == null
                         ? StringTable.GetString18()

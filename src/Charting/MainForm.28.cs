@@ -354,7 +354,7 @@ namespace Charting
                 Log.AppendLine(StringTable.GetString4678() + Host.ExtraMap.ContainsKey(chart) + StringTable.GetString4679() + Host.settings.AlgoAcik);
                 // Switches to whichever of the two timeframes is not current, so the timeframe
                 // always changes.
-                Host.SetActiveTimeframe(chart.Settings.Tf == StringTable.GetString566() ? StringTable.GetString569() : StringTable.GetString566());
+                Host.SetActiveTimeframe(chart.Settings.Tf == StringTable.FX() ? StringTable.Fy() : StringTable.FX());
                 Log.AppendLine(StringTable.GetString4680() + Host.settings.AlgoAcik + StringTable.GetString4681());
             }
 
@@ -363,7 +363,7 @@ namespace Charting
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // The expert is stopped before the timeframe and settings are restored.
                 Host.StopExpert(chart, 1);
-                Host.SetActiveTimeframe(StringTable.GetString566());
+                Host.SetActiveTimeframe(StringTable.FX());
                 // The snapshot items map in order onto the fields set in ConfigureMailTest and
                 // RunAlgorithmTest; Item8 is restored in RunMailTest.
                 Host.settings.EpostaAcik = Settings.Item1();

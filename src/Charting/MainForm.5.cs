@@ -653,35 +653,35 @@ namespace Charting
             // owner, so each place needs its own olusur call.
             foreach (var ad in new[]
             {
-                StringTable.GetString554(), StringTable.GetString555(), StringTable.GetString556(), StringTable.GetString557(),
-                StringTable.GetString558(), StringTable.GetString559(), StringTable.GetString560(), StringTable.GetString561(),
-                StringTable.GetString562(), StringTable.GetString563(), StringTable.GetString564()
+                StringTable.FR(), StringTable.Fr(), StringTable.FS(), StringTable.Fs(),
+                StringTable.FT(), StringTable.Ft(), StringTable.FU(), StringTable.Fu(),
+                StringTable.FV(), StringTable.Fv(), StringTable.FW()
             })
                 ilkGrup.DropDownItems.Add(olusur(ad));
             //
             var ikinciGrup = CreateSubmenu(StringTable.GetString565(), new ToolStripItem[0]);
             foreach (var ad in new[]
             {
-                StringTable.GetString566(), StringTable.GetString567(), StringTable.GetString568(), StringTable.GetString569(),
-                StringTable.GetString570(), StringTable.GetString571(), StringTable.GetString572()
+                StringTable.FX(), StringTable.Fx(), StringTable.FY(), StringTable.Fy(),
+                StringTable.FZ(), StringTable.Fz(), StringTable.fA()
             })
                 ikinciGrup.DropDownItems.Add(olusur(ad));
             //
             acilir.MenuItem.DropDownItems.AddRange(new ToolStripItem[]
             {
-                olusur(StringTable.GetString554()),
-                olusur(StringTable.GetString558()),
-                olusur(StringTable.GetString562()),
-                olusur(StringTable.GetString564()),
+                olusur(StringTable.FR()),
+                olusur(StringTable.FT()),
+                olusur(StringTable.FV()),
+                olusur(StringTable.FW()),
                 ilkGrup,
                 CreateSeparator(),
-                olusur(StringTable.GetString566()),
-                olusur(StringTable.GetString569()),
+                olusur(StringTable.FX()),
+                olusur(StringTable.Fy()),
                 ikinciGrup,
                 CreateSeparator(),
-                olusur(StringTable.GetString573()),
-                olusur(StringTable.GetString574()),
-                olusur(StringTable.GetString575())
+                olusur(StringTable.fa()),
+                olusur(StringTable.fB()),
+                olusur(StringTable.fb())
             });
             // Check states are updated whenever the menu opens.
             acilir.MenuItem.DropDownOpening += acilir.OnClick;

@@ -76,7 +76,7 @@ namespace Charting
             {
                 ChartPanel active = chartHost2.ActiveDocument;
                 setting = new ZalvaRa.Terminal.GrafikAyar {
-                    Kod = instrument.DefaultName, Tf = active != null ? active.Settings.Tf : Resources.StringTable.GetString566(),
+                    Kod = instrument.DefaultName, Tf = active != null ? active.Settings.Tf : Resources.StringTable.FX(),
                     Sema = settings.VarsSema, Tur = settings.VarsTur, Izgara = settings.VarsIzgara,
                     Hacim = settings.VarsHacim, AskCizgi = settings.VarsAsk, IslemSeviyeleri = settings.VarsSeviye, OHLC = settings.VarsOHLC
                 };
@@ -256,11 +256,11 @@ namespace Charting
                 {
                     SymbolMatcher matcher = new SymbolMatcher { Symbol4 = code };
                     global::App.Instrument found; lock (itemCatalog.SyncRoot) found = itemCatalog.SortedInstruments.FirstOrDefault(matcher.Matches);
-                    if (found != null) charts.Add(new ZalvaRa.Terminal.GrafikAyar { Kod = found.DefaultName, Tf = Resources.StringTable.GetString566() });
+                    if (found != null) charts.Add(new ZalvaRa.Terminal.GrafikAyar { Kod = found.DefaultName, Tf = Resources.StringTable.FX() });
                 }
                 // Used only when none of the default codes matched: it opens the first instrument
                 // in the sorted catalog. An empty catalog leaves the list empty.
-                if (charts.Count == 0) lock (itemCatalog.SyncRoot) foreach (global::App.Instrument first in itemCatalog.SortedInstruments.Take(1)) charts.Add(new ZalvaRa.Terminal.GrafikAyar { Kod = first.DefaultName, Tf = Resources.StringTable.GetString566() });
+                if (charts.Count == 0) lock (itemCatalog.SyncRoot) foreach (global::App.Instrument first in itemCatalog.SortedInstruments.Take(1)) charts.Add(new ZalvaRa.Terminal.GrafikAyar { Kod = first.DefaultName, Tf = Resources.StringTable.FX() });
             }
             // Saved charts whose symbol no longer exists in the catalog are skipped silently.
             foreach (ZalvaRa.Terminal.GrafikAyar setting in charts) { global::App.Instrument instrument = itemCatalog.Find(setting.Kod); if (instrument != null) this.OpenChart(instrument, setting); }

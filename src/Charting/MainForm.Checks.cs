@@ -235,7 +235,7 @@ namespace Charting
                 Owner.SetToolChecked(Strings.GetString1396(), true);
                 Owner.SetToolChecked(Strings.GetString3547(), false);
                 List<string> names = Owner.ToolItemNames();
-                LogCheck(Strings.GetString3548(), names.IndexOf(Strings.GetString567()) == names.IndexOf(Strings.GetString566()) + 1 && names.IndexOf(Strings.GetString569()) == names.IndexOf(Strings.GetString567()) + 1 && !names.Contains(Strings.GetString554()), string.Join(Strings.GetString599(), names));
+                LogCheck(Strings.GetString3548(), names.IndexOf(Strings.Fx()) == names.IndexOf(Strings.FX()) + 1 && names.IndexOf(Strings.Fy()) == names.IndexOf(Strings.Fx()) + 1 && !names.Contains(Strings.FR()), string.Join(Strings.GetString599(), names));
 
                 ContextMenuStrip menu = new ContextMenuStrip();
                 Owner.PopulateToolItems(menu.Items, menu);
@@ -245,7 +245,7 @@ namespace Charting
                 LogCheck(Strings.GetString3549(), menu.Items.OfType<ToolStripMenuItem>().Count() == 23 && toolItems == names.Count, toolItems + Strings.GetString3550());
                 ToolStripMenuItem toggled = (ToolStripMenuItem)menu.Items[Strings.GetString3551()];
                 toggled.PerformClick();
-                LogCheck(Strings.GetString3552(), Owner.ToolItemNames().Contains(Strings.GetString554()) && toggled.Checked, string.Join(Strings.GetString599(), Owner.ToolItemNames()));
+                LogCheck(Strings.GetString3552(), Owner.ToolItemNames().Contains(Strings.FR()) && toggled.Checked, string.Join(Strings.GetString599(), Owner.ToolItemNames()));
                 using (Bitmap bitmap = new Bitmap(menu.Width, menu.Height))
                 {
                     menu.DrawToBitmap(bitmap, new Rectangle(0, 0, menu.Width, menu.Height));
@@ -410,10 +410,10 @@ namespace Charting
                 SuggestBox second = Owner.GetActiveTool();
                 if (second != null)
                 {
-                    second.SearchBox.Text = Strings.GetString569();
+                    second.SearchBox.Text = Strings.Fy();
                     Application.DoEvents();
                 }
-                LogCheck(Strings.GetString3575(), second != null && second.GetItemTexts().Length > 0 && second.GetItemTexts()[0] == Strings.GetString569(), second == null ? Strings.GetString1726() : string.Join(Strings.GetString333(), second.GetItemTexts()));
+                LogCheck(Strings.GetString3575(), second != null && second.GetItemTexts().Length > 0 && second.GetItemTexts()[0] == Strings.Fy(), second == null ? Strings.GetString1726() : string.Join(Strings.GetString333(), second.GetItemTexts()));
                 if (second != null)
                 {
                     // Escape must close the second box without changing the instrument picked
