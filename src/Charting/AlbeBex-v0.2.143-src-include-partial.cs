@@ -30,10 +30,10 @@ namespace Charting {
                 // The cache is cleared after the inputs and colour are replaced, so the indicator
                 // is computed again with the new values.
                 chart.ClearIndicatorCache();
-                // The layout is saved before settings.B() runs, so that call sees the changed
+                // The layout is saved before settings.Save() runs, so that call sees the changed
                 // indicator.
                 ChartHost.SaveChartLayout();
-                ChartHost.settings.B();
+                ChartHost.settings.Save();
                 // Only custom indicators are counted, as IndicatorCatalog.IsCustom decides.
                 Report.AppendLine(string.Concat(StringTable.anx(), chart.Settings.Gostergeler.Count(IndicatorCatalog.IsCustom), StringTable.anY()));
                 return ChartHost;
@@ -294,14 +294,14 @@ namespace Charting {
                     // MaxJsonLength is raised because JavaScriptSerializer throws once output
                     // exceeds its default limit, and large chart lists could reach it.
                     string snapshot = string.Concat(new JavaScriptSerializer() { MaxJsonLength = int.MaxValue }.Serialize(Chart.settings.Grafikler), Chart.settings.AktifGrafik, Chart.settings.GrafikDuzen);
-                    // settings.B() is called only when the snapshot differs from the last one, so
+                    // settings.Save() is called only when the snapshot differs from the last one, so
                     // ticks with no change do nothing further.
                     if (snapshot != LastSnapshot) {
-                        // LastSnapshot is stored before settings.B(). If B() throws, the same
+                        // LastSnapshot is stored before settings.Save(). If B() throws, the same
                         // snapshot is not tried again until something changes. An exception thrown
                         // earlier leaves LastSnapshot unchanged, so the next tick retries.
                         LastSnapshot = snapshot;
-                        Chart.settings.B();
+                        Chart.settings.Save();
                     }
                 } catch {
                 }
@@ -323,7 +323,7 @@ namespace Charting {
             public void ApplySelectedTemplate() {
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // Choosing the template that is already pending on the chart returned by
-                // chartHost2.A() passes null instead, so a second click toggles it off.
+                // chartHost2.ActiveDocument passes null instead, so a second click toggles it off.
                 Host.SetDrawingMode(chart != null && chart.PendingLabel == TemplateName ? null : TemplateName);
             }
         }
@@ -440,7 +440,7 @@ namespace Charting {
                     handler.Owner = this;
                     handler.Chart = chart;
                     // Numbering starts at 1 because of the pre-increment.
-                    ToolStripMenuItem item = new ToolStripMenuItem(string.Concat(new object[] { StringTable.aBn(), ++number, StringTable.GetString323(), chart.B() }));
+                    ToolStripMenuItem item = new ToolStripMenuItem(string.Concat(new object[] { StringTable.aBn(), ++number, StringTable.GetString323(), chart.GetTitle() }));
                     item.Checked = chart == Host.chartHost2.ActiveDocument;
                     item.Click += new EventHandler(handler.OnClick);
                     RecentChartsMenu.DropDownItems.Add(item);
@@ -452,8 +452,8 @@ namespace Charting {
                 public ChartPanel Chart;
 
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.eiy = StringTable.fS();
-                    Owner.Host.chartHost2.d(Chart);
+                    Owner.Host.chartHost2.CurrentLayout = StringTable.fS();
+                    Owner.Host.chartHost2.ActivateDocument(Chart);
                 }
             }
         }
@@ -471,7 +471,7 @@ namespace Charting {
                     RestoreItemHandler handler = new RestoreItemHandler();
                     handler.Owner = this;
                     handler.Settings = deleted;
-                    Instrument instrument = Chart.itemCatalog.A(deleted.Kod);
+                    Instrument instrument = Chart.itemCatalog.Find(deleted.Kod);
                     // Entries whose code is not found in itemCatalog show the raw code and are
                     // disabled, so OpenChart is never called without an instrument.
                     ToolStripMenuItem item = new ToolStripMenuItem((instrument != null ? instrument.Name : deleted.Kod) + StringTable.fn() + TimeFrames.GetPeriodUnitName(deleted.Tf)) { Enabled = instrument != null };
@@ -493,7 +493,7 @@ namespace Charting {
                     // The entry is removed from the deleted list before the chart is reopened, so
                     // it does not appear there again.
                     Owner.Chart.settings.SilinenGrafikler.Remove(Settings);
-                    Owner.Chart.OpenChart(Owner.Chart.itemCatalog.A(Settings.Kod), Settings);
+                    Owner.Chart.OpenChart(Owner.Chart.itemCatalog.Find(Settings.Kod), Settings);
                 }
             }
         }
@@ -720,7 +720,7 @@ namespace Charting {
                 /// repaint, then the menu-state refresh.
                 /// </summary>
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.d(Owner.Chart);
+                    Owner.Host.chartHost2.ActivateDocument(Owner.Chart);
                     Callback();
                     Owner.Chart.Invalidate();
                     Owner.Host.RefreshMenuState();
@@ -732,7 +732,7 @@ namespace Charting {
                 public string Timeframe;
 
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.d(Owner.Chart);
+                    Owner.Host.chartHost2.ActivateDocument(Owner.Chart);
                     Owner.Host.SetActiveTimeframe(Timeframe);
                 }
             }
@@ -747,7 +747,7 @@ namespace Charting {
                 public string Kind;
 
                 public void OnClick(object sender, EventArgs e) {
-                    Owner.Host.chartHost2.d(Owner.Chart);
+                    Owner.Host.chartHost2.ActivateDocument(Owner.Chart);
                     Owner.Host.RecordTrade(Owner.Chart, Kind, Holder.Value);
                 }
             }
@@ -764,7 +764,7 @@ namespace Charting {
 
             public void Refresh() {
                 Chart.Invalidate();
-                // The info panel is updated only for the chart returned by chartHost2.A() and only
+                // The info panel is updated only for the chart returned by chartHost2.ActiveDocument and only
                 // while the panel is visible. Both calls pass -1.
                 if (Chart == Host.chartHost2.ActiveDocument && Host.infoPanel.Visible) {
                     Host.infoPanel.ShowDetails(Chart, -1);

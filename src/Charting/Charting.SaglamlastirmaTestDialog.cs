@@ -225,7 +225,7 @@ namespace Charting
             {
                 ChartHost.settings.AlgoAcik = false;
                 if (ChartHost.Selection != null)
-                    ChartHost.Selection.Active = false;
+                    ChartHost.Selection.IsBusy = false;
 
                 // These four globals are the ones CloseCharts reads, so clearing them here makes
                 // its report reflect only experts started in this run.
@@ -517,7 +517,7 @@ namespace Charting
                 TreeNode target = ChartHost.Outline.ExpertsNode.Nodes.Cast<TreeNode>().SelectMany(ChildNodes).FirstOrDefault(HasStringTag);
                 if (target != null)
                 {
-                    ChartHost.Outline.Tree.SelectedNode = target;
+                    ChartHost.Outline.NavTree.SelectedNode = target;
                     target.EnsureVisible();
                 }
                 Report.AppendLine(StringTable.ant() + ChartHost.Outline.ExpertsNode.Nodes.Count + StringTable.anU() + ChartHost.Outline.Describe());
@@ -538,7 +538,7 @@ namespace Charting
                 OzelSonuc meta = definition.Meta;
                 bool isShort = definition.Kisa;
 
-                ActiveForm = new SettingsDialog2(indicator, definition, ContextProvider().GetSnapshot())
+                ActiveForm = new SettingsDialog2(indicator, definition, ContextProvider().GetTitle())
                 {
                     StartPosition = FormStartPosition.Manual,
                     Location = new Point(ChartHost.Left + 120, ChartHost.Top + 100)

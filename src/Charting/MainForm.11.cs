@@ -91,13 +91,13 @@ namespace Charting
                     // kod starts at 200, so a request that succeeds fails the check; only a 404
                     // from the API passes.
                     int kod = 200; string detay = StringTable.GetString18();
-                    try { session.Request(yol); }
+                    try { session.apiClient.Get(yol); }
                     catch (ApiException apiEx) { kod = apiEx.StatusCode; detay = apiEx.Message; }
                     S(StringTable.GetString1048(), kod == 404, kod + StringTable.GetString323() + detay);
                     string engel = StringTable.GetString1049();
                     // This request passes only when it throws ArgumentException; an ApiException
                     // records its status code instead.
-                    try { session.Request(StringTable.GetString1050()); }
+                    try { session.apiClient.Get(StringTable.GetString1050()); }
                     catch (ApiException engelEx) { engel = StringTable.GetString1051() + engelEx.StatusCode; }
                     catch (ArgumentException) { engel = StringTable.GetString1052(); }
                     S(StringTable.GetString1053(), engel == StringTable.GetString1052(), engel);
@@ -135,7 +135,7 @@ namespace Charting
                                 // Each opened order's id is kept for closing after the scenario; a
                                 // failed post is only logged, so the list can be shorter than
                                 // adet.
-                                var cevap = JsonHelper.AsDictionary(session.Api.Post(StringTable.GetString1059(), new Dictionary<string, object> { { StringTable.GetString386(), enstruman.DefaultName }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }));
+                                var cevap = JsonHelper.AsDictionary(session.apiClient.Post(StringTable.GetString1059(), new Dictionary<string, object> { { StringTable.GetString386(), enstruman.DefaultName }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }));
                                 acilanlar.Add(JsonHelper.GetString(JsonHelper.AsDictionary(JsonHelper.GetValue(cevap, StringTable.GetString672())), StringTable.GetString661()));
                             }
                             catch (Exception postEx) { baglam.Log.AppendLine(StringTable.GetString1060() + postEx.Message); }
@@ -173,7 +173,7 @@ namespace Charting
                     foreach (string id in acilanlar)
                     {
                         if (string.IsNullOrEmpty(id)) continue;
-                        try { session.Api.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
+                        try { session.apiClient.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
                         catch (Exception kapatEx) { baglam.Log.AppendLine(StringTable.GetString1067() + id + StringTable.GetString401() + kapatEx.Message); }
                     }
                     if (acilanlar.Count > 0)
@@ -195,7 +195,7 @@ namespace Charting
                     filtre.Filter = StringTable.GetString18();
                     try
                     {
-                        RestClient.SendRequest(session.Api, StringTable.GetString1059(), StringTable.GetString1070(), new Dictionary<string, object> { { StringTable.GetString386(), hedefSembol }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }, StringTable.GetString1071());
+                        RestClient.SendRequest(session.apiClient, StringTable.GetString1059(), StringTable.GetString1070(), new Dictionary<string, object> { { StringTable.GetString386(), hedefSembol }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.01 } }, StringTable.GetString1071());
                     }
                     catch (ApiException yetkiEx)
                     {
@@ -248,8 +248,8 @@ namespace Charting
                         int bekleyen = 0;
                         try
                         {
-                            var durum = session.FetchState();
-                            // If FetchState throws, bekleyen stays 0 and the check below passes.
+                            var durum = session.GetStatusWithRetry();
+                            // If the status request throws, bekleyen stays 0 and the check below passes.
                             bekleyen = JsonHelper.AsArray(JsonHelper.GetValue(durum, StringTable.GetString582())).Length;
                         }
                         catch { }
@@ -268,7 +268,7 @@ namespace Charting
                     }
                 }
 
-                string anahtar = session.Api.Token ?? StringTable.GetString18();
+                string anahtar = session.apiClient.SessionToken ?? StringTable.GetString18();
                 string parola = Environment.GetEnvironmentVariable(StringTable.GetString1085()) ?? StringTable.GetString18();
                 var sizintilar = new List<string>();
                 foreach (string dosya in Directory.GetFiles(TAyar.Klasor, StringTable.GetString1086(), SearchOption.AllDirectories))
@@ -372,7 +372,7 @@ namespace Charting
             tarama.Logger = tarama.AppendLogLine;
             // An instrument matching IsPositiveOfKind is preferred, else one matching
             // IsActivePositive; the result can be null.
-            tarama.Instrument = itemCatalog.Items.FirstOrDefault(IsPositiveOfKind) ?? itemCatalog.Items.FirstOrDefault(IsActivePositive);
+            tarama.Instrument = itemCatalog.SortedInstruments.FirstOrDefault(IsPositiveOfKind) ?? itemCatalog.SortedInstruments.FirstOrDefault(IsActivePositive);
             tarama.ActiveWindow = null;
             tarama.SelectedRow = null;
             tarama.PendingRow = null;
@@ -431,13 +431,13 @@ namespace Charting
             foreach (Dictionary<string, object> kayit in JsonHelper.AsArray(JsonHelper.GetValue(StateMap, StringTable.GetString582())).Select(JsonHelper.AsDictionary).Where(filtre.IsUnseenRow))
             {
                 string id = JsonHelper.GetString(kayit, StringTable.GetString661());
-                try { session.Api.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
+                try { session.apiClient.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), id } }); }
                 catch { }
             }
             foreach (Dictionary<string, object> kayit in JsonHelper.AsArray(JsonHelper.GetValue(StateMap, StringTable.GetString583())).Select(JsonHelper.AsDictionary).Where(filtre.IsNotSeen))
             {
                 string id = JsonHelper.GetString(kayit, StringTable.GetString661());
-                try { session.Api.Delete(StringTable.GetString671() + Uri.EscapeDataString(id)); }
+                try { session.apiClient.Delete(StringTable.GetString671() + Uri.EscapeDataString(id)); }
                 catch { }
             }
             QueueBackgroundWork();
@@ -468,7 +468,7 @@ namespace Charting
             CultureInfo kultur = CultureInfo.InvariantCulture;
             try
             {
-                HesapAnlik anlik = Selection.Compute(StateMap, EvaluateCurrent, EvaluateDefault);
+                HesapAnlik anlik = Selection.BuildAccountSnapshot(StateMap, EvaluateCurrent, EvaluateDefault);
                 // ToDictionary throws on a duplicate id; the catch below then writes an error line
                 // in place of the rows.
                 Dictionary<string, ZalvaRa.Ea.Position> pozisyonlar = anlik.Pozisyonlar.ToDictionary(GetPositionId, PassThroughPosition);

@@ -38,8 +38,8 @@ namespace Charting
                     Height = 58,
                     Padding = new Padding(10, 8, 10, 0),
                     BackColor = ThemeManager.currentTheme.a,
-                    Text = Translations.Translate(StringTable.Hi()) + ": " + AppContext.fdu + "\r\n"
-                         + Translations.Translate(StringTable.HJ()) + ": " + session.geb + "\r\n"
+                    Text = Translations.Translate(StringTable.Hi()) + ": " + AppContext.Title + "\r\n"
+                         + Translations.Translate(StringTable.HJ()) + ": " + session.FullUserName + "\r\n"
                          + Translations.Translate(StringTable.GetString4()) + ": " + Formatter.FormatDateStringLong(JsonHelper.GetString(sinyal, StringTable.MA()))
                 };
                 secim.TextBox = new TextBox
@@ -71,7 +71,7 @@ namespace Charting
             }
             // Runs after the dialog closes. The send is queued on the thread pool so the UI does
             // not wait for it.
-            if (!JsonHelper.GetBool(sinyal, "Dagitildi") && !session.gec)
+            if (!JsonHelper.GetBool(sinyal, "Dagitildi") && !session.IsRestricted)
             {
                 var gonderici = new RemoteSender();
                 gonderici.Owner = this;
@@ -93,16 +93,16 @@ namespace Charting
             {
                 var aid = JsonHelper.GetString(s, StringTable.Gs());
                 if (HistoryKeys.Contains(aid)) continue;
-                var ta = itemCatalog.A(JsonHelper.GetString(s, "Talimat"));
+                var ta = itemCatalog.Find(JsonHelper.GetString(s, "Talimat"));
                 // Skips unknown instruments, symbols not in the given set, and instruments whose
                 // low is still zero or negative.
-                if (ta == null || !algoSemboller.Contains(ta.DefaultName) || ta.Low() <= 0) continue;
+                if (ta == null || !algoSemboller.Contains(ta.DefaultName) || ta.Low <= 0) continue;
                 var f = JsonHelper.GetDouble(s, "Fiyat");
                 var buy = JsonHelper.GetString(s, "Taraf") == "Buy";
                 // A buy alert fires once the low is at or above the alert price, and a sell alert
                 // once it is at or below it. With Fiyat 10.50, a low of 10.60 fires a buy and
                 // 10.40 does not.
-                if ((buy && ta.Low() >= f) || (!buy && ta.Low() <= f))
+                if ((buy && ta.Low >= f) || (!buy && ta.Low <= f))
                 {
                     // The id is recorded before sending, so each alert fires at most once even if
                     // the price stays past the level.
@@ -127,8 +127,8 @@ namespace Charting
                 Host = settings.SmtpSunucu, Port = settings.SmtpPort, EnableSsl = settings.SmtpSsl,
                 UserName = settings.SmtpKullanici, Password = settings.SmtpParola, FromAddress = settings.EpostaKimden, ToAddress = settings.EpostaKime
             };
-            kaydedici.FileName = Master.a + StringTable.GetString325() + Translations.Translate("AlgoSinyal") + ": " + ta.Name;
-            kaydedici.Target = konu + "\r\n" + Translations.Translate(StringTable.mM()) + ": " + session.gdz + StringTable.fj() + server.Ad + "\r\n" + DateTime.Now.ToString("d MMMM yyyy dddd HH:mm:ss:fff");
+            kaydedici.FileName = Master.ProductName + StringTable.GetString325() + Translations.Translate("AlgoSinyal") + ": " + ta.Name;
+            kaydedici.Target = konu + "\r\n" + Translations.Translate(StringTable.mM()) + ": " + session.UserCode + StringTable.fj() + server.Ad + "\r\n" + DateTime.Now.ToString("d MMMM yyyy dddd HH:mm:ss:fff");
             ThreadPool.QueueUserWorkItem(kaydedici.Save);
         }
         #endregion
@@ -144,8 +144,8 @@ namespace Charting
         private void BuildAboutPanel()
         {
             ScrollPanel.Controls.Clear();
-            var logo = new PictureBox { Image = AppContext.B(), SizeMode = PictureBoxSizeMode.Zoom, Bounds = new Rectangle(24, 16, 96, 96) };
-            var firma = new Label { Text = AppContext.fdu, Font = new Font("Segoe UI", 15F, FontStyle.Bold), AutoSize = true, Location = new Point(140, 18) };
+            var logo = new PictureBox { Image = AppContext.GetLogo(), SizeMode = PictureBoxSizeMode.Zoom, Bounds = new Rectangle(24, 16, 96, 96) };
+            var firma = new Label { Text = AppContext.Title, Font = new Font("Segoe UI", 15F, FontStyle.Bold), AutoSize = true, Location = new Point(140, 18) };
             var bilgi = new List<string> { Translations.Translate("Platform") + ": " + server.Ad };
             // Empty web or phone entries are left out. The platform line is always present.
             if (AppContext.fdx.Length > 0) bilgi.Add(Translations.Translate("Web") + ": " + AppContext.fdx);
@@ -162,14 +162,14 @@ namespace Charting
         #region Uzman Paneli
         private Control CreateContentPanel()
         {
-            Outline = new NavigationPanel(AppContext.fdu) { Dock = DockStyle.Fill };
-            Outline.InfoBar.A(new Action(CollapseNavigation));
-            Outline.AddAccountSelected(new Action<string>(DictionaryHelper));
-            Outline.AddFolderActivated(new Action<string>(FormatHelper));
-            Outline.AddItemActivated(new Action<string>(OpenPath));
-            Outline.AddFileActivated(new Action<string>(OpenFolderItem));
-            Outline.AddAccountSelected(new Action(ReloadPending));
-            Outline.AddProfileActivated(new Action<string>(OpenSearch));
+            Outline = new NavigationPanel(AppContext.Title) { Dock = DockStyle.Fill };
+            Outline.InfoBar.AddCloseHandler(new Action(CollapseNavigation));
+            Outline.PageActivated += DictionaryHelper;
+            Outline.FolderActivated += FormatHelper;
+            Outline.ItemActivated += OpenPath;
+            Outline.FileActivated += OpenFolderItem;
+            Outline.ArchiveExpanding += ReloadPending;
+            Outline.ProfileActivated += OpenSearch;
             Outline.NavTree.ContextMenuStrip = CreateContextMenu();
             // Panel2 keeps its height when the split is resized, so the navigator does not grow
             // with the window.
@@ -242,7 +242,7 @@ namespace Charting
         {
             Selection = new AccountMonitor(session, itemCatalog);
             Selection.IsBusy = settings.AlgoAcik;
-            Selection.IsRunning = session.C(StringTable.GZ());
+            Selection.IsRunning = session.HasPermission(StringTable.GZ());
             Selection.TradeNotified = new Action<ExpertHost, string, string>(OpenNodeDocument);
             Selection.MessageLogged = new Action<string, string>(OpenRecordAt);
             Selection.PositionNotified = new Action<ExpertHost, string>(ApplyNodeName);
@@ -254,7 +254,7 @@ namespace Charting
             ExtractEmbeddedResources();
             WatchCacheFolder();
             RefreshAccounts();
-            Outline.AddAccountSelected(new Action<THesap>(ChangeAccount));
+            Outline.AccountSelected += ChangeAccount;
             RefreshSuggestions();
             BindRefreshButton();
             try
@@ -309,7 +309,7 @@ namespace Charting
                 ChartPanel aktif = chartHost2.ActiveDocument;
                 if (aktif != null && aktif.Settings.Uzman != null) s = aktif.Settings.Uzman.Dosya;
             }
-            if (s != null) LoadExpertFile(s, false); else W();
+            if (s != null) LoadExpertFile(s, false); else ShowNoExpertSelected();
         }
         #endregion
 
@@ -349,7 +349,7 @@ namespace Charting
         public void RefreshAccounts()
         {
             if (Outline == null) return;
-            Outline.RebuildAccountTree(settings.Hesaplar, server.Ad, session.gea, session.gdz, session.geb);
+            Outline.RebuildAccountTree(settings.Hesaplar, server.Ad, settings.SonEmail, session.UserCode, session.FullUserName);
         }
         private void ExtractEmbeddedResources()
         {
@@ -405,7 +405,7 @@ namespace Charting
         private void ToggleAlgorithm(object nesne, EventArgs e)
         {
             settings.AlgoAcik = !settings.AlgoAcik;
-            settings.B();
+            settings.Save();
             if (Selection != null) Selection.IsBusy = settings.AlgoAcik;
             AddLogEntry(Translations.Translate("Uyarı"), Translations.Translate(settings.AlgoAcik ? "AlgoAcildi" : "AlgoKapatildi"), StringTable.GetString324());
             UpdateAlgoButton();
@@ -447,7 +447,7 @@ namespace Charting
                         cozucu.Motor = SandboxHost.GetOrCreateMotor();
                         // Resolving is limited to 5000 ms. A null result becomes a definition that
                         // carries the error text, so the check below treats it as a failure.
-                        kum = ResultCache.A(new Func<KumTanim>(cozucu.ResolveTanim), 5000, out hata) ?? new KumTanim { Meta = new OzelSonuc { Hata = hata } };
+                        kum = ResultCache.Alinmazken(new Func<KumTanim>(cozucu.ResolveTanim), 5000, out hata) ?? new KumTanim { Meta = new OzelSonuc { Hata = hata } };
                     }
                     if (kum.Meta != null && kum.Meta.Hata != null)
                     {
@@ -488,7 +488,7 @@ namespace Charting
                 string iletisim = string.Format(StringTable.mU(), dosya, toplam, Translations.Translate("Cokusu"), indeks, Translations.Translate("MsAdim"), sw.ElapsedMilliseconds);
                 AddLogEntry(baslik, iletisim, (sonuc == null) ? StringTable.GetString320() : StringTable.GetString324());
                 // A failure outside a refresh opens the toolbox so the messages are visible.
-                if (sonuc == null && !IsRefreshing) { settings.ToolboxAcik = true; ApplyPanelVisibility(); BackupWorkspace.a(8); }
+                if (sonuc == null && !IsRefreshing) { settings.ToolboxAcik = true; ApplyPanelVisibility(); BackupWorkspace.SelectPage(8); }
             }
             RefreshSuggestions();
             return sonuc;
@@ -527,11 +527,11 @@ namespace Charting
             // startup argument.
             if (uzman.Definition.Girdiler.Length > 0 && Program.StartupArgument == null)
             {
-                using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.B()))
+                using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.GetTitle()))
                     if (d.ShowDialog(this) != DialogResult.OK) return;
             }
 
-            if (grafik.Formatter == null || grafik.Series == null || !grafik.Series.euf) { statusLabel.Text = Translations.Translate("GrafikVeriUzmanGelecek"); return; }
+            if (grafik.Formatter == null || grafik.Series == null || !grafik.Series.IsLoaded) { statusLabel.Text = Translations.Translate("GrafikVeriUzmanGelecek"); return; }
 
             // Test runs are kept in PublicPanels, not ExtraMap, so they never bind to the chart.
             // HandleExpertFinished only removes them from that list.
@@ -577,7 +577,7 @@ namespace Charting
                 ayar.Girdiler = new Dictionary<string, string>(grafik.Settings.Uzman.Girdiler);
                 ayar.AlgoIzin = grafik.Settings.Uzman.AlgoIzin;
             }
-            using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.B()))
+            using (var d = new SettingsDialog(ayar, uzman.Definition, grafik.GetTitle()))
                 if (d.ShowDialog(this) != DialogResult.OK) return;
             // Stopping with reset 1 clears and saves the old expert before the new settings are
             // stored and saved.
@@ -592,7 +592,7 @@ namespace Charting
             if (grafik.Formatter == null || grafik.Series == null) return;
             // Until series data is ready, the chart is queued in OrderedItems with the file stem
             // as its caption instead of being started.
-            if (!grafik.Series.euf)
+            if (!grafik.Series.IsLoaded)
             {
                 if (!OrderedItems.Contains(grafik)) OrderedItems.Add(grafik);
                 grafik.Caption = ExpertCompiler.GetFileStem(grafik.Settings.Uzman.Dosya);

@@ -24,7 +24,7 @@ namespace Charting
                 AlgoIzin = chart.Settings.Uzman.AlgoIzin,
                 Girdiler = new System.Collections.Generic.Dictionary<string, string>(chart.Settings.Uzman.Girdiler)
             };
-            using (global::App.SettingsDialog dialog = new global::App.SettingsDialog(edited, script.Definition, chart.B()))
+            using (global::App.SettingsDialog dialog = new global::App.SettingsDialog(edited, script.Definition, chart.GetTitle()))
             {
                 // Edits live in the copy created above it, so they can still be read after the
                 // dialog is disposed.
@@ -262,7 +262,7 @@ namespace Charting
                     // Disposed charts are dropped. Charts without series data or a formatter stay
                     // queued for a later call.
                     if (chart.IsDisposed) { this.OrderedItems.Remove(chart); continue; }
-                    if (chart.Series == null || !chart.Series.euf || chart.Formatter == null || chart.Settings.Uzman == null) { continue; }
+                    if (chart.Series == null || !chart.Series.IsLoaded || chart.Formatter == null || chart.Settings.Uzman == null) { continue; }
                     this.OrderedItems.Remove(chart);
                     ScriptRecord script = this.LoadExpertFile(chart.Settings.Uzman.Dosya, false, false);
                     // If the file no longer loads, the caption is cleared and the chart is not
@@ -290,7 +290,7 @@ namespace Charting
             {
                 ChartPanel chart = entry.Key;
                 // Only charts whose formatter key is in changedSymbols get a tick.
-                if (chart.Formatter == null || chart.Series == null || !changedSymbols.Contains(chart.Formatter.frz)) { continue; }
+                if (chart.Formatter == null || chart.Series == null || !changedSymbols.Contains(chart.Formatter.DefaultName)) { continue; }
                 entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), chart.Series.Bars.ToArray());
             }
         }
@@ -340,7 +340,7 @@ namespace Charting
             string extension = global::App.FileExtensions.GetExtension(file).TrimStart('.');
             string code = extension == Resources.StringTable.No() ? source : Resources.StringTable.GetString18();
             // If preprocessing fails, the error is ignored and code keeps its initial value.
-            if (extension != Resources.StringTable.No()) { try { code = global::Charting.ShaderPreprocessor.PreprocessFile(System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), file), extension == Resources.StringTable.NP() ? 4 : 5).fdz; } catch { } }
+            if (extension != Resources.StringTable.No()) { try { code = global::Charting.ShaderPreprocessor.PreprocessFile(System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), file), extension == Resources.StringTable.NP() ? 4 : 5).Description; } catch { } }
             System.Collections.Generic.List<object> inputs = new System.Collections.Generic.List<object>();
             foreach (ZalvaRa.Terminal.KumGirdi input in script.Definition.Girdiler) { inputs.Add(new System.Collections.Generic.Dictionary<string, object> { { Resources.StringTable.Hy(), input.Ad }, { Resources.StringTable.Np(), input.Varsayilan } }); }
             string about = script.Definition.Hakkinda ?? Resources.StringTable.GetString18();

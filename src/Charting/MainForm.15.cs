@@ -47,9 +47,9 @@ namespace Charting
             lock (itemCatalog.SyncRoot)
             {
                 // The lookup runs under the catalog's SyncRoot, like every other read of
-                // SortedInstruments here. An exact Ny match in the sorted list wins, and only when
+                // SortedInstruments here. An exact Name match in the sorted list wins, and only when
                 // there is none does it fall back to itemCatalog.Find.
-                cx = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Ny == cv) ?? itemCatalog.Find(cv);
+                cx = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Name == cv) ?? itemCatalog.Find(cv);
             }
             // An unknown symbol shows a message and leaves the chart as it was.
             if (cx == null)
@@ -438,7 +438,7 @@ namespace Charting
             settings.Save();
             // The position is persisted before it is sent out. The chart it came from is skipped
             // because it is already at that point.
-            foreach (ChartPanel cw in chartHost2.Documents)
+            foreach (ChartPanel cw in chartHost2.Charts)
                 if (cw != cu) cw.SetPanelLocation(cv);
         }
 
@@ -497,10 +497,10 @@ namespace Charting
             // The header gives the chart count, the active chart (or a fixed placeholder when
             // there is none) and the layout. Each open chart then adds one line with its type,
             // scheme, background colour, scale, indicators and objects.
-            cu.Append(Resources.StringTable.na() + chartHost2.Documents.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.B() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
-            foreach (ChartPanel cv in chartHost2.Documents)
+            cu.Append(Resources.StringTable.na() + chartHost2.Charts.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.GetTitle() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
+            foreach (ChartPanel cv in chartHost2.Charts)
             {
-                cu.Append(Resources.StringTable.fj() + cv.B() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
+                cu.Append(Resources.StringTable.fj() + cv.GetTitle() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
             }
             return cu.ToString();
         }
@@ -520,7 +520,7 @@ namespace Charting
                 // Any exception from the request, the JSON conversion or the per-entry text is
                 // returned as a message string, so the caller always gets text and never an
                 // exception.
-                var cu = global::App.JsonHelper.AsDictionary(session.apiClient.A(Resources.StringTable.nG()));
+                var cu = global::App.JsonHelper.AsDictionary(session.apiClient.Get(Resources.StringTable.nG()));
                 // Only entries whose text passes HasStartPrefix are kept, joined with one
                 // separator.
                 return string.Join(Resources.StringTable.GetString333(), global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(cu, Resources.StringTable.ng())).Select(cv => GetObjectText(cv)).Where(cw => HasStartPrefix(cw)).ToArray());
@@ -736,8 +736,8 @@ namespace Charting
             lock (itemCatalog.SyncRoot)
             {
                 // Unlike ApplyItemToTab, there is no fallback to Find here: null comes back unless
-                // Ny matches exactly.
-                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Ny == cu);
+                // Name matches exactly.
+                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Name == cu);
             }
         }
 

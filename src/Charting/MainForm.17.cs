@@ -91,7 +91,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchAccountRecord()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1452()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1452()));
         }
 
         private void FillAccountList(Dictionary<string, object> data)
@@ -119,7 +119,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchProfile()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1457()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1457()));
         }
 
         private void FillMessageList(Dictionary<string, object> data)
@@ -171,7 +171,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchTaskRecord()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1458()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1458()));
         }
 
         private void FillTaskList(Dictionary<string, object> data)
@@ -225,7 +225,7 @@ namespace Charting
 
         private Dictionary<string, object> FetchCounters()
         {
-            return JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1467()));
+            return JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1467()));
         }
 
         private void FillAlertList(Dictionary<string, object> data)
@@ -593,7 +593,7 @@ namespace Charting
         private List<KeyValuePair<object, string[]>> BuildNodeStatusList()
         {
             // Only panels with an expert attached are listed, in document order.
-            return chartHost2.Documents.Where(panel => panel.Settings.Uzman != null).Select(BuildNodeStatus).ToList();
+            return chartHost2.Charts.Where(panel => panel.Settings.Uzman != null).Select(BuildNodeStatus).ToList();
         }
 
         private void OnNodeClicked(object node)
@@ -619,7 +619,7 @@ namespace Charting
                     : Translations.Translate(StringTable.GetString1475());
             // The row holds the expert file stem, the panel's B() text and the status. The panel
             // object is the key, so clicks can cast it back to ChartPanel.
-            return new KeyValuePair<object, string[]>(panel, new[] { ExpertCompiler.GetFileStem(panel.Settings.Uzman.Dosya), panel.B(), status });
+            return new KeyValuePair<object, string[]>(panel, new[] { ExpertCompiler.GetFileStem(panel.Settings.Uzman.Dosya), panel.GetTitle(), status });
         }
 
         private void OnReloadClick(object sender, EventArgs e)
@@ -638,7 +638,7 @@ namespace Charting
             try
             {
                 // The request runs on the calling thread. Only the result is posted to the UI.
-                closure.Data = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(session.apiClient.A(StringTable.GetString1479())), StringTable.GetString1480()));
+                closure.Data = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1479())), StringTable.GetString1480()));
             }
             catch (Exception ex)
             {

@@ -29,11 +29,11 @@ namespace Charting
                     var separatorBefore = StringTable.fs();
                     // Keys are sorted before joining so the before/after comparison depends only
                     // on which keys exist, not on the dictionary's enumeration order.
-                    var keysBefore = Owner.Owner.itemCatalog.ftc.Keys.OrderBy(key => key).ToArray();
+                    var keysBefore = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedBefore = string.Join(separatorBefore, keysBefore);
-                    Owner.Owner.itemCatalog.A(Arguments);
+                    Owner.Owner.itemCatalog.Load(Arguments);
                     var separatorAfter = StringTable.fs();
-                    var keysAfter = Owner.Owner.itemCatalog.ftc.Keys.OrderBy(key => key).ToArray();
+                    var keysAfter = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedAfter = string.Join(separatorAfter, keysAfter);
                     // A changed key set rebuilds the symbol list; an unchanged set only refreshes
                     // the existing items, passing null.
@@ -42,7 +42,7 @@ namespace Charting
                     // Runs only when StateMap exists, and then passes every current catalog key,
                     // not just the changed ones.
                     if (Owner.Owner.StateMap != null)
-                        Owner.Owner.RefreshChangedItems(new HashSet<string>(Owner.Owner.itemCatalog.ftc.Keys));
+                        Owner.Owner.RefreshChangedItems(new HashSet<string>(Owner.Owner.itemCatalog.Instruments.Keys));
                 }
             }
         }
@@ -154,7 +154,7 @@ namespace Charting
         {
             public string Name;
 
-            public bool MatchesName(IndicatorInfo series) { return series.B == Name; }
+            public bool MatchesName(IndicatorInfo series) { return series.Category == Name; }
         }
 
         private sealed class NodeSelectHandler
@@ -192,9 +192,9 @@ namespace Charting
 
             private static KeyValuePair<object, string[]> ToRow(GostergeAyar indicator)
             {
-                // The second column shows one of two translated texts, chosen by the eah flag.
+                // The second column shows one of two translated texts, chosen by SeparatePane.
                 return new KeyValuePair<object, string[]>(indicator, new[] { IndicatorCatalog.BuildLabel(indicator),
-                    IndicatorCatalog.GetInfo(indicator).eah ? Translations.Translate(StringTable.aDV()) : Translations.Translate(StringTable.aDu()) });
+                    IndicatorCatalog.GetInfo(indicator).SeparatePane ? Translations.Translate(StringTable.aDV()) : Translations.Translate(StringTable.aDu()) });
             }
         }
 
@@ -351,7 +351,7 @@ namespace Charting
                 ChartHost.RefreshSuggestions();
 
                 // A null Series is reported as zero bars.
-                Report.AppendLine(StringTable.aMs() + ContextProvider().B() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.Bars.Count : 0) + StringTable.aMt() +
+                Report.AppendLine(StringTable.aMs() + ContextProvider().GetTitle() + StringTable.aMT() + (ContextProvider().Series != null ? ContextProvider().Series.Bars.Count : 0) + StringTable.aMt() +
                                ResultCache.GetCachedFiles().Count(StartsWithMarker));
                 return null;
             }

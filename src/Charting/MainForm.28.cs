@@ -135,7 +135,7 @@ namespace Charting
                 Host.RefreshSuggestions();
                 List<string> files = ExpertCompiler.ListExpertFiles().Where(file => ExpertCompiler.IsScriptsPath(file)).ToList();
                 Log.AppendLine(StringTable.GetString4645() + string.Join(StringTable.GetString333(), files.ToArray())
-                    + StringTable.GetString4646() + Host.Outline.Tree.Nodes.Count);
+                    + StringTable.GetString4646() + Host.Outline.NavTree.Nodes.Count);
                 // The value is saved before the expert runs, so Cleanup can put it back
                 // afterwards.
                 GlobalDegiskenler.TryGet(StringTable.GetString4647(), out SavedValue);
@@ -354,7 +354,7 @@ namespace Charting
                 Log.AppendLine(StringTable.GetString4678() + Host.ExtraMap.ContainsKey(chart) + StringTable.GetString4679() + Host.settings.AlgoAcik);
                 // Switches to whichever of the two timeframes is not current, so the timeframe
                 // always changes.
-                Host.SetActiveTimeframe(chart.Settings.Tf == StringTable.GetString566() ? StringTable.GetString569() : StringTable.GetString566());
+                Host.SetActiveTimeframe(chart.Settings.Tf == StringTable.FX() ? StringTable.Fy() : StringTable.FX());
                 Log.AppendLine(StringTable.GetString4680() + Host.settings.AlgoAcik + StringTable.GetString4681());
             }
 
@@ -363,7 +363,7 @@ namespace Charting
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
                 // The expert is stopped before the timeframe and settings are restored.
                 Host.StopExpert(chart, 1);
-                Host.SetActiveTimeframe(StringTable.GetString566());
+                Host.SetActiveTimeframe(StringTable.FX());
                 // The snapshot items map in order onto the fields set in ConfigureMailTest and
                 // RunAlgorithmTest; Item8 is restored in RunMailTest.
                 Host.settings.EpostaAcik = Settings.Item1();
@@ -496,7 +496,7 @@ namespace Charting
                 // Unlike the step runners, this writes only the history report to the log file and
                 // then closes the application.
                 StringBuilder report = new StringBuilder(StringTable.GetString4682() + Host.Layout.Text + StringTable.GetString4683());
-                foreach (KeyValuePair<string, string> entry in Host.Layout.Entries)
+                foreach (KeyValuePair<string, string> entry in Host.Layout.metrics)
                 {
                     report.AppendLine(StringTable.GetString21() + entry.Key + StringTable.GetString2755() + entry.Value);
                 }
@@ -604,7 +604,7 @@ namespace Charting
             public void WriteSelection()
             {
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
-                Log.AppendLine(StringTable.GetString4697() + (chart != null ? chart.GetSymbol() : StringTable.GetString239())
+                Log.AppendLine(StringTable.GetString4697() + (chart != null ? chart.Settings.Kod : StringTable.GetString239())
                     + StringTable.GetString4698() + (chart != null && chart.Series2 != null)
                     + StringTable.GetString4699() + (chart != null ? chart.HitCount : -1));
                 Program.SaveFormScreenshot(Host, BasePath + StringTable.GetString4700());

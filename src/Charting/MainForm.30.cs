@@ -200,7 +200,7 @@ public partial class MainForm : Form
 					list.Add(new KeyValuePair<object, string[]>(gostergeler, new string[2]
 					{
 						IndicatorCatalog.BuildLabel(gostergeler),
-						Translations.Translate(IndicatorCatalog.GetInfo(gostergeler).eah ? StringTable.aDV() : StringTable.aDu())
+						Translations.Translate(IndicatorCatalog.GetInfo(gostergeler).SeparatePane ? StringTable.aDV() : StringTable.aDu())
 					}));
 				}
 				return list;
@@ -216,8 +216,8 @@ public partial class MainForm : Form
 
 		public void UpdateProgress()
 		{
-			Runner.Owner.Workspace.a(0);
-			Runner.Owner.BackupWorkspace.a(ProgressValue);
+			Runner.Owner.Workspace.SelectPage(0);
+			Runner.Owner.BackupWorkspace.SelectPage(ProgressValue);
 		}
 	}
 
@@ -380,12 +380,12 @@ public partial class MainForm : Form
 		/// </summary>
 		public bool CaptureChartView()
 		{
-			Owner.BackupWorkspace.a(0);
+			Owner.BackupWorkspace.SelectPage(0);
 			ChartPanel chart = Owner.chartHost2.Charts.FirstOrDefault((ChartPanel panel) => panel.Formatter == Instrument);
 			if (chart != null)
 			{
-				Owner.chartHost2.eiy = StringTable.fS();
-				Owner.chartHost2.d(chart);
+				Owner.chartHost2.CurrentLayout = StringTable.fS();
+				Owner.chartHost2.ActivateDocument(chart);
 			}
 			Program.SaveFormScreenshot(Owner, Path.Combine(OutputFolder, StringTable.GetString4746()));
 			return true;
@@ -576,7 +576,7 @@ public partial class MainForm : Form
 
 		public bool CaptureResultsView()
 		{
-			Owner.Workspace.a(2);
+			Owner.Workspace.SelectPage(2);
 			Program.SaveFormScreenshot(Owner, Path.Combine(OutputFolder, StringTable.GetString4769()));
 			return true;
 		}
@@ -866,7 +866,7 @@ public partial class MainForm : Form
 				SettingsDialog dialog = new SettingsDialog(new UzmanAyar
 				{
 					Dosya = text
-				}, record.Definition, Chart.B());
+				}, record.Definition, Chart.GetTitle());
 				try
 				{
 					dialog.ShowDialog(Owner);

@@ -287,7 +287,7 @@ namespace Charting
                     // requests and 5000 rows, whatever the server reports.
                     for (int start = 0; start < 5000; start += 100)
                     {
-                        Dictionary<string, object> page = Owner.session.A(Offset, Cursor, start, 100);
+                        Dictionary<string, object> page = Owner.session.QueryPage(Offset, Cursor, start, 100);
                         if (start == 0)
                         {
                             // The total is read from the first page only. Later pages are not
@@ -319,7 +319,7 @@ namespace Charting
                     // still shown.
                     try
                     {
-                        completion.Metadata = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Owner.session.gdv.A(StringTable.aHc())), StringTable.lb()));
+                        completion.Metadata = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(Owner.session.apiClient.Get(StringTable.aHc())), StringTable.lb()));
                     }
                     catch
                     {
@@ -437,7 +437,7 @@ namespace Charting
                 {
                     // Failures are ignored. The detail query below runs either way, so the list
                     // shows whatever the server now holds.
-                    Owner.session.gdv.A(StringTable.GetString4788() + Uri.EscapeDataString(Name) + StringTable.GetString4789(), (object)null);
+                    Owner.session.apiClient.Post(StringTable.GetString4788() + Uri.EscapeDataString(Name) + StringTable.GetString4789(), (object)null);
                 }
                 catch
                 {
@@ -492,9 +492,9 @@ namespace Charting
                 // Edit and Delete need any of the three outline selections. The selection item and
                 // the clear item replace each other depending on whether the second kind is
                 // selected. Both also need an active chart.
-                bool hasFirst = Owner.Outline.b() != null;
-                bool hasSecond = Owner.Outline.B() != null;
-                bool hasThird = Owner.Outline.A() != null;
+                bool hasFirst = Owner.Outline.GetSelectedFilePath() != null;
+                bool hasSecond = Owner.Outline.GetSelectedFolderPath() != null;
+                bool hasThird = Owner.Outline.GetSelectedPagePath() != null;
                 EditMenu.Enabled = DeleteMenu.Enabled = hasFirst || hasSecond || hasThird;
                 SelectionMenu.Visible = !hasSecond;
                 SelectionMenu.Enabled = (hasFirst || hasThird) && Owner.chartHost2.ActiveDocument != null;
@@ -512,7 +512,7 @@ namespace Charting
 
             public void Execute()
             {
-                Owner.AddLogEntry(Printer.ProgramName + StringTable.GetString172() + Printer.Chart.B() + StringTable.GetString174(), Caption, Detail);
+                Owner.AddLogEntry(Printer.ProgramName + StringTable.GetString172() + Printer.Chart.GetTitle() + StringTable.GetString174(), Caption, Detail);
             }
         }
 
@@ -558,7 +558,7 @@ namespace Charting
             {
                 // Dropping on a chart selects it first, even if the payload turns out to be
                 // unusable.
-                Owner.chartHost2.d(Target);
+                Owner.chartHost2.ActivateDocument(Target);
                 string text = e.Data.GetData(DataFormats.StringFormat) as string;
                 // Each marker prefix is removed with Substring(9), so these prefixes must be
                 // exactly nine characters long. They are tested in this order, and the first match
@@ -760,12 +760,12 @@ namespace Charting
             public void Refresh()
             {
                 Owner.IsEditing = false;
-                Owner.Outline.fyz.Nodes.Clear();
+                Owner.Outline.ArchiveRoot.Nodes.Clear();
                 // An error replaces the whole list with a single coloured node. Rows are not
                 // shown.
                 if (ErrorText != null)
                 {
-                    Owner.Outline.fyz.Nodes.Add(new TreeNode(Translations.Translate(StringTable.GetString4794()) + StringTable.ds() + ErrorText) { ForeColor = ThemeManager.currentTheme.K });
+                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.GetString4794()) + StringTable.ds() + ErrorText) { ForeColor = ThemeManager.currentTheme.K });
                     return;
                 }
                 Dictionary<string, object> row;
@@ -787,16 +787,16 @@ namespace Charting
                         node.ImageKey = StringTable.dd();
                         node.SelectedImageKey = StringTable.dd();
                         node.ToolTipText = JsonHelper.GetString(row, StringTable.Nr());
-                        Owner.Outline.fyz.Nodes.Add(node);
+                        Owner.Outline.ArchiveRoot.Nodes.Add(node);
                     }
                 }
                 // An empty or fully unusable list shows one placeholder node instead of an empty
                 // tree.
-                if (Owner.Outline.fyz.Nodes.Count == 0)
+                if (Owner.Outline.ArchiveRoot.Nodes.Count == 0)
                 {
-                    Owner.Outline.fyz.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.b });
+                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.b });
                 }
-                Owner.Outline.fyn.ShowNodeToolTips = true;
+                Owner.Outline.NavTree.ShowNodeToolTips = true;
             }
         }
 
@@ -813,7 +813,7 @@ namespace Charting
                 completion.Error = null;
                 try
                 {
-                    completion.Data = JsonHelper.AsDictionary(Owner.session.gdv.A(StringTable.GetString4798() + Uri.EscapeDataString(Id)));
+                    completion.Data = JsonHelper.AsDictionary(Owner.session.apiClient.Get(StringTable.GetString4798() + Uri.EscapeDataString(Id)));
                 }
                 catch (Exception ex)
                 {
@@ -869,7 +869,7 @@ namespace Charting
                     if (!Parent.Owner.settings.OnayliEalar.Contains(hash))
                     {
                         Parent.Owner.settings.OnayliEalar.Add(hash);
-                        Parent.Owner.settings.B();
+                        Parent.Owner.settings.Save();
                     }
                     Parent.Owner.RefreshSuggestions();
                     Parent.Owner.AddLogEntry(Translations.Translate(StringTable.hY()), name + StringTable.GetString323() + Translations.Translate(StringTable.GetString4951()), StringTable.GetString324());
@@ -897,7 +897,7 @@ namespace Charting
                 completion.Title = StringTable.GetString324();
                 try
                 {
-                    response = JsonHelper.AsDictionary(Owner.session.gdv.A(StringTable.GetString4799(), (object)Parameters));
+                    response = JsonHelper.AsDictionary(Owner.session.apiClient.Post(StringTable.GetString4799(), (object)Parameters));
                     // The response flag only chooses between two success texts. The title stays
                     // the success value set above.
                     completion.Message = JsonHelper.GetBool(response, StringTable.GetString4800()) ? Translations.Translate(StringTable.GetString4802()) : Translations.Translate(StringTable.GetString4801());

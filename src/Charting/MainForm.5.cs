@@ -31,10 +31,10 @@ namespace Charting
                 // empty.
                 foreach (var j in IndicatorCatalog.Catalog.Where(filter.MatchesName))
                 {
-                    // Each item gets its own handler that holds the filter and the path j.A, so a
+                    // Each item gets its own handler that holds the filter and the path j.Key, so a
                     // click acts on that one entry.
-                    var handler = new NodeSelectHandler { Filter = filter, Host = this, Path = j.A };
-                    parent.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(j.a), null, handler.OnSelect));
+                    var handler = new NodeSelectHandler { Filter = filter, Host = this, Path = j.Key };
+                    parent.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(j.Name), null, handler.OnSelect));
                 }
                 ms.DropDownItems.Add(parent);
             }
@@ -161,10 +161,10 @@ namespace Charting
                 if (f.ShowDialog(this) != DialogResult.OK) return;
             //
             gt.AddIndicator(ayar);
-            // The notification is built from the chart's B() text, the indicator label and a
+            // The journal entry is built from the chart's title, the indicator label and a
             // translated suffix.
-            NotifyUser(Translations.Translate(StringTable.GetString319()),
-                gt.B() + StringTable.GetString401() + IndicatorCatalog.BuildLabel(ayar) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()),
+            AddLogEntry(Translations.Translate(StringTable.GetString319()),
+                gt.GetTitle() + StringTable.GetString401() + IndicatorCatalog.BuildLabel(ayar) + StringTable.GetString323() + Translations.Translate(StringTable.GetString487()),
                 StringTable.GetString324());
         }
         //
@@ -225,7 +225,7 @@ namespace Charting
             {
                 // Custom indicators skip SettingsForm. The cache is cleared and the layout saved
                 // only if the edit is confirmed.
-                if (ConfirmGraphicEdit(ayar, gt.B()))
+                if (ConfirmGraphicEdit(ayar, gt.GetTitle()))
                 {
                     gt.ClearIndicatorCache();
                     SaveChartLayout();
@@ -262,7 +262,7 @@ namespace Charting
             kaldir.Click += islem.RemoveAndRefresh;
             sonuc.Add(kaldir);
             //
-            if (IndicatorCatalog.GetInfo(islem.Indicator).eah)
+            if (IndicatorCatalog.GetInfo(islem.Indicator).SeparatePane)
             {
                 // The delete item exists only for indicators whose catalog info has eah set.
                 var sil = new ToolStripMenuItem(Translations.Translate(StringTable.GetString494()));
@@ -552,16 +552,16 @@ namespace Charting
             }
             //
             settings.TekTik = !settings.TekTik;
-            settings.B();
+            settings.Save();
         }
         //
         private void ToggleOrderPanel()
         {
             settings.IslemPaneli = !settings.IslemPaneli;
             // The new state applies to every open chart, not just the active one.
-            foreach (ChartPanel gt in chartHost2.Documents)
+            foreach (ChartPanel gt in chartHost2.Charts)
                 gt.SetPanelVisible(settings.IslemPaneli);
-            settings.B();
+            settings.Save();
         }
         //
         private void UpdateViewVisibility()
@@ -574,7 +574,7 @@ namespace Charting
             SyncViewMenuChecks();
             // The details are refreshed only while the panel is visible.
             if (infoPanel.Visible) infoPanel.ShowDetails(chartHost2.ActiveDocument, -1);
-            settings.B();
+            settings.Save();
         }
         //
         private ToolStripMenuItem BuildShortcutMenu()
@@ -653,35 +653,35 @@ namespace Charting
             // owner, so each place needs its own olusur call.
             foreach (var ad in new[]
             {
-                StringTable.GetString554(), StringTable.GetString555(), StringTable.GetString556(), StringTable.GetString557(),
-                StringTable.GetString558(), StringTable.GetString559(), StringTable.GetString560(), StringTable.GetString561(),
-                StringTable.GetString562(), StringTable.GetString563(), StringTable.GetString564()
+                StringTable.FR(), StringTable.Fr(), StringTable.FS(), StringTable.Fs(),
+                StringTable.FT(), StringTable.Ft(), StringTable.FU(), StringTable.Fu(),
+                StringTable.FV(), StringTable.Fv(), StringTable.FW()
             })
                 ilkGrup.DropDownItems.Add(olusur(ad));
             //
             var ikinciGrup = CreateSubmenu(StringTable.GetString565(), new ToolStripItem[0]);
             foreach (var ad in new[]
             {
-                StringTable.GetString566(), StringTable.GetString567(), StringTable.GetString568(), StringTable.GetString569(),
-                StringTable.GetString570(), StringTable.GetString571(), StringTable.GetString572()
+                StringTable.FX(), StringTable.Fx(), StringTable.FY(), StringTable.Fy(),
+                StringTable.FZ(), StringTable.Fz(), StringTable.fA()
             })
                 ikinciGrup.DropDownItems.Add(olusur(ad));
             //
             acilir.MenuItem.DropDownItems.AddRange(new ToolStripItem[]
             {
-                olusur(StringTable.GetString554()),
-                olusur(StringTable.GetString558()),
-                olusur(StringTable.GetString562()),
-                olusur(StringTable.GetString564()),
+                olusur(StringTable.FR()),
+                olusur(StringTable.FT()),
+                olusur(StringTable.FV()),
+                olusur(StringTable.FW()),
                 ilkGrup,
                 CreateSeparator(),
-                olusur(StringTable.GetString566()),
-                olusur(StringTable.GetString569()),
+                olusur(StringTable.FX()),
+                olusur(StringTable.Fy()),
                 ikinciGrup,
                 CreateSeparator(),
-                olusur(StringTable.GetString573()),
-                olusur(StringTable.GetString574()),
-                olusur(StringTable.GetString575())
+                olusur(StringTable.fa()),
+                olusur(StringTable.fB()),
+                olusur(StringTable.fb())
             });
             // Check states are updated whenever the menu opens.
             acilir.MenuItem.DropDownOpening += acilir.OnClick;
