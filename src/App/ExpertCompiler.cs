@@ -155,6 +155,7 @@ namespace App
         private static string Compile(string file, List<string> errors, bool rebuild)
         {
             string kod;
+            List<int> satirlar = null;
             try
             {
                 string uzanti = Path.GetExtension(file).TrimStart('.').ToLowerInvariant();
@@ -164,6 +165,7 @@ namespace App
                     var ceviri = Charting.ShaderPreprocessor.PreprocessFile(file, uzanti == StringTable.NP() ? 4 : 5);
                     errors.AddRange(ceviri.Labels);
                     kod = ceviri.Description;
+                    satirlar = ceviri.Counts;
                 }
             }
             catch (Exception ex) { errors.Add(file + ": " + ex.Message); return null; }
@@ -183,9 +185,18 @@ namespace App
                 using (var derleyici = new CSharpCodeProvider()) sonuc = derleyici.CompileAssemblyFromSource(secenek, kod);
                 var hatalar = sonuc.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).ToList();
                 foreach (var e in hatalar)
-                    errors.Add(Path.GetFileName(file) + "(" + e.Line + "," + e.Column + "): " + HataIsareti + " " + e.ErrorNumber + ": " + e.ErrorText);
+                    errors.Add(Path.GetFileName(file) + "(" + KaynakSatiri(satirlar, e.Line) + "," + e.Column + "): " + HataIsareti + " " + e.ErrorNumber + ": " + e.ErrorText);
                 return hatalar.Count == 0 && File.Exists(dll) ? ad : null;
             }
+        }
+
+        /// <summary>
+        /// The script line a line of the translated code came from; generated lines, and C#
+        /// sources, keep the compiler's line.
+        /// </summary>
+        private static int KaynakSatiri(List<int> satirlar, int satir)
+        {
+            return satirlar != null && satir >= 1 && satir <= satirlar.Count && satirlar[satir - 1] > 0 ? satirlar[satir - 1] : satir;
         }
 
         /// <summary>
