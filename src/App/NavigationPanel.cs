@@ -154,6 +154,9 @@ namespace App
         /// </summary>
         public string GetSelectedFilePath() { var n = NavTree.SelectedNode; var tag = n?.Tag as string; return tag != null && tag.StartsWith(Resources.StringTable.GetString418()) ? tag.Substring(2) : null; }
 
+        /// <summary>Seçili düğümün yolu ve etiketi; seçim yoksa boş.</summary>
+        public string Describe() { var n = NavTree.SelectedNode; return n == null ? string.Empty : n.FullPath + " [" + (n.Tag as string ?? string.Empty) + "]"; }
+
         /// <summary>
         /// Walks up the parent chain, so any depth under the files group counts, including nested
         /// folder entries.
