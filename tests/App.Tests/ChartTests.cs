@@ -58,6 +58,41 @@ namespace App.Tests
             Assert.Equal(new[] { 0, 0.5 }, lines[2].Skip(1), new Tolerance());
         }
 
+        [Fact]
+        public void DailyBarsMergeIntoWeeksWithThePriceOffsetRemoved()
+        {
+            // Thursday 2 May falls in the week of Monday 29 April; 6 and 7 May share the next week.
+            var days = new List<Candle>
+            {
+                new Candle { Ts = Day(5, 2), O = 10, H = 12, L = 9, C = 11, V = 5 },
+                new Candle { Ts = Day(5, 6) + 3600000, O = 11, H = 15, L = 10, C = 14, V = 2 },
+                new Candle { Ts = Day(5, 7), O = 14, H = 14, L = 8, C = 9, V = 3 },
+            };
+            var weeks = CandleSeries.RescaleBars(days, 1, StringTable.fB());
+            Assert.Equal(new[] { Day(4, 29), Day(5, 6) }, weeks.Select(w => w.Ts));
+            var second = weeks[1];
+            Assert.Equal(new[] { 10.0, 14, 7, 8 }, new[] { second.O, second.H, second.L, second.C });
+            Assert.Equal(5, second.V);
+        }
+
+        [Fact]
+        public void TicksUpdateTheOpenBarStartANewOneAndOlderTicksAreDropped()
+        {
+            var bars = new List<Candle>();
+            string week = StringTable.fB();
+            Assert.True(CandleSeries.TryAddBar(bars, week, 10, Day(5, 7)));
+            Assert.False(CandleSeries.TryAddBar(bars, week, 12, Day(5, 8)));
+            Assert.False(CandleSeries.TryAddBar(bars, week, 9, Day(5, 9)));
+            Assert.True(CandleSeries.TryAddBar(bars, week, 11, Day(5, 14)));
+            Assert.False(CandleSeries.TryAddBar(bars, week, 50, Day(5, 10)));
+            Assert.False(CandleSeries.TryAddBar(bars, week, 0, Day(5, 15)));
+
+            Assert.Equal(new[] { Day(5, 6), Day(5, 13) }, bars.Select(b => b.Ts));
+            Assert.Equal(new[] { 10.0, 12, 9, 9 }, new[] { bars[0].O, bars[0].H, bars[0].L, bars[0].C });
+            Assert.Equal(3, bars[0].V);
+            Assert.Equal(11, bars[1].H);
+        }
+
         class Tolerance : IEqualityComparer<double>
         {
             public bool Equals(double x, double y) { return Math.Abs(x - y) < 1e-9; }
