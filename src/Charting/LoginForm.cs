@@ -263,7 +263,7 @@ namespace Charting
                         return;
                     }
                     ServerIcon = branding;
-                    logoBox.Image = branding.Logo();
+                    logoBox.Image = branding.GetLogo();
                     Text = Translations.Translate(StringTable.gv()) + (branding.HasCustomTitle() ? StringTable.GetString325() + branding.Title : StringTable.GetString18());
                     System.Drawing.Icon icon = branding.CreateIcon(32);
                     if (icon != null)

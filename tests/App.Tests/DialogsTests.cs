@@ -60,5 +60,19 @@ namespace App.Tests
             }
             File.Delete(path);
         }
+
+        [Fact]
+        public void VerificationRefusesADocumentOverTenMegabytesWithoutSendingIt()
+        {
+            string path = Path.GetTempFileName();
+            using (FileStream stream = new FileStream(path, FileMode.Create)) stream.SetLength(11 * 1024 * 1024);
+            ApiSession session = new ApiSession(new ZalvaRa.Terminal.TSunucu { Url = "http://127.0.0.1:9/api", Tenant = "" });
+            using (SyncDialog dialog = new SyncDialog(session))
+            {
+                dialog.StartUpload("id_front", path);
+                Assert.Equal("File is too large (max 10 MB)", dialog.summaryText);
+            }
+            File.Delete(path);
+        }
     }
 }
