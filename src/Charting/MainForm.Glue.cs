@@ -42,6 +42,9 @@ namespace Charting
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
+            // The editor's unsaved documents are asked about first; a cancel there keeps the
+            // window open and running.
+            ConfirmDiscardOnClose(sender, e);
             if (e.Cancel) return;
             IsClosing = true;
             RefreshTimer.Stop();
