@@ -495,7 +495,7 @@ namespace Charting
         {
             double total = 0;
             foreach (ListViewItem item in DockRight.Items)
-                if (item.Tag is string) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
+                if (item != FocusedItem && item.Tag is string && item.SubItems.Count > 3) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
             if (FocusedItem != null && FocusedItem.SubItems.Count > 3)
                 SortableListView.SetSubItemText(FocusedItem, 3, Formatter.FormatNumber(total), false);
         }
