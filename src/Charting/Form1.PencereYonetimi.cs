@@ -693,12 +693,12 @@ namespace Charting
 
             public void CheckVersion(object state)
             {
-                Updater.AboutInfo info = null;
+                Updater.UpdateInfo info = null;
                 string error = null;
                 try
                 {
                     // Errors are kept as their message for the UI callback below.
-                    info = Updater.Fetch(owner.server.Url);
+                    info = Updater.CheckForUpdate(owner.server.Url);
                 }
                 catch (Exception ex)
                 {
