@@ -752,7 +752,7 @@ namespace Charting
                 // reported below.
                 if (savedArgs != null)
                 {
-                    owner.itemCatalog.Load(savedArgs);
+                    owner.itemCatalog.Refresh(savedArgs);
                     owner.RestoreCharts();
                     owner.RebuildSymbolList();
                     owner.RefreshExpertFiles();

@@ -31,7 +31,7 @@ namespace Charting
                     // on which keys exist, not on the dictionary's enumeration order.
                     var keysBefore = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedBefore = string.Join(separatorBefore, keysBefore);
-                    Owner.Owner.itemCatalog.Load(Arguments);
+                    Owner.Owner.itemCatalog.Refresh(Arguments);
                     var separatorAfter = StringTable.fs();
                     var keysAfter = Owner.Owner.itemCatalog.Instruments.Keys.OrderBy(key => key).ToArray();
                     var joinedAfter = string.Join(separatorAfter, keysAfter);
