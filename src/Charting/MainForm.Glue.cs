@@ -51,7 +51,7 @@ namespace Charting
             PollTimer.Stop();
             refreshTimer.Stop();
             SaveWindowBounds();
-            try { session.Disconnect(); } catch { }
+            session.Disconnect();
         }
 
         private void OnKeyDownShortcuts(object sender, KeyEventArgs e)
