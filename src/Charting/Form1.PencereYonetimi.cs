@@ -24,7 +24,7 @@ namespace Charting
             {
                 Owner.settings.ToolboxAcik = true;
                 Owner.ApplyPanelVisibility();
-                Owner.BackupWorkspace.SetWidth(0);
+                Owner.BackupWorkspace.SelectPage(0);
 
                 // Lookup by name comes first, then the first catalogue instrument with positive
                 // Volume; gr is null when neither exists.

@@ -38,21 +38,21 @@ namespace Charting
                 baglam.Log.AppendLine(StringTable.GetString1025() + Translator.CurrentLanguage + StringTable.GetString1026() + session.Mode + StringTable.GetString1027() + session.IsMonitoring());
                 // Sampled before the monitoring branch; the branch below waits and checks the
                 // state again, expecting it to be false by then.
-                bool navOk = BackupWorkspace.CheckState(10);
+                bool navOk = BackupWorkspace.HasPage(10);
                 if (!session.IsMonitoring())
                 {
                     baglam.ProgressReporter(8000);
                     // Passes only when the state check now returns false.
-                    S(StringTable.GetString1028(), !BackupWorkspace.CheckState(10), string.Join(StringTable.GetString599(), BackupWorkspace.GetMessages().ToArray()));
+                    S(StringTable.GetString1028(), !BackupWorkspace.HasPage(10), string.Join(StringTable.GetString599(), BackupWorkspace.GetPageTexts().ToArray()));
                     S(StringTable.GetString1029(), Profit == 0, StringTable.GetString1030() + Profit);
-                    BackupWorkspace.SetProgress(0);
+                    BackupWorkspace.SelectPage(0);
                     ekranGoruntusu(StringTable.GetString1031());
                     // Returning inside try still runs the finally block, so the log is written and
                     // the form closes on this path too.
                     return;
                 }
-                S(StringTable.GetString1032(), navOk, string.Join(StringTable.GetString599(), BackupWorkspace.GetMessages().ToArray()));
-                BackupWorkspace.SetProgress(10);
+                S(StringTable.GetString1032(), navOk, string.Join(StringTable.GetString599(), BackupWorkspace.GetPageTexts().ToArray()));
+                BackupWorkspace.SelectPage(10);
 
                 // Polls every 200 ms for up to 25 s until Properties arrives; the check after it
                 // records whether it came in time.
@@ -254,7 +254,7 @@ namespace Charting
                         }
                         catch { }
                         S(StringTable.GetString1082(), bekleyen == 0, bekleyen.ToString());
-                        BackupWorkspace.SetProgress(8);
+                        BackupWorkspace.SelectPage(8);
                         ekranGoruntusu(StringTable.GetString1083());
                         // The expert is stopped before algo trading is disabled.
                         StopExpert(grafik, 1);
@@ -290,7 +290,7 @@ namespace Charting
                     catch { }
                 }
                 S(StringTable.GetString1089(), sizintilar.Count == 0, string.Join(StringTable.GetString1090(), sizintilar.ToArray()));
-                BackupWorkspace.SetProgress(10);
+                BackupWorkspace.SelectPage(10);
                 ekranGoruntusu(StringTable.GetString1091());
             }
             catch (Exception ex)
