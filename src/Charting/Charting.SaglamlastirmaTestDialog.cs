@@ -509,18 +509,18 @@ namespace Charting
             {
                 ChartHost.settings.NavAcik = true;
                 ChartHost.ApplyPanelVisibility();
-                ChartHost.Outline.RootNode.Expand();
-                ChartHost.Outline.ExpertsNode.Expand();
-                foreach (TreeNode node in ChartHost.Outline.ExpertsNode.Nodes)
+                ChartHost.Outline.NavTree.Nodes[0].Expand();
+                ChartHost.Outline.FilesRoot.Expand();
+                foreach (TreeNode node in ChartHost.Outline.FilesRoot.Nodes)
                     node.Expand();
 
-                TreeNode target = ChartHost.Outline.ExpertsNode.Nodes.Cast<TreeNode>().SelectMany(ChildNodes).FirstOrDefault(HasStringTag);
+                TreeNode target = ChartHost.Outline.FilesRoot.Nodes.Cast<TreeNode>().SelectMany(ChildNodes).FirstOrDefault(HasStringTag);
                 if (target != null)
                 {
                     ChartHost.Outline.NavTree.SelectedNode = target;
                     target.EnsureVisible();
                 }
-                Report.AppendLine(StringTable.ant() + ChartHost.Outline.ExpertsNode.Nodes.Count + StringTable.anU() + ChartHost.Outline.Describe());
+                Report.AppendLine(StringTable.ant() + ChartHost.Outline.FilesRoot.Nodes.Count + StringTable.anU() + ChartHost.Outline.Describe());
                 return ChartHost;
             }
 
