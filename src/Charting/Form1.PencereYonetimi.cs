@@ -390,7 +390,7 @@ namespace Charting
             /// </summary>
             public void RemoveKey(object state)
             {
-                owner.session.Remove(key);
+                owner.session.apiClient.Delete(key);
             }
         }
 

@@ -35,11 +35,11 @@ namespace Charting
             baglam.ProgressReporter(600);
             try
             {
-                baglam.Log.AppendLine(StringTable.GetString1025() + Translator.CurrentLanguage + StringTable.GetString1026() + session.Mode + StringTable.GetString1027() + session.IsMonitoring());
+                baglam.Log.AppendLine(StringTable.GetString1025() + Translator.CurrentLanguage + StringTable.GetString1026() + session.GetRole() + StringTable.GetString1027() + session.IsRestricted);
                 // Sampled before the monitoring branch; the branch below waits and checks the
                 // state again, expecting it to be false by then.
                 bool navOk = BackupWorkspace.HasPage(10);
-                if (!session.IsMonitoring())
+                if (!session.IsRestricted)
                 {
                     baglam.ProgressReporter(8000);
                     // Passes only when the state check now returns false.
@@ -63,7 +63,7 @@ namespace Charting
                 if (Properties != null)
                 {
                     var domBilgi = JsonHelper.AsDictionary(JsonHelper.GetValue(Properties, StringTable.GetString956()));
-                    S(StringTable.GetString1034(), JsonHelper.GetString(domBilgi, StringTable.GetString390()) == session.Symbol, JsonHelper.GetString(domBilgi, StringTable.GetString390()) + StringTable.GetString405() + session.Symbol);
+                    S(StringTable.GetString1034(), JsonHelper.GetString(domBilgi, StringTable.GetString390()) == session.TenantName, JsonHelper.GetString(domBilgi, StringTable.GetString390()) + StringTable.GetString405() + session.TenantName);
                     S(StringTable.GetString1035(), SummaryPane.Items.Count > 1, SummaryPane.Items.Count + StringTable.GetString1036());
                     CardControl.CardModel kart = BuildChartModel();
                     baglam.Log.AppendLine(StringTable.GetString1037() + kart.Detail + StringTable.GetString1038() + kart.Subtitle + StringTable.GetString1038() + kart.Footer + StringTable.GetString1039() + kart.Items.Count + StringTable.GetString1038() + string.Join(StringTable.GetString1040(), kart.Items.Select(BuildKeyName).ToArray()));
