@@ -24,7 +24,7 @@ namespace Charting
             {
                 Owner.settings.ToolboxAcik = true;
                 Owner.ApplyPanelVisibility();
-                Owner.BackupWorkspace.SetWidth(0);
+                Owner.BackupWorkspace.SelectPage(0);
 
                 // Lookup by name comes first, then the first catalogue instrument with positive
                 // Volume; gr is null when neither exists.
@@ -390,7 +390,7 @@ namespace Charting
             /// </summary>
             public void RemoveKey(object state)
             {
-                owner.session.Remove(key);
+                owner.session.apiClient.Delete(key);
             }
         }
 
@@ -693,12 +693,12 @@ namespace Charting
 
             public void CheckVersion(object state)
             {
-                Updater.AboutInfo info = null;
+                Updater.UpdateInfo info = null;
                 string error = null;
                 try
                 {
                     // Errors are kept as their message for the UI callback below.
-                    info = Updater.Fetch(owner.server.Url);
+                    info = Updater.CheckForUpdate(owner.server.Url);
                 }
                 catch (Exception ex)
                 {
@@ -752,7 +752,7 @@ namespace Charting
                 // reported below.
                 if (savedArgs != null)
                 {
-                    owner.itemCatalog.Load(savedArgs);
+                    owner.itemCatalog.Refresh(savedArgs);
                     owner.RestoreCharts();
                     owner.RebuildSymbolList();
                     owner.RefreshExpertFiles();

@@ -35,24 +35,24 @@ namespace Charting
             baglam.ProgressReporter(600);
             try
             {
-                baglam.Log.AppendLine(StringTable.GetString1025() + Translator.CurrentLanguage + StringTable.GetString1026() + session.Mode + StringTable.GetString1027() + session.IsMonitoring());
+                baglam.Log.AppendLine(StringTable.GetString1025() + Translator.CurrentLanguage + StringTable.GetString1026() + session.GetRole() + StringTable.GetString1027() + session.IsRestricted);
                 // Sampled before the monitoring branch; the branch below waits and checks the
                 // state again, expecting it to be false by then.
-                bool navOk = BackupWorkspace.CheckState(10);
-                if (!session.IsMonitoring())
+                bool navOk = BackupWorkspace.HasPage(10);
+                if (!session.IsRestricted)
                 {
                     baglam.ProgressReporter(8000);
                     // Passes only when the state check now returns false.
-                    S(StringTable.GetString1028(), !BackupWorkspace.CheckState(10), string.Join(StringTable.GetString599(), BackupWorkspace.GetMessages().ToArray()));
+                    S(StringTable.GetString1028(), !BackupWorkspace.HasPage(10), string.Join(StringTable.GetString599(), BackupWorkspace.GetPageTexts().ToArray()));
                     S(StringTable.GetString1029(), Profit == 0, StringTable.GetString1030() + Profit);
-                    BackupWorkspace.SetProgress(0);
+                    BackupWorkspace.SelectPage(0);
                     ekranGoruntusu(StringTable.GetString1031());
                     // Returning inside try still runs the finally block, so the log is written and
                     // the form closes on this path too.
                     return;
                 }
-                S(StringTable.GetString1032(), navOk, string.Join(StringTable.GetString599(), BackupWorkspace.GetMessages().ToArray()));
-                BackupWorkspace.SetProgress(10);
+                S(StringTable.GetString1032(), navOk, string.Join(StringTable.GetString599(), BackupWorkspace.GetPageTexts().ToArray()));
+                BackupWorkspace.SelectPage(10);
 
                 // Polls every 200 ms for up to 25 s until Properties arrives; the check after it
                 // records whether it came in time.
@@ -63,7 +63,7 @@ namespace Charting
                 if (Properties != null)
                 {
                     var domBilgi = JsonHelper.AsDictionary(JsonHelper.GetValue(Properties, StringTable.GetString956()));
-                    S(StringTable.GetString1034(), JsonHelper.GetString(domBilgi, StringTable.GetString390()) == session.Symbol, JsonHelper.GetString(domBilgi, StringTable.GetString390()) + StringTable.GetString405() + session.Symbol);
+                    S(StringTable.GetString1034(), JsonHelper.GetString(domBilgi, StringTable.GetString390()) == session.TenantName, JsonHelper.GetString(domBilgi, StringTable.GetString390()) + StringTable.GetString405() + session.TenantName);
                     S(StringTable.GetString1035(), SummaryPane.Items.Count > 1, SummaryPane.Items.Count + StringTable.GetString1036());
                     CardControl.CardModel kart = BuildChartModel();
                     baglam.Log.AppendLine(StringTable.GetString1037() + kart.Detail + StringTable.GetString1038() + kart.Subtitle + StringTable.GetString1038() + kart.Footer + StringTable.GetString1039() + kart.Items.Count + StringTable.GetString1038() + string.Join(StringTable.GetString1040(), kart.Items.Select(BuildKeyName).ToArray()));
@@ -254,7 +254,7 @@ namespace Charting
                         }
                         catch { }
                         S(StringTable.GetString1082(), bekleyen == 0, bekleyen.ToString());
-                        BackupWorkspace.SetProgress(8);
+                        BackupWorkspace.SelectPage(8);
                         ekranGoruntusu(StringTable.GetString1083());
                         // The expert is stopped before algo trading is disabled.
                         StopExpert(grafik, 1);
@@ -290,7 +290,7 @@ namespace Charting
                     catch { }
                 }
                 S(StringTable.GetString1089(), sizintilar.Count == 0, string.Join(StringTable.GetString1090(), sizintilar.ToArray()));
-                BackupWorkspace.SetProgress(10);
+                BackupWorkspace.SelectPage(10);
                 ekranGoruntusu(StringTable.GetString1091());
             }
             catch (Exception ex)

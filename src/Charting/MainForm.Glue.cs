@@ -42,13 +42,16 @@ namespace Charting
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
+            // The editor's unsaved documents are asked about first; a cancel there keeps the
+            // window open and running.
+            ConfirmDiscardOnClose(sender, e);
             if (e.Cancel) return;
             IsClosing = true;
             RefreshTimer.Stop();
             PollTimer.Stop();
             refreshTimer.Stop();
             SaveWindowBounds();
-            try { session.Disconnect(); } catch { }
+            session.Disconnect();
         }
 
         private void OnKeyDownShortcuts(object sender, KeyEventArgs e)
@@ -492,7 +495,7 @@ namespace Charting
         {
             double total = 0;
             foreach (ListViewItem item in DockRight.Items)
-                if (item.Tag is string) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
+                if (item != FocusedItem && item.Tag is string && item.SubItems.Count > 3) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
             if (FocusedItem != null && FocusedItem.SubItems.Count > 3)
                 SortableListView.SetSubItemText(FocusedItem, 3, Formatter.FormatNumber(total), false);
         }
