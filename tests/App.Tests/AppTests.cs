@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Resources;
+using ZalvaRa.Terminal;
 using Xunit;
 
 namespace App.Tests
@@ -94,6 +96,24 @@ namespace App.Tests
             Assert.Equal(ScheduleCalculator.ToUtcMilliseconds(2024, 0, 16, 2, 0, 0), window.EndMilliseconds);
             Assert.Null(ScheduleCalculator.ParseDateParts("2024-02-30"));
             Assert.Null(ScheduleCalculator.ParseTimeOfDay("24:00"));
+        }
+
+        [Fact]
+        public void ChartTemplatesAreSavedListedAndLoadedWithoutTheirSymbol()
+        {
+            Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N")));
+            var chart = new GrafikAyar { Kod = "EURUSD", Tf = "H1", Log = true, Gostergeler = new List<GostergeAyar> { new GostergeAyar { Tur = "ma", Periyot = 14 } } };
+            ChartStorage.SaveChart("My/chart", chart);
+            Assert.Equal(new List<string> { "Mychart" }, ChartStorage.ListNames(StringTable.iv()));
+            var other = new GrafikAyar { Kod = "USDJPY", Tf = "M5" };
+            Assert.True(ChartStorage.LoadChart("Mychart", other));
+            Assert.Equal("USDJPY", other.Kod);
+            Assert.True(other.Log);
+            Assert.Equal(14, other.Gostergeler[0].Periyot);
+            Assert.Equal("EURUSD", chart.Kod);
+            Assert.False(ChartStorage.LoadChart("missing", other));
+            ChartStorage.SaveProfile("", new List<GrafikAyar> { chart }, 0, "Tek");
+            Assert.Equal("EURUSD", ChartStorage.LoadProfile("profil").Grafikler[0].Kod);
         }
 
     }
