@@ -6,7 +6,10 @@ using App;
 
 namespace Charting
 {
-    /// <summary>Tells of a newer version: its number, date, size, notes and checksum, with a link to get it.</summary>
+    /// <summary>
+    /// Tells of a newer version: its number, date, size, notes and checksum, with a link to get it.
+    /// The one update notice: the version check and the main window's release-notes preview both show it.
+    /// </summary>
     public class UpdateDialog : Form
     {
         public UpdateDialog(Updater.UpdateInfo info)
