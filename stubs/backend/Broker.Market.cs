@@ -1,8 +1,12 @@
 // Stand-in for the broker backend (see README "Backend stand-in"): the instrument list with its
-// moving prices, and chart history built from the stand-in's own price series.
+// moving prices, the event stream that carries each move, and chart history built from the
+// stand-in's own price series.
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Reflection;
+using System.Text;
+using System.Web.Script.Serialization;
 
 namespace Backend
 {
@@ -12,6 +16,56 @@ namespace Backend
         {
             http.Api(GET, S.Of("aHa"), true, Instruments);
             http.ApiPrefixed(GET, S.Of("Xw"), true, Candles);
+            http.ApiPrefixed(GET, S.Of("aHT"), false, Stream);
+            market.Moved += PublishQuotes;
+        }
+
+        class Listener { public Session Session; public HttpListenerResponse Response; }
+        readonly List<Listener> listeners = new List<Listener>();
+
+        /// <summary>
+        /// GET aHT() TOKEN: the event stream ApiClient.StartStream reads, one line per event,
+        /// GetString4827() + {GetString4906: topic, GetString4883: payload}. It stays open while
+        /// the session lasts.
+        /// </summary>
+        object Stream(Request r)
+        {
+            Session session;
+            lock (sessions) sessions.TryGetValue(Uri.UnescapeDataString(r.Rest), out session);
+            if (session == null || session.Expires < DateTime.UtcNow) throw new ApiError(401, "not signed in or the session expired");
+            r.Response.SendChunked = true;
+            r.Response.ContentType = S.Of("GetString4905");
+            lock (listeners) listeners.Add(new Listener { Session = session, Response = r.Response });
+            return HttpServer.Streamed;
+        }
+
+        /// <summary>After each step of the walk: topic dh() {dI: time, di: [{dJ: bid, dj: symbol}]} to every stream.</summary>
+        void PublishQuotes(long now)
+        {
+            var quotes = new List<object>();
+            foreach (Quote quote in market.Quotes)
+                lock (quote) quotes.Add(new Dictionary<string, object> { { S.Of("dJ"), quote.Bid }, { S.Of("dj"), quote.Spec.Code } });
+            var payload = new Dictionary<string, object> { { S.Of("dI"), now }, { S.Of("di"), quotes } };
+            string line = S.Of("GetString4827") + new JavaScriptSerializer().Serialize(new Dictionary<string, object> { { S.Of("GetString4906"), S.Of("dh") }, { S.Of("GetString4883"), payload } }) + "\n";
+            byte[] bytes = Encoding.UTF8.GetBytes(line);
+            lock (listeners)
+                foreach (Listener listener in listeners.ToArray())
+                {
+                    bool open;
+                    lock (sessions) open = sessions.ContainsKey(listener.Session.Token) && listener.Session.Expires > DateTime.UtcNow;
+                    try
+                    {
+                        if (!open) throw new InvalidOperationException();
+                        listener.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        listener.Response.OutputStream.Flush();
+                    }
+                    catch (Exception)
+                    {
+                        // A closed connection or an ended session ends the stream; the client reconnects.
+                        listeners.Remove(listener);
+                        try { listener.Response.Abort(); } catch (Exception) { }
+                    }
+                }
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace Backend
     class Request
     {
         public HttpListenerRequest Http;
+        public HttpListenerResponse Response;
         /// <summary>The path after the matched route prefix (its parameters, still escaped).</summary>
         public string Rest;
         public Dictionary<string, object> Body;
@@ -43,6 +44,8 @@ namespace Backend
     class HttpServer
     {
         public const string ApiPrefix = "/api", DirectoryPrefix = "/dir";
+        /// <summary>Returned by a handler that keeps the response open and writes it itself.</summary>
+        public static readonly object Streamed = new object();
 
         class Route
         {
@@ -97,7 +100,12 @@ namespace Backend
             object result;
             try
             {
-                result = Dispatch(context.Request);
+                result = Dispatch(context);
+                if (result == Streamed)
+                {
+                    Console.WriteLine("{0:HH:mm:ss} {1} {2} -> stream", DateTime.Now, context.Request.HttpMethod, context.Request.RawUrl);
+                    return;
+                }
             }
             catch (ApiError e)
             {
@@ -122,8 +130,9 @@ namespace Backend
             catch (Exception) { }
         }
 
-        object Dispatch(HttpListenerRequest http)
+        object Dispatch(HttpListenerContext context)
         {
+            HttpListenerRequest http = context.Request;
             string path = http.RawUrl;
             string area = path.StartsWith(ApiPrefix) ? ApiPrefix : path.StartsWith(DirectoryPrefix) ? DirectoryPrefix : null;
             Route best = null;
@@ -138,7 +147,7 @@ namespace Backend
                 }
             }
             if (best == null) throw new ApiError(404, "no such call");
-            var request = new Request { Http = http, Rest = path.Substring(area.Length + best.Path.Length) };
+            var request = new Request { Http = http, Response = context.Response, Rest = path.Substring(area.Length + best.Path.Length) };
             if (http.HasEntityBody)
             {
                 string text;

@@ -51,6 +51,8 @@ namespace Backend
         const int HistoryStepSeconds = 5;
 
         public readonly List<Quote> Quotes = new List<Quote>();
+        /// <summary>Raised after every live step with its time (Unix ms).</summary>
+        public event Action<long> Moved;
         readonly Random random;
         Timer timer;
 
@@ -89,6 +91,8 @@ namespace Backend
                 long now = NowMs();
                 foreach (Quote quote in Quotes)
                     lock (quote) quote.Add(Step(quote.Bid, quote.Spec.Digits, 1), now);
+                var moved = Moved;
+                if (moved != null) moved(now);
             }, null, 1000, 1000);
         }
 
