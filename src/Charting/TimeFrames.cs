@@ -8,8 +8,9 @@ namespace Charting
         #region Zaman Aralığı Çevirimleri
 
         /// <summary>
-        /// Three codes map to fixed day, week and month minute counts; any other code is a letter
-        /// plus a number, counted in hours when the letter is 'H' and in minutes otherwise.
+        /// Three codes map to fixed day, week and month minute counts, the others of AllPeriodCodes
+        /// to their place in it; any other code is a letter plus a number, counted in hours when
+        /// the letter is 'H' and in minutes otherwise.
         /// Example: "H4" gives 240. An empty string or a non-numeric tail throws.
         /// </summary>
         public static int PeriodToMinutes(string period)
@@ -17,6 +18,8 @@ namespace Charting
             if (period == StringTable.fa()) return 1440;
             if (period == StringTable.fB()) return 10080;
             if (period == StringTable.fb()) return 43200;
+            int index = Array.IndexOf(AllPeriodCodes, period);
+            if (index >= 0) return AllPeriodMinutes[index];
             return period[0] == 'H' ? int.Parse(period.Substring(1)) * 60 : int.Parse(period.Substring(1));
         }
 
@@ -99,6 +102,9 @@ namespace Charting
         #region Yönetim
 
         public static readonly string[] AllPeriodCodes = { StringTable.FR(), StringTable.Fr(), StringTable.FS(), StringTable.Fs(), StringTable.FT(), StringTable.Ft(), StringTable.FU(), StringTable.Fu(), StringTable.FV(), StringTable.Fv(), StringTable.FW(), StringTable.FX(), StringTable.Fx(), StringTable.FY(), StringTable.Fy(), StringTable.FZ(), StringTable.Fz(), StringTable.fA(), StringTable.fa(), StringTable.fB(), StringTable.fb() };
+        // The length in minutes of each code of AllPeriodCodes, in the same order: the codes are
+        // placeholder words in this build, so their letters and digits cannot be read.
+        private static readonly int[] AllPeriodMinutes = { 1, 2, 3, 4, 5, 6, 10, 12, 15, 20, 30, 60, 120, 180, 240, 360, 480, 720, 1440, 10080, 43200 };
         public static readonly string[] ChartPeriodCodes = { StringTable.FR(), StringTable.FT(), StringTable.FV(), StringTable.FW(), StringTable.FX(), StringTable.Fy(), StringTable.fa(), StringTable.fB(), StringTable.fb() };
 
         public static string FormatPeriodLabel(string period)
