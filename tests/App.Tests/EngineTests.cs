@@ -1,15 +1,102 @@
-using System.Web.Script.Serialization;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using App;
+using Resources;
 using Xunit;
+using ZalvaRa.Ea;
 using ZalvaRa.Terminal;
+
+// The settings folder is a process-wide environment variable that several test classes set,
+// so the classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace App.Tests
 {
     public class EngineTests
     {
+        static EngineTests()
+        {
+            // The settings folder (experts, globals, sandbox copies) goes to a fresh temporary
+            // folder, through the variable the program itself reads for tests.
+            Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "engine-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id));
+        }
+
+        const string Source = @"
+using ZalvaRa.Ea;
+public class Sayac : Expert
+{
+    [Input(""Multiplier"")] public int Carpan = 2;
+    public override void OnStart() { GlobalVariableSet(""t.start"", Close(0)); }
+    public override void OnTick() { GlobalVariableSet(""t.tick"", Bars * Carpan + Close(1)); }
+}";
+
+        [Fact]
+        public void CompiledExpertRunsInTheSandboxOnTheCandlesGiven()
+        {
+            string file = "Sayac." + StringTable.No();
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), file), Source);
+            var errors = new List<string>();
+            string asm = ExpertCompiler.CompileExpertDll(file, errors, false);
+            Assert.True(asm != null, string.Join("\n", errors));
+
+            KumMotor motor = SandboxHost.GetOrCreateMotor();
+            KumTanim tanim = motor.EaTanit(asm);
+            Assert.Null(tanim.Meta.Hata);
+            Assert.True(tanim.Betik);
+            Assert.Equal(new[] { "Carpan|Multiplier|2|int" }, tanim.Girdiler.Select(g => g.Alan + "|" + g.Ad + "|" + g.Varsayilan + "|" + g.Tur));
+
+            Assert.Null(motor.EaKur(1, asm, new Dictionary<string, string> { { "Carpan", "10" } }, null));
+            var candles = new[] { new Candle { Ts = 60000, O = 1, H = 2, L = 0.5, C = 1.5 }, new Candle { Ts = 120000, O = 1.5, H = 3, L = 1, C = 2.5 }, new Candle { Ts = 180000, O = 2.5, H = 4, L = 2, C = 3.5 } };
+            var veri = new KumEaVeri { Symbol = new SembolAnlik { Kod = "X", Ad = "X", Tf = "M1" }, Hesap = new HesapAnlik(), Candles = candles, BarCount = 3 };
+            Assert.Null(motor.EaOlay(1, 4, 0, veri).Hata);
+            Assert.Null(motor.EaOlay(1, 1, 0, null).Hata);
+            double v;
+            Assert.True(GlobalDegiskenler.TryGet("t.start", out v)); Assert.Equal(3.5, v);
+            Assert.True(GlobalDegiskenler.TryGet("t.tick", out v)); Assert.Equal(32.5, v);
+            motor.EaBirak(1);
+        }
+
+        [Fact]
+        public void CompilerReportsErrorsAndRefusesFileAccessUnlessAllowed()
+        {
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            string bozuk = "Bozuk." + StringTable.No(), dosyaci = "Dosyaci." + StringTable.No();
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), bozuk), "public class Bozuk : ZalvaRa.Ea.Expert { int x = ; }");
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), dosyaci), "public class Dosyaci : ZalvaRa.Ea.Expert { public override void OnStart() { System.IO.File.Delete(\"x\"); } }");
+            var errors = new List<string>();
+            Assert.Null(ExpertCompiler.CompileExpertDll(bozuk, errors, false));
+            Assert.Contains(errors, e => e.StartsWith("Bozuk") && e.Contains(StringTable.GetString1400()) && e.Contains(StringTable.NY()));
+            errors.Clear();
+            Assert.Null(ExpertCompiler.CompileExpertDll(dosyaci, errors, false));
+            Assert.Single(errors);
+            ExpertCompiler.AllowFileAccess = true;
+            try { Assert.NotNull(ExpertCompiler.CompileExpertDll(dosyaci, errors, false)); }
+            finally { ExpertCompiler.AllowFileAccess = false; }
+        }
+
+        [Fact]
+        public void SeriesArraysIndexNewestFirstAndGrowWithTheFill()
+        {
+            var a = new MqlArray<double>(3);
+            for (int i = 0; i < 3; i++) a.HamYaz(i, i + 1);
+            a.AsSeries = true;
+            Assert.Equal(3, a[0]); Assert.Equal(1, a[2]);
+            a.Boyutla(5, 9, false);
+            Assert.Equal(new double[] { 1, 2, 3, 9, 9 }, a.Ham());
+            Assert.Equal(9, a[0]);
+            var kopya = (MqlArray<double>)a.KopyaNesne();
+            a.Boyutla(2, 0, true);
+            Assert.Equal(new double[] { 0, 0 }, a.Ham());
+            Assert.Equal(5, kopya.Length);
+        }
+
         [Fact]
         public void ChartObjectSettingsSurviveJsonAndTakeTheFiboTemplate()
         {
-            var js = new JavaScriptSerializer();
+            var js = new System.Web.Script.Serialization.JavaScriptSerializer();
             var nesne = new NesneAyar { Tur = "fibo", Ad = "f1", T1 = 60000, P1 = 1.25, FiboUzat = 3, CaprazRenk = -16776961, FiboSeviye = new double[] { 0, 50, 100 } };
             var geri = js.Deserialize<NesneAyar>(js.Serialize(nesne));
             Assert.Equal(new object[] { "f1", 60000L, 1.25, 3, (int?)-16776961, null }, new object[] { geri.Ad, geri.T1, geri.P1, geri.FiboUzat, geri.CaprazRenk, geri.SeviyeRenk });
@@ -21,6 +108,47 @@ namespace App.Tests
             Assert.Equal(new object[] { "f2", 3, (int?)-16776961 }, new object[] { yeni.Ad, yeni.FiboUzat, yeni.CaprazRenk });
             geri.FiboSeviye[1] = 61.8;
             Assert.Equal(50, yeni.FiboKullan[1]);
+        }
+
+        [Fact]
+        public void GlobalVariablesAreSetReadExpiredAndDeleted()
+        {
+            long yazildi = GlobalDegiskenler.Ayarla("g.a", 1.5);
+            GlobalDegiskenler.Ayarla("g.b", 2);
+            Assert.True(GlobalDegiskenler.Gecici("g.temp"));
+            double v;
+            Assert.True(GlobalDegiskenler.TryGet("g.a", out v)); Assert.Equal(1.5, v);
+            Assert.True(GlobalDegiskenler.Zaman("g.a") >= yazildi);
+            Assert.True(GlobalDegiskenler.KosulluAyarla("g.b", 3, 2));
+            Assert.False(GlobalDegiskenler.KosulluAyarla("g.b", 4, 2));
+            Assert.True(GlobalDegiskenler.Remove("g.a"));
+            Assert.False(GlobalDegiskenler.Var("g.a"));
+            Assert.False(GlobalDegiskenler.Remove("g.a"));
+
+            // On disk: the temporary one is left out; an entry untouched for four weeks is dropped
+            // when a fresh process (here a fresh domain) loads the file.
+            string yol = Path.Combine(TAyar.Klasor, "globals.json");
+            string json = File.ReadAllText(yol);
+            Assert.Contains("g.b", json); Assert.DoesNotContain("g.temp", json);
+            long eski = DateTimeOffset.UtcNow.AddDays(-29).ToUnixTimeMilliseconds();
+            File.WriteAllText(yol, json.Substring(0, json.LastIndexOf('}')) + ",\"g.old\":{\"Number\":7,\"ErisimMs\":" + eski + ",\"Gecici\":false}}");
+            var alan = AppDomain.CreateDomain("globals", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                alan.DoCallBack(YeniSurecteOku);
+                Assert.Equal("3|False", alan.GetData("sonuc"));
+            }
+            finally { AppDomain.Unload(alan); }
+
+            Assert.Equal(1, GlobalDegiskenler.HepsiniSil("g.b"));
+            Assert.False(GlobalDegiskenler.Var("g.b"));
+        }
+
+        static void YeniSurecteOku()
+        {
+            double b;
+            GlobalDegiskenler.TryGet("g.b", out b);
+            AppDomain.CurrentDomain.SetData("sonuc", b + "|" + GlobalDegiskenler.Var("g.old"));
         }
     }
 }
