@@ -32,15 +32,25 @@ public class Sayac : Expert
     public override void OnTick() { GlobalVariableSet(""t.tick"", Bars * Carpan + Close(1)); }
 }";
 
+        static string Derle(string ad, string kaynak)
+        {
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), ad + "." + StringTable.No()), kaynak);
+            var errors = new List<string>();
+            string asm = ExpertCompiler.CompileExpertDll(ad + "." + StringTable.No(), errors, false);
+            Assert.True(asm != null, string.Join("\n", errors));
+            return asm;
+        }
+
+        static Candle[] Mumlar(int n)
+        {
+            return Enumerable.Range(1, n).Select(i => new Candle { Ts = i * 60000L, O = i, H = i + 1, L = i - 0.5, C = i + 0.5 }).ToArray();
+        }
+
         [Fact]
         public void CompiledExpertRunsInTheSandboxOnTheCandlesGiven()
         {
-            string file = "Sayac." + StringTable.No();
-            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
-            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), file), Source);
-            var errors = new List<string>();
-            string asm = ExpertCompiler.CompileExpertDll(file, errors, false);
-            Assert.True(asm != null, string.Join("\n", errors));
+            string asm = Derle("Sayac", Source);
 
             KumMotor motor = SandboxHost.GetOrCreateMotor();
             KumTanim tanim = motor.EaTanit(asm);
@@ -49,14 +59,37 @@ public class Sayac : Expert
             Assert.Equal(new[] { "Carpan|Multiplier|2|int" }, tanim.Girdiler.Select(g => g.Alan + "|" + g.Ad + "|" + g.Varsayilan + "|" + g.Tur));
 
             Assert.Null(motor.EaKur(1, asm, new Dictionary<string, string> { { "Carpan", "10" } }, null));
-            var candles = new[] { new Candle { Ts = 60000, O = 1, H = 2, L = 0.5, C = 1.5 }, new Candle { Ts = 120000, O = 1.5, H = 3, L = 1, C = 2.5 }, new Candle { Ts = 180000, O = 2.5, H = 4, L = 2, C = 3.5 } };
-            var veri = new KumEaVeri { Symbol = new SembolAnlik { Kod = "X", Ad = "X", Tf = "M1" }, Hesap = new HesapAnlik(), Candles = candles, BarCount = 3 };
+            var veri = new KumEaVeri { Symbol = new SembolAnlik { Kod = "X", Ad = "X", Tf = "M1" }, Hesap = new HesapAnlik(), Candles = Mumlar(3), BarCount = 3 };
             Assert.Null(motor.EaOlay(1, 4, 0, veri).Hata);
             Assert.Null(motor.EaOlay(1, 1, 0, null).Hata);
             double v;
             Assert.True(GlobalDegiskenler.TryGet("t.start", out v)); Assert.Equal(3.5, v);
             Assert.True(GlobalDegiskenler.TryGet("t.tick", out v)); Assert.Equal(32.5, v);
             motor.EaBirak(1);
+        }
+
+        [Fact]
+        public void ExpertRunsLiveOnAChartThroughItsHost()
+        {
+            string asm = Derle("Canli", @"public class Canli : ZalvaRa.Ea.Expert {
+                public override int OnInit() { Comment(""init "", Bars); return INIT_SUCCEEDED; }
+                public override void OnTick() { Print(""tick "", Bars, "" "", Close(0)); }
+                public override void OnDeinit(int reason) { GlobalVariableSet(""canli.deinit"", reason); } }");
+            var monitor = new AccountMonitor(new ApiSession(new TSunucu { Url = "http://127.0.0.1:9/api" }), new InstrumentSet());
+            var olaylar = new System.Collections.Concurrent.BlockingCollection<string>();
+            monitor.PositionNotified = (e, metin) => olaylar.Add(metin);
+            monitor.TradeNotified = (e, baslik, metin) => { if (baslik.StartsWith("tick")) olaylar.Add(baslik); };
+            var tanim = new KumTanim { Meta = new OzelSonuc(), Girdiler = new KumGirdi[0] };
+            var host = new Experts.ExpertHost(monitor, new Charting.ChartPanel(new GrafikAyar()), new UzmanAyar { Dosya = "Canli." + StringTable.No() }, new Charting.ScriptRecord { Label = asm, Definition = tanim });
+            var sembol = new SembolAnlik { Kod = "X", Ad = "X", Tf = "M1" };
+            string olay;
+            host.Start(sembol, Mumlar(2));
+            Assert.True(olaylar.TryTake(out olay, 20000)); Assert.Equal("init 2", olay);
+            host.Tick(sembol, Mumlar(3));
+            Assert.True(olaylar.TryTake(out olay, 20000)); Assert.Equal("tick 3 3.5", olay);
+            host.Stop(1);
+            double v;
+            Assert.True(GlobalDegiskenler.TryGet("canli.deinit", out v)); Assert.Equal(1, v);
         }
 
         [Fact]
