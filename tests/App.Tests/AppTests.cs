@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using Resources;
+using ZalvaRa.Ea;
 using ZalvaRa.Terminal;
 using Xunit;
 
@@ -116,5 +119,52 @@ namespace App.Tests
             Assert.Equal("EURUSD", ChartStorage.LoadProfile("profil").Grafikler[0].Kod);
         }
 
+        [Fact]
+        public void AccountSnapshotPricesPositionsFromQuotesAndKeepsKnownOrders()
+        {
+            var set = new InstrumentSet();
+            set.Refresh(new object[] { Quote("EURUSD", 1.1, 5, 20, "EUR", "USD") });
+            var monitor = new AccountMonitor(new ApiSession(new TSunucu { Url = "http://127.0.0.1:1/api" }), set);
+            var sell = new Dictionary<string, object> { { "laye28", "p1" }, { "laye33", "laye34" }, { "laye35", 1.0 }, { "laye07", "EURUSD" }, { "laye56", 100000.0 },
+                { "Kod", "EURUSD" }, { "IslemTipi", "SATIS" }, { "eFiyat", 1.09 }, { "KarZararKatsayisi", 1.0 }, { "Kontrat", 100000.0 } };
+            var data = new Dictionary<string, object> { { "laye17", 10000.0 }, { "laye19", 500.0 }, { "laye41", new object[] { sell } },
+                { "laye43", new object[] { new Dictionary<string, object> { { "laye44", "buylimit" }, { "laye28", "o1" }, { "laye14", 1.05 } }, new Dictionary<string, object> { { "laye44", "no such type" } } } } };
+            double price;
+            HesapAnlik snapshot = monitor.BuildAccountSnapshot(data, p => set.CalculateProfit(p, out price));
+            Assert.Equal(PositionType.Sell, snapshot.Pozisyonlar[0].Type);
+            Assert.Equal(-1010.0, snapshot.Pozisyonlar[0].Profit, 6);
+            Assert.Equal(10000 - 1010.0, snapshot.Varlik, 6);
+            Assert.Equal(10000 - 1010.0 - 500, snapshot.Serbest, 6);
+            Assert.Equal(new[] { 0.0, 100000.0 }, snapshot.HedgeBrut["EURUSD"]);
+            Assert.Equal(OrderType.BuyLimit, Assert.Single(snapshot.Emirler).Type);
+            sell["laye55"] = 1.2;
+            Assert.NotEqual(snapshot.Imza, monitor.BuildAccountSnapshot(data, null).Imza);
+        }
+
+        [Fact]
+        public void DarkThemeRecoloursListsMenusAndControlsAndLightTakesItBack()
+        {
+            try
+            {
+                ThemeManager.ApplyTheme(StringTable.DarkThemeName());
+                Assert.True(ThemeManager.IsDarkThemeActive);
+                Assert.Equal(ThemeManager.DarkPalette.ColorSlot03, ThemeManager.Palette.Text);
+                Assert.Equal(ThemeManager.DarkPalette.ColorSlot12, SortableListView.StripeColor);
+                Assert.IsType<DarkToolStripRenderer>(ToolStripManager.Renderer);
+                var panel = new Panel { BackColor = Color.White };
+                var label = new Label { ForeColor = Color.Black };
+                panel.Controls.Add(label);
+                ThemeManager.ApplyThemeToControl(panel, ThemeManager.LightPalette);
+                Assert.Equal(ThemeManager.DarkPalette.ColorSlot02, panel.BackColor);
+                Assert.Equal(ThemeManager.DarkPalette.ColorSlot03, label.ForeColor);
+                ThemeManager.ApplyTheme(StringTable.LightThemeName());
+                Assert.False(ThemeManager.IsDarkThemeActive);
+                Assert.Equal(Color.Empty, SortableListView.HeaderFillColor);
+                Assert.IsNotType<DarkToolStripRenderer>(ToolStripManager.Renderer);
+                ThemeManager.ApplyTheme("no such theme");
+                Assert.Equal(StringTable.AutoThemeName(), ThemeManager.themeSetting);
+            }
+            finally { ThemeManager.ApplyTheme(StringTable.LightThemeName()); }
+        }
     }
 }
