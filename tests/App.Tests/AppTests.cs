@@ -10,6 +10,11 @@ using Xunit;
 
 namespace App.Tests
 {
+    // These tests switch process-wide state (the theme, the settings folder), so they run alone.
+    [CollectionDefinition("App", DisableParallelization = true)]
+    public class AppCollection { }
+
+    [Collection("App")]
     public class AppTests
     {
         [Fact]
