@@ -1,5 +1,5 @@
-// Stand-in for the broker backend (see README "Backend stand-in"): sign-in, server info, presence
-// and account status, as ApiSession, LoginForm and AccountMonitor call them.
+// Stand-in for the broker backend (see README "Backend stand-in"): sign-in, server info, presence,
+// heartbeat and account status, as ApiSession, LoginForm and AccountMonitor call them.
 using System;
 using System.Collections.Generic;
 
@@ -15,6 +15,7 @@ namespace Backend
             http.Api(POST, S.Of("ago"), false, SignIn);
             http.Api(GET, S.Of("agV"), true, ServerInfo);
             http.Api(POST, S.Of("aHi"), true, Presence);
+            http.Api(GET, S.Of("aHC"), true, Heartbeat);
             http.Api(GET, S.Of("aHb"), true, Status);
         }
 
@@ -97,6 +98,13 @@ namespace Backend
         {
             r.Session.Online = r.Flag(S.Of("aHK"));
             if (r.Flag(S.Of("aHL"))) lock (sessions) sessions.Remove(r.Session.Token);
+            return null;
+        }
+
+        /// <summary>GET aHC(): the main window's heartbeat; the session counts as online again.</summary>
+        object Heartbeat(Request r)
+        {
+            r.Session.Online = true;
             return null;
         }
 
