@@ -4017,7 +4017,7 @@ namespace Resources
         public static string nm() { return Cache[6526] ?? DecodeString(6526, 141626, 8); }
         public static string nn() { return Cache[6527] ?? DecodeString(6527, 141634, 8); }
         public static string no() { return Cache[6528] ?? DecodeString(6528, 141642, 8); }
-        public static string np() { return Cache[6529] ?? DecodeString(6529, 141650, 8); }
+        public static string np() { return Cache[6529] ?? DecodeString(6529, 141650, 1); }
         public static string nq() { return Cache[6530] ?? DecodeString(6530, 141658, 8); }
         public static string nr() { return Cache[6531] ?? DecodeString(6531, 141666, 8); }
         public static string ns() { return Cache[6532] ?? DecodeString(6532, 141674, 8); }
