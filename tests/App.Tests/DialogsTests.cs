@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Charting;
+using Resources;
 using Xunit;
 
 namespace App.Tests
@@ -73,6 +75,99 @@ namespace App.Tests
                 Assert.Equal("File is too large (max 10 MB)", dialog.summaryText);
             }
             File.Delete(path);
+        }
+
+        [Fact]
+        public void TranslationReturnsTheScriptAsOneClassWithALineMap()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mq4");
+            File.WriteAllText(path, "input int Period = 14;\r\n\r\nvoid OnTick()\r\n{\r\n   double last = Close[0];\r\n}\r\n");
+            LabelledCounts result = ShaderPreprocessor.PreprocessFile(path, 4);
+            File.Delete(path);
+            Assert.Equal(Path.GetFileName(path), result.Name);
+            Assert.Contains("Close[0]", result.Description);
+            // Generated lines map to 0, the script's text to its first line.
+            Assert.Contains(0, result.Counts);
+            Assert.Contains(1, result.Counts);
+        }
+
+        private sealed class Journal : OrderLog
+        {
+            public readonly List<string> Lines = new List<string>();
+            public void NotifyUser(string text, string detail, int code) { Lines.Add(text); }
+        }
+
+        [Fact]
+        public void OrderWindowRefusesAVolumeOffTheLotStepWithoutSendingIt()
+        {
+            bool scaled = Formatter.IsScaled;
+            Formatter.IsScaled = true;
+            try
+            {
+                ApiSession session = new ApiSession(new ZalvaRa.Terminal.TSunucu { Url = "http://127.0.0.1:9/api", Tenant = "" });
+                Instrument instrument = new Instrument { Name = "EURUSD", DefaultName = "EURUSD", MinStep = 0.1, Multiplier = 1000, Volume = 1.1 };
+                Journal journal = new Journal();
+                using (TradeForm form = new TradeForm(journal, session, new InstrumentSet(), new ZalvaRa.Terminal.TAyar(), TradeForm.OrderMode.Basic, instrument, null, StringTable.GetString709()))
+                {
+                    form.Show();
+                    form.Prefill(StringTable.GetString709(), 0.15, 0, 0, 0);
+                    form.PlaceOrder(1);
+                    Assert.False(form.IsBusy);
+                    Assert.NotEqual("", form.StatusText);
+                    Assert.Empty(journal.Lines);
+                }
+            }
+            finally
+            {
+                Formatter.IsScaled = scaled;
+            }
+        }
+
+        [Fact]
+        public void LoginFormSignsInOnTheChosenServerAndAsksForTheCodeWhereTheAccountNeedsOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Environment.SetEnvironmentVariable(StringTable.aeR(), folder);
+            Backend.S.Load(typeof(ApiSession).Assembly);
+            Backend.Broker broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), 5393, 7);
+            broker.Start();
+            try
+            {
+                string url = "http://127.0.0.1:5393/api";
+                ZalvaRa.Terminal.TAyar settings = new ZalvaRa.Terminal.TAyar();
+                settings.Sunucular = new List<ZalvaRa.Terminal.TSunucu>
+                {
+                    new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = url, Tenant = "standin", Tur = StringTable.Tw() },
+                    new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Live", Url = url, Tenant = "standin", Tur = StringTable.GetString166() }
+                };
+                Func<string, string, string, LoginForm> signIn = (server, email, password) =>
+                {
+                    LoginForm login = new LoginForm(settings) { PreferredServerName = server, PreferredEmail = email, PendingPassword = password };
+                    Timer stop = new Timer { Interval = 4000 };
+                    stop.Tick += (s, e) => { stop.Stop(); login.Close(); };
+                    stop.Start();
+                    login.ShowDialog();
+                    stop.Stop();
+                    return login;
+                };
+                using (LoginForm login = signIn("StandIn-Demo", "demo@example.com", "demo123"))
+                {
+                    Assert.Equal(DialogResult.OK, login.DialogResult);
+                    Assert.Equal("StandIn-Demo", login.CurrentServer.Ad);
+                    Assert.Equal(StringTable.Tw(), login.CurrentSession.GetRole());
+                }
+                using (LoginForm login = signIn("StandIn-Live", "live@example.com", "live123"))
+                {
+                    Assert.NotEqual(DialogResult.OK, login.DialogResult);
+                    Assert.Null(login.CurrentSession);
+                }
+            }
+            finally
+            {
+                broker.Stop();
+                Environment.SetEnvironmentVariable(StringTable.aeR(), null);
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
         }
     }
 }
