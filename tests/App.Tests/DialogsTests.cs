@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Charting;
@@ -124,7 +125,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void LoginFormSignsInOnTheChosenServerAndAsksForTheCodeWhereTheAccountNeedsOne()
+        public void DirectoryFindsTheBrokersServersAndTheLoginFormSignsInOnOneAndStopsAtTheOneTimeCode()
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Environment.SetEnvironmentVariable(StringTable.aeR(), folder);
@@ -133,13 +134,11 @@ namespace App.Tests
             broker.Start();
             try
             {
-                string url = "http://127.0.0.1:5393/api";
-                ZalvaRa.Terminal.TAyar settings = new ZalvaRa.Terminal.TAyar();
-                settings.Sunucular = new List<ZalvaRa.Terminal.TSunucu>
-                {
-                    new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = url, Tenant = "standin", Tur = StringTable.Tw() },
-                    new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Live", Url = url, Tenant = "standin", Tur = StringTable.GetString166() }
-                };
+                ZalvaRa.Terminal.TAyar settings = new ZalvaRa.Terminal.TAyar { DizinUrl = "http://127.0.0.1:5393/dir/" };
+                Assert.Empty(ServerLocator.ListServers(settings, "St"));
+                settings.Sunucular = ServerLocator.ListServers(settings, "stand-in");
+                Assert.Equal(new[] { "StandIn-Demo", "StandIn-Live" }, settings.Sunucular.Select(x => x.Ad).ToArray());
+                Assert.Equal("StandIn-Demo", ServerLocator.FindServer(settings, "1234567890").Ad);
                 Func<string, string, string, LoginForm> signIn = (server, email, password) =>
                 {
                     LoginForm login = new LoginForm(settings) { PreferredServerName = server, PreferredEmail = email, PendingPassword = password };
@@ -150,16 +149,20 @@ namespace App.Tests
                     stop.Stop();
                     return login;
                 };
+                int height;
                 using (LoginForm login = signIn("StandIn-Demo", "demo@example.com", "demo123"))
                 {
                     Assert.Equal(DialogResult.OK, login.DialogResult);
                     Assert.Equal("StandIn-Demo", login.CurrentServer.Ad);
                     Assert.Equal(StringTable.Tw(), login.CurrentSession.GetRole());
+                    height = login.ClientSize.Height;
                 }
+                // The account needs a one-time code: no session, and the code box opens below.
                 using (LoginForm login = signIn("StandIn-Live", "live@example.com", "live123"))
                 {
                     Assert.NotEqual(DialogResult.OK, login.DialogResult);
                     Assert.Null(login.CurrentSession);
+                    Assert.Equal(height + 32, login.ClientSize.Height);
                 }
             }
             finally
