@@ -23,7 +23,6 @@ namespace Charting
         private readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill };
         private readonly ListView records = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false };
         private readonly Label statusLabel = new Label { Dock = DockStyle.Bottom, Height = 22, Padding = new Padding(8, 0, 8, 0), TextAlign = ContentAlignment.MiddleLeft };
-        private readonly List<ComboBox> methodBoxes = new List<ComboBox>();
         private string receipt;
 
         // The fields of a record, in column order.
@@ -47,7 +46,7 @@ namespace Charting
             FlowLayoutPanel receiptRow = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
             receiptRow.Controls.Add(receiptButton);
             receiptRow.Controls.Add(receiptLabel);
-            ComboBox depositMethod = MethodBox();
+            TextBox depositMethod = new TextBox();
             tabs.TabPages.Add(BuildRequestPage(Translations.Translate("Deposit"), delegate
             {
                 if (depositAmount.Value <= 0) { ShowStatus(Translations.Translate("Enter a valid amount"), true); return; }
@@ -58,7 +57,7 @@ namespace Charting
             }));
 
             NumericUpDown withdrawalAmount = AmountBox();
-            ComboBox withdrawalMethod = MethodBox();
+            TextBox withdrawalMethod = new TextBox();
             TextBox bank = new TextBox(), address = new TextBox(), holder = new TextBox(), withdrawalNote = new TextBox();
             tabs.TabPages.Add(BuildRequestPage(Translations.Translate("Withdrawal"), delegate
             {
@@ -111,13 +110,6 @@ namespace Charting
         private static NumericUpDown AmountBox()
         {
             return new NumericUpDown { Maximum = 100000000, DecimalPlaces = 2, ThousandsSeparator = true, Width = 140 };
-        }
-
-        private ComboBox MethodBox()
-        {
-            ComboBox box = new ComboBox { Width = 220 };
-            methodBoxes.Add(box);
-            return box;
         }
 
         private TabPage BuildRequestPage(string title, Action submit, KeyValuePair<string, Control>[] rows)
@@ -178,13 +170,13 @@ namespace Charting
             });
         }
 
-        /// <summary>Loads the earlier requests and the payment methods the broker offers.</summary>
+        /// <summary>Loads the earlier requests.</summary>
         private void LoadRecords()
         {
             System.Threading.ThreadPool.QueueUserWorkItem(delegate
             {
-                object[] history = null, methods = null; string error = null;
-                try { history = session.GetHistory(); methods = session.GetMenuItems(); } catch (Exception ex) { error = ex.Message; }
+                object[] history = null; string error = null;
+                try { history = session.GetHistory(); } catch (Exception ex) { error = ex.Message; }
                 UiDispatch.BeginInvokeSafe(this, delegate
                 {
                     if (error != null) { ShowStatus(error, true); return; }
@@ -193,16 +185,6 @@ namespace Charting
                     {
                         Dictionary<string, object> record = JsonHelper.AsDictionary(history[i]);
                         if (record != null) AddRecord(record);
-                    }
-                    foreach (ComboBox box in methodBoxes)
-                    {
-                        box.Items.Clear();
-                        foreach (object method in methods)
-                        {
-                            Dictionary<string, object> entry = JsonHelper.AsDictionary(method);
-                            box.Items.Add(entry != null ? JsonHelper.GetString(entry, StringTable.Hy()) : Convert.ToString(method, CultureInfo.InvariantCulture));
-                        }
-                        if (box.Items.Count > 0 && box.Text.Length == 0) box.SelectedIndex = 0;
                     }
                 });
             });
