@@ -40,7 +40,7 @@ namespace Charting
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new Size(520, 230);
             Font = new Font(StringTable.GetString13(), 9f);
-            TableLayoutPanel table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, Padding = new Padding(12, 4, 12, 4) };
+            TableLayoutPanel table = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 3, Padding = new Padding(12, 4, 12, 4) };
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 55));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 20));
