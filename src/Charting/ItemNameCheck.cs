@@ -4,10 +4,6 @@ namespace Charting
 {
     public partial class MainForm
     {
-        private sealed partial class ActionContext
-        {
-        }
-
         /// <summary>Tells which of the expected item names the collected names lack.</summary>
         private sealed class ItemNameCheck
         {
