@@ -172,5 +172,31 @@ namespace App.Tests
                 if (Directory.Exists(folder)) Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void ToolbarOrderPutsASeparatorAfterTheChosenButtonMovesItAndResetsToTheDefaults()
+        {
+            List<string> saved = null;
+            int changes = 0;
+            Setting page = new Setting("Standard", new List<string> { "a", "b", "c" }, () => saved, items => saved = items);
+            Dictionary<string, ToolStripItem> buttons = new[] { "a", "b", "c" }.ToDictionary(key => key, key => (ToolStripItem)new ToolStripButton(key));
+            using (PageOrderDialog dialog = new PageOrderDialog(new[] { page }, buttons, () => changes++))
+            {
+                dialog.Show();
+                ListBox available = dialog.Controls.OfType<ListBox>().First(), order = dialog.Controls.OfType<ListBox>().Last();
+                Button[] actions = dialog.Controls.OfType<Button>().ToArray(); // add, remove, up, down, reset, close
+                order.SelectedIndex = 0;
+                available.SelectedIndex = 0; // the separator, always first and never used up
+                actions[0].PerformClick();
+                Assert.Equal(new[] { "a", StringTable.GetString239(), "b", "c" }, saved);
+                Assert.Equal(1, order.SelectedIndex);
+                actions[2].PerformClick();
+                Assert.Equal(new[] { StringTable.GetString239(), "a", "b", "c" }, saved);
+                actions[4].PerformClick();
+                Assert.Null(saved);
+                Assert.Equal(new object[] { "a", "b", "c" }, order.Items.Cast<object>().ToArray());
+                Assert.Equal(3, changes);
+            }
+        }
     }
 }
