@@ -12,6 +12,13 @@ namespace App.Tests
 {
     public class DialogsTests
     {
+        // Settings and global variables are written under a temporary folder, never the user's.
+        static DialogsTests()
+        {
+            if (Environment.GetEnvironmentVariable(StringTable.aeR()) == null)
+                Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "dialogs-tests-" + Guid.NewGuid().ToString("N")));
+        }
+
         private static bool Press(CodeEditor editor, Keys keys)
         {
             Message message = Message.Create(editor.Editor.Handle, 256, (System.IntPtr)((int)keys & 65535), System.IntPtr.Zero);
@@ -127,8 +134,6 @@ namespace App.Tests
         [Fact]
         public void DirectoryFindsTheBrokersServersAndTheLoginFormSignsInOnOneAndStopsAtTheOneTimeCode()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Environment.SetEnvironmentVariable(StringTable.aeR(), folder);
             Backend.S.Load(typeof(ApiSession).Assembly);
             Backend.Broker broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), 5393, 7);
             broker.Start();
@@ -168,8 +173,6 @@ namespace App.Tests
             finally
             {
                 broker.Stop();
-                Environment.SetEnvironmentVariable(StringTable.aeR(), null);
-                if (Directory.Exists(folder)) Directory.Delete(folder, true);
             }
         }
 
@@ -196,6 +199,28 @@ namespace App.Tests
                 Assert.Null(saved);
                 Assert.Equal(new object[] { "a", "b", "c" }, order.Items.Cast<object>().ToArray());
                 Assert.Equal(3, changes);
+            }
+        }
+
+        [Fact]
+        public void GlobalVariablesEditorAddsTheValueItIsGivenAndDeletesTheSelectedOne()
+        {
+            string name = "dialogs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Queue<string> answers = new Queue<string>(new[] { name, "1,5" });
+            using (VariableEditorForm form = new VariableEditorForm((title, value) => answers.Dequeue()))
+            {
+                form.Show();
+                Button[] buttons = form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().ToArray(); // close, delete, edit, add
+                buttons[3].PerformClick();
+                Application.DoEvents();
+                double value;
+                Assert.True(ZalvaRa.Ea.GlobalDegiskenler.TryGet(name, out value));
+                Assert.Equal(1.5, value);
+                Assert.Contains(name + "=", form.Summary());
+                ListView list = form.Controls.OfType<ListView>().Single();
+                list.Items.Cast<ListViewItem>().Single(row => (string)row.Tag == name).Selected = true;
+                buttons[1].PerformClick();
+                Assert.False(ZalvaRa.Ea.GlobalDegiskenler.Var(name));
             }
         }
     }
