@@ -223,5 +223,26 @@ namespace App.Tests
                 Assert.False(ZalvaRa.Ea.GlobalDegiskenler.Var(name));
             }
         }
+
+        [Fact]
+        public void PopupPricesListTheSymbolsAndUpdateOnlyTheChangedOnesWhileShown()
+        {
+            Instrument euro = new Instrument { Name = "EURUSD", DefaultName = "EURUSD", Volume = 1.1 }, pound = new Instrument { Name = "GBPUSD", DefaultName = "GBPUSD", Volume = 1.2 };
+            using (QuoteMonitorForm form = new QuoteMonitorForm(new ZalvaRa.Terminal.TAyar(), () => new List<Instrument> { euro, pound }))
+            {
+                form.Show();
+                ListView list = form.Controls.OfType<ListView>().Single();
+                Assert.Equal(2, form.ItemCount);
+                string poundBid = list.Items[1].SubItems[1].Text;
+                euro.Volume = 1.3;
+                pound.Volume = 1.4;
+                form.RefreshChangedItems(new HashSet<string> { "EURUSD" });
+                Assert.Equal(euro.FormatPrice(euro.Low), list.Items[0].SubItems[1].Text);
+                Assert.Equal(poundBid, list.Items[1].SubItems[1].Text);
+                form.Hide();
+                form.RefreshChangedItems(new HashSet<string> { "GBPUSD" });
+                Assert.Equal(poundBid, list.Items[1].SubItems[1].Text);
+            }
+        }
     }
 }
