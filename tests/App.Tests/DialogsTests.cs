@@ -244,5 +244,25 @@ namespace App.Tests
                 Assert.Equal(poundBid, list.Items[1].SubItems[1].Text);
             }
         }
+
+        [Fact]
+        public void ChartSymbolSuggestionsPutPrefixMatchesFirstFoldTurkishIAndPickOnEnter()
+        {
+            List<Instrument> symbols = new[] { "EURUSD", "USDJPY", "İSCTR", "USDCHF", "XAUUSD" }.Select(name => new Instrument { Name = name, DefaultName = name, Suffix = "" }).ToList();
+            using (Form host = new Form())
+            {
+                ChartPanel chart = new ChartPanel(new ZalvaRa.Terminal.GrafikAyar()) { Dock = DockStyle.Fill };
+                host.Controls.Add(chart);
+                host.Show();
+                Instrument picked = null;
+                SuggestBox box = new SuggestBox(chart, symbols, "us");
+                box.OnPicked += (symbol, period) => picked = symbol;
+                Assert.Equal(new[] { "USDCHF", "USDJPY", "EURUSD", "XAUUSD" }, box.ResultList.Items.Cast<object>().Select(item => item.ToString()).ToArray());
+                box.SearchBox.Text = "ıs";
+                Assert.Equal(new[] { "İSCTR" }, box.ResultList.Items.Cast<object>().Select(item => item.ToString()).ToArray());
+                box.CommitSelection();
+                Assert.Equal("İSCTR", picked.Name);
+            }
+        }
     }
 }
