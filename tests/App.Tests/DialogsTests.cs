@@ -264,5 +264,25 @@ namespace App.Tests
                 Assert.Equal("İSCTR", picked.Name);
             }
         }
+
+        [Fact]
+        public void ItemListDeletesTheSelectedEntryAndShowsWhatIsLeft()
+        {
+            List<string> names = new List<string> { "MA", "RSI" };
+            List<object> chosen = new List<object>();
+            using (ItemPickerDialog dialog = new ItemPickerDialog("Indicators", new[] { MenuOption.Create("Name", 200) },
+                () => names.Select(name => new KeyValuePair<object, string[]>(name, new[] { name })).ToList(), chosen.Add, item => names.Remove((string)item)))
+            {
+                dialog.Show();
+                ListView grid = dialog.Controls.OfType<ListView>().Single();
+                Button[] buttons = dialog.Controls.OfType<Button>().ToArray(); // choose, delete, cancel
+                grid.Items[1].Selected = true;
+                buttons[1].PerformClick();
+                Assert.Equal(new[] { "MA" }, grid.Items.Cast<ListViewItem>().Select(row => row.Text).ToArray());
+                grid.Items[0].Selected = true;
+                buttons[0].PerformClick();
+                Assert.Equal(new object[] { "MA" }, chosen.ToArray());
+            }
+        }
     }
 }
