@@ -178,7 +178,12 @@ namespace App
             string dll = Path.Combine(SandboxHost.CacheFolder, ad + ".dll");
             lock (kilit)
             {
-                if (!rebuild && File.Exists(dll)) return ad;
+                if (File.Exists(dll))
+                {
+                    if (!rebuild) return ad;
+                    // A sandbox that loaded this assembly may hold the file; its code is the same.
+                    try { File.Delete(dll); } catch (IOException) { return ad; } catch (UnauthorizedAccessException) { return ad; }
+                }
                 var secenek = new CompilerParameters { OutputAssembly = dll, GenerateInMemory = false, TreatWarningsAsErrors = false };
                 secenek.ReferencedAssemblies.AddRange(new[] { "System.dll", "System.Core.dll", "System.Drawing.dll", "System.Windows.Forms.dll", "Microsoft.CSharp.dll", typeof(ExpertBase).Assembly.Location });
                 CompilerResults sonuc;
