@@ -39,10 +39,18 @@ namespace Charting
         }
 
         /// <summary>
-        /// The day group counts as 1440 minutes; every other group name must parse as an integer or
-        /// this throws.
+        /// The day group counts as 1440 minutes; a group of AllPeriodCodes is as long as the
+        /// shortest period it serves (the codes are placeholder words in this build); every other
+        /// group name must parse as an integer or this throws.
         /// </summary>
-        public static int ParseDayOrMinutes(string group) { return group == StringTable.XS() ? 1440 : int.Parse(group); }
+        public static int ParseDayOrMinutes(string group)
+        {
+            if (group == StringTable.XS()) return 1440;
+            int shortest = int.MaxValue;
+            foreach (string code in AllPeriodCodes)
+                if (GetPeriodGroup(code) == group) shortest = Math.Min(shortest, PeriodToMinutes(code));
+            return shortest != int.MaxValue ? shortest : int.Parse(group);
+        }
 
         public static string GetPeriodUnitName(string period)
         {

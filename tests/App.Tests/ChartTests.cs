@@ -59,20 +59,21 @@ namespace App.Tests
         }
 
         [Fact]
-        public void DailyBarsMergeIntoWeeksWithThePriceOffsetRemoved()
+        public void FiveMinuteServerBarsPassToM5AndMergeIntoM10WithThePriceOffsetRemoved()
         {
-            // Thursday 2 May falls in the week of Monday 29 April; 6 and 7 May share the next week.
-            var days = new List<Candle>
+            long ten = Day(5, 7) + 10 * 3600000L;
+            var bars = new List<Candle>
             {
-                new Candle { Ts = Day(5, 2), O = 10, H = 12, L = 9, C = 11, V = 5 },
-                new Candle { Ts = Day(5, 6) + 3600000, O = 11, H = 15, L = 10, C = 14, V = 2 },
-                new Candle { Ts = Day(5, 7), O = 14, H = 14, L = 8, C = 9, V = 3 },
+                new Candle { Ts = ten, O = 10, H = 12, L = 9, C = 11, V = 5 },
+                new Candle { Ts = ten + 300000, O = 11, H = 15, L = 10, C = 14, V = 2 },
+                new Candle { Ts = ten + 600000, O = 14, H = 14, L = 8, C = 9, V = 3 },
             };
-            var weeks = CandleSeries.RescaleBars(days, 1, StringTable.fB());
-            Assert.Equal(new[] { Day(4, 29), Day(5, 6) }, weeks.Select(w => w.Ts));
-            var second = weeks[1];
-            Assert.Equal(new[] { 10.0, 14, 7, 8 }, new[] { second.O, second.H, second.L, second.C });
-            Assert.Equal(5, second.V);
+            Assert.Equal(bars.Select(b => b.Ts), CandleSeries.RescaleBars(bars, 0, StringTable.FT()).Select(b => b.Ts));
+
+            var merged = CandleSeries.RescaleBars(bars, 1, StringTable.FU());
+            Assert.Equal(new[] { ten, ten + 600000 }, merged.Select(b => b.Ts));
+            Assert.Equal(new[] { 9.0, 14, 8, 13 }, new[] { merged[0].O, merged[0].H, merged[0].L, merged[0].C });
+            Assert.Equal(7, merged[0].V);
         }
 
         [Fact]
