@@ -326,6 +326,8 @@ namespace Charting
 
             var hrrr = new Action<PNesne[], Boolean>((wet3, kss) =>
             {
+                // No program output yet (no expert, no custom indicator objects): nothing to add.
+                if (wet3 == null) return;
                 foreach (var hnss in wet3)
                 {
                     var ysnm = CreateSetting(hnss);
