@@ -93,6 +93,28 @@ public class Sayac : Expert
         }
 
         [Fact]
+        public void CustomIndicatorIsCalculatedInTheSandboxAndFollowsNewCandles()
+        {
+            Directory.CreateDirectory(ResultCache.GetCacheDirectory());
+            File.WriteAllText(Path.Combine(ResultCache.GetCacheDirectory(), "Aralik." + StringTable.No()), @"public class Aralik : ZalvaRa.Ea.Indicator {
+                ZalvaRa.Ea.IndicatorBuffer hat;
+                public override int OnInit() { ShortName = ""aralik""; SeparateWindow = true; hat = AddPlot(""hl"", ZalvaRa.Ea.DrawType.Line, ""#FF0000""); return 0; }
+                public override int OnCalculate(int total, int prev, ZalvaRa.Ea.IndicatorData d) { for (int i = prev; i < total; i++) hat[i] = d.High[i] - d.Low[i] + i; return total; } }");
+            var errors = new List<string>();
+            string asm = ExpertCompiler.CompileIndicatorDll("Aralik." + StringTable.No(), errors, false);
+            Assert.True(asm != null, string.Join("\n", errors));
+            KumMotor motor = SandboxHost.GetOrCreateMotor();
+            var sembol = new SembolAnlik { Kod = "X", Ad = "X", Tf = "M1" };
+            OzelSonuc r = motor.Hesapla(5, "k", asm, "Aralik", null, "close", sembol, Mumlar(3), 0, 3, true, null);
+            Assert.Null(r.Hata);
+            Assert.Equal(new object[] { "aralik", true, "hl", System.Drawing.Color.FromArgb(255, 0, 0).ToArgb() }, new object[] { r.KisaAd, r.AltPencere, r.Cizimler[0].Etiket, r.Cizimler[0].Renkler[0].ToArgb() });
+            Assert.Equal(new double[] { 1.5, 2.5, 3.5 }, r.Cizimler[0].V[0]);
+            r = motor.Hesapla(5, "k", asm, "Aralik", null, "close", sembol, Mumlar(4).Skip(2).ToArray(), 2, 4, false, null);
+            Assert.Equal(new double[] { 1.5, 2.5, 3.5, 4.5 }, r.Cizimler[0].V[0]);
+            motor.Birak(5);
+        }
+
+        [Fact]
         public void CompilerReportsErrorsAndRefusesFileAccessUnlessAllowed()
         {
             Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
