@@ -77,6 +77,8 @@ namespace App
         public ListViewItem AddGroupRow(string tag, string caption, string value)
         {
             var item = new ListViewItem(new[] { caption, value }) { Tag = tag, BackColor = GroupRowColor };
+            // A group row spans the grid: callers write to any of its columns.
+            while (item.SubItems.Count < Columns.Count) item.SubItems.Add(string.Empty);
             Items.Add(item);
             return item;
         }
