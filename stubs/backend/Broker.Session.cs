@@ -110,16 +110,18 @@ namespace Backend
 
         /// <summary>
         /// GET aHb(): the account status. AccountMonitor reads it under its own plain keys: balance,
-        /// credit (added to equity) and margin; positions and orders come with the trading calls.
+        /// credit (added to equity) and margin; positions and orders come from Broker.Trading.cs.
         /// </summary>
         object Status(Request r)
         {
-            return new Dictionary<string, object>
+            var status = new Dictionary<string, object>
             {
                 { "laye17", r.Session.Account.Balance },
                 { "laye58", 0.0 },
                 { "laye19", 0.0 }
             };
+            AddTrading(r.Session.Account, status);
+            return status;
         }
     }
 }

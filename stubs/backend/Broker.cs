@@ -1,6 +1,6 @@
 // Stand-in for the broker backend (see README "Backend stand-in"): the broker's state, in memory,
 // and its calls. Each area of calls registers its routes in its own file (Broker.*.cs); later
-// areas (orders, positions, deals, settings, messages) add theirs the same way.
+// areas (settings, messages) add theirs the same way.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -34,6 +34,7 @@ namespace Backend
             RegisterSessionCalls();
             RegisterMarketCalls();
             RegisterDirectoryCalls();
+            RegisterTradingCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
