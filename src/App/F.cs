@@ -346,30 +346,30 @@ namespace App
         public double CalculateProfit(Dictionary<string, object> order, out double price)
         {
             price = 0;
-            // Any order type other than "SATIS" is treated as a buy (+1).
-            double side = JsonHelper.GetString(order, "IslemTipi") == "SATIS" ? -1 : 1;
-            Instrument instrument = Find(JsonHelper.GetString(order, "Kod"));
+            // Any side other than the sell word is treated as a buy (+1).
+            double side = JsonHelper.GetString(order, Resources.StringTable.GetString654()) == Resources.StringTable.GetString650() ? -1 : 1;
+            Instrument instrument = Find(JsonHelper.GetString(order, Resources.StringTable.GetString386()));
 
             double current = 0;
             if (instrument != null && instrument.Volume > 0)
                 current = instrument.Volume + instrument.PointOffset - side * instrument.HalfSpread;
-            else if (JsonHelper.HasKey(order, "eFiyat") && order["eFiyat"] != null && JsonHelper.GetDouble(order, "eFiyat") > 0)
-                current = JsonHelper.GetDouble(order, "eFiyat");
+            else if (JsonHelper.HasKey(order, Resources.StringTable.GetString1239()) && order[Resources.StringTable.GetString1239()] != null && JsonHelper.GetDouble(order, Resources.StringTable.GetString1239()) > 0)
+                current = JsonHelper.GetDouble(order, Resources.StringTable.GetString1239());
             // NaN signals that no usable price exists. The out price stays 0 in that case.
             if (!(current > 0)) return double.NaN;
             price = current;
 
-            // Without a local instrument or a conversion rate, the order's own "Kar" value is
+            // Without a local instrument or a conversion rate, the order's own profit value is
             // returned unchanged.
-            if (instrument == null) return JsonHelper.GetDouble(order, "Kar");
-            double contract = JsonHelper.HasKey(order, "Kontrat") ? JsonHelper.GetDouble(order, "Kontrat") : instrument.Multiplier;
-            double factor = JsonHelper.GetDouble(order, "KarZararKatsayisi");
+            if (instrument == null) return JsonHelper.GetDouble(order, Resources.StringTable.GetString687());
+            double contract = JsonHelper.HasKey(order, Resources.StringTable.GetString708()) ? JsonHelper.GetDouble(order, Resources.StringTable.GetString708()) : instrument.Multiplier;
+            double factor = JsonHelper.GetDouble(order, Resources.StringTable.GetString353());
             double conversion = GetConversionFactor(instrument, current);
-            if (!(conversion > 0)) return JsonHelper.GetDouble(order, "Kar");
+            if (!(conversion > 0)) return JsonHelper.GetDouble(order, Resources.StringTable.GetString687());
 
             // For example, a buy with entry 1.1000, current 1.1010, factor 1, contract 100000 and
             // conversion 1 gives 100, plus commission and interest.
-            return (current - JsonHelper.GetDouble(order, "eFiyat")) * side * factor * contract * conversion + JsonHelper.GetDouble(order, "Komisyon") + JsonHelper.GetDouble(order, "Faiz");
+            return (current - JsonHelper.GetDouble(order, Resources.StringTable.GetString1239())) * side * factor * contract * conversion + JsonHelper.GetDouble(order, Resources.StringTable.GetString1241()) + JsonHelper.GetDouble(order, Resources.StringTable.GetString1240());
         }
     }
 }

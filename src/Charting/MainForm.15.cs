@@ -609,17 +609,17 @@ namespace Charting
         {
             var cw = this.GetSelectedWatchData();
             if (cw == null) return;
-            // The fG flag takes priority. Without it, the TekTik setting sends the entry details
+            // The pending-order flag takes priority. Without it, the TekTik setting sends the entry details
             // directly instead of opening a chart.
-            if (global::App.JsonHelper.GetBool(cw, Resources.StringTable.fG())) this.OpenChartWindowFromData(cw, Resources.StringTable.nk());
+            if (global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584())) this.OpenChartWindowFromData(cw, Resources.StringTable.GetString1425());
             else if (settings.TekTik) this.SendEntryDetails(cw);
-            else this.OpenChartWindowFromData(cw, Resources.StringTable.nL());
+            else this.OpenChartWindowFromData(cw, Resources.StringTable.GetString1426());
         }
 
         private void OnUpdateStatusFlag(object cu, EventArgs cv)
         {
             var cw = this.GetSelectedWatchData();
-            if (cw != null) this.OpenChartWindowFromData(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.fG()) ? Resources.StringTable.nM() : Resources.StringTable.nl());
+            if (cw != null) this.OpenChartWindowFromData(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584()) ? Resources.StringTable.GetString1428() : Resources.StringTable.GetString1427());
         }
 
         private ToolStripMenuItem CreateTaggedMenuItem(String cu, String cv, String cw)

@@ -355,8 +355,8 @@ namespace Backend
         }
 
         /// <summary>
-        /// GET aHh LIMIT aHI OFFSET [Xx FROM] [XY TO] (Unix ms) → {ny: [deal], GetString4787: total,
-        /// afd: total}: the closed deals, newest first, as the toolbox history reads them.
+        /// GET aHh LIMIT aHI OFFSET [Xx FROM] [XY TO] (Unix ms) → {ny: [deal], GetString4787: balance,
+        /// afd: count}: the closed deals, newest first, with the balance, as the toolbox history reads them.
         /// </summary>
         object DealsPage(Request r)
         {
@@ -387,7 +387,7 @@ namespace Backend
                     });
                 }
             }
-            return new Dictionary<string, object> { { S.Of("ny"), rows }, { S.Of("GetString4787"), total }, { S.Of("afd"), total } };
+            return new Dictionary<string, object> { { S.Of("ny"), rows }, { S.Of("GetString4787"), r.Session.Account.Balance }, { S.Of("afd"), total } };
         }
     }
 }

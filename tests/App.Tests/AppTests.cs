@@ -48,10 +48,10 @@ namespace App.Tests
             var set = new InstrumentSet();
             set.Refresh(new object[] { Quote("EURUSD", 1.1, 5, 20, "EUR", "USD"), Quote("USDJPY", 150, 3, 0, "USD", "JPY"), Quote("EURJPY", 165, 3, 0, "EUR", "JPY") });
             double price;
-            var buy = new Dictionary<string, object> { { "Kod", "EURUSD" }, { "IslemTipi", "ALIS" }, { "eFiyat", 1.09 }, { "KarZararKatsayisi", 1.0 }, { "Kontrat", 100000.0 } };
+            var buy = new Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString1239(), 1.09 }, { StringTable.GetString353(), 1.0 }, { StringTable.GetString708(), 100000.0 } };
             Assert.Equal(990.0, set.CalculateProfit(buy, out price), 6);
             Assert.Equal(1.0999, price, 9);
-            buy["IslemTipi"] = "SATIS";
+            buy[StringTable.GetString654()] = StringTable.GetString650();
             Assert.Equal(-1010.0, set.CalculateProfit(buy, out price), 6);
             Assert.Equal(1.1001, price, 9);
             // A yen-quoted pair converts through USDJPY; a dollar-based pair through its own price.
@@ -72,9 +72,9 @@ namespace App.Tests
             Assert.Null(set.Find("EURUSD"));
             Assert.Equal(new[] { "USDJPY" }, set.SortedInstruments.ConvertAll(i => i.DefaultName));
             double price;
-            var order = new Dictionary<string, object> { { "Kod", "GBPUSD" }, { "eFiyat", 1.25 }, { "Kar", 12.5 } };
+            var order = new Dictionary<string, object> { { StringTable.GetString386(), "GBPUSD" }, { StringTable.GetString1239(), 1.25 }, { StringTable.GetString687(), 12.5 } };
             Assert.Equal(12.5, set.CalculateProfit(order, out price));
-            Assert.True(double.IsNaN(set.CalculateProfit(new Dictionary<string, object> { { "Kod", "GBPUSD" } }, out price)));
+            Assert.True(double.IsNaN(set.CalculateProfit(new Dictionary<string, object> { { StringTable.GetString386(), "GBPUSD" } }, out price)));
         }
 
         [Fact]
@@ -131,7 +131,7 @@ namespace App.Tests
             set.Refresh(new object[] { Quote("EURUSD", 1.1, 5, 20, "EUR", "USD") });
             var monitor = new AccountMonitor(new ApiSession(new TSunucu { Url = "http://127.0.0.1:1/api" }), set);
             var sell = new Dictionary<string, object> { { "laye28", "p1" }, { "laye33", "laye34" }, { "laye35", 1.0 }, { "laye07", "EURUSD" }, { "laye56", 100000.0 },
-                { "Kod", "EURUSD" }, { "IslemTipi", "SATIS" }, { "eFiyat", 1.09 }, { "KarZararKatsayisi", 1.0 }, { "Kontrat", 100000.0 } };
+                { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString650() }, { StringTable.GetString1239(), 1.09 }, { StringTable.GetString353(), 1.0 }, { StringTable.GetString708(), 100000.0 } };
             var data = new Dictionary<string, object> { { "laye17", 10000.0 }, { "laye19", 500.0 }, { "laye41", new object[] { sell } },
                 { "laye43", new object[] { new Dictionary<string, object> { { "laye44", "buylimit" }, { "laye28", "o1" }, { "laye14", 1.05 } }, new Dictionary<string, object> { { "laye44", "no such type" } } } } };
             double price;

@@ -63,5 +63,30 @@ namespace App.Tests
             Assert.Equal(1.0, JsonHelper.GetDouble(position, StringTable.GetString668()));
             Assert.InRange(JsonHelper.GetDouble(position, StringTable.GetString1239()), ask - 0.01, ask + 0.01);
         }
+
+        [Fact]
+        public void ClosingPartlyThenFullyBooksDealsWithTheirProfitIntoTheBalance()
+        {
+            Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), -1, 0.3);
+            Send(TradeForm.OrderMode.Advanced, Rows(StringTable.GetString582())[0], StringTable.GetString1426(), 0, 0.1, -1, -1);
+            var position = Assert.Single(Rows(StringTable.GetString582()));
+            Assert.Equal(0.2, JsonHelper.GetDouble(position, StringTable.GetString353()), 9);
+            Send(TradeForm.OrderMode.Advanced, position, StringTable.GetString1426(), 0, 0.2, -1, -1);
+            Assert.Empty(Rows(StringTable.GetString582()));
+            Assert.Equal(new string[] { null, null, null }, log);
+
+            var page = JsonHelper.AsDictionary(session.QueryPage(0, 0, 0, 100));
+            var deals = JsonHelper.AsArray(JsonHelper.GetValue(page, StringTable.ny())).Select(JsonHelper.AsDictionary).ToList();
+            Assert.Equal(new[] { 0.2, 0.1 }, deals.Select(d => JsonHelper.GetDouble(d, StringTable.GetString353())));
+            double profit = 0;
+            foreach (var deal in deals)
+            {
+                // A sell gains when the price falls: (open - close) x volume x 100000 USD.
+                double expected = (JsonHelper.GetDouble(deal, StringTable.GetString1239()) - JsonHelper.GetDouble(deal, StringTable.GetString1273())) * JsonHelper.GetDouble(deal, StringTable.GetString353()) * 100000;
+                Assert.Equal(Math.Round(expected, 2), JsonHelper.GetDouble(deal, StringTable.GetString687()), 6);
+                profit += JsonHelper.GetDouble(deal, StringTable.GetString687());
+            }
+            Assert.Equal(10000 + profit, JsonHelper.GetDouble(page, StringTable.GetString4787()), 6);
+        }
     }
 }
