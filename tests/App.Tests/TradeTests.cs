@@ -88,5 +88,37 @@ namespace App.Tests
             }
             Assert.Equal(10000 + profit, JsonHelper.GetDouble(page, StringTable.GetString4787()), 6);
         }
+
+        [Fact]
+        public void PendingOrderIsPlacedModifiedAndDeleted()
+        {
+            double below = Math.Round(instruments.Find("EURUSD").Low - 0.01, 5);
+            Send(TradeForm.OrderMode.Basic, null, StringTable.GetString987(), 1, 0.1, 0, 0, below);
+            var order = Assert.Single(Rows(StringTable.GetString583()));
+            Assert.Equal(StringTable.GetString657() + StringTable.GetString1222(), JsonHelper.GetString(order, StringTable.GetString658()));
+            Assert.Equal(below, JsonHelper.GetDouble(order, StringTable.GetString659()), 9);
+
+            Send(TradeForm.OrderMode.Expert, order, StringTable.GetString1428(), 0, 0.2, -1, -1, below - 0.001);
+            order = Assert.Single(Rows(StringTable.GetString583()));
+            Assert.Equal(below - 0.001, JsonHelper.GetDouble(order, StringTable.GetString659()), 9);
+            Assert.Equal(0.2, JsonHelper.GetDouble(order, StringTable.GetString353()), 9);
+
+            Send(TradeForm.OrderMode.Expert, order, StringTable.GetString1425(), 0, 0, -1, -1);
+            Assert.Empty(Rows(StringTable.GetString583()));
+            Assert.Equal(new string[] { null, null, null }, log);
+        }
+
+        [Fact]
+        public void HarmlessMistakesAreRefusedWithTheirMessage()
+        {
+            // A stop loss above the price of a buy, a take profit below it, and a limit buy above the market.
+            double ask = instruments.Find("EURUSD").High;
+            Assert.Contains("invalid stop loss", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1, ask + 0.01, 0));
+            Assert.Contains("invalid take profit", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1, 0, ask - 0.01));
+            Assert.Contains("invalid price", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString987(), 1, 0.1, 0, 0, ask + 0.01));
+            Assert.Empty(Rows(StringTable.GetString582()));
+            Assert.Empty(Rows(StringTable.GetString583()));
+            Assert.Equal(3, log.Count(e => e != null));
+        }
     }
 }
