@@ -9,7 +9,7 @@ namespace ZalvaRa.Terminal
     /// </summary>
     public class GostergeAyar
     {
-        public string Tur, Yontem, Fiyat, Dosya;
+        public string Tur, Yontem = "sma", Fiyat, Dosya;
         public int Periyot, Periyot2, Periyot3, Kaydirma;
         public double Sapma, Adim, Maks;
         public int Renk, Renk2, Renk3;

@@ -26,7 +26,8 @@ namespace ZalvaRa.Terminal
         /// <summary>Dördüncü ve beşinci bağlantı noktaları (ms ve fiyat); yoksa null.</summary>
         public long[] TEk;
         public double[] PEk;
-        public int Renk;
+        /// <summary>Programın nesnelerindeki gibi kırmızı (MQL renk 255); saydam nesne çizilmez.</summary>
+        public int Renk = System.Drawing.Color.Red.ToArgb();
         public int Stil;
         public int Kalinlik = 1;
         public bool ArkaPlan, UcKose, SagaUzat;
