@@ -34,6 +34,7 @@ namespace Backend
             RegisterSessionCalls();
             RegisterMarketCalls();
             RegisterDirectoryCalls();
+            RegisterUpdateCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

@@ -29,17 +29,23 @@ namespace Backend
         public double Price, Contract;
     }
 
+    class UpdateEntry
+    {
+        public string Version, Date, Notes;
+    }
+
     class Config
     {
         public string Institution = "", TaxNumber = "";
         public readonly List<ServerEntry> Servers = new List<ServerEntry>();
         public readonly List<Account> Accounts = new List<Account>();
         public readonly List<InstrumentSpec> Instruments = new List<InstrumentSpec>();
+        public readonly Dictionary<string, UpdateEntry> Updates = new Dictionary<string, UpdateEntry>();
 
         /// <summary>
         /// Lines: "institution TAXNO NAME...", "server NAME KIND TENANT", "account EMAIL PASSWORD ROLE
         /// [code] [restricted] [deny=PERMISSION] [balance=N]", "instrument CODE CATEGORY DIGITS PRICE
-        /// SPREAD CONTRACT BASE QUOTE DESCRIPTION..."; KIND, ROLE and PERMISSION are accessor names.
+        /// SPREAD CONTRACT BASE QUOTE DESCRIPTION...", "update CHANNEL VERSION DATE NOTES..."; KIND, ROLE and PERMISSION are accessor names.
         /// </summary>
         public static Config Read(string path)
         {
@@ -78,6 +84,9 @@ namespace Backend
                             Spread = int.Parse(f[5], inv), Contract = double.Parse(f[6], inv), Base = f[7], Quote = f[8],
                             Description = string.Join(" ", f, 9, f.Length - 9)
                         });
+                        break;
+                    case "update":
+                        config.Updates[f[1]] = new UpdateEntry { Version = f[2], Date = f[3], Notes = string.Join(" ", f, 4, f.Length - 4) };
                         break;
                     default:
                         throw new FormatException("unknown line: " + line);
