@@ -11,7 +11,7 @@ namespace App
     public static class Translations
     {
         /// <summary>
-        /// Returns the Turkish wording for key when the current language is exactly "tr" and the
+        /// Returns the Turkish wording for key when the current language is exactly the Turkish code (StringTable.GetString199) and the
         /// table has that key. In every other case the result is whatever Translator.Translate
         /// gives for the same key. Keys are matched as exact English source texts, including case,
         /// spacing and punctuation. "Save As" and "Save as" are separate entries, as are
@@ -29,13 +29,13 @@ namespace App
             string text;
             // The language test comes first, and && short-circuits. Because of that, the table is
             // never consulted for other languages, and a null key only reaches TryGetValue when
-            // the language is "tr". In that case Dictionary throws ArgumentNullException instead
-            // of falling through. The comparison with "tr" is an ordinal string equality, so "TR"
+            // the language is Turkish. In that case Dictionary throws ArgumentNullException instead
+            // of falling through. The comparison is an ordinal string equality, so "TR"
             // or "tr-TR" does not select this table. Those values go straight to Translator. Some
             // entries map a text to itself, such as "Spread", "Terminal" or "VPS". They still
             // count as hits, so Turkish output for those texts never depends on what Translator
             // holds.
-            if (Translator.CurrentLanguage == "tr" && TurkishTexts.TryGetValue(key, out text)) return text;
+            if (Translator.CurrentLanguage == Resources.StringTable.GetString199() && TurkishTexts.TryGetValue(key, out text)) return text;
             // Fallback for non-Turkish languages and for any key missing from the table. Adding an
             // English text to the interface without a Turkish entry therefore never fails here; it
             // shows whatever Translator returns for that key. Its behaviour on a null key or an

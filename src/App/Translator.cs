@@ -9,9 +9,10 @@ namespace App
     public static class Translator
     {
         /// <summary>
-        /// Only the exact lowercase codes "tr" and "de" pick a table, because Translate compares
-        /// with ordinal string equality. Values such as "TR", "de-DE" or "tr-TR", or any other
-        /// code, show every text in English. The field is public and writable, so a change takes
+        /// Only the exact codes the language menu sets for Turkish and German (StringTable
+        /// GetString199 and GetString201, as Charting.Localizer reads them) pick a table, because
+        /// Translate compares with ordinal string equality. Any other code shows every text in
+        /// English. The field is public and writable, so a change takes
         /// effect on the next Translate call. Text that was already translated and put into
         /// controls stays as it is until it is fetched again.
         /// </summary>
@@ -879,7 +880,7 @@ namespace App
         /// <summary>
         /// This table follows the same rules as the Turkish one: keys must be unique, lookup is
         /// exact and case-sensitive, and placeholders must be kept. It also holds keys that the
-        /// Turkish table lacks, such as the chart, indicator and branch texts. Under "tr" those
+        /// Turkish table lacks, such as the chart, indicator and branch texts. Under Turkish those
         /// texts appear in English, because a key missing from the active table is never looked up
         /// in the other table.
         /// </summary>
@@ -2564,10 +2565,10 @@ namespace App
 
         /// <summary>
         /// Returns the translation of z for the current language, or z unchanged when the language
-        /// is neither "tr" nor "de" or the key is not in that language's table. For example, with
-        /// CurrentLanguage "de", "Close" returns "Schließen". With "tr", "Indicators" is not in the
-        /// Turkish table and returns "Indicators". With "en", every input comes back as it was
-        /// passed. A null z is returned as null under any other language, but under "tr" or "de"
+        /// is neither Turkish nor German or the key is not in that language's table. For example, with
+        /// German, "Close" returns "Schließen". With Turkish, "Indicators" is not in the
+        /// Turkish table and returns "Indicators". With English, every input comes back as it was
+        /// passed. A null z is returned as null under any other language, but under Turkish or German
         /// the Dictionary lookup throws ArgumentNullException.
         /// </summary>
         public static string Translate(string z)
@@ -2577,11 +2578,11 @@ namespace App
             string x;
             // The language test comes first, so the table is searched only when its language is
             // active. Because of the short-circuit, a null z reaches TryGetValue, and throws, only
-            // under "tr" or "de".
-            if (CurrentLanguage == "tr" && TurkishTexts.TryGetValue(z, out x)) return x;
+            // under Turkish or German.
+            if (CurrentLanguage == Resources.StringTable.GetString199() && TurkishTexts.TryGetValue(z, out x)) return x;
             // At most one of these two conditions can be true for a given CurrentLanguage, so the
             // order of the two checks does not change the result.
-            if (CurrentLanguage == "de" && GermanTexts.TryGetValue(z, out x)) return x;
+            if (CurrentLanguage == Resources.StringTable.GetString201() && GermanTexts.TryGetValue(z, out x)) return x;
             // This fallback returns the caller's own string, so an untranslated key appears in
             // English rather than as an empty label.
             return z;

@@ -23,14 +23,14 @@ namespace App.Tests
             string saved = Translator.CurrentLanguage;
             try
             {
-                Translator.CurrentLanguage = "tr";
+                Translator.CurrentLanguage = StringTable.GetString199();
                 Assert.Equal("Para Yatır", Translations.Translate("Deposit"));
                 Assert.Equal("Düzen", Translations.Translate("Edit"));
-                Translator.CurrentLanguage = "de";
+                Translator.CurrentLanguage = StringTable.GetString201();
                 Assert.Equal("Schließen", Translations.Translate("Close"));
                 Assert.Equal("Einzahlen", Translations.Translate("Deposit"));
                 Assert.Equal("no such text", Translations.Translate("no such text"));
-                Translator.CurrentLanguage = "en";
+                Translator.CurrentLanguage = StringTable.GetString197();
                 Assert.Equal("Edit", Translations.Translate("Edit"));
             }
             finally { Translator.CurrentLanguage = saved; }
