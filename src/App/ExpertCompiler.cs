@@ -50,11 +50,13 @@ namespace App
         }
 
         /// <summary>Program files under ExpertsFolder, relative to it, subfolders first.</summary>
-        public static IEnumerable<string> ListExpertFiles()
+        public static IEnumerable<string> ListExpertFiles() { return ListProgramFiles(ExpertsFolder()); }
+
+        /// <summary>Program files under a folder (experts, or ResultCache's indicators), relative to it, subfolders first.</summary>
+        public static string[] ListProgramFiles(string kok)
         {
             try
             {
-                string kok = ExpertsFolder();
                 Directory.CreateDirectory(kok);
                 string onEk = kok.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 return Directory.GetFiles(kok, "*", SearchOption.AllDirectories)

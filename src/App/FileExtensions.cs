@@ -5,7 +5,7 @@ namespace App
 {
     /// <summary>
     /// The source-file kinds the terminal compiles and lists: the two script kinds and the C#
-    /// kind (StringTable 430, 428 and 432).
+    /// kind (see CSharp, Mql4 and Mql5).
     /// </summary>
     public static class FileExtensions
     {
@@ -18,8 +18,16 @@ namespace App
         public static bool IsSupportedExtension(string path)
         {
             string extension = GetExtension(path);
-            return extension == StringTable.GetString430() || extension == StringTable.GetString428() || extension == StringTable.GetString432();
+            return extension == Mql4 || extension == Mql5 || extension == CSharp;
         }
+
+        /// <summary>
+        /// The three kinds with their dot, under the one name each that the compiler and the
+        /// program list use (StringTable.No(), NP() and GetString4795(), which carry no dot).
+        /// </summary>
+        public static string CSharp { get { return "." + StringTable.No(); } }
+        public static string Mql4 { get { return "." + StringTable.NP(); } }
+        public static string Mql5 { get { return "." + StringTable.GetString4795(); } }
 
         /// <summary>The kind shown beside a file name: its extension without the dot, upper-case.</summary>
         public static string GetKindLabel(string path)

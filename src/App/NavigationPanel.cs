@@ -128,7 +128,7 @@ namespace App
             foreach (var ad in indirilenler)
             {
                 string dur = FileExtensions.GetExtension(ad);
-                liste.Add(new TreeNode(Path.GetFileNameWithoutExtension(ad) + (dur == Resources.StringTable.GetString430() ? Resources.StringTable.GetString3268() : dur == Resources.StringTable.GetString428() ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString3266()))
+                liste.Add(new TreeNode(Path.GetFileNameWithoutExtension(ad) + (dur == global::App.FileExtensions.Mql4 ? Resources.StringTable.GetString3268() : dur == global::App.FileExtensions.Mql5 ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString3266()))
                 { Name = Resources.StringTable.GetString3265(), Tag = Resources.StringTable.GetString418() + ad,
                     ImageKey = Resources.StringTable.GetString410(), SelectedImageKey = Resources.StringTable.GetString410(),
                     ToolTipText = ad });
@@ -202,7 +202,7 @@ namespace App
                 // Files of the marked kind get the marked icon and highlight colour, and are left
                 // out of the flat file list below.
                 bool isaretli = tur == Resources.StringTable.GetString320();
-                var dugum = new TreeNode(Path.GetFileNameWithoutExtension(yol) + (dur == Resources.StringTable.GetString430() ? Resources.StringTable.GetString3268() : dur == Resources.StringTable.GetString428() ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString3266()))
+                var dugum = new TreeNode(Path.GetFileNameWithoutExtension(yol) + (dur == global::App.FileExtensions.Mql4 ? Resources.StringTable.GetString3268() : dur == global::App.FileExtensions.Mql5 ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString3266()))
                 {
                     Tag = Resources.StringTable.GetString418() + yol,
                     ImageKey = isaretli ? Resources.StringTable.GetString320() : Resources.StringTable.GetString261(),
@@ -286,7 +286,7 @@ namespace App
             {
                 string ad = Path.GetFileNameWithoutExtension(yol);
                 string dur = FileExtensions.GetExtension(yol);
-                FoldersRoot.Nodes.Add(new TreeNode(ad + (dur == Resources.StringTable.GetString430() ? Resources.StringTable.GetString3268() : dur == Resources.StringTable.GetString428() ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString18()))
+                FoldersRoot.Nodes.Add(new TreeNode(ad + (dur == global::App.FileExtensions.Mql4 ? Resources.StringTable.GetString3268() : dur == global::App.FileExtensions.Mql5 ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString18()))
                 { Tag = Resources.StringTable.GetString3264() + yol, ImageKey = Resources.StringTable.GetString444(), SelectedImageKey = Resources.StringTable.GetString444(), ToolTipText = yol });
             }
             if (FoldersRoot.Nodes.Count == 0)
@@ -314,7 +314,7 @@ namespace App
                 string ad = Path.GetFileNameWithoutExtension(yol);
                 string dur = FileExtensions.GetExtension(yol);
                 bool isaretli = tur == Resources.StringTable.GetString320();
-                var dugum = new TreeNode(ad + (dur == Resources.StringTable.GetString430() ? Resources.StringTable.GetString3268() : dur == Resources.StringTable.GetString428() ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString18()))
+                var dugum = new TreeNode(ad + (dur == global::App.FileExtensions.Mql4 ? Resources.StringTable.GetString3268() : dur == global::App.FileExtensions.Mql5 ? Resources.StringTable.GetString3267() : Resources.StringTable.GetString18()))
                 {
                     Tag = Resources.StringTable.GetString417() + yol,
                     ImageKey = isaretli ? Resources.StringTable.GetString320() : Resources.StringTable.GetString371(),

@@ -148,27 +148,11 @@ namespace App
 
 		public static string[] GetCachedFiles()
 		{
-			try
-			{
-				Directory.CreateDirectory(ResultCache.GetCacheDirectory());
-				string onEk = ResultCache.GetCacheDirectory().TrimEnd(new char[]
-				{
-					'\\'
-				}) + StringTable.GetString2760();
-				// Paths are returned relative to the cache folder. Files in subfolders come before
-				// top-level files, and each group is sorted case-insensitively.
-				return Directory.GetFiles(ResultCache.GetCacheDirectory(), StringTable.GetString1371(), SearchOption.AllDirectories)
-					.Where((string f) => FileExtensions.IsSupportedExtension(f))
-					.Select((string f) => f.Substring(onEk.Length))
-					.Where((string g) => !g.StartsWith(StringTable.GetString3055(), StringComparison.OrdinalIgnoreCase))
-					.OrderBy((string g) => g.Contains('\\') ? 0 : 1)
-					.ThenBy((string g) => g, StringComparer.OrdinalIgnoreCase)
-					.ToArray<string>();
-			}
-			catch
-			{
-				return new string[0];
-			}
+			// Paths are returned relative to the cache folder. Files in subfolders come before
+			// top-level files, and each group is sorted case-insensitively.
+			return ExpertCompiler.ListProgramFiles(ResultCache.GetCacheDirectory())
+				.Where((string g) => !g.StartsWith(StringTable.GetString3055(), StringComparison.OrdinalIgnoreCase))
+				.ToArray<string>();
 		}
 
 		/// <summary>
@@ -778,7 +762,7 @@ namespace App
 		private static Func<int, double[]> CreateProvider(IExpertHost host, string plugin, object[] argumanlar)
 		{
 			MqlBase ctx = MqlBase.Aktif;
-			string disk = ResultCache.FindBestMatch(plugin, (ctx is Mql4Program) ? StringTable.GetString430() : ((ctx is Mql5Object) ? StringTable.GetString428() : null));
+			string disk = ResultCache.FindBestMatch(plugin, (ctx is Mql4Program) ? global::App.FileExtensions.Mql4 : ((ctx is Mql5Object) ? global::App.FileExtensions.Mql5 : null));
 			if (disk == null)
 			{
 				host.Log(StringTable.GetString3054() + Translations.Translate(StringTable.GetString3051()) + StringTable.GetString401() + plugin, StringTable.GetString320());

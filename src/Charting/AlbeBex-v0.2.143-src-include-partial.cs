@@ -203,7 +203,7 @@ namespace Charting {
             private static string[] BuildScriptLines(string[] parts, int index) {
                 // parts must hold at least two elements. parts[0] and parts[1] go into separate
                 // lines, and index appears in the first and third lines.
-                return new string[] { string.Concat(StringTable.aOb(), index, StringTable.EI()), StringTable.aOC() + parts[0], string.Concat(new object[] { StringTable.aOc(), index, StringTable.aOD(), parts[1], StringTable.eq() }) };
+                return new string[] { string.Concat(StringTable.aOb(), index, global::App.FileExtensions.CSharp), StringTable.aOC() + parts[0], string.Concat(new object[] { StringTable.aOc(), index, StringTable.aOD(), parts[1], StringTable.eq() }) };
             }
 
             private static bool IsOnTargetServer(THesap account) {

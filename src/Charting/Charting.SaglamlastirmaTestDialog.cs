@@ -53,9 +53,9 @@ namespace Charting
                 List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
                 for (int i = 0; i < MainForm.taskLabels.Length; i++)
                 {
-                    files.Add(new KeyValuePair<string, string>(StringTable.amR() + i + StringTable.EI(),
+                    files.Add(new KeyValuePair<string, string>(StringTable.amR() + i + global::App.FileExtensions.CSharp,
                         StringTable.amr() + MainForm.taskLabels[i].Key + StringTable.fs() + MainForm.DecorateLabel(MainForm.taskLabels[i].Value)));
-                    files.Add(new KeyValuePair<string, string>(StringTable.amR() + i + StringTable.EG(),
+                    files.Add(new KeyValuePair<string, string>(StringTable.amR() + i + global::App.FileExtensions.Mql5,
                         StringTable.amS() + MainForm.taskLabels[i].Key + StringTable.fs() + MainForm.DecorateTitle(MainForm.taskLabels[i].Value)));
                 }
                 files.Add(new KeyValuePair<string, string>(StringTable.ams(), StringTable.amT() + MainForm.GetDefaultTitle()));

@@ -221,9 +221,9 @@ namespace Charting
 			// name. Example: "a.b" becomes "a.b" plus the default extension. A known extension is
 			// stripped from the name and kept.
 			string extension = FileExtensions.GetExtension(name);
-			if (extension != StringTable.GetString430() && extension != StringTable.GetString432() && extension != StringTable.GetString428())
+			if (extension != global::App.FileExtensions.Mql4 && extension != global::App.FileExtensions.CSharp && extension != global::App.FileExtensions.Mql5)
 			{
-				extension = StringTable.GetString428();
+				extension = global::App.FileExtensions.Mql5;
 			}
 			else
 			{

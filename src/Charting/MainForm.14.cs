@@ -117,7 +117,7 @@ namespace Charting
             // Characters not allowed in file names become '_', so the name cannot point outside
             // the experts folder.
             foreach (char invalid in System.IO.Path.GetInvalidFileNameChars()) { name = name.Replace(invalid, '_'); }
-            string path = System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), name + Resources.StringTable.EI());
+            string path = System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), name + global::App.FileExtensions.CSharp);
             // An existing file is never overwritten. The user is warned and nothing else happens.
             if (System.IO.File.Exists(path))
             {
@@ -139,7 +139,7 @@ namespace Charting
             catch (System.Exception ex) { this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); return; }
             RefreshSuggestions();
             // This passes the file name, not the full path.
-            this.Localizer(name + Resources.StringTable.EI());
+            this.Localizer(name + global::App.FileExtensions.CSharp);
         }
 
         /// <summary>
@@ -189,10 +189,10 @@ namespace Charting
                                 // missing source.
                                 if (extension == Resources.StringTable.NK() || extension == Resources.StringTable.Nk())
                                 {
-                                    if (!System.IO.File.Exists(System.IO.Path.ChangeExtension(file, extension == Resources.StringTable.NK() ? Resources.StringTable.EH() : Resources.StringTable.EG()))) { missingSource++; }
+                                    if (!System.IO.File.Exists(System.IO.Path.ChangeExtension(file, extension == Resources.StringTable.NK() ? global::App.FileExtensions.Mql4 : global::App.FileExtensions.Mql5))) { missingSource++; }
                                     continue;
                                 }
-                                if (extension != Resources.StringTable.EH() && extension != Resources.StringTable.EG() && extension != Resources.StringTable.NL()) { continue; }
+                                if (extension != global::App.FileExtensions.Mql4 && extension != global::App.FileExtensions.Mql5 && extension != Resources.StringTable.NL()) { continue; }
                                 // The leading separator is trimmed so Path.Combine keeps targetDir
                                 // instead of treating the rest as a rooted path. The subfolder
                                 // layout is preserved.

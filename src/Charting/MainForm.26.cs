@@ -194,10 +194,10 @@ namespace Charting
                     Owner.NavTree == null ? StringTable.GetString1726() : Owner.NavTree.Nodes.Count + StringTable.GetString4517());
                 string[][] cases = new[]
                 {
-                    new[] { StringTable.GetString427(), StringTable.GetString428(), StringTable.GetString4518() },
-                    new[] { StringTable.GetString427(), StringTable.GetString430(), StringTable.GetString4519() },
-                    new[] { StringTable.GetString434(), StringTable.GetString430(), StringTable.GetString4520() },
-                    new[] { StringTable.GetString438(), StringTable.GetString428(), StringTable.GetString4521() }
+                    new[] { StringTable.GetString427(), global::App.FileExtensions.Mql5, StringTable.GetString4518() },
+                    new[] { StringTable.GetString427(), global::App.FileExtensions.Mql4, StringTable.GetString4519() },
+                    new[] { StringTable.GetString434(), global::App.FileExtensions.Mql4, StringTable.GetString4520() },
+                    new[] { StringTable.GetString438(), global::App.FileExtensions.Mql5, StringTable.GetString4521() }
                 };
                 string[] row;
                 CodeEditor editor;

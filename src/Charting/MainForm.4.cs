@@ -689,16 +689,16 @@ namespace Charting
             builder.DropDown = new ToolStripDropDownButton(Translations.Translate(StringTable.Ee()));
             builder.DropDown.DisplayStyle = ToolStripItemDisplayStyle.Text;
             Action<string, string, string> action = new Action<string, string, string>(builder.AddDropDownItem);
-            action.Invoke(StringTable.EF(), StringTable.Ef(), StringTable.EG());
-            action.Invoke(StringTable.Eg(), StringTable.Ef(), StringTable.EH());
-            action.Invoke(StringTable.Eh(), StringTable.Ef(), StringTable.EI());
+            action.Invoke(StringTable.EF(), StringTable.Ef(), global::App.FileExtensions.Mql5);
+            action.Invoke(StringTable.Eg(), StringTable.Ef(), global::App.FileExtensions.Mql4);
+            action.Invoke(StringTable.Eh(), StringTable.Ef(), global::App.FileExtensions.CSharp);
             builder.DropDown.DropDownItems.Add(new ToolStripSeparator());
-            action.Invoke(StringTable.Ei(), StringTable.EJ(), StringTable.EG());
-            action.Invoke(StringTable.Ej(), StringTable.EJ(), StringTable.EH());
-            action.Invoke(StringTable.EK(), StringTable.EJ(), StringTable.EI());
+            action.Invoke(StringTable.Ei(), StringTable.EJ(), global::App.FileExtensions.Mql5);
+            action.Invoke(StringTable.Ej(), StringTable.EJ(), global::App.FileExtensions.Mql4);
+            action.Invoke(StringTable.EK(), StringTable.EJ(), global::App.FileExtensions.CSharp);
             builder.DropDown.DropDownItems.Add(new ToolStripSeparator());
-            action.Invoke(StringTable.Ek(), StringTable.EL(), StringTable.EG());
-            action.Invoke(StringTable.El(), StringTable.EL(), StringTable.EH());
+            action.Invoke(StringTable.Ek(), StringTable.EL(), global::App.FileExtensions.Mql5);
+            action.Invoke(StringTable.El(), StringTable.EL(), global::App.FileExtensions.Mql4);
             ToolStripButton button = new ToolStripButton(Translations.Translate(StringTable.EM()));
             button.DisplayStyle = ToolStripItemDisplayStyle.Text;
             button.Click += new EventHandler(this.OnRefreshRequested2);
@@ -849,13 +849,13 @@ namespace Charting
             string header = StringTable.Et() + name + extension + StringTable.EU();
             if (kind == StringTable.EL())
             {
-                return (header + StringTable.Eu() + name + StringTable.EV() + ((extension == StringTable.EH()) ? StringTable.GetString1() : StringTable.Ev()) + StringTable.EW());
+                return (header + StringTable.Eu() + name + StringTable.EV() + ((extension == global::App.FileExtensions.Mql4) ? StringTable.GetString1() : StringTable.Ev()) + StringTable.EW());
             }
-            if (extension == StringTable.EH())
+            if (extension == global::App.FileExtensions.Mql4)
             {
                 return (header + StringTable.Ew());
             }
-            if (extension == StringTable.EG())
+            if (extension == global::App.FileExtensions.Mql5)
             {
                 return (header + StringTable.EX());
             }

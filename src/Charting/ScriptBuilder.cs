@@ -15,14 +15,14 @@ namespace Charting
         /// <summary>Sample indicator files (name, text); the folder gets those it lacks.</summary>
         public static readonly List<KeyValuePair<string, string>> ReplacementMap = new List<KeyValuePair<string, string>>
         {
-            new KeyValuePair<string, string>(SampleName + StringTable.EG(), BuildScript(SampleName, StringTable.EG())),
-            new KeyValuePair<string, string>(SampleName + StringTable.EH(), BuildScript(SampleName, StringTable.EH())),
-            new KeyValuePair<string, string>(SampleName + StringTable.EI(), BuildScript(SampleName, StringTable.EI()))
+            new KeyValuePair<string, string>(SampleName + global::App.FileExtensions.Mql5, BuildScript(SampleName, global::App.FileExtensions.Mql5)),
+            new KeyValuePair<string, string>(SampleName + global::App.FileExtensions.Mql4, BuildScript(SampleName, global::App.FileExtensions.Mql4)),
+            new KeyValuePair<string, string>(SampleName + global::App.FileExtensions.CSharp, BuildScript(SampleName, global::App.FileExtensions.CSharp))
         };
 
         public static string BuildScript(string name, string extension)
         {
-            if (extension == StringTable.EI())
+            if (extension == global::App.FileExtensions.CSharp)
             {
                 // Only letters and digits make the class name, which may not start with a digit.
                 string className = new string(name.Where(char.IsLetterOrDigit).ToArray());
@@ -46,7 +46,7 @@ namespace Charting
                     "            average[i] = sum / Period;\n        }\n" +
                     "        return ratesTotal;\n    }\n}\n";
             }
-            bool mql5 = extension == StringTable.EG();
+            bool mql5 = extension == global::App.FileExtensions.Mql5;
             return "//+------------------------------------------------------------------+\n" +
                 "//| " + name + extension + "\n" +
                 "//+------------------------------------------------------------------+\n" +
