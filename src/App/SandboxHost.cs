@@ -59,9 +59,10 @@ namespace App
             {
                 if (motor != null) return motor;
                 if (kum == null) KumDirOlustur();
-                // A zero lease time gives remoted objects an unlimited lease, so the engine proxy
-                // is not disconnected while idle.
-                try { LifetimeServices.LeaseTime = TimeSpan.Zero; } catch { }   // uzak-çağrı lise sonsuz
+                // A lease of a century keeps the objects handed to the sandbox (callbacks, global
+                // variables, the symbol resolver) connected while idle; Mono expires a zero lease
+                // at once instead of taking it as unlimited.
+                try { LifetimeServices.LeaseTime = TimeSpan.FromDays(36500); } catch { }   // uzak-çağrı lise sonsuz
                 AppDomainSetup kopru = new AppDomainSetup
                 {
                     ApplicationBase = kum, ApplicationName = Resources.StringTable.GetSandboxApplicationName(),
