@@ -290,6 +290,10 @@ namespace Charting
                     case Keys.Control | Keys.S:
                         Owner.SaveFile();
                         return true;
+                    // Compile: save, then list the problems with their lines.
+                    case Keys.F7:
+                        Owner.RefreshProblems();
+                        return true;
                 }
                 return base.ProcessCmdKey(ref msg, keyData);
             }
