@@ -386,7 +386,7 @@ namespace Charting
         private void BindRefreshButton()
         {
             ToolStripButton algo;
-            if (!ButtonsByKey.TryGetValue("AlgoDurum", out algo)) return;
+            if (!ButtonsByKey.TryGetValue(StringTable.GetString240(), out algo)) return;
             algo.Enabled = true;
             // Removing before adding keeps exactly one handler across repeated calls. Otherwise
             // one click would toggle several times and could cancel itself out.
@@ -414,8 +414,8 @@ namespace Charting
         private void UpdateAlgoButton()
         {
             ToolStripButton algo;
-            if (!ButtonsByKey.TryGetValue("AlgoDurum", out algo)) return;
-            algo.Image = IconFactory.GetIcon(settings.AlgoAcik ? "algodurum.png" : "AlgoDurum");
+            if (!ButtonsByKey.TryGetValue(StringTable.GetString240(), out algo)) return;
+            algo.Image = IconFactory.GetIcon(settings.AlgoAcik ? StringTable.GetString1336() : StringTable.GetString240());
             algo.Checked = settings.AlgoAcik;
             algo.ToolTipText = Translations.Translate(settings.AlgoAcik ? "AlgoAcikDeyiyor" : "AlgoKapatDeyeni");
             // Every running expert's chart indicator is refreshed because it depends on the global
