@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using ZalvaRa.Terminal;
 using App;
 using Resources;
 using Xunit;
@@ -31,6 +33,61 @@ namespace App.Tests
             // iCustom's lookup: the bare name, the preferred kind first.
             Assert.Equal(sub + "Ind" + FileExtensions.CSharp, ResultCache.FindBestMatch("Ind", null));
             Assert.Equal("Top" + FileExtensions.Mql4, ResultCache.FindBestMatch("Top", FileExtensions.Mql4));
+        }
+    }
+}
+
+namespace App.Tests
+{
+    /// <summary>A live expert's orders go through Experts.ExpertHost to the backend stand-in, started here.</summary>
+    public class ExpertTradeTests : IDisposable
+    {
+        const int Port = 51111;
+        readonly Backend.Broker broker;
+        readonly ApiSession session;
+
+        public ExpertTradeTests()
+        {
+            Backend.S.Load(typeof(ApiSession).Assembly);
+            broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), Port, 7);
+            broker.Start();
+            session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
+            session.SignIn("demo@example.com", "demo123", null);
+        }
+
+        public void Dispose() { broker.Stop(); }
+
+        [Fact]
+        public void ExpertOrdersReachTheBackendOnlyWithAlgoTradingOn()
+        {
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), "Alici" + FileExtensions.CSharp), @"public class Alici : ZalvaRa.Ea.Expert {
+                public override void OnTick() { Print(""buy "", Buy(0.1, 0.5, 2).Retcode, "" limit "", OrderPlace(ZalvaRa.Ea.OrderType.BuyLimit, 0.2, 0.9, 0, 0).Retcode); } }");
+            var errors = new List<string>();
+            string asm = ExpertCompiler.CompileExpertDll("Alici" + FileExtensions.CSharp, errors, false);
+            Assert.True(asm != null, string.Join("\n", errors));
+            var monitor = new AccountMonitor(session, new InstrumentSet());
+            var printed = new System.Collections.Concurrent.BlockingCollection<string>();
+            monitor.TradeNotified = (e, title, text) => { if (title.StartsWith("buy")) printed.Add(title); };
+            var host = new Experts.ExpertHost(monitor, new Charting.ChartPanel(new GrafikAyar()), new UzmanAyar { Dosya = "Alici" + FileExtensions.CSharp, AlgoIzin = true },
+                new Charting.ScriptRecord { Label = asm, Definition = new KumTanim { Meta = new OzelSonuc(), Girdiler = new KumGirdi[0] } });
+            var symbol = new SembolAnlik { Kod = "EURUSD", Ad = "EURUSD", Tf = "M1" };
+            var candles = new[] { new Candle { Ts = 60000, O = 1.08, H = 1.09, L = 1.07, C = 1.085 } };
+            string line = null;
+            host.Start(symbol, candles);
+            // A tick that arrives while the previous one runs is dropped, so the first is repeated.
+            for (int i = 0; i < 100 && line == null; i++) { host.Tick(symbol, candles); printed.TryTake(out line, 200); }
+            Assert.Equal("buy 10027 limit 10027", line);
+            monitor.IsBusy = true;
+            System.Threading.Thread.Sleep(500);
+            while (printed.TryTake(out line)) { }
+            host.Tick(symbol, candles);
+            Assert.True(printed.TryTake(out line, 20000)); Assert.Equal("buy 10009 limit 10009", line);
+            host.Stop(1);
+            var status = session.GetStatusWithRetry();
+            var position = JsonHelper.AsDictionary(Assert.Single(JsonHelper.AsArray(JsonHelper.GetValue(status, StringTable.GetString582()))));
+            Assert.Equal(new object[] { "EURUSD", StringTable.GetString651(), 0.1, 0.5 }, new object[] { JsonHelper.GetString(position, StringTable.GetString386()), JsonHelper.GetString(position, StringTable.GetString654()), JsonHelper.GetDouble(position, StringTable.GetString353()), JsonHelper.GetDouble(position, StringTable.GetString668()) });
+            Assert.Single(JsonHelper.AsArray(JsonHelper.GetValue(status, StringTable.GetString583())));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using S = Resources.StringTable;
 
 /// <summary>
 /// MQL5 EA'ları C#'a taşıma taban sınıfı — komutlar `ExpertBase` elemanlarının ÖZGÜN MQL adlarıyla.
@@ -381,21 +382,21 @@ namespace ZalvaRa.Ea
 
         /// <summary><b>PositionOpen(symbol, type, volume, sl, tp)</b> — pozisyon aç. MQL5'te trade.PositionOpen.</summary>
         public TradeResult PositionOpen(string symbol, PositionType type, double volume, double sl, double tp)
-            => T("/api/trade/open", "POST", D(
-                "symbol", symbol, "direction", type == PositionType.Buy ? "BUY" : "SELL",
-                "lot", volume, "stopLoss", sl, "takeProfit", tp));
+            => T(S.GetString1059(), "POST", D(
+                S.GetString386(), symbol, S.GetString654(), type == PositionType.Buy ? S.GetString651() : S.GetString650(),
+                S.GetString353(), volume, S.GetString668(), sl, S.GetString669(), tp));
 
         /// <summary><b>PositionClose(id|ticket)</b> — pozisyonu tamamen kapat.</summary>
         public TradeResult PositionClose(string positionId)
-            => T("/api/trade/close", "POST", D("positionId", Kimlik(positionId)));
+            => T(S.GetString1066(), "POST", D(S.GetString667(), Kimlik(positionId)));
 
         /// <summary><b>PositionClosePartial(id|ticket, volume)</b> — pozisyonu kısmi kapat.</summary>
         public TradeResult PositionClosePartial(string positionId, double volume)
-            => T("/api/trade/close-partial", "POST", D("positionId", Kimlik(positionId), "lot", volume));
+            => T(S.GetString2488(), "POST", D(S.GetString667(), Kimlik(positionId), S.GetString353(), volume));
 
         /// <summary><b>PositionModify(id|ticket, sl, tp)</b> — pozisyonun SL/TP'sini düzenle.</summary>
         public TradeResult PositionModify(string positionId, double sl, double tp)
-            => T("/api/trade/edit-sltp", "POST", D("positionId", Kimlik(positionId), "stopLoss", sl, "takeProfit", tp));
+            => T(S.GetString2489(), "POST", D(S.GetString667(), Kimlik(positionId), S.GetString668(), sl, S.GetString669(), tp));
 
         /// <summary><b>PositionCloseAll(filter)</b> — filtreye uyan tüm pozisyonları kapat (filtre yoksa "all").</summary>
         public TradeResult PositionCloseAll(string filter)
@@ -408,30 +409,29 @@ namespace ZalvaRa.Ea
         /// <summary>Bekleyen emir ver; stop-limit türlerinde limit fiyatı, süre verilirse son geçerlilik zamanı da gönderilir.</summary>
         public TradeResult OrderPlace(string symbol, OrderType type, double volume, double price, double stopLimit, double sl, double tp, DateTime expiration)
         {
-            string tur = type.ToString();
-            // Only the first letter is lowered, e.g. BuyStopLimit becomes "buyStopLimit".
-            tur = char.ToLowerInvariant(tur[0]) + tur.Substring(1);
             bool tekrarPimli = type == OrderType.BuyStopLimit || type == OrderType.SellStopLimit;
+            // The side word, then the kind: limit, stop or stop-limit.
+            string tur = ((int)type % 2 == 0 ? S.GetString657() : S.GetString656()) + (type <= OrderType.SellLimit ? S.GetString1222() : tekrarPimli ? S.GetString2486() : S.GetString1429());
             System.Collections.Generic.Dictionary<string, object> g = D(
-                "symbol", symbol, "orderType", tur,
-                "lot", volume, "price", price, "stopLoss", sl, "takeProfit", tp);
+                S.GetString386(), symbol, S.GetString658(), tur,
+                S.GetString353(), volume, S.GetString659(), price, S.GetString668(), sl, S.GetString669(), tp);
             // limitPrice is added only for the two stop-limit types. For all other types stopLimit
             // is not sent.
-            if (tekrarPimli) g["limitPrice"] = stopLimit;
+            if (tekrarPimli) g[S.GetString1243()] = stopLimit;
             // DateTime.MinValue means no expiration. Other values are sent as UTC Unix seconds,
             // and an Unspecified kind is treated as local time by ToUniversalTime.
-            if (expiration > DateTime.MinValue) g["expiration"] = (long)(expiration.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
-            return T("/api/trade/pending", "POST", g);
+            if (expiration > DateTime.MinValue) g[S.GetString1244()] = (long)(expiration.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
+            return T(S.GetString2487(), "POST", g);
         }
 
         /// <summary>OrderModify(ticket, price, sl, tp) — bekleyen emri düzenle.</summary>
         public TradeResult OrderModify(string orderId, double price, double sl, double tp)
-            => T("/api/trade/pending/" + Uri.EscapeDataString(orderId), "PUT",
-                 D("price", price, "stopLoss", sl, "takeProfit", tp));
+            => T(S.GetString671() + Uri.EscapeDataString(orderId), "PUT",
+                 D(S.GetString659(), price, S.GetString668(), sl, S.GetString669(), tp));
 
         /// <summary>OrderDelete(ticket) — bekleyen emri sil.</summary>
         public TradeResult OrderDelete(string orderId)
-            => T("/api/trade/pending/" + Uri.EscapeDataString(orderId), "DELETE", null);
+            => T(S.GetString671() + Uri.EscapeDataString(orderId), "DELETE", null);
 
         /// <summary>
         /// A ticket is translated to its position Id when an open position matches it. Otherwise
