@@ -191,7 +191,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.apiClient.Post(StringTable.Kj(), this.Parameters);
+                return Owner.session.apiClient.Post(StringTable.GetString1059(), this.Parameters);
             }
         }
         private sealed class ProfileFetcher
@@ -200,7 +200,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.apiClient.Post(StringTable.xv(), this.Parameters);
+                return Owner.session.apiClient.Post(StringTable.GetString2487(), this.Parameters);
             }
         }
         private sealed class HistoryFetcher
@@ -209,7 +209,7 @@ namespace Charting
             public MainForm Owner;
             public object Fetch()
             {
-                return Owner.session.apiClient.Post(StringTable.xw(), this.Parameters);
+                return Owner.session.apiClient.Post(StringTable.GetString2489(), this.Parameters);
             }
         }
         private sealed class NamedFetcher
@@ -380,7 +380,7 @@ namespace Charting
             public MainForm Owner;
             public object Send()
             {
-                return this.Owner.session.apiClient.Post(StringTable.KN(), new Dictionary<string, object> { { StringTable.Gv(), this.Name } });
+                return this.Owner.session.apiClient.Post(StringTable.GetString1066(), new Dictionary<string, object> { { StringTable.GetString667(), this.Name } });
             }
         }
         private sealed class UpdateRequest
@@ -394,11 +394,11 @@ namespace Charting
                 // Any Flag above zero picks the first value; zero and negatives pick the second.
                 var istek = new Dictionary<string, object>
                 {
-                    { StringTable.dL(), this.Name },
-                    { StringTable.GP(), (this.Flag > 0 ? StringTable.Gn() : StringTable.GN()) },
+                    { StringTable.GetString386(), this.Name },
+                    { StringTable.GetString654(), (this.Flag > 0 ? StringTable.GetString651() : StringTable.GetString650()) },
                     { StringTable.GetString353(), this.Amount }
                 };
-                return this.Owner.session.apiClient.Post(StringTable.Kj(), istek);
+                return this.Owner.session.apiClient.Post(StringTable.GetString1059(), istek);
             }
         }
         private sealed class ValueUpdater

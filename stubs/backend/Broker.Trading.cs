@@ -61,6 +61,14 @@ namespace Backend
             market.Moved += CheckTriggers;
         }
 
+        /// <summary>Trading needs the trade permission (GetString674); restricted accounts never trade.</summary>
+        static Account Trader(Request r)
+        {
+            Account account = r.Session.Account;
+            if (account.Restricted || account.Denied.Contains(S.Of("GetString674"))) throw new ApiError(403, "this account may not trade");
+            return account;
+        }
+
         Book BookOf(Account account)
         {
             Book book;
@@ -101,6 +109,7 @@ namespace Backend
         /// </summary>
         object MarketOrder(Request r)
         {
+            Account account = Trader(r);
             Quote quote = QuoteOf(r.Text(S.Of("GetString386")));
             bool sell = r.Text(S.Of("GetString654")) == S.Of("GetString650");
             var position = new Position
@@ -112,7 +121,7 @@ namespace Backend
             lock (books)
             {
                 position.Ticket = ++nextTicket;
-                BookOf(r.Session.Account).Positions.Add(position);
+                BookOf(account).Positions.Add(position);
             }
             return Filled(position.Ticket, position.Price);
         }
@@ -131,6 +140,7 @@ namespace Backend
         /// </summary>
         object PlacePending(Request r)
         {
+            Account account = Trader(r);
             Quote quote = QuoteOf(r.Text(S.Of("GetString386")));
             string type = r.Text(S.Of("GetString658"));
             bool sell = type.StartsWith(S.Of("GetString656"));
@@ -150,7 +160,7 @@ namespace Backend
             lock (books)
             {
                 order.Ticket = ++nextTicket;
-                BookOf(r.Session.Account).Orders.Add(order);
+                BookOf(account).Orders.Add(order);
             }
             return new Dictionary<string, object> { { S.Of("GetString672"), new Dictionary<string, object> { { S.Of("GetString661"), order.Ticket.ToString() }, { S.Of("GetString662"), order.Ticket } } } };
         }
@@ -172,7 +182,7 @@ namespace Backend
         Position FindPosition(Request r)
         {
             string id = r.Text(S.Of("GetString667"));
-            Position position = BookOf(r.Session.Account).Positions.Find(p => p.Ticket.ToString() == id);
+            Position position = BookOf(Trader(r)).Positions.Find(p => p.Ticket.ToString() == id);
             if (position == null) throw new ApiError(404, "no open position " + id);
             return position;
         }
@@ -180,7 +190,7 @@ namespace Backend
         PendingOrder FindOrder(Request r)
         {
             string id = Uri.UnescapeDataString(r.Rest);
-            PendingOrder order = BookOf(r.Session.Account).Orders.Find(o => o.Ticket.ToString() == id);
+            PendingOrder order = BookOf(Trader(r)).Orders.Find(o => o.Ticket.ToString() == id);
             if (order == null) throw new ApiError(404, "no pending order " + id);
             return order;
         }

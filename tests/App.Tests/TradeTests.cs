@@ -120,5 +120,19 @@ namespace App.Tests
             Assert.Empty(Rows(StringTable.GetString583()));
             Assert.Equal(3, log.Count(e => e != null));
         }
+
+        [Fact]
+        public void ARestrictedAccountIsToldItMayNotTradeAndTheBrokerRefusesItsOrders()
+        {
+            session.SignIn("viewer@example.com", "viewer123", null);
+            Assert.False(session.HasPermission(StringTable.GetString674()));
+            using (var form = new TradeForm(this, session, instruments, new TAyar(), TradeForm.OrderMode.Basic, instruments.Find("EURUSD"), null, null))
+            {
+                form.Show();
+                Assert.Equal(Translations.Translate(StringTable.GetString676()), form.StatusText);
+            }
+            Assert.Contains("may not trade", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1));
+            Assert.Empty(Rows(StringTable.GetString582()));
+        }
     }
 }
