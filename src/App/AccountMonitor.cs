@@ -62,7 +62,7 @@ namespace App
                     {
                         var ayit = JsonHelper.AsDictionary(op);
                         if (ayit == null) continue;
-                        tradeMeta[JsonHelper.GetString(ayit, "laye28")] = new KeyValuePair<long, string>(
+                        tradeMeta[JsonHelper.GetString(ayit, Resources.StringTable.GetString661())] = new KeyValuePair<long, string>(
                             (long)JsonHelper.GetDouble(ayit, "laye08"), JsonHelper.GetString(ayit, "laye29"));
                     }
                 }
@@ -84,7 +84,7 @@ namespace App
             {
                 RestClient.SendRequest(session.apiClient, "laye46", "laye02", new Dictionary<string, object>
                 {
-                    { "laye28", positionId },
+                    { Resources.StringTable.GetString661(), positionId },
                     { "laye08", magic },
                     { "laye29", comment }
                 }, requestTag);
@@ -134,36 +134,36 @@ namespace App
                 for (int offset = 0; offset < 20000; offset += 100)
                 {
                     Dictionary<string, object> page = session.QueryPage(startMs, endMs, offset, 100);
-                    object[] items = JsonHelper.AsArray(JsonHelper.GetValue(page, "laye31"));
+                    object[] items = JsonHelper.AsArray(JsonHelper.GetValue(page, Resources.StringTable.ny()));
                     foreach (object op in items)
                     {
                         var record = JsonHelper.AsDictionary(op);
                         if (record != null)
                         {
-                            KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, "laye28"));
+                            KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, Resources.StringTable.GetString661()));
                             result.Add(new Deal
                             {
-                                PositionId = JsonHelper.GetString(record, "laye28"),
-                                Ticket = JsonHelper.GetString(record, "laye06"),
+                                PositionId = JsonHelper.GetString(record, Resources.StringTable.GetString661()),
+                                Ticket = JsonHelper.GetString(record, Resources.StringTable.GetString662()),
                                 Symbol = this.GetSymbolOf(record),
                                 Reason = JsonHelper.GetString(record, "laye32"),
                                 Magic = meta.Key,
                                 Comment = (meta.Value ?? "laye30"),
-                                Type = ((JsonHelper.GetString(record, "laye33") == "laye34") ? PositionType.Sell : PositionType.Buy),
-                                Volume = JsonHelper.GetDouble(record, "laye35"),
-                                PriceOpen = JsonHelper.GetDouble(record, "laye36"),
-                                PriceClose = JsonHelper.GetDouble(record, "laye37"),
-                                Profit = JsonHelper.GetDouble(record, "laye38"),
-                                Swap = JsonHelper.GetDouble(record, "laye39"),
-                                Commission = JsonHelper.GetDouble(record, "laye11"),
-                                TimeOpen = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, "laye12")),
-                                TimeClose = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, "laye13"))
+                                Type = ((JsonHelper.GetString(record, Resources.StringTable.GetString654()) == Resources.StringTable.GetString650()) ? PositionType.Sell : PositionType.Buy),
+                                Volume = JsonHelper.GetDouble(record, Resources.StringTable.GetString353()),
+                                PriceOpen = JsonHelper.GetDouble(record, Resources.StringTable.GetString1239()),
+                                PriceClose = JsonHelper.GetDouble(record, Resources.StringTable.GetString1273()),
+                                Profit = JsonHelper.GetDouble(record, Resources.StringTable.GetString687()),
+                                Swap = JsonHelper.GetDouble(record, Resources.StringTable.GetString1240()),
+                                Commission = JsonHelper.GetDouble(record, Resources.StringTable.GetString1241()),
+                                TimeOpen = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, Resources.StringTable.GetString1247())),
+                                TimeClose = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, Resources.StringTable.GetString1272()))
                             });
                         }
                     }
                     // Stops on a short page or once the offset reaches the total count reported by
                     // the page, so an exact multiple of 100 does not cost an extra empty request.
-                    if (items.Length < 100 || offset + 100 >= (int)JsonHelper.GetDouble(page, "laye40")) break;
+                    if (items.Length < 100 || offset + 100 >= (int)JsonHelper.GetDouble(page, Resources.StringTable.afd())) break;
                 }
             }
             catch (Exception ex)
@@ -406,10 +406,10 @@ namespace App
         /// </summary>
         private string GetSymbolOf(Dictionary<string, object> record)
         {
-            string text = JsonHelper.GetString(record, "laye53");
+            string text = JsonHelper.GetString(record, Resources.StringTable.GetString707());
             if (text.Length <= 0)
             {
-                return this.ResolveSymbolName(JsonHelper.GetString(record, "laye07"));
+                return this.ResolveSymbolName(JsonHelper.GetString(record, Resources.StringTable.GetString386()));
             }
             return text;
         }
@@ -465,47 +465,47 @@ namespace App
             }
             double totalProfit = 0.0;
             var positions = new List<Position>();
-            foreach (object op in JsonHelper.AsArray(JsonHelper.GetValue(data, "laye41")))
+            foreach (object op in JsonHelper.AsArray(JsonHelper.GetValue(data, Resources.StringTable.GetString582())))
             {
                 var record = JsonHelper.AsDictionary(op);
                 if (record != null)
                 {
-                    double profit = (profitOf != null) ? profitOf(record) : JsonHelper.GetDouble(record, "laye38");
+                    double profit = (profitOf != null) ? profitOf(record) : JsonHelper.GetDouble(record, Resources.StringTable.GetString687());
                     if (double.IsNaN(profit))
                     {
                         profit = 0.0;
                     }
                     totalProfit += profit;
-                    KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, "laye28"));
+                    KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, Resources.StringTable.GetString661()));
                     positions.Add(new Position
                     {
                         Magic = meta.Key,
-                        Id = JsonHelper.GetString(record, "laye28"),
-                        Ticket = JsonHelper.GetString(record, "laye06"),
+                        Id = JsonHelper.GetString(record, Resources.StringTable.GetString661()),
+                        Ticket = JsonHelper.GetString(record, Resources.StringTable.GetString662()),
                         Symbol = this.GetSymbolOf(record),
                         Comment = (meta.Value ?? "laye30"),
-                        Type = ((JsonHelper.GetString(record, "laye33") == "laye34") ? PositionType.Sell : PositionType.Buy),
-                        Volume = JsonHelper.GetDouble(record, "laye35"),
-                        PriceOpen = JsonHelper.GetDouble(record, "laye36"),
+                        Type = ((JsonHelper.GetString(record, Resources.StringTable.GetString654()) == Resources.StringTable.GetString650()) ? PositionType.Sell : PositionType.Buy),
+                        Volume = JsonHelper.GetDouble(record, Resources.StringTable.GetString353()),
+                        PriceOpen = JsonHelper.GetDouble(record, Resources.StringTable.GetString1239()),
                         PriceCurrent = AccountMonitor.GetCurrentPrice(record, priceOf),
-                        StopLoss = JsonHelper.GetDouble(record, "laye55"),
-                        TakeProfit = JsonHelper.GetDouble(record, "laye23"),
+                        StopLoss = JsonHelper.GetDouble(record, Resources.StringTable.GetString668()),
+                        TakeProfit = JsonHelper.GetDouble(record, Resources.StringTable.GetString669()),
                         Profit = profit,
-                        Swap = JsonHelper.GetDouble(record, "laye39"),
-                        Commission = JsonHelper.GetDouble(record, "laye11"),
-                        Time = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, "laye12"))
+                        Swap = JsonHelper.GetDouble(record, Resources.StringTable.GetString1240()),
+                        Commission = JsonHelper.GetDouble(record, Resources.StringTable.GetString1241()),
+                        Time = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, Resources.StringTable.GetString1247()))
                     });
                     // Gross values are summed per raw symbol code, buy side at index 0 and sell
                     // side at index 1, using the first value field when present and the second
                     // otherwise.
-                    string key = JsonHelper.GetString(record, "laye07");
+                    string key = JsonHelper.GetString(record, Resources.StringTable.GetString386());
                     double[] gross;
                     if (!result.HedgeBrut.TryGetValue(key, out gross))
                     {
                         gross = new double[2];
                         result.HedgeBrut[key] = gross;
                     }
-                    gross[((JsonHelper.GetString(record, "laye33") == "laye34") ? 1 : 0)] += record.ContainsKey("laye56") ? JsonHelper.GetDouble(record, "laye56") : JsonHelper.GetDouble(record, "laye61");
+                    gross[((JsonHelper.GetString(record, Resources.StringTable.GetString654()) == Resources.StringTable.GetString650()) ? 1 : 0)] += record.ContainsKey("laye56") ? JsonHelper.GetDouble(record, "laye56") : JsonHelper.GetDouble(record, "laye61");
                 }
             }
             Dictionary<string, object> ratios = JsonHelper.AsDictionary(JsonHelper.GetValue(data, "laye42"));
@@ -523,33 +523,33 @@ namespace App
                 }
             }
             var orders = new List<Order>();
-            object[] orderItems = JsonHelper.AsArray(JsonHelper.GetValue(data, "laye43"));
+            object[] orderItems = JsonHelper.AsArray(JsonHelper.GetValue(data, Resources.StringTable.GetString583()));
             foreach (object op in orderItems)
             {
                 var record = JsonHelper.AsDictionary(op);
                 if (record != null)
                 {
-                    string typeText = JsonHelper.GetString(record, "laye44");
+                    string typeText = JsonHelper.GetString(record, Resources.StringTable.GetString658());
                     OrderType orderType;
                     // Orders whose type text does not parse to OrderType, ignoring case, are left
                     // out.
                     if (Enum.TryParse(typeText, true, out orderType))
                     {
-                        KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, "laye28"));
+                        KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, Resources.StringTable.GetString661()));
                         orders.Add(new Order
                         {
                             Magic = meta.Key,
                             Comment = (meta.Value ?? "laye30"),
-                            Id = JsonHelper.GetString(record, "laye28"),
+                            Id = JsonHelper.GetString(record, Resources.StringTable.GetString661()),
                             Symbol = this.GetSymbolOf(record),
                             Type = orderType,
-                            Volume = JsonHelper.GetDouble(record, "laye35"),
-                            Price = JsonHelper.GetDouble(record, "laye14"),
-                            StopLimit = JsonHelper.GetDouble(record, "laye24"),
-                            StopLoss = JsonHelper.GetDouble(record, "laye55"),
-                            TakeProfit = JsonHelper.GetDouble(record, "laye23"),
-                            Time = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, "laye57")),
-                            Expiration = ((JsonHelper.GetDouble(record, "laye25") > 0.0) ? UnixTime.ToDateTime((long)(JsonHelper.GetDouble(record, "laye25") * ((JsonHelper.GetDouble(record, "laye25") < 1E+11) ? 1000.0 : 1.0))) : DateTime.MinValue)
+                            Volume = JsonHelper.GetDouble(record, Resources.StringTable.GetString353()),
+                            Price = JsonHelper.GetDouble(record, Resources.StringTable.GetString659()),
+                            StopLimit = JsonHelper.GetDouble(record, Resources.StringTable.GetString1243()),
+                            StopLoss = JsonHelper.GetDouble(record, Resources.StringTable.GetString668()),
+                            TakeProfit = JsonHelper.GetDouble(record, Resources.StringTable.GetString669()),
+                            Time = UnixTime.ToDateTime((long)JsonHelper.GetDouble(record, Resources.StringTable.GetString1247())),
+                            Expiration = ((JsonHelper.GetDouble(record, Resources.StringTable.GetString1244()) > 0.0) ? UnixTime.ToDateTime((long)(JsonHelper.GetDouble(record, Resources.StringTable.GetString1244()) * ((JsonHelper.GetDouble(record, Resources.StringTable.GetString1244()) < 1E+11) ? 1000.0 : 1.0))) : DateTime.MinValue)
                         });
                     }
                 }
@@ -557,7 +557,7 @@ namespace App
             result.Bakiye = JsonHelper.GetDouble(data, "laye17");
             // Equity is balance plus the extra account field plus the summed position profits, so
             // a custom profitOf changes equity and free margin too.
-            result.Varlik = result.Bakiye + JsonHelper.GetDouble(data, "laye58") + totalProfit;
+            result.Varlik = result.Bakiye + JsonHelper.GetDouble(data, Resources.StringTable.GetString1251()) + totalProfit;
             result.Marj = JsonHelper.GetDouble(data, "laye19");
             result.Serbest = result.Varlik - result.Marj;
             result.Pozisyonlar = positions.ToArray();

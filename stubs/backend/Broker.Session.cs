@@ -109,15 +109,15 @@ namespace Backend
         }
 
         /// <summary>
-        /// GET aHb(): the account status. AccountMonitor reads it under its own plain keys: balance,
-        /// credit (added to equity) and margin; positions and orders come from Broker.Trading.cs.
+        /// GET aHb(): the account status: balance (laye17), credit (GetString1251, added to equity)
+        /// and margin (laye19); positions and orders come from Broker.Trading.cs.
         /// </summary>
         object Status(Request r)
         {
             var status = new Dictionary<string, object>
             {
                 { "laye17", r.Session.Account.Balance },
-                { "laye58", 0.0 },
+                { S.Of("GetString1251"), 0.0 },
                 { "laye19", 0.0 }
             };
             AddTrading(r.Session.Account, status);

@@ -130,10 +130,10 @@ namespace App.Tests
             var set = new InstrumentSet();
             set.Refresh(new object[] { Quote("EURUSD", 1.1, 5, 20, "EUR", "USD") });
             var monitor = new AccountMonitor(new ApiSession(new TSunucu { Url = "http://127.0.0.1:1/api" }), set);
-            var sell = new Dictionary<string, object> { { "laye28", "p1" }, { "laye33", "laye34" }, { "laye35", 1.0 }, { "laye07", "EURUSD" }, { "laye56", 100000.0 },
+            var sell = new Dictionary<string, object> { { StringTable.GetString661(), "p1" }, { "laye56", 100000.0 },
                 { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString650() }, { StringTable.GetString1239(), 1.09 }, { StringTable.GetString353(), 1.0 }, { StringTable.GetString708(), 100000.0 } };
-            var data = new Dictionary<string, object> { { "laye17", 10000.0 }, { "laye19", 500.0 }, { "laye41", new object[] { sell } },
-                { "laye43", new object[] { new Dictionary<string, object> { { "laye44", "buylimit" }, { "laye28", "o1" }, { "laye14", 1.05 } }, new Dictionary<string, object> { { "laye44", "no such type" } } } } };
+            var data = new Dictionary<string, object> { { "laye17", 10000.0 }, { "laye19", 500.0 }, { StringTable.GetString582(), new object[] { sell } },
+                { StringTable.GetString583(), new object[] { new Dictionary<string, object> { { StringTable.GetString658(), "buylimit" }, { StringTable.GetString661(), "o1" }, { StringTable.GetString659(), 1.05 } }, new Dictionary<string, object> { { StringTable.GetString658(), "no such type" } } } } };
             double price;
             HesapAnlik snapshot = monitor.BuildAccountSnapshot(data, p => set.CalculateProfit(p, out price));
             Assert.Equal(PositionType.Sell, snapshot.Pozisyonlar[0].Type);
@@ -142,7 +142,7 @@ namespace App.Tests
             Assert.Equal(10000 - 1010.0 - 500, snapshot.Serbest, 6);
             Assert.Equal(new[] { 0.0, 100000.0 }, snapshot.HedgeBrut["EURUSD"]);
             Assert.Equal(OrderType.BuyLimit, Assert.Single(snapshot.Emirler).Type);
-            sell["laye55"] = 1.2;
+            sell[StringTable.GetString668()] = 1.2;
             Assert.NotEqual(snapshot.Imza, monitor.BuildAccountSnapshot(data, null).Imza);
         }
 

@@ -62,6 +62,12 @@ namespace App.Tests
             Assert.Equal(0.2, JsonHelper.GetDouble(position, StringTable.GetString353()));
             Assert.Equal(1.0, JsonHelper.GetDouble(position, StringTable.GetString668()));
             Assert.InRange(JsonHelper.GetDouble(position, StringTable.GetString1239()), ask - 0.01, ask + 0.01);
+
+            // The experts' account snapshot reads the same status: the position, and equity = balance + its profit.
+            var status = session.GetStatusWithRetry();
+            HesapAnlik snapshot = new AccountMonitor(session, instruments).BuildAccountSnapshot(status, null);
+            Assert.Equal(JsonHelper.GetString(position, StringTable.GetString661()), Assert.Single(snapshot.Pozisyonlar).Id);
+            Assert.Equal(10000 + JsonHelper.GetDouble(JsonHelper.AsDictionary(JsonHelper.AsArray(status[StringTable.GetString582()])[0]), StringTable.GetString687()), snapshot.Varlik, 6);
         }
 
         [Fact]
