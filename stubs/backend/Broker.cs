@@ -35,6 +35,7 @@ namespace Backend
             RegisterMarketCalls();
             RegisterDirectoryCalls();
             RegisterTradingCalls();
+            RegisterUpdateCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
