@@ -20,12 +20,12 @@ public class TradeReportForm : Form {
     public TradeReportForm(List<Dictionary<string, object>> dealsRaw, object[] orders, Func<string, Instrument> resolveSymbol, string accountLabel, long from, long to) {
         this.accountLabel = accountLabel;
         foreach (Dictionary<string, object> d in dealsRaw) {
-            Instrument inst = resolveSymbol(JsonHelper.GetString(d, "symbol"));
-            string sym = JsonHelper.GetString(d, "sym");
-            if (sym.Length == 0) sym = inst != null ? inst.Name : JsonHelper.GetString(d, "symbol");
-            // IsClosed is true only for deals whose dealType is DEAL_TYPE_BUY; every other type
-            // counts as an entry in the entry/exit rows.
-            rows.Add(new TradeEntry { Time = DateTimeOffset.FromUnixTimeMilliseconds((long)JsonHelper.GetDouble(d, "time")).LocalDateTime, Symbol = sym, IsClosed = JsonHelper.GetString(d, "dealType") == "DEAL_TYPE_BUY", Profit = JsonHelper.GetDouble(d, "pnl") });
+            Instrument inst = resolveSymbol(JsonHelper.GetString(d, StringTable.GetString386()));
+            string sym = JsonHelper.GetString(d, StringTable.GetString707());
+            if (sym.Length == 0) sym = inst != null ? inst.Name : JsonHelper.GetString(d, StringTable.GetString386());
+            // IsClosed is true only for buy deals; every other side counts as an entry in the
+            // entry/exit rows.
+            rows.Add(new TradeEntry { Time = DateTimeOffset.FromUnixTimeMilliseconds((long)JsonHelper.GetDouble(d, StringTable.GetString1272())).LocalDateTime, Symbol = sym, IsClosed = JsonHelper.GetString(d, StringTable.GetString654()) == StringTable.GetString651(), Profit = JsonHelper.GetDouble(d, StringTable.GetString687()) });
         }
         // Streaks, drawdown, the equity curve and its start/end labels all assume rows are in time
         // order; they walk rows front to back.

@@ -93,6 +93,13 @@ namespace App.Tests
                 profit += JsonHelper.GetDouble(deal, StringTable.GetString687());
             }
             Assert.Equal(10000 + profit, JsonHelper.GetDouble(page, StringTable.GetString4787()), 6);
+
+            // The trade report over the same history rows.
+            using (var report = new TradeReportForm(deals, null, instruments.Find, "demo", 0, 0))
+            {
+                Assert.Equal("2", report.metrics["ac_trades"]);
+                Assert.Equal(Formatter.FormatNumber(profit), report.metrics["ac_net"]);
+            }
         }
 
         [Fact]
