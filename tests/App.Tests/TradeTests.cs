@@ -71,15 +71,18 @@ namespace App.Tests
         }
 
         [Fact]
-        public void ClosingPartlyThenFullyBooksDealsWithTheirProfitIntoTheBalance()
+        public void ClosingPartlyChangingStopsAndClosingFullyBooksDealsIntoTheBalanceAndTheReport()
         {
             Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), -1, 0.3);
             Send(TradeForm.OrderMode.Advanced, Rows(StringTable.GetString582())[0], StringTable.GetString1426(), 0, 0.1, -1, -1);
             var position = Assert.Single(Rows(StringTable.GetString582()));
             Assert.Equal(0.2, JsonHelper.GetDouble(position, StringTable.GetString353()), 9);
+            Send(TradeForm.OrderMode.Advanced, position, StringTable.GetString1427(), 0, 0, 2.0, 0.5);
+            position = Assert.Single(Rows(StringTable.GetString582()));
+            Assert.Equal(new[] { 2.0, 0.5 }, new[] { JsonHelper.GetDouble(position, StringTable.GetString668()), JsonHelper.GetDouble(position, StringTable.GetString669()) });
             Send(TradeForm.OrderMode.Advanced, position, StringTable.GetString1426(), 0, 0.2, -1, -1);
             Assert.Empty(Rows(StringTable.GetString582()));
-            Assert.Equal(new string[] { null, null, null }, log);
+            Assert.Equal(new string[] { null, null, null, null }, log);
 
             var page = JsonHelper.AsDictionary(session.QueryPage(0, 0, 0, 100));
             var deals = JsonHelper.AsArray(JsonHelper.GetValue(page, StringTable.ny())).Select(JsonHelper.AsDictionary).ToList();
