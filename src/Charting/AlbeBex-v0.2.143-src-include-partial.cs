@@ -554,7 +554,7 @@ namespace Charting {
                     price.Value = Chart.Zoom;
                     string priceText = Chart.Formatter.FormatPrice(price.Value);
                     chartMenu.DropDownItems.Add(MainForm.CreateSeparator());
-                    string[] kinds = new string[] { below ? StringTable.aOf() : StringTable.aOF(), below ? StringTable.aOg() : StringTable.aOG() };
+                    string[] kinds = new string[] { (below ? StringTable.GetString657() : StringTable.GetString656()) + StringTable.GetString1222(), (below ? StringTable.GetString656() : StringTable.GetString657()) + StringTable.GetString1429() };
                     foreach (string kind in kinds) {
                         LevelItemHandler handler = new LevelItemHandler();
                         handler.Holder = price;
