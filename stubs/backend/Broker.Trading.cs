@@ -31,6 +31,7 @@ namespace Backend
         public string Symbol;
         public bool Sell;
         public double Volume, OpenPrice, ClosePrice, Profit;
+        public string Reason; // accessor of the close reason: GetString1290 stop loss, GetString1291 take profit, "" by hand
     }
 
     class Book
@@ -58,7 +59,31 @@ namespace Backend
             http.ApiPrefixed(PUT, S.Of("GetString671"), true, ModifyPending);
             http.ApiPrefixed(DELETE, S.Of("GetString671"), true, DeletePending);
             http.ApiPrefixed(GET, S.Of("aHh"), true, DealsPage);
+            http.Api(GET, S.Of("aHc"), true, Movements);
             market.Moved += CheckTriggers;
+            // Each configured balance is the account's opening deposit, made when the stand-in starts.
+            foreach (Account account in config.Accounts) deposits[account] = account.Balance;
+        }
+
+        readonly Dictionary<Account, double> deposits = new Dictionary<Account, double>();
+        readonly DateTime opened = DateTime.UtcNow;
+
+        /// <summary>
+        /// GET aHc → {lb: [movement]}: the account's cash movements, here its opening deposit
+        /// {661 id, 1299 type (1300 deposit), 1308 amount, 380 date (UTC text), 1305 status, 1310 note}.
+        /// </summary>
+        object Movements(Request r)
+        {
+            var rows = new List<object>();
+            double amount;
+            if (deposits.TryGetValue(r.Session.Account, out amount) && amount > 0)
+                rows.Add(new Dictionary<string, object>
+                {
+                    { S.Of("GetString661"), "D" + r.Session.Account.Number }, { S.Of("GetString1299"), S.Of("GetString1300") }, { S.Of("GetString1308"), amount },
+                    { S.Of("GetString380"), opened.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) }, { S.Of("GetString1305"), S.Of("GetString646") },
+                    { S.Of("GetString1310"), "opening deposit" }
+                });
+            return new Dictionary<string, object> { { S.Of("lb"), rows } };
         }
 
         /// <summary>Trading needs the trade permission (GetString674); restricted accounts never trade.</summary>
@@ -206,13 +231,13 @@ namespace Backend
                 Position position = FindPosition(r);
                 double volume = partly ? Number(r, S.Of("GetString353")) : position.Volume;
                 if (!(volume > 0) || volume > position.Volume + 1e-9) throw new ApiError(400, "the volume to close must be above zero and at most the position's volume");
-                double price = ClosePosition(r.Session.Account, position, volume);
+                double price = ClosePosition(r.Session.Account, position, volume, "");
                 return new Dictionary<string, object> { { S.Of("GetString1273"), price } };
             }
         }
 
         /// <summary>Books a deal for <paramref name="volume"/> of the position at the current price; returns that price. Caller holds books.</summary>
-        double ClosePosition(Account account, Position position, double volume)
+        double ClosePosition(Account account, Position position, double volume, string reason)
         {
             Quote quote = QuoteOf(position.Symbol);
             double price = position.Sell ? Ask(quote) : Bid(quote);
@@ -221,7 +246,7 @@ namespace Backend
             book.Deals.Add(new Deal
             {
                 Ticket = position.Ticket, Symbol = position.Symbol, Sell = position.Sell, Volume = volume, OpenPrice = position.Price,
-                ClosePrice = price, Profit = profit, OpenTime = position.Time, CloseTime = Market.NowMs()
+                ClosePrice = price, Profit = profit, OpenTime = position.Time, CloseTime = Market.NowMs(), Reason = reason
             });
             account.Balance = Math.Round(account.Balance + profit, 2);
             position.Volume = Math.Round(position.Volume - volume, 8);
@@ -319,8 +344,8 @@ namespace Backend
                         Quote quote = market.Find(position.Symbol);
                         double price = position.Sell ? Ask(quote) : Bid(quote);
                         double side = position.Sell ? -1 : 1;
-                        if ((position.StopLoss > 0 && (price - position.StopLoss) * side <= 0) || (position.TakeProfit > 0 && (price - position.TakeProfit) * side >= 0))
-                            ClosePosition(entry.Key, position, position.Volume);
+                        if (position.StopLoss > 0 && (price - position.StopLoss) * side <= 0) ClosePosition(entry.Key, position, position.Volume, "GetString1290");
+                        else if (position.TakeProfit > 0 && (price - position.TakeProfit) * side >= 0) ClosePosition(entry.Key, position, position.Volume, "GetString1291");
                     }
                 }
         }
@@ -393,7 +418,8 @@ namespace Backend
                     {
                         { S.Of("GetString662"), d.Ticket }, { S.Of("GetString386"), d.Symbol }, { S.Of("GetString654"), d.Sell ? S.Of("GetString650") : S.Of("GetString651") },
                         { S.Of("GetString353"), d.Volume }, { S.Of("GetString1239"), d.OpenPrice }, { S.Of("GetString1273"), d.ClosePrice },
-                        { S.Of("GetString1247"), d.OpenTime }, { S.Of("GetString1272"), d.CloseTime }, { S.Of("GetString687"), d.Profit }
+                        { S.Of("GetString1247"), d.OpenTime }, { S.Of("GetString1272"), d.CloseTime }, { S.Of("GetString687"), d.Profit },
+                        { S.Of("GetString1289"), d.Reason.Length > 0 ? S.Of(d.Reason) : "" }
                     });
                 }
             }
