@@ -730,30 +730,30 @@ namespace Charting
 				foreach (Dictionary<string, object> current2 in list2)
 				{
 					// Only rows whose name matches the formatter's DefaultName are drawn.
-					bool flag3 = App.JsonHelper.GetString(current2, Resources.StringTable.dL()) != this.Formatter.DefaultName;
+					bool flag3 = App.JsonHelper.GetString(current2, Resources.StringTable.GetString386()) != this.Formatter.DefaultName;
 					if (!flag3)
 					{
-						bool isPinned = App.JsonHelper.GetBool(current2, Resources.StringTable.fG());
-						string text = isPinned ? CaseConverter.ToSpacedWords(App.JsonHelper.GetString(current2, Resources.StringTable.GR())) : App.JsonHelper.GetString(current2, Resources.StringTable.GP()).ToLowerInvariant();
-						double num = isPinned ? App.JsonHelper.GetDouble(current2, Resources.StringTable.Gr()) : App.JsonHelper.GetDouble(current2, Resources.StringTable.lv());
+						bool isPinned = App.JsonHelper.GetBool(current2, Resources.StringTable.GetString584());
+						string text = isPinned ? CaseConverter.ToSpacedWords(App.JsonHelper.GetString(current2, Resources.StringTable.GetString658())) : App.JsonHelper.GetString(current2, Resources.StringTable.GetString654()).ToLowerInvariant();
+						double num = isPinned ? App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString659()) : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString1239());
 						// The key is cut to at most 8 characters for the label. Substring with
 						// Math.Min does not throw on shorter keys.
-						string text2 = isPinned ? App.JsonHelper.GetString(current2, Resources.StringTable.Gs()).Substring(0, Math.Min(8, App.JsonHelper.GetString(current2, Resources.StringTable.Gs()).Length)) : App.JsonHelper.GetString(current2, Resources.StringTable.GT());
+						string text2 = isPinned ? App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()).Substring(0, Math.Min(8, App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()).Length)) : App.JsonHelper.GetString(current2, Resources.StringTable.GetString662());
 						// The row being edited draws at activeValue instead of its stored value,
 						// so the line follows the drag before it is saved.
-						bool flag4 = this.isActive && App.JsonHelper.GetString(current2, Resources.StringTable.Gs()) == this.activeKey;
-						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GX()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Formatter.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GX());
+						bool flag4 = this.isActive && App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()) == this.activeKey;
+						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString670()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Formatter.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString670());
 						// The stop line is drawn when its stored value is above 0, or while it is
 						// being edited even if still 0.
-						bool flag5 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GW()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.Gt());
+						bool flag5 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString663());
 						if (flag5)
 						{
-							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.Gt()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GW()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wI(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.Gt());
+							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString663()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wI(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString663());
 						}
-						bool flag6 = App.JsonHelper.GetDouble(current2, Resources.StringTable.Gw()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GU());
+						bool flag6 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString664());
 						if (flag6)
 						{
-							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GU()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.Gw()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wi(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GU());
+							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString664()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wi(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString664());
 						}
 					}
 				}
