@@ -9,7 +9,8 @@ using Xunit;
 
 namespace App.Tests
 {
-    /// <summary>The first screen as a user reaches it: the login form against the backend stand-in, then the market watch's instrument list.</summary>
+    /// <summary>The first screen as a user reaches it: the login form against the backend stand-in, then the market watch in the main window. They share the process-wide theme and settings folder, so they run with AppTests.</summary>
+    [Collection("App")]
     public class ScreenTests : IDisposable
     {
         const int Port = 5394;
@@ -69,19 +70,50 @@ namespace App.Tests
             }
         }
 
-        [Fact]
-        public void MarketWatchListFillsFromTheBackendsInstrumentsInItsOrderWithLivePrices()
+        static object Member(object target, string name)
         {
-            var session = new ApiSession(new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
-            session.SignIn("demo@example.com", "demo123", null);
-            var catalog = new InstrumentSet();
-            catalog.Refresh(session.GetMenuItems());
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            FieldInfo field = target.GetType().GetField(name, flags);
+            return field != null ? field.GetValue(target) : target.GetType().GetProperty(name, flags).GetValue(target);
+        }
 
-            Assert.Equal(new[] { "EURUSD", "GBPUSD", "USDJPY", "USDCHF", "XAUUSD", "BTCUSD" }, catalog.SortedInstruments.Select(i => i.DefaultName).ToArray());
-            Instrument gold = catalog.Find("XAUUSD");
-            Assert.Equal("Gold vs US Dollar", gold.Name);
-            Assert.Equal(2, gold.Decimals);
-            Assert.InRange(gold.Mid, 2000, 2700);
+        static void Raise(Control control, string method, EventArgs args) { control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(control, new object[] { args }); }
+
+        static string[] Rows(ListView list) { return list.Items.Cast<ListViewItem>().Where(row => row.Tag is Instrument).Select(row => ((Instrument)row.Tag).DefaultName).ToArray(); }
+
+        [Fact]
+        public void MarketWatchInTheMainWindowSortsSearchesAndHidesSymbols()
+        {
+            var settings = new ZalvaRa.Terminal.TAyar();
+            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            var session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+            using (var window = new MainForm(settings, session, server, ServerBranding.Load(server)))
+            {
+                window.Show();
+                var list = (ListView)Member(window, "PrimaryPane");
+                for (int i = 0; i < 100 && Rows(list).Length < 6; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                Assert.Equal(new[] { "EURUSD", "GBPUSD", "USDJPY", "USDCHF", "XAUUSD", "BTCUSD" }, Rows(list));
+
+                Raise(list, "OnColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal("EURUSD", Rows(list)[1]);
+                Assert.Equal("BTCUSD", Rows(list)[5]);
+                Raise(list, "OnColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal("BTCUSD", Rows(list)[0]);
+                Raise(list, "OnColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal("EURUSD", Rows(list)[0]);
+
+                ((TextBox)Member(window, "SearchBox")).Text = "yen";
+                Assert.Equal(new[] { "USDJPY" }, Rows(list));
+                ((TextBox)Member(window, "SearchBox")).Text = "";
+
+                list.SelectedItems.Clear();
+                list.Items.Cast<ListViewItem>().First(row => row.Tag is Instrument && ((Instrument)row.Tag).DefaultName == "XAUUSD").Selected = true;
+                Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Delete));
+                Assert.DoesNotContain("XAUUSD", Rows(list));
+                Assert.Contains("XAUUSD", settings.GizliSemboller);
+                window.Close();
+            }
         }
     }
 }
