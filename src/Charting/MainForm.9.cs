@@ -51,9 +51,9 @@ namespace Charting
             }
             // A matching sort key replaces the saved order. These sorts are stable, so ties keep
             // their previous order.
-            if (this.SortKey == StringTable.Hy()) { cu = cu.OrderBy(cv => cv.Name, StringComparer.OrdinalIgnoreCase).ToList(); }
-            else if (this.SortKey == StringTable.Hz()) { cu = cu.OrderByDescending(cv => cv.ChangePercent).ToList(); }
-            else if (this.SortKey == StringTable.ha()) { cu = cu.OrderBy(cv => cv.LastTimestamp).ToList(); }
+            if (this.SortKey == StringTable.GetString777()) { cu = cu.OrderBy(cv => cv.Name, StringComparer.OrdinalIgnoreCase).ToList(); }
+            else if (this.SortKey == StringTable.GetString779()) { cu = cu.OrderByDescending(cv => cv.ChangePercent).ToList(); }
+            else if (this.SortKey == StringTable.GetString781()) { cu = cu.OrderBy(cv => cv.LastTimestamp).ToList(); }
             return cu;
         }
 

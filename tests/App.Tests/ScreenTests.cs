@@ -11,21 +11,30 @@ namespace App.Tests
 {
     /// <summary>The first screen as a user reaches it: the login form against the backend stand-in, then the market watch in the main window. They share the process-wide theme and settings folder, so they run with AppTests.</summary>
     [Collection("App")]
-    public class ScreenTests : IDisposable
+    public class ScreenTests
     {
-        const int Port = 5394;
-        readonly Backend.Broker broker;
+        // One stand-in for the class, on a port free at the time, so that parallel runs elsewhere on the machine never collide with it.
+        static readonly int Port = FreePort();
+        static readonly Backend.Broker broker = Start();
 
-        public ScreenTests()
+        static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        static Backend.Broker Start()
         {
             if (Environment.GetEnvironmentVariable(StringTable.aeR()) == null)
                 Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "screen-tests-" + Guid.NewGuid().ToString("N")));
             Backend.S.Load(typeof(ApiSession).Assembly);
-            broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), Port, 7);
-            broker.Start();
+            var started = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), Port, 7);
+            started.Start();
+            return started;
         }
-
-        public void Dispose() { broker.Stop(); }
 
         static T Field<T>(LoginForm form, string name) { return (T)typeof(LoginForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form); }
 
@@ -106,6 +115,13 @@ namespace App.Tests
                 ((TextBox)Member(window, "SearchBox")).Text = "yen";
                 Assert.Equal(new[] { "USDJPY" }, Rows(list));
                 ((TextBox)Member(window, "SearchBox")).Text = "";
+
+                // The context menu's sort submenu (the item tagged true): by name, then back to the list's own order.
+                var sorts = list.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(item => Equals(item.Tag, true)).DropDownItems;
+                sorts[0].PerformClick();
+                Assert.Equal(new[] { "BTCUSD", "EURUSD", "XAUUSD", "GBPUSD", "USDCHF", "USDJPY" }, Rows(list));
+                sorts[sorts.Count - 1].PerformClick();
+                Assert.Equal("GBPUSD", Rows(list)[1]);
 
                 list.SelectedItems.Clear();
                 list.Items.Cast<ListViewItem>().First(row => row.Tag is Instrument && ((Instrument)row.Tag).DefaultName == "XAUUSD").Selected = true;
