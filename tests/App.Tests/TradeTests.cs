@@ -62,18 +62,27 @@ namespace App.Tests
             Assert.Equal(0.2, JsonHelper.GetDouble(position, StringTable.GetString353()));
             Assert.Equal(1.0, JsonHelper.GetDouble(position, StringTable.GetString668()));
             Assert.InRange(JsonHelper.GetDouble(position, StringTable.GetString1239()), ask - 0.01, ask + 0.01);
+
+            // The experts' account snapshot reads the same status: the position, and equity = balance + its profit.
+            var status = session.GetStatusWithRetry();
+            HesapAnlik snapshot = new AccountMonitor(session, instruments).BuildAccountSnapshot(status, null);
+            Assert.Equal(JsonHelper.GetString(position, StringTable.GetString661()), Assert.Single(snapshot.Pozisyonlar).Id);
+            Assert.Equal(10000 + JsonHelper.GetDouble(JsonHelper.AsDictionary(JsonHelper.AsArray(status[StringTable.GetString582()])[0]), StringTable.GetString687()), snapshot.Varlik, 6);
         }
 
         [Fact]
-        public void ClosingPartlyThenFullyBooksDealsWithTheirProfitIntoTheBalance()
+        public void ClosingPartlyChangingStopsAndClosingFullyBooksDealsIntoTheBalanceAndTheReport()
         {
             Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), -1, 0.3);
             Send(TradeForm.OrderMode.Advanced, Rows(StringTable.GetString582())[0], StringTable.GetString1426(), 0, 0.1, -1, -1);
             var position = Assert.Single(Rows(StringTable.GetString582()));
             Assert.Equal(0.2, JsonHelper.GetDouble(position, StringTable.GetString353()), 9);
+            Send(TradeForm.OrderMode.Advanced, position, StringTable.GetString1427(), 0, 0, 2.0, 0.5);
+            position = Assert.Single(Rows(StringTable.GetString582()));
+            Assert.Equal(new[] { 2.0, 0.5 }, new[] { JsonHelper.GetDouble(position, StringTable.GetString668()), JsonHelper.GetDouble(position, StringTable.GetString669()) });
             Send(TradeForm.OrderMode.Advanced, position, StringTable.GetString1426(), 0, 0.2, -1, -1);
             Assert.Empty(Rows(StringTable.GetString582()));
-            Assert.Equal(new string[] { null, null, null }, log);
+            Assert.Equal(new string[] { null, null, null, null }, log);
 
             var page = JsonHelper.AsDictionary(session.QueryPage(0, 0, 0, 100));
             var deals = JsonHelper.AsArray(JsonHelper.GetValue(page, StringTable.ny())).Select(JsonHelper.AsDictionary).ToList();
@@ -87,6 +96,13 @@ namespace App.Tests
                 profit += JsonHelper.GetDouble(deal, StringTable.GetString687());
             }
             Assert.Equal(10000 + profit, JsonHelper.GetDouble(page, StringTable.GetString4787()), 6);
+
+            // The trade report over the same history rows.
+            using (var report = new TradeReportForm(deals, null, instruments.Find, "demo", 0, 0))
+            {
+                Assert.Equal("2", report.metrics["ac_trades"]);
+                Assert.Equal(Formatter.FormatNumber(profit), report.metrics["ac_net"]);
+            }
         }
 
         [Fact]
@@ -119,6 +135,20 @@ namespace App.Tests
             Assert.Empty(Rows(StringTable.GetString582()));
             Assert.Empty(Rows(StringTable.GetString583()));
             Assert.Equal(3, log.Count(e => e != null));
+        }
+
+        [Fact]
+        public void ARestrictedAccountIsToldItMayNotTradeAndTheBrokerRefusesItsOrders()
+        {
+            session.SignIn("viewer@example.com", "viewer123", null);
+            Assert.False(session.HasPermission(StringTable.GetString674()));
+            using (var form = new TradeForm(this, session, instruments, new TAyar(), TradeForm.OrderMode.Basic, instruments.Find("EURUSD"), null, null))
+            {
+                form.Show();
+                Assert.Equal(Translations.Translate(StringTable.GetString676()), form.StatusText);
+            }
+            Assert.Contains("may not trade", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1));
+            Assert.Empty(Rows(StringTable.GetString582()));
         }
     }
 }
