@@ -25,10 +25,10 @@ namespace App
         {
             // Every name goes through ToSafeFileName, so listing, saving, deleting and syncing all
             // agree on one file name.
-            return Path.Combine(GetFolder(folder), ToSafeFileName(name) + ".json");
+            return Path.Combine(GetFolder(folder), ToSafeFileName(name) + StringTable.GetString1945());
         }
 
-        /// <summary>Dosya adı olarak kullanılabilen sürüm; geçersiz karakterler atılır, boş kalırsa "profil".</summary>
+        /// <summary>Dosya adı olarak kullanılabilen sürüm; geçersiz karakterler atılır, boş kalırsa GetString925 (kaydetme penceresi ve eşitleme bunu boş ad sayar).</summary>
         public static string ToSafeFileName(string name)
         {
             StringBuilder builder = new StringBuilder();
@@ -41,16 +41,18 @@ namespace App
                 // to the same file.
                 if (Array.IndexOf(Path.GetInvalidFileNameChars(), character) < 0) builder.Append(character);
             }
-            // A name that is empty after cleaning falls back to "profil", so no file is ever named
-            // just ".json".
-            return builder.Length == 0 ? "profil" : builder.ToString();
+            // A name that is empty after cleaning falls back to the fixed name the save prompt and
+            // the settings sync treat as no name, so no file is ever named by its extension alone.
+            return builder.Length == 0 ? StringTable.GetString925() : builder.ToString();
         }
 
         public static List<string> ListNames(string folder)
         {
             List<string> names = new List<string>();
             // A folder that cannot be read yields an empty list instead of an exception.
-            try { foreach (string file in Directory.GetFiles(GetFolder(folder), "*.json")) names.Add(Path.GetFileNameWithoutExtension(file)); } catch { }
+            // Files carry the extension SettingsSync looks for (GetString1945), so the sync finds them.
+            string extension = StringTable.GetString1945();
+            try { foreach (string file in Directory.GetFiles(GetFolder(folder), "*" + extension)) names.Add(Path.GetFileName(file).Substring(0, Path.GetFileName(file).Length - extension.Length)); } catch { }
             names.Sort(StringComparer.CurrentCultureIgnoreCase);
             return names;
         }

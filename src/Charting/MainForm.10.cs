@@ -305,7 +305,7 @@ namespace Charting
 			ToolStripMenuItem saveItem = CreateMenuItem(StringTable.GetString926(), Keys.None, new EventHandler(OnRefreshClicked));
 			saveItem.Enabled = chartHost2.ActiveDocument != null;
 			items.Add(saveItem);
-			List<string> names = ChartStorage.ListNames(StringTable.GetString927());
+			List<string> names = ChartStorage.ListNames(StringTable.iv());
 			ToolStripMenuItem openMenu = CreateSubmenu(StringTable.GetString928(), new ToolStripItem[0]);
 			// Each item gets its own handler object, so every click carries its own name.
 			foreach (string name in names)
@@ -432,7 +432,7 @@ namespace Charting
 			{
 				return;
 			}
-			if (ChartStorage.Exists(StringTable.GetString927(), name) && MessageDialogs.Show(this, Translations.Translate(StringTable.GetString940()) + StringTable.GetString323() + name, Translations.Translate(StringTable.GetString926()), MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+			if (ChartStorage.Exists(StringTable.iv(), name) && MessageDialogs.Show(this, Translations.Translate(StringTable.GetString940()) + StringTable.GetString323() + name, Translations.Translate(StringTable.GetString926()), MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
 			{
 				return;
 			}
@@ -503,7 +503,7 @@ namespace Charting
 
 		private List<string> GetProfileNames()
 		{
-			List<string> profiles = ChartStorage.ListNames(StringTable.GetString949());
+			List<string> profiles = ChartStorage.ListNames(StringTable.Jg());
 			// The default profile is always listed. It goes at index 0 when storage does not list
 			// it.
 			if (!profiles.Contains(StringTable.GetString314()))
@@ -631,7 +631,7 @@ namespace Charting
 			{
 				return;
 			}
-			if (ChartStorage.Exists(StringTable.GetString951(), name) && MessageDialogs.Show(this, Translations.Translate(StringTable.GetString940()) + StringTable.GetString323() + name, Translations.Translate(StringTable.GetString177()), MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+			if (ChartStorage.Exists(StringTable.Jh(), name) && MessageDialogs.Show(this, Translations.Translate(StringTable.GetString940()) + StringTable.GetString323() + name, Translations.Translate(StringTable.GetString177()), MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
 			{
 				return;
 			}

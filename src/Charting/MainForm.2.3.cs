@@ -733,8 +733,8 @@ namespace Charting
                 }
                 // Outside the try, so both stored test entries are deleted even when a check
                 // threw.
-                ChartStorage.DeleteChart(StringTable.GetString927(), StringTable.GetString3903());
-                ChartStorage.DeleteChart(StringTable.GetString949(), StringTable.GetString3908());
+                ChartStorage.DeleteChart(StringTable.iv(), StringTable.GetString3903());
+                ChartStorage.DeleteChart(StringTable.Jg(), StringTable.GetString3908());
                 try
                 {
                     File.WriteAllText((Program.TestArgA ?? StringTable.GetString237()) + StringTable.GetString749(), log.ToString());

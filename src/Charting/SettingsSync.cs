@@ -59,9 +59,9 @@ namespace Charting
         /// <summary>Yerel klasör adı ile sunucudaki kategori adı eşleşmeleri.</summary>
         private static readonly string[][] folderMap = new string[][]
         {
-            new string[] { StringTable.GetString927(), StringTable.GetString237() },
-            new string[] { StringTable.GetString949(), StringTable.GetString234() },
-            new string[] { StringTable.GetString951(), StringTable.GetString1265() }
+            new string[] { StringTable.iv(), StringTable.GetString237() },
+            new string[] { StringTable.Jg(), StringTable.GetString234() },
+            new string[] { StringTable.Jh(), StringTable.GetString1265() }
         };
 
         private static string FindCategory(string folder)

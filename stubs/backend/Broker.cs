@@ -34,6 +34,7 @@ namespace Backend
             RegisterSessionCalls();
             RegisterMarketCalls();
             RegisterDirectoryCalls();
+            RegisterSettingsCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

@@ -121,7 +121,7 @@ namespace App.Tests
             Assert.Equal("EURUSD", chart.Kod);
             Assert.False(ChartStorage.LoadChart("missing", other));
             ChartStorage.SaveProfile("", new List<GrafikAyar> { chart }, 0, "Tek");
-            Assert.Equal("EURUSD", ChartStorage.LoadProfile("profil").Grafikler[0].Kod);
+            Assert.Equal("EURUSD", ChartStorage.LoadProfile(StringTable.GetString925()).Grafikler[0].Kod);
         }
 
         [Fact]
