@@ -15,7 +15,7 @@ namespace Backend
         void RegisterSettingsCalls()
         {
             http.Api(GET, S.Of("GetString1416"), true, ListSettings);
-            http.Api(S.Of("xX"), S.Of("GetString1416"), true, PutSetting);
+            http.Api(PUT, S.Of("GetString1416"), true, PutSetting);
             http.ApiPrefixed(GET, S.Of("GetString1952"), true, GetSetting);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the broker backend (see README "Backend stand-in"): the broker's state, in memory,
 // and its calls. Each area of calls registers its routes in its own file (Broker.*.cs); later
-// areas (orders, positions, deals, settings, messages) add theirs the same way.
+// areas (settings, messages) add theirs the same way.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -35,6 +35,8 @@ namespace Backend
             RegisterMarketCalls();
             RegisterDirectoryCalls();
             RegisterSettingsCalls();
+            RegisterTradingCalls();
+            RegisterUpdateCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
