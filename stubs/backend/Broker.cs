@@ -34,6 +34,7 @@ namespace Backend
             RegisterSessionCalls();
             RegisterMarketCalls();
             RegisterDirectoryCalls();
+            RegisterSettingsCalls();
             RegisterTradingCalls();
             RegisterUpdateCalls();
         }
