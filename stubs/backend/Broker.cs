@@ -35,6 +35,7 @@ namespace Backend
             RegisterMarketCalls();
             RegisterDirectoryCalls();
             RegisterUpdateCalls();
+            RegisterMessageCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

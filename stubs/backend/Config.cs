@@ -34,18 +34,26 @@ namespace Backend
         public string Version, Date, Notes;
     }
 
+    class MessageEntry
+    {
+        public string Id, Title, Text;
+        public int Number;
+        public DateTime Date;
+    }
+
     class Config
     {
         public string Institution = "", TaxNumber = "";
         public readonly List<ServerEntry> Servers = new List<ServerEntry>();
         public readonly List<Account> Accounts = new List<Account>();
         public readonly List<InstrumentSpec> Instruments = new List<InstrumentSpec>();
+        public readonly List<MessageEntry> Messages = new List<MessageEntry>();
         public readonly Dictionary<string, UpdateEntry> Updates = new Dictionary<string, UpdateEntry>();
 
         /// <summary>
         /// Lines: "institution TAXNO NAME...", "server NAME KIND TENANT", "account EMAIL PASSWORD ROLE
         /// [code] [restricted] [deny=PERMISSION] [balance=N]", "instrument CODE CATEGORY DIGITS PRICE
-        /// SPREAD CONTRACT BASE QUOTE DESCRIPTION...", "update CHANNEL VERSION DATE NOTES..."; KIND, ROLE and PERMISSION are accessor names.
+        /// SPREAD CONTRACT BASE QUOTE DESCRIPTION...", "message ID NUMBER DATE TITLE... | TEXT..." (\n: new line), "update CHANNEL VERSION DATE NOTES..."; KIND, ROLE and PERMISSION are accessor names.
         /// </summary>
         public static Config Read(string path)
         {
@@ -83,6 +91,14 @@ namespace Backend
                             Code = f[1], Category = f[2], Digits = int.Parse(f[3], inv), Price = double.Parse(f[4], inv),
                             Spread = int.Parse(f[5], inv), Contract = double.Parse(f[6], inv), Base = f[7], Quote = f[8],
                             Description = string.Join(" ", f, 9, f.Length - 9)
+                        });
+                        break;
+                    case "message":
+                        string[] parts = string.Join(" ", f, 4, f.Length - 4).Split(new[] { '|' }, 2);
+                        config.Messages.Add(new MessageEntry
+                        {
+                            Id = f[1], Number = int.Parse(f[2], inv), Date = DateTime.Parse(f[3], inv, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
+                            Title = parts[0].Trim(), Text = parts.Length > 1 ? parts[1].Trim().Replace("\\n", Environment.NewLine) : ""
                         });
                         break;
                     case "update":
