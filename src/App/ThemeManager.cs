@@ -68,7 +68,7 @@ namespace App
 		// * Maps common design-time colors to the palette slot they stand for
 		private static readonly KeyValuePair<Color,int>[] ACCENT_FORMS = { new KeyValuePair<Color,int>(SystemColors.ControlText,2), new KeyValuePair<Color,int>(SystemColors.WindowText,2), new KeyValuePair<Color,int>(SystemColors.Window,1), new KeyValuePair<Color,int>(Color.Gray,3), new KeyValuePair<Color,int>(SystemColors.ButtonFace,0), new KeyValuePair<Color,int>(Color.FromArgb(200, 200, 200),12), new KeyValuePair<Color,int>(Color.FromArgb(243, 243, 243),0), new KeyValuePair<Color,int>(Color.FromArgb(229, 229, 229),10), new KeyValuePair<Color,int>(Color.FromArgb(230, 230, 230),22) };
 
-		public static string themeSetting = StringTable.AutoThemeName();
+		public static string themeSetting = StringTable.GetString3213();
 		public static Palette currentTheme = LightPalette;
 
 		private static readonly int[] FOREGROUND_RULES = { 2, 3, 6, 8, 15, 17, 18, 19, 20, 21, 23 };
@@ -142,12 +142,14 @@ namespace App
 
 		public static void ApplyTheme(string theme)
 		{
-			// Any value other than the dark or light name is treated as Auto.
-			themeSetting = (theme == StringTable.DarkThemeName() || theme == StringTable.LightThemeName()) ? theme : StringTable.AutoThemeName();
+			// Any value other than the dark or light name is treated as Auto. The names are the ones
+			// the theme menu and the self-tests pass: GetString1163 dark, GetString2127 light,
+			// GetString3213 Auto.
+			themeSetting = (theme == StringTable.GetString1163() || theme == StringTable.GetString2127()) ? theme : StringTable.GetString3213();
 
 			// In Auto mode the system setting is read now, so calling again after a system change
 			// picks it up.
-			Palette next = themeSetting == StringTable.DarkThemeName() || (themeSetting == StringTable.AutoThemeName() && IsSystemDarkMode()) ? DarkPalette : LightPalette;
+			Palette next = themeSetting == StringTable.GetString1163() || (themeSetting == StringTable.GetString3213() && IsSystemDarkMode()) ? DarkPalette : LightPalette;
 			Palette previous = currentTheme;
 			currentTheme = next;
 
@@ -761,7 +763,9 @@ namespace App
 		private static readonly Dictionary<ToolStrip, ToolStripRenderMode> _toolStripRenderModes = new Dictionary<ToolStrip, ToolStripRenderMode>();
 		private static readonly HashSet<Control> _trackedDynamicControls = new HashSet<Control>();
 		private static readonly HashSet<TabControl> _ownerDrawnTabControls = new HashSet<TabControl>();
-		private static readonly MethodInfo _tabControlSetStyle = typeof(Control).GetMethod(StringTable.SetStyleMethodName(), BindingFlags.NonPublic | BindingFlags.Instance);
+		// The style setter is the one non-public Control method taking (ControlStyles, bool); it is
+		// found by that signature because its name here is a hidden placeholder.
+		private static readonly MethodInfo _tabControlSetStyle = Array.Find(typeof(Control).GetMethods(BindingFlags.NonPublic | BindingFlags.Instance), m => { ParameterInfo[] p = m.GetParameters(); return p.Length == 2 && p[0].ParameterType == typeof(ControlStyles) && p[1].ParameterType == typeof(bool); });
 		private static readonly MethodInfo _tabControlUpdateStyles = typeof(Control).GetMethod(StringTable.UpdateStylesMethodName(), BindingFlags.NonPublic | BindingFlags.Instance);
 	}
 }

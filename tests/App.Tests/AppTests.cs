@@ -151,7 +151,7 @@ namespace App.Tests
         {
             try
             {
-                ThemeManager.ApplyTheme(StringTable.DarkThemeName());
+                ThemeManager.ApplyTheme(StringTable.GetString1163());
                 Assert.True(ThemeManager.IsDarkThemeActive);
                 Assert.Equal(ThemeManager.DarkPalette.ColorSlot03, ThemeManager.Palette.Text);
                 Assert.Equal(ThemeManager.DarkPalette.ColorSlot12, SortableListView.StripeColor);
@@ -162,14 +162,14 @@ namespace App.Tests
                 ThemeManager.ApplyThemeToControl(panel, ThemeManager.LightPalette);
                 Assert.Equal(ThemeManager.DarkPalette.ColorSlot02, panel.BackColor);
                 Assert.Equal(ThemeManager.DarkPalette.ColorSlot03, label.ForeColor);
-                ThemeManager.ApplyTheme(StringTable.LightThemeName());
+                ThemeManager.ApplyTheme(StringTable.GetString2127());
                 Assert.False(ThemeManager.IsDarkThemeActive);
                 Assert.Equal(Color.Empty, SortableListView.HeaderFillColor);
                 Assert.IsNotType<DarkToolStripRenderer>(ToolStripManager.Renderer);
                 ThemeManager.ApplyTheme("no such theme");
-                Assert.Equal(StringTable.AutoThemeName(), ThemeManager.themeSetting);
+                Assert.Equal(StringTable.GetString3213(), ThemeManager.themeSetting);
             }
-            finally { ThemeManager.ApplyTheme(StringTable.LightThemeName()); }
+            finally { ThemeManager.ApplyTheme(StringTable.GetString2127()); }
         }
     }
 }
