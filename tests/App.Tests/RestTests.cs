@@ -1,0 +1,122 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Resources;
+using ZalvaRa.Terminal;
+using Xunit;
+
+namespace App.Tests
+{
+    public class RestTests
+    {
+        static Backend.Broker StartBroker(int port)
+        {
+            Backend.S.Load(typeof(ApiSession).Assembly);
+            var broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), port, 3);
+            broker.Start();
+            return broker;
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void RememberedAccountKeepsItsPasswordEncryptedAndIsFoundByServerAndEmailIgnoringCase()
+        {
+            var settings = new TAyar();
+            settings.UpsertAccount("StandIn-Demo", "demo@example.com", "demo123", "100001");
+            THesap account = settings.Hesaplar.Single();
+            Assert.DoesNotContain("demo123", account.ParolaSifreli);
+            Assert.Equal("demo123", account.Parola);
+            // The same account under another case is updated, not added; an empty password forgets it.
+            settings.UpsertAccount("StandIn-Demo", "DEMO@example.com", "", null);
+            Assert.Same(account, settings.FindAccount("StandIn-Demo", "Demo@Example.com"));
+            Assert.Equal("", account.Parola);
+            Assert.Equal("100001", account.HesapNo);
+            Assert.Null(settings.FindAccount("StandIn-Live", "demo@example.com"));
+        }
+
+        [Fact]
+        public void UpdateCheckTakesTheVersionTheServerOffersOnlyWhenItIsNewer()
+        {
+            Backend.Broker broker = StartBroker(5396);
+            try
+            {
+                Updater.UpdateInfo info = Updater.CheckForUpdate("http://127.0.0.1:5396/api");
+                Assert.Equal("9.1.0", info.version);
+                Assert.Equal("http://127.0.0.1:5396/api/update/stable/9.1.0", info.Url);
+                Assert.Throws<ArgumentException>(() => Updater.CheckForUpdate(""));
+            }
+            finally { broker.Stop(); }
+            Assert.False(Updater.IsNewer(Updater.CurrentVersion(), Updater.CurrentVersion()));
+            Assert.False(Updater.IsNewer("no version", "1.0.0"));
+            Assert.True(Updater.IsNewer("1.10.0", "1.9.5"));
+        }
+
+        [Fact]
+        public void MessagesWindowListsTheBrokersMessagesNewestFirstAndShowsTheChosenOnesText()
+        {
+            Backend.Broker broker = StartBroker(5397);
+            try
+            {
+                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:5397/api", Tenant = "standin", Tur = StringTable.Tw() });
+                session.SignIn("demo@example.com", "demo123", null);
+                using (var messages = new RecordBrowserForm(session))
+                {
+                    messages.Show();
+                    ListBox list = Controls(messages).OfType<ListBox>().Single();
+                    TextBox text = Controls(messages).OfType<TextBox>().Single();
+                    WaitFor(() => text.Text.Contains("31 December"));
+                    Assert.Equal(new[] { "Trading hours over the holidays", "Welcome to the stand-in broker" }, list.Items.Cast<object>().Select(x => x.ToString()).ToArray());
+                    list.SelectedIndex = 1;
+                    WaitFor(() => text.Text == "Your demo account is ready." + Environment.NewLine + "Prices move every second.");
+                }
+            }
+            finally { broker.Stop(); }
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control inner in Controls(child)) yield return inner;
+            }
+        }
+
+        [Fact]
+        public void LoginTestAndDiagnosticsModesRunAgainstTheServerAndWriteTheirReports()
+        {
+            Backend.Broker broker = StartBroker(5398);
+            string folder = Path.Combine(Path.GetTempPath(), "rest-modes-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                Func<string, string, string, string> run = (argument, variable, value) =>
+                {
+                    var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" \"" + argument + "\"") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+                    start.EnvironmentVariables["HOME"] = folder;
+                    start.EnvironmentVariables["LD_LIBRARY_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+                    start.EnvironmentVariables[StringTable.GetString3162()] = StringTable.GetString592();
+                    start.EnvironmentVariables[variable] = value;
+                    using (Process process = Process.Start(start)) Assert.True(process.WaitForExit(60000));
+                    return File.ReadAllText(argument.Substring(argument.IndexOf(folder, StringComparison.Ordinal)));
+                };
+                string login = run(StringTable.GetString3178() + Path.Combine(folder, "login.txt"), StringTable.GetString3125(),
+                    "http://127.0.0.1:5398/api|standin|" + StringTable.Tw() + "|demo@example.com|demo123");
+                Assert.Contains("OK", login);
+                Assert.Contains(StringTable.Tw(), login);
+                Assert.Contains("demo@example.com", login);
+                string diagnostics = run(StringTable.GetString3167() + Path.Combine(folder, "diagnostics.txt"), StringTable.GetString2030(), "http://127.0.0.1:5398/api|standin");
+                Assert.Contains("9.1.0", diagnostics);
+                Assert.Contains(Updater.CurrentVersion(), diagnostics);
+            }
+            finally { broker.Stop(); Directory.Delete(folder, true); }
+        }
+    }
+}
