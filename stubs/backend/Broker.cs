@@ -34,8 +34,10 @@ namespace Backend
             RegisterSessionCalls();
             RegisterMarketCalls();
             RegisterDirectoryCalls();
+            RegisterSettingsCalls();
             RegisterTradingCalls();
             RegisterUpdateCalls();
+            RegisterMessageCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

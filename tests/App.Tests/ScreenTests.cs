@@ -9,22 +9,32 @@ using Xunit;
 
 namespace App.Tests
 {
-    /// <summary>The first screen as a user reaches it: the login form against the backend stand-in, then the market watch's instrument list.</summary>
-    public class ScreenTests : IDisposable
+    /// <summary>The first screen as a user reaches it: the login form against the backend stand-in, then the market watch in the main window. They share the process-wide theme and settings folder, so they run with AppTests.</summary>
+    [Collection("App")]
+    public class ScreenTests
     {
-        const int Port = 5394;
-        readonly Backend.Broker broker;
+        // One stand-in for the class, on a port free at the time, so that parallel runs elsewhere on the machine never collide with it.
+        static readonly int Port = FreePort();
+        static readonly Backend.Broker broker = Start();
 
-        public ScreenTests()
+        static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        static Backend.Broker Start()
         {
             if (Environment.GetEnvironmentVariable(StringTable.aeR()) == null)
                 Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "screen-tests-" + Guid.NewGuid().ToString("N")));
             Backend.S.Load(typeof(ApiSession).Assembly);
-            broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), Port, 7);
-            broker.Start();
+            var started = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), Port, 7);
+            started.Start();
+            return started;
         }
-
-        public void Dispose() { broker.Stop(); }
 
         static T Field<T>(LoginForm form, string name) { return (T)typeof(LoginForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form); }
 
@@ -69,19 +79,57 @@ namespace App.Tests
             }
         }
 
-        [Fact]
-        public void MarketWatchListFillsFromTheBackendsInstrumentsInItsOrderWithLivePrices()
+        static object Member(object target, string name)
         {
-            var session = new ApiSession(new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
-            session.SignIn("demo@example.com", "demo123", null);
-            var catalog = new InstrumentSet();
-            catalog.Refresh(session.GetMenuItems());
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            FieldInfo field = target.GetType().GetField(name, flags);
+            return field != null ? field.GetValue(target) : target.GetType().GetProperty(name, flags).GetValue(target);
+        }
 
-            Assert.Equal(new[] { "EURUSD", "GBPUSD", "USDJPY", "USDCHF", "XAUUSD", "BTCUSD" }, catalog.SortedInstruments.Select(i => i.DefaultName).ToArray());
-            Instrument gold = catalog.Find("XAUUSD");
-            Assert.Equal("Gold vs US Dollar", gold.Name);
-            Assert.Equal(2, gold.Decimals);
-            Assert.InRange(gold.Mid, 2000, 2700);
+        static void Raise(Control control, string method, EventArgs args) { control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(control, new object[] { args }); }
+
+        static string[] Rows(ListView list) { return list.Items.Cast<ListViewItem>().Where(row => row.Tag is Instrument).Select(row => ((Instrument)row.Tag).DefaultName).ToArray(); }
+
+        [Fact]
+        public void MarketWatchInTheMainWindowSortsSearchesAndHidesSymbols()
+        {
+            var settings = new ZalvaRa.Terminal.TAyar();
+            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            var session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+            using (var window = new MainForm(settings, session, server, ServerBranding.Load(server)))
+            {
+                window.Show();
+                var list = (ListView)Member(window, "PrimaryPane");
+                for (int i = 0; i < 100 && Rows(list).Length < 6; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                Assert.Equal(new[] { "EURUSD", "GBPUSD", "USDJPY", "USDCHF", "XAUUSD", "BTCUSD" }, Rows(list));
+
+                Raise(list, "OnColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal("EURUSD", Rows(list)[1]);
+                Assert.Equal("BTCUSD", Rows(list)[5]);
+                Raise(list, "OnColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal("BTCUSD", Rows(list)[0]);
+                Raise(list, "OnColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal("EURUSD", Rows(list)[0]);
+
+                ((TextBox)Member(window, "SearchBox")).Text = "yen";
+                Assert.Equal(new[] { "USDJPY" }, Rows(list));
+                ((TextBox)Member(window, "SearchBox")).Text = "";
+
+                // The context menu's sort submenu (the item tagged true): by name, then back to the list's own order.
+                var sorts = list.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(item => Equals(item.Tag, true)).DropDownItems;
+                sorts[0].PerformClick();
+                Assert.Equal(new[] { "BTCUSD", "EURUSD", "XAUUSD", "GBPUSD", "USDCHF", "USDJPY" }, Rows(list));
+                sorts[sorts.Count - 1].PerformClick();
+                Assert.Equal("GBPUSD", Rows(list)[1]);
+
+                list.SelectedItems.Clear();
+                list.Items.Cast<ListViewItem>().First(row => row.Tag is Instrument && ((Instrument)row.Tag).DefaultName == "XAUUSD").Selected = true;
+                Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Delete));
+                Assert.DoesNotContain("XAUUSD", Rows(list));
+                Assert.Contains("XAUUSD", settings.GizliSemboller);
+                window.Close();
+            }
         }
     }
 }
