@@ -150,5 +150,33 @@ namespace App.Tests
             Assert.Contains("may not trade", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1));
             Assert.Empty(Rows(StringTable.GetString582()));
         }
+
+        [Fact]
+        public void OneClickTradesAtOnceOnlyWhileItsSettingIsOn()
+        {
+            Environment.SetEnvironmentVariable(StringTable.aeR(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), "trade-tests-" + Guid.NewGuid().ToString("N")));
+            TAyar settings = TAyar.Load();
+            settings.Grafikler = new List<GrafikAyar>();
+            settings.TekTik = true;
+            var server = new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            using (var window = new MainForm(settings, session, server, ServerBranding.Load(server)))
+            {
+                window.Show();
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                var catalog = (InstrumentSet)typeof(MainForm).GetField("itemCatalog", flags).GetValue(window);
+                for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && (catalog.Find("EURUSD") == null || !(catalog.Find("EURUSD").Volume > 0)); System.Threading.Thread.Sleep(20)) Application.DoEvents();
+                // The buy button of a quote card, as QuoteGrid.TradeRequested hands it to the window.
+                Action buy = () => typeof(MainForm).GetMethod("OpenRecordAt", flags, null, new[] { typeof(Instrument), typeof(int) }, null).Invoke(window, new object[] { catalog.Find("EURUSD"), 1 });
+                buy();
+                for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && Rows(StringTable.GetString582()).Count == 0; System.Threading.Thread.Sleep(20)) Application.DoEvents();
+                Assert.Equal(StringTable.GetString651(), JsonHelper.GetString(Assert.Single(Rows(StringTable.GetString582())), StringTable.GetString654()));
+
+                settings.TekTik = false;
+                buy();
+                Assert.Single(Application.OpenForms.OfType<TradeForm>());
+                Assert.Single(Rows(StringTable.GetString582()));
+                window.Close();
+            }
+        }
     }
 }
