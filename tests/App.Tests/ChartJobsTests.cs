@@ -99,6 +99,34 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ColourSchemeChosenInTheSettingsDialogGoesToThatChartOnlyOnOk()
+        {
+            Chart chart = new Chart(), other = new Chart();
+            int background = other.Settings.Renk.Zemin;
+            foreach (bool ok in new[] { false, true })
+                using (var form = new ChartSettingsForm(chart))
+                {
+                    form.Show();
+                    ComboBox scheme = Controls(form).OfType<ComboBox>().Single(c => c.Items.Count == GrafikRenk.Semalar.Length && c.Items[0] as string == GrafikRenk.Semalar[0]);
+                    scheme.SelectedIndex = 1;
+                    form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
+                    form.Close();
+                    Assert.Equal(ok ? GrafikRenk.FromName(GrafikRenk.Semalar[1]).Zemin : background, chart.Settings.Renk.Zemin);
+                }
+            Assert.Equal(GrafikRenk.Semalar[1], chart.Settings.Sema);
+            Assert.Equal(background, other.Settings.Renk.Zemin);
+        }
+
+        static IEnumerable<Control> Controls(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control inner in Controls(child)) yield return inner;
+            }
+        }
+
+        [Fact]
         public void TemplateKeepsIndicatorAndObjectSettingsAndAnEmptyNameIsTheOneThePromptRefuses()
         {
             Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "chart-jobs-" + Guid.NewGuid().ToString("N")));
