@@ -31,6 +31,7 @@ namespace Backend
         public string Symbol;
         public bool Sell;
         public double Volume, OpenPrice, ClosePrice, Profit;
+        public string Reason; // accessor of the close reason: GetString1290 stop loss, GetString1291 take profit, "" by hand
     }
 
     class Book
@@ -58,7 +59,39 @@ namespace Backend
             http.ApiPrefixed(PUT, S.Of("GetString671"), true, ModifyPending);
             http.ApiPrefixed(DELETE, S.Of("GetString671"), true, DeletePending);
             http.ApiPrefixed(GET, S.Of("aHh"), true, DealsPage);
+            http.Api(GET, S.Of("aHc"), true, Movements);
             market.Moved += CheckTriggers;
+            // Each configured balance is the account's opening deposit, made when the stand-in starts.
+            foreach (Account account in config.Accounts) deposits[account] = account.Balance;
+        }
+
+        readonly Dictionary<Account, double> deposits = new Dictionary<Account, double>();
+        readonly DateTime opened = DateTime.UtcNow;
+
+        /// <summary>
+        /// GET aHc → {lb: [movement]}: the account's cash movements, here its opening deposit
+        /// {661 id, 1299 type (1300 deposit), 1308 amount, 380 date (UTC text), 1305 status, 1310 note}.
+        /// </summary>
+        object Movements(Request r)
+        {
+            var rows = new List<object>();
+            double amount;
+            if (deposits.TryGetValue(r.Session.Account, out amount) && amount > 0)
+                rows.Add(new Dictionary<string, object>
+                {
+                    { S.Of("GetString661"), "D" + r.Session.Account.Number }, { S.Of("GetString1299"), S.Of("GetString1300") }, { S.Of("GetString1308"), amount },
+                    { S.Of("GetString380"), opened.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) }, { S.Of("GetString1305"), S.Of("GetString646") },
+                    { S.Of("GetString1310"), "opening deposit" }
+                });
+            return new Dictionary<string, object> { { S.Of("lb"), rows } };
+        }
+
+        /// <summary>Trading needs the trade permission (GetString674); restricted accounts never trade.</summary>
+        static Account Trader(Request r)
+        {
+            Account account = r.Session.Account;
+            if (account.Restricted || account.Denied.Contains(S.Of("GetString674"))) throw new ApiError(403, "this account may not trade");
+            return account;
         }
 
         Book BookOf(Account account)
@@ -101,6 +134,7 @@ namespace Backend
         /// </summary>
         object MarketOrder(Request r)
         {
+            Account account = Trader(r);
             Quote quote = QuoteOf(r.Text(S.Of("GetString386")));
             bool sell = r.Text(S.Of("GetString654")) == S.Of("GetString650");
             var position = new Position
@@ -112,7 +146,7 @@ namespace Backend
             lock (books)
             {
                 position.Ticket = ++nextTicket;
-                BookOf(r.Session.Account).Positions.Add(position);
+                BookOf(account).Positions.Add(position);
             }
             return Filled(position.Ticket, position.Price);
         }
@@ -131,6 +165,7 @@ namespace Backend
         /// </summary>
         object PlacePending(Request r)
         {
+            Account account = Trader(r);
             Quote quote = QuoteOf(r.Text(S.Of("GetString386")));
             string type = r.Text(S.Of("GetString658"));
             bool sell = type.StartsWith(S.Of("GetString656"));
@@ -150,7 +185,7 @@ namespace Backend
             lock (books)
             {
                 order.Ticket = ++nextTicket;
-                BookOf(r.Session.Account).Orders.Add(order);
+                BookOf(account).Orders.Add(order);
             }
             return new Dictionary<string, object> { { S.Of("GetString672"), new Dictionary<string, object> { { S.Of("GetString661"), order.Ticket.ToString() }, { S.Of("GetString662"), order.Ticket } } } };
         }
@@ -172,7 +207,7 @@ namespace Backend
         Position FindPosition(Request r)
         {
             string id = r.Text(S.Of("GetString667"));
-            Position position = BookOf(r.Session.Account).Positions.Find(p => p.Ticket.ToString() == id);
+            Position position = BookOf(Trader(r)).Positions.Find(p => p.Ticket.ToString() == id);
             if (position == null) throw new ApiError(404, "no open position " + id);
             return position;
         }
@@ -180,7 +215,7 @@ namespace Backend
         PendingOrder FindOrder(Request r)
         {
             string id = Uri.UnescapeDataString(r.Rest);
-            PendingOrder order = BookOf(r.Session.Account).Orders.Find(o => o.Ticket.ToString() == id);
+            PendingOrder order = BookOf(Trader(r)).Orders.Find(o => o.Ticket.ToString() == id);
             if (order == null) throw new ApiError(404, "no pending order " + id);
             return order;
         }
@@ -196,13 +231,13 @@ namespace Backend
                 Position position = FindPosition(r);
                 double volume = partly ? Number(r, S.Of("GetString353")) : position.Volume;
                 if (!(volume > 0) || volume > position.Volume + 1e-9) throw new ApiError(400, "the volume to close must be above zero and at most the position's volume");
-                double price = ClosePosition(r.Session.Account, position, volume);
+                double price = ClosePosition(r.Session.Account, position, volume, "");
                 return new Dictionary<string, object> { { S.Of("GetString1273"), price } };
             }
         }
 
         /// <summary>Books a deal for <paramref name="volume"/> of the position at the current price; returns that price. Caller holds books.</summary>
-        double ClosePosition(Account account, Position position, double volume)
+        double ClosePosition(Account account, Position position, double volume, string reason)
         {
             Quote quote = QuoteOf(position.Symbol);
             double price = position.Sell ? Ask(quote) : Bid(quote);
@@ -211,7 +246,7 @@ namespace Backend
             book.Deals.Add(new Deal
             {
                 Ticket = position.Ticket, Symbol = position.Symbol, Sell = position.Sell, Volume = volume, OpenPrice = position.Price,
-                ClosePrice = price, Profit = profit, OpenTime = position.Time, CloseTime = Market.NowMs()
+                ClosePrice = price, Profit = profit, OpenTime = position.Time, CloseTime = Market.NowMs(), Reason = reason
             });
             account.Balance = Math.Round(account.Balance + profit, 2);
             position.Volume = Math.Round(position.Volume - volume, 8);
@@ -309,8 +344,8 @@ namespace Backend
                         Quote quote = market.Find(position.Symbol);
                         double price = position.Sell ? Ask(quote) : Bid(quote);
                         double side = position.Sell ? -1 : 1;
-                        if ((position.StopLoss > 0 && (price - position.StopLoss) * side <= 0) || (position.TakeProfit > 0 && (price - position.TakeProfit) * side >= 0))
-                            ClosePosition(entry.Key, position, position.Volume);
+                        if (position.StopLoss > 0 && (price - position.StopLoss) * side <= 0) ClosePosition(entry.Key, position, position.Volume, "GetString1290");
+                        else if (position.TakeProfit > 0 && (price - position.TakeProfit) * side >= 0) ClosePosition(entry.Key, position, position.Volume, "GetString1291");
                     }
                 }
         }
@@ -383,7 +418,8 @@ namespace Backend
                     {
                         { S.Of("GetString662"), d.Ticket }, { S.Of("GetString386"), d.Symbol }, { S.Of("GetString654"), d.Sell ? S.Of("GetString650") : S.Of("GetString651") },
                         { S.Of("GetString353"), d.Volume }, { S.Of("GetString1239"), d.OpenPrice }, { S.Of("GetString1273"), d.ClosePrice },
-                        { S.Of("GetString1247"), d.OpenTime }, { S.Of("GetString1272"), d.CloseTime }, { S.Of("GetString687"), d.Profit }
+                        { S.Of("GetString1247"), d.OpenTime }, { S.Of("GetString1272"), d.CloseTime }, { S.Of("GetString687"), d.Profit },
+                        { S.Of("GetString1289"), d.Reason.Length > 0 ? S.Of(d.Reason) : "" }
                     });
                 }
             }

@@ -37,6 +37,7 @@ namespace Backend
             RegisterSettingsCalls();
             RegisterTradingCalls();
             RegisterUpdateCalls();
+            RegisterMessageCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
