@@ -37,6 +37,7 @@ namespace Backend
             RegisterTradingCalls();
             RegisterUpdateCalls();
             RegisterMessageCalls();
+            RegisterAccountCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

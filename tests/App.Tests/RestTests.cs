@@ -80,6 +80,33 @@ namespace App.Tests
             finally { broker.Stop(); }
         }
 
+        [Fact]
+        public void NewDemoAccountFromTheRequestFormJoinsTheAccountsListBesideTheOneSignedIn()
+        {
+            Backend.Broker broker = StartBroker(5399);
+            try
+            {
+                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:5399/api", Tenant = "standin", Tur = StringTable.Tw() });
+                session.SignIn("demo@example.com", "demo123", null);
+                using (var request = new Charting.SubmitForm(session))
+                {
+                    request.Show();
+                    Controls(request).OfType<Button>().First(b => b.DialogResult == DialogResult.None).PerformClick();
+                    WaitFor(() => request.DialogResult == DialogResult.OK);
+                }
+                using (var accounts = new Charting.HistoryDialog(session))
+                {
+                    accounts.Show();
+                    ListView list = Controls(accounts).OfType<ListView>().Single();
+                    WaitFor(() => list.Items.Count == 2);
+                    Assert.Equal(new[] { "100001", "200001" }, list.Items.Cast<ListViewItem>().Select(x => x.Text).ToArray());
+                    Assert.True(list.Items[0].Font.Bold);
+                    Assert.False(list.Items[1].Font.Bold);
+                }
+            }
+            finally { broker.Stop(); }
+        }
+
         static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
         {
             foreach (Control child in parent.Controls)
