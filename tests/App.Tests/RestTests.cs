@@ -107,6 +107,24 @@ namespace App.Tests
             finally { broker.Stop(); }
         }
 
+        [Fact]
+        public void RefusedTokenIsRenewedSilentlyWithTheStoredPasswordAndTheCallRetried()
+        {
+            Backend.Broker broker = StartBroker(5400);
+            try
+            {
+                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:5400/api", Tenant = "standin", Tur = StringTable.Tw() });
+                session.SignIn("demo@example.com", "demo123", null);
+                int renewed = 0;
+                session.AddErrorListener(() => renewed++);
+                string refused = session.apiClient.SessionToken += "x";
+                Assert.Single(JsonHelper.AsArray(JsonHelper.GetValue(session.GetAccountInfo(), StringTable.aHf())));
+                Assert.Equal(1, renewed);
+                Assert.NotEqual(refused, session.apiClient.SessionToken);
+            }
+            finally { broker.Stop(); }
+        }
+
         static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
         {
             foreach (Control child in parent.Controls)
