@@ -38,6 +38,7 @@ namespace Backend
             RegisterTradingCalls();
             RegisterUpdateCalls();
             RegisterMessageCalls();
+            RegisterAccountCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
