@@ -38,6 +38,7 @@ namespace Backend
             RegisterUpdateCalls();
             RegisterMessageCalls();
             RegisterAccountCalls();
+            RegisterProfileCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

@@ -108,7 +108,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void RefusedTokenIsRenewedSilentlyWithTheStoredPasswordAndTheCallRetried()
+        public void RefusedTokenIsRenewedSilentlyAndTheProfileIsFoundByTheCodeListedUnderTheInstitution()
         {
             Backend.Broker broker = StartBroker(5400);
             try
@@ -121,6 +121,11 @@ namespace App.Tests
                 Assert.Single(JsonHelper.AsArray(JsonHelper.GetValue(session.GetAccountInfo(), StringTable.aHf())));
                 Assert.Equal(1, renewed);
                 Assert.NotEqual(refused, session.apiClient.SessionToken);
+                // Profile lookup: the code listed under the institution, then the profile by code;
+                // a code outside the client's pattern is refused before any request.
+                string code = JsonHelper.GetString(session.GetProfile(), session.TenantName);
+                Assert.Equal("demo@example.com", JsonHelper.GetString(session.GetProfileByCode(code), "Login"));
+                Assert.Throws<ArgumentException>(() => session.GetProfileByCode("../" + code.Substring(1)));
             }
             finally { broker.Stop(); }
         }
