@@ -39,6 +39,7 @@ namespace Backend
             RegisterUpdateCalls();
             RegisterMessageCalls();
             RegisterAccountCalls();
+            RegisterProfileCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
