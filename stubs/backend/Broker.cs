@@ -34,8 +34,12 @@ namespace Backend
             RegisterSessionCalls();
             RegisterMarketCalls();
             RegisterDirectoryCalls();
+            RegisterSettingsCalls();
             RegisterTradingCalls();
             RegisterUpdateCalls();
+            RegisterMessageCalls();
+            RegisterAccountCalls();
+            RegisterProfileCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }
