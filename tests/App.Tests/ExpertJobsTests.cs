@@ -34,6 +34,28 @@ namespace App.Tests
             Assert.Equal(sub + "Ind" + FileExtensions.CSharp, ResultCache.FindBestMatch("Ind", null));
             Assert.Equal("Top" + FileExtensions.Mql4, ResultCache.FindBestMatch("Top", FileExtensions.Mql4));
         }
+
+        [Fact]
+        public void EditorF7SavesCompilesAndPutsTheCaretOnTheErrorLine()
+        {
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            string name = "Kirik" + FileExtensions.CSharp;
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), name), "public class Kirik : ZalvaRa.Ea.Expert {\n");
+            using (var host = new System.Windows.Forms.Form())
+            {
+                var editor = new Charting.CodeEditor(name, Path.Combine(ExpertCompiler.ExpertsFolder(), name), false);
+                editor.ProblemProvider = e => { var errors = new List<string>(); ExpertCompiler.CompileExpertDll(e.SourceName, errors, true); return errors; };
+                host.Controls.Add(editor);
+                host.Show();
+                editor.Editor.AppendText("    int x = ;\n}\n");
+                var key = System.Windows.Forms.Keys.F7;
+                var message = System.Windows.Forms.Message.Create(editor.Editor.Handle, 256, (IntPtr)(int)key, IntPtr.Zero);
+                Assert.True((bool)typeof(System.Windows.Forms.Control).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(editor.Editor, new object[] { message, key }));
+                Assert.False(editor.IsDirty());
+                Assert.True(editor.ErrorCount() > 0, editor.StatusText());
+                Assert.Equal(1, editor.Editor.GetLineFromCharIndex(editor.Editor.SelectionStart));
+            }
+        }
     }
 }
 
