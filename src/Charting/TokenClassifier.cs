@@ -10,27 +10,19 @@ namespace Charting
     /// </summary>
     public static class TokenClassifier
     {
-        private static readonly Dictionary<string, string> Names = new Dictionary<string, string>
+        /// <summary>Every drawable object type. A type is its own display name (to be translated).</summary>
+        public static readonly List<string> KnownTokens = new List<string>
         {
-            { StringTable.GetString119(), "Vertical Line" }, { StringTable.GetString120(), "Horizontal Line" }, { StringTable.GetString121(), "Trendline" },
-            { StringTable.GetString122(), "Trend By Angle" }, { StringTable.GetString280(), "Cycle Lines" }, { StringTable.GetString279(), "Arrowed Line" },
-            { StringTable.GetString124(), "Equidistant Channel" }, { StringTable.GetString125(), "StdDev Channel" }, { StringTable.GetString126(), "Regression Channel" },
-            { StringTable.GetString127(), "Andrews Pitchfork" }, { StringTable.GetString135(), "Gann Line" }, { StringTable.GetString136(), "Gann Fan" },
-            { StringTable.GetString137(), "Gann Grid" }, { StringTable.GetString129(), "Fibonacci Retracement" }, { StringTable.GetString130(), "Fibonacci Time Zones" },
-            { StringTable.GetString131(), "Fibonacci Fan" }, { StringTable.GetString132(), "Fibonacci Arcs" }, { StringTable.GetString285(), "Fibonacci Channel" },
-            { StringTable.GetString133(), "Fibonacci Expansion" }, { StringTable.GetString472(), "Elliott Motive Wave" }, { StringTable.GetString473(), "Elliott Correction Wave" },
-            { StringTable.GetString475(), "Long Position" }, { StringTable.GetString476(), "Short Position" }, { StringTable.GetString139(), "Rectangle" },
-            { StringTable.GetString140(), "Triangle" }, { StringTable.GetString141(), "Ellipse" }, { StringTable.GetString142(), "Thumbs Up" },
-            { StringTable.GetString143(), "Thumbs Down" }, { StringTable.GetString144(), "Arrow Up" }, { StringTable.GetString145(), "Arrow Down" },
-            { StringTable.GetString146(), "Stop Sign" }, { StringTable.GetString147(), "Check Sign" }, { StringTable.GetString148(), "Left Price Label" },
-            { StringTable.GetString149(), "Right Price Label" }, { StringTable.GetString478(), "Buy Sign" }, { StringTable.GetString479(), "Sell Sign" },
-            { StringTable.GetString480(), "Arrow" }, { StringTable.GetString150(), "Text" }, { StringTable.GetString151(), "Text Label" },
-            { StringTable.GetString482(), "Rectangle Label" }, { StringTable.GetString483(), "Event" }, { StringTable.GetString484(), "Bitmap" },
-            { StringTable.GetString485(), "Bitmap Label" }
+            StringTable.GetString119(), StringTable.GetString120(), StringTable.GetString121(), StringTable.GetString122(), StringTable.GetString280(),
+            StringTable.GetString279(), StringTable.GetString124(), StringTable.GetString125(), StringTable.GetString126(), StringTable.GetString127(),
+            StringTable.GetString135(), StringTable.GetString136(), StringTable.GetString137(), StringTable.GetString129(), StringTable.GetString130(),
+            StringTable.GetString131(), StringTable.GetString132(), StringTable.GetString285(), StringTable.GetString133(), StringTable.GetString472(),
+            StringTable.GetString473(), StringTable.GetString475(), StringTable.GetString476(), StringTable.GetString139(), StringTable.GetString140(),
+            StringTable.GetString141(), StringTable.GetString142(), StringTable.GetString143(), StringTable.GetString144(), StringTable.GetString145(),
+            StringTable.GetString146(), StringTable.GetString147(), StringTable.GetString148(), StringTable.GetString149(), StringTable.GetString478(),
+            StringTable.GetString479(), StringTable.GetString480(), StringTable.GetString150(), StringTable.GetString151(), StringTable.GetString482(),
+            StringTable.GetString483(), StringTable.GetString484(), StringTable.GetString485()
         };
-
-        /// <summary>Every drawable object type.</summary>
-        public static readonly List<string> KnownTokens = new List<string>(Names.Keys);
 
         /// <summary>
         /// Drawing toolbar button keys and the object type each one arms. The two line buttons have
@@ -61,11 +53,10 @@ namespace Charting
         private static readonly object NameLock = new object();
         private static int nextNumber = new Random().Next(10000, 60000);
 
-        /// <summary>The display name of a type (to be translated), or the type itself.</summary>
+        /// <summary>The display name of a type (to be translated): the type itself.</summary>
         public static string Translate(string type)
         {
-            string name;
-            return type != null && Names.TryGetValue(type, out name) ? name : type;
+            return type;
         }
 
         /// <summary>A new object name: the type's display name and a number not handed out before.</summary>
