@@ -5,6 +5,9 @@ namespace Resources
     /// the others. Numbered entries keep their number as the Cache index; named entries take the
     /// indexes after 4965. The static constructor fills Utf8Data with placeholder letters from a
     /// fixed-seed sequence, so every entry is a meaningless word that is the same on every run.
+    /// Where a caller needs a shape, the placeholder has it: the save dialogs' file-type filters
+    /// (GetString598, GetString602, ahb, hh) hold one '|' so FileDialog.Filter gets a name|pattern
+    /// pair, and dW, the time format App.PriceChart and QuoteGrid cut at 11..16, is 16 letters long.
     /// </summary>
     internal partial class StringTable
     {
@@ -18,6 +21,7 @@ namespace Resources
                 state = state * 1103515245 + 12345;
                 Utf8Data[i] = (byte)('a' + (state >> 16) % 26);
             }
+            foreach (int at in new[] { 5004, 5036, 137038, 140870 }) Utf8Data[at] = (byte)'|';
         }
 
         public static string GetString356() { return Cache[356] ?? DecodeString(356, 3540, 8); }
@@ -3811,7 +3815,7 @@ namespace Resources
         public static string dT() { return Cache[6320] ?? DecodeString(6320, 139978, 8); }
         public static string dU() { return Cache[6321] ?? DecodeString(6321, 139986, 8); }
         public static string dV() { return Cache[6322] ?? DecodeString(6322, 139994, 8); }
-        public static string dW() { return Cache[6323] ?? DecodeString(6323, 140002, 8); }
+        public static string dW() { return Cache[6323] ?? DecodeString(6323, 140002, 16); }
         public static string dX() { return Cache[6324] ?? DecodeString(6324, 140010, 8); }
         public static string dY() { return Cache[6325] ?? DecodeString(6325, 140018, 8); }
         public static string dZ() { return Cache[6326] ?? DecodeString(6326, 140026, 8); }

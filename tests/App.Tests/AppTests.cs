@@ -60,6 +60,29 @@ namespace App.Tests
             Assert.Equal(0, set.GetPriceOf("CHF"));
         }
 
+        /// <summary>The tick chart tab draws the selected instrument's ticks as its low (blue) and high (red) steps, with the time labels of its grid.</summary>
+        [Fact]
+        public void TickChartDrawsTheSelectedInstrumentsTicks()
+        {
+            var quote = new Instrument();
+            quote.LoadSettings(Quote("EURUSD", 1.1, 5, 20, "EUR", "USD"));
+            for (int i = 0; i < 60; i++) quote.RecordPosition(1.1 + (i % 7) * 0.0001, 1700000000000L + i * 1000L);
+            using (var chart = new PriceChart { Size = new Size(400, 200), SelectedQuote = quote })
+            using (var picture = new Bitmap(400, 200))
+            {
+                chart.DrawToBitmap(picture, new Rectangle(0, 0, 400, 200));
+                int blue = 0, red = 0;
+                for (int x = 0; x < 350; x++)
+                    for (int y = 20; y < 180; y++)
+                    {
+                        Color seen = picture.GetPixel(x, y);
+                        if (seen.ToArgb() == Color.FromArgb(0, 102, 255).ToArgb()) blue++;
+                        if (seen.ToArgb() == Color.FromArgb(240, 80, 80).ToArgb()) red++;
+                    }
+                Assert.True(blue > 100 && red > 100, blue + " blue, " + red + " red");
+            }
+        }
+
         [Fact]
         public void FindStripsTradingSuffixesAndRefreshDropsWhatTheFeedNoLongerHas()
         {

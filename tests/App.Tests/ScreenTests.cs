@@ -131,5 +131,47 @@ namespace App.Tests
                 window.Close();
             }
         }
+
+        /// <summary>Answers the save dialog the way a user does (a file name typed, Save pressed) while the window's own handler shows it.</summary>
+        static void SaveThroughDialog(MainForm window, string handler, string path)
+        {
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
+                if (dialog == null) return;
+                answer.Stop();
+                Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
+                all = control => control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(all(child)));
+                all(dialog).First(c => c.GetType() == typeof(ComboBox) && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                all(dialog).OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            };
+            answer.Start();
+            typeof(MainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, null);
+            answer.Dispose();
+        }
+
+        [Fact]
+        public void ChartPictureAndChartDataAreSavedWhereTheSaveDialogIsAnswered()
+        {
+            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            var session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+            using (var window = new MainForm(new ZalvaRa.Terminal.TAyar(), session, server, ServerBranding.Load(server)))
+            {
+                window.Show();
+                var charts = (DocumentTabPanel)Member(window, "chartHost2");
+                for (int i = 0; i < 200 && (charts.ActiveDocument == null || charts.ActiveDocument.Series.Bars.Count == 0); i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                ChartPanel chart = charts.ActiveDocument;
+                string picture = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png"), data = Path.ChangeExtension(picture, ".csv");
+
+                SaveThroughDialog(window, "SaveChartImage", picture);
+                SaveThroughDialog(window, "SaveChartCsvFile", data);
+
+                using (var image = System.Drawing.Image.FromFile(picture)) Assert.Equal(chart.Size, image.Size);
+                Assert.Equal(6 * chart.Series.Bars.Count, File.ReadAllText(data).Count(c => c == '\t'));
+                window.Close();
+            }
+        }
     }
 }
