@@ -252,13 +252,7 @@ namespace Charting
             /// </summary>
             public void ApplyFiles(string[] files)
             {
-                ChartPanel chart = GetChart();
-                foreach (GostergeAyar indicator in chart.Settings.Gostergeler.ToList())
-                    chart.RemoveIndicator(indicator);
-                foreach (string file in files)
-                    chart.AddIndicator(new GostergeAyar { Tur = StringTable.iS(), Dosya = file, Fiyat = StringTable.@is() });
-                chart.Invalidate();
-                chart.Update();
+                new ActionRegistry { ContextProvider = GetChart }.SetIndicatorFiles(files);
             }
 
             /// <summary>
