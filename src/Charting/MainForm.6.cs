@@ -118,7 +118,7 @@ namespace Charting
             invalidator.Chart.Series.AddUpdatedHandler(invalidator.Refresh);
             invalidator.Chart.ClearHover();
             invalidator.Chart.Series.LoadHistory();
-            chartHost2.Strip.Invalidate();
+            chartHost2.Strip.Invalidate(); chartHost2.Relayout();
             // Menu state and title follow the active chart only. A background chart changing
             // timeframe leaves them alone.
             if (invalidator.Chart == chartHost2.ActiveDocument)
