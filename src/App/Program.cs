@@ -168,7 +168,7 @@ namespace App
                 // field alone picks which one the form preselects.
                 settings.Sunucular = new List<TSunucu>
                 {
-                    new TSunucu { Ad = StringTable.GetString3127(), Url = parts[0], Tenant = parts[1], Tur = StringTable.GetString2021(), Kurum = StringTable.GetString862() },
+                    new TSunucu { Ad = StringTable.GetString3127(), Url = parts[0], Tenant = parts[1], Tur = StringTable.Tw(), Kurum = StringTable.GetString862() },
                     new TSunucu { Ad = StringTable.GetString3128(), Url = parts[0], Tenant = parts[1], Tur = StringTable.GetString166(), Kurum = StringTable.GetString862() }
                 };
                 string serverName = parts[2] == StringTable.GetString166() ? StringTable.GetString3128() : StringTable.GetString3127();

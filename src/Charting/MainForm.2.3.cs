@@ -938,7 +938,7 @@ namespace Charting
             /// </summary>
             private static string ItemName(ToolStripItem item)
             {
-                if (item.Text.Length <= 0)
+                if (string.IsNullOrEmpty(item.Text))
                 {
                     return StringTable.GetString3927();
                 }

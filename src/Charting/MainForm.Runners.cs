@@ -24,7 +24,8 @@ namespace Charting
             string folder = Environment.GetEnvironmentVariable(StringTable.GetString28());
             if (string.IsNullOrEmpty(folder)) folder = Path.GetTempPath();
             Directory.CreateDirectory(folder);
-            return folder;
+            // The runners name their files as this prefix plus a name, so it ends in a separator.
+            return folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         }
 
         private static string[] TestNameFilter()

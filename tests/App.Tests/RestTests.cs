@@ -162,9 +162,35 @@ namespace App.Tests
                 Assert.Contains("OK", login);
                 Assert.Contains(StringTable.Tw(), login);
                 Assert.Contains("demo@example.com", login);
+                // A demo account on the live entry is refused with its role: the form offers the demo entry, captures the question and signs in there.
+                string switched = run(StringTable.GetString3178() + Path.Combine(folder, "live.txt"), StringTable.GetString3125(),
+                    "http://127.0.0.1:5398/api|standin|" + StringTable.GetString166() + "|demo@example.com|demo123");
+                Assert.Contains("OK", switched);
+                Assert.Contains(StringTable.Tw(), switched);
+                Assert.True(File.Exists(Path.Combine(folder, "live") + StringTable.GetString3129()));
                 string diagnostics = run(StringTable.GetString3167() + Path.Combine(folder, "diagnostics.txt"), StringTable.GetString2030(), "http://127.0.0.1:5398/api|standin");
                 Assert.Contains("9.1.0", diagnostics);
                 Assert.Contains(Updater.CurrentVersion(), diagnostics);
+            }
+            finally { broker.Stop(); Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void SelfTestRunnerNamedOnTheCommandLineWritesItsReportIntoTheOutputFolderAndCloses()
+        {
+            Backend.Broker broker = StartBroker(5411);
+            string folder = Path.Combine(Path.GetTempPath(), "rest-runner-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                // The history report runner beside the test-run argument: it signs in unattended, opens the report window, writes the report and closes.
+                var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" \"" + StringTable.GetString3168() + StringTable.GetString358() + "\" \"" + StringTable.GetString3163() + Path.Combine(folder, "shot") + "\"") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+                start.EnvironmentVariables["HOME"] = folder;
+                start.EnvironmentVariables["LD_LIBRARY_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+                start.EnvironmentVariables[StringTable.aeR()] = Path.Combine(folder, "settings");
+                start.EnvironmentVariables[StringTable.GetString28()] = Path.Combine(folder, "out");
+                start.EnvironmentVariables[StringTable.GetString2030()] = "http://127.0.0.1:5411/api|standin|demo@example.com|demo123|" + StringTable.Tw() + "|StandIn-Demo";
+                using (Process process = Process.Start(start)) Assert.True(process.WaitForExit(90000));
+                Assert.Contains("ac_net", File.ReadAllText(Path.Combine(folder, "out", StringTable.GetString749())));
             }
             finally { broker.Stop(); Directory.Delete(folder, true); }
         }
