@@ -331,24 +331,24 @@ namespace Charting
             DockPinned.SmallImageList = DockSpare.SmallImageList = DockLeft.SmallImageList = DockHidden.SmallImageList = DockCenter.SmallImageList = DockBottom.SmallImageList = DockRight.SmallImageList = DockTop.SmallImageList = iconList;
             SummaryPane = BuildGrid(StringTable.GetString4732() + "profile", "Name", "Value");
             BackupWorkspace = new TabbedPanel { Dock = DockStyle.Fill };
-            BackupWorkspace.AddPage("Trade", DockLeft);
-            BackupWorkspace.AddPage("Exposure", DockRight);
-            BackupWorkspace.AddPage("History", history);
-            BackupWorkspace.AddPage("Calendar", DockFloating);
-            BackupWorkspace.AddPage("Alerts", DockHidden);
-            BackupWorkspace.AddPage("Mailbox", DockCenter);
+            BackupWorkspace.AddPage(Translations.Translate("Trade"), DockLeft);
+            BackupWorkspace.AddPage(Translations.Translate("Exposure"), DockRight);
+            BackupWorkspace.AddPage(Translations.Translate("History"), history);
+            BackupWorkspace.AddPage(Translations.Translate("Calendar"), DockFloating);
+            BackupWorkspace.AddPage(Translations.Translate("Alerts"), DockHidden);
+            BackupWorkspace.AddPage(Translations.Translate("Mailbox"), DockCenter);
             BackupWorkspace.AddPage(AppContext.Title, ScrollPanel);
-            BackupWorkspace.AddPage("Links", DockBottom);
-            BackupWorkspace.AddPage("Experts", DockPinned);
-            BackupWorkspace.AddPage("Journal", DockSpare);
-            BackupWorkspace.AddPage("Profile", SummaryPane);
+            BackupWorkspace.AddPage(Translations.Translate("Links"), DockBottom);
+            BackupWorkspace.AddPage(Translations.Translate("Experts"), DockPinned);
+            BackupWorkspace.AddPage(Translations.Translate("Journal"), DockSpare);
+            BackupWorkspace.AddPage(Translations.Translate("Profile"), SummaryPane);
             BackupWorkspace.AddTabSelectedHandler(SwitchToolboxTab);
             ToggleListViews();
         }
 
         private ReportGrid BuildGrid(string stateKey, params string[] columns)
         {
-            ReportGrid grid = ReportGrid.Build(stateKey, columns.Select(column => MenuOption.Create(column, 90)).ToArray());
+            ReportGrid grid = ReportGrid.Build(stateKey, columns.Select(column => MenuOption.Create(Translations.Translate(column), 90)).ToArray());
             int[] widths;
             if (settings.ListeSutunlari.TryGetValue(stateKey, out widths)) grid.SetColumnWidths(widths);
             return grid;

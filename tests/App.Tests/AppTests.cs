@@ -171,5 +171,34 @@ namespace App.Tests
             }
             finally { ThemeManager.ApplyTheme(StringTable.GetString2127()); }
         }
+
+        [Fact]
+        public void AutoThemeFollowsTheSystemSettingOnEveryOpenWindow()
+        {
+            var panel = new Panel { BackColor = Color.White };
+            using (var window = new Form())
+            using (Microsoft.Win32.RegistryKey system = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StringTable.PersonalizeKeyPath()))
+            {
+                window.Controls.Add(panel);
+                window.Show();
+                try
+                {
+                    // 0 under the system's personalisation key means dark apps, anything else light.
+                    system.SetValue(StringTable.LightThemeValueName(), 0);
+                    ThemeManager.ApplyTheme(StringTable.GetString3213());
+                    Assert.True(ThemeManager.IsDarkThemeActive);
+                    Assert.Equal(ThemeManager.DarkPalette.ColorSlot02, panel.BackColor);
+                    system.SetValue(StringTable.LightThemeValueName(), 1);
+                    ThemeManager.ApplyTheme(StringTable.GetString3213());
+                    Assert.False(ThemeManager.IsDarkThemeActive);
+                    Assert.Equal(Color.White.ToArgb(), panel.BackColor.ToArgb());
+                }
+                finally
+                {
+                    Microsoft.Win32.Registry.CurrentUser.DeleteSubKey(StringTable.PersonalizeKeyPath(), false);
+                    ThemeManager.ApplyTheme(StringTable.GetString2127());
+                }
+            }
+        }
     }
 }

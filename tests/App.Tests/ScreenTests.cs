@@ -90,14 +90,20 @@ namespace App.Tests
 
         static string[] Rows(ListView list) { return list.Items.Cast<ListViewItem>().Where(row => row.Tag is Instrument).Select(row => ((Instrument)row.Tag).DefaultName).ToArray(); }
 
+        /// <summary>The main window as Program.RunSessions builds it, signed in to the stand-in.</summary>
+        static MainForm MainWindow(ZalvaRa.Terminal.TAyar settings)
+        {
+            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            var session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+            return new MainForm(settings, session, server, ServerBranding.Load(server));
+        }
+
         [Fact]
         public void MarketWatchInTheMainWindowSortsSearchesAndHidesSymbols()
         {
             var settings = new ZalvaRa.Terminal.TAyar();
-            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
-            var session = new ApiSession(server);
-            session.SignIn("demo@example.com", "demo123", null);
-            using (var window = new MainForm(settings, session, server, ServerBranding.Load(server)))
+            using (var window = MainWindow(settings))
             {
                 window.Show();
                 var list = (ListView)Member(window, "PrimaryPane");
@@ -130,6 +136,33 @@ namespace App.Tests
                 Assert.Contains("XAUUSD", settings.GizliSemboller);
                 window.Close();
             }
+        }
+
+        [Fact]
+        public void LanguageChosenInTheMenuIsSavedAndTheRestartedWindowSpeaksIt()
+        {
+            var settings = new ZalvaRa.Terminal.TAyar();
+            string saved = Translator.CurrentLanguage;
+            try
+            {
+                using (var window = MainWindow(settings))
+                {
+                    window.Show();
+                    Assert.Equal("Trade", ((TabbedPanel)Member(window, "BackupWorkspace")).GetPageTexts().First());
+                    // The restart question is answered yes (the field keeps the last dialog made, so it is cleared first).
+                    MessageDialogs.ActiveForm = null;
+                    var answer = new Timer { Interval = 500 };
+                    answer.Tick += (s, e) => { if (MessageDialogs.ActiveForm != null && MessageDialogs.ActiveForm.Visible) { answer.Stop(); MessageDialogs.ActiveForm.DialogResult = DialogResult.Yes; } };
+                    answer.Start();
+                    typeof(MainForm).GetMethod("ChangeLanguage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { StringTable.GetString201() });
+                    Assert.True(window.AccountChanged);
+                    Assert.Equal(StringTable.GetString201(), settings.Dil);
+                }
+                // Program.RunSessions then builds the window again.
+                using (var window = MainWindow(settings))
+                    Assert.Equal(new[] { "Handel", "Risiko" }, ((TabbedPanel)Member(window, "BackupWorkspace")).GetPageTexts().Take(2).ToArray());
+            }
+            finally { Translator.CurrentLanguage = saved; }
         }
     }
 }
