@@ -309,7 +309,7 @@ namespace Charting
                 ChartPanel aktif = chartHost2.ActiveDocument;
                 if (aktif != null && aktif.Settings.Uzman != null) s = aktif.Settings.Uzman.Dosya;
             }
-            if (s != null) LoadExpertFile(s, false); else ShowNoExpertSelected();
+            if (s != null) LoadExpertFile(s, false); else ShowEditorWindow();
         }
         #endregion
 

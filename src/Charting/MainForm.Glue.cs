@@ -878,14 +878,6 @@ namespace Charting
             return problem.Contains(StringTable.Ed());
         }
 
-        /// <summary>
-        /// Opening "the selected expert" with nothing selected and no expert on the chart.
-        /// </summary>
-        private void ShowNoExpertSelected()
-        {
-            MessageDialogs.Show(this, Translations.Translate("UzmanSecin"), Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
-        }
-
         #endregion
 
         #region Lookups used by the self-test runners

@@ -175,6 +175,18 @@ namespace App.Tests
             finally { broker.Stop(); Directory.Delete(folder, true); }
         }
 
+        /// <summary>The program as a user starts it, signed in unattended to the stand-in on the port, with a home and settings folder under folder.</summary>
+        static Process StartProgram(string folder, int port, params string[] arguments)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" \"" + string.Join("\" \"", arguments) + "\"") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            start.EnvironmentVariables["HOME"] = folder;
+            start.EnvironmentVariables["LD_LIBRARY_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+            start.EnvironmentVariables[StringTable.aeR()] = Path.Combine(folder, "settings");
+            start.EnvironmentVariables[StringTable.GetString28()] = Path.Combine(folder, "out");
+            start.EnvironmentVariables[StringTable.GetString2030()] = "http://127.0.0.1:" + port + "/api|standin|demo@example.com|demo123|" + StringTable.Tw() + "|StandIn-Demo";
+            return Process.Start(start);
+        }
+
         [Fact]
         public void SelfTestRunnerNamedOnTheCommandLineWritesItsReportIntoTheOutputFolderAndCloses()
         {
@@ -182,15 +194,30 @@ namespace App.Tests
             string folder = Path.Combine(Path.GetTempPath(), "rest-runner-" + Guid.NewGuid().ToString("N"));
             try
             {
-                // The history report runner beside the test-run argument: it signs in unattended, opens the report window, writes the report and closes.
-                var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" \"" + StringTable.GetString3168() + StringTable.GetString358() + "\" \"" + StringTable.GetString3163() + Path.Combine(folder, "shot") + "\"") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
-                start.EnvironmentVariables["HOME"] = folder;
-                start.EnvironmentVariables["LD_LIBRARY_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
-                start.EnvironmentVariables[StringTable.aeR()] = Path.Combine(folder, "settings");
-                start.EnvironmentVariables[StringTable.GetString28()] = Path.Combine(folder, "out");
-                start.EnvironmentVariables[StringTable.GetString2030()] = "http://127.0.0.1:5411/api|standin|demo@example.com|demo123|" + StringTable.Tw() + "|StandIn-Demo";
-                using (Process process = Process.Start(start)) Assert.True(process.WaitForExit(90000));
+                // The history report runner beside the test-run argument: it opens the report window, writes the report and closes.
+                using (Process process = StartProgram(folder, 5411, StringTable.GetString3168() + StringTable.GetString358(), StringTable.GetString3163() + Path.Combine(folder, "shot")))
+                    Assert.True(process.WaitForExit(90000));
                 Assert.Contains("ac_net", File.ReadAllText(Path.Combine(folder, "out", StringTable.GetString749())));
+            }
+            finally { broker.Stop(); Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void AnExceptionThatReachesTheMessageLoopIsAppendedToTheCrashLog()
+        {
+            Backend.Broker broker = StartBroker(5412);
+            string folder = Path.Combine(Path.GetTempPath(), "rest-crash-" + Guid.NewGuid().ToString("N"));
+            string crashLog = Path.Combine(folder, "settings", StringTable.GetString3138());
+            try
+            {
+                // A window size argument that is not WxH throws while the main window loads.
+                using (Process process = StartProgram(folder, 5412, StringTable.GetString3164() + "wide"))
+                {
+                    for (int i = 0; i < 600 && !File.Exists(crashLog); i++) System.Threading.Thread.Sleep(100);
+                    process.Kill();
+                    process.WaitForExit();
+                }
+                Assert.Contains("FormatException", File.ReadAllText(crashLog));
             }
             finally { broker.Stop(); Directory.Delete(folder, true); }
         }
