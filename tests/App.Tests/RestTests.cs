@@ -221,5 +221,26 @@ namespace App.Tests
             }
             finally { broker.Stop(); Directory.Delete(folder, true); }
         }
+
+        [Fact]
+        public void AWindowThreadHeldUpForSecondsIsWrittenToTheHangLog()
+        {
+            // A server that takes the connection and never answers holds the sign-in on the window thread.
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            string folder = Path.Combine(Path.GetTempPath(), "rest-hang-" + Guid.NewGuid().ToString("N"));
+            string hangLog = Path.Combine(folder, "settings", StringTable.GetString4848());
+            try
+            {
+                using (Process process = StartProgram(folder, ((System.Net.IPEndPoint)silent.LocalEndpoint).Port))
+                {
+                    for (int i = 0; i < 300 && !File.Exists(hangLog); i++) System.Threading.Thread.Sleep(100);
+                    process.Kill();
+                    process.WaitForExit();
+                }
+                Assert.True(File.Exists(hangLog));
+            }
+            finally { silent.Stop(); Directory.Delete(folder, true); }
+        }
     }
 }
