@@ -162,11 +162,85 @@ namespace App.Tests
                 Assert.Contains("OK", login);
                 Assert.Contains(StringTable.Tw(), login);
                 Assert.Contains("demo@example.com", login);
+                // A demo account on the live entry is refused with its role: the form offers the demo entry, captures the question and signs in there.
+                string switched = run(StringTable.GetString3178() + Path.Combine(folder, "live.txt"), StringTable.GetString3125(),
+                    "http://127.0.0.1:5398/api|standin|" + StringTable.GetString166() + "|demo@example.com|demo123");
+                Assert.Contains("OK", switched);
+                Assert.Contains(StringTable.Tw(), switched);
+                Assert.True(File.Exists(Path.Combine(folder, "live") + StringTable.GetString3129()));
                 string diagnostics = run(StringTable.GetString3167() + Path.Combine(folder, "diagnostics.txt"), StringTable.GetString2030(), "http://127.0.0.1:5398/api|standin");
                 Assert.Contains("9.1.0", diagnostics);
                 Assert.Contains(Updater.CurrentVersion(), diagnostics);
             }
             finally { broker.Stop(); Directory.Delete(folder, true); }
+        }
+
+        /// <summary>The program as a user starts it, signed in unattended to the stand-in on the port, with a home and settings folder under folder.</summary>
+        static Process StartProgram(string folder, int port, params string[] arguments)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" \"" + string.Join("\" \"", arguments) + "\"") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            start.EnvironmentVariables["HOME"] = folder;
+            start.EnvironmentVariables["LD_LIBRARY_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+            start.EnvironmentVariables[StringTable.aeR()] = Path.Combine(folder, "settings");
+            start.EnvironmentVariables[StringTable.GetString28()] = Path.Combine(folder, "out");
+            start.EnvironmentVariables[StringTable.GetString2030()] = "http://127.0.0.1:" + port + "/api|standin|demo@example.com|demo123|" + StringTable.Tw() + "|StandIn-Demo";
+            return Process.Start(start);
+        }
+
+        [Fact]
+        public void SelfTestRunnerNamedOnTheCommandLineWritesItsReportIntoTheOutputFolderAndCloses()
+        {
+            Backend.Broker broker = StartBroker(5411);
+            string folder = Path.Combine(Path.GetTempPath(), "rest-runner-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                // The history report runner beside the test-run argument: it opens the report window, writes the report and closes.
+                using (Process process = StartProgram(folder, 5411, StringTable.GetString3168() + StringTable.GetString358(), StringTable.GetString3163() + Path.Combine(folder, "shot")))
+                    Assert.True(process.WaitForExit(90000));
+                Assert.Contains("ac_net", File.ReadAllText(Path.Combine(folder, "out", StringTable.GetString749())));
+            }
+            finally { broker.Stop(); Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void AnExceptionThatReachesTheMessageLoopIsAppendedToTheCrashLog()
+        {
+            Backend.Broker broker = StartBroker(5412);
+            string folder = Path.Combine(Path.GetTempPath(), "rest-crash-" + Guid.NewGuid().ToString("N"));
+            string crashLog = Path.Combine(folder, "settings", StringTable.GetString3138());
+            try
+            {
+                // A window size argument that is not WxH throws while the main window loads.
+                using (Process process = StartProgram(folder, 5412, StringTable.GetString3164() + "wide"))
+                {
+                    for (int i = 0; i < 600 && !File.Exists(crashLog); i++) System.Threading.Thread.Sleep(100);
+                    process.Kill();
+                    process.WaitForExit();
+                }
+                Assert.Contains("FormatException", File.ReadAllText(crashLog));
+            }
+            finally { broker.Stop(); Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void AWindowThreadHeldUpForSecondsIsWrittenToTheHangLog()
+        {
+            // A server that takes the connection and never answers holds the sign-in on the window thread.
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            string folder = Path.Combine(Path.GetTempPath(), "rest-hang-" + Guid.NewGuid().ToString("N"));
+            string hangLog = Path.Combine(folder, "settings", StringTable.GetString4848());
+            try
+            {
+                using (Process process = StartProgram(folder, ((System.Net.IPEndPoint)silent.LocalEndpoint).Port))
+                {
+                    for (int i = 0; i < 300 && !File.Exists(hangLog); i++) System.Threading.Thread.Sleep(100);
+                    process.Kill();
+                    process.WaitForExit();
+                }
+                Assert.True(File.Exists(hangLog));
+            }
+            finally { silent.Stop(); Directory.Delete(folder, true); }
         }
     }
 }
