@@ -783,7 +783,7 @@ namespace Charting
                             + (kind == StringTable.NP() ? StringTable.NJ() : kind == StringTable.GetString4795() ? StringTable.Ni() : StringTable.aFs())
                             + StringTable.GetString4796()
                             + (int)JsonHelper.GetDouble(row, StringTable.GetString4797()));
-                        node.Tag = StringTable.aFt() + JsonHelper.GetString(row, StringTable.Gs());
+                        node.Tag = StringTable.GetString3263() + JsonHelper.GetString(row, StringTable.Gs());
                         node.ImageKey = StringTable.dd();
                         node.SelectedImageKey = StringTable.dd();
                         node.ToolTipText = JsonHelper.GetString(row, StringTable.Nr());

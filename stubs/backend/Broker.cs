@@ -40,6 +40,8 @@ namespace Backend
             RegisterMessageCalls();
             RegisterAccountCalls();
             RegisterProfileCalls();
+            RegisterToolboxCalls();
+            RegisterExpertCalls();
         }
 
         public void Start() { market.Start(); http.Start(); }

@@ -41,6 +41,19 @@ namespace Backend
         public DateTime Date;
     }
 
+    class LinkEntry
+    {
+        public string Category, Url, Title;
+        public DateTime Date;
+    }
+
+    class EventEntry
+    {
+        public string Country, Period, Actual, Forecast, Previous, Title;
+        public int Level;
+        public DateTime Date;
+    }
+
     class Config
     {
         public string Institution = "", TaxNumber = "";
@@ -48,12 +61,15 @@ namespace Backend
         public readonly List<Account> Accounts = new List<Account>();
         public readonly List<InstrumentSpec> Instruments = new List<InstrumentSpec>();
         public readonly List<MessageEntry> Messages = new List<MessageEntry>();
+        public readonly List<LinkEntry> Links = new List<LinkEntry>();
+        public readonly List<EventEntry> Events = new List<EventEntry>();
         public readonly Dictionary<string, UpdateEntry> Updates = new Dictionary<string, UpdateEntry>();
 
         /// <summary>
         /// Lines: "institution TAXNO NAME...", "server NAME KIND TENANT", "account EMAIL PASSWORD ROLE
         /// [code] [restricted] [deny=PERMISSION] [balance=N]", "instrument CODE CATEGORY DIGITS PRICE
-        /// SPREAD CONTRACT BASE QUOTE DESCRIPTION...", "message ID NUMBER DATE TITLE... | TEXT..." (\n: new line), "update CHANNEL VERSION DATE NOTES..."; KIND, ROLE and PERMISSION are accessor names.
+        /// SPREAD CONTRACT BASE QUOTE DESCRIPTION...", "message ID NUMBER DATE TITLE... | TEXT..." (\n: new line), "update CHANNEL VERSION DATE NOTES...",
+        /// "link DATE CATEGORY URL TITLE...", "event DATE COUNTRY LEVEL PERIOD ACTUAL FORECAST PREVIOUS TITLE..." ("-": none); KIND, ROLE and PERMISSION are accessor names.
         /// </summary>
         public static Config Read(string path)
         {
@@ -97,12 +113,23 @@ namespace Backend
                         string[] parts = string.Join(" ", f, 4, f.Length - 4).Split(new[] { '|' }, 2);
                         config.Messages.Add(new MessageEntry
                         {
-                            Id = f[1], Number = int.Parse(f[2], inv), Date = DateTime.Parse(f[3], inv, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
+                            Id = f[1], Number = int.Parse(f[2], inv), Date = Utc(f[3]),
                             Title = parts[0].Trim(), Text = parts.Length > 1 ? parts[1].Trim().Replace("\\n", Environment.NewLine) : ""
                         });
                         break;
                     case "update":
                         config.Updates[f[1]] = new UpdateEntry { Version = f[2], Date = f[3], Notes = string.Join(" ", f, 4, f.Length - 4) };
+                        break;
+                    case "link":
+                        config.Links.Add(new LinkEntry { Date = Utc(f[1]), Category = f[2], Url = f[3], Title = string.Join(" ", f, 4, f.Length - 4) });
+                        break;
+                    case "event":
+                        Func<string, string> value = v => v == "-" ? "" : v;
+                        config.Events.Add(new EventEntry
+                        {
+                            Date = Utc(f[1]), Country = f[2], Level = int.Parse(f[3], inv), Period = value(f[4]), Actual = value(f[5]),
+                            Forecast = value(f[6]), Previous = value(f[7]), Title = string.Join(" ", f, 8, f.Length - 8)
+                        });
                         break;
                     default:
                         throw new FormatException("unknown line: " + line);
@@ -110,6 +137,8 @@ namespace Backend
             }
             return config;
         }
+
+        static DateTime Utc(string text) { return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal); }
 
         public Account FindAccount(string email)
         {
