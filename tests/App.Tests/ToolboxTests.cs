@@ -1,0 +1,161 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Charting;
+using Resources;
+using Xunit;
+using ZalvaRa.Terminal;
+
+namespace App.Tests
+{
+    /// <summary>The main window's toolbox tabs, the navigator's archive of registered experts and the experts' trade tags against the backend stand-in; they share the process-wide settings folder, so they run with AppTests.</summary>
+    [Collection("App")]
+    public class ToolboxTests : IDisposable
+    {
+        readonly int port;
+        readonly Backend.Broker broker;
+        readonly TSunucu server;
+        readonly ApiSession session;
+
+        public ToolboxTests()
+        {
+            if (Environment.GetEnvironmentVariable(StringTable.aeR()) == null)
+                Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "toolbox-tests-" + Guid.NewGuid().ToString("N")));
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Backend.S.Load(typeof(ApiSession).Assembly);
+            broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), port, 7);
+            broker.Start();
+            server = new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+        }
+
+        public void Dispose() { broker.Stop(); }
+
+        static object Member(object target, string name) { return typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target); }
+        static object Call(object target, string name, params object[] args) { return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args); }
+
+        static void Until(Func<bool> done)
+        {
+            for (DateTime until = DateTime.Now.AddSeconds(20); !done() && DateTime.Now < until; System.Threading.Thread.Sleep(20)) Application.DoEvents();
+            Assert.True(done());
+        }
+
+        /// <summary>Hands the next modal dialog holding a <typeparamref name="T"/> to <paramref name="act"/> once it shows.</summary>
+        static void OnDialog<T>(Action<Form> act) where T : Control
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Controls.OfType<T>().Any());
+                if (dialog == null) return;
+                timer.Stop();
+                act(dialog);
+            };
+            timer.Start();
+        }
+
+        /// <summary>Selects a row of a grid on a hidden tab page, which tracks selection once it has its handle.</summary>
+        static void Select(ListViewItem row) { Assert.NotEqual(IntPtr.Zero, row.ListView.Handle); row.Selected = true; }
+
+        MainForm Open(TAyar settings)
+        {
+            var window = new MainForm(settings, session, server, ServerBranding.Load(server));
+            window.Show();
+            return window;
+        }
+
+        [Fact]
+        public void ToolboxTabsListTheBrokersLinksEventsAndMailAndOpeningAMailMarksItRead()
+        {
+            using (MainForm window = Open(new TAyar()))
+            {
+                var links = (ListView)Member(window, "DockBottom");
+                var calendar = (ListView)Member(window, "DockFloating");
+                var mail = (ListView)Member(window, "DockCenter");
+                Until(() => links.Items.Count == 2 && calendar.Items.Count == 3 && mail.Items.Count == 2);
+                Assert.Equal(new[] { "Gold holds its gains", "EURUSD weekly outlook" }, links.Items.Cast<ListViewItem>().Select(row => row.Text));
+                Assert.Equal(new[] { "US", "Consumer prices", "2.9%", "2.8%" }, calendar.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text).Where((text, i) => i == 1 || i == 2 || i == 5 || i == 6));
+                Assert.True(mail.Items[0].Font.Bold && mail.Items[1].Font.Bold);
+
+                string shown = null;
+                OnDialog<TextBox>(dialog => { shown = dialog.Controls.OfType<TextBox>().Single().Text; dialog.Close(); });
+                Select(mail.Items[0]);
+                Call(window, "ShowItemDetails");
+                Assert.Contains("Markets close early on 24 and 31 December.", shown);
+                Until(() => mail.Items.Count == 2 && !mail.Items[0].Font.Bold);
+                Assert.True(mail.Items[1].Font.Bold);
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void AlertSetInTheAlertsTabIsListedAndDeletedAgain()
+        {
+            using (MainForm window = Open(new TAyar { MwSecili = "GBPUSD" }))
+            {
+                var alerts = (ListView)Member(window, "DockHidden");
+                Until(() => ((InstrumentSet)Member(window, "itemCatalog")).Find("GBPUSD") != null);
+                OnDialog<NumericUpDown>(dialog => { dialog.Controls.OfType<NumericUpDown>().Single().Value = 1.3m; dialog.AcceptButton.PerformClick(); });
+                Call(window, "ShowEditDialog", new object[] { null });
+                Until(() => alerts.Items.Count == 1);
+                Assert.Equal("GBPUSD", alerts.Items[0].Text);
+                Assert.Equal(1.3, JsonHelper.GetDouble((System.Collections.Generic.Dictionary<string, object>)alerts.Items[0].Tag, StringTable.GetString659()));
+
+                Select(alerts.Items[0]);
+                Call(window, "ExportSelectedItems");
+                Until(() => alerts.Items.Count == 0);
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void ExpertTrustedOnceIsRegisteredListedUnderTheArchiveAndFetchedBack()
+        {
+            string source = "public class Kayit : ZalvaRa.Ea.Expert { public override void OnTick() { } }";
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), "Kayit" + FileExtensions.CSharp), source);
+            using (MainForm window = Open(new TAyar()))
+            {
+                OnDialog<CheckBox>(dialog => { dialog.Controls.OfType<CheckBox>().Single().Checked = true; dialog.AcceptButton.PerformClick(); });
+                var script = new ScriptRecord { Definition = new KumTanim { Meta = new OzelSonuc(), Girdiler = new KumGirdi[0] } };
+                Assert.True((bool)Call(window, "RegisterExpert", "Kayit" + FileExtensions.CSharp, script));
+
+                var navigator = (NavigationPanel)Member(window, "Outline");
+                TreeNode entry = null;
+                Until(() =>
+                {
+                    Call(window, "StartBackgroundWork");
+                    Application.DoEvents();
+                    entry = navigator.ArchiveRoot.Nodes.Cast<TreeNode>().FirstOrDefault(node => node.Text.StartsWith("Kayit"));
+                    return entry != null;
+                });
+                string fetched = Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.hY(), "Kayit" + StringTable.sj() + StringTable.No());
+                File.Delete(fetched);
+                Call(navigator, "ActivateNode", entry);
+                Until(() => File.Exists(fetched));
+                Assert.Equal(source, File.ReadAllText(fetched));
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void TradeTagsAnExpertSavesComeBackToANewMonitor()
+        {
+            session.apiClient.Post(StringTable.GetString1059(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.1 } });
+            var status = session.GetStatusWithRetry();
+            string id = JsonHelper.GetString(JsonHelper.AsDictionary(JsonHelper.AsArray(JsonHelper.GetValue(status, StringTable.GetString582()))[0]), StringTable.GetString661());
+            new AccountMonitor(session, new InstrumentSet()).SaveTradeMeta(id, 42, "grid", "test");
+
+            var monitor = new AccountMonitor(session, new InstrumentSet());
+            monitor.RestoreMetaCache();
+            ZalvaRa.Ea.Position position = monitor.BuildAccountSnapshot(status, null).Pozisyonlar.Single();
+            Assert.Equal(new object[] { 42L, "grid" }, new object[] { position.Magic, position.Comment });
+        }
+    }
+}
