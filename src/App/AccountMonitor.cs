@@ -530,10 +530,9 @@ namespace App
                 if (record != null)
                 {
                     string typeText = JsonHelper.GetString(record, Resources.StringTable.GetString658());
-                    OrderType orderType;
-                    // Orders whose type text does not parse to OrderType, ignoring case, are left
-                    // out.
-                    if (Enum.TryParse(typeText, true, out orderType))
+                    // Orders whose type text is none of the server's order type texts are left out.
+                    OrderType orderType = ((OrderType[])Enum.GetValues(typeof(OrderType))).FirstOrDefault(t => Expert.OrderTypeText(t) == typeText);
+                    if (Expert.OrderTypeText(orderType) == typeText)
                     {
                         KeyValuePair<long, string> meta = this.GetTradeMeta(JsonHelper.GetString(record, Resources.StringTable.GetString661()));
                         orders.Add(new Order

@@ -156,7 +156,7 @@ namespace App.Tests
             var sell = new Dictionary<string, object> { { StringTable.GetString661(), "p1" }, { "laye56", 100000.0 },
                 { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString650() }, { StringTable.GetString1239(), 1.09 }, { StringTable.GetString353(), 1.0 }, { StringTable.GetString708(), 100000.0 } };
             var data = new Dictionary<string, object> { { "laye17", 10000.0 }, { "laye19", 500.0 }, { StringTable.GetString582(), new object[] { sell } },
-                { StringTable.GetString583(), new object[] { new Dictionary<string, object> { { StringTable.GetString658(), "buylimit" }, { StringTable.GetString661(), "o1" }, { StringTable.GetString659(), 1.05 } }, new Dictionary<string, object> { { StringTable.GetString658(), "no such type" } } } } };
+                { StringTable.GetString583(), new object[] { new Dictionary<string, object> { { StringTable.GetString658(), StringTable.GetString657() + StringTable.GetString1222() }, { StringTable.GetString661(), "o1" }, { StringTable.GetString659(), 1.05 } }, new Dictionary<string, object> { { StringTable.GetString658(), "no such type" } } } } };
             double price;
             HesapAnlik snapshot = monitor.BuildAccountSnapshot(data, p => set.CalculateProfit(p, out price));
             Assert.Equal(PositionType.Sell, snapshot.Pozisyonlar[0].Type);

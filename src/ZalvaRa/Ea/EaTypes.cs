@@ -410,8 +410,7 @@ namespace ZalvaRa.Ea
         public TradeResult OrderPlace(string symbol, OrderType type, double volume, double price, double stopLimit, double sl, double tp, DateTime expiration)
         {
             bool tekrarPimli = type == OrderType.BuyStopLimit || type == OrderType.SellStopLimit;
-            // The side word, then the kind: limit, stop or stop-limit.
-            string tur = ((int)type % 2 == 0 ? S.GetString657() : S.GetString656()) + (type <= OrderType.SellLimit ? S.GetString1222() : tekrarPimli ? S.GetString2486() : S.GetString1429());
+            string tur = OrderTypeText(type);
             System.Collections.Generic.Dictionary<string, object> g = D(
                 S.GetString386(), symbol, S.GetString658(), tur,
                 S.GetString353(), volume, S.GetString659(), price, S.GetString668(), sl, S.GetString669(), tp);
@@ -423,6 +422,10 @@ namespace ZalvaRa.Ea
             if (expiration > DateTime.MinValue) g[S.GetString1244()] = (long)(expiration.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
             return T(S.GetString2487(), "POST", g);
         }
+
+        /// <summary>The server's text of an order type: the side word, then the kind: limit, stop or stop-limit.</summary>
+        public static string OrderTypeText(OrderType type)
+            => ((int)type % 2 == 0 ? S.GetString657() : S.GetString656()) + (type <= OrderType.SellLimit ? S.GetString1222() : type >= OrderType.BuyStopLimit ? S.GetString2486() : S.GetString1429());
 
         /// <summary>OrderModify(ticket, price, sl, tp) — bekleyen emri düzenle.</summary>
         public TradeResult OrderModify(string orderId, double price, double sl, double tp)

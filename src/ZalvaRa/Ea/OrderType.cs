@@ -7,7 +7,7 @@ namespace ZalvaRa.Ea
         Sell = 1,
     }
 
-    /// <summary>Bekleyen emir türü; sunucunun metni Enum.TryParse ile okunur.</summary>
+    /// <summary>Bekleyen emir türü; sunucunun metni Expert.OrderTypeText ile eşlenir.</summary>
     public enum OrderType
     {
         BuyLimit,
