@@ -429,10 +429,19 @@ namespace Charting
                 SortableListView.SetSubItemText(SelectedItem, 11, Formatter.FormatNumber(profit), false);
         }
 
+        private double bookedBalance = double.NaN;
+
+        /// <summary>
+        /// Refreshes the trade and exposure grids, and reloads the history once the balance moves
+        /// (a deal or a cash movement was booked) after the first snapshot.
+        /// </summary>
         private void MarkPendingRefresh()
         {
             RefreshItems();
             RefreshHoldings();
+            double balance = StateMap != null ? JsonHelper.GetDouble(StateMap, "laye17") : double.NaN;
+            if (!double.IsNaN(bookedBalance) && balance != bookedBalance) LoadHistory();
+            bookedBalance = balance;
         }
 
         private void RefreshSnapshot(object state)
