@@ -349,7 +349,7 @@ namespace Charting
         public void RefreshAccounts()
         {
             if (Outline == null) return;
-            Outline.RebuildAccountTree(settings.Hesaplar, server.Ad, settings.SonEmail, session.UserCode, session.FullUserName);
+            Outline.RebuildAccountTree(settings.Hesaplar, server.Ad, session.UserCode, session.ServerVersion, session.FullUserName);
         }
         private void ExtractEmbeddedResources()
         {
