@@ -612,6 +612,8 @@ namespace Charting
             // The editor must be registered in Documents, or First throws.
             string key = Enumerable.First<KeyValuePair<string, CodeEditor>>(this.Documents, new Func<KeyValuePair<string, CodeEditor>, bool>(matcher.MatchesTarget)).Key;
             this.Documents.Remove(key);
+            // The focus leaves the page first: Mono's TabControl throws when the page holding it is removed.
+            this.btn.Focus();
             // The pages are copied to a list first so that removing pages does not disturb the
             // enumeration.
             foreach (TabPage page in Enumerable.ToList<TabPage>(Enumerable.Cast<TabPage>(this.btn.TabPages)))

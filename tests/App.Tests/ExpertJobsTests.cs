@@ -56,6 +56,29 @@ namespace App.Tests
                 Assert.Equal(1, editor.Editor.GetLineFromCharIndex(editor.Editor.SelectionStart));
             }
         }
+
+        [Fact]
+        public void CtrlWClosesTheEditorsTabsAndTheWindowWithTheLast()
+        {
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            var server = new TSunucu { Ad = "none", Url = "http://127.0.0.1:1/api" };
+            using (var window = new Charting.MainForm(TAyar.Load(), new ApiSession(server), server, Charting.ServerBranding.Load(server)))
+            {
+                window.Show();
+                foreach (string name in new[] { "A", "B" })
+                {
+                    File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), name + FileExtensions.CSharp), "");
+                    window.OpenEditor(name + FileExtensions.CSharp, false);
+                }
+                // The key as the editor window's key preview hands it on, the caret in the selected tab's text.
+                var ctrlW = (System.Windows.Forms.KeyEventHandler)Delegate.CreateDelegate(typeof(System.Windows.Forms.KeyEventHandler), window, "OnCtrlWCloseTab");
+                var editorWindow = typeof(Charting.MainForm).GetField("ChildForm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                ctrlW(null, new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.W));
+                Assert.NotNull(editorWindow.GetValue(window));
+                ctrlW(null, new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.W));
+                Assert.Null(editorWindow.GetValue(window));
+            }
+        }
     }
 }
 
