@@ -132,6 +132,60 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public void NavigatorListsTheSignedInAccountOnceThoughTheLastLoginFormSignInWasAnother()
+        {
+            var settings = new ZalvaRa.Terminal.TAyar { SonEmail = "admin@example.com" };
+            settings.UpsertAccount("StandIn-Demo", "demo@example.com", "", "100001");
+            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            var session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+            using (var window = new MainForm(settings, session, server, ServerBranding.Load(server)))
+            {
+                window.Show();
+                TreeNode demo = Assert.Single(((NavigationPanel)Member(window, "Outline")).ProfilesRoot.Nodes[0].Nodes.Cast<TreeNode>());
+                Assert.Same(settings.Hesaplar[0], demo.Tag);
+                Assert.True(demo.NodeFont.Bold);
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void ClosingAPositionPutsItsDealInTheToolboxHistoryAtOnce()
+        {
+            // The stand-in's update offer counts as shown, so its modal dialog does not stop the window.
+            Updater.LastShownVersion = "9.1.0";
+            var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
+            var session = new ApiSession(server);
+            session.SignIn("demo@example.com", "demo123", null);
+            using (var window = new MainForm(new ZalvaRa.Terminal.TAyar(), session, server, ServerBranding.Load(server)))
+            {
+                window.Show();
+                var deals = (ListView)Member(window, "FocusedPane");
+                var instruments = (InstrumentSet)Member(window, "itemCatalog");
+                for (int i = 0; i < 200 && instruments.Find("EURUSD") == null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                // A buy, then its close, sent from the order window with the main window as its log, as the trade grid opens it.
+                Action<TradeForm.OrderMode, System.Collections.Generic.Dictionary<string, object>, string, int, double> send = (mode, position, tab, side, stops) =>
+                {
+                    using (var form = new TradeForm(window, session, instruments, new ZalvaRa.Terminal.TAyar(), mode, instruments.Find("EURUSD"), position, tab))
+                    {
+                        form.Show();
+                        form.Prefill(tab, 0.1, stops, stops, 0);
+                        form.PlaceOrder(side);
+                        for (int i = 0; i < 200 && form.IsBusy; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                    }
+                };
+                send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0);
+                // The buy's snapshot is the window's first, which loads the history; it lands well within the second after.
+                for (int i = 0, settled = 0; i < 400 && settled < 40; i++, settled += (bool)Member(window, "IsBusy") ? 1 : 0) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                int rows = deals.Items.Count;
+                send(TradeForm.OrderMode.Advanced, JsonHelper.AsDictionary(JsonHelper.AsArray(JsonHelper.GetValue(session.GetStatusWithRetry(), StringTable.GetString582())).Last()), StringTable.GetString1426(), 0, -1);
+                for (int i = 0; i < 200 && deals.Items.Count < rows + 2; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                Assert.Equal(rows + 2, deals.Items.Count);
+                window.Close();
+            }
+        }
+
         /// <summary>Answers the save dialog the way a user does (a file name typed, Save pressed) while the window's own handler shows it.</summary>
         static void SaveThroughDialog(MainForm window, string handler, string path)
         {
