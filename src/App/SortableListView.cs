@@ -248,9 +248,11 @@ namespace App
             using (var fill = new SolidBrush(back)) e.Graphics.FillRectangle(fill, e.Bounds);
             if (GridLines) using (var grid = new Pen(GridColor)) e.Graphics.DrawLine(grid, e.Bounds.Right - 1, e.Bounds.Top, e.Bounds.Right - 1, e.Bounds.Bottom - 1);
             Rectangle text = Rectangle.Inflate(e.Bounds, -3, 0);
-            if (e.ColumnIndex == 0 && SmallImageList != null && item.ImageIndex >= 0 && item.ImageIndex < SmallImageList.Images.Count)
+            // The rows name their image by key (ImageKey), which leaves ImageIndex at -1.
+            int image = SmallImageList == null ? -1 : item.ImageIndex >= 0 ? item.ImageIndex : SmallImageList.Images.IndexOfKey(item.ImageKey);
+            if (e.ColumnIndex == 0 && image >= 0 && image < SmallImageList.Images.Count)
             {
-                SmallImageList.Draw(e.Graphics, e.Bounds.X + 2, e.Bounds.Y + (e.Bounds.Height - SmallImageList.ImageSize.Height) / 2, item.ImageIndex);
+                SmallImageList.Draw(e.Graphics, e.Bounds.X + 2, e.Bounds.Y + (e.Bounds.Height - SmallImageList.ImageSize.Height) / 2, image);
                 text.X += SmallImageList.ImageSize.Width + 2; text.Width -= SmallImageList.ImageSize.Width + 2;
             }
             TextRenderer.DrawText(e.Graphics, e.SubItem.Text, e.SubItem.Font ?? Font, text, fore,
