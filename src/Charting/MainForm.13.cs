@@ -128,7 +128,7 @@ namespace Charting
                 UserName = settings.SmtpKullanici, Password = settings.SmtpParola, FromAddress = settings.EpostaKimden, ToAddress = settings.EpostaKime
             };
             kaydedici.FileName = Master.ProductName + StringTable.GetString325() + Translations.Translate("AlgoSinyal") + ": " + ta.Name;
-            kaydedici.Target = konu + "\r\n" + Translations.Translate(StringTable.mM()) + ": " + session.UserCode + StringTable.fj() + server.Ad + "\r\n" + DateTime.Now.ToString("d MMMM yyyy dddd HH:mm:ss:fff");
+            kaydedici.Target = konu + "\r\n" + Translations.Translate(StringTable.mM()) + ": " + session.ServerVersion + StringTable.fj() + server.Ad + "\r\n" + DateTime.Now.ToString("d MMMM yyyy dddd HH:mm:ss:fff");
             ThreadPool.QueueUserWorkItem(kaydedici.Save);
         }
         #endregion
