@@ -94,9 +94,9 @@ namespace Charting
                 var aid = JsonHelper.GetString(s, StringTable.Gs());
                 if (HistoryKeys.Contains(aid)) continue;
                 var ta = itemCatalog.Find(JsonHelper.GetString(s, "Talimat"));
-                // Skips unknown instruments, symbols not in the given set, and instruments whose
-                // low is still zero or negative.
-                if (ta == null || !algoSemboller.Contains(ta.DefaultName) || ta.Low <= 0) continue;
+                // Skips unknown instruments, symbols not in the given set (a null set means every
+                // row changed), and instruments whose low is still zero or negative.
+                if (ta == null || (algoSemboller != null && !algoSemboller.Contains(ta.DefaultName)) || ta.Low <= 0) continue;
                 var f = JsonHelper.GetDouble(s, "Fiyat");
                 var buy = JsonHelper.GetString(s, "Taraf") == "Buy";
                 // A buy alert fires once the low is at or above the alert price, and a sell alert

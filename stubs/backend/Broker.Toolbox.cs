@@ -11,6 +11,7 @@ namespace Backend
     {
         public string Id, Symbol;
         public double Price;
+        public bool Above; // set above the bid: it fires once the bid rises to it, else once it falls to it
     }
 
     partial class Broker
@@ -105,14 +106,17 @@ namespace Backend
 
         /// <summary>
         /// GET GetString1467() → {GetString1219: [{GetString661 and Gs: id, GetString386: symbol,
-        /// GetString659: price, GetString1305: GetString1468 (active)}]}: the alerts tab's list.
+        /// GetString659: price, GetString1305: GetString1468 (active)}]}: the alerts tab's list, with the
+        /// symbol, price and side again under the names the terminal's alert check reads (Talimat, Fiyat,
+        /// Taraf "Buy" for an alert set above the bid).
         /// </summary>
         object ListAlerts(Request r)
         {
             var list = new List<object>();
             lock (alerts)
                 foreach (Alert a in AlertsOf(r.Session.Account))
-                    list.Add(new Dictionary<string, object> { { S.Of("GetString661"), a.Id }, { S.Of("Gs"), a.Id }, { S.Of("GetString386"), a.Symbol }, { S.Of("GetString659"), a.Price }, { S.Of("GetString1305"), S.Of("GetString1468") } });
+                    list.Add(new Dictionary<string, object> { { S.Of("GetString661"), a.Id }, { S.Of("Gs"), a.Id }, { S.Of("GetString386"), a.Symbol }, { S.Of("GetString659"), a.Price }, { S.Of("GetString1305"), S.Of("GetString1468") },
+                        { "Talimat", a.Symbol }, { "Fiyat", a.Price }, { "Taraf", a.Above ? "Buy" : "Sell" } });
             return new Dictionary<string, object> { { S.Of("GetString1219"), list } };
         }
 
@@ -132,7 +136,7 @@ namespace Backend
             Quote quote = QuoteOf(r.Text(S.Of("dL")));
             double price = Number(r, S.Of("Gr"));
             if (!(price > 0)) throw new ApiError(400, "the alert needs a price");
-            var alert = new Alert { Symbol = quote.Spec.Code, Price = price };
+            var alert = new Alert { Symbol = quote.Spec.Code, Price = price, Above = price > quote.Bid };
             lock (alerts)
             {
                 alert.Id = "A" + nextAlert++;

@@ -107,6 +107,17 @@ namespace App.Tests
                 Assert.Equal("GBPUSD", alerts.Items[0].Text);
                 Assert.Equal(1.3, JsonHelper.GetDouble((System.Collections.Generic.Dictionary<string, object>)alerts.Items[0].Tag, StringTable.GetString659()));
 
+                // Set above the price, it fires once when the price rises to it, with a refresh naming every row (null) too.
+                var fired = (System.Collections.Generic.HashSet<string>)Member(window, "HistoryKeys");
+                Instrument pound = ((InstrumentSet)Member(window, "itemCatalog")).Find("GBPUSD");
+                MethodInfo refresh = typeof(MainForm).GetMethod("RefreshItems", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(System.Collections.Generic.HashSet<string>) }, null);
+                pound.RecordPosition(1.29, 0);
+                refresh.Invoke(window, new object[] { null });
+                Assert.Empty(fired);
+                pound.RecordPosition(1.31, 0);
+                refresh.Invoke(window, new object[] { null });
+                Assert.Single(fired);
+
                 Select(alerts.Items[0]);
                 Call(window, "ExportSelectedItems");
                 Until(() => alerts.Items.Count == 0);
