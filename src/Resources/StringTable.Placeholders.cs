@@ -2973,7 +2973,6 @@ namespace Resources
         public static string aFY() { return Cache[5478] ?? DecodeString(5478, 133242, 8); }
         public static string aFZ() { return Cache[5479] ?? DecodeString(5479, 133250, 8); }
         public static string aFs() { return Cache[5480] ?? DecodeString(5480, 133258, 8); }
-        public static string aFt() { return Cache[5481] ?? DecodeString(5481, 133266, 8); }
         public static string aFu() { return Cache[5482] ?? DecodeString(5482, 133274, 8); }
         public static string aFw() { return Cache[5483] ?? DecodeString(5483, 133282, 8); }
         public static string aFx() { return Cache[5484] ?? DecodeString(5484, 133290, 8); }
