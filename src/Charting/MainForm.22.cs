@@ -19,22 +19,22 @@ namespace Charting
                 // repeat call.
                 var d = Owner.LastMessage;
 
-                Owner.LastMessage = Symbol2.StartsWith(StringTable.GetString402()) ? StringTable.GetString402() : StringTable.GetString165();
+                Owner.LastMessage = Symbol2.StartsWith(StringTable.dT()) ? StringTable.dT() : StringTable.GetString165();
 
                 // A reload happens only on a switch from the GetString165 value to the
-                // GetString402 value, and only when ListItemsByKey has entries.
-                if (d == StringTable.GetString165() && Owner.LastMessage == StringTable.GetString402() && Owner.ListItemsByKey.Count > 0)
+                // dT value, and only when ListItemsByKey has entries.
+                if (d == StringTable.GetString165() && Owner.LastMessage == StringTable.dT() && Owner.ListItemsByKey.Count > 0)
                 {
                     Owner.ReloadItems();
                 }
 
                 if (d != Owner.LastMessage)
                 {
-                    Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.server.Ad + StringTable.GetString645() + (Owner.LastMessage == StringTable.GetString402() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol2.Length > 8 ? StringTable.GetString325() + Symbol2 : StringTable.GetString18())), Owner.LastMessage == StringTable.GetString402() ? StringTable.GetString324() : StringTable.GetString409());
+                    Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.server.Ad + StringTable.GetString645() + (Owner.LastMessage == StringTable.dT() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol2.Length > 8 ? StringTable.GetString325() + Symbol2 : StringTable.GetString18())), Owner.LastMessage == StringTable.dT() ? StringTable.GetString324() : StringTable.GetString409());
 
                     if (Owner.IsBusy)
                     {
-                        Owner.PlayAlertSound(Owner.LastMessage == StringTable.GetString402() ? StringTable.GetString324() : StringTable.GetString320());
+                        Owner.PlayAlertSound(Owner.LastMessage == StringTable.dT() ? StringTable.GetString324() : StringTable.GetString320());
                     }
                 }
 

@@ -53,7 +53,6 @@ namespace Resources
         public static string GetString390() { return Cache[390] ?? DecodeString(390, 3748, 8); }
         public static string GetString396() { return Cache[396] ?? DecodeString(396, 3756, 8); }
         public static string GetString401() { return Cache[401] ?? DecodeString(401, 3764, 8); }
-        public static string GetString402() { return Cache[402] ?? DecodeString(402, 3772, 8); }
         public static string GetString403() { return Cache[403] ?? DecodeString(403, 3780, 8); }
         public static string GetString405() { return Cache[405] ?? DecodeString(405, 3788, 8); }
         public static string GetString407() { return Cache[407] ?? DecodeString(407, 3796, 8); }

@@ -33,6 +33,8 @@ namespace App.Tests
             Application.ThreadException += onError;
             try
             {
+                // The stand-in's update offer counts as shown, so its modal dialog does not stop the window.
+                Updater.LastShownVersion = "9.1.0";
                 TAyar settings = TAyar.Load();
                 // A profile without saved charts, so no chart history is fetched here.
                 settings.Grafikler = new List<GrafikAyar>();
@@ -46,6 +48,12 @@ namespace App.Tests
                         Application.DoEvents();
                     Assert.Null(failure);
                     Assert.True(MarketWatchFilled(window), "market watch");
+                    // With the event stream up, the status bar shows the traffic, not the disconnected text.
+                    var status = (ToolStripStatusLabel)typeof(MainForm).GetField("StatusMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+                    string traffic = Translations.Translate(StringTable.dU());
+                    for (DateTime until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !status.Text.StartsWith(traffic); Thread.Sleep(20))
+                        Application.DoEvents();
+                    Assert.StartsWith(traffic, status.Text);
                     int width = (window.WindowState == FormWindowState.Normal ? window.Bounds : window.RestoreBounds).Width;
                     window.Close();
                     Application.DoEvents();

@@ -30,6 +30,8 @@ namespace App.Tests
         {
             if (Environment.GetEnvironmentVariable(StringTable.aeR()) == null)
                 Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "screen-tests-" + Guid.NewGuid().ToString("N")));
+            // The stand-in's update offer counts as shown, so its modal dialog does not stop a main window.
+            Updater.LastShownVersion = "9.1.0";
             Backend.S.Load(typeof(ApiSession).Assembly);
             var started = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), Port, 7);
             started.Start();
@@ -159,8 +161,6 @@ namespace App.Tests
         [Fact]
         public void ClosingAPositionPutsItsDealInTheToolboxHistoryAtOnce()
         {
-            // The stand-in's update offer counts as shown, so its modal dialog does not stop the window.
-            Updater.LastShownVersion = "9.1.0";
             var server = new ZalvaRa.Terminal.TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() };
             var session = new ApiSession(server);
             session.SignIn("demo@example.com", "demo123", null);
