@@ -68,9 +68,7 @@ namespace Backend
             lock (requested)
             {
                 account.Number = nextNumber++;
-                List<TradingAccount> list;
-                if (!requested.TryGetValue(r.Session.Account, out list)) requested[r.Session.Account] = list = new List<TradingAccount>();
-                list.Add(account);
+                Kept(requested, r.Session.Account).Add(account);
             }
             return Row(r.Session.Account, account.Number, account.Type, account.Balance, account.Status, false);
         }

@@ -28,12 +28,7 @@ namespace Backend
             http.Api(POST, "laye46", true, SaveTradeMeta);
         }
 
-        List<RegisteredExpert> ExpertsOf(Account account)
-        {
-            List<RegisteredExpert> list;
-            if (!experts.TryGetValue(account, out list)) experts[account] = list = new List<RegisteredExpert>();
-            return list;
-        }
+        List<RegisteredExpert> ExpertsOf(Account account) { return Kept(experts, account); }
 
         /// <summary>
         /// POST GetString4799() {Hy: name, NQ: kind, Nq: source, Nr: about, ...} → {GetString4800: true
@@ -77,12 +72,7 @@ namespace Backend
             }
         }
 
-        Dictionary<string, object[]> MetaOf(Account account)
-        {
-            Dictionary<string, object[]> meta;
-            if (!tradeMeta.TryGetValue(account, out meta)) tradeMeta[account] = meta = new Dictionary<string, object[]>();
-            return meta;
-        }
+        Dictionary<string, object[]> MetaOf(Account account) { return Kept(tradeMeta, account); }
 
         /// <summary>GET laye26 → {laye27: [{GetString661: position or order id, laye08: magic, laye29: comment}]}.</summary>
         object ListTradeMeta(Request r)

@@ -53,12 +53,7 @@ namespace Backend
 
         Dictionary<string, DateTime> ReadBy(Account account)
         {
-            lock (readMessages)
-            {
-                Dictionary<string, DateTime> seen;
-                if (!readMessages.TryGetValue(account.Email, out seen)) readMessages[account.Email] = seen = new Dictionary<string, DateTime>();
-                return seen;
-            }
+            lock (readMessages) return Kept(readMessages, account.Email);
         }
 
         static string Iso(DateTime time) { return time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"); }

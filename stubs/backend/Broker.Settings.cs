@@ -19,12 +19,7 @@ namespace Backend
             http.ApiPrefixed(GET, S.Of("GetString1952"), true, GetSetting);
         }
 
-        Dictionary<string, Stored> SettingsOf(Session session)
-        {
-            Dictionary<string, Stored> store;
-            if (!settings.TryGetValue(session.Account.Email, out store)) settings[session.Account.Email] = store = new Dictionary<string, Stored>();
-            return store;
-        }
+        Dictionary<string, Stored> SettingsOf(Session session) { return Kept(settings, session.Account.Email); }
 
         /// <summary>GET GetString1416() → {GetString1417: [{GetString1423: key, GetString660: version ms}]}.</summary>
         object ListSettings(Request r)

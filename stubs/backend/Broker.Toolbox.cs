@@ -97,12 +97,7 @@ namespace Backend
             return null;
         }
 
-        List<Alert> AlertsOf(Account account)
-        {
-            List<Alert> list;
-            if (!alerts.TryGetValue(account, out list)) alerts[account] = list = new List<Alert>();
-            return list;
-        }
+        List<Alert> AlertsOf(Account account) { return Kept(alerts, account); }
 
         /// <summary>
         /// GET GetString1467() → {GetString1219: [{GetString661 and Gs: id, GetString386: symbol,

@@ -94,12 +94,7 @@ namespace Backend
             return account;
         }
 
-        Book BookOf(Account account)
-        {
-            Book book;
-            if (!books.TryGetValue(account, out book)) books[account] = book = new Book();
-            return book;
-        }
+        Book BookOf(Account account) { return Kept(books, account); }
 
         static double Point(Quote quote) { return Math.Pow(10, -quote.Spec.Digits); }
         static double Bid(Quote quote) { lock (quote) return quote.Bid; }

@@ -44,6 +44,14 @@ namespace Backend
             RegisterExpertCalls();
         }
 
+        /// <summary>The value a per-account map keeps for the key, made empty on first use.</summary>
+        static T Kept<TKey, T>(Dictionary<TKey, T> map, TKey key) where T : new()
+        {
+            T value;
+            if (!map.TryGetValue(key, out value)) map[key] = value = new T();
+            return value;
+        }
+
         public void Start() { market.Start(); http.Start(); }
         public void Stop() { http.Stop(); market.Stop(); }
 
