@@ -17,7 +17,7 @@ namespace App.Tests
         static readonly int Port = FreePort();
         static readonly Backend.Broker broker = Start();
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
@@ -195,20 +195,12 @@ namespace App.Tests
         /// <summary>Answers the save dialog the way a user does (a file name typed, Save pressed) while the window's own handler shows it.</summary>
         static void SaveThroughDialog(MainForm window, string handler, string path)
         {
-            var answer = new Timer { Interval = 200 };
-            answer.Tick += (s, e) =>
+            ToolboxTests.OnDialog<ComboBox>(dialog =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-                if (dialog == null) return;
-                answer.Stop();
-                Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
-                all = control => control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(all(child)));
-                all(dialog).First(c => c.GetType() == typeof(ComboBox) && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                all(dialog).OfType<Button>().First(b => b.Text == "Save").PerformClick();
-            };
-            answer.Start();
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            });
             typeof(MainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, null);
-            answer.Dispose();
         }
 
         [Fact]

@@ -23,10 +23,7 @@ namespace App.Tests
         {
             if (Environment.GetEnvironmentVariable(StringTable.aeR()) == null)
                 Environment.SetEnvironmentVariable(StringTable.aeR(), Path.Combine(Path.GetTempPath(), "toolbox-tests-" + Guid.NewGuid().ToString("N")));
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = ScreenTests.FreePort();
             Backend.S.Load(typeof(ApiSession).Assembly);
             broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), port, 7);
             broker.Start();
@@ -47,7 +44,7 @@ namespace App.Tests
         }
 
         /// <summary>Hands the next modal dialog holding a <typeparamref name="T"/> to <paramref name="act"/> once it shows.</summary>
-        static void OnDialog<T>(Action<Form> act) where T : Control
+        internal static void OnDialog<T>(Action<Form> act) where T : Control
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
