@@ -51,8 +51,23 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// False under Mono on a machine with no audio device: Mono then plays on its silent base
+        /// device, whose chunk size is 0, so every sound loops forever on a thread-pool thread.
+        /// </summary>
+        internal static readonly bool SoundAvailable = HasAudioDevice();
+
+        private static bool HasAudioDevice()
+        {
+            Type device = typeof(SoundPlayer).Assembly.GetType("Mono.Audio.AudioDevice");
+            if (device == null) return true;
+            object opened = device.GetMethod("CreateDevice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { null });
+            using (opened as IDisposable) return opened.GetType() != device;
+        }
+
         private static void PlaySound(MessageBoxIcon icon)
         {
+            if (!SoundAvailable) return;
             // Sound is best-effort. Any exception from playback is swallowed so the dialog still
             // appears.
             try

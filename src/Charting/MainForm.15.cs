@@ -717,7 +717,7 @@ namespace Charting
             // A failure to play the sound is ignored so an alert never throws.
             try
             {
-                SystemSounds.Asterisk.Play();
+                if (App.MessageDialogs.SoundAvailable) SystemSounds.Asterisk.Play();
             }
             catch
             {

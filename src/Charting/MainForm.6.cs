@@ -419,7 +419,7 @@ namespace Charting
         {
             // Sounds are muted entirely when SesAcik is off. Any exception while playing is
             // swallowed, so a sound failure never interrupts the caller.
-            if (!this.settings.SesAcik) return;
+            if (!this.settings.SesAcik || !App.MessageDialogs.SoundAvailable) return;
             try
             {
                 // An unrecognised kind falls through to the plain beep.

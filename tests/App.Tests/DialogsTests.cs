@@ -135,11 +135,12 @@ namespace App.Tests
         public void DirectoryFindsTheBrokersServersAndTheLoginFormSignsInOnOneAndStopsAtTheOneTimeCode()
         {
             Backend.S.Load(typeof(ApiSession).Assembly);
-            Backend.Broker broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), 5393, 7);
+            int port = ScreenTests.FreePort();
+            Backend.Broker broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), port, 7);
             broker.Start();
             try
             {
-                ZalvaRa.Terminal.TAyar settings = new ZalvaRa.Terminal.TAyar { DizinUrl = "http://127.0.0.1:5393/dir/" };
+                ZalvaRa.Terminal.TAyar settings = new ZalvaRa.Terminal.TAyar { DizinUrl = "http://127.0.0.1:" + port + "/dir/" };
                 Assert.Empty(ServerLocator.ListServers(settings, "St"));
                 settings.Sunucular = ServerLocator.ListServers(settings, "stand-in");
                 Assert.Equal(new[] { "StandIn-Demo", "StandIn-Live" }, settings.Sunucular.Select(x => x.Ad).ToArray());
@@ -283,6 +284,25 @@ namespace App.Tests
                 buttons[0].PerformClick();
                 Assert.Equal(new object[] { "MA" }, chosen.ToArray());
             }
+        }
+
+        /// <summary>
+        /// A message with an icon plays its sound and leaves no thread behind it: under Mono on a
+        /// machine with no audio device each sound looped forever on a thread-pool thread, which
+        /// slowed every later background call of the program to minutes.
+        /// </summary>
+        [Fact]
+        public void MessageWithAnIconLeavesNoThreadPoolWorkerBusyOnceItsSoundIsDone()
+        {
+            Func<int> idleWorkers = () => Enumerable.Range(0, 10).Max(i => { System.Threading.Thread.Sleep(50); int workers, ports; System.Threading.ThreadPool.GetAvailableThreads(out workers, out ports); return workers; });
+            int before = idleWorkers();
+            var close = new Timer { Interval = 200 };
+            close.Tick += (s, e) => { close.Stop(); MessageDialogs.ActiveForm.Close(); };
+            close.Start();
+            MessageDialogs.Show(null, "text", "caption", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            // A real device has played the short sound by then.
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(before, idleWorkers());
         }
     }
 }

@@ -497,7 +497,7 @@ namespace ZalvaRa.Ea
             // The values are joined with no separator, so callers must supply their own spaces.
             host.Log(string.Concat(System.Linq.Enumerable.Select(args, delegate(object o) { return Yaz(o); })), "uyari");
             // A sound is played after the log line is written.
-            System.Media.SystemSounds.Exclamation.Play();
+            if (App.MessageDialogs.SoundAvailable) System.Media.SystemSounds.Exclamation.Play();
         }
 
         /// <summary><b>Comment(...)</b> — grafikte sabit bilgi satırı.</summary>

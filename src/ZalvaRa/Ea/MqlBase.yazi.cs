@@ -39,7 +39,7 @@ namespace ZalvaRa.Ea
 		{
 			ActiveHost.Log(string.Concat(a.Select(FormatValue)), "uyari");
 			// A sound failure is ignored so the alert is still logged.
-			try { System.Media.SystemSounds.Exclamation.Play(); }
+			try { if (App.MessageDialogs.SoundAvailable) System.Media.SystemSounds.Exclamation.Play(); }
 			catch { }
 		}
 
