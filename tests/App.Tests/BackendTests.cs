@@ -9,7 +9,7 @@ namespace App.Tests
     /// <summary>Sign-in through the program's ApiSession against the backend stand-in, started here with its shipped accounts.</summary>
     public class BackendTests : IDisposable
     {
-        const int Port = 5391;
+        readonly int Port = ScreenTests.FreePort();
         readonly Backend.Broker broker;
 
         public BackendTests()
@@ -21,7 +21,7 @@ namespace App.Tests
 
         public void Dispose() { broker.Stop(); }
 
-        static TSunucu Server() { return new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() }; }
+        TSunucu Server() { return new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + Port + "/api", Tenant = "standin", Tur = StringTable.Tw() }; }
 
         [Fact]
         public void SignInTakesTheRightPasswordAndRefusesAWrongOne()

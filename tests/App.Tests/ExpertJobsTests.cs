@@ -87,7 +87,7 @@ namespace App.Tests
     /// <summary>A live expert's orders go through Experts.ExpertHost to the backend stand-in, started here.</summary>
     public class ExpertTradeTests : IDisposable
     {
-        const int Port = 51111;
+        readonly int Port = ScreenTests.FreePort();
         readonly Backend.Broker broker;
         readonly ApiSession session;
 

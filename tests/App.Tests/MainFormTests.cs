@@ -12,7 +12,7 @@ namespace App.Tests
 {
     public class MainFormTests
     {
-        const int Port = 5392;
+        readonly int Port = ScreenTests.FreePort();
 
         /// <summary>
         /// The main window as Program.RunSessions builds it (settings from their folder, a session

@@ -11,8 +11,9 @@ namespace App.Tests
 {
     public class RestTests
     {
-        static Backend.Broker StartBroker(int port)
+        static Backend.Broker StartBroker(out int port)
         {
+            port = ScreenTests.FreePort();
             Backend.S.Load(typeof(ApiSession).Assembly);
             var broker = new Backend.Broker(Backend.Config.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backend.conf")), port, 3);
             broker.Start();
@@ -44,12 +45,12 @@ namespace App.Tests
         [Fact]
         public void UpdateCheckTakesTheVersionTheServerOffersOnlyWhenItIsNewer()
         {
-            Backend.Broker broker = StartBroker(5396);
+            Backend.Broker broker = StartBroker(out int port);
             try
             {
-                Updater.UpdateInfo info = Updater.CheckForUpdate("http://127.0.0.1:5396/api");
+                Updater.UpdateInfo info = Updater.CheckForUpdate("http://127.0.0.1:" + port + "/api");
                 Assert.Equal("9.1.0", info.version);
-                Assert.Equal("http://127.0.0.1:5396/api/update/stable/9.1.0", info.Url);
+                Assert.Equal("http://127.0.0.1:" + port + "/api/update/stable/9.1.0", info.Url);
                 Assert.Throws<ArgumentException>(() => Updater.CheckForUpdate(""));
             }
             finally { broker.Stop(); }
@@ -61,10 +62,10 @@ namespace App.Tests
         [Fact]
         public void MessagesWindowListsTheBrokersMessagesNewestFirstAndShowsTheChosenOnesText()
         {
-            Backend.Broker broker = StartBroker(5397);
+            Backend.Broker broker = StartBroker(out int port);
             try
             {
-                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:5397/api", Tenant = "standin", Tur = StringTable.Tw() });
+                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
                 session.SignIn("demo@example.com", "demo123", null);
                 using (var messages = new RecordBrowserForm(session))
                 {
@@ -83,10 +84,10 @@ namespace App.Tests
         [Fact]
         public void NewDemoAccountFromTheRequestFormJoinsTheAccountsListBesideTheOneSignedIn()
         {
-            Backend.Broker broker = StartBroker(5399);
+            Backend.Broker broker = StartBroker(out int port);
             try
             {
-                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:5399/api", Tenant = "standin", Tur = StringTable.Tw() });
+                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
                 session.SignIn("demo@example.com", "demo123", null);
                 using (var request = new Charting.SubmitForm(session))
                 {
@@ -110,10 +111,10 @@ namespace App.Tests
         [Fact]
         public void RefusedTokenIsRenewedSilentlyAndTheProfileIsFoundByTheCodeListedUnderTheInstitution()
         {
-            Backend.Broker broker = StartBroker(5400);
+            Backend.Broker broker = StartBroker(out int port);
             try
             {
-                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:5400/api", Tenant = "standin", Tur = StringTable.Tw() });
+                var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
                 session.SignIn("demo@example.com", "demo123", null);
                 int renewed = 0;
                 session.AddErrorListener(() => renewed++);
@@ -142,7 +143,7 @@ namespace App.Tests
         [Fact]
         public void LoginTestAndDiagnosticsModesRunAgainstTheServerAndWriteTheirReports()
         {
-            Backend.Broker broker = StartBroker(5398);
+            Backend.Broker broker = StartBroker(out int port);
             string folder = Path.Combine(Path.GetTempPath(), "rest-modes-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
@@ -158,17 +159,17 @@ namespace App.Tests
                     return File.ReadAllText(argument.Substring(argument.IndexOf(folder, StringComparison.Ordinal)));
                 };
                 string login = run(StringTable.GetString3178() + Path.Combine(folder, "login.txt"), StringTable.GetString3125(),
-                    "http://127.0.0.1:5398/api|standin|" + StringTable.Tw() + "|demo@example.com|demo123");
+                    "http://127.0.0.1:" + port + "/api|standin|" + StringTable.Tw() + "|demo@example.com|demo123");
                 Assert.Contains("OK", login);
                 Assert.Contains(StringTable.Tw(), login);
                 Assert.Contains("demo@example.com", login);
                 // A demo account on the live entry is refused with its role: the form offers the demo entry, captures the question and signs in there.
                 string switched = run(StringTable.GetString3178() + Path.Combine(folder, "live.txt"), StringTable.GetString3125(),
-                    "http://127.0.0.1:5398/api|standin|" + StringTable.GetString166() + "|demo@example.com|demo123");
+                    "http://127.0.0.1:" + port + "/api|standin|" + StringTable.GetString166() + "|demo@example.com|demo123");
                 Assert.Contains("OK", switched);
                 Assert.Contains(StringTable.Tw(), switched);
                 Assert.True(File.Exists(Path.Combine(folder, "live") + StringTable.GetString3129()));
-                string diagnostics = run(StringTable.GetString3167() + Path.Combine(folder, "diagnostics.txt"), StringTable.GetString2030(), "http://127.0.0.1:5398/api|standin");
+                string diagnostics = run(StringTable.GetString3167() + Path.Combine(folder, "diagnostics.txt"), StringTable.GetString2030(), "http://127.0.0.1:" + port + "/api|standin");
                 Assert.Contains("9.1.0", diagnostics);
                 Assert.Contains(Updater.CurrentVersion(), diagnostics);
             }
@@ -190,12 +191,12 @@ namespace App.Tests
         [Fact]
         public void SelfTestRunnerNamedOnTheCommandLineWritesItsReportIntoTheOutputFolderAndCloses()
         {
-            Backend.Broker broker = StartBroker(5411);
+            Backend.Broker broker = StartBroker(out int port);
             string folder = Path.Combine(Path.GetTempPath(), "rest-runner-" + Guid.NewGuid().ToString("N"));
             try
             {
                 // The history report runner beside the test-run argument: it opens the report window, writes the report and closes.
-                using (Process process = StartProgram(folder, 5411, StringTable.GetString3168() + StringTable.GetString358(), StringTable.GetString3163() + Path.Combine(folder, "shot")))
+                using (Process process = StartProgram(folder, port, StringTable.GetString3168() + StringTable.GetString358(), StringTable.GetString3163() + Path.Combine(folder, "shot")))
                     Assert.True(process.WaitForExit(90000));
                 Assert.Contains("ac_net", File.ReadAllText(Path.Combine(folder, "out", StringTable.GetString749())));
             }
@@ -205,13 +206,13 @@ namespace App.Tests
         [Fact]
         public void AnExceptionThatReachesTheMessageLoopIsAppendedToTheCrashLog()
         {
-            Backend.Broker broker = StartBroker(5412);
+            Backend.Broker broker = StartBroker(out int port);
             string folder = Path.Combine(Path.GetTempPath(), "rest-crash-" + Guid.NewGuid().ToString("N"));
             string crashLog = Path.Combine(folder, "settings", StringTable.GetString3138());
             try
             {
                 // A window size argument that is not WxH throws while the main window loads.
-                using (Process process = StartProgram(folder, 5412, StringTable.GetString3164() + "wide"))
+                using (Process process = StartProgram(folder, port, StringTable.GetString3164() + "wide"))
                 {
                     for (int i = 0; i < 600 && !File.Exists(crashLog); i++) System.Threading.Thread.Sleep(100);
                     process.Kill();

@@ -12,7 +12,7 @@ namespace App.Tests
     /// <summary>The trading jobs through TradeForm against the backend stand-in, started here.</summary>
     public class TradeTests : IDisposable, OrderLog
     {
-        const int Port = 51108;
+        readonly int Port = ScreenTests.FreePort();
         readonly Backend.Broker broker;
         readonly ApiSession session;
         readonly InstrumentSet instruments = new InstrumentSet();
