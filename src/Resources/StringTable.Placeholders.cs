@@ -8,6 +8,8 @@ namespace Resources
     /// Where a caller needs a shape, the placeholder has it: the save dialogs' file-type filters
     /// (GetString598, GetString602, ahb, hh) hold one '|' so FileDialog.Filter gets a name|pattern
     /// pair, and dW, the time format App.PriceChart and QuoteGrid cut at 11..16, is 16 letters long.
+    /// Ea, the editor tree's tag prefix of experts and scripts, is 2 letters like EB's, as the tree's
+    /// callers cut 2.
     /// </summary>
     internal partial class StringTable
     {
@@ -2491,7 +2493,7 @@ namespace Resources
         public static string EW() { return Cache[4997] ?? DecodeString(4997, 129394, 8); }
         public static string EX() { return Cache[4998] ?? DecodeString(4998, 129402, 8); }
         public static string EY() { return Cache[4999] ?? DecodeString(4999, 129410, 8); }
-        public static string Ea() { return Cache[5000] ?? DecodeString(5000, 129418, 8); }
+        public static string Ea() { return Cache[5000] ?? DecodeString(5000, 129418, 2); }
         public static string Eb() { return Cache[5001] ?? DecodeString(5001, 129426, 8); }
         public static string Ec() { return Cache[5002] ?? DecodeString(5002, 129434, 8); }
         public static string Ed() { return Cache[5003] ?? DecodeString(5003, 129442, 8); }

@@ -79,6 +79,36 @@ namespace App.Tests
                 Assert.Null(editorWindow.GetValue(window));
             }
         }
+
+        [Fact]
+        public void EditorTreeOpensAnExpertAndAScriptWithTheirTextAndSavesThemInPlace()
+        {
+            Directory.CreateDirectory(Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.Eo()));
+            var server = new TSunucu { Ad = "none", Url = "http://127.0.0.1:1/api" };
+            var hidden = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            using (var window = new Charting.MainForm(TAyar.Load(), new ApiSession(server), server, Charting.ServerBranding.Load(server)))
+            {
+                window.Show();
+                foreach (string name in new[] { "Agac" + FileExtensions.CSharp, Path.Combine(StringTable.Eo(), "Betik" + FileExtensions.CSharp) })
+                {
+                    string path = Path.Combine(ExpertCompiler.ExpertsFolder(), name);
+                    File.WriteAllText(path, "// " + name);
+                    window.ShowEditorWindow();
+                    var tree = (System.Windows.Forms.TreeView)typeof(Charting.MainForm).GetField("NavTree", hidden).GetValue(window);
+                    Func<System.Windows.Forms.TreeNodeCollection, IEnumerable<System.Windows.Forms.TreeNode>> all = null;
+                    all = nodes => nodes.Cast<System.Windows.Forms.TreeNode>().SelectMany(node => new[] { node }.Concat(all(node.Nodes)));
+                    // A double click on the file's node, as the tree hands it on.
+                    var click = new System.Windows.Forms.TreeNodeMouseClickEventArgs(all(tree.Nodes).Single(node => node.ToolTipText == name), System.Windows.Forms.MouseButtons.Left, 2, 0, 0);
+                    typeof(Charting.MainForm).GetMethod("OnNavNodeClicked", hidden).Invoke(window, new object[] { tree, click });
+                    var editor = ((Dictionary<string, Charting.CodeEditor>)typeof(Charting.MainForm).GetField("Documents", hidden).GetValue(window)).Values.Single(e => e.Editor.Text == "// " + name);
+                    // Saved into the file it was opened from, not into a new expert.
+                    editor.Editor.AppendText(" edited");
+                    Assert.True(editor.SaveFile());
+                    Assert.Equal("// " + name + " edited", File.ReadAllText(path));
+                }
+                window.Close();
+            }
+        }
     }
 }
 
