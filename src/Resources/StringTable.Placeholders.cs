@@ -9,7 +9,7 @@ namespace Resources
     /// (GetString598, GetString602, ahb, hh) hold one '|' so FileDialog.Filter gets a name|pattern
     /// pair, and dW, the time format App.PriceChart and QuoteGrid cut at 11..16, is 16 letters long.
     /// Ea, the editor tree's tag prefix of experts and scripts, is 2 letters like EB's, as the tree's
-    /// callers cut 2.
+    /// callers cut 2. NT, the format MainForm.ComputeSha256 writes each hash byte with, ends in a '0'.
     /// </summary>
     internal partial class StringTable
     {
@@ -24,6 +24,7 @@ namespace Resources
                 Utf8Data[i] = (byte)('a' + (state >> 16) % 26);
             }
             foreach (int at in new[] { 5004, 5036, 137038, 140870 }) Utf8Data[at] = (byte)'|';
+            Utf8Data[131041] = (byte)'0';
         }
 
         public static string GetString356() { return Cache[356] ?? DecodeString(356, 3540, 8); }

@@ -153,6 +153,25 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TrustIsAskedAgainOnceAnExpertsSourceIsEdited()
+        {
+            string file = "Guven" + FileExtensions.CSharp;
+            Directory.CreateDirectory(ExpertCompiler.ExpertsFolder());
+            using (MainForm window = Open(new TAyar()))
+            {
+                foreach (string source in new[] { "public class Guven : ZalvaRa.Ea.Expert { }", "public class Guven : ZalvaRa.Ea.Expert { } // edited" })
+                {
+                    File.WriteAllText(Path.Combine(ExpertCompiler.ExpertsFolder(), file), source);
+                    bool asked = false;
+                    OnDialog<CheckBox>(dialog => { asked = true; dialog.Controls.OfType<CheckBox>().Single().Checked = true; dialog.AcceptButton.PerformClick(); });
+                    Assert.True((bool)Call(window, "RegisterExpert", file, new ScriptRecord { Definition = new KumTanim { Meta = new OzelSonuc(), Girdiler = new KumGirdi[0] } }));
+                    Assert.True(asked);
+                }
+                window.Close();
+            }
+        }
+
+        [Fact]
         public void TradeTagsAnExpertSavesComeBackToANewMonitor()
         {
             session.apiClient.Post(StringTable.GetString1059(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.1 } });
