@@ -623,7 +623,7 @@ namespace Charting
                 {
                     foreach (IndicatorInfo info in IndicatorCatalog.Catalog)
                     {
-                        List<double[]> lines = IndicatorCatalog.Calculate(dataList, IndicatorCatalog.CreateSettings(info.Name));
+                        List<double[]> lines = IndicatorCatalog.Calculate(dataList, IndicatorCatalog.CreateSettings(info.Key));
                         List<string> lastValues = new List<string>();
                         foreach (double[] line in lines)
                         {

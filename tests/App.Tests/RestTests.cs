@@ -188,7 +188,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void SelfTestRunnerNamedOnTheCommandLineWritesItsReportIntoTheOutputFolderAndCloses()
+        public void SelfTestRunnersNamedOnTheCommandLineWriteTheirReportsAndClose()
         {
             Backend.Broker broker = StartBroker(5411);
             string folder = Path.Combine(Path.GetTempPath(), "rest-runner-" + Guid.NewGuid().ToString("N"));
@@ -198,6 +198,11 @@ namespace App.Tests
                 using (Process process = StartProgram(folder, 5411, StringTable.GetString3168() + StringTable.GetString358(), StringTable.GetString3163() + Path.Combine(folder, "shot")))
                     Assert.True(process.WaitForExit(90000));
                 Assert.Contains("ac_net", File.ReadAllText(Path.Combine(folder, "out", StringTable.GetString749())));
+                // The indicator statistics runner: after the candle count, a row per catalog entry, each marked as giving the lines it declares.
+                using (Process process = StartProgram(folder, 5411, StringTable.GetString3168() + StringTable.GetString348(), StringTable.GetString3163() + Path.Combine(folder, "stats")))
+                    Assert.True(process.WaitForExit(90000));
+                string[] rows = File.ReadAllLines(Path.Combine(folder, "stats") + StringTable.GetString749()).Skip(1).ToArray();
+                Assert.Equal(Charting.IndicatorCatalog.Catalog.Count, rows.Count(row => row.StartsWith(StringTable.GetString3902())));
             }
             finally { broker.Stop(); Directory.Delete(folder, true); }
         }
