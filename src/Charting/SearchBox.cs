@@ -231,6 +231,9 @@ namespace Charting
             {
                 // Showing with the form as owner keeps the list above that form.
                 popup.Show(FindForm());
+                // Mono ignores ShowWithoutActivation and focuses the shown list, so the typing goes
+                // back to the box.
+                inputBox.Focus();
             }
         }
 

@@ -81,6 +81,23 @@ namespace App.Tests
             }
         }
 
+        [Fact]
+        public void ServerBoxKeepsTheTypingWhileItsListOpensAndListsTheDirectorysMatches()
+        {
+            using (var login = new LoginForm(new ZalvaRa.Terminal.TAyar { DizinUrl = "http://127.0.0.1:" + Port + "/dir" }))
+            {
+                login.Show();
+                var box = Field<SearchBox>(login, "serverBox");
+                var popup = (SuggestionPopup)Member(box, "popup");
+                // Three letters open the list with its pending note, then the directory search fills it.
+                box.SetInputText("Liv");
+                for (int i = 0; i < 200 && popup.Items.Count == 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                Assert.Equal(new[] { "StandIn-Live" }, popup.Items.Select(server => server.Ad));
+                Assert.True(((TextBox)Member(box, "inputBox")).Focused);
+                login.Close();
+            }
+        }
+
         static object Member(object target, string name)
         {
             var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
