@@ -200,7 +200,7 @@ namespace App.Tests
                     Assert.True(process.WaitForExit(90000));
                 Assert.Contains("ac_net", File.ReadAllText(Path.Combine(folder, "out", StringTable.GetString749())));
                 // The indicator statistics runner: after the candle count, a row per catalog entry, each marked as giving the lines it declares.
-                using (Process process = StartProgram(folder, 5411, StringTable.GetString3168() + StringTable.GetString348(), StringTable.GetString3163() + Path.Combine(folder, "stats")))
+                using (Process process = StartProgram(folder, port, StringTable.GetString3168() + StringTable.GetString348(), StringTable.GetString3163() + Path.Combine(folder, "stats")))
                     Assert.True(process.WaitForExit(90000));
                 string[] rows = File.ReadAllLines(Path.Combine(folder, "stats") + StringTable.GetString749()).Skip(1).ToArray();
                 Assert.Equal(Charting.IndicatorCatalog.Catalog.Count, rows.Count(row => row.StartsWith(StringTable.GetString3902())));
