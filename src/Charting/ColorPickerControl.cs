@@ -53,6 +53,7 @@ namespace Charting
         private readonly bool allowNone;
         private int selectedArgb = Color.Red.ToArgb();
         public ToolStripDropDown dropDown;
+        private ToolStripDropDown closedDropDown; // disposed once the next popup is shown
         /// <summary> Create instance. </summary>
         /// <param name="allowNone"> Whether None color available. </param>
         public ColorPickerControl(bool allowNone)
@@ -178,10 +179,11 @@ namespace Charting
                 Size = content.Size
             };
             popup.Items.Add(host); popup.Closed += delegate (object sender, ToolStripDropDownClosedEventArgs args) {
-                // The field is cleared only if no newer popup has replaced it. Disposal is posted
-                // so the popup is not disposed while it is still raising its own Closed event.
-                if (dropDown == popup) dropDown = null; BeginInvoke((Action) delegate () { try { popup.Dispose(); } catch { } }); }; dropDown = popup;
-            popup.Show(this, new Point(0, Height)); return popup;
+                // The field is cleared only if no newer popup has replaced it. Disposal waits for
+                // the next popup: Mono's message loop keeps a popup closed by a click in it as its
+                // keyboard capture and reads its handle on the next click.
+                if (dropDown == popup) dropDown = null; closedDropDown = popup; }; dropDown = popup;
+            popup.Show(this, new Point(0, Height)); if (closedDropDown != null) closedDropDown.Dispose(); return popup;
         }
         /// <summary> Show color dialog and set color. </summary>
         private void ShowColorDialog()

@@ -266,6 +266,30 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ColourChosenFromTheListIsSetAndTheNextClickStillRuns()
+        {
+            using (Form host = new Form())
+            {
+                ColorPickerControl picker = new ColorPickerControl(false);
+                host.Controls.Add(picker);
+                host.Shown += delegate
+                {
+                    picker.ShowSearchPopup();
+                    ListBox list = ((ToolStripControlHost)picker.dropDown.Items[0]).Control.Controls.OfType<ListBox>().Single();
+                    list.SelectedIndex = 2;
+                    typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+                    // The next click, through Mono's message loop, which reads its keyboard capture strip's handle on a mouse-down.
+                    Type message = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+                    typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null)
+                        .Invoke(null, new object[] { host.Handle, Enum.ToObject(message, 0x201), IntPtr.Zero, IntPtr.Zero });
+                    host.BeginInvoke((Action)delegate { picker.ShowSearchPopup(); host.Close(); });
+                };
+                host.ShowDialog();
+                Assert.Equal(ColorPickerControl.KnownColors[2].Value, picker.SelectedArgb);
+            }
+        }
+
+        [Fact]
         public void ItemListDeletesTheSelectedEntryAndShowsWhatIsLeft()
         {
             List<string> names = new List<string> { "MA", "RSI" };
