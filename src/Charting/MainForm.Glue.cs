@@ -316,9 +316,9 @@ namespace Charting
             DockHidden.DoubleClick += OnOpenClicked;
             DockHidden.KeyDown += OnGridKeyDown;
             DockHidden.ContextMenuStrip = SortableListView.BuildContextMenu(DockHidden, new ToolStripItem[] {
-                CreateMenuItem(StringTable.GetString221(), Keys.Insert, OnInsertClicked),
+                CreateMenuItemWithShortcutText(StringTable.GetString221(), Keys.Insert.ToString(), OnInsertClicked),
                 CreateMenuItem(StringTable.GetString770(), Keys.None, OnEditClicked),
-                CreateMenuItem(StringTable.GetString12(), Keys.Delete, OnDeleteClicked) });
+                CreateMenuItemWithShortcutText(StringTable.GetString12(), Keys.Delete.ToString(), OnDeleteClicked) });
             DockCenter = BuildGrid(StringTable.GetString4732() + "mailbox", "Subject", "From", "To", "Time");
             DockCenter.DoubleClick += OnPreviewActivated;
             DockCenter.KeyDown += OnPreviewKeyDown;

@@ -122,6 +122,38 @@ namespace App.Tests
             }
         }
 
+        /// <summary>Presses a key on a control as the message loop delivers it: the window's command keys (menu shortcuts) first, then the control.</summary>
+        static void Press(Control control, Keys key)
+        {
+            Message down = Message.Create(control.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+            if (!control.PreProcessMessage(ref down)) typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { down });
+        }
+
+        [Fact]
+        public void DeleteGoesToTheChartsSelectedObjectAndToTheMarketWatchNotToTheAlertsMenu()
+        {
+            var settings = new TAyar();
+            using (MainForm window = Open(settings))
+            {
+                var charts = (DocumentTabPanel)Member(window, "chartHost2");
+                Until(() => charts.ActiveDocument != null);
+                ChartPanel chart = charts.ActiveDocument;
+                var line = new NesneAyar { Tur = StringTable.GetString121() };
+                chart.Settings.Nesneler.Add(line);
+                chart.SelectedObject = line;
+                Press(chart, Keys.Delete);
+                Assert.Empty(chart.Settings.Nesneler);
+
+                var watch = (ListView)Member(window, "PrimaryPane");
+                Func<ListViewItem> pound = () => watch.Items.Cast<ListViewItem>().FirstOrDefault(row => row.Tag is Instrument && ((Instrument)row.Tag).DefaultName == "GBPUSD");
+                Until(() => pound() != null);
+                Select(pound());
+                Press(watch, Keys.Delete);
+                Assert.Equal(new[] { "GBPUSD" }, settings.GizliSemboller);
+                window.Close();
+            }
+        }
+
         [Fact]
         public void ExpertTrustedOnceIsRegisteredListedUnderTheArchiveAndFetchedBack()
         {
