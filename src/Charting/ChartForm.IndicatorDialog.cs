@@ -354,10 +354,10 @@ namespace Charting
     		});
 			rowTop=14;
 			System.Windows.Forms.TextBox levelsBox=new System.Windows.Forms.TextBox{Width=200};
-			// Levels are shown with invariant formatting so they read back the same way in the
-			// save below, whatever the UI culture.
+			// Levels are shown with invariant formatting and joined with ';' so they read back
+			// the same way in the save below, whatever the UI culture.
 			if(indicator.Seviyeler!=null)
-				levelsBox.Text=string.Join(Resources.StringTable.GetString1090(),System.Array.ConvertAll(indicator.Seviyeler,delegate(double level)
+				levelsBox.Text=string.Join(";",System.Array.ConvertAll(indicator.Seviyeler,delegate(double level)
                 {
                     return level.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
                 }));

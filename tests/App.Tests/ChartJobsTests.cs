@@ -117,6 +117,20 @@ namespace App.Tests
             Assert.Equal(background, other.Settings.Renk.Zemin);
         }
 
+        [Fact]
+        public void IndicatorLevelsAreKeptWhenItsSettingsAreReopenedAndOkIsPressed()
+        {
+            GostergeAyar rsi = IndicatorCatalog.CreateSettings("rsi");
+            rsi.Seviyeler = new[] { 25.0, 75.0 };
+            using (var form = new SettingsForm(rsi))
+            {
+                form.Show();
+                form.DialogResult = DialogResult.OK;
+                form.Close();
+            }
+            Assert.Equal(new[] { 25.0, 75.0 }, rsi.Seviyeler);
+        }
+
         static IEnumerable<Control> Controls(Control parent)
         {
             foreach (Control child in parent.Controls)
