@@ -555,9 +555,9 @@ namespace App {
         /// </summary>
         private static KumGirdi ToInput(ExpertCompiler.InputDescriptor descriptor) {
             return new KumGirdi { Alan = descriptor.FieldName, Ad = descriptor.DisplayName, Varsayilan = descriptor.Value, Statik = descriptor.IsStatic,
-                Tur = descriptor.ValueType == typeof(bool) ? "bool" : descriptor.ValueType.IsEnum ? "enum"
-                    : descriptor.ValueType == typeof(int) ? "int" : descriptor.ValueType == typeof(long) ? "long"
-                    : descriptor.ValueType == typeof(double) || descriptor.ValueType == typeof(float) ? "double"
+                Tur = descriptor.ValueType == typeof(bool) ? "bool" : descriptor.ValueType.IsEnum ? Resources.StringTable.YX()
+                    : descriptor.ValueType == typeof(int) ? Resources.StringTable.yF() : descriptor.ValueType == typeof(long) ? Resources.StringTable.yG()
+                    : descriptor.ValueType == typeof(double) || descriptor.ValueType == typeof(float) ? Resources.StringTable.yj()
                     : descriptor.ValueType == typeof(string) ? "string" : descriptor.ValueType.Name,
                 Secenekler = descriptor.ValueType.IsEnum ? Enum.GetNames(descriptor.ValueType) : new string[0] };
         }

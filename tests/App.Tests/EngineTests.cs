@@ -56,7 +56,7 @@ public class Sayac : Expert
             KumTanim tanim = motor.EaTanit(asm);
             Assert.Null(tanim.Meta.Hata);
             Assert.True(tanim.Betik);
-            Assert.Equal(new[] { "Carpan|Multiplier|2|int" }, tanim.Girdiler.Select(g => g.Alan + "|" + g.Ad + "|" + g.Varsayilan + "|" + g.Tur));
+            Assert.Equal(new[] { "Carpan|Multiplier|2|" + StringTable.yF() }, tanim.Girdiler.Select(g => g.Alan + "|" + g.Ad + "|" + g.Varsayilan + "|" + g.Tur));
 
             Assert.Null(motor.EaKur(1, asm, new Dictionary<string, string> { { "Carpan", "10" } }, null));
             var veri = new KumEaVeri { Symbol = new SembolAnlik { Kod = "X", Ad = "X", Tf = "M1" }, Hesap = new HesapAnlik(), Candles = Mumlar(3), BarCount = 3 };
@@ -66,6 +66,25 @@ public class Sayac : Expert
             Assert.True(GlobalDegiskenler.TryGet("t.start", out v)); Assert.Equal(3.5, v);
             Assert.True(GlobalDegiskenler.TryGet("t.tick", out v)); Assert.Equal(32.5, v);
             motor.EaBirak(1);
+        }
+
+        [Fact]
+        public void InputsDialogRefusesTextThatIsNotOfTheInputsType()
+        {
+            KumTanim tanim = SandboxHost.GetOrCreateMotor().EaTanit(Derle("Sayac", Source));
+            var ayar = new GostergeAyar();
+            using (var dialog = new SettingsDialog2(ayar, tanim, null))
+            {
+                dialog.Show();
+                dialog.Controls.OfType<System.Windows.Forms.TabControl>().Single().TabPages[1].Controls.OfType<System.Windows.Forms.DataGridView>().Single().Rows[0].Cells[1].Value = "abc";
+                bool warned = false;
+                ToolboxTests.OnDialog<System.Windows.Forms.Label>(message => { warned = true; message.Close(); });
+                dialog.DialogResult = System.Windows.Forms.DialogResult.OK;
+                dialog.Close();
+                Assert.True(warned);
+                Assert.True(dialog.Visible);
+                Assert.Null(ayar.Girdiler);
+            }
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace ZalvaRa.Terminal
                         Ad = g.DisplayName,
                         Varsayilan = g.Value,
                         Statik = g.IsStatic,
-                        Tur = g.ValueType == typeof(bool) ? "bool" : g.ValueType.IsEnum ? "enum" : g.ValueType == typeof(int) ? "int" : g.ValueType == typeof(long) ? "long" : (g.ValueType == typeof(double) || g.ValueType == typeof(float)) ? "double" : g.ValueType == typeof(string) ? "string" : g.ValueType.Name,
+                        Tur = g.ValueType == typeof(bool) ? "bool" : g.ValueType.IsEnum ? Resources.StringTable.YX() : g.ValueType == typeof(int) ? Resources.StringTable.yF() : g.ValueType == typeof(long) ? Resources.StringTable.yG() : (g.ValueType == typeof(double) || g.ValueType == typeof(float)) ? Resources.StringTable.yj() : g.ValueType == typeof(string) ? "string" : g.ValueType.Name,
                         Secenekler = g.ValueType.IsEnum ? Enum.GetNames(g.ValueType) : new string[0],
                     }).ToArray(),
                 };

@@ -16,8 +16,9 @@ namespace ZalvaRa.Terminal
     }
 
     /// <summary>
-    /// Bir girdi: Alan alan adı, Ad görünen ad, Varsayilan metin olarak değer, Tur "bool", "enum",
-    /// "int", "long", "double", "string" ya da tip adı, Secenekler enum adları.
+    /// Bir girdi: Alan alan adı, Ad görünen ad, Varsayilan metin olarak değer, Tur türün adı (enum,
+    /// int, long ve double için ayar penceresinin denetlediği adlar; "bool", "string" ya da tip
+    /// adı), Secenekler enum adları.
     /// </summary>
     [Serializable]
     public class KumGirdi
