@@ -274,15 +274,16 @@ namespace App.Tests
                 host.Controls.Add(picker);
                 host.Shown += delegate
                 {
+                    // A click through Mono's message loop, which reads its keyboard capture strip's handle on a mouse-down (and releases the strip).
+                    Type message = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+                    MethodInfo post = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null);
+                    Action click = () => post.Invoke(null, new object[] { host.Handle, Enum.ToObject(message, 0x201), IntPtr.Zero, IntPtr.Zero });
                     picker.ShowSearchPopup();
                     ListBox list = ((ToolStripControlHost)picker.dropDown.Items[0]).Control.Controls.OfType<ListBox>().Single();
                     list.SelectedIndex = 2;
                     typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
-                    // The next click, through Mono's message loop, which reads its keyboard capture strip's handle on a mouse-down.
-                    Type message = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
-                    typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null)
-                        .Invoke(null, new object[] { host.Handle, Enum.ToObject(message, 0x201), IntPtr.Zero, IntPtr.Zero });
-                    host.BeginInvoke((Action)delegate { picker.ShowSearchPopup(); host.Close(); });
+                    click();
+                    host.BeginInvoke((Action)delegate { picker.ShowSearchPopup(); click(); host.BeginInvoke((Action)host.Close); });
                 };
                 host.ShowDialog();
                 Assert.Equal(ColorPickerControl.KnownColors[2].Value, picker.SelectedArgb);
