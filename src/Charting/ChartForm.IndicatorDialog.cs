@@ -354,10 +354,10 @@ namespace Charting
     		});
 			rowTop=14;
 			System.Windows.Forms.TextBox levelsBox=new System.Windows.Forms.TextBox{Width=200};
-			// Levels are shown with invariant formatting and joined with ';' so they read back
-			// the same way in the save below, whatever the UI culture.
+			// Levels are shown with invariant formatting so they read back the same way in the
+			// save below, whatever the UI culture.
 			if(indicator.Seviyeler!=null)
-				levelsBox.Text=string.Join(";",System.Array.ConvertAll(indicator.Seviyeler,delegate(double level)
+				levelsBox.Text=string.Join(Resources.StringTable.GetString1090(),System.Array.ConvertAll(indicator.Seviyeler,delegate(double level)
                 {
                     return level.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
                 }));
@@ -368,9 +368,9 @@ namespace Charting
             {
 				System.Collections.Generic.List<double> levels=new System.Collections.Generic.List<double>();
                 double parsed;
-                // Both ';' and ',' split entries, so a decimal comma cannot be used; values need a
-                // '.' decimal point. Empty pieces are dropped.
-                string[] parts=levelsBox.Text.Split(new char[]{';',','},System.StringSplitOptions.RemoveEmptyEntries);
+                // The separator the box is filled with, ';' and ',' split entries, so a decimal comma
+                // cannot be used; values need a '.' decimal point. Empty pieces are dropped.
+                string[] parts=levelsBox.Text.Split(new string[]{Resources.StringTable.GetString1090(),";",","},System.StringSplitOptions.RemoveEmptyEntries);
                 for(int i=0;i<parts.Length;i++)
                 {
                     string part = parts[i];
