@@ -208,7 +208,8 @@ namespace Charting
                     Instrument instrument = itemCatalog.Find(pair.Key);
                     if (instrument != null)
                     {
-                        instrument.RecordPosition(pair.Value.Key, pair.Value.Value);
+                        // The stream's price is the bid, recorded as Instrument.UpdatePosition does.
+                        instrument.RecordPosition(pair.Value.Key - instrument.PointOffset, pair.Value.Value);
                         changed.Add(pair.Key);
                     }
                 }

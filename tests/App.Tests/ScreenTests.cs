@@ -141,6 +141,26 @@ namespace App.Tests
         }
 
         [Fact]
+        public void PricesFromTheEventStreamLandWhereTheInstrumentListPutsThem()
+        {
+            using (var window = MainWindow(new ZalvaRa.Terminal.TAyar()))
+            {
+                window.Show();
+                var instruments = (InstrumentSet)Member(window, "itemCatalog");
+                for (int i = 0; i < 800 && instruments.Find("XAUUSD") == null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                Instrument gold = instruments.Find("XAUUSD");
+                // The list's price first, then the stream's ticks, one a second.
+                long listed = gold.LastTimestamp;
+                for (int i = 0; i < 800 && gold.LastTimestamp <= listed; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                var list = new InstrumentSet();
+                list.Refresh(JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(((ApiSession)Member(window, "session")).apiClient.Get(StringTable.aHa())), StringTable.aHB())));
+                // Gold's PointOffset is 23.5, far beyond a few seconds' moves.
+                Assert.InRange(gold.Mid, list.Find("XAUUSD").Mid - 1, list.Find("XAUUSD").Mid + 1);
+                window.Close();
+            }
+        }
+
+        [Fact]
         public void NavigatorListsTheSignedInAccountOnceThoughTheLastLoginFormSignInWasAnother()
         {
             var settings = new ZalvaRa.Terminal.TAyar { SonEmail = "admin@example.com" };
