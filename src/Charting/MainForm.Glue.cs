@@ -385,7 +385,7 @@ namespace Charting
                 {
                     JsonHelper.GetString(row, StringTable.GetString661()),
                     Formatter.FormatTimestamp(JsonHelper.GetDouble(row, StringTable.GetString1247())),
-                    FormatLabel(JsonHelper.GetString(row, StringTable.GetString654()), null),
+                    FormatLabel(JsonHelper.GetString(row, pending ? StringTable.GetString658() : StringTable.GetString654()), null),
                     FormatValue(JsonHelper.GetDouble(row, StringTable.GetString353()), instrument != null ? instrument.Multiplier : 1d),
                     JsonHelper.GetString(row, StringTable.GetString386()),
                     Formatter.FormatFixed(JsonHelper.GetDouble(row, StringTable.GetString1239()), decimals),

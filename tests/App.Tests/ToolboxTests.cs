@@ -123,6 +123,21 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TradeGridShowsAPendingOrdersType()
+        {
+            session.apiClient.Post(StringTable.GetString1059(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.1 } });
+            string limit = StringTable.GetString657() + StringTable.GetString1222();
+            session.apiClient.Post(StringTable.GetString2487(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString658(), limit }, { StringTable.GetString353(), 0.1 }, { StringTable.GetString659(), 1.0 } });
+            using (MainForm window = Open(new TAyar()))
+            {
+                var trades = (ListView)Member(window, "DockLeft");
+                Until(() => trades.Items.Count == 3);
+                Assert.Equal(Translations.Translate(limit), trades.Items[1].SubItems[2].Text);
+                window.Close();
+            }
+        }
+
+        [Fact]
         public void ExpertTrustedOnceIsRegisteredListedUnderTheArchiveAndFetchedBack()
         {
             string source = "public class Kayit : ZalvaRa.Ea.Expert { public override void OnTick() { } }";
