@@ -118,7 +118,7 @@ namespace Charting
             FocusedItem = DockRight.CreateItem(StringTable.GetString18(), StringTable.GetString759());
             DockRight.EndUpdate();
             RefreshGridIfReady((SortableListView) DockRight);
-            UpdateSummary();
+            UpdateSummary(accumulator.AbsoluteTotals.Values);
         }
 
         private ToolStripMenuItem CreateGroupedMenuItem(string key, string text, Action action)

@@ -500,11 +500,9 @@ namespace Charting
         /// <summary>
         /// The exposure page's last row totals the absolute sizes.
         /// </summary>
-        private void UpdateSummary()
+        private void UpdateSummary(IEnumerable<double> sizes)
         {
-            double total = 0;
-            foreach (ListViewItem item in DockRight.Items)
-                if (item != FocusedItem && item.Tag is string && item.SubItems.Count > 3) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
+            double total = sizes.Sum(size => Math.Abs(size));
             if (FocusedItem != null && FocusedItem.SubItems.Count > 3)
                 SortableListView.SetSubItemText(FocusedItem, 3, Formatter.FormatNumber(total), false);
         }

@@ -123,7 +123,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void TradeGridShowsAPendingOrdersType()
+        public void TradeGridShowsAPendingOrdersTypeAndTheExposureTotalsItsSizes()
         {
             session.apiClient.Post(StringTable.GetString1059(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.1 } });
             string limit = StringTable.GetString657() + StringTable.GetString1222();
@@ -133,6 +133,7 @@ namespace App.Tests
                 var trades = (ListView)Member(window, "DockLeft");
                 Until(() => trades.Items.Count == 3);
                 Assert.Equal(Translations.Translate(limit), trades.Items[1].SubItems[2].Text);
+                Assert.NotEqual(Formatter.FormatNumber(double.NaN), ((ListViewItem)Member(window, "FocusedItem")).SubItems[3].Text);
                 window.Close();
             }
         }
