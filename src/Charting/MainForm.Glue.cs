@@ -365,14 +365,15 @@ namespace Charting
         }
 
         /// <summary>
-        /// Rebuilds the trade grid from the account snapshot: open positions, then pending orders,
-        /// then the account summary row, which SelectedItem keeps.
+        /// Refreshes the trade grid from the account snapshot: open positions, then pending orders,
+        /// then the account summary row, which SelectedItem keeps. A row stays in place while its
+        /// order number is in the snapshot, so its selection survives a poll; new rows go below.
         /// </summary>
         private void RefreshItems()
         {
             if (DockLeft == null || DockLeft.IsDisposed) return;
             DockLeft.BeginUpdate();
-            DockLeft.Items.Clear();
+            List<ListViewItem> old = DockLeft.Items.Cast<ListViewItem>().ToList();
             double profit = 0;
             foreach (Dictionary<string, object> row in BuildChartDataRows())
             {
@@ -381,7 +382,7 @@ namespace Charting
                 bool pending = JsonHelper.GetBool(row, StringTable.GetString584());
                 double rowProfit = pending ? 0 : EvaluateCurrent(row);
                 if (!double.IsNaN(rowProfit)) profit += rowProfit;
-                ListViewItem item = DockLeft.AddRow(new[]
+                string[] values = new[]
                 {
                     JsonHelper.GetString(row, StringTable.GetString661()),
                     Formatter.FormatTimestamp(JsonHelper.GetDouble(row, StringTable.GetString1247())),
@@ -395,11 +396,15 @@ namespace Charting
                     Formatter.FormatNumber(JsonHelper.GetDouble(row, StringTable.GetString1241())),
                     Formatter.FormatNumber(JsonHelper.GetDouble(row, StringTable.GetString1240())),
                     pending || double.IsNaN(rowProfit) ? StringTable.GetString18() : Formatter.FormatNumber(rowProfit)
-                }, row);
+                };
+                ListViewItem item = old.FirstOrDefault(kept => kept.Tag is Dictionary<string, object> && kept.Text == values[0]);
+                if (item == null) item = DockLeft.AddRow(values, row);
+                else { old.Remove(item); item.Tag = row; for (int i = 0; i < values.Length; i++) SortableListView.SetSubItemText(item, i, values[i], false); }
                 item.UseItemStyleForSubItems = false;
                 item.ImageKey = JsonHelper.GetString(row, StringTable.GetString654()) == StringTable.GetString650() ? StringTable.GetString761() : StringTable.GetString760();
                 item.SubItems[11].ForeColor = rowProfit >= 0 ? ChartLineColor : ChartBackColor;
             }
+            foreach (ListViewItem gone in old) DockLeft.Items.Remove(gone);
             SelectedItem = DockLeft.CreateItem(Translations.Translate(StringTable.GetString1314()), Formatter.FormatNumber(profit));
             DockLeft.EndUpdate();
             RefreshGridIfReady(DockLeft);

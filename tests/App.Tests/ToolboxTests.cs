@@ -123,7 +123,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void TradeGridShowsAPendingOrdersTypeAndTheExposureTotalsItsSizes()
+        public void TradeGridShowsAPendingOrdersTypeTheExposureTotalsItsSizesAndTheSelectedRowStaysThroughAPoll()
         {
             session.apiClient.Post(StringTable.GetString1059(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.1 } });
             string limit = StringTable.GetString657() + StringTable.GetString1222();
@@ -134,6 +134,13 @@ namespace App.Tests
                 Until(() => trades.Items.Count == 3);
                 Assert.Equal(Translations.Translate(limit), trades.Items[1].SubItems[2].Text);
                 Assert.NotEqual(Formatter.FormatNumber(double.NaN), ((ListViewItem)Member(window, "FocusedItem")).SubItems[3].Text);
+                ListViewItem position = trades.Items[0];
+                Select(position);
+                // The 15-second status poll brings a new snapshot.
+                object before = Member(window, "StateMap");
+                Call(window, "AppSettings");
+                Until(() => Member(window, "StateMap") != before);
+                Assert.Same(position, trades.SelectedItems.Cast<ListViewItem>().Single());
                 window.Close();
             }
         }
