@@ -225,11 +225,11 @@ namespace Charting
 
         private void ToggleListViews()
         {
-            // Exactly one of the two lists is visible, chosen by whether GecmisKip equals
-            // GetString1122. The visible one is brought to the front.
-            DockTop.Visible = settings.GecmisKip != StringTable.GetString1122();
-            FocusedPane.Visible = settings.GecmisKip == StringTable.GetString1122();
-            (settings.GecmisKip == StringTable.GetString1122() ? FocusedPane : DockTop).BringToFront();
+            // Exactly one of the two lists is visible, chosen by whether GecmisKip equals kP, the
+            // view whose menu item reloads the transactions. The visible one is brought to the front.
+            DockTop.Visible = settings.GecmisKip != StringTable.kP();
+            FocusedPane.Visible = settings.GecmisKip == StringTable.kP();
+            (settings.GecmisKip == StringTable.kP() ? FocusedPane : DockTop).BringToFront();
             UpdateMenuChecks();
         }
 

@@ -146,6 +146,23 @@ namespace App.Tests
         }
 
         [Fact]
+        public void HistorysMenuItemThatReloadsTheTransactionsShowsTheDealsWithTheDepositAndTheOtherBringsBackTheTrades()
+        {
+            using (MainForm window = Open(new TAyar()))
+            {
+                var trades = (ListView)Member(window, "DockTop");
+                var deals = (ListView)Member(window, "FocusedPane");
+                ((TabbedPanel)Member(window, "BackupWorkspace")).SelectPage(2);
+                trades.ContextMenuStrip.Items[3].PerformClick();
+                Until(() => deals.Visible && deals.Items.Count > 0);
+                Assert.False(trades.Visible);
+                trades.ContextMenuStrip.Items[2].PerformClick();
+                Assert.True(trades.Visible && !deals.Visible);
+                window.Close();
+            }
+        }
+
+        [Fact]
         public void ExpertTrustedOnceIsRegisteredListedUnderTheArchiveAndFetchedBack()
         {
             string source = "public class Kayit : ZalvaRa.Ea.Expert { public override void OnTick() { } }";
