@@ -132,11 +132,11 @@ namespace Charting
 				// every message.
 				foreach (string message in messages.Take(50))
 				{
-					AddLogEntry(Translations.Translate(StringTable.GetString915()), message, message.Contains(StringTable.GetString916()) ? StringTable.GetString409() : StringTable.GetString320());
+					AppendLogEntry(Translations.Translate(StringTable.GetString915()), message, message.Contains(StringTable.GetString916()) ? StringTable.GetString409() : StringTable.GetString320());
 				}
 				string source = Translations.Translate(StringTable.GetString915());
 				string summary = string.Format(StringTable.GetString917(), context.FileName, errorCount, Translations.Translate(StringTable.GetString918()), warningCount, Translations.Translate(StringTable.GetString919()), stopwatch.ElapsedMilliseconds);
-				AddLogEntry(source, summary, result == null ? StringTable.GetString320() : StringTable.GetString324());
+				AppendLogEntry(source, summary, result == null ? StringTable.GetString320() : StringTable.GetString324());
 				// During a refresh the toolbox is not forced open, even when the load fails.
 				if (result == null && !IsRefreshing)
 				{
@@ -189,7 +189,7 @@ namespace Charting
 			OzelSonuc meta = definition.Meta;
 			if (meta.Hata != null)
 			{
-				AddLogEntry(Path.GetFileNameWithoutExtension(indicator.Dosya), meta.Hata, StringTable.GetString320());
+				AppendLogEntry(Path.GetFileNameWithoutExtension(indicator.Dosya), meta.Hata, StringTable.GetString320());
 				MessageDialogs.Show(this, meta.Hata, Path.GetFileNameWithoutExtension(indicator.Dosya), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return false;
 			}

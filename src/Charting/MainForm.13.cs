@@ -480,13 +480,13 @@ namespace Charting
             Aliases[dosya] = (sonuc == null) ? StringTable.GetString320() : (string)null;
 
             TabOrder = altin;
-            // Kapsamlı hatayı Gunluk sekmesine otomatik olarak yaz
+            // Kapsamlı hatayı Uzmanlar sekmesine otomatik olarak yaz
             if (zorla || sonuc == null || indeks > 0)
             {
-                foreach (var x2 in altin.Take(50)) AddLogEntry(Translations.Translate("Terminal"), x2, x2.Contains("[ozel]") ? StringTable.dw() : StringTable.GetString320());
+                foreach (var x2 in altin.Take(50)) AppendLogEntry(Translations.Translate("Terminal"), x2, x2.Contains("[ozel]") ? StringTable.dw() : StringTable.GetString320());
                 string baslik = Translations.Translate("Terminal");
                 string iletisim = string.Format(StringTable.mU(), dosya, toplam, Translations.Translate("Cokusu"), indeks, Translations.Translate("MsAdim"), sw.ElapsedMilliseconds);
-                AddLogEntry(baslik, iletisim, (sonuc == null) ? StringTable.GetString320() : StringTable.GetString324());
+                AppendLogEntry(baslik, iletisim, (sonuc == null) ? StringTable.GetString320() : StringTable.GetString324());
                 // A failure outside a refresh opens the toolbox so the messages are visible.
                 if (sonuc == null && !IsRefreshing) { settings.ToolboxAcik = true; ApplyPanelVisibility(); BackupWorkspace.SelectPage(8); }
             }

@@ -405,7 +405,11 @@ namespace Charting
             this.UpdateAlgoButton();
         }
 
-        public void AddLogEntry(string source, string message, string level)
+        /// <summary>
+        /// The Experts page (DockPinned): programs' output, their trade results and the messages of
+        /// loading them; the terminal's own entries go to AddLogEntry.
+        /// </summary>
+        public void AppendLogEntry(string source, string message, string level)
         {
             // When the list is gone, the entry is written neither to screen nor to disk.
             if (this.DockPinned == null || this.DockPinned.IsDisposed) { return; }

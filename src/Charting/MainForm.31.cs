@@ -512,7 +512,7 @@ namespace Charting
 
             public void Execute()
             {
-                Owner.AddLogEntry(Printer.ProgramName + StringTable.GetString172() + Printer.Chart.GetTitle() + StringTable.GetString174(), Caption, Detail);
+                Owner.AppendLogEntry(Printer.ProgramName + StringTable.GetString172() + Printer.Chart.GetTitle() + StringTable.GetString174(), Caption, Detail);
             }
         }
 
@@ -524,7 +524,7 @@ namespace Charting
 
             public void Run()
             {
-                Owner.AddLogEntry(Translations.Translate(StringTable.Gj()), Path, Label);
+                Owner.AppendLogEntry(Translations.Translate(StringTable.Gj()), Path, Label);
             }
         }
 

@@ -292,7 +292,11 @@ namespace Charting
             this.ClockLabel.ToolTipText = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), (this.LastRefreshMs >= 0L) ? string.Concat(StringTable.GetString21(), this.LastRefreshMs, StringTable.dv()) : StringTable.GetString18(), StringTable.GetString21(), this.session.apiClient.RequestCount, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
         }
 
-        public void AppendLogEntry(string source, string message, string kind)
+        /// <summary>
+        /// The Journal page (DockSpare): the terminal's own entries, order results among them,
+        /// which WriteLogFile reads back. Programs' output goes to AppendLogEntry.
+        /// </summary>
+        public void AddLogEntry(string source, string message, string kind)
         {
             if ((this.DockSpare != null) && !this.DockSpare.IsDisposed)
             {
