@@ -245,7 +245,7 @@ namespace Charting
             if (!IsClosing)
             {
                 this.ActiveIndex++;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(this.RefreshSnapshot));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(this.CacheSnapshot));
                 // Ticks alternate: three of every four queue RunBackgroundRefresh and the fourth
                 // starts a cache sync check. Tick 40 runs the sync check and both the detail and
                 // summary queries, but not the background refresh.

@@ -449,24 +449,14 @@ namespace Charting
             bookedBalance = balance;
         }
 
-        private void RefreshSnapshot(object state)
-        {
-            try
-            {
-                Dictionary<string, object> snapshot = session.GetStatusWithRetry();
-                if (snapshot != null)
-                    lock (cacheLock) LatestSnapshot = snapshot;
-            }
-            catch (Exception ex)
-            {
-                LastMessage = ex.Message;
-            }
-        }
-
+        /// <summary>
+        /// A failed heartbeat is sent again on a later tick, as CacheSnapshot polls again; the
+        /// status bar's connection item follows the event stream (LastMessage), not these calls.
+        /// </summary>
         private void RunBackgroundRefresh(object state)
         {
             try { session.SendHeartbeat(); }
-            catch (Exception ex) { LastMessage = ex.Message; }
+            catch { }
         }
 
         private void RunInBackground<T>(Func<T> producer, Action<T> consumer) where T : class

@@ -54,6 +54,14 @@ namespace App.Tests
                     for (DateTime until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !status.Text.StartsWith(traffic); Thread.Sleep(20))
                         Application.DoEvents();
                     Assert.StartsWith(traffic, status.Text);
+                    // A status poll that fails (no server at the requests' address) leaves the item to the stream.
+                    string url = session.apiClient.BaseUrl;
+                    session.apiClient.BaseUrl = "http://127.0.0.1:9/api";
+                    typeof(MainForm).GetMethod("AppSettings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(window, null);
+                    for (DateTime until = DateTime.Now.AddSeconds(3); DateTime.Now < until; Thread.Sleep(20))
+                        Application.DoEvents();
+                    session.apiClient.BaseUrl = url;
+                    Assert.StartsWith(traffic, status.Text);
                     int width = (window.WindowState == FormWindowState.Normal ? window.Bounds : window.RestoreBounds).Width;
                     window.Close();
                     Application.DoEvents();
