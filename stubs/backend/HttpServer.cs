@@ -122,6 +122,10 @@ namespace Backend
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(result == null ? "" : Json.Serialize(result));
                 context.Response.StatusCode = status;
+                // Mono's HttpListener drops a kept-alive connection after 15 s idle, the client's
+                // poll interval, so a poll could go out on a connection being closed; each reply
+                // closes its connection instead.
+                context.Response.KeepAlive = false;
                 context.Response.ContentType = S.Of("To");
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
