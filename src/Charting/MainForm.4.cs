@@ -208,7 +208,8 @@ namespace Charting
                     Instrument instrument = itemCatalog.Find(pair.Key);
                     if (instrument != null)
                     {
-                        instrument.RecordPosition(pair.Value.Key, pair.Value.Value);
+                        // The stream's price is the bid, recorded as Instrument.UpdatePosition does.
+                        instrument.RecordPosition(pair.Value.Key - instrument.PointOffset, pair.Value.Value);
                         changed.Add(pair.Key);
                     }
                 }
@@ -244,7 +245,7 @@ namespace Charting
             if (!IsClosing)
             {
                 this.ActiveIndex++;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(this.RefreshSnapshot));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(this.CacheSnapshot));
                 // Ticks alternate: three of every four queue RunBackgroundRefresh and the fourth
                 // starts a cache sync check. Tick 40 runs the sync check and both the detail and
                 // summary queries, but not the background refresh.
@@ -291,7 +292,11 @@ namespace Charting
             this.ClockLabel.ToolTipText = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), (this.LastRefreshMs >= 0L) ? string.Concat(StringTable.GetString21(), this.LastRefreshMs, StringTable.dv()) : StringTable.GetString18(), StringTable.GetString21(), this.session.apiClient.RequestCount, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
         }
 
-        public void AppendLogEntry(string source, string message, string kind)
+        /// <summary>
+        /// The Journal page (DockSpare): the terminal's own entries, order results among them,
+        /// which WriteLogFile reads back. Programs' output goes to AppendLogEntry.
+        /// </summary>
+        public void AddLogEntry(string source, string message, string kind)
         {
             if ((this.DockSpare != null) && !this.DockSpare.IsDisposed)
             {

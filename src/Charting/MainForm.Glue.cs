@@ -365,14 +365,15 @@ namespace Charting
         }
 
         /// <summary>
-        /// Rebuilds the trade grid from the account snapshot: open positions, then pending orders,
-        /// then the account summary row, which SelectedItem keeps.
+        /// Refreshes the trade grid from the account snapshot: open positions, then pending orders,
+        /// then the account summary row, which SelectedItem keeps. A row stays in place while its
+        /// order number is in the snapshot, so its selection survives a poll; new rows go below.
         /// </summary>
         private void RefreshItems()
         {
             if (DockLeft == null || DockLeft.IsDisposed) return;
             DockLeft.BeginUpdate();
-            DockLeft.Items.Clear();
+            List<ListViewItem> old = DockLeft.Items.Cast<ListViewItem>().ToList();
             double profit = 0;
             foreach (Dictionary<string, object> row in BuildChartDataRows())
             {
@@ -381,11 +382,11 @@ namespace Charting
                 bool pending = JsonHelper.GetBool(row, StringTable.GetString584());
                 double rowProfit = pending ? 0 : EvaluateCurrent(row);
                 if (!double.IsNaN(rowProfit)) profit += rowProfit;
-                ListViewItem item = DockLeft.AddRow(new[]
+                string[] values = new[]
                 {
                     JsonHelper.GetString(row, StringTable.GetString661()),
                     Formatter.FormatTimestamp(JsonHelper.GetDouble(row, StringTable.GetString1247())),
-                    FormatLabel(JsonHelper.GetString(row, StringTable.GetString654()), null),
+                    FormatLabel(JsonHelper.GetString(row, pending ? StringTable.GetString658() : StringTable.GetString654()), null),
                     FormatValue(JsonHelper.GetDouble(row, StringTable.GetString353()), instrument != null ? instrument.Multiplier : 1d),
                     JsonHelper.GetString(row, StringTable.GetString386()),
                     Formatter.FormatFixed(JsonHelper.GetDouble(row, StringTable.GetString1239()), decimals),
@@ -395,11 +396,15 @@ namespace Charting
                     Formatter.FormatNumber(JsonHelper.GetDouble(row, StringTable.GetString1241())),
                     Formatter.FormatNumber(JsonHelper.GetDouble(row, StringTable.GetString1240())),
                     pending || double.IsNaN(rowProfit) ? StringTable.GetString18() : Formatter.FormatNumber(rowProfit)
-                }, row);
+                };
+                ListViewItem item = old.FirstOrDefault(kept => kept.Tag is Dictionary<string, object> && kept.Text == values[0]);
+                if (item == null) item = DockLeft.AddRow(values, row);
+                else { old.Remove(item); item.Tag = row; for (int i = 0; i < values.Length; i++) SortableListView.SetSubItemText(item, i, values[i], false); }
                 item.UseItemStyleForSubItems = false;
                 item.ImageKey = JsonHelper.GetString(row, StringTable.GetString654()) == StringTable.GetString650() ? StringTable.GetString761() : StringTable.GetString760();
                 item.SubItems[11].ForeColor = rowProfit >= 0 ? ChartLineColor : ChartBackColor;
             }
+            foreach (ListViewItem gone in old) DockLeft.Items.Remove(gone);
             SelectedItem = DockLeft.CreateItem(Translations.Translate(StringTable.GetString1314()), Formatter.FormatNumber(profit));
             DockLeft.EndUpdate();
             RefreshGridIfReady(DockLeft);
@@ -444,24 +449,14 @@ namespace Charting
             bookedBalance = balance;
         }
 
-        private void RefreshSnapshot(object state)
-        {
-            try
-            {
-                Dictionary<string, object> snapshot = session.GetStatusWithRetry();
-                if (snapshot != null)
-                    lock (cacheLock) LatestSnapshot = snapshot;
-            }
-            catch (Exception ex)
-            {
-                LastMessage = ex.Message;
-            }
-        }
-
+        /// <summary>
+        /// A failed heartbeat is sent again on a later tick, as CacheSnapshot polls again; the
+        /// status bar's connection item follows the event stream (LastMessage), not these calls.
+        /// </summary>
         private void RunBackgroundRefresh(object state)
         {
             try { session.SendHeartbeat(); }
-            catch (Exception ex) { LastMessage = ex.Message; }
+            catch { }
         }
 
         private void RunInBackground<T>(Func<T> producer, Action<T> consumer) where T : class
@@ -500,11 +495,9 @@ namespace Charting
         /// <summary>
         /// The exposure page's last row totals the absolute sizes.
         /// </summary>
-        private void UpdateSummary()
+        private void UpdateSummary(IEnumerable<double> sizes)
         {
-            double total = 0;
-            foreach (ListViewItem item in DockRight.Items)
-                if (item != FocusedItem && item.Tag is string && item.SubItems.Count > 3) total += Math.Abs(Formatter.ParseNumber(item.SubItems[3].Text, 0));
+            double total = sizes.Sum(size => Math.Abs(size));
             if (FocusedItem != null && FocusedItem.SubItems.Count > 3)
                 SortableListView.SetSubItemText(FocusedItem, 3, Formatter.FormatNumber(total), false);
         }

@@ -155,6 +155,64 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TradeGridShowsAPendingOrdersTypeTheExposureTotalsItsSizesAndTheSelectedRowStaysThroughAPoll()
+        {
+            session.apiClient.Post(StringTable.GetString1059(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 0.1 } });
+            string limit = StringTable.GetString657() + StringTable.GetString1222();
+            session.apiClient.Post(StringTable.GetString2487(), new System.Collections.Generic.Dictionary<string, object> { { StringTable.GetString386(), "EURUSD" }, { StringTable.GetString658(), limit }, { StringTable.GetString353(), 0.1 }, { StringTable.GetString659(), 1.0 } });
+            using (MainForm window = Open(new TAyar()))
+            {
+                var trades = (ListView)Member(window, "DockLeft");
+                Until(() => trades.Items.Count == 3);
+                Assert.Equal(Translations.Translate(limit), trades.Items[1].SubItems[2].Text);
+                Assert.NotEqual(Formatter.FormatNumber(double.NaN), ((ListViewItem)Member(window, "FocusedItem")).SubItems[3].Text);
+                ListViewItem position = trades.Items[0];
+                Select(position);
+                // The 15-second status poll brings a new snapshot.
+                object before = Member(window, "StateMap");
+                Call(window, "AppSettings");
+                Until(() => Member(window, "StateMap") != before);
+                Assert.Same(position, trades.SelectedItems.Cast<ListViewItem>().Single());
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void TheTerminalsEntriesShowInTheJournalTabAndAnExpertsInTheExpertsTab()
+        {
+            using (MainForm window = Open(new TAyar()))
+            {
+                var pages = (TabbedPanel)Member(window, "BackupWorkspace");
+                Func<string, string[]> tab = name => ((ListView)pages.GetPageControl(pages.GetPageTexts().ToList().IndexOf(Translations.Translate(name)))).Items.Cast<ListViewItem>().Select(row => row.SubItems[2].Text).ToArray();
+                // An order's result as the order window reports it, and an expert's as its monitor raises it.
+                window.NotifyUser("sent by hand", null, 0);
+                ((AccountMonitor)Member(window, "Selection")).RaiseMessageLogged("sent by the expert", StringTable.GetString324());
+                Until(() => tab("Experts").Contains("sent by the expert"));
+                Assert.Contains(tab("Journal"), text => text.Contains("sent by hand"));
+                Assert.DoesNotContain(tab("Journal"), text => text.Contains("sent by the expert"));
+                Assert.DoesNotContain(tab("Experts"), text => text.Contains("sent by hand"));
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void HistorysMenuItemThatReloadsTheTransactionsShowsTheDealsWithTheDepositAndTheOtherBringsBackTheTrades()
+        {
+            using (MainForm window = Open(new TAyar()))
+            {
+                var trades = (ListView)Member(window, "DockTop");
+                var deals = (ListView)Member(window, "FocusedPane");
+                ((TabbedPanel)Member(window, "BackupWorkspace")).SelectPage(2);
+                trades.ContextMenuStrip.Items[3].PerformClick();
+                Until(() => deals.Visible && deals.Items.Count > 0);
+                Assert.False(trades.Visible);
+                trades.ContextMenuStrip.Items[2].PerformClick();
+                Assert.True(trades.Visible && !deals.Visible);
+                window.Close();
+            }
+        }
+
+        [Fact]
         public void ExpertTrustedOnceIsRegisteredListedUnderTheArchiveAndFetchedBack()
         {
             string source = "public class Kayit : ZalvaRa.Ea.Expert { public override void OnTick() { } }";
