@@ -19,6 +19,7 @@ namespace App
         public long RequestCount;        // запросов (метрика трафика)
         public long BytesReceived;       // входящих символов (метрика трафика)
         volatile bool stopRequested;
+        volatile int streamGen;
         public Func<string> TokenProvider;
         public Func<string, ApiException, bool> UnauthorizedHandler; // (path, ошибка) → true: повторить запрос
 
@@ -173,7 +174,7 @@ namespace App
             if (obj == null || !obj.ContainsKey(StringTable.agR())) throw new ApiException(0, StringTable.aHO(), obj);
             SessionToken = Convert.ToString(obj[StringTable.agR()]);
             UserId = username;
-            UserName = password;
+            UserName = username;
             Profile = JsonHelper.AsDictionary(Get(StringTable.aHo()));
             Formatter.IsScaled = JsonHelper.GetBool(Profile, StringTable.agW()) || System.Environment.GetEnvironmentVariable(StringTable.agw()) == StringTable.Oh();
             DebugLog.Log(StringTable.aHP());
@@ -193,8 +194,9 @@ namespace App
         public void StartStreamWith(Func<string> makeUrl, Action<string,object> onEvent, Action<string> onStatus)
         {
             stopRequested = false;
+            int gen = ++streamGen;
             var th = new Thread(delegate() {
-                while (!stopRequested) {
+                while (!stopRequested && gen == streamGen) {
                     try {
                         var r = Req(makeUrl(), StringTable.afA());
                         r.Timeout = -1; r.ReadWriteTimeout = -1; r.Accept = StringTable.GetString4905();
@@ -202,7 +204,7 @@ namespace App
                         using (var sr = new StreamReader(resp.GetResponseStream(), Encoding.UTF8)) {
                             onStatus(StringTable.dT());
                             string line;
-                            while (!stopRequested && (line = sr.ReadLine()) != null) {
+                            while (!stopRequested && gen == streamGen && (line = sr.ReadLine()) != null) {
                                 if (!line.StartsWith(StringTable.GetString4827())) continue;
                                 Interlocked.Add(ref BytesReceived, line.Length);
                                 Dictionary<string, object> d = null;
@@ -212,16 +214,17 @@ namespace App
                             }
                         }
                     } catch (WebException wx) {
-                        if (!stopRequested) onStatus(StringTable.GetString4907() + wx.Message);
+                        if (!stopRequested && gen == streamGen) onStatus(StringTable.GetString4907() + wx.Message);
                         var hr = wx.Response as HttpWebResponse;
                         var hook = UnauthorizedHandler;
-                        if (!stopRequested && hook != null && hr != null && hr.StatusCode == HttpStatusCode.Unauthorized) {
+                        if (!stopRequested && gen == streamGen && hook != null && hr != null && hr.StatusCode == HttpStatusCode.Unauthorized) {
                             Dictionary<string, object> payload = null;
                             try { payload = JsonHelper.AsDictionary(Read(hr)); } catch { }
                             try { hook(StringTable.GetString4908(), new ApiException(401, wx.Message, payload)); } catch { }
                         }
-                    } catch (Exception ex) { if (!stopRequested) onStatus(StringTable.GetString4907() + ex.Message); }
-                    if (!stopRequested) { onStatus(StringTable.GetString165()); Thread.Sleep(3000); }
+                        if (wx.Response != null) wx.Response.Close();
+                    } catch (Exception ex) { if (!stopRequested && gen == streamGen) onStatus(StringTable.GetString4907() + ex.Message); }
+                    if (!stopRequested && gen == streamGen) { onStatus(StringTable.GetString165()); Thread.Sleep(3000); }
                 }
             });
             th.IsBackground = true; th.Start();
