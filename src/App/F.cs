@@ -322,13 +322,16 @@ namespace App
         {
             if (IsUsd(currency)) return 1;
             if (string.IsNullOrEmpty(currency)) return 0;
-            foreach (Instrument instrument in Instruments.Values)
+            lock (SyncRoot)
             {
-                if (instrument.Volume <= 0) continue;
-                // The first quoted pair against USD in either direction wins. A USD/X pair is
-                // inverted, so a Volume of 150 gives 1/150.
-                if (instrument.BaseCurrency == currency && IsUsd(instrument.QuoteCurrency)) return instrument.Volume;
-                if (IsUsd(instrument.BaseCurrency) && instrument.QuoteCurrency == currency) return 1 / instrument.Volume;
+                foreach (Instrument instrument in Instruments.Values)
+                {
+                    if (instrument.Volume <= 0) continue;
+                    // The first quoted pair against USD in either direction wins. A USD/X pair is
+                    // inverted, so a Volume of 150 gives 1/150.
+                    if (instrument.BaseCurrency == currency && IsUsd(instrument.QuoteCurrency)) return instrument.Volume;
+                    if (IsUsd(instrument.BaseCurrency) && instrument.QuoteCurrency == currency) return 1 / instrument.Volume;
+                }
             }
             return 0;
         }
