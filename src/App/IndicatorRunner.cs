@@ -544,6 +544,7 @@ namespace App {
             lastBarCount = 0;
             if (previous == null) return;
             SafeRun(delegate {
+                MqlBase.Aktif = previous as MqlBase;
                 previous.OnDeinit(reason);
                 (previous as MqlBase)?._GlobalYik();
             });
