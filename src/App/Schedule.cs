@@ -154,8 +154,8 @@ public static TimeRange ResolveWindow(Dictionary<string, object> r, long now, in
     // look not yet started.
     if (ov && now < s) { s -= MillisecondsPerDay; e -= MillisecondsPerDay; }
     // runUntil is compared as a "YYYY-MM-DD" string, where ordinal order matches date order; a
-    // start date before runUntil yields no window.
-    if (Truthy(r, "runUntil") && string.CompareOrdinal(FormatDate(s, zMin), Str(r, "runUntil")) < 0) return null;
+    // start date after runUntil yields no window.
+    if (Truthy(r, "runUntil") && string.CompareOrdinal(FormatDate(s, zMin), Str(r, "runUntil")) > 0) return null;
     TimeRange w = new TimeRange(); w.StartMilliseconds = s; w.EndMilliseconds = e; w.CrossesMidnight = ov;
     return w;
 }

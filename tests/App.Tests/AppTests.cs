@@ -125,6 +125,11 @@ namespace App.Tests
             Assert.True(window.CrossesMidnight);
             Assert.Equal(ScheduleCalculator.ToUtcMilliseconds(2024, 0, 15, 23, 0, 0), window.StartMilliseconds);
             Assert.Equal(ScheduleCalculator.ToUtcMilliseconds(2024, 0, 16, 2, 0, 0), window.EndMilliseconds);
+            // runUntil is the last day a window may start on.
+            night["runUntil"] = ScheduleCalculator.FormatDate(one, 0);
+            Assert.NotNull(ScheduleCalculator.ResolveWindow(night, one, 0));
+            night["runUntil"] = ScheduleCalculator.FormatDate(one - 2 * ScheduleCalculator.MillisecondsPerDay, 0);
+            Assert.Null(ScheduleCalculator.ResolveWindow(night, one, 0));
             Assert.Null(ScheduleCalculator.ParseDateParts("2024-02-30"));
             Assert.Null(ScheduleCalculator.ParseTimeOfDay("24:00"));
         }
