@@ -186,6 +186,14 @@ namespace App
                 int boyut = meta.Cizimler.Count > 0 ? meta.Cizimler.Max(CizimIndeksi) + 1 : 0;
                 int[] renkDizisi = new int[boyut], kalinlikDizisi = new int[boyut], stilDizisi = new int[boyut];
                 bool degisti = false;
+                foreach (OzelCizim gizli in meta.Cizimler)
+                {
+                    // Plots without a row keep whatever was stored for them before.
+                    if (cizimKontrolleri.Any(k => k.Key.Indeks == gizli.Indeks)) { continue; }
+                    if (ayar.CizimRenk != null && gizli.Indeks < ayar.CizimRenk.Length && ayar.CizimRenk[gizli.Indeks] != 0) { renkDizisi[gizli.Indeks] = ayar.CizimRenk[gizli.Indeks]; degisti = true; }
+                    if (ayar.CizimKalinlik != null && gizli.Indeks < ayar.CizimKalinlik.Length && ayar.CizimKalinlik[gizli.Indeks] != 0) { kalinlikDizisi[gizli.Indeks] = ayar.CizimKalinlik[gizli.Indeks]; degisti = true; }
+                    if (ayar.CizimStil != null && gizli.Indeks < ayar.CizimStil.Length && ayar.CizimStil[gizli.Indeks] != 0) { stilDizisi[gizli.Indeks] = ayar.CizimStil[gizli.Indeks]; degisti = true; }
+                }
                 foreach (KeyValuePair<OzelCizim, Control[]> kv in cizimKontrolleri)
                 {
                     OzelCizim kayitCizim = kv.Key; var renk = (Charting.ColorPickerControl)kv.Value[0]; var kalinlik = (NumericUpDown)kv.Value[1]; var stil = (ComboBox)kv.Value[2];

@@ -88,6 +88,20 @@ public class Sayac : Expert
         }
 
         [Fact]
+        public void PlotsWithoutARowInTheStyleTabKeepTheirStoredColourOnOk()
+        {
+            var meta = new OzelSonuc { Cizimler = { new OzelCizim { Indeks = 0, Tur = 1, Renkler = new[] { System.Drawing.Color.Red } }, new OzelCizim { Indeks = 1, Tur = 0, Renkler = new System.Drawing.Color[0] } } };
+            var ayar = new GostergeAyar { CizimRenk = new[] { 0, System.Drawing.Color.Blue.ToArgb() } };
+            using (var dialog = new SettingsDialog2(ayar, new KumTanim { Meta = meta }, null))
+            {
+                dialog.Show();
+                dialog.DialogResult = System.Windows.Forms.DialogResult.OK;
+                dialog.Close();
+            }
+            Assert.Equal(System.Drawing.Color.Blue.ToArgb(), ayar.CizimRenk[1]);
+        }
+
+        [Fact]
         public void ExpertRunsLiveOnAChartThroughItsHost()
         {
             string asm = Derle("Canli", @"public class Canli : ZalvaRa.Ea.Expert {
