@@ -42,8 +42,8 @@ public class TabbedPanel : Panel
         // indices.
         tabStrip.TabPages.Add(new TabPage(text) { Tag = pages.Count - 1 });
         control.Dock = DockStyle.Fill;
-        // Only the first page starts visible, matching the strip's initial selection.
-        control.Visible = pages.Count == 1;
+        // Only a page added to an empty strip starts visible, matching the strip's selection.
+        control.Visible = tabStrip.TabPages.Count == 1;
         contentPanel.Controls.Add(control);
         return pages.Count - 1;
     }
