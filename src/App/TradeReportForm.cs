@@ -195,8 +195,8 @@ public class TradeReportForm : Form {
             List<PointF> fill = new List<PointF>(pts2) { new PointF(pts2[pts2.Length - 1].X, Y(0)), new PointF(pts2[0].X, Y(0)) };
             using (SolidBrush b = new SolidBrush(Color.FromArgb(50, 30, 144, 255))) g.FillPolygon(b, fill.ToArray());
             using (Pen line = new Pen(Color.FromArgb(30, 144, 255), 2f)) g.DrawLines(line, pts2);
-            TextRenderer.DrawText(g, host.rows[0].Time.ToString("F6"), Font, new Point(rc.Left, rc.Bottom + 4), ThemeManager.currentTheme.Subtle);
-            string end = host.rows[host.rows.Count - 1].Time.ToString("F6"); int w = TextRenderer.MeasureText(end, Font).Width;
+            TextRenderer.DrawText(g, host.rows[0].Time.ToString("d"), Font, new Point(rc.Left, rc.Bottom + 4), ThemeManager.currentTheme.Subtle);
+            string end = host.rows[host.rows.Count - 1].Time.ToString("d"); int w = TextRenderer.MeasureText(end, Font).Width;
             TextRenderer.DrawText(g, end, Font, new Point(rc.Right - w, rc.Bottom + 4), ThemeManager.currentTheme.Subtle);
         }
     }
