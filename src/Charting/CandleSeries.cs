@@ -146,6 +146,7 @@ namespace Charting
             if (error == null)
             {
                 double offset = priceOffset != null ? priceOffset() : 0d;
+                fetched.Sort(CompareByTime);
                 var rescaled = RescaleBars(fetched, offset);
                 var previousCount = Bars.Count;
 
