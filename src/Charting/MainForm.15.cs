@@ -555,8 +555,11 @@ namespace Charting
             this.ApplyChartStyle(Resources.StringTable.GetString259());
             this.SetActiveTimeframe(Resources.StringTable.fb());
             // Log is set after the style and timeframe calls, and the chart is repainted last.
-            cu.Settings.Log = true;
-            cu.Invalidate();
+            if (cu != null)
+            {
+                cu.Settings.Log = true;
+                cu.Invalidate();
+            }
             return this;
         }
 
