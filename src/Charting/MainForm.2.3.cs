@@ -416,6 +416,7 @@ namespace Charting
                 catch
                 {
                 }
+                Closer.Owner.Close();
             }
 
             private sealed class ChartContext
@@ -561,7 +562,10 @@ namespace Charting
                         Program.SaveFormScreenshot(Closer.Owner, Program.TestArgA);
                     }
                     // Cleared after the screenshot, so the capture still shows the objects.
-                    Chart.Settings.Nesneler.Clear();
+                    if (Chart != null)
+                    {
+                        Chart.Settings.Nesneler.Clear();
+                    }
                     Closer.Owner.Close();
                 }
             }
