@@ -532,9 +532,9 @@ public partial class MainForm : Form
 
 		public bool SelectNextPendingRow()
 		{
-			// The next row is picked only by a price that differs, compared exactly, from the
-			// current pending row.
-			Dictionary<string, object> dictionary = GetSecondaryRows().FirstOrDefault((Dictionary<string, object> row) => JsonHelper.GetDouble(row, StringTable.Gr()) != JsonHelper.GetDouble(PendingRow, StringTable.Gr()));
+			// The next row is an unseen row of this instrument whose price differs, compared
+			// exactly, from the current pending row.
+			Dictionary<string, object> dictionary = GetSecondaryRows().FirstOrDefault((Dictionary<string, object> row) => IsUnseenRow(row) && JsonHelper.GetDouble(row, StringTable.Gr()) != JsonHelper.GetDouble(PendingRow, StringTable.Gr()));
 			if (dictionary == null)
 			{
 				Owner.QueueBackgroundWork();
