@@ -23,7 +23,7 @@ namespace Charting
         /// SINAMA_ICUSTOM_RSI holds a copied value. The quadruple backslash in C# becomes a doubled
         /// one in the script source and a single separator at run time.
         /// </summary>
-        private const string RsiScriptSource = "void OnStart()\n{\n   int h = iCustom(_Symbol, PERIOD_CURRENT, \"Examples\\\\Custom RSI\", 14);\n   double b[];\n   ArraySetAsSeries(b, true);\n   int n = CopyBuffer(h, 0, 0, 3, b);\n   GlobalVariableSet(\"SINAMA_ICUSTOM_N\", n);\n   GlobalVariableSet(\"SINAMA_ICUSTOM_RSI\", b[0]);\n}\n";
+        private const string RsiScriptSource = "void OnStart()\n{\n   int h = iCustom(_Symbol, PERIOD_CURRENT, \"Examples\\\\Custom RSI\", 14);\n   double b[];\n   ArraySetAsSeries(b, true);\n   int n = CopyBuffer(h, 0, 0, 3, b);\n   GlobalVariableSet(\"SINAMA_ICUSTOM_N\", n);\n   if(n > 0) GlobalVariableSet(\"SINAMA_ICUSTOM_RSI\", b[0]);\n}\n";
         private const int Slot0 = 0;
         private const int Slot1 = 1;
         private const int Slot2 = 2;
