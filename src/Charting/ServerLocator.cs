@@ -51,8 +51,10 @@ namespace Charting
                 // other HTTP or network errors are rethrown to the caller.
                 if (errorResponse != null && errorResponse.StatusCode == HttpStatusCode.NotFound)
                 {
+                    errorResponse.Close();
                     return null;
                 }
+                if (ex.Response != null) { ex.Response.Close(); }
                 throw;
             }
         }
