@@ -164,10 +164,10 @@ namespace Charting
                 {
                     try
                     {
-                        Upload(folder, category, name);
-                        // The key is marked known only when Upload returns without an exception,
-                        // which includes the quiet returns for a missing or oversized file.
-                        MarkKnown(BuildFileName(category, name), true);
+                        // The key is marked known only when Upload has sent the file, not when it
+                        // skips a missing or oversized one.
+                        if (Upload(folder, category, name))
+                            MarkKnown(BuildFileName(category, name), true);
                     }
                     catch (Exception ex)
                     {
@@ -208,17 +208,17 @@ namespace Charting
             });
         }
 
-        private static void Upload(string folder, string category, string name)
+        private static bool Upload(string folder, string category, string name)
         {
             string path = LocalPath(folder, name);
             if (!File.Exists(path))
-                return;
+                return false;
             string text = File.ReadAllText(path);
             // Files over 1,000,000 UTF-8 bytes are skipped with a status message and are not sent.
             if (Encoding.UTF8.GetByteCount(text) > 1000000)
             {
                 SetStatus(StringTable.GetString1947() + name + StringTable.GetString1948());
-                return;
+                return false;
             }
             Dictionary<string, object> dictionary = new Dictionary<string, object>
             {
@@ -244,19 +244,22 @@ namespace Charting
                 {
                 }
             }
+            return true;
         }
 
         private static HashSet<string> LoadKnownKeys()
         {
+            // A missing file gives an empty set, which makes every local file without a remote
+            // copy count as new; an unreadable one gives null, so MarkKnown does not write over it.
+            if (!File.Exists(KnownKeysPath))
+                return new HashSet<string>();
             try
             {
-                // An unreadable or missing file gives an empty set, which makes every local file
-                // without a remote copy count as new.
                 return new HashSet<string>(serializer.Deserialize<List<string>>(File.ReadAllText(KnownKeysPath)));
             }
             catch
             {
-                return new HashSet<string>();
+                return null;
             }
         }
 
@@ -277,6 +280,8 @@ namespace Charting
         private static void MarkKnown(string key, bool known)
         {
             HashSet<string> hashSet = LoadKnownKeys();
+            if (hashSet == null)
+                return;
             if (known)
                 hashSet.Add(key);
             else
@@ -318,7 +323,7 @@ namespace Charting
                     if (text.StartsWith(StringTable.GetString1424()))
                         dictionary2[text] = (long)JsonHelper.GetDouble(dictionary3, StringTable.GetString660());
                 }
-                HashSet<string> hashSet = LoadKnownKeys();
+                HashSet<string> hashSet = LoadKnownKeys() ?? new HashSet<string>();
                 // The new known set starts as everything now on the server and only grows with
                 // this run's uploads, so keys removed remotely drop out.
                 HashSet<string> hashSet2 = new HashSet<string>(dictionary2.Keys);
@@ -348,8 +353,8 @@ namespace Charting
                     // is more than 2 s newer, for example local 10500 against remote 8000.
                     if (value != null && num4 > keyValuePair.Value + 2000L)
                     {
-                        Upload(value[0], value[2], value[1]);
-                        num2++;
+                        if (Upload(value[0], value[2], value[1]))
+                            num2++;
                     }
                     else if (value == null || Math.Abs(num4 - keyValuePair.Value) > 2000L)
                     {
@@ -405,9 +410,11 @@ namespace Charting
                             // uploaded.
                             try
                             {
-                                Upload(keyValuePair2.Value[0], keyValuePair2.Value[2], keyValuePair2.Value[1]);
-                                hashSet2.Add(keyValuePair2.Key);
-                                num2++;
+                                if (Upload(keyValuePair2.Value[0], keyValuePair2.Value[2], keyValuePair2.Value[1]))
+                                {
+                                    hashSet2.Add(keyValuePair2.Key);
+                                    num2++;
+                                }
                             }
                             catch (Exception ex)
                             {

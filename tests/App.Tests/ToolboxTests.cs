@@ -68,6 +68,21 @@ namespace App.Tests
         }
 
         [Fact]
+        public void SavedChartsAreSyncedWithTheAccountAndOneTooLargeToSendStaysOnDisk()
+        {
+            ChartStorage.SaveChart("synced", new GrafikAyar { Kod = "EURUSD", Tf = "H1" });
+            string large = Path.Combine(TAyar.Klasor, StringTable.iv(), "large" + StringTable.GetString1945());
+            File.WriteAllText(large, new string('x', 1000001));
+            SettingsSync.StartSync(session.apiClient, "sync-" + port);
+            SettingsSync.RunSync();
+            SettingsSync.RunSync();
+            Assert.True(File.Exists(large));
+            var keys = JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(session.apiClient.Get(StringTable.GetString1416())), StringTable.GetString1417()));
+            Assert.Contains(SettingsSync.BuildFileName(StringTable.GetString237(), "synced"), keys.Select(k => JsonHelper.GetString(JsonHelper.AsDictionary(k), StringTable.GetString1423())));
+            File.Delete(large);
+        }
+
+        [Fact]
         public void ToolboxTabsListTheBrokersLinksEventsAndMailAndOpeningAMailMarksItRead()
         {
             using (MainForm window = Open(new TAyar()))
