@@ -27,26 +27,28 @@ namespace ZalvaRa.Ea
 
         static void Yukle()
         {
-            // The flag is set before reading, so a missing, unreadable or malformed file is tried
-            // once and never again; the store then starts empty.
+            // The flag is set only once the file is read or found missing, so an unreadable file
+            // is tried again on the next access and nothing is saved until then; a malformed one
+            // is read once and replaced by the next save.
             if (yuklendi) return;
-            yuklendi = true;
             try
             {
-                if (!File.Exists(Yol)) return;
-                var ham = new JavaScriptSerializer().Deserialize<Dictionary<string, Deger>>(File.ReadAllText(Yol));
+                if (!File.Exists(Yol)) { yuklendi = true; return; }
+                string metin = File.ReadAllText(Yol);
+                yuklendi = true;
+                var ham = new JavaScriptSerializer().Deserialize<Dictionary<string, Deger>>(metin);
                 // Entries whose last access is four weeks old or more are dropped on load and so
                 // vanish from disk at the next save.
                 if (ham != null)
                     foreach (var kv in ham)
-                        if (Simdi - kv.Value.ErisimMs < DortHafta) d[kv.Key] = kv.Value;
+                        if (Simdi - kv.Value.ErisimMs < DortHafta && !d.ContainsKey(kv.Key)) d[kv.Key] = kv.Value;
             }
             catch { }
         }
         static void Kaydet()
         {
             // In SinamaModu nothing is written, so values stay in memory only.
-            if (TAyar.SinamaModu) return;
+            if (TAyar.SinamaModu || !yuklendi) return;
             try
             {
                 Directory.CreateDirectory(TAyar.Klasor);
