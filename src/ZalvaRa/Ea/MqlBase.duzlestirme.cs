@@ -147,14 +147,14 @@ namespace ZalvaRa.Ea
 		protected static double MathExp(double x) { return Math.Exp(x); }
 
 		/// <summary>
-		/// One shared unsynchronised generator for all instances.
+		/// One shared generator for all instances, accessed under a lock.
 		/// </summary>
 		private static readonly Random rnd = new Random();
 
 		/// <summary>
 		/// Range 0 to 32767.
 		/// </summary>
-		protected static int MathRand() { return rnd.Next(0, 32768); }
+		protected static int MathRand() { lock (rnd) { return rnd.Next(0, 32768); } }
 
 		protected static double NormalizeDouble(double v, int digits)
 		{
