@@ -84,6 +84,8 @@ namespace ZalvaRa.Terminal {
         /// Static fields are not serialized, so test mode never reaches the file.
         /// </summary>
         public static bool SinamaModu;
+        /// <summary>Set on the default object Load returns for a file it could not read.</summary>
+        bool okunamadi;
         /// <summary>
         /// The length limit is raised to the maximum so large chart lists don't fail to serialize
         /// or parse against the default limit.
@@ -241,20 +243,22 @@ namespace ZalvaRa.Terminal {
         public static string YolGoster { get { return Yol; } }
         /// <summary>
         /// Any read or parse error is swallowed and yields a fresh default object, so a damaged
-        /// file is overwritten on the next Save. Deserialize can also return null, which leads to
-        /// the same default path.
+        /// file is overwritten on the next Save; a file that cannot be read is not, since that
+        /// object never saves. Deserialize can also return null, which leads to the same default
+        /// path.
         /// </summary>
         public static TAyar Load() {
+            bool okunamadi = false;
             try {
                 // CleanUp must run before ApplyDefaults: it needs the raw text, and the version
                 // upgrades rely on the lists it has already filtered.
-                if (File.Exists(Yol)) { string c = File.ReadAllText(Yol); TAyar ayar = TAyar.js.Deserialize<TAyar>(c); if (ayar!=null) { ayar.CleanUp(c); ayar.ApplyDefaults(); return ayar; } } } catch { }
-            TAyar yeni = new TAyar(); yeni.ApplyDefaults(); return yeni;
+                if (File.Exists(Yol)) { string c = File.ReadAllText(Yol); TAyar ayar = TAyar.js.Deserialize<TAyar>(c); if (ayar!=null) { ayar.CleanUp(c); ayar.ApplyDefaults(); return ayar; } } } catch (IOException) { okunamadi = true; } catch { }
+            TAyar yeni = new TAyar { okunamadi = okunamadi }; yeni.ApplyDefaults(); return yeni;
         }
         /// <summary>
         /// In test mode nothing is written. Write failures are ignored, so a caller can't tell the
         /// settings were not saved.
         /// </summary>
-        public void Save() { if (SinamaModu) return; try { Directory.CreateDirectory(Klasor); File.WriteAllText(Yol, TAyar.js.Serialize(this)); } catch { } }
+        public void Save() { if (SinamaModu || okunamadi) return; try { Directory.CreateDirectory(Klasor); File.WriteAllText(Yol, TAyar.js.Serialize(this)); } catch { } }
     }
 }
