@@ -70,7 +70,7 @@ namespace Backend
 
         /// <summary>
         /// GET aHa() → {aHB: [instrument]}; each instrument carries the plain keys
-        /// App.InstrumentSet reads (F.cs), with the current bid and the time of its last move.
+        /// App.InstrumentSet reads (Instrument.cs), with the current bid and the time of its last move.
         /// </summary>
         object Instruments(Request r)
         {
