@@ -164,10 +164,10 @@ namespace App
                 if (uzanti == StringTable.No()) kod = File.ReadAllText(file);
                 else
                 {
-                    var ceviri = Charting.ShaderPreprocessor.PreprocessFile(file, uzanti == StringTable.NP() ? 4 : 5);
-                    errors.AddRange(ceviri.Labels);
-                    kod = ceviri.Description;
-                    satirlar = ceviri.Counts;
+                    var ceviri = Charting.MqlTranslator.TranslateFile(file, uzanti == StringTable.NP() ? 4 : 5);
+                    errors.AddRange(ceviri.Warnings);
+                    kod = ceviri.CSharpCode;
+                    satirlar = ceviri.SourceLines;
                 }
             }
             catch (Exception ex) { errors.Add(file + ": " + ex.Message); return null; }

@@ -12,11 +12,11 @@ namespace App
         internal static readonly Dictionary<int, KeyValuePair<string, IndicatorRunner>> IndicatorsByHandle = new Dictionary<int, KeyValuePair<string, IndicatorRunner>>();
 
         internal static readonly Dictionary<string, IndicatorRunner> IndicatorsByKey = new Dictionary<string, IndicatorRunner>();
-        internal static readonly Dictionary<string, string[]> CompiledPaths = new Dictionary<string, string[]>();
+        internal static readonly Dictionary<string, string[]> ResolvedIndicators = new Dictionary<string, string[]>();
         private static readonly ConditionalWeakTable<ZalvaRa.Ea.IExpertHost, Dictionary<string, IndicatorRunner>> IndicatorsByHost
             = new ConditionalWeakTable<ZalvaRa.Ea.IExpertHost, Dictionary<string, IndicatorRunner>>();
         internal static string LastMissingKey;
-        internal static ZalvaRa.Terminal.SymbolResolver Compiler;
+        internal static ZalvaRa.Terminal.IndicatorResolver Resolver;
         internal static bool IsIndicatorType(Type type)
         { return typeof(ZalvaRa.Ea.Mql5Indicator).IsAssignableFrom(type)||typeof(ZalvaRa.Ea.Mql4Indicator).IsAssignableFrom(type)||typeof(ZalvaRa.Ea.Indicator).IsAssignableFrom(type); }
         /// <summary>
@@ -33,14 +33,14 @@ namespace App
             string fil = (name ?? "") + "|" + (aktif is ZalvaRa.Ea.Mql4Program ? ".mq4" : aktif is ZalvaRa.Ea.Mql5Object ? ".mq5" : "");
             string[] fim; bool bulundu;
             // Resolution runs outside the lock, so two callers may both resolve the same key; the
-            // later result overwrites the earlier in CompiledPaths.
-            lock(CompiledPaths) { bulundu = CompiledPaths.TryGetValue(fil, out fim); }
+            // later result overwrites the earlier in ResolvedIndicators.
+            lock(ResolvedIndicators) { bulundu = ResolvedIndicators.TryGetValue(fil, out fim); }
             // With no resolver attached, the key is recorded in LastMissingKey and CozumGerekli
             // carries it so the caller can resolve and retry.
-            if (!bulundu) { var fis=Compiler; if (fis==null) { LastMissingKey=fil; throw new ZalvaRa.Terminal.CozumGerekli(fil); }
+            if (!bulundu) { var fis=Resolver; if (fis==null) { LastMissingKey=fil; throw new ZalvaRa.Terminal.CozumGerekli(fil); }
                 // A null result is cached as two empty paths, so a missing indicator is not
                 // resolved again and is reported below on every call.
-                fim = fis.Coz(name, aktif is ZalvaRa.Ea.Mql4Program ? ".mq4" : aktif is ZalvaRa.Ea.Mql5Object ? ".mq5" : null) ?? new string[]{"",""}; lock(CompiledPaths) CompiledPaths[fil]=fim; }
+                fim = fis.Coz(name, aktif is ZalvaRa.Ea.Mql4Program ? ".mq4" : aktif is ZalvaRa.Ea.Mql5Object ? ".mq5" : null) ?? new string[]{"",""}; lock(ResolvedIndicators) ResolvedIndicators[fil]=fim; }
             string file = fim[0], bin = fim[1];
             if (string.IsNullOrEmpty(file)) { host.Log("iCustom: " + Translations.Translate("indicator not found") + ": " + name, "hata"); return null; }
             if (string.IsNullOrEmpty(bin)) { host.Log("iCustom: " + Translations.Translate("compilation failed") + ": " + file, "hata"); return null; }

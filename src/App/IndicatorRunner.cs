@@ -12,7 +12,7 @@ namespace App {
     // Derlenmiş bir MT5 / MT4 göstergesi (tam) — çalışma yaşam döngüsü.
     internal sealed class IndicatorRunner {
         internal const string DataMismatchMarker = "#tam-veri";
-        public readonly string AssemblyPath;
+        public readonly string AssemblyName;
 
         private Type indicatorType;
         private ExpertBase expert;
@@ -40,7 +40,7 @@ namespace App {
         private readonly IndicatorHost host = new IndicatorHost();
 
         private readonly object[] inputValues;
-        public IndicatorRunner(string assemblyPath, string prefix, object[] inputs) { AssemblyPath = assemblyPath; inputValues = inputs; host.Prefix = prefix ?? ""; }
+        public IndicatorRunner(string assemblyPath, string prefix, object[] inputs) { AssemblyName = assemblyPath; inputValues = inputs; host.Prefix = prefix ?? ""; }
         private GrafikAnlik chart;
         private int firstChangedBar;
         public string LastError { get; private set; }
@@ -266,7 +266,7 @@ namespace App {
         private string LoadIndicatorType() {
             if (indicatorType != null) return null;
             try {
-                var assembly = Assembly.Load(AssemblyPath);
+                var assembly = Assembly.Load(AssemblyName);
                 var candidates = assembly.GetTypes().Where(IsCandidate).ToList();
                 // A class marked with EaMainAttribute wins; otherwise top-level classes come
                 // before nested ones. The chosen type is cached, so later calls never reload the

@@ -78,7 +78,7 @@ namespace App
                 kapi = AppDomain.CreateDomain(Resources.StringTable.GetSandboxDomainName(), null, kopru, kopru_ps);
                 KumMotor m = (KumMotor)kapi.CreateInstanceAndUnwrap(typeof(KumMotor).Assembly.FullName, typeof(KumMotor).FullName);
                 m.Hazirla(Translator.CurrentLanguage);
-                m.CozucuBagla(new SymbolResolver());
+                m.CozucuBagla(new IndicatorResolver());
                 m.GlobalBagla(new KumGlobalGeri());
                 motor = m;
                 // The watchdog pings every 60 seconds; a failed ping clears motor only if it is

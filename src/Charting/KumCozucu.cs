@@ -64,7 +64,7 @@ namespace Charting
 
 namespace ZalvaRa.Terminal
 {
-    public sealed class SymbolResolver : MarshalByRefObject
+    public sealed class IndicatorResolver : MarshalByRefObject
     {
         /// <summary>
         /// Called from the sandbox. Resolving and compiling run with full rights.

@@ -208,7 +208,7 @@ namespace Charting
                             string includeDir = System.IO.Path.Combine(terminalDir, kind, Resources.StringTable.Nl());
                             if (System.IO.Directory.Exists(includeDir))
                             {
-                                string includeTarget = System.IO.Path.Combine(global::Charting.ShaderPreprocessor.BuildToolPath(kind == Resources.StringTable.Nh() ? 4 : 5));
+                                string includeTarget = System.IO.Path.Combine(global::Charting.MqlTranslator.IncludeFolder(kind == Resources.StringTable.Nh() ? 4 : 5));
                                 foreach (string include in System.IO.Directory.GetFiles(includeDir, Resources.StringTable.NM(), System.IO.SearchOption.AllDirectories))
                                 {
                                     string target = System.IO.Path.Combine(includeTarget, include.Substring(includeDir.Length).TrimStart('\\'));
@@ -340,7 +340,7 @@ namespace Charting
             string extension = global::App.FileExtensions.GetExtension(file).TrimStart('.');
             string code = extension == Resources.StringTable.No() ? source : Resources.StringTable.GetString18();
             // If preprocessing fails, the error is ignored and code keeps its initial value.
-            if (extension != Resources.StringTable.No()) { try { code = global::Charting.ShaderPreprocessor.PreprocessFile(System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), file), extension == Resources.StringTable.NP() ? 4 : 5).Description; } catch { } }
+            if (extension != Resources.StringTable.No()) { try { code = global::Charting.MqlTranslator.TranslateFile(System.IO.Path.Combine(global::App.ExpertCompiler.ExpertsFolder(), file), extension == Resources.StringTable.NP() ? 4 : 5).CSharpCode; } catch { } }
             System.Collections.Generic.List<object> inputs = new System.Collections.Generic.List<object>();
             foreach (ZalvaRa.Terminal.KumGirdi input in script.Definition.Girdiler) { inputs.Add(new System.Collections.Generic.Dictionary<string, object> { { Resources.StringTable.Hy(), input.Ad }, { Resources.StringTable.Np(), input.Varsayilan } }); }
             string about = script.Definition.Hakkinda ?? Resources.StringTable.GetString18();

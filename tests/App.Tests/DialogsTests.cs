@@ -90,13 +90,13 @@ namespace App.Tests
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mq4");
             File.WriteAllText(path, "input int Period = 14;\r\n\r\nvoid OnTick()\r\n{\r\n   double last = Close[0];\r\n}\r\n");
-            LabelledCounts result = ShaderPreprocessor.PreprocessFile(path, 4);
+            MqlTranslation result = MqlTranslator.TranslateFile(path, 4);
             File.Delete(path);
-            Assert.Equal(Path.GetFileName(path), result.Name);
-            Assert.Contains("Close[0]", result.Description);
+            Assert.Equal(Path.GetFileName(path), result.FileName);
+            Assert.Contains("Close[0]", result.CSharpCode);
             // Generated lines map to 0, the script's text to its first line.
-            Assert.Contains(0, result.Counts);
-            Assert.Contains(1, result.Counts);
+            Assert.Contains(0, result.SourceLines);
+            Assert.Contains(1, result.SourceLines);
         }
 
         private sealed class Journal : OrderLog

@@ -14,13 +14,13 @@ namespace ZalvaRa.Terminal
         /// The callback is stored in a static, so it applies to every program in this domain.
         /// </summary>
         public void GlobalBagla(KumGlobalGeri g) { GlobalDegiskenler.Uzak = g; }
-        public void CozucuBagla(SymbolResolver c) { IndicatorCache.Compiler = c; }
+        public void CozucuBagla(IndicatorResolver c) { IndicatorCache.Resolver = c; }
 
         public string CozDene(string ad)
         {
             try
             {
-                var cz = IndicatorCache.Compiler; if (cz == null) return "cozucu yok";
+                var cz = IndicatorCache.Resolver; if (cz == null) return "cozucu yok";
                 return string.Join(" | ", cz.Coz(ad, ".mq5"));
             }
             catch (Exception ex) { return "HATA " + SandboxHost.DescribeException(ex); }
@@ -167,14 +167,14 @@ namespace ZalvaRa.Terminal
 
         public void Cozum(string anahtar, string dosya, string asm)
         {
-            lock (IndicatorCache.CompiledPaths) IndicatorCache.CompiledPaths[anahtar] = new string[] { dosya ?? "", asm ?? "" };
+            lock (IndicatorCache.ResolvedIndicators) IndicatorCache.ResolvedIndicators[anahtar] = new string[] { dosya ?? "", asm ?? "" };
         }
         /// <summary>
         /// Both caches are cleared together because cached runners were built from the paths being
         /// discarded.
         /// </summary>
         public void CozumleriTemizle()
-        { lock (IndicatorCache.CompiledPaths) IndicatorCache.CompiledPaths.Clear(); lock (IndicatorCache.IndicatorsByKey) IndicatorCache.IndicatorsByKey.Clear(); }
+        { lock (IndicatorCache.ResolvedIndicators) IndicatorCache.ResolvedIndicators.Clear(); lock (IndicatorCache.IndicatorsByKey) IndicatorCache.IndicatorsByKey.Clear(); }
 
         /// <summary>
         /// Reading clears the stored key, so each missing dependency is reported once.

@@ -14,7 +14,7 @@ namespace Charting {
     /// Every output line carries the source line it came from, so compiler errors can be reported
     /// against the script.
     /// </summary>
-    public static class ShaderPreprocessor {
+    public static class MqlTranslator {
         private const string NumericTypesPattern = "int|long|double|bool|datetime|color|short|char|uchar|float|uint|ulong|ushort";
         private const string StashMarkerPattern = "\u0001\\d+\u0001";
         private const string IdentifierPattern = "[A-Za-z_]\\w*";
@@ -91,12 +91,12 @@ namespace Charting {
         /// Kind 4 selects the first folder name and every other kind selects the second. The same
         /// root is searched for angle-bracket includes and is the second choice for quoted ones.
         /// </summary>
-        public static string BuildToolPath(int kind) {
+        public static string IncludeFolder(int kind) {
             return Path.Combine(ExpertCompiler.ExpertsFolder(), kind == 4 ? StringTable.GetString1370() : StringTable.GetString1369(), StringTable.GetString1375());
         }
 
-        public static LabelledCounts PreprocessFile(string path, int kind) {
-            return PreprocessFile(path, kind, false);
+        public static MqlTranslation TranslateFile(string path, int kind) {
+            return TranslateFile(path, kind, false);
         }
 
         /// <summary>
@@ -106,17 +106,17 @@ namespace Charting {
         /// tracked. Classes are pulled out after tracked variables are known, because their member
         /// bodies are translated with that state.
         /// </summary>
-        public static LabelledCounts PreprocessFile(string path, int kind, bool library) {
+        public static MqlTranslation TranslateFile(string path, int kind, bool library) {
             OutputWriter writer = new OutputWriter();
             string fileName = Path.GetFileName(path);
-            writer.Result = new LabelledCounts(fileName);
+            writer.Result = new MqlTranslation(fileName);
             string source = ReadSource(path);
             List<string> sourceLines = new List<string>();
             List<int> sourceLineNumbers = new List<int>();
             // Line endings are normalised before splitting, so every element is one physical line.
             // The root file is put into the visited set first, so an include of itself is replaced
             // by a blank line and not inlined again.
-            InlineIncludes(source.Replace(StringTable.GetString327(), StringTable.GetString453()).Replace(StringTable.GetString2396(), StringTable.GetString453()).Split('\n'), Path.GetDirectoryName(Path.GetFullPath(path)), kind, new HashSet<string>(StringComparer.OrdinalIgnoreCase) { Path.GetFullPath(path) }, 0, writer.Result.Labels, sourceLines, sourceLineNumbers, -1);
+            InlineIncludes(source.Replace(StringTable.GetString327(), StringTable.GetString453()).Replace(StringTable.GetString2396(), StringTable.GetString453()).Split('\n'), Path.GetDirectoryName(Path.GetFullPath(path)), kind, new HashSet<string>(StringComparer.OrdinalIgnoreCase) { Path.GetFullPath(path) }, 0, writer.Result.Warnings, sourceLines, sourceLineNumbers, -1);
             source = string.Join(StringTable.GetString453(), sourceLines.ToArray());
             // From here on, working line N maps to lineMap[N-1]. Included lines map to the line of
             // the include directive in the root file.
@@ -164,7 +164,7 @@ namespace Charting {
             // Class bodies and out-of-class methods are blanked in the returned text, with
             // newlines kept, so line positions stay the same. Their translated members go to
             // classLines.
-            source = ExtractClasses(source, kind, classLines, writer.Result.Labels);
+            source = ExtractClasses(source, kind, classLines, writer.Result.Warnings);
             string[] lines = source.Split('\n');
             List<KeyValuePair<string, int>> body = new List<KeyValuePair<string, int>>();
             List<string> inputs = new List<string>(), constants = new List<string>();
@@ -176,7 +176,7 @@ namespace Charting {
             List<KeyValuePair<string, string>> properties = new List<KeyValuePair<string, string>>();
             // A library with no classes gets no statement prefix. A library that does have classes
             // also gets a warning label.
-            bool prefixStatements = !library || classLines.Count > 0; if (library && classLines.Count > 0) writer.Result.Labels.Add(StringTable.GetString2637());
+            bool prefixStatements = !library || classLines.Count > 0; if (library && classLines.Count > 0) writer.Result.Warnings.Add(StringTable.GetString2637());
             for (int index = 0; index < lines.Length; index++) {
                 string raw = lines[index]; string line = raw.Trim(); int lineNumber = MapLine(index + 1);
                 // A blank line inside a body is still emitted, so the body keeps one output line
@@ -286,7 +286,7 @@ namespace Charting {
             foreach (string entry in footer) write(StringTable.GetString591() + entry, 0);
             foreach (KeyValuePair<string, int> entry in body) write(entry.Key, entry.Value);
             write(StringTable.GetString1365(), 0);
-            writer.Result.Description = writer.Output.ToString();
+            writer.Result.CSharpCode = writer.Output.ToString();
             return writer.Result;
         }
 
@@ -388,7 +388,7 @@ namespace Charting {
         /// The return value is always null, and effects go through the reference and list
         /// arguments.
         /// </summary>
-        private static string ProcessDirective(string line, Dictionary<string, string> macros, List<string> constants, ref string copyright, ref string link, LabelledCounts result, List<KeyValuePair<string, string>> properties) {
+        private static string ProcessDirective(string line, Dictionary<string, string> macros, List<string> constants, ref string copyright, ref string link, MqlTranslation result, List<KeyValuePair<string, string>> properties) {
             Match property = Regex.Match(line, StringTable.GetString2742());
             if (property.Success) {
                 string key = property.Groups[1].Value;
@@ -409,13 +409,13 @@ namespace Charting {
             }
             if (line.StartsWith(StringTable.GetString2746())) {
                 // This directive stops the whole run. It is reported at position 0,0 of the file.
-                throw new ParseException(StringTable.GetString2747(), result.Name, 0, 0);
+                throw new ParseException(StringTable.GetString2747(), result.FileName, 0, 0);
             }
             if (line.StartsWith(StringTable.GetString2748())) {
                 if (!Regex.IsMatch(line, StringTable.GetString2749())) {
                     // Only directive forms that do not match the accepted pattern are reported,
                     // and the warning contains the trimmed line.
-                    result.Labels.Add(StringTable.GetString2750() + line.Trim());
+                    result.Warnings.Add(StringTable.GetString2750() + line.Trim());
                 }
                 return null;
             }
@@ -908,8 +908,8 @@ namespace Charting {
                 // Angle-bracket includes search the tool folder, then the shared folder. Quoted
                 // includes search the including file's own folder first.
                 string[] candidates = angled
-                    ? new string[] { Path.Combine(BuildToolPath(kind), matcher.Path), Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.GetString1375(), matcher.Path) }
-                    : new string[] { Path.Combine(directory, matcher.Path), Path.Combine(BuildToolPath(kind), matcher.Path), Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.GetString1375(), matcher.Path) };
+                    ? new string[] { Path.Combine(IncludeFolder(kind), matcher.Path), Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.GetString1375(), matcher.Path) }
+                    : new string[] { Path.Combine(directory, matcher.Path), Path.Combine(IncludeFolder(kind), matcher.Path), Path.Combine(ExpertCompiler.ExpertsFolder(), StringTable.GetString1375(), matcher.Path) };
                 string found = null;
                 foreach (string candidate in candidates) {
                     string full;
@@ -1186,7 +1186,7 @@ namespace Charting {
         /// </summary>
         private static string ExtractClasses(string text, int kind, List<KeyValuePair<string, int>> output, List<string> labels) {
             Regex classRegex = new Regex(StringTable.GetString2814());
-            List<ShaderBlock> blocks = new List<ShaderBlock>();
+            List<MqlClass> blocks = new List<MqlClass>();
             HashSet<string> blockNames = new HashSet<string>();
             StringBuilder blanked = new StringBuilder(text);
             // Kind 5 selects a different default base class.
@@ -1196,14 +1196,14 @@ namespace Charting {
                 if (open < 0) continue;
                 int close = FindMatchingBrace(text, open);
                 if (close < 0) continue;
-                ShaderBlock block = new ShaderBlock();
-                block.BlockName = header.Groups[2].Value;
-                block.BaseName = header.Groups[3].Success ? header.Groups[3].Value : StringTable.GetString18();
+                MqlClass block = new MqlClass();
+                block.ClassName = header.Groups[2].Value;
+                block.BaseClassName = header.Groups[3].Success ? header.Groups[3].Value : StringTable.GetString18();
                 block.IsExported = header.Groups[1].Value == StringTable.GetString2541();
                 block.Line = LineAt(text, header.Index);
                 ParseClassBody(text.Substring(open + 1, close - open - 1), block.Line, block);
                 blocks.Add(block);
-                blockNames.Add(block.BlockName);
+                blockNames.Add(block.ClassName);
                 int end = close;
                 if (end + 1 < text.Length && text[end + 1] == ';') {
                     end++;
@@ -1215,11 +1215,11 @@ namespace Charting {
             }
             Regex methodRegex = new Regex(StringTable.GetString2816());
             foreach (Match method in methodRegex.Matches(text)) {
-                BlockNameMatcher matcher = new BlockNameMatcher();
+                ClassNameMatcher matcher = new ClassNameMatcher();
                 matcher.Match = method;
                 // A method defined outside a class whose name matches no class in this file is
                 // left in place.
-                ShaderBlock owner = blocks.FirstOrDefault(matcher.NameMatches);
+                MqlClass owner = blocks.FirstOrDefault(matcher.NameMatches);
                 if (owner == null) continue;
                 int open = matcher.Match.Index + matcher.Match.Length - 1;
                 int close = FindMatchingBrace(text, open);
@@ -1227,22 +1227,22 @@ namespace Charting {
                 AddMember(owner, matcher.Match.Groups[1].Value.Trim(), matcher.Match.Groups[3].Value, matcher.Match.Groups[4].Value, matcher.Match.Groups[5].Success ? matcher.Match.Groups[5].Value : StringTable.GetString18(), text.Substring(open + 1, close - open - 1), LineAt(text, matcher.Match.Index), LineAt(text, open + 1));
                 BlankRange(blanked, matcher.Match.Index, close);
             }
-            foreach (ShaderBlock block in blocks) {
-                BlockEntryMatcher entryMatcher = new BlockEntryMatcher();
+            foreach (MqlClass block in blocks) {
+                ClassEntryMatcher entryMatcher = new ClassEntryMatcher();
                 entryMatcher.Block = block;
                 // A declared base is used only when it is a class in the same file. Any other base
                 // is replaced by the default base.
-                string baseName = entryMatcher.Block.BaseName.Length > 0 && blockNames.Contains(entryMatcher.Block.BaseName) ? entryMatcher.Block.BaseName : defaultBase;
-                output.Add(new KeyValuePair<string, int>(StringTable.GetString1355() + block.BlockName + StringTable.GetString2034() + baseName + StringTable.GetString2691(), block.Line));
+                string baseName = entryMatcher.Block.BaseClassName.Length > 0 && blockNames.Contains(entryMatcher.Block.BaseClassName) ? entryMatcher.Block.BaseClassName : defaultBase;
+                output.Add(new KeyValuePair<string, int>(StringTable.GetString1355() + block.ClassName + StringTable.GetString2034() + baseName + StringTable.GetString2691(), block.Line));
                 foreach (KeyValuePair<string, int> statement in block.Statements) {
                     output.Add(new KeyValuePair<string, int>(StringTable.GetString591() + statement.Key, statement.Value));
                 }
                 if (block.Tags.Count > 0) {
                     output.Add(new KeyValuePair<string, int>(StringTable.GetString2817() + string.Join(StringTable.GetString333(), block.Tags.Select(tag => StringTable.GetString1472() + tag + StringTable.GetString1472()).ToArray()) + StringTable.GetString2818(), block.Line));
                 }
-                output.Add(new KeyValuePair<string, int>(StringTable.GetString2819() + block.BlockName + StringTable.GetString2820() + block.BlockName + StringTable.GetString2821(), block.Line));
+                output.Add(new KeyValuePair<string, int>(StringTable.GetString2819() + block.ClassName + StringTable.GetString2820() + block.ClassName + StringTable.GetString2821(), block.Line));
                 bool hasEntry = block.Entries.Any(entryMatcher.IsBlockEntry);
-                output.Add(new KeyValuePair<string, int>(StringTable.GetString2822() + block.BlockName + StringTable.GetString2823() + (hasEntry ? StringTable.GetString2825() : StringTable.GetString2824()) + StringTable.GetString2660(), block.Line));
+                output.Add(new KeyValuePair<string, int>(StringTable.GetString2822() + block.ClassName + StringTable.GetString2823() + (hasEntry ? StringTable.GetString2825() : StringTable.GetString2824()) + StringTable.GetString2660(), block.Line));
                 foreach (string accessor in BuildAccessors(block)) {
                     output.Add(new KeyValuePair<string, int>(StringTable.GetString591() + accessor, block.Line));
                 }
@@ -1256,7 +1256,7 @@ namespace Charting {
         /// depth, and a member ends at a top-level ';' or '{'. Trailing text with no terminator is
         /// ignored.
         /// </summary>
-        private static void ParseClassBody(string body, int firstLine, ShaderBlock block) {
+        private static void ParseClassBody(string body, int firstLine, MqlClass block) {
             int position = 0;
             while (position < body.Length) {
                 while (position < body.Length && char.IsWhiteSpace(body[position])) {
@@ -1336,9 +1336,9 @@ namespace Charting {
         /// by kind and target and prevents duplicates. Each listed pair also produces the opposite
         /// operator when it is missing.
         /// </summary>
-        private static IEnumerable<string> BuildAccessors(ShaderBlock block) {
+        private static IEnumerable<string> BuildAccessors(MqlClass block) {
             List<string> result = new List<string>();
-            string name = block.BlockName;
+            string name = block.ClassName;
             HashSet<string> defined = new HashSet<string>(block.Entries.Select(entry => entry[0] + StringTable.GetString609() + GetTargetName(entry[3])));
             string[] simpleKinds = new string[] { StringTable.GetString550(), StringTable.GetString239(), StringTable.GetString1086(), StringTable.GetString318(), StringTable.GetString794(), StringTable.GetString2831(), StringTable.GetString2832(), StringTable.GetString1323(), StringTable.GetString1159(), StringTable.GetString2833(), StringTable.GetString2834(), StringTable.GetString2835(), StringTable.GetString609(), StringTable.GetString2836(), StringTable.GetString2837(), StringTable.GetString2838() };
             foreach (string[] entry in block.Entries) {
@@ -1394,7 +1394,7 @@ namespace Charting {
         /// not found in AccessorKinds are dropped without output. The code assumes the operator
         /// prefix is eight characters long.
         /// </summary>
-        private static void AddMember(ShaderBlock block, string returnType, string name, string parameters, string initializers, string body, int line, int bodyLine) {
+        private static void AddMember(MqlClass block, string returnType, string name, string parameters, string initializers, string body, int line, int bodyLine) {
             if (name.StartsWith(StringTable.GetString890())) {
                 string kind = name.Substring(8).Trim();
                 string mapped;
@@ -1428,9 +1428,9 @@ namespace Charting {
             parameterList = parameterList.Substring(1, parameterList.Length - 2);
             // A member counts as a constructor only when it has no return type and its name equals
             // the class name.
-            bool isConstructor = returnType.Length == 0 && name == block.BlockName;
+            bool isConstructor = returnType.Length == 0 && name == block.ClassName;
             string header = isConstructor
-                ? StringTable.GetString2828() + block.BlockName + StringTable.GetString1723() + parameterList + StringTable.GetString2867()
+                ? StringTable.GetString2828() + block.ClassName + StringTable.GetString1723() + parameterList + StringTable.GetString2867()
                 : StringTable.GetString2828() + TranslateLine(returnType).Trim() + StringTable.GetString323() + name + StringTable.GetString1723() + parameterList + StringTable.GetString2867();
             if (usesScopes) {
                 header += StringTable.GetString2788();
@@ -1629,9 +1629,9 @@ namespace Charting {
             public int SourceLine;
             public string OriginalText;
         }
-        private class ShaderBlock {
-            public string BlockName = StringTable.GetString18();
-            public string BaseName = StringTable.GetString18();
+        private class MqlClass {
+            public string ClassName = StringTable.GetString18();
+            public string BaseClassName = StringTable.GetString18();
             public bool IsExported;
             public int Line;
             public readonly List<string> Tags = new List<string>();
@@ -1639,7 +1639,7 @@ namespace Charting {
             public readonly List<KeyValuePair<string, int>> Statements = new List<KeyValuePair<string, int>>();
         }
         private sealed class OutputWriter {
-            public LabelledCounts Result;
+            public MqlTranslation Result;
             public StringBuilder Output;
 
             /// <summary>
@@ -1648,7 +1648,7 @@ namespace Charting {
             /// </summary>
             public void WriteLine(string text, int line) {
                 this.Output.Append(text).Append(StringTable.GetString453());
-                this.Result.AddCount(line);
+                this.Result.AddSourceLine(line);
             }
         }
         private sealed class NameFilter {
@@ -1659,7 +1659,7 @@ namespace Charting {
             public bool IsForcedName(string name) {
                 // A local tracked declaration wins. A global tracked name applies only if no local
                 // declaration hides it.
-                return ShaderPreprocessor.localTracked.Contains(name) || (!ShaderPreprocessor.localUntracked.Contains(name) && ExcludedNames.Contains(name));
+                return MqlTranslator.localTracked.Contains(name) || (!MqlTranslator.localUntracked.Contains(name) && ExcludedNames.Contains(name));
             }
             public string RewriteNameGroup(Match match) {
                 if (!ReplaceableNames.Contains(match.Groups[1].Value))
@@ -1669,7 +1669,7 @@ namespace Charting {
             public string RewriteArgsGroup(Match match) {
                 if (!ReplaceableNames.Contains(match.Groups[2].Value) || match.Groups[2].Value.StartsWith(StringTable.GetString4831()))
                     return match.Value;
-                return match.Groups[1].Value + match.Groups[2].Value + StringTable.GetString323() + match.Groups[3].Value + StringTable.GetString2755() + ShaderPreprocessor.NewInstance(match.Groups[2].Value, match.Groups[3].Value) + StringTable.GetString798();
+                return match.Groups[1].Value + match.Groups[2].Value + StringTable.GetString323() + match.Groups[3].Value + StringTable.GetString2755() + MqlTranslator.NewInstance(match.Groups[2].Value, match.Groups[3].Value) + StringTable.GetString798();
             }
         }
         private sealed class RewriteContext {
@@ -1678,9 +1678,9 @@ namespace Charting {
             public RewriteContext() {
             }
             public string RewriteTrackedCall(Match match) {
-                if (!ShaderPreprocessor.trackedTypes.Contains(match.Groups[1].Value) || !NameTest(match.Groups[3].Value))
+                if (!MqlTranslator.trackedTypes.Contains(match.Groups[1].Value) || !NameTest(match.Groups[3].Value))
                     return match.Value;
-                return match.Groups[1].Value + StringTable.GetString323() + match.Groups[2].Value + StringTable.GetString2755() + ((ShaderPreprocessor.usesScopes && ShaderPreprocessor.inFunctionBody) ? StringTable.GetString4833() + match.Groups[3].Value + match.Groups[4].Value + StringTable.GetString4834() : StringTable.GetString1723() + match.Groups[3].Value + match.Groups[4].Value + StringTable.GetString4832()) + StringTable.GetString798();
+                return match.Groups[1].Value + StringTable.GetString323() + match.Groups[2].Value + StringTable.GetString2755() + ((MqlTranslator.usesScopes && MqlTranslator.inFunctionBody) ? StringTable.GetString4833() + match.Groups[3].Value + match.Groups[4].Value + StringTable.GetString4834() : StringTable.GetString1723() + match.Groups[3].Value + match.Groups[4].Value + StringTable.GetString4832()) + StringTable.GetString798();
             }
             public string RewriteGroupPair(Match match) {
                 if (!NameTest(match.Groups[2].Value) || !NameTest(match.Groups[4].Value))
@@ -1688,7 +1688,7 @@ namespace Charting {
                 return match.Groups[1].Value + match.Groups[2].Value + match.Groups[3].Value + StringTable.GetString4835() + match.Groups[4].Value + match.Groups[5].Value + StringTable.GetString2870();
             }
             public string RewriteActiveBlock(Match match) {
-                if (!ShaderPreprocessor.returnsTrackedType || !NameTest(match.Groups[1].Value))
+                if (!MqlTranslator.returnsTrackedType || !NameTest(match.Groups[1].Value))
                     return match.Value;
                 return StringTable.GetString4836() + match.Groups[1].Value + match.Groups[2].Value + StringTable.GetString4837();
             }
@@ -1713,8 +1713,8 @@ namespace Charting {
             public OperandRewriter() {
             }
             public string WrapOperands(Match match) {
-                int left = ShaderPreprocessor.ClassifyOperand(match.Groups[1].Value);
-                int right = ShaderPreprocessor.ClassifyOperand(match.Groups[3].Value);
+                int left = MqlTranslator.ClassifyOperand(match.Groups[1].Value);
+                int right = MqlTranslator.ClassifyOperand(match.Groups[3].Value);
                 // The comparison is rewritten if either side is an object, or if both sides are
                 // global values.
                 if (left == 2 || right == 2 || (left == 1 && right == 1)) {
@@ -1756,7 +1756,7 @@ namespace Charting {
                 public ArgumentFormatter() {
                 }
                 public string FormatArguments(Match match) {
-                    return Macro.Name + StringTable.GetString603() + string.Join(StringTable.GetString603(), match.Groups[1].Value.Split(',').Select(ShaderPreprocessor.SanitizeIdentifier).ToArray());
+                    return Macro.Name + StringTable.GetString603() + string.Join(StringTable.GetString603(), match.Groups[1].Value.Split(',').Select(MqlTranslator.SanitizeIdentifier).ToArray());
                 }
             }
         }
@@ -1816,9 +1816,9 @@ namespace Charting {
             public string RewriteSignature(Match match) {
                 // Signatures with reserved types, or with empty parameter lists, are left
                 // unchanged.
-                if (ShaderPreprocessor.ReservedTypes.Contains(match.Groups[1].Value) || ShaderPreprocessor.ReservedTypes.Contains(match.Groups[3].Value) || match.Groups[4].Value.Trim().Length == 0)
+                if (MqlTranslator.ReservedTypes.Contains(match.Groups[1].Value) || MqlTranslator.ReservedTypes.Contains(match.Groups[3].Value) || match.Groups[4].Value.Trim().Length == 0)
                     return match.Value;
-                List<string> parameters = ShaderPreprocessor.SplitArguments(match.Groups[4].Value);
+                List<string> parameters = MqlTranslator.SplitArguments(match.Groups[4].Value);
                 bool changed = false;
                 HashSet<int> indexes = new HashSet<int>();
                 Dictionary<int, string> kinds = new Dictionary<int, string>();
@@ -1835,7 +1835,7 @@ namespace Charting {
                     Match byValue = Regex.Match(parameter, StringTable.GetString4844());
                     if (byValue.Success) {
                         changed = true;
-                        if (ShaderPreprocessor.ValueTypes.Contains(byValue.Groups[1].Value) || byValue.Groups[1].Value.StartsWith(StringTable.GetString4845())) {
+                        if (MqlTranslator.ValueTypes.Contains(byValue.Groups[1].Value) || byValue.Groups[1].Value.StartsWith(StringTable.GetString4845())) {
                             parameters[index] = StringTable.GetString2807() + byValue.Groups[1].Value + StringTable.GetString323() + byValue.Groups[2].Value;
                             indexes.Add(index);
                             kinds[index] = byValue.Groups[1].Value;
@@ -1860,26 +1860,26 @@ namespace Charting {
                 return match.Value.Substring(0, open + 1) + string.Join(StringTable.GetString599(), parameters.ToArray()).Trim() + match.Value.Substring(close);
             }
         }
-        private sealed class BlockNameMatcher {
+        private sealed class ClassNameMatcher {
             public Match Match;
 
-            public BlockNameMatcher() {
+            public ClassNameMatcher() {
             }
 
 
-            public bool NameMatches(ShaderBlock block) {
-                return block.BlockName == Match.Groups[2].Value;
+            public bool NameMatches(MqlClass block) {
+                return block.ClassName == Match.Groups[2].Value;
             }
         }
-        private sealed class BlockEntryMatcher {
-            public ShaderBlock Block;
+        private sealed class ClassEntryMatcher {
+            public MqlClass Block;
 
-            public BlockEntryMatcher() {
+            public ClassEntryMatcher() {
             }
 
 
             public bool IsBlockEntry(string[] entry) {
-                return entry[0] == StringTable.GetString1435() && ShaderPreprocessor.GetTargetName(entry[3]) == Block.BlockName;
+                return entry[0] == StringTable.GetString1435() && MqlTranslator.GetTargetName(entry[3]) == Block.ClassName;
             }
         }
         private sealed class KindMatcher {

@@ -7,21 +7,21 @@ namespace Charting
     /// way, and one source line number per output line (0 for generated text), so compiler
     /// errors in the output can be reported against the script.
     /// </summary>
-    public class LabelledCounts
+    public class MqlTranslation
     {
-        public readonly string Name;
-        public readonly List<string> Labels = new List<string>();
-        public readonly List<int> Counts = new List<int>();
-        public string Description;
+        public readonly string FileName;
+        public readonly List<string> Warnings = new List<string>();
+        public readonly List<int> SourceLines = new List<int>();
+        public string CSharpCode;
 
-        public LabelledCounts(string name)
+        public MqlTranslation(string name)
         {
-            Name = name;
+            FileName = name;
         }
 
-        public void AddCount(int sourceLine)
+        public void AddSourceLine(int sourceLine)
         {
-            Counts.Add(sourceLine);
+            SourceLines.Add(sourceLine);
         }
     }
 }
