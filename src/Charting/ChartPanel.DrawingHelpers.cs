@@ -72,7 +72,7 @@ namespace Charting
 
 		private void DrawItemLabel(Graphics buf, Rectangle bounds, NesneAyar item, PointF first, PointF second)
 		{
-			if (TokenClassifier.IsFlagged(item.Tur) || item.Tur == StringTable.GetString150() || item.Tur == StringTable.GetString483()) return;
+			if (ChartObjectTypes.IsFlagged(item.Tur) || item.Tur == StringTable.GetString150() || item.Tur == StringTable.GetString483()) return;
 			Point point;
 			if (item.Tur == StringTable.GetString120())
 			{
@@ -192,7 +192,7 @@ namespace Charting
 			Color mainColor = this.ToColor(this.Settings.Renk.OnPlan);
 			DrawLabelIfVisible(buf, bounds, Translations.Translate(StringTable.GetString2389()) + StringTable.GetString401() + fmt(item.P2) + StringTable.GetString591() + fark(item.P2 - item.P1), this.Font, new Point((int)left + 3, (int)(profit < origin ? profit - 13 : profit + 2)), Color.FromArgb(38, 166, 91));
 			DrawLabelIfVisible(buf, bounds, Translations.Translate(StringTable.GetString1429()) + StringTable.GetString401() + fmt(item.P3) + StringTable.GetString591() + fark(item.P3 - item.P1), this.Font, new Point((int)left + 3, (int)(loss < origin ? loss - 13 : loss + 2)), Color.FromArgb(222, 58, 58));
-			DrawLabelIfVisible(buf, bounds, Translations.Translate(TokenClassifier.Translate(item.Tur)) + StringTable.GetString591() + fmt(item.P1) + StringTable.GetString21() + Translations.Translate(StringTable.GetString2390()) + StringTable.GetString2391() + GetRatio(item).ToString(StringTable.GetString793(), invariant), this.Font, new Point((int)left + 3, (int)origin + 2), mainColor);
+			DrawLabelIfVisible(buf, bounds, Translations.Translate(ChartObjectTypes.Translate(item.Tur)) + StringTable.GetString591() + fmt(item.P1) + StringTable.GetString21() + Translations.Translate(StringTable.GetString2390()) + StringTable.GetString2391() + GetRatio(item).ToString(StringTable.GetString793(), invariant), this.Font, new Point((int)left + 3, (int)origin + 2), mainColor);
 		}
 
 		private static PointF ExtendToEdge(PointF e, PointF f, Rectangle g)
@@ -301,7 +301,7 @@ namespace Charting
 
 		private List<PointF> GetHandles(NesneAyar item)
 		{
-			if (TokenClassifier.IsFlagged(item.Tur))
+			if (ChartObjectTypes.IsFlagged(item.Tur))
 			{
 				var anchors = new List<PointF> { this.GetAnchor(item) };
 				if (item.Tur == StringTable.GetString482())
@@ -310,7 +310,7 @@ namespace Charting
 				}
 				return anchors;
 			}
-			if (TokenClassifier.IsAliasToken(item.Tur))
+			if (ChartObjectTypes.IsAliasToken(item.Tur))
 			{
 				// The third handle sits at the T2 time but at the stop price P3.
 				return new List<PointF> { this.BarPoint(item.T1, item.P1), this.BarPoint(item.T2, item.P2), this.BarPoint(item.T2, item.P3) };
@@ -339,11 +339,11 @@ namespace Charting
 			{
 				points[0] = new PointF(plotBounds.Width / 2f, points[0].Y);
 			}
-			if (!TokenClassifier.IsSpecialToken(item.Tur))
+			if (!ChartObjectTypes.IsSpecialToken(item.Tur))
 			{
 				points.Add(this.BarPoint(item.T2, item.P2));
 			}
-			if (TokenClassifier.IsGroupTwo(item.Tur) || item.Tur == StringTable.GetString472())
+			if (ChartObjectTypes.IsGroupTwo(item.Tur) || item.Tur == StringTable.GetString472())
 			{
 				points.Add(this.BarPoint(item.T3, item.P3));
 			}

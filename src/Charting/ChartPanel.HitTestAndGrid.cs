@@ -333,7 +333,7 @@ public partial class ChartPanel : Control
 			P2 = price,
 			T3 = time,
 			P3 = price,
-			Ad = TokenClassifier.MakeUniqueName(PendingLabel)
+			Ad = ChartObjectTypes.MakeUniqueName(PendingLabel)
 		};
 		if (item.Tur == StringTable.GetString120() || item.Tur == StringTable.GetString119())
 		{
@@ -356,7 +356,7 @@ public partial class ChartPanel : Control
 				return;
 			}
 		}
-		if (TokenClassifier.IsFlagged(item.Tur))
+		if (ChartObjectTypes.IsFlagged(item.Tur))
 		{
 			// Flagged types also keep the click as an offset from the top left of the plot.
 			item.EX = location.X - plotBounds.Left;
@@ -387,12 +387,12 @@ public partial class ChartPanel : Control
 			}
 		}
 		// These types ask for an image file; cancelling the dialog stops creation.
-		if (TokenClassifier.IsBooleanToken(item.Tur))
+		if (ChartObjectTypes.IsBooleanToken(item.Tur))
 		{
 			using (OpenFileDialog dialog = new OpenFileDialog
 			{
 				Filter = Translations.Translate(StringTable.Xa()) + StringTable.XB(),
-				Title = Translations.Translate(TokenClassifier.Translate(item.Tur))
+				Title = Translations.Translate(ChartObjectTypes.Translate(item.Tur))
 			})
 			{
 				if (dialog.ShowDialog(FindForm()) != DialogResult.OK)
@@ -405,7 +405,7 @@ public partial class ChartPanel : Control
 		}
 		// Special types are placed with one click: added, selected and finished here. Every other
 		// type is kept as dragged with the mouse captured until the button is released.
-		if (TokenClassifier.IsSpecialToken(item.Tur))
+		if (ChartObjectTypes.IsSpecialToken(item.Tur))
 		{
 			Settings.Nesneler.Add(item);
 			SelectedObject = item;

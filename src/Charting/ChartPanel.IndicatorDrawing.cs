@@ -760,47 +760,47 @@ namespace Charting
 			}
 		}
 
-		public void AddScaleChanged(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
+		public void AddRowAction(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
 		{
 			this.rowAction += handler;
 		}
 
-		public void RemoveScaleChanged(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
+		public void RemoveRowAction(Action<ChartPanel, Dictionary<string, object>, string, double> handler)
 		{
 			this.rowAction -= handler;
 		}
 
-		public void AddScaleChanged(Action<ChartPanel, bool, double> handler)
+		public void AddTradeRequested(Action<ChartPanel, bool, double> handler)
 		{
-			this.ScaleChanged2 += handler;
+			this.TradeRequested += handler;
 		}
 
-		public void RemoveScaleChanged(Action<ChartPanel, bool, double> handler)
+		public void RemoveTradeRequested(Action<ChartPanel, bool, double> handler)
 		{
-			this.ScaleChanged2 -= handler;
+			this.TradeRequested -= handler;
 		}
 
-		public void AddScaleChanged(Action<ChartPanel, Point> handler)
+		public void AddTradePanelMoved(Action<ChartPanel, Point> handler)
 		{
-			this.ChartClicked += handler;
+			this.TradePanelMoved += handler;
 		}
 
-		public void RemoveScaleChanged(Action<ChartPanel, Point> handler)
+		public void RemoveTradePanelMoved(Action<ChartPanel, Point> handler)
 		{
-			this.ChartClicked -= handler;
+			this.TradePanelMoved -= handler;
 		}
 
-		public void AddScaleChanged(Action<ChartPanel> handler)
+		public void AddRedrawn(Action<ChartPanel> handler)
 		{
 			this.Redrawn += handler;
 		}
 
-		public void AddScaleChanged(Action<ChartPanel, int> handler)
+		public void AddHoverIndexChanged(Action<ChartPanel, int> handler)
 		{
-			this.ScaleChanged += handler;
+			this.HoverIndexChanged += handler;
 		}
 
-		public void AddScaleChanged(Action<ChartPanel, NesneAyar> handler)
+		public void AddObjectSelected(Action<ChartPanel, NesneAyar> handler)
 		{
 			this.ObjectSelected += handler;
 		}
@@ -822,16 +822,16 @@ namespace Charting
 
 		public bool GetPanelVisible()
 		{
-			return this.GripPanel.Visible;
+			return this.TradePanel.Visible;
 		}
 
 		public void SetPanelVisible(bool value)
 		{
-			this.GripPanel.Visible = value;
+			this.TradePanel.Visible = value;
 			bool flag = value;
 			if (flag)
 			{
-				this.PositionPanel(this.GripPanel.Location);
+				this.PositionPanel(this.TradePanel.Location);
 				this.UpdateButtonTexts();
 			}
 		}
@@ -840,15 +840,15 @@ namespace Charting
 		/// Rescales the zoom input when the display multiplier changes. Both the range and the
 		/// shown value are in scaled units.
 		/// </summary>
-		private void UpdateZoomRange()
+		private void UpdateVolumeRange()
 		{
 			Decimal num = (App.Formatter.IsScaled && this.Formatter != null && this.Formatter.Multiplier > 0.0) ? new Decimal(this.Formatter.Multiplier) : new Decimal(1);
 			// Returns early when the divisor is unchanged, so the input is not reset on every
 			// read.
-			bool flag = num == this.ScaleDivisor;
+			bool flag = num == this.VolumeDivisor;
 			if (!flag)
 			{
-				this.ScaleDivisor = num;
+				this.VolumeDivisor = num;
 				// IsSyncing marks these changes as coming from code, so the input's change
 				// handling can tell them from user edits.
 				this.IsSyncing = true;
@@ -856,23 +856,23 @@ namespace Charting
 				{
 					// Minimum is dropped to 0 first. NumericUpDown throws if Value is set below
 					// Minimum, so the real minimum is only put in after Value.
-					this.ScaleInput.Minimum = new Decimal(0);
-					this.ScaleInput.Maximum = 100000m * num;
-					this.ScaleInput.Increment = new Decimal(1, 0, 0, false, 2) * num;
+					this.VolumeInput.Minimum = new Decimal(0);
+					this.VolumeInput.Maximum = 100000m * num;
+					this.VolumeInput.Increment = new Decimal(1, 0, 0, false, 2) * num;
 					int num2 = 0;
 					// Counts the decimals the step needs, up to 6. With divisor 1 the step is 0.01
 					// and 2 decimals are used. With divisor 1000 the step is 10 and 0 decimals are
 					// used.
-					while (num2 < 6 && Decimal.Remainder(this.ScaleInput.Increment * new Decimal(Math.Pow(10.0, (double)num2)), new Decimal(1)) != new Decimal(0))
+					while (num2 < 6 && Decimal.Remainder(this.VolumeInput.Increment * new Decimal(Math.Pow(10.0, (double)num2)), new Decimal(1)) != new Decimal(0))
 					{
 						num2++;
 					}
-					this.ScaleInput.DecimalPlaces = ((num == new Decimal(1)) ? 2 : num2);
-					this.ScaleInput.ThousandsSeparator = (num != new Decimal(1));
+					this.VolumeInput.DecimalPlaces = ((num == new Decimal(1)) ? 2 : num2);
+					this.VolumeInput.ThousandsSeparator = (num != new Decimal(1));
 					// Clamped to Maximum so the setter does not throw when the zoom is too big for
 					// the new range.
-					this.ScaleInput.Value = Math.Min(this.ScaleInput.Maximum, (Decimal)this.ScaleFactor * num);
-					this.ScaleInput.Minimum = new Decimal(1, 0, 0, false, 2) * num;
+					this.VolumeInput.Value = Math.Min(this.VolumeInput.Maximum, (Decimal)this.Volume * num);
+					this.VolumeInput.Minimum = new Decimal(1, 0, 0, false, 2) * num;
 				}
 				finally
 				{
@@ -881,13 +881,13 @@ namespace Charting
 			}
 		}
 
-		public double GetZoomFactor()
+		public double GetVolume()
 		{
-			this.UpdateZoomRange();
-			return this.ScaleFactor;
+			this.UpdateVolumeRange();
+			return this.Volume;
 		}
 
-		public void SetZoomFactor(double value)
+		public void SetVolume(double value)
 		{
 			try
 			{
@@ -895,12 +895,12 @@ namespace Charting
 				bool flag = value >= 0.01;
 				if (flag)
 				{
-					this.ScaleFactor = value;
-					this.UpdateZoomRange();
+					this.Volume = value;
+					this.UpdateVolumeRange();
 					this.IsSyncing = true;
 					// Clamped both ways, because the scaled value may fall outside the input's
 					// range.
-					this.ScaleInput.Value = Math.Max(this.ScaleInput.Minimum, Math.Min(this.ScaleInput.Maximum, (Decimal)value * this.ScaleDivisor));
+					this.VolumeInput.Value = Math.Max(this.VolumeInput.Minimum, Math.Min(this.VolumeInput.Maximum, (Decimal)value * this.VolumeDivisor));
 					this.IsSyncing = false;
 				}
 			}
@@ -914,7 +914,7 @@ namespace Charting
 
 		public Point GetPanelLocation()
 		{
-			return this.GripPanel.Location;
+			return this.TradePanel.Location;
 		}
 
 		public void SetPanelLocation(Point value)
@@ -926,9 +926,9 @@ namespace Charting
 		{
 			// Keeps the panel inside the control with a 4 px margin, but never left of x = 2 or
 			// above y = 16. If the control is smaller than the panel, it is pinned at (2, 16).
-			int x = Math.Max(2, Math.Min(point.X, Math.Max(2, base.Width - this.GripPanel.Width - 4)));
-			int y = Math.Max(16, Math.Min(point.Y, Math.Max(16, base.Height - this.GripPanel.Height - 4)));
-			this.GripPanel.Location = new Point(x, y);
+			int x = Math.Max(2, Math.Min(point.X, Math.Max(2, base.Width - this.TradePanel.Width - 4)));
+			int y = Math.Max(16, Math.Min(point.Y, Math.Max(16, base.Height - this.TradePanel.Height - 4)));
+			this.TradePanel.Location = new Point(x, y);
 		}
 
 		private void ApplyTheme()
@@ -942,9 +942,9 @@ namespace Charting
 			bool flag = (double)shade.BaseColor.R * 0.299 + (double)shade.BaseColor.G * 0.587 + (double)shade.BaseColor.B * 0.114 < 128.0;
 			Func<int, Color> darken = new Func<int, Color>(shade.Shade);
 
-			GripPanel.BackColor = flag ? darken(34) : Color.FromArgb(246, 246, 246);
-			ScaleInput.BackColor = flag ? darken(14) : Color.White;
-			ScaleInput.ForeColor = flag ? Color.FromArgb(235, 235, 235) : Color.Black;
+			TradePanel.BackColor = flag ? darken(34) : Color.FromArgb(246, 246, 246);
+			VolumeInput.BackColor = flag ? darken(14) : Color.White;
+			VolumeInput.ForeColor = flag ? Color.FromArgb(235, 235, 235) : Color.Black;
 			GripDotColor = flag ? darken(95) : Color.FromArgb(150, 150, 150);
 			GripBorderColor = flag ? darken(70) : Color.FromArgb(160, 160, 160);
 			try
@@ -952,9 +952,9 @@ namespace Charting
 				// The input's first child control gets a different window theme for dark and light
 				// backgrounds. Any failure in that call is ignored, so a failed theming call does
 				// not stop the rest of the theming.
-				if (ScaleInput.Controls.Count > 0)
+				if (VolumeInput.Controls.Count > 0)
 				{
-					Control control = ScaleInput.Controls[0];
+					Control control = VolumeInput.Controls[0];
 					SetWindowTheme(control.Handle, flag ? Resources.StringTable.wj() : Resources.StringTable.wJ(), null);
 					control.Invalidate();
 				}
@@ -962,7 +962,7 @@ namespace Charting
 			catch
 			{
 			}
-			GripPanel.Invalidate();
+			TradePanel.Invalidate();
 		}
 	}
 

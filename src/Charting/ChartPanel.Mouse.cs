@@ -35,12 +35,12 @@ namespace Charting
                 return;
             }
 
-            // The middle button toggles the focus lock and never starts a drag. The cursor is only
-            // customised while the lock is on and the pointer is over the legend.
+            // The middle button toggles crosshair mode and never starts a drag. The cursor is only
+            // customised while crosshair mode is on and the pointer is over the legend.
             if (e.Button == MouseButtons.Middle)
             {
-                HasFocusLock = !HasFocusLock;
-                Cursor = HasFocusLock && HitTestLegend(e.Location) ? LoadCustomCursor() : Cursors.Default;
+                CrosshairMode = !CrosshairMode;
+                Cursor = CrosshairMode && HitTestLegend(e.Location) ? LoadCustomCursor() : Cursors.Default;
                 Invalidate();
                 return;
             }
@@ -92,24 +92,24 @@ namespace Charting
             {
                 return;
             }
-            // With the focus lock on, a press in the plot starts a measurement. The anchor is kept
+            // In crosshair mode, a press in the plot starts a measurement. The anchor is kept
             // as a fractional bar index and a price rather than as pixels, so it stays on the same
             // bar and price if the view scrolls.
-            if (HasFocusLock && plotBounds.Contains(e.Location))
+            if (CrosshairMode && plotBounds.Contains(e.Location))
             {
-                IsDragging2 = true;
-                resizeStart = e.Location;
-                resizeStartWidth = XToIndex(plotBounds, e.X);
-                resizeStartHeight = YToPrice(e.Y);
+                IsMeasuring = true;
+                measureStartPoint = e.Location;
+                measureStartBar = XToIndex(plotBounds, e.X);
+                measureStartPrice = YToPrice(e.Y);
                 Capture = true;
                 Invalidate();
                 return;
             }
             // With the lock on and the press outside the plot, the press only turns the lock off
             // and does nothing else.
-            if (HasFocusLock)
+            if (CrosshairMode)
             {
-                HasFocusLock = false;
+                CrosshairMode = false;
                 Cursor = Cursors.Default;
                 Invalidate();
                 return;
@@ -326,7 +326,7 @@ namespace Charting
         {
             // The anchor is converted back from bar and price each frame, so the dashed line
             // follows the data if the chart scrolls during a measurement.
-            PointF anchor = new PointF(FractionalBarX(area, resizeStartWidth), PriceToY(resizeStartHeight));
+            PointF anchor = new PointF(FractionalBarX(area, measureStartBar), PriceToY(measureStartPrice));
             PointF cursorPoint = new PointF(lastMouse.X, lastMouse.Y);
             using (var pen = new Pen(foreColor)
             {
@@ -336,7 +336,7 @@ namespace Charting
                 g.DrawLine(pen, anchor, cursorPoint);
             }
 
-            string text = BuildTooltipText2();
+            string text = BuildMeasureText();
             if (text == null)
             {
                 return;
@@ -366,18 +366,18 @@ namespace Charting
             TextRenderer.DrawText(g, text, Font, rect, foreColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
         }
 
-        public string BuildTooltipText2()
+        public string BuildMeasureText()
         {
             // Returns null when no measurement is running or the plot is too small for the
             // pixel-to-price conversion used elsewhere, whose divisor is the height minus 8.
-            if (!IsDragging2 || plotBounds.Height <= 8)
+            if (!IsMeasuring || plotBounds.Height <= 8)
             {
                 return null;
             }
             // The bar count is rounded and shown unsigned. For example, dragging from index 10.2
             // to 14.9 gives 4.7, which rounds to 5.
-            double bars = Math.Round(XToIndex(plotBounds, lastMouse.X) - resizeStartWidth);
-            double change = YToPrice(lastMouse.Y) - resizeStartHeight;
+            double bars = Math.Round(XToIndex(plotBounds, lastMouse.X) - measureStartBar);
+            double change = YToPrice(lastMouse.Y) - measureStartPrice;
             // The price change is shown twice: divided by Resolution() as a step count, and as an
             // absolute value with an explicit sign.
             double resolution = Resolution();
@@ -398,15 +398,15 @@ namespace Charting
                 return;
             }
             HandleMouseUp(e);
-            if (IsDragging2)
+            if (IsMeasuring)
             {
-                IsDragging2 = false;
+                IsMeasuring = false;
                 Capture = false;
                 // A release within 3 px of the press counts as a click, and a click ends the focus
                 // lock instead of leaving a zero-length measurement.
-                if (Math.Abs(e.X - resizeStart.X) < 3 && Math.Abs(e.Y - resizeStart.Y) < 3)
+                if (Math.Abs(e.X - measureStartPoint.X) < 3 && Math.Abs(e.Y - measureStartPoint.Y) < 3)
                 {
-                    HasFocusLock = false;
+                    CrosshairMode = false;
                     Cursor = Cursors.Default;
                 }
                 Invalidate();
@@ -457,7 +457,7 @@ namespace Charting
                     created.T3 = created.T1;
                     created.P3 = created.P1 - (RangeEnd - RangeStart) * 0.08;
                 }
-                if (TokenClassifier.IsAliasToken(created.Tur))
+                if (ChartObjectTypes.IsAliasToken(created.Tur))
                 {
                     // Alias-token types need at least 3 bars of width, and at least 6 px of
                     // height, below which 8% of the range is used. Their second and third prices
@@ -541,7 +541,7 @@ namespace Charting
         /// This is a lock-free subscribe: it retries the combine until no concurrent change slipped
         /// in between the read and the CompareExchange.
         /// </summary>
-        public void AddScaleChanged(Action<ChartPanel, GostergeAyar> handler)
+        public void AddIndicatorChanged(Action<ChartPanel, GostergeAyar> handler)
         {
             Action<ChartPanel, GostergeAyar> current = indicatorChanged;
             Action<ChartPanel, GostergeAyar> previous;
@@ -555,9 +555,9 @@ namespace Charting
         }
 
         /// <summary>
-        /// This is a lock-free unsubscribe, mirroring AddScaleChanged.
+        /// This is a lock-free unsubscribe, mirroring AddIndicatorChanged.
         /// </summary>
-        public void RemoveScaleChanged(Action<ChartPanel, GostergeAyar> handler)
+        public void RemoveIndicatorChanged(Action<ChartPanel, GostergeAyar> handler)
         {
             Action<ChartPanel, GostergeAyar> current = indicatorChanged;
             Action<ChartPanel, GostergeAyar> previous;
@@ -884,7 +884,7 @@ namespace Charting
             {
                 return;
             }
-            if (IsDragging2)
+            if (IsMeasuring)
             {
                 Invalidate();
                 return;
@@ -977,7 +977,7 @@ namespace Charting
                 NesneAyar moved = LastObject;
                 // Flagged types are positioned in pixels (EX/EY/EW/EH) from the press point.
                 // Handle 1 on this type resizes with a minimum of 20x12 instead of moving.
-                if (TokenClassifier.IsFlagged(moved.Tur))
+                if (ChartObjectTypes.IsFlagged(moved.Tur))
                 {
                     int dx = e.X - mouseDownPoint.X;
                     int dy = e.Y - mouseDownPoint.Y;
@@ -1050,7 +1050,7 @@ namespace Charting
                         moved.T2 = shiftTime(original.T2);
                         moved.P2 = original.P2 + priceShift;
                     }
-                    else if (TokenClassifier.IsAliasToken(moved.Tur))
+                    else if (ChartObjectTypes.IsAliasToken(moved.Tur))
                     {
                         moved.P3 = original.P3 + priceShift;
                     }
@@ -1093,17 +1093,17 @@ namespace Charting
                 int handle = -1;
                 // The cursor follows the same priority as OnMouseDown, so it shows which gesture a
                 // press would start here.
-                Cursor = (IsOverScrollbar(e.Location) ? Cursors.SizeWE : ((PendingLabel != null) ? Cursors.Cross : ((HasFocusLock && HitTestLegend(e.Location)) ? LoadCustomCursor() : (IsOverRightAxis(e.Location) ? Cursors.SizeNS : (IsOverBottomAxis(e.Location) ? Cursors.SizeWE : ((plotBounds.Contains(e.Location) && HitTestObject(e.Location, out handle) != null) ? Cursors.SizeAll : ((FindRowAt(e.Location, out var _) != null) ? Cursors.SizeNS : Cursors.Default)))))));
+                Cursor = (IsOverScrollbar(e.Location) ? Cursors.SizeWE : ((PendingLabel != null) ? Cursors.Cross : ((CrosshairMode && HitTestLegend(e.Location)) ? LoadCustomCursor() : (IsOverRightAxis(e.Location) ? Cursors.SizeNS : (IsOverBottomAxis(e.Location) ? Cursors.SizeWE : ((plotBounds.Contains(e.Location) && HitTestObject(e.Location, out handle) != null) ? Cursors.SizeAll : ((FindRowAt(e.Location, out var _) != null) ? Cursors.SizeNS : Cursors.Default)))))));
             }
-            if (HasFocusLock || indicatorPanels.Count > 0)
+            if (CrosshairMode || indicatorPanels.Count > 0)
             {
                 Invalidate();
             }
-            if (ScaleChanged != null && Series != null && Series.Bars.Count > 0)
+            if (HoverIndexChanged != null && Series != null && Series.Bars.Count > 0)
             {
                 GetVisibleRange(plotBounds, out var first, out var last);
                 // -1 is reported when the pointer is over the price axis area.
-                ScaleChanged(this, (e.X < plotBounds.Right) ? Math.Max(first, Math.Min(last, XToBarIndex(plotBounds, e.X))) : (-1));
+                HoverIndexChanged(this, (e.X < plotBounds.Right) ? Math.Max(first, Math.Min(last, XToBarIndex(plotBounds, e.X))) : (-1));
             }
         }
 
@@ -1128,9 +1128,9 @@ namespace Charting
             HideTooltip();
             isPanning = false;
             Invalidate();
-            if (ScaleChanged != null)
+            if (HoverIndexChanged != null)
             {
-                ScaleChanged(this, -1);
+                HoverIndexChanged(this, -1);
             }
         }
 

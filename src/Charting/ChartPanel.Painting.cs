@@ -555,7 +555,7 @@ namespace Charting
 				// nothing is hovered.
 				this.DrawSeries(graphics, keyValuePair.Key, keyValuePair.Value, first, last, (hover >= 0) ? hover : last);
 			}
-			if (this.HasFocusLock && hover >= 0)
+			if (this.CrosshairMode && hover >= 0)
 			{
 				using (Pen pen2 = new Pen(foreColor)
 				{
@@ -571,7 +571,7 @@ namespace Charting
 				}
 				this.DrawLabel(graphics, new Point(this.lastMouse.X, bottom + 1), this.FormatDateLabel(bars[hover].Ts, true), foreColor, this.ToColor(renk.Zemin), false);
 			}
-			if (this.IsDragging2)
+			if (this.IsMeasuring)
 			{
 				this.DrawCrosshair(graphics, rectangle, foreColor, this.ToColor(renk.Zemin));
 			}

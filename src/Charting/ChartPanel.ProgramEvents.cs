@@ -418,29 +418,29 @@ namespace Charting
             return IndicatorCatalog.GetInfo(indicator).SeparatePane && IsIndicatorVisible(indicator);
         }
 
-        private void OnScaleChanged(object sender, EventArgs e)
+        private void OnVolumeChanged(object sender, EventArgs e)
         {
             // Ignores value changes made while the scale panel is being synchronised from code, to
             // avoid a feedback loop.
             if (IsSyncing == false)
             {
-                ScaleFactor = (double)(ScaleInput.Value / ScaleDivisor);
+                Volume = (double)(VolumeInput.Value / VolumeDivisor);
             }
         }
 
-        private void OnCollapseClicked(object sender, EventArgs e)
+        private void OnSellClicked(object sender, EventArgs e)
         {
-            if (ScaleChanged2 != null) ScaleChanged2(this, false, GetZoomFactor());
+            if (TradeRequested != null) TradeRequested(this, false, GetVolume());
         }
 
-        private void OnExpandClicked(object sender, EventArgs e)
+        private void OnBuyClicked(object sender, EventArgs e)
         {
-            if (ScaleChanged2 != null) ScaleChanged2(this, true, GetZoomFactor());
+            if (TradeRequested != null) TradeRequested(this, true, GetVolume());
         }
 
         private void OnGripPaint(object sender, PaintEventArgs e)
         {
-            using (Pen border = new Pen(GripBorderColor)) e.Graphics.DrawRectangle(border, 0, 0, GripPanel.Width - 1, GripPanel.Height - 1);
+            using (Pen border = new Pen(GripBorderColor)) e.Graphics.DrawRectangle(border, 0, 0, TradePanel.Width - 1, TradePanel.Height - 1);
             using (SolidBrush dots = new SolidBrush(GripDotColor))
             {
                 // Draws two columns of 2x2 dots at y = 8, 13, 18, 23 and 28.
@@ -456,14 +456,14 @@ namespace Charting
         {
             if (e.Button != MouseButtons.Left) return;
             IsDragging = true;
-            DragStartScreen = GripPanel.PointToScreen(e.Location);
-            DragStartOrigin = GripPanel.Location;
+            DragStartScreen = TradePanel.PointToScreen(e.Location);
+            DragStartOrigin = TradePanel.Location;
         }
 
         private void OnGripMouseMove(object sender, MouseEventArgs e)
         {
             if (!IsDragging) return;
-            Point screen = GripPanel.PointToScreen(e.Location);
+            Point screen = TradePanel.PointToScreen(e.Location);
             // The new position is the panel's starting location plus how far the pointer has moved
             // on screen, so the drag stays smooth while the panel moves under the pointer.
             PositionPanel(new Point(DragStartOrigin.X + (screen.X - DragStartScreen.X), DragStartOrigin.Y + (screen.Y - DragStartScreen.Y)));
@@ -473,12 +473,12 @@ namespace Charting
         {
             if (!IsDragging) return;
             IsDragging = false;
-            if (ChartClicked != null) ChartClicked(this, GripPanel.Location);
+            if (TradePanelMoved != null) TradePanelMoved(this, TradePanel.Location);
         }
 
         private void OnGripLayoutChanged(object sender, EventArgs e)
         {
-            if (GripPanel.Visible) PositionPanel(GripPanel.Location);
+            if (TradePanel.Visible) PositionPanel(TradePanel.Location);
         }
 
         private string FormatValue(double value)

@@ -12,12 +12,12 @@ namespace Charting
 {
     public partial class ChartPanel : Control
     {
-        public void AddScaleChanged(Action<ChartPanel, char> handler)
+        public void AddKeyPressed(Action<ChartPanel, char> handler)
         {
             keyPressListeners += handler;
         }
 
-        public void RemoveScaleChanged(Action<ChartPanel, char> handler)
+        public void RemoveKeyPressed(Action<ChartPanel, char> handler)
         {
             keyPressListeners -= handler;
         }
@@ -79,12 +79,12 @@ namespace Charting
                     break;
                 case Keys.Back: RemoveLastObject(); break;
                 case Keys.Escape:
-                    if (IsDragging2) { IsDragging2 = false; Capture = false; }
+                    if (IsMeasuring) { IsMeasuring = false; Capture = false; }
                     // The cursor is reset only when it still shows the custom tool cursor, so a
                     // cursor set by something else is kept.
-                    if (HasFocusLock && Cursor == LoadCustomCursor())
+                    if (CrosshairMode && Cursor == LoadCustomCursor())
                         Cursor = System.Windows.Forms.Cursors.Default;
-                    HasFocusLock = false;
+                    CrosshairMode = false;
                     if (this.PendingLabel != null)
                         ResetTool();
                     DraggedObject = null;

@@ -14,31 +14,31 @@ namespace Charting
     {
         private void WireControls()
         {
-            GripPanel.Location = new Point(3, 18);
-            ScaleInput.ValueChanged += OnScaleChanged;
-            firstButton.Click += OnCollapseClicked;
-            applyButton.Click += OnExpandClicked;
-            GripPanel.Cursor = Cursors.SizeAll;
-            GripPanel.Paint += OnGripPaint;
-            GripPanel.MouseDown += OnGripMouseDown;
-            GripPanel.MouseMove += OnGripMouseMove;
-            GripPanel.MouseUp += OnGripMouseUp;
-            GripPanel.Controls.AddRange(new Control[] { ScaleInput, firstButton, applyButton });
-            Controls.Add(GripPanel);
+            TradePanel.Location = new Point(3, 18);
+            VolumeInput.ValueChanged += OnVolumeChanged;
+            sellButton.Click += OnSellClicked;
+            buyButton.Click += OnBuyClicked;
+            TradePanel.Cursor = Cursors.SizeAll;
+            TradePanel.Paint += OnGripPaint;
+            TradePanel.MouseDown += OnGripMouseDown;
+            TradePanel.MouseMove += OnGripMouseMove;
+            TradePanel.MouseUp += OnGripMouseUp;
+            TradePanel.Controls.AddRange(new Control[] { VolumeInput, sellButton, buyButton });
+            Controls.Add(TradePanel);
             Resize += OnGripLayoutChanged;
         }
 
         private void UpdateButtonTexts()
         {
-            UpdateZoomRange();
-            if (!GripPanel.Visible || Formatter == null) return;
+            UpdateVolumeRange();
+            if (!TradePanel.Visible || Formatter == null) return;
             // A non-positive low or high shows the placeholder string instead of a price.
             var lowText = Translations.Translate(Resources.StringTable.GetString650()) + Resources.StringTable.GetString323() + (Formatter.Low > 0 ? Formatter.FormatPrice(Formatter.Low) : Resources.StringTable.GetString833());
             var highText = Translations.Translate(Resources.StringTable.GetString651()) + Resources.StringTable.GetString323() + (Formatter.High > 0 ? Formatter.FormatPrice(Formatter.High) : Resources.StringTable.GetString833());
             // Text is set only when it changed, avoiding needless relayout and repaint of the
             // buttons.
-            if (firstButton.Text != lowText) firstButton.Text = lowText;
-            if (applyButton.Text != highText) applyButton.Text = highText;
+            if (sellButton.Text != lowText) sellButton.Text = lowText;
+            if (buyButton.Text != highText) buyButton.Text = highText;
         }
 
         public Point GetCenter()
@@ -117,14 +117,14 @@ namespace Charting
 
         public string ClickButton(bool apply)
         {
-            if (!GripPanel.Visible) return Resources.StringTable.GetString2364();
-            var button = apply ? applyButton : firstButton;
+            if (!TradePanel.Visible) return Resources.StringTable.GetString2364();
+            var button = apply ? buyButton : sellButton;
             // An empty text means the button has no label yet and is treated as not clickable.
             if (!button.Visible || button.Text.Length == 0) return Resources.StringTable.GetString2365();
             button.PerformClick();
             // The text is read after PerformClick, so it reflects any relabelling done by the
             // click handler.
-            return Resources.StringTable.GetString2366() + button.Text + Resources.StringTable.GetString2367() + global::App.Formatter.FormatInvariant(GetZoomFactor());
+            return Resources.StringTable.GetString2366() + button.Text + Resources.StringTable.GetString2367() + global::App.Formatter.FormatInvariant(GetVolume());
         }
 
         public string DescribeLevel(string target, int offset)

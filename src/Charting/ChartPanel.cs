@@ -26,13 +26,13 @@ namespace Charting
         public readonly GrafikAyar Settings;
         public App.Instrument Formatter;
         public Func<List<Dictionary<string, object>>> RowProvider;
-        public event Action<ChartPanel, int> ScaleChanged;
+        public event Action<ChartPanel, int> HoverIndexChanged;
         public event Action<ChartPanel> Redrawn;
         public event Action<ChartPanel> Refreshed;
         public event Action<ChartPanel> Reset;
         public event Action<ChartPanel, NesneAyar> ObjectSelected;
         public event Action<ChartPanel> Scrolled;
-        public bool HasFocusLock;
+        public bool CrosshairMode;
         private static Cursor customCursor;
         public bool ShowFrame;
         public string PendingLabel;
@@ -69,9 +69,9 @@ namespace Charting
         private string activeKey;
         private double activeValue;
         private bool isActive;
-        private Action<ChartPanel, bool, double> ScaleChanged2;
+        private Action<ChartPanel, bool, double> TradeRequested;
         public double Zoom;
-        private Action<ChartPanel, Point> ChartClicked;
+        private Action<ChartPanel, Point> TradePanelMoved;
         private Point DragStartScreen;
         private Point DragStartOrigin;
         private bool IsDragging;
@@ -79,10 +79,10 @@ namespace Charting
         public List<ChartRow> Series2;
         private ChartRow activeSeries;
         public static Func<string, string> PromptProvider;
-        private bool IsDragging2;
-        private Point resizeStart;
-        private double resizeStartWidth;
-        private double resizeStartHeight;
+        private bool IsMeasuring;
+        private Point measureStartPoint;
+        private double measureStartBar;
+        private double measureStartPrice;
         private bool hasPriceLimits;
         private double limitMin;
         private double limitMax;
@@ -123,7 +123,7 @@ namespace Charting
         private PNesne EditingObject;
         private DateTime LastMouseMoveTime;
         private int ReentryDepth;
-        private readonly Panel GripPanel = new Panel
+        private readonly Panel TradePanel = new Panel
         {
             Visible = false,
             Size = new Size(288, 40),
@@ -133,7 +133,7 @@ namespace Charting
         /// <summary>
         /// The minimum and step are 0.01, written as decimal(1, 0, 0, false, 2): 1 with scale 2.
         /// </summary>
-        private readonly NumericUpDown ScaleInput = new NumericUpDown
+        private readonly NumericUpDown VolumeInput = new NumericUpDown
         {
             DecimalPlaces = 2,
             Minimum = new decimal(1, 0, 0, false, 2),
@@ -145,7 +145,7 @@ namespace Charting
             TextAlign = HorizontalAlignment.Center,
             Font = new Font(Resources.StringTable.GetString13(), 10f, FontStyle.Bold)
         };
-        private readonly Button firstButton = new Button
+        private readonly Button sellButton = new Button
         {
             Size = new Size(98, 32),
             Location = new Point(14, 3),
@@ -155,7 +155,7 @@ namespace Charting
             Font = new Font(Resources.StringTable.GetString13(), 8.5f, FontStyle.Bold),
             TextAlign = ContentAlignment.MiddleCenter
         };
-        private readonly Button applyButton = new Button
+        private readonly Button buyButton = new Button
         {
             Size = new Size(98, 32),
             Location = new Point(186, 3),
@@ -165,8 +165,8 @@ namespace Charting
             Font = new Font(Resources.StringTable.GetString13(), 8.5f, FontStyle.Bold),
             TextAlign = ContentAlignment.MiddleCenter
         };
-        private decimal ScaleDivisor = new decimal(1);
-        private double ScaleFactor = 0.01;
+        private decimal VolumeDivisor = new decimal(1);
+        private double Volume = 0.01;
         private int backgroundArgb = -2147483648;
         private Color GripDotColor = Color.FromArgb(150, 150, 150);
         private Color GripBorderColor = Color.FromArgb(160, 160, 160);
@@ -746,7 +746,7 @@ namespace Charting
         {
             // Hover is kept during any drag, drawing, pointer mode or edit, so the view does not
             // jump under the cursor.
-            bool flag = !this.Settings.OtoKaydir || this.isMouseDown || this.LastObject != null || this.DraggedObject != null || this.IsDragging2 || this.pointerMode != 0 || this.isOnPlan || this.isActive;
+            bool flag = !this.Settings.OtoKaydir || this.isMouseDown || this.LastObject != null || this.DraggedObject != null || this.IsMeasuring || this.pointerMode != 0 || this.isOnPlan || this.isActive;
             if (!flag)
             {
                 this.hoverIndex = -1;

@@ -159,7 +159,7 @@ namespace Charting
             content.Controls.Add(document);
 
             // Any scale change in a chart makes that chart active.
-            document.AddScaleChanged(OnDocumentActivated);
+            document.AddRedrawn(OnDocumentActivated);
 
             ActivateDocument(document);
         }

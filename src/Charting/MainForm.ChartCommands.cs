@@ -35,10 +35,10 @@ namespace Charting
             this.RefreshFileTree();
         }
 
-        private ToolStripMenuItem CreateLanguageMenuItem(String cu)
+        private ToolStripMenuItem CreateObjectToolMenuItem(String cu)
         {
             // Each item's lambda captures its own object type.
-            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(cu)), null, (_cu, _cv) => this.SetDrawingMode(cu));
+            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.ChartObjectTypes.Translate(cu)), null, (_cu, _cv) => this.SetDrawingMode(cu));
         }
 
         private void ApplyItemToTab(ChartPanel cu, String cv, String cw)
@@ -69,7 +69,7 @@ namespace Charting
                 double db;
                 // A stored zoom is applied only when settings hold a value for this instrument's
                 // DefaultName; otherwise the chart keeps its present zoom.
-                if (settings.SonLot.TryGetValue(cx.DefaultName, out db)) cu.SetZoomFactor(db);
+                if (settings.SonLot.TryGetValue(cx.DefaultName, out db)) cu.SetVolume(db);
             }
             if (cz || da)
             {
@@ -211,7 +211,7 @@ namespace Charting
             var cu = chartHost2.ActiveDocument;
             if (cu != null)
             {
-                cu.HasFocusLock = false;
+                cu.CrosshairMode = false;
                 cu.Invalidate();
             }
             // The drawing mode is cleared even when there is no active chart.
@@ -225,7 +225,7 @@ namespace Charting
             {
                 // Focus goes back to the chart so keyboard input reaches it after a toolbar or
                 // menu click.
-                cu.HasFocusLock = !cu.HasFocusLock;
+                cu.CrosshairMode = !cu.CrosshairMode;
                 cu.Invalidate();
                 cu.Focus();
             }
@@ -321,7 +321,7 @@ namespace Charting
         private void ApplySupportedObjectFilter()
         {
             var cv = chartHost2.ActiveDocument;
-            this.SetSelectedObjects(cv, gse => global::Charting.TokenClassifier.KnownTokens.Contains(gse.Tur));
+            this.SetSelectedObjects(cv, gse => global::Charting.ChartObjectTypes.AllTypes.Contains(gse.Tur));
         }
 
         private void ApplyAllObjectsFilter()
@@ -373,7 +373,7 @@ namespace Charting
             this.ShowChartSettings(chartHost2.ActiveDocument);
         }
         
-        private ToolStripMenuItem CreateSymbolMenuItem(string cu)
+        private ToolStripMenuItem CreateTimeframeMenuItem(string cu)
         {
             // The Tag keeps the raw period code, while the item shows its translated label.
             var cv = new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TimeFrames.FormatPeriodLabel(cu))) { Tag = cu };

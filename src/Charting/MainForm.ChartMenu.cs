@@ -46,7 +46,7 @@ namespace Charting
             // chart menu.
             chartMenuItems.Add(grafik);
             //
-            Func<string, ToolStripMenuItem> olusur = CreateLanguageMenuItem;
+            Func<string, ToolStripMenuItem> olusur = CreateObjectToolMenuItem;
             // Every olusur call creates a new item, so the same string table key can appear in
             // more than one submenu without the items clashing.
             grafik.DropDownItems.AddRange(new ToolStripItem[]
@@ -178,7 +178,7 @@ namespace Charting
             // Entering or leaving a drawing mode drops the crosshair lock. RefreshMenuState relies
             // on this so that only one of selection, crosshair or a pending drawing shows as
             // checked.
-            gt.HasFocusLock = false;
+            gt.CrosshairMode = false;
             // A null type clears the pending drawing and restores the default cursor.
             gt.Cursor = tur != null ? Cursors.Cross : Cursors.Default;
             gt.Focus();
@@ -187,8 +187,8 @@ namespace Charting
             RefreshMenuState();
             //
             if (tur != null)
-                statusLabel.Text = Translations.Translate(TokenClassifier.Translate(tur)) + StringTable.GetString325()
-                    + Translations.Translate(TokenClassifier.IsSpecialToken(tur) ? StringTable.GetString489() : StringTable.GetString488());
+                statusLabel.Text = Translations.Translate(ChartObjectTypes.Translate(tur)) + StringTable.GetString325()
+                    + Translations.Translate(ChartObjectTypes.IsSpecialToken(tur) ? StringTable.GetString489() : StringTable.GetString488());
         }
         //
         private void ShowSeriesSummary(ChartPanel gt)
@@ -326,11 +326,9 @@ namespace Charting
             baglayici.Context.GraphFactory = baglayici.LoadContext;
             baglayici.Context.TextRequested = ApplyItemToTab;
             baglayici.Context.AddScrolled(new Action<ChartPanel>(UpdateTabStatus));
-            // AddScaleChanged is registered with three delegate types. Writing out new Action<...>
-            // picks the overload by signature, so each handler lands on the right one.
-            baglayici.Context.AddScaleChanged(new Action<ChartPanel, ZalvaRa.Terminal.NesneAyar>(ApplyObjectSettings));
-            baglayici.Context.AddScaleChanged(new Action<ChartPanel, ZalvaRa.Terminal.GostergeAyar>(ApplyIndicatorSettings));
-            baglayici.Context.AddScaleChanged(new Action<ChartPanel, char>(ProcessTypedCharacter));
+            baglayici.Context.AddObjectSelected(ApplyObjectSettings);
+            baglayici.Context.AddIndicatorChanged(ApplyIndicatorSettings);
+            baglayici.Context.AddKeyPressed(ProcessTypedCharacter);
             WireDragDrop(baglayici.Context);
         }
         //
@@ -462,7 +460,7 @@ namespace Charting
             BindToolbarButton(StringTable.GetString273(), EnableScrolling);
             BindToolbarButton(StringTable.GetString290(), ClearSelection);
             //
-            foreach (var kisayol in TokenClassifier.Aliases)
+            foreach (var kisayol in ChartObjectTypes.Aliases)
             {
                 // Each alias gets its own binder, so every button applies its own template name.
                 var baglayici = new ActionBinder { Host = this, TemplateName = kisayol.Value };
@@ -500,10 +498,10 @@ namespace Charting
             isaretle(StringTable.GetString267(), false);
             // Selection shows as checked only when there is neither a crosshair lock nor a pending
             // drawing.
-            isaretle(StringTable.GetString290(), durum.Snapshot != null && !durum.Snapshot.HasFocusLock && durum.Snapshot.PendingLabel == null);
-            isaretle(StringTable.GetString292(), durum.Snapshot != null && durum.Snapshot.HasFocusLock);
+            isaretle(StringTable.GetString290(), durum.Snapshot != null && !durum.Snapshot.CrosshairMode && durum.Snapshot.PendingLabel == null);
+            isaretle(StringTable.GetString292(), durum.Snapshot != null && durum.Snapshot.CrosshairMode);
             //
-            foreach (var kisayol in TokenClassifier.Aliases)
+            foreach (var kisayol in ChartObjectTypes.Aliases)
                 isaretle(kisayol.Key, durum.Snapshot != null && durum.Snapshot.PendingLabel == kisayol.Value);
             //
             foreach (ToolStripMenuItem menu in chartMenuItems)
@@ -614,7 +612,7 @@ namespace Charting
                 gorunum.ThirdTypeItem,
                 gorunum.FourthTypeItem,
                 CreateSeparator(),
-                BuildToolsMenu(),
+                BuildTimeframesMenu(),
                 BuildDynamicMenu(),
                 CreateSeparator(),
                 gorunum.GridItem,
@@ -639,14 +637,14 @@ namespace Charting
             return ms;
         }
         //
-        private ToolStripMenuItem BuildToolsMenu()
+        private ToolStripMenuItem BuildTimeframesMenu()
         {
             // The menu is registered so that RefreshMenuState disables it while no chart is
             // active.
             var acilir = new DropDownItemHandler { Host = this, MenuItem = CreateSubmenu(StringTable.GetString56(), new ToolStripItem[0]) };
             chartMenuItems.Add(acilir.MenuItem);
             //
-            Func<string, ToolStripMenuItem> olusur = CreateSymbolMenuItem;
+            Func<string, ToolStripMenuItem> olusur = CreateTimeframeMenuItem;
             //
             var ilkGrup = CreateSubmenu(StringTable.GetString553(), new ToolStripItem[0]);
             // Some names appear both here and at the top level. A ToolStripItem can have only one

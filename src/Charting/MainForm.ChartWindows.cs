@@ -86,15 +86,15 @@ namespace Charting
             chart.RowProvider = BuildChartDataRows;
             chart.ContextMenuStrip = this.CreateChartContextMenu(chart);
             chart.AddSelectionChanged(new Action<ChartPanel>(this.AddChartTab));
-            chart.AddScaleChanged(new Action<ChartPanel, int>(this.UpdateTabIndex));
-            chart.AddScaleChanged(new Action<ChartPanel, Dictionary<string, object>, string, double>(this.SendUsageRecord));
-            chart.AddScaleChanged(new Action<ChartPanel, bool, double>(this.ConfirmTrade));
+            chart.AddHoverIndexChanged(new Action<ChartPanel, int>(this.UpdateTabIndex));
+            chart.AddRowAction(new Action<ChartPanel, Dictionary<string, object>, string, double>(this.SendUsageRecord));
+            chart.AddTradeRequested(new Action<ChartPanel, bool, double>(this.ConfirmTrade));
             chart.SetPanelLocation(new Point(settings.IslemPaneliX, settings.IslemPaneliY));
             chart.SetPanelVisible(settings.IslemPaneli);
             chart.Series2 = settings.GecmisGrafikte ? ZList : null;
-            chart.AddScaleChanged(new Action<ChartPanel, Point>(this.SyncPanelPosition));
-            // Restores the last traded amount for this symbol as the chart's zoom factor.
-            double lastLot; if (instrument != null && settings.SonLot.TryGetValue(instrument.DefaultName, out lastLot)) chart.SetZoomFactor(lastLot);
+            chart.AddTradePanelMoved(new Action<ChartPanel, Point>(this.SyncPanelPosition));
+            // Restores the last traded amount for this symbol as the chart's trade volume.
+            double lastLot; if (instrument != null && settings.SonLot.TryGetValue(instrument.DefaultName, out lastLot)) chart.SetVolume(lastLot);
             chart.AddRefreshed(new Action<ChartPanel>(this.OnTabActivated));
             this.WireChartCallbacks(chart);
             this.chartHost2.AddDocument(chart);
@@ -451,7 +451,7 @@ namespace Charting
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
             }
             // The amount is remembered only after the order is confirmed. OpenChart reads this
-            // value back as the zoom factor for the same instrument.
+            // value back as the trade volume for the same instrument.
             this.settings.SonLot[instrument.DefaultName] = amount;
             fetcher.Parameters = new Dictionary<string, object> {
                 { Resources.StringTable.GetString386(), instrument.DefaultName }, { Resources.StringTable.GetString654(), isBuy ? Resources.StringTable.GetString651() : Resources.StringTable.GetString650() },
@@ -464,9 +464,9 @@ namespace Charting
             ProfileFetcher fetcher = new ProfileFetcher();
             fetcher.Owner = this;
             global::App.Instrument instrument = chart.Formatter; if (instrument == null || !this.EnsureAuthorized()) return;
-            // The lot comes from the chart's zoom factor, not from the quantity argument. The
+            // The lot comes from the chart's trade volume, not from the quantity argument. The
             // quantity is sent separately in rounded form.
-            double lot = chart.GetZoomFactor();
+            double lot = chart.GetVolume();
             // Math.Round uses banker's rounding here. With 2 decimals, 1.23456 becomes 1.23 and
             // 0.125 becomes 0.12. A quantity that rounds to 0, such as 0.004, is rejected by the
             // next check.

@@ -133,12 +133,12 @@ namespace Charting
                 // This is set before the drag. CheckMeasureRelease expects it to survive the
                 // release at EndPoint and to be cleared by the later press and release at
                 // StartPoint.
-                chart.HasFocusLock = true;
+                chart.CrosshairMode = true;
                 chart.SimulateMouseEvent(Strings.GetString2400(), MouseButtons.None, StartPoint, 0);
                 chart.SimulateMouseEvent(Strings.GetString2399(), MouseButtons.Left, StartPoint, 0);
                 chart.SimulateMouseEvent(Strings.GetString2400(), MouseButtons.Left, EndPoint, 0);
                 PrepareDriver(chart);
-                string tooltip = chart.BuildTooltipText2();
+                string tooltip = chart.BuildMeasureText();
                 // A null tooltip gives no parts, so the count check fails and no parsing is
                 // attempted.
                 string[] parts = tooltip == null ? new string[0] : tooltip.Split('/');
@@ -171,10 +171,10 @@ namespace Charting
                 ChartPanel chart = CreateDriver();
                 chart.SimulateMouseEvent(Strings.GetString2401(), MouseButtons.Left, EndPoint, 0);
                 PrepareDriver(chart);
-                LogCheck(Strings.GetString3541(), chart.BuildTooltipText2() == null && chart.HasFocusLock, chart.HasFocusLock.ToString());
+                LogCheck(Strings.GetString3541(), chart.BuildMeasureText() == null && chart.CrosshairMode, chart.CrosshairMode.ToString());
                 chart.SimulateMouseEvent(Strings.GetString2399(), MouseButtons.Left, StartPoint, 0);
                 chart.SimulateMouseEvent(Strings.GetString2401(), MouseButtons.Left, StartPoint, 0);
-                LogCheck(Strings.GetString3542(), !chart.HasFocusLock, chart.HasFocusLock.ToString());
+                LogCheck(Strings.GetString3542(), !chart.CrosshairMode, chart.CrosshairMode.ToString());
                 return Owner;
             }
 

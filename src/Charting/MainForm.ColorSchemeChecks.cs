@@ -456,17 +456,17 @@ namespace Charting
                 Point inside = new Point(chart.Width / 3, chart.Height / 2);
                 Point axis = new Point((chart.Width - 15), chart.Height / 2);
                
-                chart.HasFocusLock = false;
+                chart.CrosshairMode = false;
                 chart.SimulateMouseMove(inside);
                 bool unlockedDefault = chart.IsCursorDefault();
-                chart.HasFocusLock = true;
+                chart.CrosshairMode = true;
                 chart.SimulateMouseMove(inside);
                 bool lockedDefault = chart.IsCursorDefault();
                 Cursor cursor = chart.Cursor;
                 chart.SimulateMouseMove(axis);
                 bool axisDefault = chart.IsCursorDefault();
                 chart.SimulateMouseMove(inside);
-                chart.HasFocusLock = false;
+                chart.CrosshairMode = false;
                 chart.SimulateMouseMove(inside);
                 bool releasedDefault = chart.IsCursorDefault();
 
@@ -477,7 +477,7 @@ namespace Charting
                 LogEntry(StringTable.ajf(), lockedDefault, lockedDefault.ToString());
                 LogEntry(StringTable.ajG(), axisDefault == false, axisDefault.ToString());
                 LogEntry(StringTable.ajg(), releasedDefault == false, releasedDefault.ToString());
-                chart.HasFocusLock = true;
+                chart.CrosshairMode = true;
                 chart.SimulateMouseMove(inside);
                 chart.Invalidate();
              

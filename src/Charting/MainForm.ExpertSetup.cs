@@ -511,6 +511,6 @@ namespace Charting
 
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControlSet(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 
-        private System.Windows.Forms.Form RedrawDocument() { ChartPanel chart = this.chartHost2.ActiveDocument; chart.HasFocusLock = false; chart.RaiseMouseLeave(); chart.Invalidate(); return this; }
+        private System.Windows.Forms.Form RedrawDocument() { ChartPanel chart = this.chartHost2.ActiveDocument; chart.CrosshairMode = false; chart.RaiseMouseLeave(); chart.Invalidate(); return this; }
     }
 }

@@ -197,7 +197,7 @@ namespace Charting
             {
                 Name = key,
                 DisplayStyle = ToolStripItemDisplayStyle.Image,
-                ToolTipText = Translations.Translate(TokenClassifier.Translate(codes[0])),
+                ToolTipText = Translations.Translate(ChartObjectTypes.Translate(codes[0])),
                 Tag = Translations.Translate(text)
             };
             handler.splitButton = button;
@@ -205,7 +205,7 @@ namespace Charting
             foreach (string code in codes)
             {
                 var selector = new SplitItemSelector { splitHandler = handler, itemKey = code };
-                button.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(TokenClassifier.Translate(code)), IconFactory.GetIcon(code), selector.OnItemSelected) { Name = code });
+                button.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(ChartObjectTypes.Translate(code)), IconFactory.GetIcon(code), selector.OnItemSelected) { Name = code });
             }
             return button;
         }

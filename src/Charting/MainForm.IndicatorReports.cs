@@ -237,7 +237,7 @@ namespace Charting
             {
                 // The third column is a fixed text when Tur equals that one type or no formatter
                 // is set; otherwise it shows P1 as a formatted price.
-                return new KeyValuePair<object, string[]>(item, new[] { item.Ad, Translations.Translate(TokenClassifier.Translate(item.Tur)),
+                return new KeyValuePair<object, string[]>(item, new[] { item.Ad, Translations.Translate(ChartObjectTypes.Translate(item.Tur)),
                     item.Tur == StringTable.GetString119() || Context.Formatter == null ? StringTable.GetString18() : Context.Formatter.FormatPrice(item.P1) });
             }
         }

@@ -233,12 +233,12 @@ namespace Charting
 
             private static bool IsTrackedType(NesneAyar setting)
             {
-                return TokenClassifier.KnownTokens.Contains(setting.Tur);
+                return ChartObjectTypes.AllTypes.Contains(setting.Tur);
             }
 
             private static bool IsTrackedSetting(NesneAyar setting)
             {
-                return TokenClassifier.KnownTokens.Contains(setting.Tur);
+                return ChartObjectTypes.AllTypes.Contains(setting.Tur);
             }
 
             private static bool IsNamedItemOne(ToolStripItem item)
@@ -512,7 +512,7 @@ namespace Charting
                 // click on the button itself reuses it.
                 splitHandler.selectedKey = itemKey;
                 splitHandler.splitButton.Image = IconFactory.GetIcon(itemKey);
-                splitHandler.splitButton.ToolTipText = Translations.Translate(TokenClassifier.Translate(itemKey));
+                splitHandler.splitButton.ToolTipText = Translations.Translate(ChartObjectTypes.Translate(itemKey));
                 ChartPanel active = splitHandler.owner.chartHost2.ActiveDocument;
                 splitHandler.owner.SetDrawingMode(active != null && active.PendingLabel == itemKey ? null : itemKey);
             }

@@ -36,7 +36,7 @@ this.Owner.SetDrawingMode(null);
 System.Windows.Forms.ToolStripItem toolStripItem = this.FindItem(toolName);
 if (toolStripItem == null)
 {
-this.LogEntry(path[0] + global::Resources.StringTable.ade() + global::Charting.TokenClassifier.Translate(toolName) + global::Resources.StringTable.aKs(), false, global::Resources.StringTable.GetString18());
+this.LogEntry(path[0] + global::Resources.StringTable.ade() + global::Charting.ChartObjectTypes.Translate(toolName) + global::Resources.StringTable.aKs(), false, global::Resources.StringTable.GetString18());
 }
 else
 {
@@ -60,12 +60,12 @@ System.Drawing.Point end = new System.Drawing.Point(start.X + width / 12, start.
 chart.SimulateMouseEvent(global::Resources.StringTable.Xd(), System.Windows.Forms.MouseButtons.Left, start, 0);
 // For special tokens the mid and end events are skipped and the final event lands on the start
 // point, so the object is placed with a single point instead of a drag.
-if (!global::Charting.TokenClassifier.IsSpecialToken(toolName))
+if (!global::Charting.ChartObjectTypes.IsSpecialToken(toolName))
 {
 chart.SimulateMouseEvent(global::Resources.StringTable.XE(), System.Windows.Forms.MouseButtons.Left, new System.Drawing.Point((start.X + end.X) / 2, (start.Y + end.Y) / 2), 0);
 chart.SimulateMouseEvent(global::Resources.StringTable.XE(), System.Windows.Forms.MouseButtons.Left, end, 0);
 }
-chart.SimulateMouseEvent(global::Resources.StringTable.Xe(), System.Windows.Forms.MouseButtons.Left, global::Charting.TokenClassifier.IsSpecialToken(toolName) ? start : end, 0);
+chart.SimulateMouseEvent(global::Resources.StringTable.Xe(), System.Windows.Forms.MouseButtons.Left, global::Charting.ChartObjectTypes.IsSpecialToken(toolName) ? start : end, 0);
 // Only the newest object is examined. If the count did not grow, created is null and the tool
 // fails even when the click armed it.
 global::ZalvaRa.Terminal.NesneAyar created = (chart.Settings.Nesneler.Count > countBefore) ? chart.Settings.Nesneler[chart.Settings.Nesneler.Count - 1] : null;
@@ -76,7 +76,7 @@ if (ok)
 {
 passed++;
 }
-this.LogEntry(path[0] + global::Resources.StringTable.ade() + global::App.Translations.Translate(global::Charting.TokenClassifier.Translate(toolName)) + global::Resources.StringTable.aKU() + location + global::Resources.StringTable.aKu(), ok, global::Resources.StringTable.aKV() + (pendingLabel ?? global::Resources.StringTable.qF()) + global::Resources.StringTable.aKv() + ((created == null) ? global::Resources.StringTable.qF() : created.Tur));
+this.LogEntry(path[0] + global::Resources.StringTable.ade() + global::App.Translations.Translate(global::Charting.ChartObjectTypes.Translate(toolName)) + global::Resources.StringTable.aKU() + location + global::Resources.StringTable.aKu(), ok, global::Resources.StringTable.aKV() + (pendingLabel ?? global::Resources.StringTable.qF()) + global::Resources.StringTable.aKv() + ((created == null) ? global::Resources.StringTable.qF() : created.Tur));
 }
 }
 }

@@ -443,7 +443,7 @@ namespace Charting
                     NesneAyar o = new NesneAyar()
                     {
                         Tur = type,
-                        Ad = TokenClassifier.MakeUniqueName(type),
+                        Ad = ChartObjectTypes.MakeUniqueName(type),
                         T1 = Candles[Count - firstBack].Ts,
                         P1 = firstPrice,
                         T2 = Candles[Count - secondBack].Ts,
@@ -515,7 +515,7 @@ namespace Charting
                     // Tokens are placed 3, 5, 7 and so on bars from the end, two bars apart, so
                     // each sits on its own candle.
                     int upDown = 3;
-                    foreach (string s in TokenClassifier.KnownTokens)
+                    foreach (string s in ChartObjectTypes.AllTypes)
                     {
                         addObject(s, upDown, mid, upDown, mid, upDown, mid);
                         upDown += 2;
@@ -585,7 +585,7 @@ namespace Charting
                     NesneAyar o = new NesneAyar()
                     {
                         Tur = type,
-                        Ad = TokenClassifier.MakeUniqueName(type),
+                        Ad = ChartObjectTypes.MakeUniqueName(type),
                         T1 = Context.Candles[Count - firstBack].Ts,
                         P1 = firstPrice,
                         T2 = Context.Candles[Count - secondBack].Ts,

@@ -247,7 +247,7 @@ namespace Charting
                         context.Terminal.Settings.Nesneler.Add(new ZalvaRa.Terminal.NesneAyar
                         {
                             Tur = type,
-                            Ad = TokenClassifier.MakeUniqueName(type),
+                            Ad = ChartObjectTypes.MakeUniqueName(type),
                             T1 = candles[count - 30].Ts,
                             P1 = price,
                             T2 = candles[count - 5].Ts,

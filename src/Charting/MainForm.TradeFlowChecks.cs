@@ -180,7 +180,7 @@ public partial class MainForm : Form
 			/// </summary>
 			public void AddObject(NesneAyar setting)
 			{
-				setting.Ad = TokenClassifier.MakeUniqueName(setting.Tur);
+				setting.Ad = ChartObjectTypes.MakeUniqueName(setting.Tur);
 				Runner.Objects.Add(setting);
 				Sheet.Settings.Nesneler.Add(setting);
 			}

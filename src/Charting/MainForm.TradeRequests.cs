@@ -79,7 +79,7 @@ namespace Charting
             private static bool IsTypeTwo(NesneAyar setting) { return setting.Tur == StringTable.ed(); }
             private static bool IsTypeThree(NesneAyar setting) { return setting.Tur == StringTable.eE(); }
             private static bool IsTypeTwoAlt(NesneAyar setting) { return setting.Tur == StringTable.ed(); }
-            private static bool IsKnownType(NesneAyar setting) { return TokenClassifier.IsAliasToken(setting.Tur); }
+            private static bool IsKnownType(NesneAyar setting) { return ChartObjectTypes.IsAliasToken(setting.Tur); }
             /// <summary>
             /// Linearly weighted average of the count values ending at index, with the newest
             /// weighted highest. With count 3 and values 10, 11, 12 at index-2..index the result is

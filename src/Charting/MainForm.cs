@@ -204,7 +204,7 @@ namespace Charting
             // chart keeps its current zoom.
             if (settings.SonLot.TryGetValue(instrument.DefaultName, out var lot))
             {
-                chart.SetZoomFactor(lot);
+                chart.SetVolume(lot);
             }
 
             // Reapplies the chart's current time frame so its data follows the new instrument. The

@@ -44,7 +44,7 @@ namespace Charting
 
         public ObjectSettingsForm(NesneAyar settings, Instrument instrument, ChartPanel chart = null)
         {
-            Text = Translations.Translate(TokenClassifier.Translate(settings.Tur));
+            Text = Translations.Translate(ChartObjectTypes.Translate(settings.Tur));
             FormBorderStyle = FormBorderStyle.FixedDialog; MaximizeBox = MinimizeBox = false;
             ShowInTaskbar = false; StartPosition = FormStartPosition.CenterParent; ClientSize = new Size(480, 230);
             Font = new Font(StringTable.GetString13(), 9f);
@@ -63,7 +63,7 @@ namespace Charting
                 y += 30;
             };
             var nameTextBox = new TextBox { Width = 330, Text = settings.Ad }; addRow(StringTable.eo(), nameTextBox); saveActions.Add(() => settings.Ad = nameTextBox.Text);
-            bool isFlagged = TokenClassifier.IsFlagged(settings.Tur);
+            bool isFlagged = ChartObjectTypes.IsFlagged(settings.Tur);
             bool isText = settings.Tur == StringTable.GetString150() || settings.Tur == StringTable.eh();
             if (!isFlagged && !isText)
             {
@@ -230,7 +230,7 @@ namespace Charting
                             addRow(StringTable.ep(), priceBox); saveActions.Add(() => settings.P1 = (double)priceBox.Value);
                         }
                         {
-                            if (TokenClassifier.IsAliasToken(settings.Tur) && instrument != null)
+                            if (ChartObjectTypes.IsAliasToken(settings.Tur) && instrument != null)
                             {
                                 Func<double, NumericUpDown> createPriceBox = value => new NumericUpDown { Maximum = 100000000, DecimalPlaces = instrument.Decimals, Increment = (decimal)Math.Pow(10, -instrument.Decimals), Value = (decimal)Math.Max(0, Math.Min(1e8, value)), Width = 110 };
                                 var price1Box = createPriceBox(settings.P1); addRow(StringTable.uG(), price1Box);

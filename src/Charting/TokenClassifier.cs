@@ -8,10 +8,10 @@ namespace Charting
     /// What the chart object types are: their display names and which drawing rules each one
     /// follows (placed with one click, anchored to the screen, three anchors, ...).
     /// </summary>
-    public static class TokenClassifier
+    public static class ChartObjectTypes
     {
         /// <summary>Every drawable object type. A type is its own display name (to be translated).</summary>
-        public static readonly List<string> KnownTokens = new List<string>
+        public static readonly List<string> AllTypes = new List<string>
         {
             StringTable.GetString119(), StringTable.GetString120(), StringTable.GetString121(), StringTable.GetString122(), StringTable.GetString280(),
             StringTable.GetString279(), StringTable.GetString124(), StringTable.GetString125(), StringTable.GetString126(), StringTable.GetString127(),
