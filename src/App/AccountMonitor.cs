@@ -317,9 +317,9 @@ namespace App
             {
                 if (!ask)
                 {
-                    return instrument.Low;
+                    return instrument.Bid;
                 }
-                return instrument.High;
+                return instrument.Ask;
             }
             return 0.0;
         }
@@ -422,8 +422,8 @@ namespace App
                 Ad = instrument.Name,
                 Tf = timeframe,
                 Fp = instrument.Decimals,
-                Bid = instrument.Low,
-                Ask = instrument.High,
+                Bid = instrument.Bid,
+                Ask = instrument.Ask,
                 Cs = instrument.Multiplier,
                 MinLot = instrument.MinStep,
                 MaxLot = instrument.LotSize,

@@ -84,12 +84,12 @@ namespace App
             get { return !(Volume > 0) ? 0 : Volume + PointOffset; }
         }
 
-        public double Low
+        public double Bid
         {
             get { return !(Volume > 0) ? 0 : Mid - HalfSpread; }
         }
 
-        public double High
+        public double Ask
         {
             get { return !(Volume > 0) ? 0 : Mid + HalfSpread; }
         }
@@ -98,7 +98,7 @@ namespace App
         {
             // This rounds back to whole points, so floating error in High - Low does not turn 20
             // points into 19.
-            get { return (int)Math.Round((High - Low) * Math.Pow(10, Decimals)); }
+            get { return (int)Math.Round((Ask - Bid) * Math.Pow(10, Decimals)); }
         }
 
         public string FormatPrice(double value)
@@ -113,8 +113,8 @@ namespace App
             {
                 // The change is measured against the low side, because DayOpen is set from Low.
                 // For example, DayOpen 1.1000 and Low 1.1110 give +1%.
-                if (!(DayOpen > 0 && Low > 0)) return 0;
-                return (Low - DayOpen) / DayOpen * 100.0;
+                if (!(DayOpen > 0 && Bid > 0)) return 0;
+                return (Bid - DayOpen) / DayOpen * 100.0;
             }
         }
 
@@ -195,11 +195,11 @@ namespace App
         {
             if (value <= 0) return;
 
-            double previousLow = Low;
+            double previousLow = Bid;
             Volume = value;
             if (time > 0) LastTimestamp = time;
-            double low = Low;
-            double high = High;
+            double low = Bid;
+            double high = Ask;
 
             // The direction is 0 on the first tick. An unchanged low keeps the previous direction
             // instead of resetting it.

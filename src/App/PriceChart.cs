@@ -59,8 +59,8 @@ namespace App
             if (history.Count == 0 && (instrument).Volume > 0)
             {
                 long timestamp = (instrument).LastTimestamp > 0 ? (instrument).LastTimestamp : Charting.TimeFrames.ToUnixMs(DateTime.UtcNow);
-                history.Add(new PricePoint { Time = timestamp, Low = (instrument).Low, High = (instrument).High });
-                history.Add(new PricePoint { Time = timestamp + 1000, Low = (instrument).Low, High = (instrument).High });
+                history.Add(new PricePoint { Time = timestamp, Low = (instrument).Bid, High = (instrument).Ask });
+                history.Add(new PricePoint { Time = timestamp + 1000, Low = (instrument).Bid, High = (instrument).Ask });
             }
             // Fewer than two points or a plot under 20 px shows a message instead of a chart.
             if (history.Count < 2 || scale.PlotArea.Width < 20 || scale.PlotArea.Height < 20)

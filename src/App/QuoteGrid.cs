@@ -182,8 +182,8 @@ namespace App
             var lowBox = new Rectangle(bounds.X + 3, bounds.Y + 44, priceBoxWidth, 43);
             var highBox = new Rectangle(bounds.Right - 4 - priceBoxWidth, bounds.Y + 44, priceBoxWidth, 43);
             DrawGradientBox(graphics, lowBox, border, gradientTop, gradientBottom); DrawGradientBox(graphics, highBox, border, gradientTop, gradientBottom);
-            DrawSplitPrice(graphics, instrument, instrument.Low,  lowBox, active);
-            DrawSplitPrice(graphics, instrument, instrument.High, highBox, active);
+            DrawSplitPrice(graphics, instrument, instrument.Bid,  lowBox, active);
+            DrawSplitPrice(graphics, instrument, instrument.Ask, highBox, active);
 
             int footerTop = bounds.Y + 88;
             // Footer splits the inner width into three equal cells; the remainder of the division

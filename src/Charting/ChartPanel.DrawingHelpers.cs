@@ -160,11 +160,11 @@ namespace Charting
 
 		public double Resolution()
 		{
-			if (this.Formatter == null) return 0.0001;
-			double step = Math.Pow(10, -this.Formatter.Decimals);
+			if (this.Instrument == null) return 0.0001;
+			double step = Math.Pow(10, -this.Instrument.Decimals);
 			// With 3 or 5 decimals one point is ten steps. Example: 3 decimals gives 0.01, and so
 			// do 2 decimals.
-			return this.Formatter.Decimals == 3 || this.Formatter.Decimals == 5 ? step * 10 : step;
+			return this.Instrument.Decimals == 3 || this.Instrument.Decimals == 5 ? step * 10 : step;
 		}
 
 		public static double GetRatio(NesneAyar item)

@@ -503,11 +503,11 @@ public partial class ChartPanel : Control
 			return;
 		}
 		Color foreColor = ToColor(Settings.Renk.OnPlan);
-		string title = GetTitle().Replace(StringTable.fn(), StringTable.GetString333()) + StringTable.Xb() + (Formatter != null ? Formatter.Name + (Formatter.Suffix.Length > 0 ? StringTable.IL() + Formatter.Suffix : StringTable.GetString18()) : StringTable.GetString18());
-		if (Settings.OHLC && index >= 0 && Series != null && index < Series.Bars.Count && Formatter != null)
+		string title = GetTitle().Replace(StringTable.fn(), StringTable.GetString333()) + StringTable.Xb() + (Instrument != null ? Instrument.Name + (Instrument.Suffix.Length > 0 ? StringTable.IL() + Instrument.Suffix : StringTable.GetString18()) : StringTable.GetString18());
+		if (Settings.OHLC && index >= 0 && Series != null && index < Series.Bars.Count && Instrument != null)
 		{
 			Candle bar = Series.Bars[index];
-			title = title + StringTable.GetString21() + Formatter.FormatPrice(bar.O) + StringTable.fj() + Formatter.FormatPrice(bar.H) + StringTable.fj() + Formatter.FormatPrice(bar.L) + StringTable.fj() + Formatter.FormatPrice(bar.C);
+			title = title + StringTable.GetString21() + Instrument.FormatPrice(bar.O) + StringTable.fj() + Instrument.FormatPrice(bar.H) + StringTable.fj() + Instrument.FormatPrice(bar.L) + StringTable.fj() + Instrument.FormatPrice(bar.C);
 		}
 		TextRenderer.DrawText(g, title, Font, new Point(4, 3), foreColor);
 		int y = 16;
@@ -581,7 +581,7 @@ public partial class ChartPanel : Control
 			g.DrawLine(pen, 0, y, bounds.Right, y);
 		}
 		TextRenderer.DrawText(g, text, Font, new Point(4, y - 13), color);
-		DrawLabel(g, new Point(bounds.Right + 1, y), Formatter.FormatPrice(price), Color.White, color, true);
+		DrawLabel(g, new Point(bounds.Right + 1, y), Instrument.FormatPrice(price), Color.White, color, true);
 	}
 
 	private void DrawPriceLine(Graphics g, Rectangle bounds, float y, Color color, string text, Color textColor)
@@ -791,7 +791,7 @@ public partial class ChartPanel : Control
 				rows.Add(new string[]
 				{
 					IndicatorCatalog.BuildLabel(indicator) + StringTable.GetString323() + info.LineNames[line],
-					double.IsNaN(value) ? StringTable.GetString18() : Formatter != null && !info.SeparatePane ? Formatter.FormatPrice(value) : value.ToString(StringTable.Wy(), CultureInfo.InvariantCulture)
+					double.IsNaN(value) ? StringTable.GetString18() : Instrument != null && !info.SeparatePane ? Instrument.FormatPrice(value) : value.ToString(StringTable.Wy(), CultureInfo.InvariantCulture)
 				});
 			}
 		}

@@ -723,14 +723,14 @@ namespace Charting
 		{
 			// Nothing is drawn when trade levels are off or when the row source or formatter is
 			// not set.
-			bool flag2 = !this.Settings.IslemSeviyeleri || this.RowProvider == null || this.Formatter == null;
+			bool flag2 = !this.Settings.IslemSeviyeleri || this.RowProvider == null || this.Instrument == null;
 			if (!flag2)
 			{
 				List<Dictionary<string, object>> list2 = this.RowProvider();
 				foreach (Dictionary<string, object> current2 in list2)
 				{
 					// Only rows whose name matches the formatter's DefaultName are drawn.
-					bool flag3 = App.JsonHelper.GetString(current2, Resources.StringTable.GetString386()) != this.Formatter.DefaultName;
+					bool flag3 = App.JsonHelper.GetString(current2, Resources.StringTable.GetString386()) != this.Instrument.DefaultName;
 					if (!flag3)
 					{
 						bool isPinned = App.JsonHelper.GetBool(current2, Resources.StringTable.GetString584());
@@ -742,7 +742,7 @@ namespace Charting
 						// The row being edited draws at activeValue instead of its stored value,
 						// so the line follows the drag before it is saved.
 						bool flag4 = this.isActive && App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()) == this.activeKey;
-						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString670()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Formatter.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString670());
+						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString670()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Instrument.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString670());
 						// The stop line is drawn when its stored value is above 0, or while it is
 						// being edited even if still 0.
 						bool flag5 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString663());
@@ -842,7 +842,7 @@ namespace Charting
 		/// </summary>
 		private void UpdateVolumeRange()
 		{
-			Decimal num = (App.Formatter.IsScaled && this.Formatter != null && this.Formatter.Multiplier > 0.0) ? new Decimal(this.Formatter.Multiplier) : new Decimal(1);
+			Decimal num = (App.Formatter.IsScaled && this.Instrument != null && this.Instrument.Multiplier > 0.0) ? new Decimal(this.Instrument.Multiplier) : new Decimal(1);
 			// Returns early when the divisor is unchanged, so the input is not reset on every
 			// read.
 			bool flag = num == this.VolumeDivisor;

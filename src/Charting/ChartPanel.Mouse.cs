@@ -383,7 +383,7 @@ namespace Charting
             double resolution = Resolution();
             // The decimal count comes from the formatter but is capped at 8. Without a formatter
             // it defaults to 5.
-            return Math.Abs(bars).ToString(StringTable.GetString592(), CultureInfo.InvariantCulture) + StringTable.GetString323() + Translations.Translate(StringTable.GetString2387()) + StringTable.GetString405() + (change / resolution).ToString(StringTable.GetString1043(), CultureInfo.InvariantCulture) + StringTable.GetString323() + Translations.Translate(StringTable.GetString2388()) + StringTable.GetString405() + ((change < 0.0) ? StringTable.GetString239() : StringTable.GetString18()) + Math.Abs(change).ToString(StringTable.GetString2403() + ((Formatter != null) ? Math.Min(Formatter.Decimals, 8) : 5), CultureInfo.InvariantCulture);
+            return Math.Abs(bars).ToString(StringTable.GetString592(), CultureInfo.InvariantCulture) + StringTable.GetString323() + Translations.Translate(StringTable.GetString2387()) + StringTable.GetString405() + (change / resolution).ToString(StringTable.GetString1043(), CultureInfo.InvariantCulture) + StringTable.GetString323() + Translations.Translate(StringTable.GetString2388()) + StringTable.GetString405() + ((change < 0.0) ? StringTable.GetString239() : StringTable.GetString18()) + Math.Abs(change).ToString(StringTable.GetString2403() + ((Instrument != null) ? Math.Min(Instrument.Decimals, 8) : 5), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace Charting
                 if (!double.IsNaN(value))
                 {
                     stringBuilder.Append(StringTable.GetString453()).Append(Translations.Translate(info.LineNames[k])).Append(StringTable.GetString401())
-                        .Append((Formatter != null && !info.SeparatePane) ? Formatter.FormatPrice(value) : value.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture));
+                        .Append((Instrument != null && !info.SeparatePane) ? Instrument.FormatPrice(value) : value.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture));
                 }
             }
             tooltip = stringBuilder.ToString();

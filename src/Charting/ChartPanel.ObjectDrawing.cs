@@ -63,8 +63,8 @@ namespace Charting
                             var barSpan = TimeToIndex(item.T2) - TimeToIndex(item.T1);
                             // A span under half a bar counts as zero bars and gets the fallback
                             // text, which avoids a division by zero or by a near-zero number.
-                            var slopeText = Math.Abs(barSpan) > 0.5 && Formatter != null
-                                ? StringTable.GetString323() + Formatter.FormatPrice(Math.Abs((item.P2 - item.P1) / barSpan)) + StringTable.GetString2374()
+                            var slopeText = Math.Abs(barSpan) > 0.5 && Instrument != null
+                                ? StringTable.GetString323() + Instrument.FormatPrice(Math.Abs((item.P2 - item.P1) / barSpan)) + StringTable.GetString2374()
                                 : StringTable.GetString18();
                             DrawLabelIfVisible(g, area, StringTable.GetString2375() + slopeText, Font, new Point((int)p2.X + 4, (int)p2.Y - 12), ObjectColor(item));
                             break;
@@ -181,8 +181,8 @@ namespace Charting
                             g.DrawLine(pen, 0, p1.Y, frame.Area.Right, p1.Y);
                             // An axis tag is added only when a formatter exists and the colour is
                             // not transparent; hidden lines leave no tag behind.
-                            if (Formatter != null && !ColorPickerControl.IsTransparent(item.Renk))
-                                plotMarkers.Add(new DrawStyle { LineWidth = p1.Y, Label = Formatter.FormatPrice(item.P1), ForeColor = ToColor(item.Renk), BackColor = item.YaziRenk.HasValue ? Color.FromArgb(255, Color.FromArgb(item.YaziRenk.Value)) : GetContrastColor(ToColor(item.Renk)) });
+                            if (Instrument != null && !ColorPickerControl.IsTransparent(item.Renk))
+                                plotMarkers.Add(new DrawStyle { LineWidth = p1.Y, Label = Instrument.FormatPrice(item.P1), ForeColor = ToColor(item.Renk), BackColor = item.YaziRenk.HasValue ? Color.FromArgb(255, Color.FromArgb(item.YaziRenk.Value)) : GetContrastColor(ToColor(item.Renk)) });
 
                             break;
                         case string _ when item.Tur == StringTable.GetString121():
@@ -229,7 +229,7 @@ namespace Charting
                                     // The object's own level pen is used when CreateLevelPen
                                     // returns one; otherwise the main pen is used.
                                     g.DrawLine(levelPen ?? pen, levelLeft, levelY, levelRight, levelY);
-                                    DrawFiboLabel(g, area, item, item.FormatLevelLabel(levelIndex, level, Formatter != null ? Formatter.FormatPrice(levelPrice) : levelPrice.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture)), levelLeft, levelRight, levelY, ObjectColor(item));
+                                    DrawFiboLabel(g, area, item, item.FormatLevelLabel(levelIndex, level, Instrument != null ? Instrument.FormatPrice(levelPrice) : levelPrice.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture)), levelLeft, levelRight, levelY, ObjectColor(item));
                                 }
                             }
 
@@ -408,7 +408,7 @@ namespace Charting
                                 var extPrice = item.P3 + (item.P2 - item.P1) * extValue / 100.0;
                                 var extY = PriceToY(extPrice);
                                 g.DrawLine(pen, Math.Min(p1.X, extPoint.X), extY, frame.Area.Right, extY);
-                                DrawLabelIfVisible(g, area, (extValue / 100).ToString(StringTable.GetString2385(), CultureInfo.InvariantCulture) + StringTable.GetString591() + (Formatter != null ? Formatter.FormatPrice(extPrice) : StringTable.GetString18()), Font, new Point((int)Math.Min(p1.X, extPoint.X) + 2, (int)extY - 13), ObjectColor(item));
+                                DrawLabelIfVisible(g, area, (extValue / 100).ToString(StringTable.GetString2385(), CultureInfo.InvariantCulture) + StringTable.GetString591() + (Instrument != null ? Instrument.FormatPrice(extPrice) : StringTable.GetString18()), Font, new Point((int)Math.Min(p1.X, extPoint.X) + 2, (int)extY - 13), ObjectColor(item));
                             }
 
                             break;
@@ -419,7 +419,7 @@ namespace Charting
                             break;
                         case string _ when item.Tur == StringTable.GetString148():
                         case string _ when item.Tur == StringTable.GetString149():
-                            var priceText = Formatter != null ? Formatter.FormatPrice(item.P1) : item.P1.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture);
+                            var priceText = Instrument != null ? Instrument.FormatPrice(item.P1) : item.P1.ToString(StringTable.GetString2337(), CultureInfo.InvariantCulture);
                             // The tag is 10 px wider than the price text, which leaves 4 px
                             // padding on the left.
                             int textWidth = System.Windows.Forms.TextRenderer.MeasureText(g, priceText, Font).Width + 10;

@@ -147,7 +147,7 @@ namespace Charting
 		/// </summary>
 		private OzelSonuc GetIndicatorResult(GostergeAyar setting)
 		{
-			if (this.Series == null || this.Formatter == null)
+			if (this.Series == null || this.Instrument == null)
 			{
 				OzelSonuc result;
 				if ((result = ResultCache.GetCachedResult(setting)) == null)
@@ -159,7 +159,7 @@ namespace Charting
 				}
 				return result;
 			}
-			OzelSonuc ozelSonuc = ResultCache.RunIndicator(setting, this.Series.Bars, AccountMonitor.BuildSymbolInfo(this.Formatter, this.Settings.Tf), this.LiveFeed);
+			OzelSonuc ozelSonuc = ResultCache.RunIndicator(setting, this.Series.Bars, AccountMonitor.BuildSymbolInfo(this.Instrument, this.Settings.Tf), this.LiveFeed);
 			if (ozelSonuc != null && ozelSonuc.Program != null && !ozelSonuc.ProgramIslendi)
 			{
 				ozelSonuc.ProgramIslendi = true;
@@ -321,10 +321,10 @@ namespace Charting
 			}
 			// Bid, and ask when its line is shown, are included only when the newest bar is
 			// visible, so the price lines stay on screen.
-			if (this.Formatter != null && this.Formatter.Low > 0.0 && last == bars.Count - 1)
+			if (this.Instrument != null && this.Instrument.Bid > 0.0 && last == bars.Count - 1)
 			{
-				min = Math.Min(min, this.Formatter.Low);
-				max = Math.Max(max, this.Settings.AskCizgi ? this.Formatter.High : this.Formatter.Low);
+				min = Math.Min(min, this.Instrument.Bid);
+				max = Math.Max(max, this.Settings.AskCizgi ? this.Instrument.Ask : this.Instrument.Bid);
 			}
 			List<GostergeAyar> list2 = this.GetVisibleIndicators();
 			for (int l = 0; l < list2.Count; l++)
@@ -393,7 +393,7 @@ namespace Charting
 					}
 				}
 			}
-			double tick = (this.Formatter != null) ? Math.Pow(10.0, (double)(-(double)this.Formatter.Decimals)) : 1E-05;
+			double tick = (this.Instrument != null) ? Math.Pow(10.0, (double)(-(double)this.Instrument.Decimals)) : 1E-05;
 			// Enforces a minimum span of 10 ticks around the midpoint, so a flat range never
 			// divides by zero. Example: with 5 decimals the minimum span is 0.0001.
 			if (max - min < tick * 10.0)
@@ -429,7 +429,7 @@ namespace Charting
 				if (y >= (float)rectangle.Top + 2f && y <= (float)rectangle.Bottom - 2f)
 				{
 					gridLines.Add(y);
-					gridLabels.Add(new KeyValuePair<float, string>(y, (this.Formatter != null) ? this.Formatter.FormatPrice(level) : level.ToString(StringTable.Wy())));
+					gridLabels.Add(new KeyValuePair<float, string>(y, (this.Instrument != null) ? this.Instrument.FormatPrice(level) : level.ToString(StringTable.Wy())));
 				}
 				level += step;
 			}
@@ -518,15 +518,15 @@ namespace Charting
 					this.DrawLabel(graphics, new Point(rectangle.Right + 1, (int)Math.Round((double)marker.LineWidth)), marker.Label, marker.BackColor, marker.ForeColor, true);
 				}
 			}
-			if (this.Formatter != null && this.Formatter.Low > 0.0)
+			if (this.Instrument != null && this.Instrument.Bid > 0.0)
 			{
 				if (this.Settings.AskCizgi)
 				{
-					this.DrawPriceLine(graphics, rectangle, priceToY(this.Formatter.High), this.ToColor(renk.AskCizgi), this.Formatter.FormatPrice(this.Formatter.High), Color.White);
+					this.DrawPriceLine(graphics, rectangle, priceToY(this.Instrument.Ask), this.ToColor(renk.AskCizgi), this.Instrument.FormatPrice(this.Instrument.Ask), Color.White);
 				}
 				if (this.Settings.BidCizgi)
 				{
-					this.DrawPriceLine(graphics, rectangle, priceToY(this.Formatter.Low), this.ToColor(renk.BidCizgi), this.Formatter.FormatPrice(this.Formatter.Low), Color.Black);
+					this.DrawPriceLine(graphics, rectangle, priceToY(this.Instrument.Bid), this.ToColor(renk.BidCizgi), this.Instrument.FormatPrice(this.Instrument.Bid), Color.Black);
 				}
 			}
 			if (this.Settings.Kaydirma)
@@ -567,7 +567,7 @@ namespace Charting
 				}
 				if (rectangle.Contains(this.lastMouse))
 				{
-					this.DrawLabel(graphics, new Point(rectangle.Right + 1, this.lastMouse.Y), (this.Formatter != null) ? this.Formatter.FormatPrice(this.YToPrice((double)this.lastMouse.Y)) : this.YToPrice((double)this.lastMouse.Y).ToString(StringTable.Wy()), foreColor, this.ToColor(renk.Zemin), true);
+					this.DrawLabel(graphics, new Point(rectangle.Right + 1, this.lastMouse.Y), (this.Instrument != null) ? this.Instrument.FormatPrice(this.YToPrice((double)this.lastMouse.Y)) : this.YToPrice((double)this.lastMouse.Y).ToString(StringTable.Wy()), foreColor, this.ToColor(renk.Zemin), true);
 				}
 				this.DrawLabel(graphics, new Point(this.lastMouse.X, bottom + 1), this.FormatDateLabel(bars[hover].Ts, true), foreColor, this.ToColor(renk.Zemin), false);
 			}

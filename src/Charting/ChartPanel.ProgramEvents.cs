@@ -483,7 +483,7 @@ namespace Charting
 
         private string FormatValue(double value)
         {
-            return Formatter == null ? value.ToString(Resources.StringTable.GetString2337(), CultureInfo.InvariantCulture) : Formatter.FormatPrice(value);
+            return Instrument == null ? value.ToString(Resources.StringTable.GetString2337(), CultureInfo.InvariantCulture) : Instrument.FormatPrice(value);
         }
 
         private static string FormatPair(KeyValuePair<string, string> pair) { return pair.Key + Resources.StringTable.GetString1435() + pair.Value; }
@@ -572,7 +572,7 @@ namespace Charting
             {
                 return Indicator.Tur == Resources.StringTable.GetString2079() ? ((long)value).ToString(CultureInfo.InvariantCulture) :
                     (Math.Abs(value) >= 100 || Model.Max.HasValue ? value.ToString(Resources.StringTable.GetString793(), CultureInfo.InvariantCulture) :
-                    (Owner.Formatter != null && ChartPanel.IsSupportedType(Indicator.Tur) ? value.ToString(Resources.StringTable.GetString2403() + (Owner.Formatter.Decimals + 2), CultureInfo.InvariantCulture) :
+                    (Owner.Instrument != null && ChartPanel.IsSupportedType(Indicator.Tur) ? value.ToString(Resources.StringTable.GetString2403() + (Owner.Instrument.Decimals + 2), CultureInfo.InvariantCulture) :
                     value.ToString(Resources.StringTable.GetString793(), CultureInfo.InvariantCulture)));
             }
         }

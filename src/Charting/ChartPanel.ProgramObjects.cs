@@ -185,7 +185,7 @@ namespace Charting
                 case 43: // GÖMÜLÜ GRAFİK: gri çerçeve + kaynak ve periyot adı
                     var bne = Rectangle.Round(GetObjectBounds(pne, rect));
                     var ved = pne.Str(1035, StringTable.GetString18());
-                    if (string.IsNullOrEmpty(ved) && Formatter != null) ved = Formatter.DefaultName;
+                    if (string.IsNullOrEmpty(ved) && Instrument != null) ved = Instrument.DefaultName;
                     var wed = TimeframeName((int)pne.Int(1030, 0), pne.Dil) ?? Settings.Tf;
                     // Embedded chart data is recorded only when drawing is not hidden; the caption
                     // sync reads it after the pass.
@@ -231,7 +231,7 @@ namespace Charting
                     // A fully transparent colour means nothing is drawn for this object.
                     if (rnk.A == 0) return;
                     var manc = new PointF(TimeToX(rect, pne.T[0]), dffy(pne.P[0]));
-                    var metn = Formatter != null ? Formatter.FormatPrice(pne.P[0]) : pne.P[0].ToString(StringTable.GetString2337(), System.Globalization.CultureInfo.InvariantCulture);
+                    var metn = Instrument != null ? Instrument.FormatPrice(pne.P[0]) : pne.P[0].ToString(StringTable.GetString2337(), System.Globalization.CultureInfo.InvariantCulture);
                     var met2 = TextRenderer.MeasureText(grf, metn, Font, Size.Empty, TextFormatFlags.NoPadding);
                     // Type 35 puts the box to the left of the anchor, type 36 to its right; the
                     // box is 8 px wider and 4 px taller than the text and centred on the price.
@@ -261,7 +261,7 @@ namespace Charting
                     // The y position is rounded so a 1 px line lands on whole pixels.
                     var muj = (float)Math.Round(dffy(pne.P[0]));
                     if (rnk.A > 0) using (var boj = new Pen(rnk, knl)) { ApplyDashStyle(boj, stl); grf.DrawLine(boj, rect.Left, muj, rect.Right, muj); }
-                    if (!gizle && Formatter != null && rnk.A > 0) { plotMarkers.Add(new DrawStyle { LineWidth = muj, Label = Formatter.FormatPrice(pne.P[0]), ForeColor = rnk, BackColor = GetContrastColor(rnk) }); } // fiyat ekseninde etiket
+                    if (!gizle && Instrument != null && rnk.A > 0) { plotMarkers.Add(new DrawStyle { LineWidth = muj, Label = Instrument.FormatPrice(pne.P[0]), ForeColor = rnk, BackColor = GetContrastColor(rnk) }); } // fiyat ekseninde etiket
                     break;
                 case 0: // DİKEY
                     var rkd = (float)Math.Round(TimeToX(rect, pne.T[0]));

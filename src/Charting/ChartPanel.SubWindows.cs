@@ -212,7 +212,7 @@ namespace Charting
 				double ratio = (max - v) / (max - min);
 				return (float)((double)bounds.Top + ratio * (double)bounds.Height);
 			};
-			int decimals = ((result.Basamak >= 0) ? result.Basamak : ((Formatter != null) ? Formatter.Decimals : 4));
+			int decimals = ((result.Basamak >= 0) ? result.Basamak : ((Instrument != null) ? Instrument.Decimals : 4));
 			Func<double, string> format = (double v) => v.ToString("F" + decimals, CultureInfo.InvariantCulture);
 			TextRenderer.DrawText(g, format(max), Font, new Point(bounds.Right + 5, bounds.Top), foreColor);
 			TextRenderer.DrawText(g, format(min), Font, new Point(bounds.Right + 5, bounds.Bottom - 12), foreColor);

@@ -31,10 +31,10 @@ namespace Charting
         private void UpdateButtonTexts()
         {
             UpdateVolumeRange();
-            if (!TradePanel.Visible || Formatter == null) return;
+            if (!TradePanel.Visible || Instrument == null) return;
             // A non-positive low or high shows the placeholder string instead of a price.
-            var lowText = Translations.Translate(Resources.StringTable.GetString650()) + Resources.StringTable.GetString323() + (Formatter.Low > 0 ? Formatter.FormatPrice(Formatter.Low) : Resources.StringTable.GetString833());
-            var highText = Translations.Translate(Resources.StringTable.GetString651()) + Resources.StringTable.GetString323() + (Formatter.High > 0 ? Formatter.FormatPrice(Formatter.High) : Resources.StringTable.GetString833());
+            var lowText = Translations.Translate(Resources.StringTable.GetString650()) + Resources.StringTable.GetString323() + (Instrument.Bid > 0 ? Instrument.FormatPrice(Instrument.Bid) : Resources.StringTable.GetString833());
+            var highText = Translations.Translate(Resources.StringTable.GetString651()) + Resources.StringTable.GetString323() + (Instrument.Ask > 0 ? Instrument.FormatPrice(Instrument.Ask) : Resources.StringTable.GetString833());
             // Text is set only when it changed, avoiding needless relayout and repaint of the
             // buttons.
             if (sellButton.Text != lowText) sellButton.Text = lowText;
@@ -129,10 +129,10 @@ namespace Charting
 
         public string DescribeLevel(string target, int offset)
         {
-            if (RowProvider == null || Formatter == null || RangeEnd <= RangeStart) return Resources.StringTable.GetString2368();
+            if (RowProvider == null || Instrument == null || RangeEnd <= RangeStart) return Resources.StringTable.GetString2368();
             foreach (var row in RowProvider())
             {
-                if (JsonHelper.GetString(row, Resources.StringTable.GetString386()) != Formatter.DefaultName) continue;
+                if (JsonHelper.GetString(row, Resources.StringTable.GetString386()) != Instrument.DefaultName) continue;
                 var price = target == Resources.StringTable.GetString663() ? JsonHelper.GetDouble(row, Resources.StringTable.GetString668()) : target == Resources.StringTable.GetString664() ? JsonHelper.GetDouble(row, Resources.StringTable.GetString669()) : JsonHelper.GetDouble(row, Resources.StringTable.GetString659());
                 if (price <= 0) continue;
                 // The probe point sits 40 pixels inside the plot's left edge so it falls within
@@ -164,7 +164,7 @@ namespace Charting
                 activeKey = null;
                 Invalidate();
                 if (rowAction != null) rowAction(this, movedRow, target, newPrice);
-                return Resources.StringTable.GetString2371() + Formatter.FormatPrice(oldPrice) + Resources.StringTable.GetString2372() + Formatter.FormatPrice(newPrice);
+                return Resources.StringTable.GetString2371() + Instrument.FormatPrice(oldPrice) + Resources.StringTable.GetString2372() + Instrument.FormatPrice(newPrice);
             }
             // Reached when no row for the current symbol has a positive price for the target,
             // including an empty row set.
@@ -174,10 +174,10 @@ namespace Charting
         private Dictionary<string, object> FindRowAt(Point location, out string target)
         {
             target = null;
-            if (!Settings.IslemSeviyeleri || RowProvider == null || Formatter == null || !plotBounds.Contains(location) || RangeEnd <= RangeStart) return null;
+            if (!Settings.IslemSeviyeleri || RowProvider == null || Instrument == null || !plotBounds.Contains(location) || RangeEnd <= RangeStart) return null;
             foreach (var row in RowProvider())
             {
-                if (JsonHelper.GetString(row, Resources.StringTable.GetString386()) != Formatter.DefaultName) continue;
+                if (JsonHelper.GetString(row, Resources.StringTable.GetString386()) != Instrument.DefaultName) continue;
                 // The row's own price level is matched only when the boolean field is set; stop
                 // and target levels are matched only when above zero. The first row and level
                 // within 4 pixels wins, so overlapping levels resolve in this order.
@@ -241,7 +241,7 @@ namespace Charting
             // Targets are rebuilt on every draw, so hover only finds trades drawn in the last
             // paint; an early return leaves the list empty.
             hitTargets.Clear();
-            if (Series2 == null || Formatter == null || Series == null || Series.Bars.Count == 0) return;
+            if (Series2 == null || Instrument == null || Series == null || Series.Bars.Count == 0) return;
             var firstTime = Series.Bars[0].Ts;
             var state = g.Save();
             g.SetClip(bounds);
@@ -252,7 +252,7 @@ namespace Charting
             {
                 // Trades closed before the first loaded bar are skipped, as their points would
                 // have no bar to anchor to.
-                if (trade.Symbol != Formatter.DefaultName || trade.CloseTime < firstTime) continue;
+                if (trade.Symbol != Instrument.DefaultName || trade.CloseTime < firstTime) continue;
                 var start = BarPoint(trade.OpenTime, trade.OpenPrice);
                 var end = BarPoint(trade.CloseTime, trade.ClosePrice);
                 // Trades lying wholly left or right of the plot are skipped and get no hit

@@ -24,7 +24,7 @@ namespace Charting
 
         public CandleSeries Series;
         public readonly GrafikAyar Settings;
-        public App.Instrument Formatter;
+        public App.Instrument Instrument;
         public Func<List<Dictionary<string, object>>> RowProvider;
         public event Action<ChartPanel, int> HoverIndexChanged;
         public event Action<ChartPanel> Redrawn;
@@ -294,10 +294,10 @@ namespace Charting
         public string GetTitle()
         {
             string kod;
-            bool flag = this.Formatter != null;
+            bool flag = this.Instrument != null;
             if (flag)
             {
-                kod = this.Formatter.Name;
+                kod = this.Instrument.Name;
             }
             else
             {
@@ -636,7 +636,7 @@ namespace Charting
         /// </summary>
         private int MeasureYAxisWidth(Graphics graphics)
         {
-            string text = (this.Formatter != null) ? this.Formatter.FormatPrice((this.Formatter.Low > 0.0) ? (this.Formatter.Low * 10.0) : 100000.0) : Resources.StringTable.Wx();
+            string text = (this.Instrument != null) ? this.Instrument.FormatPrice((this.Instrument.Bid > 0.0) ? (this.Instrument.Bid * 10.0) : 100000.0) : Resources.StringTable.Wx();
             return TextRenderer.MeasureText(graphics, text, this.Font).Width + 10;
         }
 

@@ -91,7 +91,7 @@ namespace Charting
                 selectedIndex = tab.Series.Bars.Count - 1;
             }
             Candle tick = tab.Series.Bars[selectedIndex];
-            Instrument instrumentInfo = tab.Formatter;
+            Instrument instrumentInfo = tab.Instrument;
             DateTime start = TimeFrames.FromUnixMs(tick.Ts);
             // The bar timestamp is Unix milliseconds converted to local time before formatting.
             DateTime dateTime = start.ToLocalTime();

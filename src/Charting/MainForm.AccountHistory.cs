@@ -80,7 +80,7 @@ namespace Charting
                     }
 
                     if (match != null)
-                        price = match.Low * itemCatalog.GetConversionFactor(match, match.Low);
+                        price = match.Bid * itemCatalog.GetConversionFactor(match, match.Bid);
                 }
 
                 prices[filter.Name] = price;

@@ -146,7 +146,7 @@ namespace Charting
                     // count is non-negative and unchanged afterwards.
                     int oncekiSayi = icerikSayisi();
                     TradeForm.KeepOpen = true;
-                    TradeForm islem = OpenChartWindow(enstruman, StringTable.GetString709());
+                    TradeForm islem = OpenOrderWindow(enstruman, StringTable.GetString709());
                     baglam.ProgressReporter(1500);
                     islem.Prefill(StringTable.GetString709(), miktar, -1, -1, -1);
                     islem.PlaceOrder(1);

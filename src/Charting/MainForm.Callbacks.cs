@@ -88,8 +88,8 @@ namespace Charting
         private static string GetRecordCode(Instrument record) { return record.DefaultName; }
         private static string GetRecordIdentifier(Instrument record) { return record.DefaultName; }
         private static string GetRecordLabel(Instrument record) { return record.Name; }
-        private static IComparable GetSortByCount(Instrument record) { return record.Low; }
-        private static IComparable GetSortByValue(Instrument record) { return record.High; }
+        private static IComparable GetSortByCount(Instrument record) { return record.Bid; }
+        private static IComparable GetSortByValue(Instrument record) { return record.Ask; }
         private static IComparable GetSortByScore(Instrument record) { return (double)record.SpreadPoints; }
         private static IComparable GetSortByOrder(Instrument record) { return record.MaxPrice; }
         private static IComparable GetSortByDate(Instrument record) { return record.MinPrice; }
@@ -194,7 +194,7 @@ namespace Charting
         private static bool IsRowPresent(Dictionary<string, object> row) { return row != null; }
         private static string GetPositionId(Position position) { return position.Id; }
         private static Position PassThroughPosition(Position position) { return position; }
-        private void ClearSelection2() { this.OpenChartWindow(null, null); }
+        private void ClearSelection2() { this.OpenOrderWindow(null, null); }
         private void ReloadItems2() { ShowSettingsDialog2(); }
         private void ApplyModeFirst() { this.ShowModeDialog(RecordDialog.TabKind.Primary); }
         private void ApplyModeSecond() { this.ShowModeDialog(RecordDialog.TabKind.Secondary); }

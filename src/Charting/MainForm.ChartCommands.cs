@@ -60,11 +60,11 @@ namespace Charting
             // The symbol counts as changed when the chart has no formatter yet or its DefaultName
             // differs. The timeframe counts as changed only when a non-empty value different from
             // the current Tf is given, so a null or empty timeframe means keep the current one.
-            var cz = cu.Formatter == null || cu.Formatter.DefaultName != cx.DefaultName;
+            var cz = cu.Instrument == null || cu.Instrument.DefaultName != cx.DefaultName;
             var da = !String.IsNullOrEmpty(cw) && cw != cu.Settings.Tf;
             if (cz)
             {
-                cu.Formatter = cx;
+                cu.Instrument = cx;
                 cu.Settings.Kod = cx.DefaultName;
                 double db;
                 // A stored zoom is applied only when settings hold a value for this instrument's
@@ -605,7 +605,7 @@ namespace Charting
         {
             var cw = this.GetSelectedWatchData();
             // With no watch row selected, OpenChartWindow still runs, with a null instrument.
-            OpenChartWindow(cw != null ? this.itemCatalog.Find(global::App.JsonHelper.GetString(cw, Resources.StringTable.dL())) : null, null);
+            OpenOrderWindow(cw != null ? this.itemCatalog.Find(global::App.JsonHelper.GetString(cw, Resources.StringTable.dL())) : null, null);
         }
 
         private void OnSymbolActivated(object cu, EventArgs cv)
@@ -761,7 +761,7 @@ namespace Charting
         private void OnItemDoubleClick(object cu, EventArgs cv)
         {
             var cw = this.GetSelectedSymbol();
-            if (cw != null) this.OpenChartWindow(cw, null);
+            if (cw != null) this.OpenOrderWindow(cw, null);
         }
 
         private void OnDeleteKeyPressed(object cu, KeyEventArgs cv)
@@ -776,7 +776,7 @@ namespace Charting
 
         private void OnRefreshSelectedItem(object cu, EventArgs cv)
         {
-            this.OpenChartWindow(this.GetSelectedSymbol(), null);
+            this.OpenOrderWindow(this.GetSelectedSymbol(), null);
         }
 
         private void OnResetSelectedItem(object cu, EventArgs cv)

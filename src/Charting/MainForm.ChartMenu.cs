@@ -302,7 +302,7 @@ namespace Charting
         private void OpenObjectSettings(ChartPanel gt, ZalvaRa.Terminal.NesneAyar rj)
         {
             // On OK the chart is reset and then repainted. On cancel the chart is left untouched.
-            using (var f = new ObjectSettingsForm(rj, gt.Formatter, gt))
+            using (var f = new ObjectSettingsForm(rj, gt.Instrument, gt))
                 if (f.ShowDialog(this) == DialogResult.OK)
                 {
                     gt.RequestReset();

@@ -543,16 +543,16 @@ namespace Charting {
                     timeframeMenu.DropDownItems.Add(item);
                 }
                 ToolStripMenuItem chartMenu = MainForm.CreateSubmenu(StringTable.GetString54(), new ToolStripItem[] { MainForm.CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.gb(), new EventHandler(OnOpenChartWindow)) });
-                // Price-level items need a formatter and both Zoom and Formatter.Low() above zero.
+                // Price-level items need an instrument and both Zoom and Instrument.Bid above zero.
                 // When Zoom is below Low(), the first pair of kinds is used, otherwise the second
                 // pair.
-                if (Chart.Formatter != null && Chart.Zoom > 0d && Chart.Formatter.Low > 0d) {
+                if (Chart.Instrument != null && Chart.Zoom > 0d && Chart.Instrument.Bid > 0d) {
                     // Both level items share one holder. Each click uses the Zoom value captured
                     // when the menu opened, not the value at click time.
                     ValueHolder price = new ValueHolder();
-                    bool below = Chart.Zoom < Chart.Formatter.Low;
+                    bool below = Chart.Zoom < Chart.Instrument.Bid;
                     price.Value = Chart.Zoom;
-                    string priceText = Chart.Formatter.FormatPrice(price.Value);
+                    string priceText = Chart.Instrument.FormatPrice(price.Value);
                     chartMenu.DropDownItems.Add(MainForm.CreateSeparator());
                     string[] kinds = new string[] { (below ? StringTable.GetString657() : StringTable.GetString656()) + StringTable.GetString1222(), (below ? StringTable.GetString656() : StringTable.GetString657()) + StringTable.GetString1429() };
                     foreach (string kind in kinds) {
@@ -612,7 +612,7 @@ namespace Charting {
             }
 
             public void OnOpenChartWindow(object sender, EventArgs e) {
-                Host.OpenChartWindow(Chart.Formatter, (string)null);
+                Host.OpenOrderWindow(Chart.Instrument, (string)null);
             }
 
             public void UndoChart() {

@@ -152,7 +152,7 @@ namespace Charting
 
             public Form OpenObjectSettings()
             {
-                CurrentForm = new ObjectSettingsForm(CurrentObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(CurrentObject, Owner.chartHost2.ActiveDocument.Instrument, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
                 return CurrentForm;
             }
@@ -328,7 +328,7 @@ namespace Charting
                 }
                 else
                 {
-                    CurrentForm = new ObjectSettingsForm(setting, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 150, Owner.Top + 120) };
+                    CurrentForm = new ObjectSettingsForm(setting, Owner.chartHost2.ActiveDocument.Instrument, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 150, Owner.Top + 120) };
                     CurrentForm.Show(Owner);
                     return CurrentForm;
                 }

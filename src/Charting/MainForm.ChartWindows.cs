@@ -82,7 +82,7 @@ namespace Charting
                 };
                 if (active != null) setting.Olcek = active.Settings.Olcek;
             }
-            ChartPanel chart = new ChartPanel(setting) { Formatter = instrument, Visible = false };
+            ChartPanel chart = new ChartPanel(setting) { Instrument = instrument, Visible = false };
             chart.RowProvider = BuildChartDataRows;
             chart.ContextMenuStrip = this.CreateChartContextMenu(chart);
             chart.AddSelectionChanged(new Action<ChartPanel>(this.AddChartTab));
@@ -111,7 +111,7 @@ namespace Charting
             this.OnAlgoGraphChanged(invalidator.Chart);
             invalidator.Chart.Settings.Tf = timeframe;
             invalidator.Chart.ResetZoom();
-            invalidator.Instrument = invalidator.Chart.Formatter;
+            invalidator.Instrument = invalidator.Chart.Instrument;
             invalidator.Chart.Series = new CandleSeries(session, invalidator.Chart, invalidator.Instrument.DefaultName, timeframe, invalidator.GetSpread);
             // The handler is attached before LoadHistory, so updates raised while history loads
             // reach the panel.
@@ -165,8 +165,8 @@ namespace Charting
             this.RefreshDetachedCharts(symbols);
             foreach (ChartPanel chart in chartHost2.Charts)
             {
-                if (chart.Formatter == null || !symbols.Contains(chart.Formatter.DefaultName) || chart.Series == null) continue;
-                chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
+                if (chart.Instrument == null || !symbols.Contains(chart.Instrument.DefaultName) || chart.Series == null) continue;
+                chart.Series.UpdateLastBar(chart.Instrument.Bid, chart.Instrument.LastTimestamp);
                 chart.ResetHoverIfAllowed();
                 if (chart.Visible) chart.Invalidate();
                 // Status labels follow live prices only while no bar is selected, so a selected
@@ -187,7 +187,7 @@ namespace Charting
                 // bar.
                 if (index < 0 || index >= bars.Count) index = bars.Count - 1;
                 ZalvaRa.Terminal.Candle bar = bars[index];
-                formatter.Instrument = chart.Formatter;
+                formatter.Instrument = chart.Instrument;
                 formatter.Culture = CultureInfo.InvariantCulture;
                 Func<double, string> format = formatter.Format;
                 texts[0] = TimeFrames.FromUnixMs(bar.Ts).ToLocalTime().ToString(Resources.StringTable.GetString585(), formatter.Culture);
@@ -213,7 +213,7 @@ namespace Charting
         /// </summary>
         public static string BuildChartCsv(ChartPanel chart)
         {
-            CultureInfo culture = CultureInfo.InvariantCulture; int decimals = chart.Formatter != null ? chart.Formatter.Decimals : 5;
+            CultureInfo culture = CultureInfo.InvariantCulture; int decimals = chart.Instrument != null ? chart.Instrument.Decimals : 5;
             string format = decimals > 0 ? Resources.StringTable.GetString593() + new string('0', decimals) : Resources.StringTable.GetString592(); StringBuilder builder = new StringBuilder(Resources.StringTable.GetString594());
             foreach (ZalvaRa.Terminal.Candle bar in chart.Series.Bars)
             {
@@ -358,7 +358,7 @@ namespace Charting
             // scale 1 with auto-scroll on and without ticker or trade levels.
             ZalvaRa.Terminal.GrafikAyar setting = new ZalvaRa.Terminal.GrafikAyar { Kod = remover.Item.DefaultName, Tf = timeframe, Tur = source.Settings.Tur, Sema = source.Settings.Sema,
                 Renk = source.Settings.Renk.Clone(), Olcek = 1, OtoKaydir = true, Kaydirma = false, Izgara = source.Settings.Izgara, Ticker = false, IslemSeviyeleri = false };
-            remover.Panel = new ChartPanel(setting) { Formatter = remover.Item, Visible = false };
+            remover.Panel = new ChartPanel(setting) { Instrument = remover.Item, Visible = false };
             remover.Panel.Series = new CandleSeries(session, remover.Panel, remover.Item.DefaultName, timeframe, remover.GetItemValue);
             remover.Panel.Series.AddUpdatedHandler(remover.RefreshPanel);
             remover.Panel.ClearHover();
@@ -375,13 +375,13 @@ namespace Charting
             // its Disposed handler.
             foreach (ChartPanel chart in this.ItemsList.ToList())
             {
-                if (chart.IsDisposed || chart.Formatter == null || chart.Series == null || !symbols.Contains(chart.Formatter.DefaultName)) continue;
-                chart.Series.UpdateLastBar(chart.Formatter.Low, chart.Formatter.LastTimestamp);
+                if (chart.IsDisposed || chart.Instrument == null || chart.Series == null || !symbols.Contains(chart.Instrument.DefaultName)) continue;
+                chart.Series.UpdateLastBar(chart.Instrument.Bid, chart.Instrument.LastTimestamp);
                 chart.ResetHoverIfAllowed();
                 if (chart.Visible) chart.Invalidate();
             }
         }
-        public TradeForm OpenChartWindow(global::App.Instrument instrument, string text)
+        public TradeForm OpenOrderWindow(global::App.Instrument instrument, string text)
         {
             if (instrument == null) instrument = GetSelectedSymbol();
             if (instrument == null) return null;
@@ -440,7 +440,7 @@ namespace Charting
             SettingsFetcher fetcher = new SettingsFetcher();
             fetcher.Owner = this;
             // The negated comparison rejects zero, negative amounts and NaN alike.
-            global::App.Instrument instrument = chart.Formatter; if (instrument == null || !this.EnsureAuthorized() || !(amount > 0)) return;
+            global::App.Instrument instrument = chart.Instrument; if (instrument == null || !this.EnsureAuthorized() || !(amount > 0)) return;
             // TekTik skips the yes/no confirmation, so the order goes straight to processing.
             if (!this.settings.TekTik)
             {
@@ -463,7 +463,7 @@ namespace Charting
         {
             ProfileFetcher fetcher = new ProfileFetcher();
             fetcher.Owner = this;
-            global::App.Instrument instrument = chart.Formatter; if (instrument == null || !this.EnsureAuthorized()) return;
+            global::App.Instrument instrument = chart.Instrument; if (instrument == null || !this.EnsureAuthorized()) return;
             // The lot comes from the chart's trade volume, not from the quantity argument. The
             // quantity is sent separately in rounded form.
             double lot = chart.GetVolume();

@@ -285,7 +285,7 @@ namespace Charting
                 Rectangle area = chart.PlotArea();
                 ColorSample sample = new ColorSample();
                 sample.Target = Color.FromArgb(chart.Settings.Renk.BidCizgi);
-                sample.Y = chart.ValueToPixelY(chart.Formatter.Low);
+                sample.Y = chart.ValueToPixelY(chart.Instrument.Bid);
                 ColumnScanner scanner = new ColumnScanner();
                 scanner.Sample = sample;
                 scanner.Parent = this;
@@ -365,7 +365,7 @@ namespace Charting
                 ChartPanel chart = CreateDriver();
                 // This is stored so that RestoreFocus can put back the instrument that
                 // CheckKeyboardSelection replaces.
-                LastTarget = chart.Formatter;
+                LastTarget = chart.Instrument;
                 chart.Focus();
                 chart.SendKeyPress(' ');
                 SuggestBox box = Owner.GetActiveTool();
@@ -404,7 +404,7 @@ namespace Charting
                 Application.DoEvents();
                 // Return must apply the chosen instrument, close the box and leave Kod equal to
                 // DefaultName.
-                LogCheck(Strings.GetString3573(), chart.Formatter.Name == expected && Owner.GetActiveTool() == null && chart.Settings.Kod == chart.Formatter.DefaultName, chart.Formatter.Name + Strings.GetString3574() + expected + Strings.GetString174());
+                LogCheck(Strings.GetString3573(), chart.Instrument.Name == expected && Owner.GetActiveTool() == null && chart.Settings.Kod == chart.Instrument.DefaultName, chart.Instrument.Name + Strings.GetString3574() + expected + Strings.GetString174());
 
                 chart.SendKeyPress('h');
                 SuggestBox second = Owner.GetActiveTool();
@@ -421,7 +421,7 @@ namespace Charting
                     MethodInfo escape = second.SearchBox.GetType().GetMethod(Strings.GetString3572(), BindingFlags.Instance | BindingFlags.NonPublic);
                     escape.Invoke(second.SearchBox, new object[] { new KeyEventArgs(Keys.Escape) });
                 }
-                LogCheck(Strings.GetString3576(), Owner.GetActiveTool() == null && chart.Formatter.Name == expected, Strings.GetString18());
+                LogCheck(Strings.GetString3576(), Owner.GetActiveTool() == null && chart.Instrument.Name == expected, Strings.GetString18());
                 return Owner;
             }
 

@@ -387,7 +387,7 @@ namespace Charting
             public void RunNamedStep(int index, string name)
             {
                 RunStep(name, () => {
-                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.ActiveDocument.Instrument, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
 
                 ComboBox combo = FindControls(CurrentForm).OfType<ComboBox>().FirstOrDefault(box => box.Tag as string == StringTable.uS());
@@ -400,7 +400,7 @@ namespace Charting
 
             public Form ShowStepDialog()
             {
-                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(PatternObject, Owner.chartHost2.ActiveDocument.Instrument, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
 
                 // The dialog is expected to open with index 3 selected. It is then switched to 2,
@@ -562,12 +562,12 @@ namespace Charting
                 bool found = false;
                 // This throwaway form is for another object type and is never shown. It must not
                 // contain the tagged control.
-                ObjectSettingsForm form = new ObjectSettingsForm(new NesneAyar() { Tur = StringTable.GetString119() }, Owner.chartHost2.ActiveDocument.Formatter, null);
+                ObjectSettingsForm form = new ObjectSettingsForm(new NesneAyar() { Tur = StringTable.GetString119() }, Owner.chartHost2.ActiveDocument.Instrument, null);
                 found = FindControls(form).Any(HasMatchingTag);
                 form.Dispose();
                 LogEntry(StringTable.ajj(),  found == false, found.ToString());
 
-                CurrentForm = new ObjectSettingsForm(AuxObject, Owner.chartHost2.ActiveDocument.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
+                CurrentForm = new ObjectSettingsForm(AuxObject, Owner.chartHost2.ActiveDocument.Instrument, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
 
                 Control control = FindControls(CurrentForm).FirstOrDefault(HasMatchingTagControl);

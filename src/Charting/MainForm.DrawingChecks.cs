@@ -247,7 +247,7 @@ public partial class MainForm : Form {
             qg.Settings.Nesneler.Add(SecondLine);
             qg.RequestReset();
             ChartUpdated(qg);
-            var yy = new ObjectSettingsForm(SecondLine, qg.Formatter, qg) {
+            var yy = new ObjectSettingsForm(SecondLine, qg.Instrument, qg) {
                                                           StartPosition = FormStartPosition.Manual,
                                                           Location = new Point(Owner.Left + 120, Owner.Top + 60)
                                                       };
@@ -278,7 +278,7 @@ public partial class MainForm : Form {
             var num8 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
             // After 45° is applied, T2 must be unchanged and the end must be above the start.
             Report(Resources.StringTable.aJM(), Math.Abs(num8 - 45.0) < 0.3 && SecondLine.T2 == t && SecondLine.P2 > SecondLine.P1, num8.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
-            var num9 = new ObjectSettingsForm(SecondLine, qg.Formatter, qg);
+            var num9 = new ObjectSettingsForm(SecondLine, qg.Instrument, qg);
             num9.Show(Owner);
             num9.AngleBox.Value = -45;
             Application.DoEvents();
@@ -288,7 +288,7 @@ public partial class MainForm : Form {
             ChartUpdated(qg);
             num8 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
             Report(Resources.StringTable.aJm(), Math.Abs(num8 + 45.0) < 0.3 && SecondLine.P2 < SecondLine.P1, num8.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
-            var num10 = new ObjectSettingsForm(SecondLine, qg.Formatter, qg);
+            var num10 = new ObjectSettingsForm(SecondLine, qg.Instrument, qg);
             num10.Show(Owner);
             var num12 = num10.AngleBox.Value;
             // Raising the end price by 30 Resolution steps must raise the displayed angle before
@@ -304,7 +304,7 @@ public partial class MainForm : Form {
             ChartUpdated(qg);
             num8 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
             Report(Resources.StringTable.aJn(), Math.Abs(num8 - 30.0) < 0.3, num8.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
-            var num14 = new ObjectSettingsForm(SecondLine, qg.Formatter, qg);
+            var num14 = new ObjectSettingsForm(SecondLine, qg.Instrument, qg);
             num14.Show(Owner);
             // With no matching check box, the failure is reported and the dialog is still closed
             // with OK.
@@ -421,7 +421,7 @@ public partial class MainForm : Form {
                                        Renk = Color.Lime.ToArgb()
                                    };
             emf.Settings.Nesneler.Add(n2);
-            CurrentForm = new ObjectSettingsForm(n2, emf.Formatter, emf) {
+            CurrentForm = new ObjectSettingsForm(n2, emf.Instrument, emf) {
                                            StartPosition = FormStartPosition.Manual,
                                            Location = new Point(Owner.Left + 120, Owner.Top + 60)
                                        };

@@ -188,11 +188,11 @@ namespace Charting
             }
             if (seen != null)
             {
-                // Charts are matched by Formatter.DefaultName; charts without a formatter or
+                // Charts are matched by Instrument.DefaultName; charts without an instrument or
                 // series are skipped.
                 foreach (ChartPanel chart in chartHost2.Charts)
                 {
-                    if (((chart.Formatter != null) && (chart.Series != null)) && seen.Contains(chart.Formatter.DefaultName))
+                    if (((chart.Instrument != null) && (chart.Series != null)) && seen.Contains(chart.Instrument.DefaultName))
                     {
                         chart.Series.RefreshLatest();
                     }

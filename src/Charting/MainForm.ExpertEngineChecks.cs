@@ -302,11 +302,11 @@ namespace Charting
                 // The panel count goes into the report so that a failure shows how many panels
                 // exist.
                 ReportCheck(StringTable.GetString4531(), panel != null && panel.Visible, chart.PanelCount.ToString());
-                ReportCheck(StringTable.GetString4532(), panel != null && panel.Formatter != null && panel.Formatter.DefaultName == StringTable.GetString605() && panel.Settings.Tf == StringTable.FV() &&
+                ReportCheck(StringTable.GetString4532(), panel != null && panel.Instrument != null && panel.Instrument.DefaultName == StringTable.GetString605() && panel.Settings.Tf == StringTable.FV() &&
                              panel.Width == 420 && panel.Height == 240,
                     panel == null
                         ? StringTable.GetString18()
-                        : (panel.Formatter != null ? panel.Formatter.DefaultName : StringTable.GetString925()) + StringTable.GetString323() +
+                        : (panel.Instrument != null ? panel.Instrument.DefaultName : StringTable.GetString925()) + StringTable.GetString323() +
                           panel.Settings.Tf + StringTable.GetString323() + panel.Size);
                 ReportCheck(StringTable.GetString4533(), panel != null && panel.Series != null && panel.Series.Bars.Count > 50,
                     panel == null || panel.Series == null ? StringTable.GetString18() : panel.Series.Bars.Count + StringTable.GetString4534());

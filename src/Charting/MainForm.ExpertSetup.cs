@@ -262,7 +262,7 @@ namespace Charting
                     // Disposed charts are dropped. Charts without series data or a formatter stay
                     // queued for a later call.
                     if (chart.IsDisposed) { this.OrderedItems.Remove(chart); continue; }
-                    if (chart.Series == null || !chart.Series.IsLoaded || chart.Formatter == null || chart.Settings.Uzman == null) { continue; }
+                    if (chart.Series == null || !chart.Series.IsLoaded || chart.Instrument == null || chart.Settings.Uzman == null) { continue; }
                     this.OrderedItems.Remove(chart);
                     ScriptRecord script = this.LoadExpertFile(chart.Settings.Uzman.Dosya, false, false);
                     // If the file no longer loads, the caption is cleared and the chart is not
@@ -290,8 +290,8 @@ namespace Charting
             {
                 ChartPanel chart = entry.Key;
                 // Only charts whose formatter key is in changedSymbols get a tick.
-                if (chart.Formatter == null || chart.Series == null || !changedSymbols.Contains(chart.Formatter.DefaultName)) { continue; }
-                entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), chart.Series.Bars.ToArray());
+                if (chart.Instrument == null || chart.Series == null || !changedSymbols.Contains(chart.Instrument.DefaultName)) { continue; }
+                entry.Value.Tick(global::App.AccountMonitor.BuildSymbolInfo(chart.Instrument, chart.Settings.Tf), chart.Series.Bars.ToArray());
             }
         }
 

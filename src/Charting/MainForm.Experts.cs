@@ -96,13 +96,13 @@ namespace Charting
                 var ta = itemCatalog.Find(JsonHelper.GetString(s, "Talimat"));
                 // Skips unknown instruments, symbols not in the given set (a null set means every
                 // row changed), and instruments whose low is still zero or negative.
-                if (ta == null || (algoSemboller != null && !algoSemboller.Contains(ta.DefaultName)) || ta.Low <= 0) continue;
+                if (ta == null || (algoSemboller != null && !algoSemboller.Contains(ta.DefaultName)) || ta.Bid <= 0) continue;
                 var f = JsonHelper.GetDouble(s, "Fiyat");
                 var buy = JsonHelper.GetString(s, "Taraf") == "Buy";
                 // A buy alert fires once the low is at or above the alert price, and a sell alert
                 // once it is at or below it. With Fiyat 10.50, a low of 10.60 fires a buy and
                 // 10.40 does not.
-                if ((buy && ta.Low >= f) || (!buy && ta.Low <= f))
+                if ((buy && ta.Bid >= f) || (!buy && ta.Bid <= f))
                 {
                     // The id is recorded before sending, so each alert fires at most once even if
                     // the price stays past the level.
@@ -116,7 +116,7 @@ namespace Charting
         {
             var kaydedici = new ReportSaver();
             kaydedici.Owner = this;
-            var konu = ta.Name + " AlgoSinyal " + (buy ? "Alış" : "Satış") + ": " + ta.FormatPrice(f) + " @ " + ta.FormatPrice(ta.Low) + StringTable.GetString174();
+            var konu = ta.Name + " AlgoSinyal " + (buy ? "Alış" : "Satış") + ": " + ta.FormatPrice(f) + " @ " + ta.FormatPrice(ta.Bid) + StringTable.GetString174();
             AddLogEntry(Translations.Translate("Bildirim"), konu, StringTable.dw());
             PlayAlertSound(StringTable.dw());
             // The notice and sound always happen. Email is sent only when enabled, off the UI
@@ -531,7 +531,7 @@ namespace Charting
                     if (d.ShowDialog(this) != DialogResult.OK) return;
             }
 
-            if (grafik.Formatter == null || grafik.Series == null || !grafik.Series.IsLoaded) { statusLabel.Text = Translations.Translate("GrafikVeriUzmanGelecek"); return; }
+            if (grafik.Instrument == null || grafik.Series == null || !grafik.Series.IsLoaded) { statusLabel.Text = Translations.Translate("GrafikVeriUzmanGelecek"); return; }
 
             // Test runs are kept in PublicPanels, not ExtraMap, so they never bind to the chart.
             // HandleExpertFinished only removes them from that list.
@@ -541,7 +541,7 @@ namespace Charting
             // The account snapshot is rebuilt before Start so the host begins with current account
             // state.
             Selection.Snapshot = Selection.BuildAccountSnapshot(StateMap, new Func<Dictionary<string, object>, double>(EvaluateCurrent), new Func<Dictionary<string, object>, double>(EvaluateDefault));
-            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Formatter, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
+            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Instrument, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
             Caption = "UzmanUygulamaGeriye";
         }
 
@@ -589,7 +589,7 @@ namespace Charting
 
         private void ActivateExpert(ChartPanel grafik, ScriptRecord uzman)
         {
-            if (grafik.Formatter == null || grafik.Series == null) return;
+            if (grafik.Instrument == null || grafik.Series == null) return;
             // Until series data is ready, the chart is queued in OrderedItems with the file stem
             // as its caption instead of being started.
             if (!grafik.Series.IsLoaded)
@@ -608,7 +608,7 @@ namespace Charting
             // HandleExpertFinished set this back to null.
             grafik.ActionInvoked = new Action<int, long, double, string, string>(p.QueueGraphEvent);
             grafik.Caption = p.ProgramName;
-            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Formatter, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
+            p.Start(AccountMonitor.BuildSymbolInfo(grafik.Instrument, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
             UpdateExpertState(grafik);
         }
 

@@ -620,7 +620,7 @@ namespace Charting
             foreach (Dictionary<string, object> row in BuildChartDataRows())
                 yield return JsonHelper.GetString(row, StringTable.GetString386());
             foreach (ChartPanel chart in chartHost2.Charts)
-                if (chart.Formatter != null) yield return chart.Formatter.DefaultName;
+                if (chart.Instrument != null) yield return chart.Instrument.DefaultName;
         }
 
         /// <summary>

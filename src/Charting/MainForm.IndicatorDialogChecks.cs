@@ -9,7 +9,7 @@ namespace Charting {
                 // while it stays open and later steps keep acting on MainDialog and the picker
                 // kept in Context. The check passes only if a ColorPickerControl was found and its
                 // starting text matches the expected string.
-                MainDialog = new ObjectSettingsForm(cu, Owner.chartHost2.ActiveDocument.Formatter, null) {StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(Owner.Left + 120, Owner.Top + 90)}; MainDialog.Show(Owner); Context = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<ColorPickerControl>(FindControls(MainDialog))); LogEntry(Resources.StringTable.ajn(), Context != null && Context.Text == Resources.StringTable.vK(), Context == null ? Resources.StringTable.qF() : Context.Text);
+                MainDialog = new ObjectSettingsForm(cu, Owner.chartHost2.ActiveDocument.Instrument, null) {StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(Owner.Left + 120, Owner.Top + 90)}; MainDialog.Show(Owner); Context = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<ColorPickerControl>(FindControls(MainDialog))); LogEntry(Resources.StringTable.ajn(), Context != null && Context.Text == Resources.StringTable.vK(), Context == null ? Resources.StringTable.qF() : Context.Text);
                 return MainDialog;
             }
             public Form ClickFirstGauge () {

@@ -238,7 +238,7 @@ namespace Charting
                 // The third column is a fixed text when Tur equals that one type or no formatter
                 // is set; otherwise it shows P1 as a formatted price.
                 return new KeyValuePair<object, string[]>(item, new[] { item.Ad, Translations.Translate(ChartObjectTypes.Translate(item.Tur)),
-                    item.Tur == StringTable.GetString119() || Context.Formatter == null ? StringTable.GetString18() : Context.Formatter.FormatPrice(item.P1) });
+                    item.Tur == StringTable.GetString119() || Context.Instrument == null ? StringTable.GetString18() : Context.Instrument.FormatPrice(item.P1) });
             }
         }
 
@@ -306,7 +306,7 @@ namespace Charting
                 // panel.
                 return ResultCache.RunIndicator(
                     new GostergeAyar { Tur = StringTable.iS(), Dosya = file, Girdiler = inputs, Fiyat = StringTable.@is() },
-                    bars, AccountMonitor.BuildSymbolInfo(ContextProvider().Formatter, ContextProvider().Settings.Tf), null);
+                    bars, AccountMonitor.BuildSymbolInfo(ContextProvider().Instrument, ContextProvider().Settings.Tf), null);
             }
 
             /// <summary>
@@ -460,7 +460,7 @@ namespace Charting
                 // is the last bar of this list.
                 var partial = new List<Candle>(bars.Take(count - 1));
                 var settings = new GostergeAyar { Tur = StringTable.iS(), Dosya = StringTable.Oo() };
-                var symbol = AccountMonitor.BuildSymbolInfo(ContextProvider().Formatter, ContextProvider().Settings.Tf);
+                var symbol = AccountMonitor.BuildSymbolInfo(ContextProvider().Instrument, ContextProvider().Settings.Tf);
                 var first = ResultCache.RunIndicator(settings, partial, symbol, null);
                 var firstValue = first.Duz.Count > 0 ? first.Duz[0][count - 2] : double.NaN;
                 partial.Add(bars[count - 1]);

@@ -150,7 +150,7 @@ namespace Charting
                 chart.RequestReset();
                 int hits = ReadObjectValue(chart, SecondaryObjectSetting);
                 LogCheck(StringTable.aiH(), hits >= 6, hits + StringTable.aih());
-                ActiveDialog = new ObjectSettingsForm(SecondaryObjectSetting, chart.Formatter, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 60) };
+                ActiveDialog = new ObjectSettingsForm(SecondaryObjectSetting, chart.Instrument, null) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 60) };
                 ActiveDialog.Show(Owner);
                 ColorPickerControl picker = FindListBoxes(ActiveDialog).OfType<ColorPickerControl>().FirstOrDefault(IsTargetPicker);
                 LogCheck(StringTable.aiI(), picker != null && picker.SelectByName(StringTable.uC()) && ColorPickerControl.IsTransparent(picker.SelectedArgb), picker == null ? StringTable.qF() : picker.Text);
@@ -397,7 +397,7 @@ namespace Charting
                 chart.Settings.OtoKaydir = true;
                 chart.ClearHover();
                 ChartUpdated(chart);
-                var symbols = new HashSet<string> { chart.Formatter.DefaultName };
+                var symbols = new HashSet<string> { chart.Instrument.DefaultName };
                 // Uses the count taken at the start, so this stays 80 candles back from the series
                 // length at that moment.
                 chart.SetHoverIndex(count - 80);
@@ -453,7 +453,7 @@ namespace Charting
                 ChartUpdated(chart);
 
                 Report(StringTable.aiO(), chart.HoverIndex() == chart.Series.Bars.Count - 1,
-                    chart.Formatter.DefaultName + StringTable.GetString323() + (DateTime.Now - started).TotalSeconds.ToString(StringTable.Kb(), Culture) + StringTable.KC());
+                    chart.Instrument.DefaultName + StringTable.GetString323() + (DateTime.Now - started).TotalSeconds.ToString(StringTable.Kb(), Culture) + StringTable.KC());
 
                 return Owner;
             }

@@ -138,8 +138,8 @@ namespace Charting
             double cv = cu.ChangePercent;
             string[] cw = new string[8];
             cw[0] = cu.Name;
-            cw[1] = cu.FormatPrice(cu.Low);
-            cw[2] = cu.FormatPrice(cu.High);
+            cw[1] = cu.FormatPrice(cu.Bid);
+            cw[2] = cu.FormatPrice(cu.Ask);
             // Spread and change percent are shown only for instruments with positive Volume.
             cw[3] = cu.Volume > 0 ? cu.SpreadPoints.ToString(System.Globalization.CultureInfo.InvariantCulture) : StringTable.GetString18();
             cw[4] = cu.FormatPrice(cu.MaxPrice);
@@ -268,7 +268,7 @@ namespace Charting
                 var cv = new StringBuilder(StringTable.hi());
                 foreach (var cw in GetSortedSymbols())
                 {
-                    cv.AppendLine(string.Join(StringTable.hJ(), cw.Name, cw.FormatPrice(cw.Low), cw.FormatPrice(cw.High), cw.Volume > 0 ? cw.SpreadPoints.ToString() : StringTable.GetString18(), cw.LastTimestamp > 0 ? Formatter.FormatTimestamp(cw.LastTimestamp) : StringTable.GetString18()));
+                    cv.AppendLine(string.Join(StringTable.hJ(), cw.Name, cw.FormatPrice(cw.Bid), cw.FormatPrice(cw.Ask), cw.Volume > 0 ? cw.SpreadPoints.ToString() : StringTable.GetString18(), cw.LastTimestamp > 0 ? Formatter.FormatTimestamp(cw.LastTimestamp) : StringTable.GetString18()));
                 }
                 try { File.WriteAllText(cu.FileName, cv.ToString(), Encoding.UTF8); }
                 catch (Exception cw) { AddLogEntry(Translations.Translate(StringTable.GetString319()), cw.Message, StringTable.GetString320()); }
@@ -284,15 +284,15 @@ namespace Charting
             // cv is one price step, 10^-Decimals, and cw scales it by Multiplier and the
             // conversion factor at Low(). With Decimals 5, Multiplier 100000 and factor 1, cv is
             // 0.00001 and cw is 1, shown with 2 decimals; a cw below 1 gets 5.
-            double cv = Math.Pow(10, -cu.Decimals), cw = cu.Multiplier * cv * itemCatalog.GetConversionFactor(cu, cu.Low);
+            double cv = Math.Pow(10, -cu.Decimals), cw = cu.Multiplier * cv * itemCatalog.GetConversionFactor(cu, cu.Bid);
             var cx = new List<string[]>
             {
                 new[] { StringTable.dX(), Translations.Translate(StringTable.hj()), cu.FormatPrice(cv), StringTable.GetString18() },
                 new[] { StringTable.dX(), Translations.Translate(StringTable.hK()), cw > 0 ? Formatter.FormatFixed(cw, cw < 1 ? 5 : 2) : StringTable.GetString18(), StringTable.GetString18() },
-                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString1()), cu.FormatPrice(cu.Low), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
+                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString1()), cu.FormatPrice(cu.Bid), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
                 new[] { StringTable.HN(), Translations.Translate(StringTable.hl()), cu.FormatPrice(cu.MaxPrice), StringTable.hk() },
                 new[] { StringTable.Hn(), Translations.Translate(StringTable.hM()), cu.FormatPrice(cu.MinPrice), StringTable.hL() },
-                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString2()), cu.FormatPrice(cu.High), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
+                new[] { cu.Direction < 0 ? StringTable.Hn() : StringTable.HN(), Translations.Translate(StringTable.GetString2()), cu.FormatPrice(cu.Ask), cu.Direction < 0 ? StringTable.hL() : StringTable.hk() },
                 new[] { StringTable.HN(), Translations.Translate(StringTable.hm()), cu.FormatPrice(cu.MaxUpperBound), StringTable.hk() },
                 new[] { StringTable.Hn(), Translations.Translate(StringTable.hN()), cu.FormatPrice(cu.MinLowerBound), StringTable.hL() },
                 new[] { StringTable.dX(), Translations.Translate(StringTable.hn()), cu.FormatPrice(cu.DayOpen), StringTable.GetString18() },

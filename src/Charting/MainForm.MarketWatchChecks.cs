@@ -55,10 +55,10 @@ namespace Charting
                 // The original map is kept here so RestoreSnapshot can put it back after the two
                 // test orders are shown.
                 Parameters = Owner.StateMap;
-                Func<string, double, Dictionary<string, object>> secif = (d, f) => new Dictionary<string, object> { { StringTable.Gs(), StringTable.GetString4939() + d }, { StringTable.gp(), candidate.Name }, { StringTable.GT(), d == StringTable.Gn() ? StringTable.GetString4941() : StringTable.GetString4940() }, { StringTable.dL(), candidate.DefaultName }, { StringTable.GP(), d }, { StringTable.GetString353(), 0.1 }, { StringTable.gQ(), candidate.Multiplier }, { StringTable.lv(), f }, { StringTable.Le(), candidate.Low }, { StringTable.gf(), d == StringTable.Gn() ? 12.34 : -5.67 }, { StringTable.lz(), (double)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { StringTable.lW(), 0.0 }, { StringTable.lw(), 0.0 } };
+                Func<string, double, Dictionary<string, object>> secif = (d, f) => new Dictionary<string, object> { { StringTable.Gs(), StringTable.GetString4939() + d }, { StringTable.gp(), candidate.Name }, { StringTable.GT(), d == StringTable.Gn() ? StringTable.GetString4941() : StringTable.GetString4940() }, { StringTable.dL(), candidate.DefaultName }, { StringTable.GP(), d }, { StringTable.GetString353(), 0.1 }, { StringTable.gQ(), candidate.Multiplier }, { StringTable.lv(), f }, { StringTable.Le(), candidate.Bid }, { StringTable.gf(), d == StringTable.Gn() ? 12.34 : -5.67 }, { StringTable.lz(), (double)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { StringTable.lW(), 0.0 }, { StringTable.lw(), 0.0 } };
                 // A copy receives the test orders, so the saved map in Parameters is left as it
-                // was. Both orders are priced 0.002 below candidate.Low().
-                Owner.StateMap = new Dictionary<string, object>(Owner.StateMap) { [StringTable.fF()] = new object[] { secif(StringTable.Gn(), candidate.Low - 0.002), secif(StringTable.GN(), candidate.Low - 0.002) } };
+                // was. Both orders are priced 0.002 below candidate.Bid.
+                Owner.StateMap = new Dictionary<string, object>(Owner.StateMap) { [StringTable.fF()] = new object[] { secif(StringTable.Gn(), candidate.Bid - 0.002), secif(StringTable.GN(), candidate.Bid - 0.002) } };
                 Owner.RefreshItems();
                 var siparisler = Owner.DockLeft.Items.Cast<ListViewItem>().Where(item => item.Tag is Dictionary<string, object>).ToList();
                 var ilkSiparis = siparisler.FirstOrDefault(item => JsonHelper.GetString((Dictionary<string, object>)item.Tag, StringTable.GP()) == StringTable.Gn());
@@ -107,13 +107,13 @@ namespace Charting
                 // Sorting column 1 three times cycles the order: ascending, then descending, then
                 // no sort marker at all.
                 Owner.ApplyColumnSort(1);
-                var fiyatlar1 = Owner.PrimaryPane.Items.Cast<ListViewItem>().Where(item => item.Tag is Instrument).Select(item => ((Instrument)item.Tag).Low).ToList();
+                var fiyatlar1 = Owner.PrimaryPane.Items.Cast<ListViewItem>().Where(item => item.Tag is Instrument).Select(item => ((Instrument)item.Tag).Bid).ToList();
                 // Zip with Skip(1) compares each adjacent pair of prices, so a list with zero or
                 // one price counts as sorted.
                 OnResult(fiyatlar1.Zip(fiyatlar1.Skip(1), (prev, next) => prev <= next).All(o => o) && Owner.PrimaryPane.Columns[1].Text.EndsWith(StringTable.apG()), StringTable.apg() + (fiyatlar1.Count > 0 ? fiyatlar1[0].ToString() : StringTable.GetString239()) + StringTable.GetString174());
                 Program.SaveFormScreenshot(Owner, OutputFolder + StringTable.apH());
                 Owner.ApplyColumnSort(1);
-                var fiyatlar2 = Owner.PrimaryPane.Items.Cast<ListViewItem>().Where(item => item.Tag is Instrument).Select(item => ((Instrument)item.Tag).Low).ToList();
+                var fiyatlar2 = Owner.PrimaryPane.Items.Cast<ListViewItem>().Where(item => item.Tag is Instrument).Select(item => ((Instrument)item.Tag).Bid).ToList();
                 OnResult(fiyatlar2.Zip(fiyatlar2.Skip(1), (prev, next) => prev >= next).All(o => o) && Owner.PrimaryPane.Columns[1].Text.EndsWith(StringTable.aph()), StringTable.apI());
                 Owner.ApplyColumnSort(1);
                 OnResult(Owner.SearchCaret < 0 && !Owner.PrimaryPane.Columns[1].Text.Contains(StringTable.apG()) && !Owner.PrimaryPane.Columns[1].Text.Contains(StringTable.aph()), StringTable.api());

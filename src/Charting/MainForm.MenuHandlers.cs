@@ -42,7 +42,7 @@ namespace Charting
                 Values = Owner.StateMap;
 
                 Dictionary<string, object> ayar = new Dictionary<string, object>(Owner.StateMap);
-                // The synthetic entry uses gr.Low() + 0.0002 (a low of 1.1000 gives 1.1002) and
+                // The synthetic entry uses gr.Bid + 0.0002 (a bid of 1.1000 gives 1.1002) and
                 // the current Unix time in milliseconds as a double.
                 ayar[StringTable.GetString582()] = new object[] { new Dictionary<string, object> {
                     { StringTable.GetString661(), StringTable.GetString3861() },
@@ -52,7 +52,7 @@ namespace Charting
                     { StringTable.GetString654(), StringTable.GetString650() },
                     { StringTable.GetString353(), 0.01 },
                     { StringTable.GetString708(), gr.Multiplier },
-                    { StringTable.GetString1239(), gr.Low + 0.0002 },
+                    { StringTable.GetString1239(), gr.Bid + 0.0002 },
                     { StringTable.GetString687(), 0.0 },
                     { StringTable.GetString1247(), (double)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
                     { StringTable.GetString1240(), 0.0 },

@@ -253,7 +253,7 @@ Renk = System.Drawing.Color.DodgerBlue.ToArgb(),
 Kalinlik = 2
 };
 chart.Settings.Nesneler.Add(line);
-using (ObjectSettingsForm form = new ObjectSettingsForm(line, chart.Formatter, chart))
+using (ObjectSettingsForm form = new ObjectSettingsForm(line, chart.Instrument, chart))
 {
 form.Show(this.Owner);
 // Pumps messages so the shown form has built its controls before they are checked for null.

@@ -72,7 +72,7 @@ namespace Charting
 				{
 					ExistingKeys.Add(JsonHelper.GetString(JsonHelper.AsDictionary(entry), StringTable.Gs()));
 				}
-				Dictionary<string, object> response = JsonHelper.AsDictionary(Host.session.apiClient.Post(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), instrument.DefaultName }, { StringTable.Gr(), Math.Round(instrument.Low * 1.05, instrument.Decimals) } }));
+				Dictionary<string, object> response = JsonHelper.AsDictionary(Host.session.apiClient.Post(StringTable.Of(), new Dictionary<string, object> { { StringTable.dL(), instrument.DefaultName }, { StringTable.Gr(), Math.Round(instrument.Bid * 1.05, instrument.Decimals) } }));
 				// The response may wrap the record under a key or be the record itself; both forms
 				// are accepted.
 				Dictionary<string, object> order = JsonHelper.AsDictionary(JsonHelper.GetValue(response, StringTable.aTr())) ?? response;
@@ -86,7 +86,7 @@ namespace Charting
 				};
 				// Example: Low() = 100 with 2 decimals gives 107.00, while the order below was
 				// created at 105.00, so the edit visibly changes the value.
-				double targetValue = Math.Round(instrument.Low * 1.07, instrument.Decimals);
+				double targetValue = Math.Round(instrument.Bid * 1.07, instrument.Decimals);
 				// The timer is started before ShowEditDialog because that call may not return
 				// until the dialog closes. After 800 ms the tick finds the dialog by its
 				// translated title, enters the target value and sets DialogResult to OK, which

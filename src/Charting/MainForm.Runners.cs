@@ -262,7 +262,7 @@ namespace Charting
             public OzelSonuc RunScript(string file)
             {
                 ChartPanel chart = GetChart();
-                return ResultCache.RunIndicator(new GostergeAyar { Tur = StringTable.iS(), Dosya = file, Fiyat = StringTable.@is() }, chart.Series.Bars, AccountMonitor.BuildSymbolInfo(chart.Formatter, chart.Settings.Tf), null);
+                return ResultCache.RunIndicator(new GostergeAyar { Tur = StringTable.iS(), Dosya = file, Fiyat = StringTable.@is() }, chart.Series.Bars, AccountMonitor.BuildSymbolInfo(chart.Instrument, chart.Settings.Tf), null);
             }
 
             /// <summary>

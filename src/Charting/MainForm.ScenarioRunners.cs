@@ -304,7 +304,7 @@ namespace Charting
                     { StringTable.GetString661(), StringTable.GetString4668() },
                     { StringTable.GetString386(), instrument.DefaultName },
                     { StringTable.GetString1320(), StringTable.GetString4669() },
-                    { StringTable.GetString659(), instrument.Low * 1.01 }
+                    { StringTable.GetString659(), instrument.Bid * 1.01 }
                 });
                 // Checks only the instrument added above.
                 Host.CheckAlertThresholds(new HashSet<string> { instrument.DefaultName });
@@ -409,7 +409,7 @@ namespace Charting
 
             private static bool HasPositiveValue(Instrument instrument)
             {
-                return instrument.Low > 0d;
+                return instrument.Bid > 0d;
             }
 
             private static bool IsNotTestRow(Dictionary<string, object> row)

@@ -357,7 +357,7 @@ namespace Charting
                     // message loop inside these calls would start Step 3 before Step 2 has
                     // finished.
                     Timer.Stop();
-                    Owner.Owner.OpenChartWindow((Instrument)null, (string)null);
+                    Owner.Owner.OpenOrderWindow((Instrument)null, (string)null);
                     handlers.SecondTimer = new System.Windows.Forms.Timer { Interval = 2000 };
                     handlers.SecondTimer.Tick += handlers.OnSecondTick;
                     handlers.SecondTimer.Start();
@@ -490,7 +490,7 @@ namespace Charting
                 Owner.Owner.session.apiClient.SessionToken = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
                 worker.CurrentTerminal = Owner.Owner.chartHost2.ActiveDocument;
                 // Without a chart or formatter, the queries use a fixed key.
-                worker.TerminalKey = worker.CurrentTerminal != null && worker.CurrentTerminal.Formatter != null ? worker.CurrentTerminal.Formatter.DefaultName : StringTable.GetString604();
+                worker.TerminalKey = worker.CurrentTerminal != null && worker.CurrentTerminal.Instrument != null ? worker.CurrentTerminal.Instrument.DefaultName : StringTable.GetString604();
                 worker.SuccessCount = 0;
                 worker.Errors = new ConcurrentBag<string>();
                 List<Thread> threads = new List<Thread>();
@@ -758,7 +758,7 @@ namespace Charting
                 string report = chart == null ? StringTable.GetString930() : chart.ClickButton(true);
                 try
                 {
-                    string symbol = chart != null && chart.Formatter != null ? chart.Formatter.DefaultName : StringTable.GetString18();
+                    string symbol = chart != null && chart.Instrument != null ? chart.Instrument.DefaultName : StringTable.GetString18();
                     StringBuilder timings = new StringBuilder();
                     // Three rounds. Each times the open request and, when an order id comes back,
                     // the close request too, e.g. "42" and "42 / 37".

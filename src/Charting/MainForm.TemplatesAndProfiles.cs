@@ -427,7 +427,7 @@ namespace Charting
 			{
 				return;
 			}
-			string name = PromptForName(StringTable.GetString926(), chart.Formatter != null ? chart.Formatter.Name : StringTable.GetString939());
+			string name = PromptForName(StringTable.GetString926(), chart.Instrument != null ? chart.Instrument.Name : StringTable.GetString939());
 			if (name == null)
 			{
 				return;

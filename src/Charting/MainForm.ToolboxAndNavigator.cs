@@ -67,7 +67,7 @@ namespace Charting
 
         private void OnOpenClick(object sender, EventArgs e)
         {
-            OpenChartWindow(null, null);
+            OpenOrderWindow(null, null);
         }
 
         private void OnRefreshClick(object sender, EventArgs e)

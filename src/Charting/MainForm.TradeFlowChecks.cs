@@ -36,7 +36,7 @@ public partial class MainForm : Form
 		public void ShowObjectEditor()
 		{
 			ChartWindow.Close();
-			ChartWindow = new ObjectSettingsForm(Objects[3], Owner.chartHost2.ActiveDocument.Formatter, null);
+			ChartWindow = new ObjectSettingsForm(Objects[3], Owner.chartHost2.ActiveDocument.Instrument, null);
 			ChartWindow.Show(Owner);
 		}
 
@@ -334,13 +334,13 @@ public partial class MainForm : Form
 			}
 			SeenKeys = new HashSet<string>(from row in GetPrimaryRows().Concat(GetSecondaryRows())
 				select JsonHelper.GetString(row, StringTable.Gs()));
-			Log.AppendLine(StringTable.aPN() + Instrument.DefaultName + StringTable.GetString4740() + Instrument.FormatPrice(Instrument.Low) + StringTable.GetString4741() + SeenKeys.Count);
+			Log.AppendLine(StringTable.aPN() + Instrument.DefaultName + StringTable.GetString4740() + Instrument.FormatPrice(Instrument.Bid) + StringTable.GetString4741() + SeenKeys.Count);
 			return true;
 		}
 
 		public bool StartPriceCheck()
 		{
-			ActiveWindow = Owner.OpenChartWindow(Instrument, StringTable.gq());
+			ActiveWindow = Owner.OpenOrderWindow(Instrument, StringTable.gq());
 			ActiveWindow.Prefill(StringTable.gq(), 0.02, 0.0, 0.0, 0.0);
 			StatusReporter(StringTable.GetString4742());
 			return true;
@@ -381,7 +381,7 @@ public partial class MainForm : Form
 		public bool CaptureChartView()
 		{
 			Owner.BackupWorkspace.SelectPage(0);
-			ChartPanel chart = Owner.chartHost2.Charts.FirstOrDefault((ChartPanel panel) => panel.Formatter == Instrument);
+			ChartPanel chart = Owner.chartHost2.Charts.FirstOrDefault((ChartPanel panel) => panel.Instrument == Instrument);
 			if (chart != null)
 			{
 				Owner.chartHost2.CurrentLayout = StringTable.fS();
@@ -393,7 +393,7 @@ public partial class MainForm : Form
 
 		public bool SetTargetBand()
 		{
-			double num = Instrument.Low;
+			double num = Instrument.Bid;
 			ActiveWindow = Owner.OpenChartWindowFromData(SelectedRow, StringTable.nl());
 			// This sets a band 0.005 either side of Low, rounded to Instrument.Decimals with
 			// banker's rounding. For example, Low 1.2345 with 4 decimals gives 1.2295 and 1.2395.
@@ -485,10 +485,10 @@ public partial class MainForm : Form
 
 		public bool OpenCorrectionWindow()
 		{
-			ActiveWindow = Owner.OpenChartWindow(Instrument, StringTable.Jz());
+			ActiveWindow = Owner.OpenOrderWindow(Instrument, StringTable.Jz());
 			// The price is set 0.01 above High. For example, High 1.2400 with 4 decimals gives
 			// 1.2500.
-			ActiveWindow.Prefill(StringTable.Jz(), 0.01, 0.0, 0.0, Math.Round(Instrument.High + 0.01, Instrument.Decimals));
+			ActiveWindow.Prefill(StringTable.Jz(), 0.01, 0.0, 0.0, Math.Round(Instrument.Ask + 0.01, Instrument.Decimals));
 			StatusReporter(StringTable.GetString4758());
 			ActiveWindow.PlaceOrder(-1);
 			return true;
@@ -510,7 +510,7 @@ public partial class MainForm : Form
 				return false;
 			}
 			PendingRow[StringTable.fG()] = true;
-			Logger(StringTable.GetString4760(), arg2: true, JsonHelper.GetString(PendingRow, StringTable.GR()) + StringTable.GetString4761() + JsonHelper.GetDouble(PendingRow, StringTable.Gr()) + StringTable.GetString4762() + Instrument.FormatPrice(Instrument.Low));
+			Logger(StringTable.GetString4760(), arg2: true, JsonHelper.GetString(PendingRow, StringTable.GR()) + StringTable.GetString4761() + JsonHelper.GetDouble(PendingRow, StringTable.Gr()) + StringTable.GetString4762() + Instrument.FormatPrice(Instrument.Bid));
 			return true;
 		}
 
@@ -650,7 +650,7 @@ public partial class MainForm : Form
 
 		public bool IsOwnInstrument(ChartPanel chart)
 		{
-			return chart.Formatter == Instrument;
+			return chart.Instrument == Instrument;
 		}
 
 		public bool MatchesSelectedRow(Dictionary<string, object> row)
@@ -883,7 +883,7 @@ public partial class MainForm : Form
 
 		public void ShowCurrentObject()
 		{
-			Owner.ShowDetailDialog(Chart.Formatter);
+			Owner.ShowDetailDialog(Chart.Instrument);
 		}
 
 		public void RefreshChart()

@@ -111,7 +111,7 @@ namespace Charting
                 {
                     // Percent maps linearly from P2 at 0 to P1 at 100. With P2 = 100, P1 = 110 and
                     // percent 61.8 the price is 106.18.
-                    return this.Owner.CurrentObject.A(level, percent, this.Data.Formatter.FormatPrice(this.Owner.CurrentObject.P2 + (this.Owner.CurrentObject.P1 - this.Owner.CurrentObject.P2) * percent / 100.0));
+                    return this.Owner.CurrentObject.A(level, percent, this.Data.Instrument.FormatPrice(this.Owner.CurrentObject.P2 + (this.Owner.CurrentObject.P1 - this.Owner.CurrentObject.P2) * percent / 100.0));
                 }
             }
             private sealed class SettingLabeler
@@ -123,7 +123,7 @@ namespace Charting
                     // The distance is given in steps of Data.Resolution(): P1 = 1.2000, P2 =
                     // 1.2050 and a resolution of 0.0001 give 50. A null setting yields the
                     // placeholder text instead.
-                    return setting == null ? StringTable.alA() : setting.Tur + StringTable.GetString4932() + this.Data.Formatter.FormatPrice(setting.P1) + StringTable.GetString4933() + this.Data.Formatter.FormatPrice(setting.P2) + StringTable.GetString4934() + this.Data.Formatter.FormatPrice(setting.P3) + StringTable.GetString4935() + (Math.Abs(setting.P2 - setting.P1) / this.Data.Resolution()).ToString(StringTable.Kb()) + StringTable.GetString4936() + ChartPanel.GetRatio(setting).ToString(StringTable.hg());
+                    return setting == null ? StringTable.alA() : setting.Tur + StringTable.GetString4932() + this.Data.Instrument.FormatPrice(setting.P1) + StringTable.GetString4933() + this.Data.Instrument.FormatPrice(setting.P2) + StringTable.GetString4934() + this.Data.Instrument.FormatPrice(setting.P3) + StringTable.GetString4935() + (Math.Abs(setting.P2 - setting.P1) / this.Data.Resolution()).ToString(StringTable.Kb()) + StringTable.GetString4936() + ChartPanel.GetRatio(setting).ToString(StringTable.hg());
                 }
             }
             private sealed class SeriesCalculator
@@ -415,7 +415,7 @@ namespace Charting
                 // precision. Increment is one unit of the last digit, so 2 decimals give 0.01. A
                 // negative Low() is raised to 0. Value must lie within the box's Minimum and
                 // Maximum or the setter throws.
-                if (this.Selector.SelectedItem is Instrument instrument) { this.Input.DecimalPlaces = instrument.Decimals; this.Input.Increment = (decimal)Math.Pow(10, -instrument.Decimals); this.Input.Value = (decimal)Math.Max(0, instrument.Low); }
+                if (this.Selector.SelectedItem is Instrument instrument) { this.Input.DecimalPlaces = instrument.Decimals; this.Input.Increment = (decimal)Math.Pow(10, -instrument.Decimals); this.Input.Value = (decimal)Math.Max(0, instrument.Bid); }
             }
             public object Send()
             {
@@ -573,7 +573,7 @@ namespace Charting
                 // Falls back to the second name when the first is not found. If neither is found,
                 // null is passed on.
                 var aktif = this.Lookup(StringTable.HL()) ?? this.Lookup(StringTable.fQ());
-                this.Current = Owner.OpenChartWindow(aktif, StringTable.gq());
+                this.Current = Owner.OpenOrderWindow(aktif, StringTable.gq());
             }
             public void OnTick18(object sender, EventArgs e)
             {
@@ -627,7 +627,7 @@ namespace Charting
                     return;
                 }
                 Exporter.Log.AppendLine(StringTable.aPN() + Name + StringTable.aPn() + instrument.MinStep + StringTable.aPO() + instrument.ContractSize + StringTable.aPo() + instrument.Margin + StringTable.aPP() + instrument.Multiplier);
-                Exporter.Current = Exporter.Owner.OpenChartWindow(instrument, StringTable.gq());
+                Exporter.Current = Exporter.Owner.OpenOrderWindow(instrument, StringTable.gq());
             }
 
             public void Close2()
@@ -692,7 +692,7 @@ namespace Charting
                     { StringTable.dL(), instrument.DefaultName },
                     { StringTable.GP(), StringTable.Gn() },
                     { StringTable.GetString353(), (Name == StringTable.Hl() ? 1.0 : 0.01) },
-                    { StringTable.lv(), (instrument.Low > 0 ? instrument.Low : 1.0) },
+                    { StringTable.lv(), (instrument.Bid > 0 ? instrument.Bid : 1.0) },
                     { StringTable.GW(), 0.0 },
                     { StringTable.Gw(), 0.0 }
                 };

@@ -17,11 +17,11 @@ namespace Charting
 	{
 		private void SendUsageRecord(ChartPanel chart, Dictionary<string, object> record, string kind, double amount)
 		{
-			if (record == null || chart.Formatter == null || !this.EnsureAuthorized())
+			if (record == null || chart.Instrument == null || !this.EnsureAuthorized())
 			{
 				return;
 			}
-			Instrument instrument = chart.Formatter;
+			Instrument instrument = chart.Instrument;
 			double rounded = Math.Round(amount, instrument.Decimals);
 			// The negated comparison also rejects NaN, not just zero and negatives. With Decimals
 			// 2, an amount of 0.004 rounds to 0.0 and nothing is sent.
@@ -417,7 +417,7 @@ namespace Charting
 			// With TekTik off, a chart window opens instead of sending an order.
 			if (!this.settings.TekTik)
 			{
-				this.OpenChartWindow(instrument, StringTable.GetString709());
+				this.OpenOrderWindow(instrument, StringTable.GetString709());
 				return;
 			}
 			if (!this.EnsureAuthorized())
@@ -482,7 +482,7 @@ namespace Charting
 			{
 				return;
 			}
-			// A positive record amount is used as the start value, otherwise instrument.Low().
+			// A positive record amount is used as the start value, otherwise instrument.Bid.
 			// Negative start values are clamped to 0.
 			double initialAmount = ((record != null) ? JsonHelper.GetDouble(record, StringTable.GetString659()) : 0.0);
 			global::System.Windows.Forms.Form form = new global::System.Windows.Forms.Form
@@ -527,7 +527,7 @@ namespace Charting
 					Maximum = 100000000m,
 					DecimalPlaces = instrument.Decimals,
 					Increment = (decimal)Math.Pow(10.0, (double)(-instrument.Decimals)),
-					Value = (decimal)Math.Max(0.0, (initialAmount > 0.0) ? initialAmount : instrument.Low)
+					Value = (decimal)Math.Max(0.0, (initialAmount > 0.0) ? initialAmount : instrument.Bid)
 				};
 				// This is attached only after SelectedItem is set, so the initial selection does
 				// not run OnSelectionChanged.

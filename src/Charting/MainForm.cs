@@ -196,9 +196,9 @@ namespace Charting
             // the saved layout stay untouched.
             if (chart == null ||
                 instrument == null ||
-                (chart.Formatter != null && chart.Formatter.DefaultName == instrument.DefaultName)) return;
+                (chart.Instrument != null && chart.Instrument.DefaultName == instrument.DefaultName)) return;
 
-            chart.Formatter = instrument;
+            chart.Instrument = instrument;
             chart.Settings.Kod = instrument.DefaultName;
             // The zoom changes only when a lot is stored for this instrument name. Otherwise the
             // chart keeps its current zoom.

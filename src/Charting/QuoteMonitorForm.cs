@@ -135,8 +135,8 @@ namespace Charting
         {
             // Only the sign of Direction matters; zero uses the plain text colour.
             Color directionColor = instrument.Direction > 0 ? ThemeManager.currentTheme.PositiveColor : instrument.Direction < 0 ? ThemeManager.currentTheme.NegativeColor : ThemeManager.currentTheme.TextColor;
-            SetCell(item, 1, instrument.FormatPrice(instrument.Low), directionColor);
-            SetCell(item, 2, instrument.FormatPrice(instrument.High), directionColor);
+            SetCell(item, 1, instrument.FormatPrice(instrument.Bid), directionColor);
+            SetCell(item, 2, instrument.FormatPrice(instrument.Ask), directionColor);
             // Without volume the size figure is replaced by the placeholder text.
             SetCell(item, 3, instrument.Volume > 0.0 ? instrument.SpreadPoints.ToString(CultureInfo.InvariantCulture) : StringTable.GetString18(), ThemeManager.currentTheme.TextColor);
             // LastTimestamp is Unix milliseconds shown in local time; zero or less shows the

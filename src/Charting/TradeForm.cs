@@ -260,8 +260,8 @@ namespace Charting {
             } else {
                 Double lastLot;
                 SetQuantity(settings.SonLot.TryGetValue(instrument.DefaultName, out lastLot) && lastLot > 0 ? lastLot : Math.Max(instrument.MinStep, 0.01));
-                if (instrument.Low > 0) {
-                    priceBox.Value = Clamp((Decimal)instrument.Low, priceBox);
+                if (instrument.Bid > 0) {
+                    priceBox.Value = Clamp((Decimal)instrument.Bid, priceBox);
                 }
             }
 
@@ -432,8 +432,8 @@ namespace Charting {
             contentPanel.Controls.Add(statusLabel);
             contentPanel.ResumeLayout();
             if (tab == StringTable.GetString987() || tab == StringTable.GetString2463() || tab == StringTable.GetString2465()) {
-                if (instrument != null && instrument.Low > 0 && CurrentValue(priceBox) == 0) {
-                    priceBox.Value = Clamp((Decimal)instrument.Low, priceBox);
+                if (instrument != null && instrument.Bid > 0 && CurrentValue(priceBox) == 0) {
+                    priceBox.Value = Clamp((Decimal)instrument.Bid, priceBox);
                 }
             }
 
@@ -447,14 +447,14 @@ namespace Charting {
                 return;
             }
 
-            String quote = instrument.Volume > 0 ? instrument.FormatPrice(instrument.Low) + StringTable.GetString405() + instrument.FormatPrice(instrument.High) : StringTable.GetString2480();
+            String quote = instrument.Volume > 0 ? instrument.FormatPrice(instrument.Bid) + StringTable.GetString405() + instrument.FormatPrice(instrument.Ask) : StringTable.GetString2480();
             if (quoteLabel.Text != quote) {
                 quoteLabel.Text = quote;
             }
 
             chart.Invalidate();
             if (currentTab == StringTable.GetString1426()) {
-                Double closePrice = JsonHelper.GetString(order, StringTable.GetString654()) == StringTable.GetString650() ? instrument.High : instrument.Low;
+                Double closePrice = JsonHelper.GetString(order, StringTable.GetString654()) == StringTable.GetString650() ? instrument.Ask : instrument.Bid;
                 actionButton.Text = Translations.Translate(StringTable.GetString12()) + StringTable.GetString666() + JsonHelper.GetString(order, StringTable.GetString662()) + StringTable.GetString323() + JsonHelper.GetString(order, StringTable.GetString654()).ToLowerInvariant() + StringTable.GetString323() + FormatQuantity((Double)Lots) + StringTable.GetString323() + instrument.Name + StringTable.GetString323() + Translations.Translate(StringTable.GetString2481()) + (closePrice > 0 ? StringTable.GetString172() + instrument.FormatPrice(closePrice) + StringTable.GetString174() : StringTable.GetString18());
                 actionButton.BackColor = Color.FromArgb(255, 213, 79);
             } else if (currentTab == StringTable.GetString1427()) {

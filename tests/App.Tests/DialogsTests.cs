@@ -238,7 +238,7 @@ namespace App.Tests
                 euro.Volume = 1.3;
                 pound.Volume = 1.4;
                 form.RefreshChangedItems(new HashSet<string> { "EURUSD" });
-                Assert.Equal(euro.FormatPrice(euro.Low), list.Items[0].SubItems[1].Text);
+                Assert.Equal(euro.FormatPrice(euro.Bid), list.Items[0].SubItems[1].Text);
                 Assert.Equal(poundBid, list.Items[1].SubItems[1].Text);
                 form.Hide();
                 form.RefreshChangedItems(new HashSet<string> { "GBPUSD" });

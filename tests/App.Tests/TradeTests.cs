@@ -53,7 +53,7 @@ namespace App.Tests
         [Fact]
         public void MarketOrderOpensAPositionWithItsStops()
         {
-            double ask = instruments.Find("EURUSD").High;
+            double ask = instruments.Find("EURUSD").Ask;
             Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.2, 1.0, 1.2);
             Assert.Equal(new string[] { null }, log);
             var position = Assert.Single(Rows(StringTable.GetString582()));
@@ -108,7 +108,7 @@ namespace App.Tests
         [Fact]
         public void PendingOrderIsPlacedModifiedAndDeleted()
         {
-            double below = Math.Round(instruments.Find("EURUSD").Low - 0.01, 5);
+            double below = Math.Round(instruments.Find("EURUSD").Bid - 0.01, 5);
             Send(TradeForm.OrderMode.Basic, null, StringTable.GetString987(), 1, 0.1, 0, 0, below);
             var order = Assert.Single(Rows(StringTable.GetString583()));
             Assert.Equal(StringTable.GetString657() + StringTable.GetString1222(), JsonHelper.GetString(order, StringTable.GetString658()));
@@ -128,7 +128,7 @@ namespace App.Tests
         public void HarmlessMistakesAreRefusedWithTheirMessage()
         {
             // A stop loss above the price of a buy, a take profit below it, and a limit buy above the market.
-            double ask = instruments.Find("EURUSD").High;
+            double ask = instruments.Find("EURUSD").Ask;
             Assert.Contains("invalid stop loss", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1, ask + 0.01, 0));
             Assert.Contains("invalid take profit", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString709(), 1, 0.1, 0, ask - 0.01));
             Assert.Contains("invalid price", Send(TradeForm.OrderMode.Basic, null, StringTable.GetString987(), 1, 0.1, 0, 0, ask + 0.01));
