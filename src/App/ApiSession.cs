@@ -47,13 +47,13 @@ namespace App
         /// Lock-free add and remove: the compare-exchange loop retries until no other thread has
         /// swapped the delegate in between, so concurrent subscribers are not lost.
         /// </summary>
-        public void AddErrorListener(Action<string> handler)
+        public void AddSessionEndedListener(Action<string> handler)
         { Action<string> h; do { h=sessionEndedHandlers; } while(Interlocked.CompareExchange(ref sessionEndedHandlers,(Action<string>)Delegate.Combine(h,handler),h)!=h); }
-        public void RemoveErrorListener(Action<string> handler)
+        public void RemoveSessionEndedListener(Action<string> handler)
         { Action<string> h; do { h=sessionEndedHandlers; } while(Interlocked.CompareExchange(ref sessionEndedHandlers,(Action<string>)Delegate.Remove(h,handler),h)!=h); }
-        public void AddErrorListener(Action handler)
+        public void AddTokenRefreshedListener(Action handler)
         { Action h; do { h=tokenRefreshedHandlers; } while(Interlocked.CompareExchange(ref tokenRefreshedHandlers,(Action)Delegate.Combine(h,handler),h)!=h); }
-        public void RemoveErrorListener(Action handler)
+        public void RemoveTokenRefreshedListener(Action handler)
         { Action h; do { h=tokenRefreshedHandlers; } while(Interlocked.CompareExchange(ref tokenRefreshedHandlers,(Action)Delegate.Remove(h,handler),h)!=h); }
 
         /// <summary>

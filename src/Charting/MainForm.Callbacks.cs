@@ -202,7 +202,7 @@ namespace Charting
         private void RefreshView() { this.ShowListDialog(); }
         private void ShowImportDialog() { using (SubmitForm form = new SubmitForm(session)) { form.ShowDialog(this); } }
         private void ShowStatusMessage() { this.OpenDisplaySettingsByName(Resources.StringTable.nq()); }
-        private void SyncRecords() { this.Localizer(); }
+        private void SyncRecords() { this.CustomizeToolbars(); }
         private void RefreshCaches() { ShowModuleDialog(); }
         private void ApplyNamedFilter() { this.ConfirmTrust(Resources.StringTable.nR()); }
         private void ShowDetails2() { this.PromptForText(Resources.StringTable.lg(), Resources.StringTable.eo(), Resources.StringTable.nr()); }
@@ -225,7 +225,7 @@ namespace Charting
         /// the modal form off screen.
         /// </summary>
         private void ShowOptionsDialog() { using (LoginForm form = new LoginForm(settings)) { form.StartPosition = FormStartPosition.Manual; form.Location = new Point(-3000, 100); form.ShowDialog(this); } }
-        private void OnOpenSelected(object sender, System.EventArgs e) { this.OpenChartWindowFromData(GetSelectedWatchData(), null); }
+        private void OnOpenSelected(object sender, System.EventArgs e) { this.OpenOrderWindowForRow(GetSelectedWatchData(), null); }
         /// <summary>
         /// Only links with the expected prefix are launched. A launch failure is swallowed, so a
         /// bad link does nothing.

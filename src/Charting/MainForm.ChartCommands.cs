@@ -318,16 +318,16 @@ namespace Charting
             if (cu != null && cu.SelectedObject != null) cu.RemoveObject(cu.SelectedObject);
         }
 
-        private void ApplySupportedObjectFilter()
+        private void DeleteAllKnownObjects()
         {
             var cv = chartHost2.ActiveDocument;
-            this.SetSelectedObjects(cv, gse => global::Charting.ChartObjectTypes.AllTypes.Contains(gse.Tur));
+            this.RemoveObjectsWhere(cv, gse => global::Charting.ChartObjectTypes.AllTypes.Contains(gse.Tur));
         }
 
-        private void ApplyAllObjectsFilter()
+        private void DeleteAllObjects()
         {
             var cv = chartHost2.ActiveDocument;
-            this.SetSelectedObjects(cv, gse => true);
+            this.RemoveObjectsWhere(cv, gse => true);
         }
 
         private void ClearActiveSelection()
@@ -614,15 +614,15 @@ namespace Charting
             if (cw == null) return;
             // The pending-order flag takes priority. Without it, the TekTik setting sends the entry details
             // directly instead of opening a chart.
-            if (global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584())) this.OpenChartWindowFromData(cw, Resources.StringTable.GetString1425());
+            if (global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584())) this.OpenOrderWindowForRow(cw, Resources.StringTable.GetString1425());
             else if (settings.TekTik) this.SendEntryDetails(cw);
-            else this.OpenChartWindowFromData(cw, Resources.StringTable.GetString1426());
+            else this.OpenOrderWindowForRow(cw, Resources.StringTable.GetString1426());
         }
 
         private void OnUpdateStatusFlag(object cu, EventArgs cv)
         {
             var cw = this.GetSelectedWatchData();
-            if (cw != null) this.OpenChartWindowFromData(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584()) ? Resources.StringTable.GetString1428() : Resources.StringTable.GetString1427());
+            if (cw != null) this.OpenOrderWindowForRow(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584()) ? Resources.StringTable.GetString1428() : Resources.StringTable.GetString1427());
         }
 
         private ToolStripMenuItem CreateTaggedMenuItem(String cu, String cv, String cw)

@@ -310,7 +310,7 @@ namespace Charting
                 }
         }
         //
-        private void SetSelectedObjects(ChartPanel gt, Func<ZalvaRa.Terminal.NesneAyar, bool> kurali)
+        private void RemoveObjectsWhere(ChartPanel gt, Func<ZalvaRa.Terminal.NesneAyar, bool> kurali)
         {
             if (gt == null) return;
             // ToList takes a snapshot of the matches first, so RemoveObjects is not handed a live
@@ -600,8 +600,8 @@ namespace Charting
                     CreateSeparator(),
                     AddMenuItem(StringTable.GetString540(), StringTable.GetString541(), RefreshActiveTab),
                     AddMenuItem(StringTable.GetString542(), StringTable.GetString543(), ApplyStoredSelection),
-                    AddMenuItem(StringTable.GetString288(), StringTable.GetString18(), ApplySupportedObjectFilter),
-                    AddMenuItem(StringTable.GetString544(), StringTable.GetString18(), ApplyAllObjectsFilter),
+                    AddMenuItem(StringTable.GetString288(), StringTable.GetString18(), DeleteAllKnownObjects),
+                    AddMenuItem(StringTable.GetString544(), StringTable.GetString18(), DeleteAllObjects),
                     CreateSeparator(),
                     AddMenuItem(StringTable.GetString545(), StringTable.GetString18(), ClearActiveSelection)
                 }),

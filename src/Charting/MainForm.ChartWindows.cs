@@ -153,7 +153,7 @@ namespace Charting
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             if (StateMap == null) return rows;
             foreach (object entry in global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(StateMap, Resources.StringTable.GetString582()))) { Dictionary<string, object> row = global::App.JsonHelper.AsDictionary(entry); if (row != null) rows.Add(row); }
-            // Rows from this array are flagged under the key that OpenChartWindowFromData reads to
+            // Rows from this array are flagged under the key that OpenOrderWindowForRow reads to
             // choose Expert mode. Entries that are not dictionaries are skipped in both loops.
             foreach (object entry in global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(StateMap, Resources.StringTable.GetString583()))) { Dictionary<string, object> row = global::App.JsonHelper.AsDictionary(entry); if (row != null) { row[Resources.StringTable.GetString584()] = true; rows.Add(row); } }
             return rows;
@@ -389,7 +389,7 @@ namespace Charting
             form.Show(this);
             return form;
         }
-        public TradeForm OpenChartWindowFromData(Dictionary<string, object> data, string text)
+        public TradeForm OpenOrderWindowForRow(Dictionary<string, object> data, string text)
         {
             if (data == null) return null;
             global::App.Instrument instrument = this.itemCatalog.Find(global::App.JsonHelper.GetString(data, Resources.StringTable.GetString386()));

@@ -104,7 +104,7 @@ namespace Charting
             return builder.Menu;
         }
 
-        private void Localizer(string path)
+        private void OpenInEditor(string path)
         {
             this.OpenEditor(path, false);
         }
@@ -139,7 +139,7 @@ namespace Charting
             catch (System.Exception ex) { this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), ex.Message, Resources.StringTable.GetString320()); return; }
             RefreshSuggestions();
             // This passes the file name, not the full path.
-            this.Localizer(name + global::App.FileExtensions.CSharp);
+            this.OpenInEditor(name + global::App.FileExtensions.CSharp);
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace Charting
 
         private void ToggleTimeTools() { this.settings.AracZaman = !this.settings.AracZaman; this.ApplyToolbarVisibility(); }
 
-        private void OnRefreshClicked2(object sender, System.EventArgs e) => this.Localizer();
+        private void OnRefreshClicked2(object sender, System.EventArgs e) => this.CustomizeToolbars();
 
         private static System.Collections.Generic.List<System.Windows.Forms.Control> FlattenControlList(System.Windows.Forms.Control root) { System.Collections.Generic.List<System.Windows.Forms.Control> result = new System.Collections.Generic.List<System.Windows.Forms.Control>(); System.Collections.Generic.Stack<System.Windows.Forms.Control> stack = new System.Collections.Generic.Stack<System.Windows.Forms.Control>(); stack.Push(root); while (stack.Count > 0) { System.Windows.Forms.Control current = stack.Pop(); result.Add(current); foreach (System.Windows.Forms.Control child in current.Controls) { stack.Push(child); } } return result; }
 

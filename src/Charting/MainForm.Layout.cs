@@ -100,7 +100,7 @@ namespace Charting {
 					this.OrdersMenu,
 					this.ChartMenu,
 					CreateSeparator(),
-					CreateMenuItem(StringTable.GetString59(), Keys.None, (s, e) => this.Localizer())
+					CreateMenuItem(StringTable.GetString59(), Keys.None, (s, e) => this.CustomizeToolbars())
 				}),
 				this.ToolsMenu,
 				this.ViewToggleItem = CreateMenuItem(StringTable.GetString213(), Keys.None, this.ToggleGraphicToolbar),
@@ -245,7 +245,7 @@ namespace Charting {
 			// The separator and the settings entry are appended after the standard entries, so
 			// they always sit at the bottom of this split button's list.
 			fifthSplit.DropDownItems.Add(new ToolStripSeparator());
-            fifthSplit.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(StringTable.GetString288()), null, (s, e) => this.ApplySupportedObjectFilter()) {
+            fifthSplit.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(StringTable.GetString288()), null, (s, e) => this.DeleteAllKnownObjects()) {
                 Name = StringTable.GetString289()
             });
             // The split buttons are listed here in the order first, second, fourth, third. That

@@ -82,7 +82,7 @@ namespace Charting
             finally { IsLocked = false; }
         }
         public bool IsToolStripFlowLayout() { return toolStrip.LayoutStyle == ToolStripLayoutStyle.Flow; }
-        private void Localizer()
+        private void CustomizeToolbars()
         {
             // Each page has a title, default keys, a getter and a setter. The time page also takes
             // QuinaryKeys, the same list the rebuild passes for the time group.
@@ -528,7 +528,7 @@ namespace Charting
                 latency.Log = new StringBuilder();
                 latency.Counter = 0;
                 // The counter increment is queued on the session before the timer starts.
-                session.AddErrorListener(latency.IncrementCounter);
+                session.AddTokenRefreshedListener(latency.IncrementCounter);
                 latency.Timer = new Timer { Interval = 5000 }; latency.Timer.Tick += latency.OnTick8; latency.Timer.Start();
                 return;
             }

@@ -107,7 +107,7 @@ namespace Charting
                 TreeView cu = GetTreeView(); TreeNode cv = cu.Nodes.Cast<TreeNode>().FirstOrDefault((n) => n.Nodes.Count >= 2);
                 if (cv == null) { ReportCheck(StringTable.aSw(), false, StringTable.qF()); return Window; }
                 cu.SelectedNode = cv; List<string> cw = cv.Nodes.Cast<TreeNode>().Select((n) => ((Instrument)n.Tag).DefaultName).ToList(); FindButtonByText(StringTable.HW()).PerformClick();
-                bool cx = cw.All(IsVisibleSymbol); FindButtonByText(StringTable.Il()).PerformClick(); bool cy = cw.All(IsHiddenSymbol);
+                bool cx = cw.All(IsHiddenSymbol); FindButtonByText(StringTable.Il()).PerformClick(); bool cy = cw.All(IsVisibleSymbol);
                 ReportCheck(StringTable.aSX(), !cx ? false : cy, cv.Text + StringTable.GetString172() + cw.Count + StringTable.GetString174()); TreeNode cz = cv.Nodes[0]; string da = ((Instrument)cz.Tag).DefaultName; cu.SelectedNode = cz;
                 // If the method name is not found, db is null and Invoke throws, which the step
                 // handler logs.
@@ -165,9 +165,9 @@ namespace Charting
                 try { Dialog = MenuEntries[Counter].Value(); } catch (Exception cw) { LogBuilder.AppendLine(StringTable.ahZ() + MenuEntries[Counter].Key + StringTable.ds() + cw); Dialog = null; } RefreshTimer.Interval = MenuEntries[Counter].Key == StringTable.@if() || MenuEntries[Counter].Key == StringTable.iJ() || MenuEntries[Counter].Key == StringTable.iH() ? 5000 : 2500;
             }
 
-            private bool IsVisibleSymbol(string cu) { return Owner.settings.GizliSemboller.Contains(cu); }
+            private bool IsHiddenSymbol(string cu) { return Owner.settings.GizliSemboller.Contains(cu); }
 
-            private bool IsHiddenSymbol(string cu) { return !Owner.settings.GizliSemboller.Contains(cu) && Owner.ListItemsByKey.ContainsKey(cu); }
+            private bool IsVisibleSymbol(string cu) { return !Owner.settings.GizliSemboller.Contains(cu) && Owner.ListItemsByKey.ContainsKey(cu); }
 
             private sealed partial class DialogWatcher
             {

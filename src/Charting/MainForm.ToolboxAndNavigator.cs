@@ -380,7 +380,7 @@ namespace Charting
             var otherPath = Outline.GetSelectedPagePath() ?? Outline.GetSelectedFolderPath();
             if (otherPath != null)
             {
-                Localizer(otherPath);
+                OpenInEditor(otherPath);
             }
         }
 

@@ -394,7 +394,7 @@ public partial class MainForm : Form
 		public bool SetTargetBand()
 		{
 			double num = Instrument.Bid;
-			ActiveWindow = Owner.OpenChartWindowFromData(SelectedRow, StringTable.nl());
+			ActiveWindow = Owner.OpenOrderWindowForRow(SelectedRow, StringTable.nl());
 			// This sets a band 0.005 either side of Low, rounded to Instrument.Decimals with
 			// banker's rounding. For example, Low 1.2345 with 4 decimals gives 1.2295 and 1.2395.
 			ActiveWindow.Prefill(StringTable.nl(), 0.0, Math.Round(num - 0.005, Instrument.Decimals), Math.Round(num + 0.005, Instrument.Decimals), 0.0);
@@ -430,7 +430,7 @@ public partial class MainForm : Form
 
 		public bool SetLimitAndAdvance()
 		{
-			ActiveWindow = Owner.OpenChartWindowFromData(SelectedRow, StringTable.nL());
+			ActiveWindow = Owner.OpenOrderWindowForRow(SelectedRow, StringTable.nL());
 			ActiveWindow.Prefill(StringTable.nL(), 0.01, -1.0, -1.0, 0.0);
 			StatusReporter(StringTable.GetString4752());
 			ActiveWindow.PlaceOrder(0);
@@ -459,7 +459,7 @@ public partial class MainForm : Form
 
 		public bool RefocusWindow()
 		{
-			ActiveWindow = Owner.OpenChartWindowFromData(SelectedRow, StringTable.nL());
+			ActiveWindow = Owner.OpenOrderWindowForRow(SelectedRow, StringTable.nL());
 			ActiveWindow.Prefill(StringTable.nL(), 0.01, -1.0, -1.0, 0.0);
 			ActiveWindow.PlaceOrder(0);
 			return true;
@@ -516,7 +516,7 @@ public partial class MainForm : Form
 
 		public bool OpenPendingWindow()
 		{
-			ActiveWindow = Owner.OpenChartWindowFromData(PendingRow, StringTable.nM());
+			ActiveWindow = Owner.OpenOrderWindowForRow(PendingRow, StringTable.nM());
 			// This moves the pending row's price up by 0.001, rounded to Instrument.Decimals. For
 			// example, 1.2300 becomes 1.2310 with 4 decimals.
 			ActiveWindow.Prefill(StringTable.nM(), 0.0, -1.0, -1.0, Math.Round(JsonHelper.GetDouble(PendingRow, StringTable.Gr()) + 0.001, Instrument.Decimals));
@@ -548,7 +548,7 @@ public partial class MainForm : Form
 
 		public bool OpenPriceWindow()
 		{
-			ActiveWindow = Owner.OpenChartWindowFromData(PendingRow, StringTable.nk());
+			ActiveWindow = Owner.OpenOrderWindowForRow(PendingRow, StringTable.nk());
 			ActiveWindow.Prefill(StringTable.nk(), 0.0, -1.0, -1.0, 0.0);
 			StatusReporter(StringTable.GetString4766());
 			ActiveWindow.PlaceOrder(0);

@@ -696,7 +696,7 @@ namespace Charting
                     { StringTable.GW(), 0.0 },
                     { StringTable.Gw(), 0.0 }
                 };
-                Exporter.Current = Exporter.Owner.OpenChartWindowFromData(cw, StringTable.nL());
+                Exporter.Current = Exporter.Owner.OpenOrderWindowForRow(cw, StringTable.nL());
             }
 
             public void Close3()

@@ -21,17 +21,17 @@ namespace Charting
     {
         public string Title = string.Empty;
         /// <summary>Company name.</summary>
-        public string fdu = string.Empty;
+        public string Company = string.Empty;
         /// <summary>Web address.</summary>
-        public string fdx = string.Empty;
+        public string Website = string.Empty;
         /// <summary>Phone number.</summary>
-        public string b = string.Empty;
+        public string Phone = string.Empty;
         public Bitmap LogoImage;
         private string cacheKey;
 
         public static ServerBranding Load(TSunucu server)
         {
-            var branding = new ServerBranding { fdu = server.Kurum, cacheKey = server.Url + "|" + server.Tenant };
+            var branding = new ServerBranding { Company = server.Kurum, cacheKey = server.Url + "|" + server.Tenant };
             try
             {
                 string file = branding.CacheFile();
@@ -57,9 +57,9 @@ namespace Charting
         private void Apply(Dictionary<string, object> data)
         {
             if (JsonHelper.HasKey(data, "title")) Title = JsonHelper.GetString(data, "title");
-            if (JsonHelper.HasKey(data, "company")) fdu = JsonHelper.GetString(data, "company");
-            if (JsonHelper.HasKey(data, "web")) fdx = JsonHelper.GetString(data, "web");
-            if (JsonHelper.HasKey(data, "phone")) b = JsonHelper.GetString(data, "phone");
+            if (JsonHelper.HasKey(data, "company")) Company = JsonHelper.GetString(data, "company");
+            if (JsonHelper.HasKey(data, "web")) Website = JsonHelper.GetString(data, "web");
+            if (JsonHelper.HasKey(data, "phone")) Phone = JsonHelper.GetString(data, "phone");
             string logo = JsonHelper.GetString(data, "logo");
             if (logo.Length > 0)
                 using (var stream = new MemoryStream(Convert.FromBase64String(logo)))

@@ -117,7 +117,7 @@ namespace App.Tests
                 var session = new ApiSession(new TSunucu { Ad = "StandIn-Demo", Url = "http://127.0.0.1:" + port + "/api", Tenant = "standin", Tur = StringTable.Tw() });
                 session.SignIn("demo@example.com", "demo123", null);
                 int renewed = 0;
-                session.AddErrorListener(() => renewed++);
+                session.AddTokenRefreshedListener(() => renewed++);
                 string refused = session.apiClient.SessionToken += "x";
                 Assert.Single(JsonHelper.AsArray(JsonHelper.GetValue(session.GetAccountInfo(), StringTable.aHf())));
                 Assert.Equal(1, renewed);

@@ -14,7 +14,7 @@ namespace ZalvaRa.Ea
         /// range, so the 4L keeps the product in long.
         /// </summary>
         const long DortHafta = 4L * 7 * 24 * 3600 * 1000;
-        static readonly Dictionary<string, Deger> d =
+        static readonly Dictionary<string, Deger> degerler =
             new Dictionary<string, Deger>(StringComparer.Ordinal);
         static readonly object kilit = new object();
         static bool yuklendi;
@@ -41,7 +41,7 @@ namespace ZalvaRa.Ea
                 // vanish from disk at the next save.
                 if (ham != null)
                     foreach (var kv in ham)
-                        if (Simdi - kv.Value.ErisimMs < DortHafta && !d.ContainsKey(kv.Key)) d[kv.Key] = kv.Value;
+                        if (Simdi - kv.Value.ErisimMs < DortHafta && !degerler.ContainsKey(kv.Key)) degerler[kv.Key] = kv.Value;
             }
             catch { }
         }
@@ -54,7 +54,7 @@ namespace ZalvaRa.Ea
                 Directory.CreateDirectory(TAyar.Klasor);
                 // Temporary entries are filtered out here, so they never reach the file and are
                 // lost on restart.
-                var kalici = d.Where(kv => !kv.Value.Gecici)
+                var kalici = degerler.Where(kv => !kv.Value.Gecici)
                               .ToDictionary(kv => kv.Key, kv => kv.Value);
                 File.WriteAllText(Yol, new JavaScriptSerializer().Serialize(kalici));
             }
@@ -81,7 +81,7 @@ namespace ZalvaRa.Ea
             {
                 Yukle();
                 Deger g;
-                if (!d.TryGetValue(ad, out g)) d[ad] = g = new Deger();
+                if (!degerler.TryGetValue(ad, out g)) degerler[ad] = g = new Deger();
                 // Every write saves the whole file while holding the lock.
                 g.Number = v; g.ErisimMs = Simdi; Kaydet();
             }
@@ -100,19 +100,19 @@ namespace ZalvaRa.Ea
                 Deger g;
                 // Reading refreshes the access time, but it is not saved here, so a read alone
                 // reaches disk only with the next save.
-                if (d.TryGetValue(ad ?? "", out g)) { v = g.Number; g.ErisimMs = Simdi; return true; }
+                if (degerler.TryGetValue(ad ?? "", out g)) { v = g.Number; g.ErisimMs = Simdi; return true; }
             }
             v = 0; return false;
         }
 
-        public static bool Var(string ad) { var u = Uzak; if (u != null) return u.Var(ad); lock (kilit) { Yukle(); return d.ContainsKey(ad ?? ""); } }
+        public static bool Var(string ad) { var u = Uzak; if (u != null) return u.Var(ad); lock (kilit) { Yukle(); return degerler.ContainsKey(ad ?? ""); } }
 
-        public static long Zaman(string ad) { var u = Uzak; if (u != null) return u.Zaman(ad); lock (kilit) { Yukle(); Deger g; return d.TryGetValue(ad ?? "", out g) ? g.ErisimMs : 0; } }
+        public static long Zaman(string ad) { var u = Uzak; if (u != null) return u.Zaman(ad); lock (kilit) { Yukle(); Deger g; return degerler.TryGetValue(ad ?? "", out g) ? g.ErisimMs : 0; } }
 
         public static bool Remove(string ad)
         {
             var u = Uzak; if (u != null) return u.Sil(ad);
-            bool ok; lock (kilit) { Yukle(); ok = d.Remove(ad ?? ""); if (ok) Kaydet(); }
+            bool ok; lock (kilit) { Yukle(); ok = degerler.Remove(ad ?? ""); if (ok) Kaydet(); }
             if (ok) Bildir();
             return ok;
         }
@@ -124,21 +124,21 @@ namespace ZalvaRa.Ea
             {
                 Yukle();
                 // A null or empty prefix matches every key, so this clears everything.
-                var kes = d.Keys.Where(k => string.IsNullOrEmpty(onek) || k.StartsWith(onek, StringComparison.Ordinal)).ToList();
-                foreach (var kv in kes) d.Remove(kv);
+                var kes = degerler.Keys.Where(k => string.IsNullOrEmpty(onek) || k.StartsWith(onek, StringComparison.Ordinal)).ToList();
+                foreach (var kv in kes) degerler.Remove(kv);
                 n = kes.Count; if (n > 0) Kaydet();
             }
             if (n > 0) Bildir();
             return n;
         }
 
-        public static int Toplam { get { var u = Uzak; if (u != null) return u.Toplam(); lock (kilit) { Yukle(); return d.Count; } } }
+        public static int Toplam { get { var u = Uzak; if (u != null) return u.Toplam(); lock (kilit) { Yukle(); return degerler.Count; } } }
 
         /// <summary>
         /// Keys are sorted on every call, so index i is positional in ordinal order and shifts when
         /// names are added or removed; out of range gives an empty string.
         /// </summary>
-        public static string Isim(int i) { var u = Uzak; if (u != null) return u.Isim(i); lock (kilit) { Yukle(); var s = d.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList(); return i >= 0 && i < s.Count ? s[i] : ""; } }
+        public static string Isim(int i) { var u = Uzak; if (u != null) return u.Isim(i); lock (kilit) { Yukle(); var s = degerler.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList(); return i >= 0 && i < s.Count ? s[i] : ""; } }
 
         // Ad zaten varsa dokunulmaz; yoksa diske yazılmayan geçici bir değer açılır.
         public static bool Gecici(string ad)
@@ -148,7 +148,7 @@ namespace ZalvaRa.Ea
             if (ad.Length == 0) return false;
             // An existing name still returns true, without changing its value or making it
             // temporary.
-            lock (kilit) { Yukle(); if (d.ContainsKey(ad)) return true; d[ad] = new Deger { Gecici = true, ErisimMs = Simdi }; }
+            lock (kilit) { Yukle(); if (degerler.ContainsKey(ad)) return true; degerler[ad] = new Deger { Gecici = true, ErisimMs = Simdi }; }
             Bildir();
             return true;
         }
@@ -164,7 +164,7 @@ namespace ZalvaRa.Ea
                 Deger g;
                 // Exact double equality is used, so a value that only prints the same as the
                 // expected one does not match.
-                if (d.TryGetValue(ad ?? "", out g) && g.Number == beklenen) { g.Number = v; g.ErisimMs = Simdi; Kaydet(); ok = true; }
+                if (degerler.TryGetValue(ad ?? "", out g) && g.Number == beklenen) { g.Number = v; g.ErisimMs = Simdi; Kaydet(); ok = true; }
             }
             if (ok) Bildir();
             return ok;
@@ -179,7 +179,7 @@ namespace ZalvaRa.Ea
                 Yukle();
                 // Copies are returned so callers can read them outside the lock without seeing or
                 // causing later changes.
-                return d.OrderBy(kv => kv.Key, StringComparer.Ordinal)
+                return degerler.OrderBy(kv => kv.Key, StringComparer.Ordinal)
                         .Select(kv => new KeyValuePair<string, Deger>(kv.Key,
                             new Deger { Number = kv.Value.Number, ErisimMs = kv.Value.ErisimMs, Gecici = kv.Value.Gecici }))
                         .ToList();
