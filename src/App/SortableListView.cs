@@ -52,16 +52,16 @@ namespace App
             base.Dispose(disposing);
         }
 
-        /// <summary>One column per option: its label translated, its value the width (0 when
-        /// disabled), right-aligned when selected; the default width is kept in the column's Tag.</summary>
-        public static SortableListView CreateGrid(MenuOption[] columns)
+        /// <summary>One column per spec: its header translated, its width (0 when hidden),
+        /// right-aligned when asked; the default width is kept in the column's Tag.</summary>
+        public static SortableListView CreateGrid(ColumnSpec[] columns)
         {
             var grid = new SortableListView();
-            foreach (MenuOption option in columns)
+            foreach (ColumnSpec option in columns)
             {
-                ColumnHeader column = grid.Columns.Add(Translations.Translate(option.Label), option.IsDisabled ? 0 : option.Value,
-                    option.IsSelected ? HorizontalAlignment.Right : HorizontalAlignment.Left);
-                column.Tag = option.Value;
+                ColumnHeader column = grid.Columns.Add(Translations.Translate(option.Header), option.Hidden ? 0 : option.Width,
+                    option.AlignRight ? HorizontalAlignment.Right : HorizontalAlignment.Left);
+                column.Tag = option.Width;
             }
             return grid;
         }

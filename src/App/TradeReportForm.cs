@@ -79,7 +79,7 @@ public class TradeReportForm : Form {
 
     // The summary figures laid out as a two-column table: label | value.
     private Control BuildStats() {
-        SortableListView t = SortableListView.CreateGrid(new MenuOption[] { MenuOption.Create("con_instrument", 190), MenuOption.CreateSelected("ni_price", 150) });
+        SortableListView t = SortableListView.CreateGrid(new ColumnSpec[] { ColumnSpec.Create("con_instrument", 190), ColumnSpec.CreateRightAligned("ni_price", 150) });
         t.Dock = DockStyle.Fill; t.AutoFit(true);
 
         List<TradeEntry> winners = rows.Where(r => r.Profit > 0).ToList();
@@ -130,7 +130,7 @@ public class TradeReportForm : Form {
 
     // Net P&L per symbol, largest absolute result first, with its win rate.
     private Control BuildSymbols() {
-        SortableListView t = SortableListView.CreateGrid(new MenuOption[] { MenuOption.Create("col_symbol", 120), MenuOption.CreateSelected("col_trades", 70), MenuOption.CreateSelected("ac_winrate", 70), MenuOption.CreateSelected("ac_net", 110) });
+        SortableListView t = SortableListView.CreateGrid(new ColumnSpec[] { ColumnSpec.Create("col_symbol", 120), ColumnSpec.CreateRightAligned("col_trades", 70), ColumnSpec.CreateRightAligned("ac_winrate", 70), ColumnSpec.CreateRightAligned("ac_net", 110) });
         t.Dock = DockStyle.Fill; t.AutoFit(true);
         IEnumerable<IGrouping<string, TradeEntry>> groups = rows.GroupBy(delegate(TradeEntry r) { return r.Symbol; });
         // Groups are ordered by absolute net, so a large loss ranks above a smaller gain.

@@ -78,17 +78,17 @@ namespace App
         }
     }
 
-    public class MenuOption
+    public class ColumnSpec
     {
-        public string Label;
-        public int Value;
-        public bool IsSelected;
-        public bool IsDisabled;
-        public MenuOption(string m, int o, bool b) { this.Label = m; this.Value = o; this.IsSelected = b; }
-        public static MenuOption Create(string m, int off) { return new MenuOption(m, off, false); }
-        public static MenuOption CreateSelected(string m, int off) { return new MenuOption(m, off, true); }
-        public static MenuOption CreateDisabled(string m, int off) { return new MenuOption(m, off, false) { IsDisabled = true }; }
-        public static MenuOption CreateSelectedDisabled(string m, int off) { return new MenuOption(m, off, true) { IsDisabled = true }; }
+        public string Header;
+        public int Width;
+        public bool AlignRight;
+        public bool Hidden;
+        public ColumnSpec(string header, int width, bool alignRight) { this.Header = header; this.Width = width; this.AlignRight = alignRight; }
+        public static ColumnSpec Create(string header, int width) { return new ColumnSpec(header, width, false); }
+        public static ColumnSpec CreateRightAligned(string header, int width) { return new ColumnSpec(header, width, true); }
+        public static ColumnSpec CreateHidden(string header, int width) { return new ColumnSpec(header, width, false) { Hidden = true }; }
+        public static ColumnSpec CreateRightAlignedHidden(string header, int width) { return new ColumnSpec(header, width, true) { Hidden = true }; }
     }
 
     // Надпись без мерцания: перерисовывается только при смене текста.

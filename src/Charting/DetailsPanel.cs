@@ -50,10 +50,10 @@ namespace Charting
             while ((object)current != previous);
         }
 
-        private readonly ReportGrid grid = ReportGrid.Build(StringTable.GetGridName(), new MenuOption[2]
+        private readonly ReportGrid grid = ReportGrid.Build(StringTable.GetGridName(), new ColumnSpec[2]
         {
-            MenuOption.Create(StringTable.GetFieldColumnText(), 110),
-            MenuOption.CreateSelected(StringTable.GetValueColumnText(), 120)
+            ColumnSpec.Create(StringTable.GetFieldColumnText(), 110),
+            ColumnSpec.CreateRightAligned(StringTable.GetValueColumnText(), 120)
         });
 
         private readonly HeaderBar historyButton = new HeaderBar

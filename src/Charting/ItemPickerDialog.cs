@@ -15,7 +15,7 @@ namespace Charting
     {
         private readonly ReportGrid grid;
 
-        public ItemPickerDialog(string title, MenuOption[] columns, Func<List<KeyValuePair<object, string[]>>> itemSource, Action<object> onItemChosen, Action<object> onItemDeleted)
+        public ItemPickerDialog(string title, ColumnSpec[] columns, Func<List<KeyValuePair<object, string[]>>> itemSource, Action<object> onItemChosen, Action<object> onItemDeleted)
         {
             this.Text = Translations.Translate(title);
             FormBorderStyle = FormBorderStyle.FixedDialog;

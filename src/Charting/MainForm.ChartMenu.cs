@@ -197,10 +197,10 @@ namespace Charting
             // A null chart means no dialog is shown.
             if (liste.Context == null) return;
             //
-            var kolonlar = new MenuOption[]
+            var kolonlar = new ColumnSpec[]
             {
-                MenuOption.Create(StringTable.GetString490(), 220),
-                MenuOption.Create(StringTable.GetString491(), 160)
+                ColumnSpec.Create(StringTable.GetString490(), 220),
+                ColumnSpec.Create(StringTable.GetString491(), 160)
             };
             // The picker gets the row builder plus edit and remove callbacks. The using block
             // disposes the dialog once the modal call returns.
@@ -289,11 +289,11 @@ namespace Charting
             var liste = new ObjectListProvider { Context = gt, Host = this };
             if (liste.Context == null) return;
             //
-            var kolonlar = new MenuOption[]
+            var kolonlar = new ColumnSpec[]
             {
-                MenuOption.Create(StringTable.GetString497(), 200),
-                MenuOption.Create(StringTable.GetString498(), 130),
-                MenuOption.CreateSelected(StringTable.GetString499(), 80)
+                ColumnSpec.Create(StringTable.GetString497(), 200),
+                ColumnSpec.Create(StringTable.GetString498(), 130),
+                ColumnSpec.CreateRightAligned(StringTable.GetString499(), 80)
             };
             using (var f = new ItemPickerDialog(StringTable.GetString470(), kolonlar, liste.BuildObjectRows, liste.EditObject, liste.RemoveObject))
                 f.ShowDialog(this);

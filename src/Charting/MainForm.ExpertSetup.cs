@@ -54,7 +54,7 @@ namespace Charting
         private void ShowModuleDialog()
         {
             using (ItemPickerDialog dialog = new ItemPickerDialog(Resources.StringTable.GI(), new[] {
-                    global::App.MenuOption.Create(Resources.StringTable.mX(), 200), global::App.MenuOption.Create(Resources.StringTable.mx(), 120), global::App.MenuOption.Create(Resources.StringTable.mY(), 150) },
+                    global::App.ColumnSpec.Create(Resources.StringTable.mX(), 200), global::App.ColumnSpec.Create(Resources.StringTable.mx(), 120), global::App.ColumnSpec.Create(Resources.StringTable.mY(), 150) },
                 BuildNodeStatusList,
                 this.OnNodeClicked, this.OnNodeActivated))
             dialog.ShowDialog(this);

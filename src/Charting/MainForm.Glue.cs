@@ -348,7 +348,7 @@ namespace Charting
 
         private ReportGrid BuildGrid(string stateKey, params string[] columns)
         {
-            ReportGrid grid = ReportGrid.Build(stateKey, columns.Select(column => MenuOption.Create(Translations.Translate(column), 90)).ToArray());
+            ReportGrid grid = ReportGrid.Build(stateKey, columns.Select(column => ColumnSpec.Create(Translations.Translate(column), 90)).ToArray());
             int[] widths;
             if (settings.ListeSutunlari.TryGetValue(stateKey, out widths)) grid.SetColumnWidths(widths);
             return grid;

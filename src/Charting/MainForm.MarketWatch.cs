@@ -376,7 +376,7 @@ namespace Charting
             if (cu == null) { return; }
             using (var cv = new Form { Text = Translations.Translate(StringTable.HV()), FormBorderStyle = FormBorderStyle.SizableToolWindow, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(560, 520), Font = this.Font, ShowInTaskbar = false, MinimizeBox = false })
             {
-                var cw = ReportGrid.Build(StringTable.IF(), new MenuOption[] { MenuOption.Create(StringTable.eo(), 280), MenuOption.CreateSelected(StringTable.gt(), 250) });
+                var cw = ReportGrid.Build(StringTable.IF(), new ColumnSpec[] { ColumnSpec.Create(StringTable.eo(), 280), ColumnSpec.CreateRightAligned(StringTable.gt(), 250) });
                 cw.HeaderStyle = ColumnHeaderStyle.None;
                 cw.SmallImageList = iconList;
                 cw.Sortable = false;

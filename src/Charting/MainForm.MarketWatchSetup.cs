@@ -123,12 +123,12 @@ namespace Charting {
                      }) {
                 this.iconList.Images.Add(resTad, (Image)IconFactory.GetIcon(resTad));
             }
-            this.PrimaryPane = ReportGrid.Build(StringTable.GetString764(), new MenuOption[] {
-                MenuOption.Create(StringTable.GetString0(), 150), MenuOption.CreateSelected(StringTable.GetString1(), 75),
-                MenuOption.CreateSelected(StringTable.GetString2(), 75), MenuOption.CreateSelectedDisabled(StringTable.GetString3(), 55),
-                MenuOption.CreateSelectedDisabled(StringTable.GetString765(), 75), MenuOption.CreateSelectedDisabled(StringTable.GetString766(), 75),
-                MenuOption.CreateSelected(StringTable.GetString4(), 90),
-                MenuOption.CreateSelectedDisabled(StringTable.GetString767(), 90),
+            this.PrimaryPane = ReportGrid.Build(StringTable.GetString764(), new ColumnSpec[] {
+                ColumnSpec.Create(StringTable.GetString0(), 150), ColumnSpec.CreateRightAligned(StringTable.GetString1(), 75),
+                ColumnSpec.CreateRightAligned(StringTable.GetString2(), 75), ColumnSpec.CreateRightAlignedHidden(StringTable.GetString3(), 55),
+                ColumnSpec.CreateRightAlignedHidden(StringTable.GetString765(), 75), ColumnSpec.CreateRightAlignedHidden(StringTable.GetString766(), 75),
+                ColumnSpec.CreateRightAligned(StringTable.GetString4(), 90),
+                ColumnSpec.CreateRightAlignedHidden(StringTable.GetString767(), 90),
             });
             this.PrimaryPane.SmallImageList = this.iconList;
             this.PrimaryPane.Sortable = false;
@@ -203,9 +203,9 @@ namespace Charting {
             }
             this.PrimaryPane.ContextMenuStrip = SortableListView.BuildContextMenu((SortableListView)this.PrimaryPane, ctxItems.ToArray());
             this.InitializeListView();
-            this.detailList = ReportGrid.Build(StringTable.GetString786(), new MenuOption[] {
-                MenuOption.Create(StringTable.GetString497(), 240),
-                MenuOption.CreateSelected(StringTable.GetString715(), 150),
+            this.detailList = ReportGrid.Build(StringTable.GetString786(), new ColumnSpec[] {
+                ColumnSpec.Create(StringTable.GetString497(), 240),
+                ColumnSpec.CreateRightAligned(StringTable.GetString715(), 150),
             });
             this.detailList.HeaderStyle = ColumnHeaderStyle.None;
             this.detailList.SmallImageList = this.iconList;

@@ -25,10 +25,10 @@ public partial class MainForm : Form
 			rows.Sheet = Owner.chartHost2.ActiveDocument;
 			// BuildIndicatorRows reads Sheet when the dialog calls it, so Sheet must be set before
 			// the dialog is shown. The column widths are 220 and 160.
-			ChartWindow = new ItemPickerDialog(StringTable.Em(), new MenuOption[2]
+			ChartWindow = new ItemPickerDialog(StringTable.Em(), new ColumnSpec[2]
 			{
-				MenuOption.Create(StringTable.eL(), 220),
-				MenuOption.Create(StringTable.el(), 160)
+				ColumnSpec.Create(StringTable.eL(), 220),
+				ColumnSpec.Create(StringTable.el(), 160)
 			}, rows.BuildIndicatorRows, HandleReady, HandleDone);
 			ChartWindow.Show(Owner);
 		}

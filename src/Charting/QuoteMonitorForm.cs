@@ -19,7 +19,7 @@ namespace Charting
 
         public QuoteMonitorForm(TAyar terminalSettings, Func<List<Instrument>> source)
         {
-            listView = SortableListView.CreateGrid(new MenuOption[] { MenuOption.Create(StringTable.GetString0(), 130), MenuOption.CreateSelected(StringTable.GetString1(), 130), MenuOption.CreateSelected(StringTable.GetString2(), 130), MenuOption.CreateSelected(StringTable.GetString3(), 70), MenuOption.CreateSelected(StringTable.GetString4(), 90) });
+            listView = SortableListView.CreateGrid(new ColumnSpec[] { ColumnSpec.Create(StringTable.GetString0(), 130), ColumnSpec.CreateRightAligned(StringTable.GetString1(), 130), ColumnSpec.CreateRightAligned(StringTable.GetString2(), 130), ColumnSpec.CreateRightAligned(StringTable.GetString3(), 70), ColumnSpec.CreateRightAligned(StringTable.GetString4(), 90) });
             itemsByKey = new Dictionary<string, ListViewItem>();
             settings = terminalSettings;
             itemsSource = source;

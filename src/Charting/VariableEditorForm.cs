@@ -23,7 +23,7 @@ namespace Charting
             Font = new Font(StringTable.GetString13(), 9f);
             ShowInTaskbar = false; MinimizeBox = false; KeyPreview = true;
 
-            liste = SortableListView.CreateGrid(new[] { MenuOption.Create(StringTable.NameColumn(), 240), MenuOption.CreateSelected(StringTable.ValueColumn(), 150), MenuOption.Create(StringTable.GetString4(), 160) });
+            liste = SortableListView.CreateGrid(new[] { ColumnSpec.Create(StringTable.NameColumn(), 240), ColumnSpec.CreateRightAligned(StringTable.ValueColumn(), 150), ColumnSpec.Create(StringTable.GetString4(), 160) });
             liste.Dock = DockStyle.Fill; liste.AutoFit(true);
             var alt = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft,
                                             Padding = new Padding(8, 6, 8, 6) };

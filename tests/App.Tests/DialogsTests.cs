@@ -296,7 +296,7 @@ namespace App.Tests
         {
             List<string> names = new List<string> { "MA", "RSI" };
             List<object> chosen = new List<object>();
-            using (ItemPickerDialog dialog = new ItemPickerDialog("Indicators", new[] { MenuOption.Create("Name", 200) },
+            using (ItemPickerDialog dialog = new ItemPickerDialog("Indicators", new[] { ColumnSpec.Create("Name", 200) },
                 () => names.Select(name => new KeyValuePair<object, string[]>(name, new[] { name })).ToList(), chosen.Add, item => names.Remove((string)item)))
             {
                 dialog.Show();

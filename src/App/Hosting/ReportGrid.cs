@@ -22,7 +22,7 @@ namespace App.Hosting
 			}
 		}
 
-		public static ReportGrid Build(string stateKey, params MenuOption[] sutunlar)
+		public static ReportGrid Build(string stateKey, params ColumnSpec[] sutunlar)
 		{
 			ReportGrid grid = new ReportGrid
 			{
@@ -34,10 +34,10 @@ namespace App.Hosting
 
 			foreach (var sutun in sutunlar)
 			{
-				var col = grid.Columns.Add(Translations.Translate(sutun.Label),
-					sutun.IsDisabled ? 0 : sutun.Value,
-					sutun.IsSelected ? HorizontalAlignment.Right : HorizontalAlignment.Left);
-				col.Tag = sutun.Value;
+				var col = grid.Columns.Add(Translations.Translate(sutun.Header),
+					sutun.Hidden ? 0 : sutun.Width,
+					sutun.AlignRight ? HorizontalAlignment.Right : HorizontalAlignment.Left);
+				col.Tag = sutun.Width;
 			}
 
 			return grid;
