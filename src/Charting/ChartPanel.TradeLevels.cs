@@ -241,14 +241,14 @@ namespace Charting
             // Targets are rebuilt on every draw, so hover only finds trades drawn in the last
             // paint; an early return leaves the list empty.
             hitTargets.Clear();
-            if (Series2 == null || Instrument == null || Series == null || Series.Bars.Count == 0) return;
+            if (TradeHistoryRows == null || Instrument == null || Series == null || Series.Bars.Count == 0) return;
             var firstTime = Series.Bars[0].Ts;
             var state = g.Save();
             g.SetClip(bounds);
             g.SmoothingMode = SmoothingMode.AntiAlias;
             var buyColor = Color.FromArgb(30, 144, 255);
             var sellColor = Color.FromArgb(235, 60, 60);
-            foreach (var trade in Series2)
+            foreach (var trade in TradeHistoryRows)
             {
                 // Trades closed before the first loaded bar are skipped, as their points would
                 // have no bar to anchor to.

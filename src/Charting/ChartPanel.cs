@@ -76,7 +76,7 @@ namespace Charting
         private Point DragStartOrigin;
         private bool IsDragging;
         private bool IsSyncing;
-        public List<ChartRow> Series2;
+        public List<ChartRow> TradeHistoryRows;
         private ChartRow activeSeries;
         public static Func<string, string> PromptProvider;
         private bool IsMeasuring;

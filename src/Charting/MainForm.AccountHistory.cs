@@ -90,8 +90,8 @@ namespace Charting
                 maxValue = Math.Max(maxValue, Math.Abs(accumulator.AbsoluteTotals[filter.Name]));
             }
 
-            DockRight.BeginUpdate();
-            DockRight.Items.Clear();
+            ExposureGrid.BeginUpdate();
+            ExposureGrid.Items.Clear();
             // FocusedItem is cleared before the rows are replaced and set again to the new
             // trailing row afterwards.
             FocusedItem = null;
@@ -101,7 +101,7 @@ namespace Charting
                 // Prices under 10 are asked for 5 decimals and all others for 2, so 1.23456 keeps
                 // its precision while 123.456 is cut to 2 places. A non-positive price shows
                 // GetString18.
-                var item = DockRight.AddRow(
+                var item = ExposureGrid.AddRow(
                     new[]
                     {
                         key, Formatter.FormatNumber(accumulator.Totals[key]),
@@ -115,9 +115,9 @@ namespace Charting
                 item.SubItems[4].Tag = maxValue > 0 ? accumulator.AbsoluteTotals[key] / maxValue : 0d;
             }
 
-            FocusedItem = DockRight.CreateItem(StringTable.GetString18(), StringTable.GetString759());
-            DockRight.EndUpdate();
-            RefreshGridIfReady((SortableListView) DockRight);
+            FocusedItem = ExposureGrid.CreateItem(StringTable.GetString18(), StringTable.GetString759());
+            ExposureGrid.EndUpdate();
+            RefreshGridIfReady((SortableListView) ExposureGrid);
             UpdateSummary(accumulator.AbsoluteTotals.Values);
         }
 
@@ -172,10 +172,10 @@ namespace Charting
         public void ShowHistory()
         {
             // Only one report window is kept. An open one is closed before the new one is created.
-            if (Layout != null && !Layout.IsDisposed)
-                Layout.Close();
-            Layout = new TradeReportForm(RowsList, RowValues, itemCatalog.Find, GetPeriodLabel(), SavedTop, SavedLeft);
-            Layout.Show(this);
+            if (TradeReportWindow != null && !TradeReportWindow.IsDisposed)
+                TradeReportWindow.Close();
+            TradeReportWindow = new TradeReportForm(HistoryDeals, HistoryOrders, itemCatalog.Find, GetPeriodLabel(), HistoryFrom, HistoryTo);
+            TradeReportWindow.Show(this);
         }
 
         private void ToggleChart()
@@ -189,8 +189,8 @@ namespace Charting
 
         public void RebuildChartRows()
         {
-            ZList = new List<ChartRow>();
-            foreach (var record in RowsList)
+            HistoryChartRows = new List<ChartRow>();
+            foreach (var record in HistoryDeals)
             {
                 var instrument = itemCatalog.Find(JsonHelper.GetString(record, StringTable.GetString386()));
                 // Records whose instrument is not in the catalog get no chart row.
@@ -212,13 +212,13 @@ namespace Charting
                               instrument.FormatPrice(JsonHelper.GetDouble(record, StringTable.GetString1273())) + StringTable.GetString21() +
                               Translations.Translate(StringTable.GetString1192()) + StringTable.GetString401() +
                               Formatter.FormatNumber(JsonHelper.GetDouble(record, StringTable.GetString687()));
-                ZList.Add(row);
+                HistoryChartRows.Add(row);
             }
 
             foreach (ChartPanel chart in chartHost2.Charts)
             {
                 // With the option off, charts get null rather than an empty list.
-                chart.Series2 = settings.GecmisGrafikte ? ZList : null;
+                chart.TradeHistoryRows = settings.GecmisGrafikte ? HistoryChartRows : null;
                 chart.Invalidate();
             }
         }
@@ -389,7 +389,7 @@ namespace Charting
         {
             if (FocusedPane == null) return;
             var rows = new List<KeyValuePair<long, string[]>>();
-            foreach (var record in RowsList)
+            foreach (var record in HistoryDeals)
             {
                 var instrument = itemCatalog.Find(JsonHelper.GetString(record, StringTable.GetString386()));
                 // Decimals come from the record when present, else from the instrument, else 5.
@@ -434,8 +434,8 @@ namespace Charting
                     }));
             }
 
-            if (RowValues != null)
-                foreach (var value in RowValues)
+            if (HistoryOrders != null)
+                foreach (var value in HistoryOrders)
                 {
                     var entry = JsonHelper.AsDictionary(value);
                     if (entry == null) continue;
@@ -449,9 +449,9 @@ namespace Charting
                     // values.
                     if (status.Length > 0 && status != StringTable.GetString1306() && status != StringTable.GetString1307() && status != StringTable.GetString646())
                         continue;
-                    // Movements are filtered by SavedTop to SavedLeft, the same bounds
-                    // ShowPortfolio uses. SavedTop is set by ShowPortfolio.
-                    if (!IsInDateRange(entry, SavedTop, SavedLeft)) continue;
+                    // Movements are filtered by HistoryFrom to HistoryTo, the same bounds
+                    // ShowPortfolio uses. HistoryFrom is set by ShowPortfolio.
+                    if (!IsInDateRange(entry, HistoryFrom, HistoryTo)) continue;
                     var amount = JsonHelper.GetDouble(entry, StringTable.GetString1308());
                     // These types are always shown as outflows. A positive amount is negated, so
                     // 50 becomes -50, and a negative one is left as is.
@@ -495,8 +495,8 @@ namespace Charting
 
         private void ShowPortfolio(List<Dictionary<string, object>> positions, double balance, object[] movements, long from, string error)
         {
-            // SavedTop keeps this start bound for RefreshTransactions and the trade report.
-            SavedTop = from;
+            // HistoryFrom keeps this start bound for RefreshTransactions and the trade report.
+            HistoryFrom = from;
             if (error != null) AddLogEntry(Translations.Translate(StringTable.GetString1313()), error, StringTable.GetString409());
             DockTop.BeginUpdate();
             DockTop.Items.Clear();
@@ -540,7 +540,7 @@ namespace Charting
                 foreach (var value in movements)
                 {
                     var entry = JsonHelper.AsDictionary(value);
-                    if (entry == null || !IsInDateRange(entry, from, SavedLeft)) continue;
+                    if (entry == null || !IsInDateRange(entry, from, HistoryTo)) continue;
                     var type = JsonHelper.GetString(entry, StringTable.GetString1299());
                     var amount = JsonHelper.GetDouble(entry, StringTable.GetString1308());
                     // Deposits and withdrawals add absolute amounts whatever sign the record has.

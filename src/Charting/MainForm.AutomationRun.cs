@@ -57,26 +57,26 @@ namespace Charting
                 // Polls every 200 ms for up to 25 s until Properties arrives; the check after it
                 // records whether it came in time.
                 DateTime bitis = DateTime.Now.AddSeconds(25);
-                while (Properties == null && DateTime.Now < bitis) baglam.ProgressReporter(200);
-                S(StringTable.GetString1033(), Properties != null, Theme ?? StringTable.GetString18());
+                while (ProfileData == null && DateTime.Now < bitis) baglam.ProgressReporter(200);
+                S(StringTable.GetString1033(), ProfileData != null, ProfileError ?? StringTable.GetString18());
 
-                if (Properties != null)
+                if (ProfileData != null)
                 {
-                    var domBilgi = JsonHelper.AsDictionary(JsonHelper.GetValue(Properties, StringTable.GetString956()));
+                    var domBilgi = JsonHelper.AsDictionary(JsonHelper.GetValue(ProfileData, StringTable.GetString956()));
                     S(StringTable.GetString1034(), JsonHelper.GetString(domBilgi, StringTable.GetString390()) == session.TenantName, JsonHelper.GetString(domBilgi, StringTable.GetString390()) + StringTable.GetString405() + session.TenantName);
-                    S(StringTable.GetString1035(), SummaryPane.Items.Count > 1, SummaryPane.Items.Count + StringTable.GetString1036());
+                    S(StringTable.GetString1035(), ProfileGrid.Items.Count > 1, ProfileGrid.Items.Count + StringTable.GetString1036());
                     CardControl.CardModel kart = BuildChartModel();
                     baglam.Log.AppendLine(StringTable.GetString1037() + kart.Detail + StringTable.GetString1038() + kart.Subtitle + StringTable.GetString1038() + kart.Footer + StringTable.GetString1039() + kart.Items.Count + StringTable.GetString1038() + string.Join(StringTable.GetString1040(), kart.Items.Select(BuildKeyName).ToArray()));
-                    foreach (ListViewItem di in SummaryPane.Items)
+                    foreach (ListViewItem di in ProfileGrid.Items)
                         baglam.Log.AppendLine(StringTable.GetString1041() + string.Join(StringTable.GetString1038(), di.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(GetSubItemText).ToArray()));
                 }
 
                 // Margin is sampled and must rise within 15 s; the detail is the change divided by
                 // 1000, e.g. a rise of 2500 reports 2.5 before formatting.
-                long tik0 = Margin;
+                long tik0 = ProfileLoadedAt;
                 bitis = DateTime.Now.AddSeconds(15);
-                while (Margin == tik0 && DateTime.Now < bitis) baglam.ProgressReporter(200);
-                S(StringTable.GetString1042(), Margin > tik0, ((Margin - tik0) / 1000.0).ToString(StringTable.GetString1043(), CultureInfo.InvariantCulture) + StringTable.GetString1044());
+                while (ProfileLoadedAt == tik0 && DateTime.Now < bitis) baglam.ProgressReporter(200);
+                S(StringTable.GetString1042(), ProfileLoadedAt > tik0, ((ProfileLoadedAt - tik0) / 1000.0).ToString(StringTable.GetString1043(), CultureInfo.InvariantCulture) + StringTable.GetString1044());
 
                 ekranGoruntusu(StringTable.GetString1045());
                 // Leaves 330 px plus the splitter width below the splitter, never less than 100 px
@@ -227,7 +227,7 @@ namespace Charting
                         while (bulunan == null && DateTime.Now < bitis)
                         {
                             baglam.ProgressReporter(300);
-                            foreach (ListViewItem r in DockPinned.Items)
+                            foreach (ListViewItem r in ExpertsLogGrid.Items)
                             {
                                 // The message is taken from the third column when the row has one,
                                 // else from the row text.
@@ -241,9 +241,9 @@ namespace Charting
                         }
                         // Joins at most the last six rows; e.g. with 10 rows the first 4 are
                         // skipped.
-                        string botIslem = string.Join(StringTable.GetString1080(), DockPinned.Items.Cast<ListViewItem>().Skip(Math.Max(0, DockPinned.Items.Count - 6)).Select(GetItemSecondaryText).ToArray());
-                        bool filtreVar = DockPinned.Items.Cast<ListViewItem>().Any(filtre.Matches);
-                        bool ikinciVar = DockPinned.Items.Cast<ListViewItem>().Any(MatchesSecondaryFilter);
+                        string botIslem = string.Join(StringTable.GetString1080(), ExpertsLogGrid.Items.Cast<ListViewItem>().Skip(Math.Max(0, ExpertsLogGrid.Items.Count - 6)).Select(GetItemSecondaryText).ToArray());
+                        bool filtreVar = ExpertsLogGrid.Items.Cast<ListViewItem>().Any(filtre.Matches);
+                        bool ikinciVar = ExpertsLogGrid.Items.Cast<ListViewItem>().Any(MatchesSecondaryFilter);
                         S(StringTable.GetString1081(), filtreVar && ikinciVar, botIslem);
                         int bekleyen = 0;
                         try
@@ -449,7 +449,7 @@ namespace Charting
             // pass and fail counts.
             metin.Insert(0, StringTable.GetString1148() + DateTime.Now.ToString(StringTable.GetString1149()) + StringTable.GetString325() + basarili + StringTable.GetString1150() + basarisiz + StringTable.GetString1151());
             metin.AppendLine(StringTable.GetString1152());
-            foreach (ListViewItem satir in DockSpare.Items)
+            foreach (ListViewItem satir in JournalGrid.Items)
             {
                 // Each row here needs at least three subitems.
                 if (satir.SubItems[1].Text == Translations.Translate(StringTable.GetString643()))

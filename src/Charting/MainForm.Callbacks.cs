@@ -31,7 +31,7 @@ namespace Charting
         /// The tab index is stored before the page is refreshed. Pages 1 to 3 each need their own
         /// refresh, and other pages need none beyond the grid.
         /// </summary>
-        private void SwitchMainTab(int index) { settings.MwSekme = index; this.RefreshGridIfReady(Workspace.GetPageControl(index) as SortableListView); if (index == 1) { ShowDetails(); } if (index == 2) { chartView.Invalidate(); } if (index == 3) { InfoView.SelectedQuote = GetSelectedSymbol(); InfoView.Invalidate(); } }
+        private void SwitchMainTab(int index) { settings.MwSekme = index; this.RefreshGridIfReady(Workspace.GetPageControl(index) as SortableListView); if (index == 1) { ShowDetails(); } if (index == 2) { quoteGrid.Invalidate(); } if (index == 3) { InfoView.SelectedQuote = GetSelectedSymbol(); InfoView.Invalidate(); } }
         private bool IsNotHidden(Instrument record) { return !settings.GizliSemboller.Contains(record.DefaultName); }
         private static string GetRecordName(Instrument record) { return record.Name; }
         private static double CanvasView(Instrument record) { return record.ChangePercent; }
@@ -121,7 +121,7 @@ namespace Charting
         /// <summary>
         /// The window is moved off screen instead of being hidden.
         /// </summary>
-        private void HidePopup() { ToggleSymbolWindow(); if (ActiveSymbol != null) { ActiveSymbol.Location = new Point(-3000, 100); } }
+        private void HidePopup() { ToggleSymbolWindow(); if (QuoteMonitor != null) { QuoteMonitor.Location = new Point(-3000, 100); } }
         /// <summary>
         /// Queues the call on the interface thread without waiting for it to run.
         /// </summary>
@@ -148,7 +148,7 @@ namespace Charting
         /// message on failure. A 404 also clears Name. The result is always posted back to the
         /// interface thread, success or not.
         /// </summary>
-        private void LoadInBackground(object state) { DataLoadRequest request = new DataLoadRequest(); request.Owner = this; request.Path = null; request.Name = CurrentFile; request.Parameters = null; try { if (string.IsNullOrEmpty(request.Name)) { request.Name = FindRowValue(session.GetProfile(), session.TenantName); } if (string.IsNullOrEmpty(request.Name)) { request.Path = global::Charting.Localizer.Localize(Resources.StringTable.nP()); } else { request.Parameters = session.GetProfileByCode(request.Name); } } catch (ApiException ex) { request.Path = ex.Message; if (ex.StatusCode == 404) { request.Name = null; } } catch (Exception ex) { request.Path = ex.Message; } UiDispatch.BeginInvokeSafe(this, request.Activate); }
+        private void LoadInBackground(object state) { DataLoadRequest request = new DataLoadRequest(); request.Owner = this; request.ErrorText = null; request.Name = ProfileCode; request.Parameters = null; try { if (string.IsNullOrEmpty(request.Name)) { request.Name = FindRowValue(session.GetProfile(), session.TenantName); } if (string.IsNullOrEmpty(request.Name)) { request.ErrorText = global::Charting.Localizer.Localize(Resources.StringTable.nP()); } else { request.Parameters = session.GetProfileByCode(request.Name); } } catch (ApiException ex) { request.ErrorText = ex.Message; if (ex.StatusCode == 404) { request.Name = null; } } catch (Exception ex) { request.ErrorText = ex.Message; } UiDispatch.BeginInvokeSafe(this, request.Activate); }
         /// <summary>
         /// Pumps the message queue while waiting, so other handlers can run inside this call. Zero
         /// or a negative value returns at once. The wait follows the wall clock in steps of about
@@ -195,7 +195,7 @@ namespace Charting
         private static string GetPositionId(Position position) { return position.Id; }
         private static Position PassThroughPosition(Position position) { return position; }
         private void ClearSelection2() { this.OpenOrderWindow(null, null); }
-        private void ReloadItems2() { ShowSettingsDialog2(); }
+        private void ReloadItems2() { ShowSettingsDialog(); }
         private void ApplyModeFirst() { this.ShowModeDialog(RecordDialog.TabKind.Primary); }
         private void ApplyModeSecond() { this.ShowModeDialog(RecordDialog.TabKind.Secondary); }
         private void ApplyModeThird() { this.ShowModeDialog(RecordDialog.TabKind.Records); }
@@ -244,7 +244,7 @@ namespace Charting
         /// </summary>
         private void OnGridKeyDown(object sender, KeyEventArgs e) { if (e.KeyCode == Keys.Return) { this.OpenSelectedItem(); e.Handled = true; return; } if (e.KeyCode == Keys.Insert) { this.ShowEditDialog(null); e.Handled = true; return; } if (e.KeyCode == Keys.Delete) { ExportSelectedItems(); e.Handled = true; } }
         private void OnShowDetails(object sender, System.EventArgs e) { this.OpenDataFolder(); }
-        private void OnClearLog(object sender, System.EventArgs e) { DockSpare.Items.Clear(); }
+        private void OnClearLog(object sender, System.EventArgs e) { JournalGrid.Items.Clear(); }
         /// <summary>
         /// Only tabs 1, 6 and 10 rebuild their content when selected; the rest only refresh their
         /// grid.

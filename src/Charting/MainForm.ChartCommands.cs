@@ -11,16 +11,16 @@ namespace Charting
 {
     public partial class MainForm : Form
     {
-        private void OnTreeKeyDown(object cu, KeyEventArgs cv)
+        private void OnTreeKeyDown(object sender, KeyEventArgs e)
         {
-            if (cv.KeyCode == Keys.Return && NavTree.SelectedNode != null)
+            if (e.KeyCode == Keys.Return && NavTree.SelectedNode != null)
             {
                 var cw = NavTree.SelectedNode.Tag as String;
                 if (cw != null)
                 {
                     // This is only reached for nodes whose Tag is a string; other nodes let Return
                     // through untouched.
-                    cv.SuppressKeyPress = true;
+                    e.SuppressKeyPress = true;
                     // The tag must be at least two characters long, or Substring throws. The first
                     // two characters are dropped before the value is passed on, and the prefix
                     // check decides the second argument. SuppressKeyPress keeps Return from going
@@ -30,7 +30,7 @@ namespace Charting
             }
         }
 
-        private void OnRefreshRequested2(object cu, EventArgs cv)
+        private void OnRefreshFileTreeClick(object sender, EventArgs e)
         {
             this.RefreshFileTree();
         }
@@ -41,7 +41,7 @@ namespace Charting
             return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.ChartObjectTypes.Translate(cu)), null, (_cu, _cv) => this.SetDrawingMode(cu));
         }
 
-        private void ApplyItemToTab(ChartPanel cu, String cv, String cw)
+        private void ApplyItemToTab(ChartPanel chart, String cv, String cw)
         {
             global::App.Instrument cx;
             lock (itemCatalog.SyncRoot)
@@ -60,47 +60,47 @@ namespace Charting
             // The symbol counts as changed when the chart has no formatter yet or its DefaultName
             // differs. The timeframe counts as changed only when a non-empty value different from
             // the current Tf is given, so a null or empty timeframe means keep the current one.
-            var cz = cu.Instrument == null || cu.Instrument.DefaultName != cx.DefaultName;
-            var da = !String.IsNullOrEmpty(cw) && cw != cu.Settings.Tf;
+            var cz = chart.Instrument == null || chart.Instrument.DefaultName != cx.DefaultName;
+            var da = !String.IsNullOrEmpty(cw) && cw != chart.Settings.Tf;
             if (cz)
             {
-                cu.Instrument = cx;
-                cu.Settings.Kod = cx.DefaultName;
+                chart.Instrument = cx;
+                chart.Settings.Kod = cx.DefaultName;
                 double db;
                 // A stored zoom is applied only when settings hold a value for this instrument's
                 // DefaultName; otherwise the chart keeps its present zoom.
-                if (settings.SonLot.TryGetValue(cx.DefaultName, out db)) cu.SetVolume(db);
+                if (settings.SonLot.TryGetValue(cx.DefaultName, out db)) chart.SetVolume(db);
             }
             if (cz || da)
             {
                 // A symbol change alone still goes through ChangeChartTimeframe, with the current
                 // Tf, so both kinds of change share one path. The layout is saved and the chart
                 // repainted only when something actually changed.
-                this.ChangeChartTimeframe(cu, da ? cw : cu.Settings.Tf);
+                this.ChangeChartTimeframe(chart, da ? cw : chart.Settings.Tf);
                 SaveChartLayout();
-                cu.Invalidate();
+                chart.Invalidate();
             }
         }
 
-        private void UpdateTabStatus(ChartPanel cu)
+        private void UpdateTabStatus(ChartPanel chart)
         {
             RefreshMenuState();
             statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString313());
         }
 
-        private void ApplyObjectSettings(ChartPanel cu, ZalvaRa.Terminal.NesneAyar cv)
+        private void ApplyObjectSettings(ChartPanel chart, ZalvaRa.Terminal.NesneAyar cv)
         {
-            this.OpenObjectSettings(cu, cv);
+            this.OpenObjectSettings(chart, cv);
         }
 
-        private void ApplyIndicatorSettings(ChartPanel cu, ZalvaRa.Terminal.GostergeAyar cv)
+        private void ApplyIndicatorSettings(ChartPanel chart, ZalvaRa.Terminal.GostergeAyar cv)
         {
-            this.OpenDisplaySettings(cu, cv);
+            this.OpenDisplaySettings(chart, cv);
         }
 
-        private void ProcessTypedCharacter(ChartPanel cu, char cv)
+        private void ProcessTypedCharacter(ChartPanel chart, char cv)
         {
-            this.BeginPlacement(cu, cv);
+            this.BeginPlacement(chart, cv);
         }
 
         private ChartPanel GetActiveTab()
@@ -132,17 +132,17 @@ namespace Charting
             this.UpdateViewVisibility();
         }
 
-        private void ResetTabView(ChartPanel cu)
+        private void ResetTabView(ChartPanel chart)
         {
             RefreshMenuState();
             this.BuildWindowTitle();
-            infoPanel.ShowDetails(cu, -1);
+            infoPanel.ShowDetails(chart, -1);
             // -1 stands for "no index" in infoPanel, selectedIndex and the status labels alike.
             selectedIndex = -1;
-            this.UpdateStatusLabels(cu, -1);
+            this.UpdateStatusLabels(chart, -1);
         }
 
-        private void SetChartLayout2(String cu)
+        private void StoreChartLayout(String cu)
         {
             settings.GrafikDuzen = cu;
         }
@@ -177,31 +177,31 @@ namespace Charting
             this.ApplyChartStyle(Resources.StringTable.Fe());
         }
 
-        private void StepChartForward()
+        private void ZoomInFromToolbar()
         {
             var cu = chartHost2.ActiveDocument;
             if (cu != null) cu.ChangeScale(+1);
         }
 
-        private void StepChartBack()
+        private void ZoomOutFromToolbar()
         {
             var cu = chartHost2.ActiveDocument;
             if (cu != null) cu.ChangeScale(-1);
         }
 
-        private void RunNzCommand()
+        private void TileWindows()
         {
             this.SetChartLayout(Resources.StringTable.NZ());
         }
 
-        private void EnableAutoScroll()
+        private void ToggleAutoScrollFromToolbar()
         {
             // Only the OtoKaydir toggles pass true as the second argument; every other style
             // toggle passes false.
             UpdateChartStyle(cu => cu.OtoKaydir = !cu.OtoKaydir, true);
         }
 
-        private void EnableScrolling()
+        private void ToggleChartShiftFromToolbar()
         {
             UpdateChartStyle(cu => cu.Kaydirma = !cu.Kaydirma, false);
         }
@@ -277,12 +277,12 @@ namespace Charting
             UpdateChartStyle(cu => cu.Izgara = !cu.Izgara, false);
         }
 
-        private void EnableAutoScrollMode()
+        private void ToggleAutoScroll()
         {
             UpdateChartStyle(cu => cu.OtoKaydir = !cu.OtoKaydir, true);
         }
 
-        private void ToggleScrollMode()
+        private void ToggleChartShift()
         {
             UpdateChartStyle(cu => cu.Kaydirma = !cu.Kaydirma, false);
         }
@@ -297,22 +297,22 @@ namespace Charting
             UpdateChartStyle(cu => cu.IslemSeviyeleri = !cu.IslemSeviyeleri, false);
         }
 
-        private void ApplyActiveTabSettings()
+        private void ShowActiveSeriesSummary()
         {
             this.ShowSeriesSummary(chartHost2.ActiveDocument);
         }
 
-        private void ApplyActiveTabTemplate()
+        private void ShowActiveIndicatorList()
         {
             this.ShowIndicatorDialog(chartHost2.ActiveDocument);
         }
 
-        private void RefreshActiveTab()
+        private void DeleteLastObject()
         {
             if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.RemoveLastObject();
         }
 
-        private void ApplyStoredSelection()
+        private void DeleteSelectedObject()
         {
             var cu = chartHost2.ActiveDocument;
             if (cu != null && cu.SelectedObject != null) cu.RemoveObject(cu.SelectedObject);
@@ -340,12 +340,12 @@ namespace Charting
             }
         }
 
-        private void OnRefreshSymbols(object cu, EventArgs cv)
+        private void OnModulesClick(object sender, EventArgs e)
         {
             this.ShowModuleDialog();
         }
 
-        private void OnHistoryMenuOpening(object cu, EventArgs cv)
+        private void OnToggleHistoryOnChartClick(object sender, EventArgs e)
         {
             this.ToggleChart();
             // ToggleChart runs first, so the check mark shows GecmisGrafikte as it stands
@@ -353,17 +353,17 @@ namespace Charting
             ActiveMenu.Checked = settings.GecmisGrafikte;
         }
 
-        private void StepActiveTabForward()
+        private void ZoomIn()
         {
             if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.ChangeScale(+1);
         }
 
-        private void StepActiveTabBack()
+        private void ZoomOut()
         {
             if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.ChangeScale(-1);
         }
 
-        private void ClearActiveTabCache()
+        private void StepHoverForward()
         {
             if (chartHost2.ActiveDocument != null) chartHost2.ActiveDocument.MoveHoverNext();
         }
@@ -381,57 +381,57 @@ namespace Charting
             return cv;
         }
 
-        private void OnNzItemClick(object cu, EventArgs cv)
+        private void OnTileWindowsClick(object sender, EventArgs e)
         {
             this.SetChartLayout(Resources.StringTable.NZ());
         }
 
-        private void OnFsItemClick(object cu, EventArgs cv)
+        private void OnSingleWindowClick(object sender, EventArgs e)
         {
             this.SetChartLayout(Resources.StringTable.fS());
         }
 
-        private void OnNzLowerItemClick(object cu, EventArgs cv)
+        private void OnStackWindowsClick(object sender, EventArgs e)
         {
             this.SetChartLayout(Resources.StringTable.Nz());
         }
 
-        private void OnNAItemClick(object cu, EventArgs cv)
+        private void OnTileVerticallyClick(object sender, EventArgs e)
         {
             this.SetChartLayout(Resources.StringTable.nA());
         }
 
-        private void OnActiveTabRefresh(object cu, EventArgs cv)
+        private void OnArrangeIconsClick(object sender, EventArgs e)
         {
             this.chartHost2.CompactSlots();
         }
 
-        private void OnClearRequested(object cu, EventArgs cv)
+        private void OnResetLayoutClick(object sender, EventArgs e)
         {
             this.ResetWindowLayout();
         }
 
-        private void AddChartTab(ChartPanel cu)
+        private void ActivateAndConfigureExpert(ChartPanel chart)
         {
             // The chart is activated before ConfigureExpert runs on it.
-            chartHost2.ActivateDocument(cu);
-            this.ConfigureExpert(cu);
+            chartHost2.ActivateDocument(chart);
+            this.ConfigureExpert(chart);
         }
 
-        private void UpdateTabIndex(ChartPanel cu, int cv)
+        private void OnHoverIndexChanged(ChartPanel chart, int cv)
         {
             // The details panel is refreshed only when it is visible and the event comes from the
             // active chart. selectedIndex always tracks the active chart only, and events from
             // other charts are dropped.
-            if (this.infoPanel.Visible && cu == chartHost2.ActiveDocument) this.infoPanel.ShowDetails(cu, cv);
-            if (cu == chartHost2.ActiveDocument)
+            if (this.infoPanel.Visible && chart == chartHost2.ActiveDocument) this.infoPanel.ShowDetails(chart, cv);
+            if (chart == chartHost2.ActiveDocument)
             {
                 this.selectedIndex = cv;
-                this.UpdateStatusLabels(cu, cv);
+                this.UpdateStatusLabels(chart, cv);
             }
         }
 
-        private void SyncPanelPosition(ChartPanel cu, Point cv)
+        private void SyncPanelPosition(ChartPanel chart, Point cv)
         {
             settings.IslemPaneliX = cv.X;
             settings.IslemPaneliY = cv.Y;
@@ -439,10 +439,10 @@ namespace Charting
             // The position is persisted before it is sent out. The chart it came from is skipped
             // because it is already at that point.
             foreach (ChartPanel cw in chartHost2.Charts)
-                if (cw != cu) cw.SetPanelLocation(cv);
+                if (cw != chart) cw.SetPanelLocation(cv);
         }
 
-        private void OnTabActivated(ChartPanel cu)
+        private void OnTabActivated(ChartPanel chart)
         {
             this.RefreshMenuState();
         }
@@ -452,7 +452,7 @@ namespace Charting
             return cu.Text;
         }
 
-        private void ScheduleUiAction(String cu)
+        private void SetStatusTextAsync(String cu)
         {
             // The label is set on the UI thread. Update repaints the strip at once, so the text
             // shows even if the UI thread stays busy right after. The parent is null while the
@@ -464,9 +464,9 @@ namespace Charting
             });
         }
 
-        private static ZalvaRa.Terminal.GrafikAyar GetTabSettings(ChartPanel cu)
+        private static ZalvaRa.Terminal.GrafikAyar GetTabSettings(ChartPanel chart)
         {
-            return cu.Settings;
+            return chart.Settings;
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace Charting
             return cu.ToString();
         }
 
-        private Form ShowSettingsDialog()
+        private Form RemoveActiveAndSavedCharts()
         {
             // The active chart is removed first, then two stored chart entries are deleted.
             this.RemoveChart(chartHost2.ActiveDocument);
@@ -513,7 +513,7 @@ namespace Charting
             return this;
         }
 
-        private String ExportSymbolList()
+        private String FetchFilteredServerList()
         {
             try
             {
@@ -536,20 +536,20 @@ namespace Charting
             return null;
         }
 
-        private static Form ShowNoticeDialog()
+        private static Form DeleteSavedChart()
         {
             global::App.ChartStorage.DeleteChart(Resources.StringTable.iv(), Resources.StringTable.nh());
             return null;
         }
 
-        private static Form ShowDualNoticeDialog()
+        private static Form DeleteTwoSavedCharts()
         {
             global::App.ChartStorage.DeleteChart(Resources.StringTable.iv(), Resources.StringTable.nh());
             global::App.ChartStorage.DeleteChart(Resources.StringTable.Jh(), Resources.StringTable.nI());
             return null;
         }
 
-        private Form EnableTabLogging()
+        private Form PrepareChartForLogStep()
         {
             var cu = chartHost2.ActiveDocument;
             this.ApplyChartStyle(Resources.StringTable.GetString259());
@@ -601,14 +601,14 @@ namespace Charting
             }
         }
 
-        private void OnLoadSelectedSymbol(object cu, EventArgs cv)
+        private void OnLoadSelectedSymbol(object sender, EventArgs e)
         {
             var cw = this.GetSelectedWatchData();
             // With no watch row selected, OpenChartWindow still runs, with a null instrument.
             OpenOrderWindow(cw != null ? this.itemCatalog.Find(global::App.JsonHelper.GetString(cw, Resources.StringTable.dL())) : null, null);
         }
 
-        private void OnSymbolActivated(object cu, EventArgs cv)
+        private void OnSymbolActivated(object sender, EventArgs e)
         {
             var cw = this.GetSelectedWatchData();
             if (cw == null) return;
@@ -619,7 +619,7 @@ namespace Charting
             else this.OpenOrderWindowForRow(cw, Resources.StringTable.GetString1426());
         }
 
-        private void OnUpdateStatusFlag(object cu, EventArgs cv)
+        private void OnUpdateStatusFlag(object sender, EventArgs e)
         {
             var cw = this.GetSelectedWatchData();
             if (cw != null) this.OpenOrderWindowForRow(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584()) ? Resources.StringTable.GetString1428() : Resources.StringTable.GetString1427());
@@ -670,7 +670,7 @@ namespace Charting
             return global::Charting.CaseConverter.ContainsMarker(cu);
         }
 
-        private void OnSelectItemAtIndex(object cu, EventArgs cv)
+        private void OnSelectItemAtIndex(object sender, EventArgs e)
         {
             var cw = this.GetSelectedWatchData();
             // Rows flagged with fG are skipped. A prompt result of zero or less sends nothing.
@@ -679,12 +679,12 @@ namespace Charting
             if (cx > 0) this.SendRowLimitRequest(cx);
         }
 
-        private void OnToggleTekTik(object cu, EventArgs cv)
+        private void OnToggleTekTik(object sender, EventArgs e)
         {
             this.SetFeatureEnabled(!settings.TekTik);
         }
 
-        private void OnRefreshBrowser(object cu, EventArgs cv)
+        private void OnShowHistoryClick(object sender, EventArgs e)
         {
             this.ShowHistory();
         }
@@ -694,10 +694,10 @@ namespace Charting
             return global::App.JsonHelper.GetString(cu, Resources.StringTable.Gs());
         }
 
-        private static void OnFormatListItem(object cu, ListControlConvertEventArgs cv)
+        private static void OnFormatListItem(object sender, ListControlConvertEventArgs e)
         {
-            var cw = cv.ListItem as global::App.Instrument;
-            if (cw != null) cv.Value = cw.Name;
+            var cw = e.ListItem as global::App.Instrument;
+            if (cw != null) e.Value = cw.Name;
         }
 
         private static Dictionary<string, object> GetItemDictionary(ListViewItem cu)
@@ -715,7 +715,7 @@ namespace Charting
             return global::App.JsonHelper.GetString(cu, Resources.StringTable.Gs());
         }
 
-        private static void PlayAlertSound(object cu, EventArgs cv)
+        private static void PlayAlertSound(object sender, EventArgs e)
         {
             // A failure to play the sound is ignored so an alert never throws.
             try
@@ -734,7 +734,7 @@ namespace Charting
             return new TextBox { Location = new Point(190, cu), Width = 260 };
         }
 
-        private global::App.Instrument DataSource(String cu)
+        private global::App.Instrument FindInstrumentByName(String cu)
         {
             lock (itemCatalog.SyncRoot)
             {
@@ -744,7 +744,7 @@ namespace Charting
             }
         }
 
-        private void OnSelectedItemChanged(object cu, EventArgs cv)
+        private void OnSelectedItemChanged(object sender, EventArgs e)
         {
             var cw = this.GetSelectedSymbol();
             if (cw != null)
@@ -758,58 +758,58 @@ namespace Charting
             }
         }
 
-        private void OnItemDoubleClick(object cu, EventArgs cv)
+        private void OnItemDoubleClick(object sender, EventArgs e)
         {
             var cw = this.GetSelectedSymbol();
             if (cw != null) this.OpenOrderWindow(cw, null);
         }
 
-        private void OnDeleteKeyPressed(object cu, KeyEventArgs cv)
+        private void OnDeleteKeyPressed(object sender, KeyEventArgs e)
         {
-            if (cv.KeyCode == Keys.Delete)
+            if (e.KeyCode == Keys.Delete)
             {
-                this.ToggleHidden(false);
+                this.HideSymbols(false);
                 // Handled stops Delete from reaching the list's own key handling.
-                cv.Handled = true;
+                e.Handled = true;
             }
         }
 
-        private void OnRefreshSelectedItem(object cu, EventArgs cv)
+        private void OnNewOrderClick(object sender, EventArgs e)
         {
             this.OpenOrderWindow(this.GetSelectedSymbol(), null);
         }
 
-        private void OnResetSelectedItem(object cu, EventArgs cv)
+        private void OnOpenChartClick(object sender, EventArgs e)
         {
             this.OpenChart(this.GetSelectedSymbol(), null);
         }
 
-        private void OnSwitchToViewThree(object cu, EventArgs cv)
+        private void OnSwitchToViewThree(object sender, EventArgs e)
         {
             this.Workspace.SelectPage(3);
         }
 
-        private void OnApplySelectedTemplate(object cu, EventArgs cv)
+        private void OnSpecificationClick(object sender, EventArgs e)
         {
             this.ShowDetailDialog(this.GetSelectedSymbol());
         }
 
-        private void OnPanelClosed(object cu, EventArgs cv)
+        private void OnToggleQuoteMonitorClick(object sender, EventArgs e)
         {
             this.ToggleSymbolWindow();
         }
 
-        private void OnHidePanel(object cu, EventArgs cv)
+        private void OnHideSymbolClick(object sender, EventArgs e)
         {
-            this.ToggleHidden(false);
+            this.HideSymbols(false);
         }
 
-        private void OnShowPanel(object cu, EventArgs cv)
+        private void OnHideUnusedSymbolsClick(object sender, EventArgs e)
         {
-            this.ToggleHidden(true);
+            this.HideSymbols(true);
         }
 
-        private void OnClearHiddenSymbols(object cu, EventArgs cv)
+        private void OnClearHiddenSymbols(object sender, EventArgs e)
         {
             // The hidden set is cleared and saved before the list is rebuilt, so the rebuild
             // already shows the formerly hidden symbols.
@@ -818,12 +818,12 @@ namespace Charting
             this.RebuildSymbolList();
         }
 
-        private void OnResetLayout(object cu, EventArgs cv)
+        private void OnSymbolsClick(object sender, EventArgs e)
         {
-            this.ShowSubForm();
+            this.ShowSymbolsDialog();
         }
 
-        private void OnSearchCleared(object cu, EventArgs cv)
+        private void OnSearchCleared(object sender, EventArgs e)
         {
             this.SortKey = Resources.StringTable.GetString18();
             // The column sort is reapplied only while SearchCaret is non-negative. The list is
@@ -832,7 +832,7 @@ namespace Charting
             this.RebuildSymbolList();
         }
 
-        private void OnRefreshTabs(object cu, EventArgs cv)
+        private void OnExportQuotesClick(object sender, EventArgs e)
         {
             this.ExportToCsv();
         }

@@ -436,7 +436,7 @@ namespace Charting
             //
             chartHost2.ActiveDocumentChanged += ResetTabView;
             chartHost2.CloseRequested += RemoveChart;
-            chartHost2.LayoutChanged += SetChartLayout2;
+            chartHost2.LayoutChanged += StoreChartLayout;
             //
             var zamanlayici = new System.Windows.Forms.Timer { Interval = 30000 };
             // With no previous snapshot, the first tick has nothing to compare against.
@@ -453,11 +453,11 @@ namespace Charting
             BindToolbarButton(StringTable.GetString259(), RunSecondaryCommand);
             BindToolbarButton(StringTable.GetString261(), RunTertiaryCommand);
             BindToolbarButton(StringTable.GetString263(), RunQuaternaryCommand);
-            BindToolbarButton(StringTable.GetString265(), StepChartForward);
-            BindToolbarButton(StringTable.GetString267(), StepChartBack);
-            BindToolbarButton(StringTable.GetString269(), RunNzCommand);
-            BindToolbarButton(StringTable.GetString271(), EnableAutoScroll);
-            BindToolbarButton(StringTable.GetString273(), EnableScrolling);
+            BindToolbarButton(StringTable.GetString265(), ZoomInFromToolbar);
+            BindToolbarButton(StringTable.GetString267(), ZoomOutFromToolbar);
+            BindToolbarButton(StringTable.GetString269(), TileWindows);
+            BindToolbarButton(StringTable.GetString271(), ToggleAutoScrollFromToolbar);
+            BindToolbarButton(StringTable.GetString273(), ToggleChartShiftFromToolbar);
             BindToolbarButton(StringTable.GetString290(), ClearSelection);
             //
             foreach (var kisayol in ChartObjectTypes.Aliases)
@@ -585,27 +585,27 @@ namespace Charting
             gorunum.FourthTypeItem = AddShortcutMenuItem(StringTable.GetString264(), Keys.Alt | Keys.D4, RunQuaternaryMenuCommand);
             gorunum.LogItem = AddMenuItem(StringTable.GetString532(), StringTable.GetString18(), ToggleLogging);
             gorunum.GridItem = AddShortcutMenuItem(StringTable.GetString533(), Keys.Control | Keys.G, ToggleGridLines);
-            gorunum.AutoScrollItem = AddMenuItem(StringTable.GetString272(), StringTable.GetString18(), EnableAutoScrollMode);
-            gorunum.ScrollItem = AddMenuItem(StringTable.GetString274(), StringTable.GetString18(), ToggleScrollMode);
+            gorunum.AutoScrollItem = AddMenuItem(StringTable.GetString272(), StringTable.GetString18(), ToggleAutoScroll);
+            gorunum.ScrollItem = AddMenuItem(StringTable.GetString274(), StringTable.GetString18(), ToggleChartShift);
             gorunum.VolumeItem = AddShortcutMenuItem(StringTable.GetString534(), Keys.Control | Keys.L, ToggleVolume);
             gorunum.TradeLevelsItem = AddMenuItem(StringTable.GetString535(), StringTable.GetString18(), ToggleTradeLevels);
             //
             var ms = CreateSubmenu(StringTable.GetString536(), new ToolStripItem[]
             {
                 CreateMenuItemWithShortcutText(StringTable.GetString216(), StringTable.GetString537(), null),
-                AddShortcutMenuItem(StringTable.GetString538(), Keys.Control | Keys.I, ApplyActiveTabSettings),
+                AddShortcutMenuItem(StringTable.GetString538(), Keys.Control | Keys.I, ShowActiveSeriesSummary),
                 CreateSubmenu(StringTable.GetString470(), new ToolStripItem[]
                 {
-                    AddShortcutMenuItem(StringTable.GetString539(), Keys.Control | Keys.B, ApplyActiveTabTemplate),
+                    AddShortcutMenuItem(StringTable.GetString539(), Keys.Control | Keys.B, ShowActiveIndicatorList),
                     CreateSeparator(),
-                    AddMenuItem(StringTable.GetString540(), StringTable.GetString541(), RefreshActiveTab),
-                    AddMenuItem(StringTable.GetString542(), StringTable.GetString543(), ApplyStoredSelection),
+                    AddMenuItem(StringTable.GetString540(), StringTable.GetString541(), DeleteLastObject),
+                    AddMenuItem(StringTable.GetString542(), StringTable.GetString543(), DeleteSelectedObject),
                     AddMenuItem(StringTable.GetString288(), StringTable.GetString18(), DeleteAllKnownObjects),
                     AddMenuItem(StringTable.GetString544(), StringTable.GetString18(), DeleteAllObjects),
                     CreateSeparator(),
                     AddMenuItem(StringTable.GetString545(), StringTable.GetString18(), ClearActiveSelection)
                 }),
-                CreateMenuItemWithShortcutText(StringTable.GetString546(), StringTable.GetString547(), OnRefreshSymbols),
+                CreateMenuItemWithShortcutText(StringTable.GetString546(), StringTable.GetString547(), OnModulesClick),
                 CreateSeparator(),
                 gorunum.FirstTypeItem,
                 gorunum.SecondTypeItem,
@@ -623,11 +623,11 @@ namespace Charting
                 CreateMenuItemWithShortcutText(StringTable.GetString468(), StringTable.GetString548(), null),
                 gorunum.VolumeItem,
                 gorunum.TradeLevelsItem,
-                ActiveMenu = CreateMenuItem(StringTable.GetString549(), Keys.None, OnHistoryMenuOpening),
+                ActiveMenu = CreateMenuItem(StringTable.GetString549(), Keys.None, OnToggleHistoryOnChartClick),
                 CreateSeparator(),
-                AddMenuItem(StringTable.GetString266(), StringTable.GetString550(), StepActiveTabForward),
-                AddMenuItem(StringTable.GetString268(), StringTable.GetString239(), StepActiveTabBack),
-                AddShortcutMenuItem(StringTable.GetString551(), Keys.F12, ClearActiveTabCache),
+                AddMenuItem(StringTable.GetString266(), StringTable.GetString550(), ZoomIn),
+                AddMenuItem(StringTable.GetString268(), StringTable.GetString239(), ZoomOut),
+                AddShortcutMenuItem(StringTable.GetString551(), Keys.F12, StepHoverForward),
                 CreateSeparator(),
                 AddShortcutMenuItem(StringTable.GetString552(), Keys.F8, ShowActiveTabDetails)
             });

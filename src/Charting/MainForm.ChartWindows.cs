@@ -19,12 +19,12 @@ namespace Charting
             RecentChartsMenuUpdater updater = new RecentChartsMenuUpdater();
             updater.Host = this;
             updater.RecentChartsMenu = CreateSubmenu(Resources.StringTable.GetString491(), new ToolStripItem[] {
-                CreateMenuItem(Resources.StringTable.GetString270(), Keys.R | Keys.Alt, new EventHandler(OnNzItemClick)), CreateSeparator(),
-                CreateMenuItem(Resources.StringTable.GetString576(), Keys.None, new EventHandler(OnFsItemClick)),
-                CreateMenuItem(Resources.StringTable.GetString577(), Keys.None, new EventHandler(OnNzLowerItemClick)),
-                CreateMenuItem(Resources.StringTable.GetString578(), Keys.None, new EventHandler(OnNAItemClick)),
-                CreateMenuItem(Resources.StringTable.GetString579(), Keys.None, new EventHandler(OnActiveTabRefresh)),
-                CreateMenuItem(Resources.StringTable.GetString580(), Keys.None, new EventHandler(OnClearRequested)) });
+                CreateMenuItem(Resources.StringTable.GetString270(), Keys.R | Keys.Alt, new EventHandler(OnTileWindowsClick)), CreateSeparator(),
+                CreateMenuItem(Resources.StringTable.GetString576(), Keys.None, new EventHandler(OnSingleWindowClick)),
+                CreateMenuItem(Resources.StringTable.GetString577(), Keys.None, new EventHandler(OnStackWindowsClick)),
+                CreateMenuItem(Resources.StringTable.GetString578(), Keys.None, new EventHandler(OnTileVerticallyClick)),
+                CreateMenuItem(Resources.StringTable.GetString579(), Keys.None, new EventHandler(OnArrangeIconsClick)),
+                CreateMenuItem(Resources.StringTable.GetString580(), Keys.None, new EventHandler(OnResetLayoutClick)) });
             // The updater keeps a reference to this trailing separator. OnDropDownOpening then
             // runs each time the submenu opens.
             updater.Separator = CreateSeparator();
@@ -85,13 +85,13 @@ namespace Charting
             ChartPanel chart = new ChartPanel(setting) { Instrument = instrument, Visible = false };
             chart.RowProvider = BuildChartDataRows;
             chart.ContextMenuStrip = this.CreateChartContextMenu(chart);
-            chart.AddSelectionChanged(new Action<ChartPanel>(this.AddChartTab));
-            chart.AddHoverIndexChanged(new Action<ChartPanel, int>(this.UpdateTabIndex));
+            chart.AddSelectionChanged(new Action<ChartPanel>(this.ActivateAndConfigureExpert));
+            chart.AddHoverIndexChanged(new Action<ChartPanel, int>(this.OnHoverIndexChanged));
             chart.AddRowAction(new Action<ChartPanel, Dictionary<string, object>, string, double>(this.SendUsageRecord));
             chart.AddTradeRequested(new Action<ChartPanel, bool, double>(this.ConfirmTrade));
             chart.SetPanelLocation(new Point(settings.IslemPaneliX, settings.IslemPaneliY));
             chart.SetPanelVisible(settings.IslemPaneli);
-            chart.Series2 = settings.GecmisGrafikte ? ZList : null;
+            chart.TradeHistoryRows = settings.GecmisGrafikte ? HistoryChartRows : null;
             chart.AddTradePanelMoved(new Action<ChartPanel, Point>(this.SyncPanelPosition));
             // Restores the last traded amount for this symbol as the chart's trade volume.
             double lastLot; if (instrument != null && settings.SonLot.TryGetValue(instrument.DefaultName, out lastLot)) chart.SetVolume(lastLot);
@@ -270,7 +270,7 @@ namespace Charting
             if (chartHost2.Charts.Count > 0) chartHost2.ActivateDocument(chartHost2.Charts[Math.Max(0, Math.Min(settings.AktifGrafik, chartHost2.Charts.Count - 1))]);
             chartHost2.SetLayout(settings.GrafikDuzen ?? Resources.StringTable.GetString608());
             UpdateViewVisibility(); RefreshMenuState(); this.BuildWindowTitle(); UpdateProfileLabel();
-            if (!ZalvaRa.Terminal.TAyar.SinamaModu) { SettingsSync.AddChangeListener(new Action<string>(ScheduleUiAction)); SettingsSync.StartSync(session.apiClient, server.Ad + Resources.StringTable.GetString609() + session.UserCode); }
+            if (!ZalvaRa.Terminal.TAyar.SinamaModu) { SettingsSync.AddChangeListener(new Action<string>(SetStatusTextAsync)); SettingsSync.StartSync(session.apiClient, server.Ad + Resources.StringTable.GetString609() + session.UserCode); }
         }
         private void SaveChartLayout()
         {
@@ -317,16 +317,16 @@ namespace Charting
             register(Resources.StringTable.GetString620(), host.AddSampleObjects);
             register(Resources.StringTable.GetString621(), host.AppendTitle);
             register(Resources.StringTable.GetString622(), host.SaveAndReloadChartSettings);
-            register(Resources.StringTable.GetString623(), ShowSettingsDialog);
+            register(Resources.StringTable.GetString623(), RemoveActiveAndSavedCharts);
             register(Resources.StringTable.GetString624(), host.SaveMenuScreenshot);
-            host.GetFooter = ExportSymbolList;
+            host.GetFooter = FetchFilteredServerList;
             register(Resources.StringTable.GetString625(), host.SaveChartTemplate);
             register(Resources.StringTable.GetString626(), CreateNullDialog);
             register(Resources.StringTable.GetString627(), host.AppendIndicatorList);
-            register(Resources.StringTable.GetString628(), ShowNoticeDialog);
-            register(Resources.StringTable.GetString629(), ShowDualNoticeDialog);
+            register(Resources.StringTable.GetString628(), DeleteSavedChart);
+            register(Resources.StringTable.GetString629(), DeleteTwoSavedCharts);
             register(Resources.StringTable.GetString630(), host.AppendOhlcReport);
-            register(Resources.StringTable.GetString631(), EnableTabLogging);
+            register(Resources.StringTable.GetString631(), PrepareChartForLogStep);
             register(Resources.StringTable.GetString632(), host.SaveContextMenuScreenshot);
             register(Resources.StringTable.GetString633(), host.TestObjectMovement);
             register(Resources.StringTable.GetString634(), host.OpenFirstObjectSettings);

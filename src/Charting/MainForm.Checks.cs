@@ -228,7 +228,7 @@ namespace Charting
                 // It is put back at the end of this method.
                 List<string> savedOrder = Owner.settings.AracZamanSira;
                 Owner.settings.AracZamanSira = null;
-                Owner.ProfileStore();
+                Owner.RebuildToolStrip();
                 Owner.ApplyToolbarVisibility();
                 List<string> defaults = Owner.ToolItemNames();
                 LogCheck(Strings.GetString3546(), defaults.SequenceEqual(TimeFrames.ChartPeriodCodes), string.Join(Strings.GetString599(), defaults));
@@ -256,7 +256,7 @@ namespace Charting
 
                 Setting[] entries = new Setting[]
                 {
-                    new Setting(Strings.GetString56(), Owner.TertiaryKeys, GetTimeToolOrder, SetTimeToolOrder) { OverrideItems = Owner.QuinaryKeys }
+                    new Setting(Strings.GetString56(), Owner.DefaultTimeToolOrder, GetTimeToolOrder, SetTimeToolOrder) { OverrideItems = Owner.TimeToolKeys }
                 };
                 using (PageOrderDialog dialog = new PageOrderDialog(entries, Owner.ToolItemsByKey, RefreshToolbars))
                 {
@@ -271,7 +271,7 @@ namespace Charting
                 }
 
                 Owner.settings.AracZamanSira = savedOrder;
-                Owner.ProfileStore();
+                Owner.RebuildToolStrip();
                 Owner.ApplyToolbarVisibility();
                 return Owner;
             }

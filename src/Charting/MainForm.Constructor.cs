@@ -20,16 +20,16 @@ namespace Charting
 		{
 			this.HeaderNote = Resources.StringTable.GetString18();
 			this.itemCatalog = new InstrumentSet();
-			this.PrimaryToolItems = new List<ToolStripItem>();
-			this.AllToolItems = new List<ToolStripItem>();
-			this.TertiaryToolItems = new List<ToolStripItem>();
-			this.QuaternaryToolItems = new List<ToolStripItem>();
+			this.StandardToolItems = new List<ToolStripItem>();
+			this.DrawToolItems = new List<ToolStripItem>();
+			this.TimeToolItems = new List<ToolStripItem>();
+			this.OperationToolItems = new List<ToolStripItem>();
 			this.ToolItemsByKey = new Dictionary<string, ToolStripItem>();
-			this.PrimaryKeys = new List<string>();
-			this.SecondaryKeys = new List<string>();
-			this.TertiaryKeys = new List<string>();
-			this.QuaternaryKeys = new List<string>();
-			this.QuinaryKeys = new List<string>();
+			this.StandardToolKeys = new List<string>();
+			this.DrawToolKeys = new List<string>();
+			this.DefaultTimeToolOrder = new List<string>();
+			this.OperationToolKeys = new List<string>();
+			this.TimeToolKeys = new List<string>();
 			this.ExtraToolItems = new List<ToolStripItem>();
 			// None of the three fields' timers is started in the constructor.
 			this.RefreshTimer = new Timer
@@ -67,7 +67,7 @@ namespace Charting
 				Interval = 1000
 			};
 			this.ColumnItemsByGroup = new Dictionary<string, List<ListViewItem>>();
-			this.RowsList = new List<Dictionary<string, object>>();
+			this.HistoryDeals = new List<Dictionary<string, object>>();
 			this.menuGroups = new Dictionary<string, List<ToolStripMenuItem>>();
 			this.pendingRecords = new List<Dictionary<string, object>>();
 			this.HistoryKeys = new HashSet<string>();
@@ -82,7 +82,7 @@ namespace Charting
 			this.settings = appSettings;
 			this.session = apiSession;
 			this.server = serverInfo;
-			this.AppContext = branding;
+			this.Branding = branding;
 			// MaxBars is static, so this limit applies to every CandleSeries in the process.
 			CandleSeries.MaxBars = this.settings.EnFazlaCubuk;
 			// The check runs only when AlgoHesapDegisince is set and a previous value was stored.
@@ -134,7 +134,7 @@ namespace Charting
 			{
 				// The 256-pixel icon is preferred, with 32 as the fallback. If both are null, the
 				// form keeps its default icon.
-				Icon icon = this.AppContext.CreateIcon(256) ?? this.AppContext.CreateIcon(32);
+				Icon icon = this.Branding.CreateIcon(256) ?? this.Branding.CreateIcon(32);
 				if (icon != null)
 				{
 					this.Icon = icon;
@@ -170,7 +170,7 @@ namespace Charting
 			// gets the translated text alone.
 			string item = ((this.session.GetRole() != Resources.StringTable.GetString166()) ? Translations.Translate(Resources.StringTable.GetString167()) : (Resources.StringTable.GetString168() + Translations.Translate(Resources.StringTable.GetString167())));
 			list.Add(item);
-			list.Add(this.AppContext.Title);
+			list.Add(this.Branding.Title);
 			// The active document's name is appended only when a document is open. The restricted
 			// note is appended only for restricted sessions.
 			this.Text = string.Join(Resources.StringTable.GetString169(), list.ToArray()) + ((this.chartHost2 != null && this.chartHost2.ActiveDocument != null) ? (Resources.StringTable.GetString170() + this.chartHost2.ActiveDocument.GetTitle() + Resources.StringTable.GetString171()) : Resources.StringTable.GetString18()) + (this.session.IsRestricted ? (Resources.StringTable.GetString172() + Translations.Translate(Resources.StringTable.GetString173()) + Resources.StringTable.GetString174()) : Resources.StringTable.GetString18());

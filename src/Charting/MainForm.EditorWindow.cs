@@ -237,7 +237,7 @@ namespace Charting
             }
             // This runs on every call, with an empty set when no quote changed.
             this.RefreshDocuments(changed, snapshot != null);
-            this.chartHost.SetTitle(Translations.Translate(StringTable.GetString206()) + StringTable.ds() + DateTime.Now.ToString(StringTable.GetString19()));
+            this.headerBar.SetTitle(Translations.Translate(StringTable.GetString206()) + StringTable.ds() + DateTime.Now.ToString(StringTable.GetString19()));
         }
 
         private void AppSettings()
@@ -293,22 +293,22 @@ namespace Charting
         }
 
         /// <summary>
-        /// The Journal page (DockSpare): the terminal's own entries, order results among them,
+        /// The Journal page (JournalGrid): the terminal's own entries, order results among them,
         /// which WriteLogFile reads back. Programs' output goes to AppendLogEntry.
         /// </summary>
         public void AddLogEntry(string source, string message, string kind)
         {
-            if ((this.DockSpare != null) && !this.DockSpare.IsDisposed)
+            if ((this.JournalGrid != null) && !this.JournalGrid.IsDisposed)
             {
                 ListViewItem item = new ListViewItem(new string[] { DateTime.Now.ToString(StringTable.dW()), source, message }) {
                     // Any kind other than the two named ones gets the dX() image.
                     ImageKey = (kind == StringTable.GetString320()) ? StringTable.GetString320() : ((kind == StringTable.dw()) ? StringTable.dw() : StringTable.dX())
                 };
-                this.DockSpare.Items.Add(item);
+                this.JournalGrid.Items.Add(item);
                 // Removing one entry per add keeps the list at 3000 items, dropping the oldest.
-                if (this.DockSpare.Items.Count > 3000)
+                if (this.JournalGrid.Items.Count > 3000)
                 {
-                    this.DockSpare.Items.RemoveAt(0);
+                    this.JournalGrid.Items.RemoveAt(0);
                 }
                 item.EnsureVisible();
                 // The file log is written only when SinamaModu is off, the opposite of the column
@@ -410,7 +410,7 @@ namespace Charting
             {
                 this.ChildForm.Show();
                 this.ChildForm.BringToFront();
-                CodeEditor editor = this.UiInvoker;
+                CodeEditor editor = this.ActiveEditor;
                 if (editor != null)
                 {
                     editor.Editor.Focus();
@@ -418,15 +418,15 @@ namespace Charting
             }
         }
 
-        public CodeEditor UiInvoker
+        public CodeEditor ActiveEditor
         {
             get
             {
                 // Returns null when there is no tab control, no selection, or the tag is not a
                 // CodeEditor.
-                if ((this.btn != null) && (this.btn.SelectedTab != null))
+                if ((this.editorTabs != null) && (this.editorTabs.SelectedTab != null))
                 {
-                    return (this.btn.SelectedTab.Tag as CodeEditor);
+                    return (this.editorTabs.SelectedTab.Tag as CodeEditor);
                 }
                 return null;
             }
@@ -491,15 +491,15 @@ namespace Charting
                 tabState.Page.Padding = new Padding(0);
                 tabState.Page.Controls.Add(holder.Result);
                 holder.Result.AddSavedHandler(new Action<CodeEditor>(tabState.UpdateTab));
-                this.btn.TabPages.Add(tabState.Page);
+                this.editorTabs.TabPages.Add(tabState.Page);
                 this.Documents[key] = holder.Result;
                 this.RefreshFileTree();
             }
-            foreach (TabPage page in this.btn.TabPages)
+            foreach (TabPage page in this.editorTabs.TabPages)
             {
                 if (page.Tag == holder.Result)
                 {
-                    this.btn.SelectedTab = page;
+                    this.editorTabs.SelectedTab = page;
                 }
             }
             if (this.DocumentHost != null)
@@ -549,18 +549,18 @@ namespace Charting
             this.ChildForm.Size = new Size(Math.Max(480, Math.Min(clientRectangle.Width - 20, (int) (clientRectangle.Width * 0.88))), Math.Max(300, Math.Min(clientRectangle.Height - 20, (int) (clientRectangle.Height * 0.9))));
             this.ChildForm.Location = new Point(Math.Max(0, (clientRectangle.Width - this.ChildForm.Width) / 2), Math.Max(0, (clientRectangle.Height - this.ChildForm.Height) / 2));
             this.BottomPanel.Controls.Add(this.ChildForm);
-            this.btn = new TabControl();
-            this.btn.Dock = DockStyle.Fill;
-            this.btn.Padding = new Point(12, 4);
-            this.btn.ShowToolTips = true;
-            this.btn.SelectedIndexChanged += new EventHandler(this.OnFocusActiveDocument);
-            this.btn.MouseUp += new MouseEventHandler(this.OnTabMouseClick);
+            this.editorTabs = new TabControl();
+            this.editorTabs.Dock = DockStyle.Fill;
+            this.editorTabs.Padding = new Point(12, 4);
+            this.editorTabs.ShowToolTips = true;
+            this.editorTabs.SelectedIndexChanged += new EventHandler(this.OnFocusActiveDocument);
+            this.editorTabs.MouseUp += new MouseEventHandler(this.OnTabMouseClick);
             state.Splitter = new SplitContainer();
             state.Splitter.Dock = DockStyle.Fill;
             state.Splitter.FixedPanel = FixedPanel.Panel1;
             state.Splitter.SplitterWidth = 4;
             state.Splitter.Panel1.Controls.Add(this.BuildFileTree());
-            state.Splitter.Panel2.Controls.Add(this.btn);
+            state.Splitter.Panel2.Controls.Add(this.editorTabs);
             this.ChildForm.Controls.Add(state.Splitter);
             this.ChildForm.Shown += new EventHandler(state.SetSplitterDistance);
             // Setting the distance can throw when the splitter cannot fit 230 pixels at its
@@ -591,7 +591,7 @@ namespace Charting
         {
             if (this.ChildForm != null)
             {
-                CodeEditor editor = this.UiInvoker;
+                CodeEditor editor = this.ActiveEditor;
                 this.ChildForm.Text = Translations.Translate(StringTable.GetString275()) + ((editor != null) ? (StringTable.GetString325() + (editor.IsTemporary ? StringTable.EC() : StringTable.Eb()) + editor.SourceName + (editor.IsDirty() ? StringTable.Ec() : StringTable.GetString18())) : StringTable.GetString18());
             }
         }
@@ -618,14 +618,14 @@ namespace Charting
             string key = Enumerable.First<KeyValuePair<string, CodeEditor>>(this.Documents, new Func<KeyValuePair<string, CodeEditor>, bool>(matcher.MatchesTarget)).Key;
             this.Documents.Remove(key);
             // The focus leaves the page first: Mono's TabControl throws when the page holding it is removed.
-            this.btn.Focus();
+            this.editorTabs.Focus();
             // The pages are copied to a list first so that removing pages does not disturb the
             // enumeration.
-            foreach (TabPage page in Enumerable.ToList<TabPage>(Enumerable.Cast<TabPage>(this.btn.TabPages)))
+            foreach (TabPage page in Enumerable.ToList<TabPage>(Enumerable.Cast<TabPage>(this.editorTabs.TabPages)))
             {
                 if (page.Tag == matcher.Target)
                 {
-                    this.btn.TabPages.Remove(page);
+                    this.editorTabs.TabPages.Remove(page);
                     page.Dispose();
                 }
             }
@@ -708,7 +708,7 @@ namespace Charting
             action.Invoke(StringTable.El(), StringTable.EL(), global::App.FileExtensions.Mql4);
             ToolStripButton button = new ToolStripButton(Translations.Translate(StringTable.EM()));
             button.DisplayStyle = ToolStripItemDisplayStyle.Text;
-            button.Click += new EventHandler(this.OnRefreshRequested2);
+            button.Click += new EventHandler(this.OnRefreshFileTreeClick);
             strip.Items.Add(builder.DropDown);
             strip.Items.Add(button);
             panel.Controls.Add(this.NavTree);

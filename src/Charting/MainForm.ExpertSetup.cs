@@ -406,17 +406,17 @@ namespace Charting
         }
 
         /// <summary>
-        /// The Experts page (DockPinned): programs' output, their trade results and the messages of
+        /// The Experts page (ExpertsLogGrid): programs' output, their trade results and the messages of
         /// loading them; the terminal's own entries go to AddLogEntry.
         /// </summary>
         public void AppendLogEntry(string source, string message, string level)
         {
             // When the list is gone, the entry is written neither to screen nor to disk.
-            if (this.DockPinned == null || this.DockPinned.IsDisposed) { return; }
+            if (this.ExpertsLogGrid == null || this.ExpertsLogGrid.IsDisposed) { return; }
             System.Windows.Forms.ListViewItem item = new System.Windows.Forms.ListViewItem(new[] { System.DateTime.Now.ToString(Resources.StringTable.dW()), source, message }) { ImageKey = level == Resources.StringTable.GetString320() ? Resources.StringTable.GetString320() : level == Resources.StringTable.dw() ? Resources.StringTable.dw() : Resources.StringTable.dX() };
-            this.DockPinned.Items.Add(item);
+            this.ExpertsLogGrid.Items.Add(item);
             // One removal per add keeps the list at 3000 rows at most. The oldest row goes first.
-            if (this.DockPinned.Items.Count > 3000) { this.DockPinned.Items.RemoveAt(0); }
+            if (this.ExpertsLogGrid.Items.Count > 3000) { this.ExpertsLogGrid.Items.RemoveAt(0); }
             item.EnsureVisible();
             // In test mode the log is shown on screen only.
             if (ZalvaRa.Terminal.TAyar.SinamaModu) { return; }
@@ -474,7 +474,7 @@ namespace Charting
         /// The saved order is cleared first, so the default layout is used when the toolbar is
         /// rebuilt.
         /// </summary>
-        private System.Windows.Forms.Form ResetToolbar() { this.settings.AracZamanSira = null; this.ProfileStore(); this.ApplyToolbarVisibility(); return this; }
+        private System.Windows.Forms.Form ResetToolbar() { this.settings.AracZamanSira = null; this.RebuildToolStrip(); this.ApplyToolbarVisibility(); return this; }
 
         /// <summary>
         /// For R=200, G must lie strictly between 120 and 190 and B must be below 70. So

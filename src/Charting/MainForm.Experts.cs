@@ -38,7 +38,7 @@ namespace Charting
                     Height = 58,
                     Padding = new Padding(10, 8, 10, 0),
                     BackColor = ThemeManager.currentTheme.a,
-                    Text = Translations.Translate(StringTable.Hi()) + ": " + AppContext.Company + "\r\n"
+                    Text = Translations.Translate(StringTable.Hi()) + ": " + Branding.Company + "\r\n"
                          + Translations.Translate(StringTable.HJ()) + ": " + session.FullUserName + "\r\n"
                          + Translations.Translate(StringTable.GetString4()) + ": " + Formatter.FormatDateStringLong(JsonHelper.GetString(sinyal, StringTable.MA()))
                 };
@@ -144,12 +144,12 @@ namespace Charting
         private void BuildAboutPanel()
         {
             ScrollPanel.Controls.Clear();
-            var logo = new PictureBox { Image = AppContext.GetLogo(), SizeMode = PictureBoxSizeMode.Zoom, Bounds = new Rectangle(24, 16, 96, 96) };
-            var firma = new Label { Text = AppContext.Company, Font = new Font("Segoe UI", 15F, FontStyle.Bold), AutoSize = true, Location = new Point(140, 18) };
+            var logo = new PictureBox { Image = Branding.GetLogo(), SizeMode = PictureBoxSizeMode.Zoom, Bounds = new Rectangle(24, 16, 96, 96) };
+            var firma = new Label { Text = Branding.Company, Font = new Font("Segoe UI", 15F, FontStyle.Bold), AutoSize = true, Location = new Point(140, 18) };
             var bilgi = new List<string> { Translations.Translate("Platform") + ": " + server.Ad };
             // Empty web or phone entries are left out. The platform line is always present.
-            if (AppContext.Website.Length > 0) bilgi.Add(Translations.Translate("Web") + ": " + AppContext.Website);
-            if (AppContext.Phone.Length > 0) bilgi.Add(Translations.Translate("Telefon") + ": " + AppContext.Phone);
+            if (Branding.Website.Length > 0) bilgi.Add(Translations.Translate("Web") + ": " + Branding.Website);
+            if (Branding.Phone.Length > 0) bilgi.Add(Translations.Translate("Telefon") + ": " + Branding.Phone);
             var alt = new Label { Text = string.Join("\r\n", bilgi.ToArray()), AutoSize = true, Location = new Point(142, 52), ForeColor = ThemeManager.currentTheme.b };
             // The link sits below the info lines, at 18 px per line plus 4. With three lines, y =
             // 52 + 54 + 4 = 110.
@@ -162,7 +162,7 @@ namespace Charting
         #region Uzman Paneli
         private Control CreateContentPanel()
         {
-            Outline = new NavigationPanel(AppContext.Company) { Dock = DockStyle.Fill };
+            Outline = new NavigationPanel(Branding.Company) { Dock = DockStyle.Fill };
             Outline.InfoBar.AddCloseHandler(new Action(CollapseNavigation));
             Outline.PageActivated += DictionaryHelper;
             Outline.FolderActivated += FormatHelper;
@@ -551,9 +551,9 @@ namespace Charting
         public void ShowExpertCatalog()
         {
             // Only one catalog window exists at a time. A second request activates it.
-            if (Mode != null && !Mode.IsDisposed) { Mode.Activate(); return; }
-            Mode = new VariableEditorForm(new Func<string, string, string>(PromptForName));
-            Mode.Show(this);
+            if (VariableEditor != null && !VariableEditor.IsDisposed) { VariableEditor.Activate(); return; }
+            VariableEditor = new VariableEditorForm(new Func<string, string, string>(PromptForName));
+            VariableEditor.Show(this);
         }
 
         private void EditExpertSettings(ChartPanel grafik, string dosya)

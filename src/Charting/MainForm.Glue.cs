@@ -19,7 +19,7 @@ namespace Charting
     {
         private readonly List<ToolStripMenuItem> trackedMenuItems = new List<ToolStripMenuItem>();
         private List<ToolStripMenuItem> chartMenuItems = new List<ToolStripMenuItem>();
-        private TabControl btn;
+        private TabControl editorTabs;
         private bool bus;
         private static WaitCallback WaitCallbackHandler;
         private static Func<string, bool> StringFilter;
@@ -59,7 +59,7 @@ namespace Charting
             // Ctrl+Tab and Ctrl+Shift+Tab walk the chart tabs, as the Charts menu steps do.
             if (e.Control && e.KeyCode == Keys.Tab)
             {
-                if (e.Shift) StepActiveTabBack(); else StepActiveTabForward();
+                if (e.Shift) ZoomOut(); else ZoomIn();
                 e.Handled = true;
             }
         }
@@ -240,7 +240,7 @@ namespace Charting
 
         private void ReapplyLayout()
         {
-            ProfileStore();
+            RebuildToolStrip();
             ApplyToolbarVisibility();
         }
 
@@ -302,7 +302,7 @@ namespace Charting
             DockLeft = BuildGrid(StringTable.GetString4732() + "trade", "Order", "Time", "Type", "Volume", "Symbol", "Price", "S/L", "T/P", "Price", "Commission", "Swap", "Profit");
             DockLeft.ContextMenuStrip = SortableListView.BuildContextMenu(DockLeft, BuildMenuItems());
             DockLeft.DoubleClick += OnSymbolActivated;
-            DockRight = BuildGrid(StringTable.GetString4732() + "exposure", "Asset", "Volume", "Rate", "Size", "Graph");
+            ExposureGrid = BuildGrid(StringTable.GetString4732() + "exposure", "Asset", "Volume", "Rate", "Size", "Graph");
             DockTop = BuildGrid(StringTable.GetString4732() + "history", "Time", "Symbol", "Order", "Type", "Volume", "Price", "S/L", "T/P", "Time", "Price", "Commission", "Swap", "Profit", "Change");
             FocusedPane = BuildGrid(StringTable.GetString4732() + "deals", "Time", "Deal", "Symbol", "Type", "Direction", "Volume", "Price", "Order", "Commission", "Swap", "Profit", "Comment");
             ToolStripItem[] historyItems = BuildToolbarItems();
@@ -325,23 +325,23 @@ namespace Charting
             ScrollPanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
             DockBottom = BuildGrid(StringTable.GetString4732() + "links", "Title", "Category", "Date");
             DockBottom.DoubleClick += OnLinkDoubleClick;
-            DockPinned = BuildGrid(StringTable.GetString4732() + "experts", "Time", "Source", "Message");
-            DockSpare = BuildGrid(StringTable.GetString4732() + "journal", "Time", "Source", "Message");
-            DockSpare.ContextMenuStrip = SortableListView.BuildContextMenu(DockSpare, new ToolStripItem[] { CreateMenuItem(StringTable.GetString25(), Keys.None, OnClearLog) });
-            DockPinned.SmallImageList = DockSpare.SmallImageList = DockLeft.SmallImageList = DockHidden.SmallImageList = DockCenter.SmallImageList = DockBottom.SmallImageList = DockRight.SmallImageList = DockTop.SmallImageList = iconList;
-            SummaryPane = BuildGrid(StringTable.GetString4732() + "profile", "Name", "Value");
+            ExpertsLogGrid = BuildGrid(StringTable.GetString4732() + "experts", "Time", "Source", "Message");
+            JournalGrid = BuildGrid(StringTable.GetString4732() + "journal", "Time", "Source", "Message");
+            JournalGrid.ContextMenuStrip = SortableListView.BuildContextMenu(JournalGrid, new ToolStripItem[] { CreateMenuItem(StringTable.GetString25(), Keys.None, OnClearLog) });
+            ExpertsLogGrid.SmallImageList = JournalGrid.SmallImageList = DockLeft.SmallImageList = DockHidden.SmallImageList = DockCenter.SmallImageList = DockBottom.SmallImageList = ExposureGrid.SmallImageList = DockTop.SmallImageList = iconList;
+            ProfileGrid = BuildGrid(StringTable.GetString4732() + "profile", "Name", "Value");
             BackupWorkspace = new TabbedPanel { Dock = DockStyle.Fill };
             BackupWorkspace.AddPage(Translations.Translate("Trade"), DockLeft);
-            BackupWorkspace.AddPage(Translations.Translate("Exposure"), DockRight);
+            BackupWorkspace.AddPage(Translations.Translate("Exposure"), ExposureGrid);
             BackupWorkspace.AddPage(Translations.Translate("History"), history);
             BackupWorkspace.AddPage(Translations.Translate("Calendar"), DockFloating);
             BackupWorkspace.AddPage(Translations.Translate("Alerts"), DockHidden);
             BackupWorkspace.AddPage(Translations.Translate("Mailbox"), DockCenter);
-            BackupWorkspace.AddPage(AppContext.Title, ScrollPanel);
+            BackupWorkspace.AddPage(Branding.Title, ScrollPanel);
             BackupWorkspace.AddPage(Translations.Translate("Links"), DockBottom);
-            BackupWorkspace.AddPage(Translations.Translate("Experts"), DockPinned);
-            BackupWorkspace.AddPage(Translations.Translate("Journal"), DockSpare);
-            BackupWorkspace.AddPage(Translations.Translate("Profile"), SummaryPane);
+            BackupWorkspace.AddPage(Translations.Translate("Experts"), ExpertsLogGrid);
+            BackupWorkspace.AddPage(Translations.Translate("Journal"), JournalGrid);
+            BackupWorkspace.AddPage(Translations.Translate("Profile"), ProfileGrid);
             BackupWorkspace.AddTabSelectedHandler(SwitchToolboxTab);
             ToggleListViews();
         }
@@ -708,21 +708,21 @@ namespace Charting
 
         private void RefreshListView()
         {
-            SummaryPane.BeginUpdate();
-            SummaryPane.Items.Clear();
-            if (Properties != null)
-                foreach (KeyValuePair<string, object> entry in Properties)
-                    SummaryPane.AddRow(new[] { entry.Key, Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture) }, entry.Value);
-            if (Theme != null) SummaryPane.CreateItem(Theme, StringTable.GetString18());
-            SummaryPane.EndUpdate();
-            RefreshGridIfReady(SummaryPane);
+            ProfileGrid.BeginUpdate();
+            ProfileGrid.Items.Clear();
+            if (ProfileData != null)
+                foreach (KeyValuePair<string, object> entry in ProfileData)
+                    ProfileGrid.AddRow(new[] { entry.Key, Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture) }, entry.Value);
+            if (ProfileError != null) ProfileGrid.CreateItem(ProfileError, StringTable.GetString18());
+            ProfileGrid.EndUpdate();
+            RefreshGridIfReady(ProfileGrid);
         }
 
         private CardControl.CardModel BuildChartModel()
         {
-            var model = new CardControl.CardModel { Detail = CurrentFile ?? StringTable.GetString18(), Subtitle = session.FullUserName, Footer = Theme ?? StringTable.GetString18() };
-            if (Properties != null)
-                foreach (KeyValuePair<string, object> entry in Properties)
+            var model = new CardControl.CardModel { Detail = ProfileCode ?? StringTable.GetString18(), Subtitle = session.FullUserName, Footer = ProfileError ?? StringTable.GetString18() };
+            if (ProfileData != null)
+                foreach (KeyValuePair<string, object> entry in ProfileData)
                     if (entry.Value is string || entry.Value is ValueType)
                         model.Items.Add(new CardControl.MetricItem { Caption = entry.Key, Value = Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture) });
             return model;
@@ -733,8 +733,8 @@ namespace Charting
         /// </summary>
         private double ReadLatestDouble()
         {
-            if (Properties != null)
-                foreach (object value in Properties.Values)
+            if (ProfileData != null)
+                foreach (object value in ProfileData.Values)
                     if (value is ValueType && !(value is bool)) return Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
             return double.NaN;
         }
@@ -769,7 +769,7 @@ namespace Charting
         private void OnFocusActiveDocument(object sender, EventArgs e)
         {
             UpdateEditorTitle();
-            CodeEditor editor = UiInvoker;
+            CodeEditor editor = ActiveEditor;
             if (editor != null) editor.Editor.Focus();
         }
 
@@ -779,19 +779,19 @@ namespace Charting
         private void OnTabMouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button != MouseButtons.Middle) return;
-            for (int i = 0; i < btn.TabPages.Count; i++)
-                if (btn.GetTabRect(i).Contains(e.Location) && btn.TabPages[i].Tag is CodeEditor)
+            for (int i = 0; i < editorTabs.TabPages.Count; i++)
+                if (editorTabs.GetTabRect(i).Contains(e.Location) && editorTabs.TabPages[i].Tag is CodeEditor)
                 {
-                    CloseDocument((CodeEditor)btn.TabPages[i].Tag);
+                    CloseDocument((CodeEditor)editorTabs.TabPages[i].Tag);
                     return;
                 }
         }
 
         private void OnCtrlWCloseTab(object sender, KeyEventArgs e)
         {
-            if (e.Control && e.KeyCode == Keys.W && UiInvoker != null)
+            if (e.Control && e.KeyCode == Keys.W && ActiveEditor != null)
             {
-                CloseDocument(UiInvoker);
+                CloseDocument(ActiveEditor);
                 e.Handled = e.SuppressKeyPress = true;
             }
         }
@@ -835,7 +835,7 @@ namespace Charting
         private void ResetDocumentState(object sender, FormClosedEventArgs e)
         {
             Documents.Clear();
-            btn = null;
+            editorTabs = null;
             ChildForm = null;
         }
 

@@ -350,9 +350,9 @@ namespace Charting
                     // started before that value changed is discarded without touching the form.
                     if (Loader.RequestId == Loader.Owner.ColumnCount)
                     {
-                        Loader.Owner.RowsList = Rows;
-                        Loader.Owner.RowValues = Metadata;
-                        Loader.Owner.SavedLeft = Loader.Cursor;
+                        Loader.Owner.HistoryDeals = Rows;
+                        Loader.Owner.HistoryOrders = Metadata;
+                        Loader.Owner.HistoryTo = Loader.Cursor;
                         Loader.Owner.ShowPortfolio(Rows, Total, Metadata, Loader.Offset, ErrorMessage);
                         Loader.Owner.RefreshTransactions();
                         Loader.Owner.RebuildChartRows();

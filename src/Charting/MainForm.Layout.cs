@@ -19,7 +19,7 @@ namespace Charting {
 				Padding = new Padding(2,1,0,1)
 			};
 			var logoItem = new ToolStripMenuItem {
-				Image = new Bitmap(this.AppContext.GetLogo(), 16, 16),
+				Image = new Bitmap(this.Branding.GetLogo(), 16, 16),
 				ImageScaling = ToolStripItemImageScaling.None,
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				Enabled = true
@@ -105,7 +105,7 @@ namespace Charting {
 				this.ToolsMenu,
 				this.ViewToggleItem = CreateMenuItem(StringTable.GetString213(), Keys.None, this.ToggleGraphicToolbar),
 				CreateSeparator(),
-				CreateMenuItem(StringTable.GetString214(), Keys.U|Keys.Control, this.OnResetLayout),
+				CreateMenuItem(StringTable.GetString214(), Keys.U|Keys.Control, this.OnSymbolsClick),
 				CreateMenuItem(StringTable.GetString215(), Keys.F|Keys.Control, (s, e) => this.ShowSearch()),
 				CreateMenuItem(StringTable.GetString216(), Keys.None, null),
 				CreateSeparator(),
@@ -120,7 +120,7 @@ namespace Charting {
 			});
 			var chartSubmenu = this.BuildChartMenu();
 			var shortcutSubmenu = this.BuildShortcutMenu();
-			var viewerSubmenu = CreateSubmenu(StringTable.GetString220(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString221(), Keys.F9, this.OnRefreshSelectedItem), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString222(), StringTable.GetString223(), (s, e) => this.ShowEditorWindow()), CreateMenuItem(StringTable.GetString224(), Keys.F3, (s, e) => this.ShowExpertCatalog()), CreateSeparator(), CreateMenuItem(StringTable.GetString225(), Keys.O|Keys.Control, (s, e) => this.ShowSettingsDialog2()) });
+			var viewerSubmenu = CreateSubmenu(StringTable.GetString220(), new ToolStripItem[] { CreateMenuItem(StringTable.GetString221(), Keys.F9, this.OnNewOrderClick), CreateSeparator(), CreateMenuItemWithShortcutText(StringTable.GetString222(), StringTable.GetString223(), (s, e) => this.ShowEditorWindow()), CreateMenuItem(StringTable.GetString224(), Keys.F3, (s, e) => this.ShowExpertCatalog()), CreateSeparator(), CreateMenuItem(StringTable.GetString225(), Keys.O|Keys.Control, (s, e) => this.ShowSettingsDialog()) });
 			var mainSubmenu = this.BuildMainMenu();
 			var helpSubmenu = CreateSubmenu(StringTable.GetString226(), new ToolStripItem[] { CreateMenuItemWithShortcutText(StringTable.GetString227(), StringTable.GetString228(), null), CreateMenuItem(StringTable.GetString229(), Keys.None, null), CreateMenuItem(StringTable.GetString230(), Keys.None, (s, e) => this.StartBackgroundTask(true)), CreateSeparator(), CreateMenuItem(StringTable.GetString231(), Keys.None, (s, e) => this.MessageService()), CreateMenuItem(StringTable.GetString232(), Keys.None, (s, e) => this.ShowAboutDialog()) });
 			// The order in this array is the order on the menu bar, with the logo first.
@@ -182,7 +182,7 @@ namespace Charting {
             var leftButton = createButton(StringTable.GetString240(), StringTable.GetString241(), true);
             var viewerButton = createButton(StringTable.GetString242(), StringTable.GetString221(), true);
             viewerButton.Enabled = true;
-            viewerButton.Click+=this.OnRefreshSelectedItem;
+            viewerButton.Click+=this.OnNewOrderClick;
             Func<string, string, string, Action, ToolStripButton> createToggleButton = menuHandlers.CreateToolButton;
             var mwButton = createToggleButton(StringTable.GetString243(), StringTable.GetString206(), StringTable.GetString244(), this.FlipMwPanel);
             var dataWindowButton = createToggleButton(StringTable.GetString245(), StringTable.GetString217(), StringTable.GetString246(), this.FlipDataWindow);
@@ -193,7 +193,7 @@ namespace Charting {
             var toolboxButton = createToggleButton(StringTable.GetString250(), StringTable.GetString207(), StringTable.GetString251(), this.FlipToolbox);
             // The keys below must stay identical to the first argument used in these createButton
             // calls, because ButtonsByKey is looked up with them.
-            action(this.PrimaryKeys, new ToolStripItem[] { this.DropDownButton, menuHandlers.viewButton, createButton(StringTable.GetString252(), StringTable.GetString214(), false), new ToolStripSeparator(), mwButton, dataWindowButton, navButton, toolboxButton, new ToolStripSeparator(), createButton(StringTable.GetString253(), StringTable.GetString222(), false), createButton(StringTable.GetString254(), StringTable.GetString255(), false), new ToolStripSeparator(), createButton(StringTable.GetString256(), StringTable.GetString216(), false), createButton(StringTable.GetString257(), StringTable.GetString258(), false), createButton(StringTable.GetString259(), StringTable.GetString260(), false), createButton(StringTable.GetString261(), StringTable.GetString262(), false), createButton(StringTable.GetString263(), StringTable.GetString264(), false), new ToolStripSeparator(), createButton(StringTable.GetString265(), StringTable.GetString266(), false), createButton(StringTable.GetString267(), StringTable.GetString268(), false), createButton(StringTable.GetString269(), StringTable.GetString270(), false), new ToolStripSeparator(), createButton(StringTable.GetString271(), StringTable.GetString272(), false), createButton(StringTable.GetString273(), StringTable.GetString274(), false), new ToolStripSeparator(), menuHandlers.toolsButton, refreshButton, new ToolStripSeparator() });
+            action(this.StandardToolKeys, new ToolStripItem[] { this.DropDownButton, menuHandlers.viewButton, createButton(StringTable.GetString252(), StringTable.GetString214(), false), new ToolStripSeparator(), mwButton, dataWindowButton, navButton, toolboxButton, new ToolStripSeparator(), createButton(StringTable.GetString253(), StringTable.GetString222(), false), createButton(StringTable.GetString254(), StringTable.GetString255(), false), new ToolStripSeparator(), createButton(StringTable.GetString256(), StringTable.GetString216(), false), createButton(StringTable.GetString257(), StringTable.GetString258(), false), createButton(StringTable.GetString259(), StringTable.GetString260(), false), createButton(StringTable.GetString261(), StringTable.GetString262(), false), createButton(StringTable.GetString263(), StringTable.GetString264(), false), new ToolStripSeparator(), createButton(StringTable.GetString265(), StringTable.GetString266(), false), createButton(StringTable.GetString267(), StringTable.GetString268(), false), createButton(StringTable.GetString269(), StringTable.GetString270(), false), new ToolStripSeparator(), createButton(StringTable.GetString271(), StringTable.GetString272(), false), createButton(StringTable.GetString273(), StringTable.GetString274(), false), new ToolStripSeparator(), menuHandlers.toolsButton, refreshButton, new ToolStripSeparator() });
 			// GetString253 is the key of the button created in the call above, so this lookup
 			// depends on that call having run first.
 			var labeledButton = this.ButtonsByKey[StringTable.GetString253()];
@@ -203,9 +203,9 @@ namespace Charting {
             // Only the first part is translated; the GetString276 suffix is appended as it is.
             labeledButton.ToolTipText = Translations.Translate(StringTable.GetString275()) + StringTable.GetString276();
             // The left and viewer buttons form their own group under QuaternaryKeys.
-            action(this.QuaternaryKeys, new ToolStripItem[] { leftButton, viewerButton, new ToolStripSeparator() });
+            action(this.OperationToolKeys, new ToolStripItem[] { leftButton, viewerButton, new ToolStripSeparator() });
             this.ButtonsByKey[StringTable.GetString252()].Enabled = true;
-            this.ButtonsByKey[StringTable.GetString252()].Click+=this.OnResetLayout;
+            this.ButtonsByKey[StringTable.GetString252()].Click+=this.OnSymbolsClick;
 			// Takes a key, the button text and the codes of the drop-down entries.
 			var createSplitButton = new Func<string, string, string[], ToolStripSplitButton>(this.CreateSplitButton);
 			var firstSplit = createSplitButton(StringTable.GetString277(), StringTable.GetString278(), new [] {
@@ -251,7 +251,7 @@ namespace Charting {
             // The split buttons are listed here in the order first, second, fourth, third. That
             // list order decides their position on the toolbar, not the order they were created
             // in.
-            action(this.SecondaryKeys, new ToolStripItem[] { createButton(StringTable.GetString290(), StringTable.GetString291(), false), createButton(StringTable.GetString292(), StringTable.GetString293(), false), new ToolStripSeparator(), createButton(StringTable.GetString294(), StringTable.GetString295(), false), createButton(StringTable.GetString296(), StringTable.GetString297(), false), createButton(StringTable.GetString121(), StringTable.GetString298(), false), createButton(StringTable.GetString124(), StringTable.GetString299(), false), createButton(StringTable.GetString129(), StringTable.GetString300(), false), createButton(StringTable.GetString150(), StringTable.GetString301(), false), createButton(StringTable.GetString151(), StringTable.GetString302(), false), fifthSplit, createButton(StringTable.GetString139(), StringTable.GetString303(), false), createButton(StringTable.GetString141(), StringTable.GetString304(), false), createButton(StringTable.GetString140(), StringTable.GetString305(), false), firstSplit, secondSplit, fourthSplit, thirdSplit, new ToolStripSeparator() });
+            action(this.DrawToolKeys, new ToolStripItem[] { createButton(StringTable.GetString290(), StringTable.GetString291(), false), createButton(StringTable.GetString292(), StringTable.GetString293(), false), new ToolStripSeparator(), createButton(StringTable.GetString294(), StringTable.GetString295(), false), createButton(StringTable.GetString296(), StringTable.GetString297(), false), createButton(StringTable.GetString121(), StringTable.GetString298(), false), createButton(StringTable.GetString124(), StringTable.GetString299(), false), createButton(StringTable.GetString129(), StringTable.GetString300(), false), createButton(StringTable.GetString150(), StringTable.GetString301(), false), createButton(StringTable.GetString151(), StringTable.GetString302(), false), fifthSplit, createButton(StringTable.GetString139(), StringTable.GetString303(), false), createButton(StringTable.GetString141(), StringTable.GetString304(), false), createButton(StringTable.GetString140(), StringTable.GetString305(), false), firstSplit, secondSplit, fourthSplit, thirdSplit, new ToolStripSeparator() });
 			this.ReportLayoutSelection();
 			var periodItems = new List<ToolStripItem>();
 			foreach (string periodCode in TimeFrames.AllPeriodCodes) {
@@ -283,13 +283,13 @@ namespace Charting {
 			// Inserted at index 0 so the page selector comes before every period button in the
 			// group.
 			periodItems.Insert(0, menuHandlers.pageSelectButton);
-			action(this.QuinaryKeys, periodItems.ToArray());
+			action(this.TimeToolKeys, periodItems.ToArray());
 			// TertiaryKeys holds item Names, not raw codes. The GetString20 prefix matches
 			// periodButton.Name, so these entries refer to period buttons only for codes that also
 			// appear in AllPeriodCodes.
-			this.TertiaryKeys.Add(StringTable.GetString27());
+			this.DefaultTimeToolOrder.Add(StringTable.GetString27());
 			foreach (string chartPeriod in TimeFrames.ChartPeriodCodes) {
-				this.TertiaryKeys.Add(StringTable.GetString20() + chartPeriod);
+				this.DefaultTimeToolOrder.Add(StringTable.GetString20() + chartPeriod);
 			}
 			// The three right-aligned items are gathered in ExtraToolItems and are not added to
 			// the toolbar here.
@@ -315,7 +315,7 @@ namespace Charting {
 				disabledButton
 			});
 			this.ClockLabel = clockLabel;
-			this.ProfileStore();
+			this.RebuildToolStrip();
 			((RightClickToolStrip)this.toolStrip).RightClick += this.ShowToolStripMenu;
             this.StatusBar = new StatusStrip(){
 				SizingGrip = true,
@@ -379,13 +379,13 @@ namespace Charting {
 				Dock = DockStyle.Fill,
 				BackColor = ThemeManager.currentTheme.PanelBackColor
 			};
-			this.chartHost = new HeaderBar(){
+			this.headerBar = new HeaderBar(){
                 Text = Translations.Translate(StringTable.GetString206())
             };
-			this.chartHost.AddCloseHandler(this.HideMwPanel);
+			this.headerBar.AddCloseHandler(this.HideMwPanel);
             this.BuildToolbarAndLists();
             this.LeftPanel.Controls.Add(this.Workspace);
-			this.LeftPanel.Controls.Add(this.chartHost);
+			this.LeftPanel.Controls.Add(this.headerBar);
 			this.RightPanel = new Panel(){
 				Dock = DockStyle.Fill,
 				BackColor = ThemeManager.currentTheme.PanelBackColor
@@ -429,8 +429,8 @@ namespace Charting {
             this.Controls.Add(this.StatusBar);
 			// Subscribed only after all building is done, so items added to the toolbar above
 			// raise no ItemAdded here.
-			this.toolStrip.SizeChanged+=(s, e) => this.StartupArgs();
-			this.toolStrip.ItemAdded+=(s, e) => this.StartupArgs();
+			this.toolStrip.SizeChanged+=(s, e) => this.UpdateToolStripWrapping();
+			this.toolStrip.ItemAdded+=(s, e) => this.UpdateToolStripWrapping();
             this.ResumeLayout();
             // Runs after ResumeLayout so the toolbar visibility from settings is applied to the
             // finished layout.

@@ -229,7 +229,7 @@ namespace Charting
 
             private void RefreshToolbars()
             {
-                Owner.ProfileStore();
+                Owner.RebuildToolStrip();
                 Owner.ApplyToolbarVisibility();
             }
 

@@ -107,8 +107,8 @@ namespace Charting
                 ListViewItem cz;
                 if (cx.Length > 0 && ListItemsByKey.TryGetValue(cx, out cz)) { cz.Selected = true; cz.Focused = true; cz.EnsureVisible(); }
                 else if (PrimaryPane.Items.Count > 1) { PrimaryPane.Items[0].Selected = true; }
-                RefreshGridIfReady(PrimaryPane); chartView.Invalidate();
-                if (ActiveSymbol != null && !ActiveSymbol.IsDisposed) { ActiveSymbol.RefreshItems(); }
+                RefreshGridIfReady(PrimaryPane); quoteGrid.Invalidate();
+                if (QuoteMonitor != null && !QuoteMonitor.IsDisposed) { QuoteMonitor.RefreshItems(); }
                 return;
             }
             // Each further batch of 80 is posted through the message loop, so input and painting
@@ -201,7 +201,7 @@ namespace Charting
         /// </summary>
         private void RefreshItems(HashSet<string> cu)
         {
-            if (this.ActiveSymbol != null && !this.ActiveSymbol.IsDisposed) { this.ActiveSymbol.RefreshChangedItems(cu); }
+            if (this.QuoteMonitor != null && !this.QuoteMonitor.IsDisposed) { this.QuoteMonitor.RefreshChangedItems(cu); }
             this.CheckAlertThresholds(cu);
             if (PrimaryPane.IsDisposed) { return; }
             if (cu == null)
@@ -217,7 +217,7 @@ namespace Charting
                 }
             }
             if (Workspace.GetSelectedPageIndex() == 1) { ShowDetails(); return; }
-            if (Workspace.GetSelectedPageIndex() == 2) { chartView.Invalidate(); return; }
+            if (Workspace.GetSelectedPageIndex() == 2) { quoteGrid.Invalidate(); return; }
             if (Workspace.GetSelectedPageIndex() == 3)
             {
                 var cy = InfoView.SelectedQuote;
@@ -227,7 +227,7 @@ namespace Charting
             }
         }
 
-        private void ToggleHidden(bool cu)
+        private void HideSymbols(bool cu)
         {
             // When true, every catalog instrument that EnumerateRows does not return is hidden;
             // when false, this applies only to the selected rows. The Contains checks keep names
@@ -392,7 +392,7 @@ namespace Charting
         #endregion
 
         #region Hakkında
-        private void ShowSubForm()
+        private void ShowSymbolsDialog()
         {
             var cu = BuildSelectionDialog();
             cu.ShowDialog(this);

@@ -28,7 +28,7 @@ namespace Charting {
             } catch (Exception h) {
                 _ = MessageBox.Show(h.Message);
             }
-            exporter.Lookup = new Func<string, Instrument>(this.DataSource);
+            exporter.Lookup = new Func<string, Instrument>(this.FindInstrumentByName);
             var dosyalar = new string[] { StringTable.GetString750(), StringTable.GetString751(), StringTable.GetString752(), StringTable.GetString604() };
             exporter.Queue = new Queue<Action>();
             exporter.Current = null;
@@ -139,17 +139,17 @@ namespace Charting {
             this.PrimaryPane.DoubleClick += this.OnItemDoubleClick;
             this.PrimaryPane.KeyDown += this.OnDeleteKeyPressed;
             var ctxItems = new List<ToolStripItem>();
-            ctxItems.Add(CreateMenuItem(StringTable.GetString221(), Keys.None, this.OnRefreshSelectedItem));
-            ctxItems.Add(CreateMenuItem(StringTable.GetString768(), Keys.None, this.OnResetSelectedItem));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString221(), Keys.None, this.OnNewOrderClick));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString768(), Keys.None, this.OnOpenChartClick));
             ctxItems.Add(CreateMenuItem(StringTable.GetString769(), Keys.None, this.OnSwitchToViewThree));
             ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString216(), StringTable.GetString537(), null));
-            ctxItems.Add(CreateMenuItem(StringTable.GetString770(), Keys.None, this.OnApplySelectedTemplate));
-            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString5(), StringTable.GetString771(), this.OnPanelClosed));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString770(), Keys.None, this.OnSpecificationClick));
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString5(), StringTable.GetString771(), this.OnToggleQuoteMonitorClick));
             ctxItems.Add(CreateSeparator());
-            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString772(), StringTable.GetString543(), this.OnHidePanel));
-            ctxItems.Add(CreateMenuItem(StringTable.GetString773(), Keys.None, this.OnShowPanel));
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString772(), StringTable.GetString543(), this.OnHideSymbolClick));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString773(), Keys.None, this.OnHideUnusedSymbolsClick));
             ctxItems.Add(CreateMenuItem(StringTable.GetString774(), Keys.None, this.OnClearHiddenSymbols));
-            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString214(), StringTable.GetString775(), this.OnResetLayout));
+            ctxItems.Add(CreateMenuItemWithShortcutText(StringTable.GetString214(), StringTable.GetString775(), this.OnSymbolsClick));
             var mi = CreateSubmenu(StringTable.GetString776(), new ToolStripItem[0]);
             {
                 // Element [0] is a label key that gets translated. Element [1] is the filter text
@@ -182,7 +182,7 @@ namespace Charting {
             mi.Tag = true;
             ctxItems.Add(this.CreateHelpMenu());
             ctxItems.Add(mi);
-            ctxItems.Add(CreateMenuItem(StringTable.GetString782(), Keys.None, this.OnRefreshTabs));
+            ctxItems.Add(CreateMenuItem(StringTable.GetString782(), Keys.None, this.OnExportQuotesClick));
             ctxItems.Add(CreateSeparator());
             toggle.ToggleMenuItem = new ToolStripMenuItem(Translations.Translate(StringTable.GetString783()));
             toggle.ToggleMenuItem.Click += toggle.OnToggleClick;
@@ -211,35 +211,35 @@ namespace Charting {
             this.detailList.SmallImageList = this.iconList;
             this.detailList.Sortable = false;
             this.detailList.ContextMenuStrip = SortableListView.BuildContextMenu((SortableListView)this.detailList, null);
-            this.chartView = new QuoteGrid();
-            this.chartView.ItemsProvider = new Func<List<Instrument>>(this.GetAllRecords);
-            this.chartView.ItemSelected += this.SelectRecord;
-            this.chartView.TradeRequested += this.OpenRecordAt;
-            this.chartView.ValueProvider = new Func<Instrument, double>(this.GetRecordWeight);
-            this.chartView.IsDarkTheme = new Func<bool>(this.IsTekTikEnabled);
+            this.quoteGrid = new QuoteGrid();
+            this.quoteGrid.ItemsProvider = new Func<List<Instrument>>(this.GetAllRecords);
+            this.quoteGrid.ItemSelected += this.SelectRecord;
+            this.quoteGrid.TradeRequested += this.OpenRecordAt;
+            this.quoteGrid.ValueProvider = new Func<Instrument, double>(this.GetRecordWeight);
+            this.quoteGrid.IsDarkTheme = new Func<bool>(this.IsTekTikEnabled);
             this.InfoView = new PriceChart();
             this.Workspace = new TabbedPanel {
                 Dock = DockStyle.Fill,
             };
             this.Workspace.AddPage(Translations.Translate(StringTable.GetString214()), this.PrimaryPane);
             this.Workspace.AddPage(Translations.Translate(StringTable.GetString787()), this.detailList);
-            this.Workspace.AddPage(Translations.Translate(StringTable.GetString54()), this.chartView);
+            this.Workspace.AddPage(Translations.Translate(StringTable.GetString54()), this.quoteGrid);
             this.Workspace.AddPage(Translations.Translate(StringTable.GetString788()), this.InfoView);
             // Tab indices passed to SwitchMainTab follow the AddPage order: 0 PrimaryPane, 1
-            // detailList, 2 chartView, 3 InfoView.
+            // detailList, 2 quoteGrid, 3 InfoView.
             this.Workspace.AddTabSelectedHandler(new Action<int>(this.SwitchMainTab));
         }
 
         private void ToggleSymbolWindow() {
             // A window the user has closed is disposed, so the next call creates a new one instead
             // of closing it.
-            if (this.ActiveSymbol != null && !this.ActiveSymbol.IsDisposed) {
-                this.ActiveSymbol.Close();
-                this.ActiveSymbol = null;
+            if (this.QuoteMonitor != null && !this.QuoteMonitor.IsDisposed) {
+                this.QuoteMonitor.Close();
+                this.QuoteMonitor = null;
                 return;
             }
-            this.ActiveSymbol = new QuoteMonitorForm(this.settings, new Func<List<Instrument>>(this.GetSortedSymbols));
-            this.ActiveSymbol.Show(this);
+            this.QuoteMonitor = new QuoteMonitorForm(this.settings, new Func<List<Instrument>>(this.GetSortedSymbols));
+            this.QuoteMonitor.Show(this);
         }
 
         private ToolStripMenuItem CreateHelpMenu() {

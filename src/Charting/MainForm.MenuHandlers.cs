@@ -269,7 +269,7 @@ namespace Charting
 
             private bool HasToolItem(string name)
             {
-                return Owner.AllToolItems.Any(delegate(ToolStripItem item) { return item.Name == name; });
+                return Owner.DrawToolItems.Any(delegate(ToolStripItem item) { return item.Name == name; });
             }
 
             private static bool IsNamedItemFour(ToolStripItem item)

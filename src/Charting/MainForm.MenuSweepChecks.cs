@@ -99,7 +99,7 @@ total
 }));
 // First throws if no drop-down matches IsNamedDropDown, ending the test with an exception rather
 // than a logged failure.
-System.Windows.Forms.ToolStripDropDownItem dropDownItem = System.Linq.Enumerable.First<System.Windows.Forms.ToolStripDropDownItem>(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripDropDownItem>(this.Owner.AllToolItems), IsNamedDropDown);
+System.Windows.Forms.ToolStripDropDownItem dropDownItem = System.Linq.Enumerable.First<System.Windows.Forms.ToolStripDropDownItem>(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripDropDownItem>(this.Owner.DrawToolItems), IsNamedDropDown);
 string[] actualNames = System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Select<System.Windows.Forms.ToolStripItem, string>(System.Linq.Enumerable.Cast<System.Windows.Forms.ToolStripItem>(dropDownItem.DropDownItems), NameOrSeparator));
 string[] expectedNames = new string[]
 {
@@ -162,7 +162,7 @@ global::Resources.StringTable.GetString283(),
 global::Resources.StringTable.GetString277()
 })
 {
-System.Windows.Forms.ToolStripDropDownItem menuItem = System.Linq.Enumerable.FirstOrDefault<System.Windows.Forms.ToolStripDropDownItem>(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripDropDownItem>(this.Owner.AllToolItems), delegate(System.Windows.Forms.ToolStripDropDownItem candidate)
+System.Windows.Forms.ToolStripDropDownItem menuItem = System.Linq.Enumerable.FirstOrDefault<System.Windows.Forms.ToolStripDropDownItem>(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripDropDownItem>(this.Owner.DrawToolItems), delegate(System.Windows.Forms.ToolStripDropDownItem candidate)
 {
 string targetName = menuName;
 string candidateText = candidate.Text ?? "";
@@ -179,7 +179,7 @@ else
 this.LogEntry(global::Resources.StringTable.aKt() + menuName, false, global::Resources.StringTable.qF());
 }
 }
-this.LogEntry(global::Resources.StringTable.akF(), System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.AllToolItems, IsNamedItemOne) && System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.AllToolItems, IsNamedItemTwo) && System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.AllToolItems, IsNamedItemThree), string.Join(global::Resources.StringTable.fn(), System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Select<System.Windows.Forms.ToolStripItem, string>(this.Owner.AllToolItems, GetItemName))));
+this.LogEntry(global::Resources.StringTable.akF(), System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.DrawToolItems, IsNamedItemOne) && System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.DrawToolItems, IsNamedItemTwo) && System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.DrawToolItems, IsNamedItemThree), string.Join(global::Resources.StringTable.fn(), System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Select<System.Windows.Forms.ToolStripItem, string>(this.Owner.DrawToolItems, GetItemName))));
 // The dictionary indexer throws when the key is absent.
 System.Windows.Forms.ToolStripButton toolStripButton = this.Owner.ButtonsByKey[global::Resources.StringTable.GetString253()];
 this.LogEntry(global::Resources.StringTable.akf() + toolStripButton.Text + global::Resources.StringTable.OI(), toolStripButton.Visible && toolStripButton.Enabled && toolStripButton.DisplayStyle == System.Windows.Forms.ToolStripItemDisplayStyle.ImageAndText && toolStripButton.Text == global::App.Translations.Translate(global::Resources.StringTable.GetString275()) && toolStripButton.Width > 60, global::Resources.StringTable.akG() + toolStripButton.Width);
@@ -198,26 +198,26 @@ List<string> savedDrawOrder = this.Owner.settings.AracCizSira;
 bool savedNewFlag = this.Owner.settings.AracCizYeni243;
 // A new list is assigned here, so the Remove calls below never touch the list saved in
 // savedDrawOrder, which is restored afterwards.
-this.Owner.settings.AracCizSira = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Where<string>(this.Owner.SecondaryKeys, (string ad) => ad != global::Resources.StringTable.GetString151() && ad != global::Resources.StringTable.GetString286() && ad != global::Resources.StringTable.GetString284()));
+this.Owner.settings.AracCizSira = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Where<string>(this.Owner.DrawToolKeys, (string ad) => ad != global::Resources.StringTable.GetString151() && ad != global::Resources.StringTable.GetString286() && ad != global::Resources.StringTable.GetString284()));
 this.Owner.settings.AracCizSira.Remove(global::Resources.StringTable.GetString141());
 this.Owner.settings.AracCizYeni243 = false;
 this.Owner.ReportLayoutSelection();
-this.Owner.ProfileStore();
+this.Owner.RebuildToolStrip();
 // The three names excluded from the order must still exist as tool items after relayout.
 bool ok = System.Linq.Enumerable.All<string>(new string[]
 {
 global::Resources.StringTable.GetString151(),
 global::Resources.StringTable.GetString286(),
 global::Resources.StringTable.GetString284()
-}, HasToolItem) && !System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.AllToolItems, IsNamedItemFour);
+}, HasToolItem) && !System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.DrawToolItems, IsNamedItemFour);
 this.LogEntry(global::Resources.StringTable.akh(), ok, string.Join(global::Resources.StringTable.fn(), this.Owner.settings.AracCizSira.ToArray()));
 this.Owner.settings.AracCizSira.Remove(global::Resources.StringTable.GetString284());
 this.Owner.ReportLayoutSelection();
-this.Owner.ProfileStore();
-this.LogEntry(global::Resources.StringTable.akI(), !System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.AllToolItems, IsNamedItemFive), global::Resources.StringTable.GetString18());
+this.Owner.RebuildToolStrip();
+this.LogEntry(global::Resources.StringTable.akI(), !System.Linq.Enumerable.Any<System.Windows.Forms.ToolStripItem>(this.Owner.DrawToolItems, IsNamedItemFive), global::Resources.StringTable.GetString18());
 this.Owner.settings.AracCizSira = savedDrawOrder;
 this.Owner.settings.AracCizYeni243 = savedNewFlag;
-this.Owner.ProfileStore();
+this.Owner.RebuildToolStrip();
 this.Owner.ApplyToolbarVisibility();
 return this.Owner;
 }

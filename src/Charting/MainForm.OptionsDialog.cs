@@ -20,7 +20,7 @@ namespace Charting {
         /// Builds the settings dialog. Settings are written only after OK, and only inside the
         /// using block.
         /// </summary>
-        private void ShowSettingsDialog2() {
+        private void ShowSettingsDialog() {
             var host = new DialogHost();
             host.Form = new Form {
                 Text = Translations.Translate(StringTable.GetString225()),
@@ -45,7 +45,7 @@ namespace Charting {
                     Text = Translations.Translate(StringTable.GetString717()) + StringTable.GetString401() + this.server.Ad + StringTable.GetString327() +
                            this.server.Url + (this.server.Tenant.Length > 0 ? StringTable.GetString172() + this.server.Tenant + StringTable.GetString174() : StringTable.GetString18()) +
                            StringTable.GetString718() + Translations.Translate(StringTable.GetString719()) + StringTable.GetString401() + this.session.ServerVersion +
-                           StringTable.GetString329() + this.session.UserCode + StringTable.GetString327() + this.AppContext.Title,
+                           StringTable.GetString329() + this.session.UserCode + StringTable.GetString327() + this.Branding.Title,
                 });
                 var t2 = new TabPage(Translations.Translate(StringTable.GetString720()));
                 var tekTik = new CheckBox {

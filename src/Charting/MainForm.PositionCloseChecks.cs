@@ -30,13 +30,13 @@ namespace Charting
 			}
 			public void CaptureFormState()
 			{
-				Log.AppendLine(StringTable.aTN() + (Host.ActiveSymbol != null && !Host.ActiveSymbol.IsDisposed) + StringTable.aTn() + (Host.ActiveSymbol != null ? Host.ActiveSymbol.ItemCount : 0) + StringTable.aTO() + (Host.ActiveSymbol != null ? Host.ActiveSymbol.TopMost : false));
-				if (Host.ActiveSymbol != null)
+				Log.AppendLine(StringTable.aTN() + (Host.QuoteMonitor != null && !Host.QuoteMonitor.IsDisposed) + StringTable.aTn() + (Host.QuoteMonitor != null ? Host.QuoteMonitor.ItemCount : 0) + StringTable.aTO() + (Host.QuoteMonitor != null ? Host.QuoteMonitor.TopMost : false));
+				if (Host.QuoteMonitor != null)
 				{
-					Program.SaveFormScreenshot(Host.ActiveSymbol, BasePath + StringTable.aTo());
+					Program.SaveFormScreenshot(Host.QuoteMonitor, BasePath + StringTable.aTo());
 				}
 				Host.ToggleSymbolWindow();
-				Log.AppendLine(StringTable.aTP() + (Host.ActiveSymbol != null && !Host.ActiveSymbol.IsDisposed));
+				Log.AppendLine(StringTable.aTP() + (Host.QuoteMonitor != null && !Host.QuoteMonitor.IsDisposed));
 			}
 			public void TestListFiltering()
 			{
@@ -407,7 +407,7 @@ namespace Charting
 		}
 		private sealed class DataLoadRequest
 		{
-			public string Path;
+			public string ErrorText;
 			public string Name;
 			public Dictionary<string, object> Parameters;
 			public MainForm Owner;
@@ -420,19 +420,19 @@ namespace Charting
 				{
 					return;
 				}
-				Owner.CurrentFile = Name;
+				Owner.ProfileCode = Name;
 				// With parameters, Theme is cleared and a fresh timestamp and value are taken.
 				// Otherwise only Theme is set to Path and Properties is kept.
 				if (Parameters != null)
 				{
-					Owner.Properties = Parameters;
-					Owner.Theme = null;
-					Owner.Margin = GetUnixTimeMilliseconds();
+					Owner.ProfileData = Parameters;
+					Owner.ProfileError = null;
+					Owner.ProfileLoadedAt = GetUnixTimeMilliseconds();
 					Owner.lastValue = Owner.ReadLatestDouble();
 				}
 				else
 				{
-					Owner.Theme = Path;
+					Owner.ProfileError = ErrorText;
 				}
 				Owner.RefreshListView();
 			}

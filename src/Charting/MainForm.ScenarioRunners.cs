@@ -111,22 +111,22 @@ namespace Charting
                 Host.ShowExpertCatalog();
                 // Manual placement keeps the assigned Location from being replaced by a default
                 // position.
-                Host.Mode.StartPosition = FormStartPosition.Manual;
+                Host.VariableEditor.StartPosition = FormStartPosition.Manual;
                 // A negative X puts the window off screen while it can still be captured in a
                 // screenshot.
-                Host.Mode.Location = new Point(-3000, 100);
-                Log.AppendLine(StringTable.GetString4638() + Host.Mode.Summary() + StringTable.GetString4639());
+                Host.VariableEditor.Location = new Point(-3000, 100);
+                Log.AppendLine(StringTable.GetString4638() + Host.VariableEditor.Summary() + StringTable.GetString4639());
             }
 
             public void Finish()
             {
-                Program.SaveFormScreenshot(Host.Mode, BasePath + StringTable.GetString4640());
+                Program.SaveFormScreenshot(Host.VariableEditor, BasePath + StringTable.GetString4640());
                 double value;
                 GlobalDegiskenler.TryGet(StringTable.GetString1432(), out value);
                 Log.AppendLine(StringTable.GetString4641() + value + StringTable.GetString4642()
                     + GlobalDegiskenler.Var(StringTable.GetString1433()) + StringTable.GetString4643()
-                    + Host.Mode.Summary() + StringTable.GetString4644());
-                Host.Mode.Close();
+                    + Host.VariableEditor.Summary() + StringTable.GetString4644());
+                Host.VariableEditor.Close();
             }
 
             public void RunSearch()
@@ -433,13 +433,13 @@ namespace Charting
                 CancelDialogTimer watcher = new CancelDialogTimer();
                 watcher.Owner = this;
                 watcher.Scenario = Owner;
-                // The watcher timer starts before the dialog opens, because ShowSettingsDialog2
+                // The watcher timer starts before the dialog opens, because ShowSettingsDialog
                 // may block in a modal loop while timer ticks still arrive.
                 watcher.Timer = new Timer { Interval = 900 };
                 watcher.Timer.Tick += watcher.OnTick21;
                 watcher.Timer.Start();
                 Owner.Host.FocusedIndex = StartIndex;
-                Owner.Host.ShowSettingsDialog2();
+                Owner.Host.ShowSettingsDialog();
             }
 
             private sealed class CancelDialogTimer
@@ -488,20 +488,20 @@ namespace Charting
                 if (TickCount == 1)
                 {
                     Host.ShowHistory();
-                    Host.Layout.StartPosition = FormStartPosition.Manual;
-                    Host.Layout.Location = new Point(-3000, 100);
+                    Host.TradeReportWindow.StartPosition = FormStartPosition.Manual;
+                    Host.TradeReportWindow.Location = new Point(-3000, 100);
                     Timer.Interval = 2000;
                     return;
                 }
                 // Unlike the step runners, this writes only the history report to the log file and
                 // then closes the application.
-                StringBuilder report = new StringBuilder(StringTable.GetString4682() + Host.Layout.Text + StringTable.GetString4683());
-                foreach (KeyValuePair<string, string> entry in Host.Layout.metrics)
+                StringBuilder report = new StringBuilder(StringTable.GetString4682() + Host.TradeReportWindow.Text + StringTable.GetString4683());
+                foreach (KeyValuePair<string, string> entry in Host.TradeReportWindow.metrics)
                 {
                     report.AppendLine(StringTable.GetString21() + entry.Key + StringTable.GetString2755() + entry.Value);
                 }
-                Program.SaveFormScreenshot(Host.Layout, BasePath + StringTable.GetString4684());
-                Host.Layout.Close();
+                Program.SaveFormScreenshot(Host.TradeReportWindow, BasePath + StringTable.GetString4684());
+                Host.TradeReportWindow.Close();
                 Timer.Stop();
                 try
                 {
@@ -538,7 +538,7 @@ namespace Charting
                 // Items with a string Tag are left out of every count below.
                 List<ListViewItem> items = Host.FocusedPane.Items.Cast<ListViewItem>().Where(IsNotTagged).ToList();
                 Log.AppendLine(StringTable.GetString4685() + items.Count
-                    + StringTable.GetString4686() + Host.RowsList.Count
+                    + StringTable.GetString4686() + Host.HistoryDeals.Count
                     + StringTable.GetString4687() + items.Count(HasMUStatus)
                     + StringTable.GetString4688() + items.Count(HasMZStatus)
                     + StringTable.GetString4689() + items.Count(HasDefaultStatus));
@@ -567,7 +567,7 @@ namespace Charting
             {
                 HistoryDialogTimer watcher = new HistoryDialogTimer();
                 watcher.Host = this;
-                Log.AppendLine(StringTable.GetString4694() + Host.RowsList.Count
+                Log.AppendLine(StringTable.GetString4694() + Host.HistoryDeals.Count
                     + StringTable.GetString4695() + Host.FocusedPane.Items.Cast<ListViewItem>().Count(IsUntagged));
                 // After 900 ms the watcher captures the dialog once and cancels it.
                 watcher.Timer = new Timer { Interval = 900 };
@@ -582,7 +582,7 @@ namespace Charting
             {
                 // Picks the name with the most rows; on a tie, OrderByDescending is stable, so the
                 // first group encountered wins.
-                IGrouping<string, Dictionary<string, object>> largest = Host.RowsList
+                IGrouping<string, Dictionary<string, object>> largest = Host.HistoryDeals
                     .GroupBy(GetRecordName)
                     .OrderByDescending(CountGroupItems)
                     .FirstOrDefault();
@@ -605,7 +605,7 @@ namespace Charting
             {
                 ChartPanel chart = Host.chartHost2.ActiveDocument;
                 Log.AppendLine(StringTable.GetString4697() + (chart != null ? chart.Settings.Kod : StringTable.GetString239())
-                    + StringTable.GetString4698() + (chart != null && chart.Series2 != null)
+                    + StringTable.GetString4698() + (chart != null && chart.TradeHistoryRows != null)
                     + StringTable.GetString4699() + (chart != null ? chart.HitCount : -1));
                 Program.SaveFormScreenshot(Host, BasePath + StringTable.GetString4700());
             }

@@ -72,10 +72,10 @@ namespace Charting
                 // group, which the check below compares against.
                 var groups = new[]
                 {
-                    new Setting(StringTable.GetString53(), Owner.PrimaryKeys, GetStandardToolOrder, SetStandardToolOrder),
-                    new Setting(StringTable.GetString54(), Owner.QuaternaryKeys, GetProcessToolOrder, SetProcessToolOrder),
-                    new Setting(StringTable.GetString55(), Owner.SecondaryKeys, GetDrawToolOrder, SetDrawToolOrder),
-                    new Setting(StringTable.GetString56(), Owner.TertiaryKeys, GetTimeToolOrder, SetTimeToolOrder)
+                    new Setting(StringTable.GetString53(), Owner.StandardToolKeys, GetStandardToolOrder, SetStandardToolOrder),
+                    new Setting(StringTable.GetString54(), Owner.OperationToolKeys, GetProcessToolOrder, SetProcessToolOrder),
+                    new Setting(StringTable.GetString55(), Owner.DrawToolKeys, GetDrawToolOrder, SetDrawToolOrder),
+                    new Setting(StringTable.GetString56(), Owner.DefaultTimeToolOrder, GetTimeToolOrder, SetTimeToolOrder)
                 };
                 CurrentForm = new PageOrderDialog(groups, Owner.ToolItemsByKey, RefreshAfterSettings) { StartPosition = FormStartPosition.Manual, Location = new Point(Owner.Left + 120, Owner.Top + 90) };
                 CurrentForm.Show(Owner);
@@ -245,7 +245,7 @@ namespace Charting
 
             private void RefreshAfterSettings()
             {
-                Owner.ProfileStore();
+                Owner.RebuildToolStrip();
                 Owner.ApplyToolbarVisibility();
             }
 

@@ -33,7 +33,7 @@ namespace Charting
             ekle(StringTable.GetString284(), context.items.Contains(StringTable.GetString281()) ? StringTable.GetString281() : null);
         }
 
-        private void ProfileStore()
+        private void RebuildToolStrip()
         {
             // Layout stays suspended while every item is removed and the groups are re-added, so
             // the strip lays out once at ResumeLayout.
@@ -42,17 +42,17 @@ namespace Charting
             Action<List<ToolStripItem>, List<string>, List<string>> bin = ApplyToolOrder;
             // Groups are added in this fixed order (standard, operation, draw, time), then the
             // extra items last.
-            bin(PrimaryToolItems, settings.AracStdSira, PrimaryKeys);
-            bin(QuaternaryToolItems, settings.AracIslemSira, QuaternaryKeys);
-            bin(AllToolItems, settings.AracCizSira, SecondaryKeys);
+            bin(StandardToolItems, settings.AracStdSira, StandardToolKeys);
+            bin(OperationToolItems, settings.AracIslemSira, OperationToolKeys);
+            bin(DrawToolItems, settings.AracCizSira, DrawToolKeys);
             // When no time order was saved, the default time keys serve as the order.
-            bin(TertiaryToolItems, settings.AracZamanSira ?? TertiaryKeys, QuinaryKeys);
+            bin(TimeToolItems, settings.AracZamanSira ?? DefaultTimeToolOrder, TimeToolKeys);
             foreach (ToolStripItem mi in ExtraToolItems) toolStrip.Items.Add(mi);
             toolStrip.ResumeLayout();
             // The item set has changed, so whether the strip must wrap is worked out again.
-            StartupArgs();
+            UpdateToolStripWrapping();
         }
-        private void StartupArgs()
+        private void UpdateToolStripWrapping()
         {
             // IsLocked blocks re-entry while the layout style is being switched. Nothing is
             // measured until the handle exists.
@@ -85,12 +85,12 @@ namespace Charting
         private void CustomizeToolbars()
         {
             // Each page has a title, default keys, a getter and a setter. The time page also takes
-            // QuinaryKeys, the same list the rebuild passes for the time group.
+            // TimeToolKeys, the same list the rebuild passes for the time group.
             Setting[] pages = new Setting[] {
-                new Setting(StringTable.GetString53(), PrimaryKeys, GetStandardToolOrder, SaveStandardToolOrder),
-                new Setting(StringTable.GetString54(), QuaternaryKeys, GetOperationToolOrder, SetOperationToolOrder),
-                new Setting(StringTable.GetString55(), SecondaryKeys, GetDrawToolOrder, SetDrawToolOrder),
-                new Setting(StringTable.GetString56(), TertiaryKeys, GetTimeToolOrder, SetTimeToolOrder) { OverrideItems = QuinaryKeys },
+                new Setting(StringTable.GetString53(), StandardToolKeys, GetStandardToolOrder, SaveStandardToolOrder),
+                new Setting(StringTable.GetString54(), OperationToolKeys, GetOperationToolOrder, SetOperationToolOrder),
+                new Setting(StringTable.GetString55(), DrawToolKeys, GetDrawToolOrder, SetDrawToolOrder),
+                new Setting(StringTable.GetString56(), DefaultTimeToolOrder, GetTimeToolOrder, SetTimeToolOrder) { OverrideItems = TimeToolKeys },
             };
             using (PageOrderDialog dialog = new PageOrderDialog(pages, ToolItemsByKey, ReapplyLayout))
                 dialog.ShowDialog(this);
@@ -110,17 +110,17 @@ namespace Charting
         {
             // Each group's visibility follows its own flag. The strip itself is hidden only when
             // all four flags are off.
-            foreach (ToolStripItem mi in PrimaryToolItems) mi.Visible = settings.AracStandart;
-            foreach (ToolStripItem mi in AllToolItems) mi.Visible = settings.AracCizim;
-            foreach (ToolStripItem mi in TertiaryToolItems) mi.Visible = settings.AracZaman;
-            foreach (ToolStripItem mi in QuaternaryToolItems) mi.Visible = settings.AracIslem;
+            foreach (ToolStripItem mi in StandardToolItems) mi.Visible = settings.AracStandart;
+            foreach (ToolStripItem mi in DrawToolItems) mi.Visible = settings.AracCizim;
+            foreach (ToolStripItem mi in TimeToolItems) mi.Visible = settings.AracZaman;
+            foreach (ToolStripItem mi in OperationToolItems) mi.Visible = settings.AracIslem;
             // The four menu check marks mirror the four flags in the order the flags are tested
             // below.
             HelpMenu.Checked = settings.AracStandart; OrdersMenu.Checked = settings.AracCizim; ChartMenu.Checked = settings.AracZaman; AccountMenu.Checked = settings.AracIslem;
             toolStrip.Visible = settings.AracStandart || settings.AracCizim || settings.AracZaman || settings.AracIslem;
             // A visibility change alters the total item width, so wrapping is recalculated before
             // saving.
-            StartupArgs();
+            UpdateToolStripWrapping();
             settings.Save();
         }
         private void ApplyPanelVisibility()
@@ -277,8 +277,8 @@ namespace Charting
             try
             {
                 var parts = new AboutDialogParts();
-                var pic = new PictureBox { Image = AppContext.GetLogo(), SizeMode = PictureBoxSizeMode.Zoom, Bounds = new Rectangle(20, 20, 72, 72) };
-                var l1 = new Label { Text = AppContext.Title, Font = new Font(StringTable.GetString13(), 13, FontStyle.Bold), AutoSize = false, Bounds = new Rectangle(110, 22, 310, 28) };
+                var pic = new PictureBox { Image = Branding.GetLogo(), SizeMode = PictureBoxSizeMode.Zoom, Bounds = new Rectangle(20, 20, 72, 72) };
+                var l1 = new Label { Text = Branding.Title, Font = new Font(StringTable.GetString13(), 13, FontStyle.Bold), AutoSize = false, Bounds = new Rectangle(110, 22, 310, 28) };
                 var l2 = new Label { Text = Master.ProductName + StringTable.GetString325() + Translations.Translate(StringTable.GetString326()) + StringTable.GetString327() + Translations.Translate(StringTable.GetString328()) + StringTable.GetString323() + Application.ProductVersion + StringTable.GetString327() + server.Ad + StringTable.GetString329() + server.Url,
                     AutoSize = false, Bounds = new Rectangle(110, 54, 310, 60), ForeColor = ThemeManager.currentTheme.SecondaryForeColor };
                 parts.CloseButton = new Button { Text = Translations.Translate(StringTable.GetString330()), DialogResult = DialogResult.OK, Bounds = new Rectangle(336, 150, 84, 26) };
@@ -319,7 +319,7 @@ namespace Charting
         private void RunStartupTasks()
         {
             // Both log entries are written before any data loading starts.
-            AddLogEntry(Translations.Translate(StringTable.GetString319()), Master.ProductName + StringTable.GetString323() + Application.ProductVersion + StringTable.GetString332() + AppContext.Title, StringTable.GetString324());
+            AddLogEntry(Translations.Translate(StringTable.GetString319()), Master.ProductName + StringTable.GetString323() + Application.ProductVersion + StringTable.GetString332() + Branding.Title, StringTable.GetString324());
             AddLogEntry(Translations.Translate(StringTable.GetString319()), Environment.OSVersion.VersionString + StringTable.GetString333() + Environment.ProcessorCount + StringTable.GetString334() + Environment.Version, StringTable.GetString324());
             // Session data loads on the thread pool while the remaining steps run on the UI
             // thread.
@@ -567,13 +567,13 @@ namespace Charting
                 shutdown.Owner = host;
                 // One key is removed from the standard order and the toolbar is rebuilt from it
                 // before the order dialog opens.
-                var order = new List<string>(PrimaryKeys);
+                var order = new List<string>(StandardToolKeys);
                 order.Remove(StringTable.GetString240());
                 settings.AracStdSira = order;
-                ProfileStore();
+                RebuildToolStrip();
                 ApplyToolbarVisibility();
                 Setting[] pages = new Setting[] {
-                    new Setting(StringTable.GetString53(), PrimaryKeys, LoadStandardToolOrder, SetStandardToolOrder),
+                    new Setting(StringTable.GetString53(), StandardToolKeys, LoadStandardToolOrder, SetStandardToolOrder),
                 };
                 shutdown.ReportForm = new PageOrderDialog(pages, ToolItemsByKey, ReapplyLayoutAndTheme);
                 // Shown modelessly; a modal dialog would block this method until closed, and the

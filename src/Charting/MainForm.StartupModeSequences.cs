@@ -361,7 +361,7 @@ namespace Charting
                     handlers.SecondTimer = new System.Windows.Forms.Timer { Interval = 2000 };
                     handlers.SecondTimer.Tick += handlers.OnSecondTick;
                     handlers.SecondTimer.Start();
-                    Owner.Owner.ShowSettingsDialog2();
+                    Owner.Owner.ShowSettingsDialog();
                     ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                     // No active chart, or a chart without a context menu, skips the menu capture
                     // only.

@@ -145,7 +145,7 @@ namespace Charting
                     unreadCount++;
                 }
 
-                var item = DockCenter.AddRow(new[] { JsonHelper.GetString(record, StringTable.GetString1317()), AppContext.Title, session.FullUserName, Formatter.FormatDateStringLong(JsonHelper.GetString(record, StringTable.GetString1248())) }, record);
+                var item = DockCenter.AddRow(new[] { JsonHelper.GetString(record, StringTable.GetString1317()), Branding.Title, session.FullUserName, Formatter.FormatDateStringLong(JsonHelper.GetString(record, StringTable.GetString1248())) }, record);
                 item.ImageKey = isRead ? StringTable.GetString756() : StringTable.GetString757();
                 if (!isRead)
                 {
@@ -686,7 +686,7 @@ namespace Charting
                 // The stored order is cleared and saved before the toolbar is reapplied, so the
                 // toolbar rebuilds from defaults.
                 Owner.settings.AracZamanSira = null;
-                Owner.ProfileStore();
+                Owner.RebuildToolStrip();
                 Owner.ApplyToolbarVisibility();
                 foreach (ToolStripItem item in MenuItems)
                 {

@@ -121,14 +121,14 @@ public partial class MainForm : Form
 					Owner.PrimaryPane,
 					Owner.detailList,
 					Owner.DockLeft,
-					Owner.DockRight,
+					Owner.ExposureGrid,
 					Owner.DockTop,
 					Owner.DockBottom,
 					Owner.DockCenter,
 					Owner.DockFloating,
 					Owner.DockHidden,
-					Owner.DockPinned,
-					Owner.DockSpare
+					Owner.ExpertsLogGrid,
+					Owner.JournalGrid
 				};
 				for (int i = 0; i < array.Length; i++)
 				{

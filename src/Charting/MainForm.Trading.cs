@@ -219,7 +219,7 @@ namespace Charting
 				toolStripMenuItem9,
 				CreateSubmenu(StringTable.GetString699(), new ToolStripItem[]
 				{
-					CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), new global::System.EventHandler(this.OnRefreshBrowser))
+					CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), new global::System.EventHandler(this.OnShowHistoryClick))
 				})
 			};
 		}
@@ -424,7 +424,7 @@ namespace Charting
 			{
 				return;
 			}
-			request.Amount = this.chartView.GetPrice(instrument);
+			request.Amount = this.quoteGrid.GetPrice(instrument);
 			request.Name = instrument.DefaultName;
 			// The amount is remembered per name in settings before the request is queued, so it is
 			// kept even if the send later fails.
@@ -460,7 +460,7 @@ namespace Charting
 			this.settings.Save();
 			this.AddLogEntry(Translations.Translate(StringTable.GetString319()), Translations.Translate(StringTable.GetString531()) + StringTable.GetString401() + (enabled ? StringTable.GetString712() : StringTable.GetString711()), StringTable.GetString324());
 			// This repaints the chart so it is drawn with the new setting.
-			this.chartView.Invalidate();
+			this.quoteGrid.Invalidate();
 		}
 
 		private void ShowEditDialog(global::System.Collections.Generic.Dictionary<string, object> record = null)

@@ -60,9 +60,9 @@ namespace Charting
                 MenuItems = items,
                 Owner = this,
             };
-            // Check marks come from the stored order, or from TertiaryKeys when nothing is stored,
+            // Check marks come from the stored order, or from DefaultTimeToolOrder when nothing is stored,
             // read once while the menu is built.
-            var enabled = new List<string>(this.settings.AracZamanSira ?? this.TertiaryKeys);
+            var enabled = new List<string>(this.settings.AracZamanSira ?? this.DefaultTimeToolOrder);
             foreach (var period in TimeFrames.AllPeriodCodes)
             {
                 var toggle = new MenuToggleHandler
@@ -110,9 +110,9 @@ namespace Charting
         public void SetToolChecked(string key, bool isChecked)
         {
             // Works on a copy. The stored list is replaced only by the assignment below. When
-            // nothing is stored yet, TertiaryKeys is the starting order, so the first change saves
+            // nothing is stored yet, DefaultTimeToolOrder is the starting order, so the first change saves
             // a full list.
-            var order = new List<string>(this.settings.AracZamanSira ?? this.TertiaryKeys);
+            var order = new List<string>(this.settings.AracZamanSira ?? this.DefaultTimeToolOrder);
             // Returns without saving when the key is already in the requested state, so repeated
             // clicks do not rewrite the profile.
             if (isChecked == order.Contains(key))
@@ -144,15 +144,15 @@ namespace Charting
             // The order is saved before the toolbar is refreshed, so ApplyToolbarVisibility sees
             // the new order.
             this.settings.AracZamanSira = order;
-            this.ProfileStore();
+            this.RebuildToolStrip();
             this.ApplyToolbarVisibility();
         }
 
         public List<string> ToolItemNames()
         {
-            // Keys are listed in TertiaryToolItems order, skipping items that fail
+            // Keys are listed in TimeToolItems order, skipping items that fail
             // IsVisibleExpertItem.
-            return TertiaryToolItems.Where(IsVisibleExpertItem).Select(GetItemKey).ToList();
+            return TimeToolItems.Where(IsVisibleExpertItem).Select(GetItemKey).ToList();
         }
 
         private void BeginPlacement(ChartPanel chart, char firstChar)
