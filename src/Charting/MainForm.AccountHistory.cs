@@ -20,7 +20,7 @@ namespace Charting
             var accumulator = new Accumulator();
             accumulator.Totals = new Dictionary<string, double>();
             accumulator.Keys = new List<string>();
-            Action<string, double> add = accumulator.Add2;
+            Action<string, double> add = accumulator.Add;
             if (StateMap != null)
             {
                 // Without a StateMap nothing is added, and the list below is still cleared,
@@ -126,7 +126,7 @@ namespace Charting
             var handler = new ActionHandler2();
             handler.Callback = action;
             var item = new ToolStripMenuItem(Translations.Translate(text)) {Tag = true};
-            item.Click += handler.Invoke2;
+            item.Click += handler.Invoke;
             List<ToolStripMenuItem> items;
             // Items sharing a key form one group and are checked or unchecked together. A repeated
             // key appends to the group rather than replacing it.

@@ -356,7 +356,7 @@ namespace Charting
             kurucu.Offset = -1;
             // Offset is set to -1 before the 9 s timer starts.
             kurucu.StepTimer = new Timer { Interval = 9000 };
-            kurucu.StepTimer.Tick += kurucu.OnTick25;
+            kurucu.StepTimer.Tick += kurucu.OnTimerTick;
             kurucu.StepTimer.Start();
         }
 

@@ -125,7 +125,7 @@ namespace Charting
         /// <summary>
         /// Queues the call on the interface thread without waiting for it to run.
         /// </summary>
-        private void PostToUi(string symbol, string fromDate, string toDate) { DeferredCall call = new DeferredCall(); call.Symbol5 = symbol; call.FromDate = fromDate; call.ToDate = toDate; call.Owner = this; UiDispatch.BeginInvokeSafe(this, call.Run); }
+        private void PostToUi(string symbol, string fromDate, string toDate) { DeferredCall call = new DeferredCall(); call.Symbol = symbol; call.FromDate = fromDate; call.ToDate = toDate; call.Owner = this; UiDispatch.BeginInvokeSafe(this, call.Run); }
         private void OnFileChanged(object sender, System.IO.FileSystemEventArgs e) { StartDebounceTimer(); }
         private void OnFileRenamed(object sender, System.IO.RenamedEventArgs e) { StartDebounceTimer(); }
         private static bool ContainsSearchTerm(string text) { return text.Contains(Resources.StringTable.NY()); }

@@ -412,11 +412,11 @@ namespace Charting {
         }
 
         private sealed class SymbolMenuBinder {
-            public string Symbol3;
+            public string Symbol;
             public MainForm Host;
 
             public void OnClick(object sender, EventArgs e) {
-                Host.SetActiveTimeframe(Symbol3);
+                Host.SetActiveTimeframe(Symbol);
             }
         }
 
@@ -791,11 +791,11 @@ namespace Charting {
         }
 
         private sealed class SymbolMatcher {
-            public string Symbol4;
+            public string Symbol;
 
             public bool Matches(Instrument item) {
                 // Names match regardless of case, using an ordinal comparison.
-                return string.Equals(item.Name, Symbol4, StringComparison.OrdinalIgnoreCase);
+                return string.Equals(item.Name, Symbol, StringComparison.OrdinalIgnoreCase);
             }
         }
 

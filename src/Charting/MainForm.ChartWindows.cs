@@ -254,7 +254,7 @@ namespace Charting
                 charts = new List<ZalvaRa.Terminal.GrafikAyar>();
                 foreach (string code in new[] { Resources.StringTable.GetString604(), Resources.StringTable.GetString605(), Resources.StringTable.GetString606(), Resources.StringTable.GetString607() })
                 {
-                    SymbolMatcher matcher = new SymbolMatcher { Symbol4 = code };
+                    SymbolMatcher matcher = new SymbolMatcher { Symbol = code };
                     global::App.Instrument found; lock (itemCatalog.SyncRoot) found = itemCatalog.SortedInstruments.FirstOrDefault(matcher.Matches);
                     if (found != null) charts.Add(new ZalvaRa.Terminal.GrafikAyar { Kod = found.DefaultName, Tf = Resources.StringTable.FX() });
                 }

@@ -19,7 +19,7 @@ namespace Charting
                 // repeat call.
                 var d = Owner.LastMessage;
 
-                Owner.LastMessage = Symbol2.StartsWith(StringTable.dT()) ? StringTable.dT() : StringTable.GetString165();
+                Owner.LastMessage = Symbol.StartsWith(StringTable.dT()) ? StringTable.dT() : StringTable.GetString165();
 
                 // A reload happens only on a switch from the GetString165 value to the
                 // dT value, and only when ListItemsByKey has entries.
@@ -30,7 +30,7 @@ namespace Charting
 
                 if (d != Owner.LastMessage)
                 {
-                    Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.server.Ad + StringTable.GetString645() + (Owner.LastMessage == StringTable.dT() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol2.Length > 8 ? StringTable.GetString325() + Symbol2 : StringTable.GetString18())), Owner.LastMessage == StringTable.dT() ? StringTable.GetString324() : StringTable.GetString409());
+                    Owner.AddLogEntry(Translations.Translate(StringTable.GetString1313()), StringTable.GetString644() + Owner.session.server.Ad + StringTable.GetString645() + (Owner.LastMessage == StringTable.dT() ? Translations.Translate(StringTable.GetString3881()) : Translations.Translate(StringTable.GetString3880()) + (Symbol.Length > 8 ? StringTable.GetString325() + Symbol : StringTable.GetString18())), Owner.LastMessage == StringTable.dT() ? StringTable.GetString324() : StringTable.GetString409());
 
                     if (Owner.IsBusy)
                     {

@@ -164,12 +164,12 @@ namespace Charting
         {
             Outline = new NavigationPanel(Branding.Company) { Dock = DockStyle.Fill };
             Outline.InfoBar.AddCloseHandler(new Action(CollapseNavigation));
-            Outline.PageActivated += DictionaryHelper;
-            Outline.FolderActivated += FormatHelper;
-            Outline.ItemActivated += OpenPath;
-            Outline.FileActivated += OpenFolderItem;
-            Outline.ArchiveExpanding += ReloadPending;
-            Outline.ProfileActivated += OpenSearch;
+            Outline.PageActivated += OnNavigatorPageActivated;
+            Outline.FolderActivated += OnNavigatorFolderActivated;
+            Outline.ItemActivated += OnNavigatorItemActivated;
+            Outline.FileActivated += OnNavigatorFileActivated;
+            Outline.ArchiveExpanding += OnArchiveExpanding;
+            Outline.ProfileActivated += OnNavigatorProfileActivated;
             Outline.NavTree.ContextMenuStrip = CreateContextMenu();
             // Panel2 keeps its height when the split is resized, so the navigator does not grow
             // with the window.
@@ -177,7 +177,7 @@ namespace Charting
             SplitView.Panel1.Controls.Add(LeftPanel);
             SplitView.Panel2.Controls.Add(Outline);
             SplitView.SplitterMoved += new SplitterEventHandler(OnSplitterMoved);
-            SplitView.SizeChanged += OnSettingsClick;
+            SplitView.SizeChanged += OnSplitViewSizeChanged;
             return SplitView;
         }
 
@@ -220,8 +220,8 @@ namespace Charting
             var durum = new ContextMenuState();
             durum.Owner = this;
             var m = new ContextMenuStrip();
-            durum.SelectionMenu = CreateMenuItem("Uzman Aç...", Keys.None, OnPasteClick);
-            durum.ClearMenu = CreateMenuItem("Algo Aç/Kapat", Keys.None, OnCopyClick);
+            durum.AttachExpertItem = CreateMenuItem("Uzman Aç...", Keys.None, OnAttachExpertClick);
+            durum.ToggleAlgoItem = CreateMenuItem("Algo Aç/Kapat", Keys.None, OnToggleAlgoClick);
             durum.EditMenu = CreateMenuItem("Test", Keys.None, OnOpenRecordClick);
             durum.DeleteMenu = CreateMenuItem("Yenile", Keys.None, OnOpenInNewWindowClick);
             var yeni = CreateMenuItem("Yeni Uzman Ekle", Keys.None, OnNewClick);
@@ -229,7 +229,7 @@ namespace Charting
             var kaldir = CreateMenuItem("Navigator Panelden Kaldır", Keys.None, OnExportClick);
             var ac = CreateMenuItem(StringTable.mQ(), Keys.None, OnOpenFolderClick);
             var klasor = CreateMenuItem("Klasoru Goster...", Keys.None, OnPrintClick);
-            m.Items.AddRange(new ToolStripItem[] { durum.SelectionMenu, durum.ClearMenu, durum.EditMenu, durum.DeleteMenu, CreateSeparator(), yeni, durdur, kaldir, CreateSeparator(), ac, klasor });
+            m.Items.AddRange(new ToolStripItem[] { durum.AttachExpertItem, durum.ToggleAlgoItem, durum.EditMenu, durum.DeleteMenu, CreateSeparator(), yeni, durdur, kaldir, CreateSeparator(), ac, klasor });
             // The four menus kept in durum are the ones UpdateMenus can change on each opening.
             // The others stay as built.
             m.Opening += durum.UpdateMenus;

@@ -77,7 +77,7 @@ namespace Charting
 
         private void OnConnectionStateChanged(string state)
         {
-            var handler = new ModeSwitchHandler { Owner = this, Symbol2 = state ?? StringTable.GetString18() };
+            var handler = new ModeSwitchHandler { Owner = this, Symbol = state ?? StringTable.GetString18() };
             UiDispatch.BeginInvokeSafe(this, handler.Apply);
         }
 

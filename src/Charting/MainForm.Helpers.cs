@@ -196,7 +196,7 @@ namespace Charting
             public List<string> Keys;
             public Dictionary<string, double> AbsoluteTotals;
 
-            public void Add2(string key, double value)
+            public void Add(string key, double value)
             {
                 // Null or empty keys are ignored and never appear in Keys.
                 if (string.IsNullOrEmpty(key))
@@ -236,7 +236,7 @@ namespace Charting
         {
             public Action Callback;
 
-            public void Invoke2(object sender, EventArgs e)
+            public void Invoke(object sender, EventArgs e)
             {
                 Callback();
             }
@@ -481,8 +481,8 @@ namespace Charting
 
         private sealed class ContextMenuState
         {
-            public ToolStripMenuItem SelectionMenu;
-            public ToolStripMenuItem ClearMenu;
+            public ToolStripMenuItem AttachExpertItem;
+            public ToolStripMenuItem ToggleAlgoItem;
             public ToolStripMenuItem EditMenu;
             public ToolStripMenuItem DeleteMenu;
             public MainForm Owner;
@@ -496,10 +496,10 @@ namespace Charting
                 bool hasSecond = Owner.Outline.GetSelectedFolderPath() != null;
                 bool hasThird = Owner.Outline.GetSelectedPagePath() != null;
                 EditMenu.Enabled = DeleteMenu.Enabled = hasFirst || hasSecond || hasThird;
-                SelectionMenu.Visible = !hasSecond;
-                SelectionMenu.Enabled = (hasFirst || hasThird) && Owner.chartHost2.ActiveDocument != null;
-                ClearMenu.Visible = hasSecond;
-                ClearMenu.Enabled = hasSecond && Owner.chartHost2.ActiveDocument != null;
+                AttachExpertItem.Visible = !hasSecond;
+                AttachExpertItem.Enabled = (hasFirst || hasThird) && Owner.chartHost2.ActiveDocument != null;
+                ToggleAlgoItem.Visible = hasSecond;
+                ToggleAlgoItem.Enabled = hasSecond && Owner.chartHost2.ActiveDocument != null;
             }
         }
 

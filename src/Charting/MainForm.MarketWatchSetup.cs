@@ -41,7 +41,7 @@ namespace Charting {
                 step.Exporter = exporter;
                 step.Name = ev;
                 exporter.Queue.Enqueue(step.Run);
-                exporter.Queue.Enqueue(step.Close2);
+                exporter.Queue.Enqueue(step.Close);
             }
             var input = new InputSimulator();
             input.Exporter = exporter;
@@ -55,10 +55,10 @@ namespace Charting {
                 ekle.Exporter = exporter;
                 ekle.Name = hs;
                 exporter.Queue.Enqueue(ekle.Run);
-                exporter.Queue.Enqueue(ekle.Close3);
+                exporter.Queue.Enqueue(ekle.Close);
             }
             exporter.Timer = new Timer { Interval = 1800 };
-            exporter.Timer.Tick += exporter.OnTick18;
+            exporter.Timer.Tick += exporter.OnTimerTick;
             exporter.Delay = new Timer { Interval = 5000 };
             exporter.Delay.Tick += exporter.OnDelayElapsed;
             // Only Delay is started here, after 5000 ms. Timer, at 1800 ms, is wired up but not

@@ -783,7 +783,7 @@ namespace Charting
 
         private sealed partial class ModeSwitchHandler
         {
-            public string Symbol2;
+            public string Symbol;
             public MainForm Owner;
         }
     }

@@ -215,13 +215,13 @@ namespace Charting
 		}
 		private sealed class DeferredCall
 		{
-			public string Symbol5;
+			public string Symbol;
 			public string FromDate;
 			public string ToDate;
 			public MainForm Owner;
 			public void Run()
 			{
-				Owner.AddLogEntry(Symbol5, FromDate, ToDate);
+				Owner.AddLogEntry(Symbol, FromDate, ToDate);
 			}
 		}
 		private sealed class FileEvalContext

@@ -104,7 +104,7 @@ namespace Charting
             runner.AddStep(runner.SaveReport);
             runner.AddStep(runner.Cleanup);
             runner.Timer = runner.StepTimer = new Timer { Interval = 6000 };
-            runner.Timer.Tick += runner.OnTick19;
+            runner.Timer.Tick += runner.OnTimerTick;
             runner.Timer.Start();
         }
 
@@ -125,7 +125,7 @@ namespace Charting
             runner.AddStep(runner.WriteSelection);
             runner.AddStep(runner.RestoreSettings);
             runner.Timer = new Timer { Interval = 6000 };
-            runner.Timer.Tick += runner.OnTick23;
+            runner.Timer.Tick += runner.OnTimerTick;
             runner.Timer.Start();
         }
 
@@ -136,7 +136,7 @@ namespace Charting
         {
             var writer = new ResultWindowWriter { Host = this, BasePath = TestOutputFolder() };
             writer.Timer = new Timer { Interval = 6000 };
-            writer.Timer.Tick += writer.OnTick22;
+            writer.Timer.Tick += writer.OnTimerTick;
             writer.Timer.Start();
         }
 
@@ -152,7 +152,7 @@ namespace Charting
             runner.AddStep(runner.RunAlgorithmTest);
             runner.AddStep(runner.RestoreSettings);
             runner.Timer = new Timer { Interval = 6000 };
-            runner.Timer.Tick += runner.OnTick20;
+            runner.Timer.Tick += runner.OnTimerTick;
             runner.Timer.Start();
         }
 

@@ -203,7 +203,7 @@ namespace Charting
                 StepTimer.Stop();
             }
 
-            public void OnTick19(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 // Every tick after the first waits 3000 ms, whatever interval the timer was
                 // created with.
@@ -377,7 +377,7 @@ namespace Charting
                 Host.DataCache(Settings.Item10());
             }
 
-            public void OnTick20(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 // Same stepping scheme as OnTick19, but with 2500 ms between steps.
                 Timer.Interval = 2500;
@@ -436,7 +436,7 @@ namespace Charting
                 // The watcher timer starts before the dialog opens, because ShowSettingsDialog
                 // may block in a modal loop while timer ticks still arrive.
                 watcher.Timer = new Timer { Interval = 900 };
-                watcher.Timer.Tick += watcher.OnTick21;
+                watcher.Timer.Tick += watcher.OnTimerTick;
                 watcher.Timer.Start();
                 Owner.Host.FocusedIndex = StartIndex;
                 Owner.Host.ShowSettingsDialog();
@@ -448,7 +448,7 @@ namespace Charting
                 public MailScenarioRunner Scenario;
                 public Timer Timer;
 
-                public void OnTick21(object sender, EventArgs e)
+                public void OnTimerTick(object sender, EventArgs e)
                 {
                     // One-shot: there is no retry if the dialog has not appeared within 900 ms.
                     Timer.Stop();
@@ -480,7 +480,7 @@ namespace Charting
             public int TickCount;
             public MainForm Host;
 
-            public void OnTick22(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 TickCount++;
                 // The first tick only opens the history window; the report and screenshot are
@@ -571,7 +571,7 @@ namespace Charting
                     + StringTable.GetString4695() + Host.FocusedPane.Items.Cast<ListViewItem>().Count(IsUntagged));
                 // After 900 ms the watcher captures the dialog once and cancels it.
                 watcher.Timer = new Timer { Interval = 900 };
-                watcher.Timer.Tick += watcher.OnTick24;
+                watcher.Timer.Tick += watcher.OnTimerTick;
                 watcher.Timer.Start();
                 Host.ShowDateRangeDialog();
                 Host.settings.GecmisDonem = StringTable.GetString684();
@@ -624,7 +624,7 @@ namespace Charting
                 Host.ToggleListViews();
             }
 
-            public void OnTick23(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 // Same stepping scheme as OnTick19, with 3000 ms between steps.
                 Timer.Interval = 3000;
@@ -701,7 +701,7 @@ namespace Charting
                 public HistoryScenarioRunner Host;
                 public Timer Timer;
 
-                public void OnTick24(object sender, EventArgs e)
+                public void OnTimerTick(object sender, EventArgs e)
                 {
                     Timer.Stop();
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(IsTargetForm);

@@ -483,7 +483,7 @@ namespace Charting
                 shots.Log = new StringBuilder();
                 shots.Preview = null;
                 shots.Step = 0;
-                shots.Timer = new Timer { Interval = 5000 }; shots.Timer.Tick += shots.OnTick3; shots.Timer.Start();
+                shots.Timer = new Timer { Interval = 5000 }; shots.Timer.Tick += shots.OnTimerTick; shots.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString363())
@@ -493,14 +493,14 @@ namespace Charting
                 dialogCapture.Timer = new Timer { Interval = 5000 };
                 dialogCapture.Dialog = null;
                 dialogCapture.Step = 0;
-                dialogCapture.Timer.Tick += dialogCapture.OnTick4; dialogCapture.Timer.Start();
+                dialogCapture.Timer.Tick += dialogCapture.OnTimerTick; dialogCapture.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString364())
             {
                 var state = new StateExportHandler();
                 state.Owner = host;
-                state.Timer = new Timer { Interval = 5000 }; state.Timer.Tick += state.OnTick5; state.Timer.Start();
+                state.Timer = new Timer { Interval = 5000 }; state.Timer.Tick += state.OnTimerTick; state.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString365())
@@ -508,7 +508,7 @@ namespace Charting
                 var terminal = new TerminalTestSequence();
                 terminal.Owner = host;
                 terminal.OutputPrefix = (Program.TestArgA ?? StringTable.GetString366()).Replace(StringTable.GetString164(), StringTable.GetString18());
-                terminal.Timer = new Timer { Interval = 5000 }; terminal.Timer.Tick += terminal.OnTick6; terminal.Timer.Start();
+                terminal.Timer = new Timer { Interval = 5000 }; terminal.Timer.Tick += terminal.OnTimerTick; terminal.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString367())
@@ -517,7 +517,7 @@ namespace Charting
                 menuCapture.Owner = host;
                 menuCapture.OutputPrefix = (Program.TestArgA ?? StringTable.GetString368()).Replace(StringTable.GetString164(), StringTable.GetString18());
                 menuCapture.Step = 0;
-                menuCapture.Timer = new Timer { Interval = 5000 }; menuCapture.Timer.Tick += menuCapture.OnTick7; menuCapture.Timer.Start();
+                menuCapture.Timer = new Timer { Interval = 5000 }; menuCapture.Timer.Tick += menuCapture.OnTimerTick; menuCapture.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString369())
@@ -529,7 +529,7 @@ namespace Charting
                 latency.Counter = 0;
                 // The counter increment is queued on the session before the timer starts.
                 session.AddTokenRefreshedListener(latency.IncrementCounter);
-                latency.Timer = new Timer { Interval = 5000 }; latency.Timer.Tick += latency.OnTick8; latency.Timer.Start();
+                latency.Timer = new Timer { Interval = 5000 }; latency.Timer.Tick += latency.OnTimerTick; latency.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString371())
@@ -540,7 +540,7 @@ namespace Charting
                 contextMenu.OutputPrefix = (Program.TestArgA ?? StringTable.GetString372()).Replace(StringTable.GetString164(), StringTable.GetString18());
                 contextMenu.Timer = new Timer { Interval = 4000 };
                 contextMenu.Step = 0;
-                contextMenu.Timer.Tick += contextMenu.OnTick10; contextMenu.Timer.Start();
+                contextMenu.Timer.Tick += contextMenu.OnTimerTick; contextMenu.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString373())
@@ -551,14 +551,14 @@ namespace Charting
                 settings.TekTikOnay = true;
                 settings.TekTik = false;
                 ToggleSingleClickMode();
-                benchmark.Timer = new Timer { Interval = 3500 }; benchmark.Timer.Tick += benchmark.OnTick12; benchmark.Timer.Start();
+                benchmark.Timer = new Timer { Interval = 3500 }; benchmark.Timer.Tick += benchmark.OnTimerTick; benchmark.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString374())
             {
                 var statusDump = new StatusDumpSequence();
                 statusDump.Owner = host;
-                statusDump.Timer = new Timer { Interval = 4000 }; statusDump.Timer.Tick += statusDump.OnTick14; statusDump.Timer.Start();
+                statusDump.Timer = new Timer { Interval = 4000 }; statusDump.Timer.Tick += statusDump.OnTimerTick; statusDump.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString375())
@@ -579,7 +579,7 @@ namespace Charting
                 // Shown modelessly; a modal dialog would block this method until closed, and the
                 // timer would not start.
                 shutdown.ReportForm.Show(this);
-                shutdown.Timer = new Timer { Interval = 1500 }; shutdown.Timer.Tick += shutdown.OnTick16; shutdown.Timer.Start();
+                shutdown.Timer = new Timer { Interval = 1500 }; shutdown.Timer.Tick += shutdown.OnTimerTick; shutdown.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString376())
@@ -588,7 +588,7 @@ namespace Charting
                 forced.Owner = host;
                 try { DropDownButton.ShowDropDown(); }
                 catch (Exception ex) { Program.LogException(ex); }
-                forced.Timer = new Timer { Interval = 4000 }; forced.Timer.Tick += forced.OnTick17; forced.Timer.Start();
+                forced.Timer = new Timer { Interval = 4000 }; forced.Timer.Tick += forced.OnTimerTick; forced.Timer.Start();
                 return;
             }
             if (mode == StringTable.GetString377())

@@ -35,7 +35,7 @@ namespace Charting
             /// uses the timer's starting interval, and every later tick comes 2500 ms after the one
             /// before.
             /// </summary>
-            public void OnTick3(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 Step++;
                 if (Step == 1)
@@ -113,7 +113,7 @@ namespace Charting
             public Form Dialog;
             public int Step;
 
-            public void OnTick4(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 Step++;
                 if (Step == 1)
@@ -183,7 +183,7 @@ namespace Charting
             public SessionHost Owner;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick5(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 // Stopped first so the export runs only once.
                 Timer.Stop();
@@ -216,7 +216,7 @@ namespace Charting
             public string OutputPrefix;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick6(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 TerminalTestContext context = new TerminalTestContext();
                 context.Parent = this;
@@ -332,7 +332,7 @@ namespace Charting
             public int Step;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick7(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 Step++;
                 if (Step == 1)
@@ -473,7 +473,7 @@ namespace Charting
                 Interlocked.Increment(ref Counter);
             }
 
-            public void OnTick8(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 LatencyWorker worker = new LatencyWorker();
                 worker.Parent = this;
@@ -515,7 +515,7 @@ namespace Charting
                     Owner.Owner.ChangeChartTimeframe(worker.CurrentTerminal, worker.CurrentTerminal.Settings.Tf);
                 }
                 worker.Timer = new System.Windows.Forms.Timer { Interval = 4000 };
-                worker.Timer.Tick += worker.OnTick9;
+                worker.Timer.Tick += worker.OnTimerTick;
                 worker.Timer.Start();
             }
 
@@ -559,7 +559,7 @@ namespace Charting
                     }
                 }
 
-                public void OnTick9(object sender, EventArgs e)
+                public void OnTimerTick(object sender, EventArgs e)
                 {
                     Timer.Stop();
                     // -1 marks a missing chart or series, so it is not confused with an empty
@@ -591,7 +591,7 @@ namespace Charting
             public System.Windows.Forms.Timer Timer;
             public int Step;
 
-            public void OnTick10(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 ChartPanel chart = Owner.Owner.chartHost2.ActiveDocument;
                 Step++;
@@ -653,7 +653,7 @@ namespace Charting
                         // handler until it closes, but this timer still ticks inside the dialog's
                         // message loop.
                         handler.Timer = new System.Windows.Forms.Timer { Interval = 1500 };
-                        handler.Timer.Tick += handler.OnTick11;
+                        handler.Timer.Tick += handler.OnTimerTick;
                         handler.Timer.Start();
                         chart.SimulateClick(MouseButtons.Left, true, chart.GetCenter());
                         return;
@@ -713,7 +713,7 @@ namespace Charting
                 public SessionHost Owner;
                 public System.Windows.Forms.Timer Timer;
 
-                public void OnTick11(object sender, EventArgs e)
+                public void OnTimerTick(object sender, EventArgs e)
                 {
                     Timer.Stop();
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(IsAppForm);
@@ -743,7 +743,7 @@ namespace Charting
             public SessionHost Owner;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick12(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 BenchmarkCloseHandler closer = new BenchmarkCloseHandler();
                 closer.Parent = this;
@@ -800,7 +800,7 @@ namespace Charting
                 {
                 }
                 closer.Timer = new System.Windows.Forms.Timer { Interval = 2500 };
-                closer.Timer.Tick += closer.OnTick13;
+                closer.Timer.Tick += closer.OnTimerTick;
                 closer.Timer.Start();
             }
 
@@ -810,7 +810,7 @@ namespace Charting
                 public SessionHost Owner;
                 public System.Windows.Forms.Timer Timer;
 
-                public void OnTick13(object sender, EventArgs e)
+                public void OnTimerTick(object sender, EventArgs e)
                 {
                     Timer.Stop();
                     Owner.Owner.Close();
@@ -823,7 +823,7 @@ namespace Charting
             public SessionHost Owner;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick14(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 StatusCloseHandler closer = new StatusCloseHandler();
                 closer.Parent = this;
@@ -841,7 +841,7 @@ namespace Charting
                 {
                 }
                 closer.Timer = new System.Windows.Forms.Timer { Interval = 2500 };
-                closer.Timer.Tick += closer.OnTick15;
+                closer.Timer.Tick += closer.OnTimerTick;
                 closer.Timer.Start();
             }
 
@@ -851,7 +851,7 @@ namespace Charting
                 public SessionHost Owner;
                 public System.Windows.Forms.Timer Timer;
 
-                public void OnTick15(object sender, EventArgs e)
+                public void OnTimerTick(object sender, EventArgs e)
                 {
                     Timer.Stop();
                     Owner.Owner.Close();
@@ -865,7 +865,7 @@ namespace Charting
             public PageOrderDialog ReportForm;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick16(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 Timer.Stop();
                 if (Program.TestArgA != null)
@@ -885,7 +885,7 @@ namespace Charting
             public SessionHost Owner;
             public System.Windows.Forms.Timer Timer;
 
-            public void OnTick17(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 Timer.Stop();
                 // A failed screenshot is swallowed so Close is always reached.

@@ -287,32 +287,32 @@ namespace Charting
             ApplyPanelVisibility();
         }
 
-        private void DictionaryHelper(string name)
+        private void OnNavigatorPageActivated(string name)
         {
             EditExpertSettings(chartHost2.ActiveDocument, name);
         }
 
-        private void FormatHelper(string name)
+        private void OnNavigatorFolderActivated(string name)
         {
             RunExpert(chartHost2.ActiveDocument, name);
         }
 
-        private void OpenPath(string name)
+        private void OnNavigatorItemActivated(string name)
         {
             OpenDisplaySettingsByName(name);
         }
 
-        private void OpenFolderItem(string path)
+        private void OnNavigatorFileActivated(string path)
         {
             LoadGraphicFile(chartHost2.ActiveDocument, path);
         }
 
-        private void ReloadPending()
+        private void OnArchiveExpanding()
         {
             StartBackgroundWork();
         }
 
-        private void OpenSearch(string text)
+        private void OnNavigatorProfileActivated(string text)
         {
             QueueReport(text);
         }
@@ -331,7 +331,7 @@ namespace Charting
             settings.NavYukseklik = SplitView.Height - SplitView.SplitterDistance - SplitView.SplitterWidth;
         }
 
-        private void OnSettingsClick(object sender, EventArgs e)
+        private void OnSplitViewSizeChanged(object sender, EventArgs e)
         {
             ApplySplitterLayout();
         }
@@ -342,7 +342,7 @@ namespace Charting
             ApplyPanelVisibility();
         }
 
-        private void OnPasteClick(object sender, EventArgs e)
+        private void OnAttachExpertClick(object sender, EventArgs e)
         {
             // A selected file takes precedence. The page path is consulted only when no file is
             // selected.
@@ -359,7 +359,7 @@ namespace Charting
             }
         }
 
-        private void OnCopyClick(object sender, EventArgs e)
+        private void OnToggleAlgoClick(object sender, EventArgs e)
         {
             var folderPath = Outline.GetSelectedFolderPath();
             if (folderPath != null)

@@ -83,7 +83,7 @@ public partial class MainForm : Form
 		/// screenshots the result of the previous entry, then runs the next one 1500 ms later.
 		/// After the last entry has been captured the report is written and the main window closes.
 		/// </summary>
-		public void OnTick25(object sender, EventArgs e)
+		public void OnTimerTick(object sender, EventArgs e)
 		{
 			if (Offset >= 0)
 			{

@@ -575,7 +575,7 @@ namespace Charting
                 var aktif = this.Lookup(StringTable.HL()) ?? this.Lookup(StringTable.fQ());
                 this.Current = Owner.OpenOrderWindow(aktif, StringTable.gq());
             }
-            public void OnTick18(object sender, EventArgs e)
+            public void OnTimerTick(object sender, EventArgs e)
             {
                 // An empty queue ends the run: the timer stops, the log is saved a last time and
                 // the window closes.
@@ -630,7 +630,7 @@ namespace Charting
                 Exporter.Current = Exporter.Owner.OpenOrderWindow(instrument, StringTable.gq());
             }
 
-            public void Close2()
+            public void Close()
             {
                 // Skips a window that was never opened or is already closed.
                 if (Exporter.Current != null && !Exporter.Current.IsDisposed)
@@ -699,7 +699,7 @@ namespace Charting
                 Exporter.Current = Exporter.Owner.OpenOrderWindowForRow(cw, StringTable.nL());
             }
 
-            public void Close3()
+            public void Close()
             {
                 if (Exporter.Current != null && !Exporter.Current.IsDisposed)
                 {
