@@ -28,10 +28,10 @@ namespace App
         private readonly object syncRoot=new object();
         private Action<string> sessionEndedHandlers; private Action tokenRefreshedHandlers;
 
-        public ApiSession(ZalvaRa.Terminal.TSunucu z)
+        public ApiSession(ZalvaRa.Terminal.TSunucu serverEntry)
         {
-            server = z;
-            apiClient = new ApiClient(z.Url, z.Tenant);
+            server = serverEntry;
+            apiClient = new ApiClient(serverEntry.Url, serverEntry.Tenant);
             // Called on an unauthorized response. Returning true tells the client a retry is
             // worthwhile. The login path itself is excluded so a failed sign-in cannot recurse
             // into re-login. A payload with the specific code ends the session outright.
@@ -66,8 +66,8 @@ namespace App
             try{
                 string js = (apiClient.SessionToken??StringTable.GetString18()).Split('.')[0].Replace('-','+').Replace('_','/');
                 while(js.Length%4!=0) js+=StringTable.np();
-                var ab=JsonHelper.AsDictionary(new JavaScriptSerializer().DeserializeObject(Encoding.UTF8.GetString(Convert.FromBase64String(js))));
-                return (long)JsonHelper.GetDouble(ab,StringTable.agO());
+                var claims=JsonHelper.AsDictionary(new JavaScriptSerializer().DeserializeObject(Encoding.UTF8.GetString(Convert.FromBase64String(js))));
+                return (long)JsonHelper.GetDouble(claims,StringTable.agO());
             }catch{return 0;}
         }
         /// <summary>
@@ -75,25 +75,25 @@ namespace App
         /// the caller saw fail. If the current token already differs, another thread refreshed it
         /// and the caller can simply retry.
         /// </summary>
-        public bool RefreshSession(string z)
+        public bool RefreshSession(string failedToken)
         {
             lock(syncRoot)
             {
                 if(sessionEnded || loginUser==null) return false;
-                if(z!=null && apiClient.SessionToken!=z) return true;
+                if(failedToken!=null && apiClient.SessionToken!=failedToken) return true;
                 // With no token given, a refresh within the last 15 seconds (150,000,000 ticks) is
                 // treated as still valid.
-                if(z==null && lastRefreshTicks!=0 && (DateTime.UtcNow.Ticks-lastRefreshTicks)<150000000L) return true;
+                if(failedToken==null && lastRefreshTicks!=0 && (DateTime.UtcNow.Ticks-lastRefreshTicks)<150000000L) return true;
                 // A one-time code cannot be replayed, so the session ends instead of re-logging
                 // in.
                 if(usesOneTimeCode) { EndSession(Translations.Translate(StringTable.agp())); return false; }
                 try{
-                    var ab=new Dictionary<string,object>{{StringTable.dn(),loginUser},{StringTable.agQ(),loginPassword}};
-                    if(server.Tur==StringTable.Tw()||server.Tur==StringTable.GetString166()) ab[StringTable.agq()]=server.Tur;
-                    var ac=JsonHelper.AsDictionary(apiClient.Post(StringTable.ago(),ab));
-                    string ad=JsonHelper.GetString(ac,StringTable.agR());
-                    if(ad.Length==0) throw new ApiException(0,StringTable.agR(),ac);
-                    apiClient.SessionToken=ad; lastRefreshTicks=DateTime.UtcNow.Ticks; var ae=tokenRefreshedHandlers; if(ae!=null) ae(); return true;
+                    var body=new Dictionary<string,object>{{StringTable.dn(),loginUser},{StringTable.agQ(),loginPassword}};
+                    if(server.Tur==StringTable.Tw()||server.Tur==StringTable.GetString166()) body[StringTable.agq()]=server.Tur;
+                    var response=JsonHelper.AsDictionary(apiClient.Post(StringTable.ago(),body));
+                    string token=JsonHelper.GetString(response,StringTable.agR());
+                    if(token.Length==0) throw new ApiException(0,StringTable.agR(),response);
+                    apiClient.SessionToken=token; lastRefreshTicks=DateTime.UtcNow.Ticks; var handlers=tokenRefreshedHandlers; if(handlers!=null) handlers(); return true;
                 }catch(ApiException ex){ if(ex.StatusCode==0) return false; EndSession(Translations.Translate(StringTable.agr())+StringTable.GetString172()+ex.Message+StringTable.GetString174()); return false; }
             }
         }
@@ -101,76 +101,76 @@ namespace App
         /// Raises the session-ended handlers at most once. The sessionEnded flag is volatile so
         /// other threads see it.
         /// </summary>
-        private void EndSession(string z) { if(sessionEnded) return; sessionEnded=true; var ab=sessionEndedHandlers; if(ab!=null) ab(z); }
-        public void ReportError(string z) { lock(syncRoot) EndSession(z); }
+        private void EndSession(string reason) { if(sessionEnded) return; sessionEnded=true; var handlers=sessionEndedHandlers; if(handlers!=null) handlers(reason); }
+        public void ForceEndSession(string reason) { lock(syncRoot) EndSession(reason); }
 
         public string GetTokenSubject()
         {
             try{
                 string js = (apiClient.SessionToken??StringTable.GetString18()).Split('.')[0].Replace('-','+').Replace('_','/');
                 while(js.Length%4!=0) js+=StringTable.np();
-                var ac=JsonHelper.AsDictionary(new JavaScriptSerializer().DeserializeObject(Encoding.UTF8.GetString(Convert.FromBase64String(js))));
-                return JsonHelper.GetString(ac,StringTable.dm());
+                var claims=JsonHelper.AsDictionary(new JavaScriptSerializer().DeserializeObject(Encoding.UTF8.GetString(Convert.FromBase64String(js))));
+                return JsonHelper.GetString(claims,StringTable.dm());
             }catch{return StringTable.GetString18();}
         }
         /// <summary>
         /// Signs in and stores the credentials for later silent refresh. sessionEnded is cleared so
         /// a previous ended state does not block refresh.
         /// </summary>
-        public void SignIn(string z, string aa, string ab)
+        public void SignIn(string user, string password, string oneTimeCode)
         {
-            var ac=new Dictionary<string,object>{{StringTable.dn(),z.Trim()},{StringTable.agQ(),aa}};
-            if(!string.IsNullOrEmpty(ab)) ac[StringTable.agS()]=ab.Trim();
-            if(server.Tur==StringTable.Tw()||server.Tur==StringTable.GetString166()) ac[StringTable.agq()]=server.Tur;
-            var ad=JsonHelper.AsDictionary(apiClient.Post(StringTable.ago(),ac));
-            if(ad==null||!ad.ContainsKey(StringTable.agR())) throw new ApiException(0,StringTable.agR(),ad);
-            apiClient.SessionToken=JsonHelper.GetString(ad,StringTable.agR());
-            IsRestricted=JsonHelper.GetBool(ad,StringTable.ags());
-            loginUser=z.Trim(); loginPassword=aa; usesOneTimeCode=!string.IsNullOrEmpty(ab); sessionEnded=false;
+            var body=new Dictionary<string,object>{{StringTable.dn(),user.Trim()},{StringTable.agQ(),password}};
+            if(!string.IsNullOrEmpty(oneTimeCode)) body[StringTable.agS()]=oneTimeCode.Trim();
+            if(server.Tur==StringTable.Tw()||server.Tur==StringTable.GetString166()) body[StringTable.agq()]=server.Tur;
+            var response=JsonHelper.AsDictionary(apiClient.Post(StringTable.ago(),body));
+            if(response==null||!response.ContainsKey(StringTable.agR())) throw new ApiException(0,StringTable.agR(),response);
+            apiClient.SessionToken=JsonHelper.GetString(response,StringTable.agR());
+            IsRestricted=JsonHelper.GetBool(response,StringTable.ags());
+            loginUser=user.Trim(); loginPassword=password; usesOneTimeCode=!string.IsNullOrEmpty(oneTimeCode); sessionEnded=false;
             LoadServerInfo();
             // For these server kinds the account's role must match the server kind, unless the
             // account is an admin. On a mismatch the session is disconnected and the token cleared
             // before a 403 carrying the role is thrown.
             if(server.Tur==StringTable.Tw()||server.Tur==StringTable.GetString166())
                 if(GetRole()!=server.Tur && !IsAdmin()) {
-                    var ae=GetRole(); Disconnect(); apiClient.SessionToken=null;
-                    throw new ApiException(403,GetRoleLabel(ae),new Dictionary<string,object>{{StringTable.KQ(),StringTable.agT()},{StringTable.agt(),ae}});
+                    var role=GetRole(); Disconnect(); apiClient.SessionToken=null;
+                    throw new ApiException(403,GetRoleLabel(role),new Dictionary<string,object>{{StringTable.KQ(),StringTable.agT()},{StringTable.agt(),role}});
                 }
         }
 
-        public static string GetRoleLabel(string z) { return Translations.Translate(z==StringTable.GetString166()?StringTable.agu():StringTable.agU()); }
+        public static string GetRoleLabel(string role) { return Translations.Translate(role==StringTable.GetString166()?StringTable.agu():StringTable.agU()); }
         public void LoadServerInfo()
         {
             ServerInfo=JsonHelper.AsDictionary(apiClient.Get(StringTable.agV()));
             TenantName=JsonHelper.GetString(ServerInfo,StringTable.dN()); ServerVersion=JsonHelper.GetString(ServerInfo,StringTable.agv());
             Formatter.IsScaled=JsonHelper.GetBool(ServerInfo,StringTable.agW()) || Environment.GetEnvironmentVariable(StringTable.agw())==StringTable.Oh();
-            var z=JsonHelper.AsDictionary(JsonHelper.GetValue(ServerInfo,StringTable.agX()));
-            UserCode=JsonHelper.GetString(z,StringTable.dn()); FullUserName=(JsonHelper.GetString(z,StringTable.Zi())+StringTable.GetString323()+JsonHelper.GetString(z,StringTable.agx())).Trim();
+            var user=JsonHelper.AsDictionary(JsonHelper.GetValue(ServerInfo,StringTable.agX()));
+            UserCode=JsonHelper.GetString(user,StringTable.dn()); FullUserName=(JsonHelper.GetString(user,StringTable.Zi())+StringTable.GetString323()+JsonHelper.GetString(user,StringTable.agx())).Trim();
             if(JsonHelper.GetBool(ServerInfo,StringTable.ags())) IsRestricted=true;
         }
-        public bool HasPermission(string z)
+        public bool HasPermission(string permission)
         {
-            var ac=JsonHelper.AsDictionary(JsonHelper.GetValue(ServerInfo,StringTable.agY()));
+            var permissions=JsonHelper.AsDictionary(JsonHelper.GetValue(ServerInfo,StringTable.agY()));
             // A permission not listed falls back to allowed. In every case a restricted account is
             // denied.
-            if(ac==null||!ac.ContainsKey(z)) return !IsRestricted;
-            return JsonHelper.GetBool(ac,z) && !IsRestricted;
+            if(permissions==null||!permissions.ContainsKey(permission)) return !IsRestricted;
+            return JsonHelper.GetBool(permissions,permission) && !IsRestricted;
         }
         public string GetRole()
         {
             // An empty role defaults to the same kind constant used in the server-kind checks.
-            string z=JsonHelper.GetString(ServerInfo,StringTable.agt()); return z.Length==0?StringTable.Tw():z;
+            string role=JsonHelper.GetString(ServerInfo,StringTable.agt()); return role.Length==0?StringTable.Tw():role;
         }
         public bool IsAdmin() { return ServerInfo!=null && (JsonHelper.GetBool(ServerInfo,StringTable.GetString339()) || JsonHelper.GetString(ServerInfo,StringTable.agt())==StringTable.GetString339()); }
 
         public Dictionary<string, object> GetProfile()
         { return JsonHelper.AsDictionary(apiClient.GetWithHeader(StringTable.agy(),Translator.CurrentLanguage)); }
-        public Dictionary<string, object> GetProfileByCode(string z)
+        public Dictionary<string, object> GetProfileByCode(string code)
         {
             // The code is checked against a pattern before being concatenated into the request
             // path.
-            if(string.IsNullOrEmpty(z) || !Regex.IsMatch(z, StringTable.agZ())) throw new ArgumentException(StringTable.agz());
-            return JsonHelper.AsDictionary(apiClient.GetWithHeader(StringTable.aHA()+z,Translator.CurrentLanguage));
+            if(string.IsNullOrEmpty(code) || !Regex.IsMatch(code, StringTable.agZ())) throw new ArgumentException(StringTable.agz());
+            return JsonHelper.AsDictionary(apiClient.GetWithHeader(StringTable.aHA()+code,Translator.CurrentLanguage));
         }
         public object[] GetMenuItems()
         { return JsonHelper.AsArray(JsonHelper.GetValue(JsonHelper.AsDictionary(apiClient.Get(StringTable.aHa())),StringTable.aHB())); }
@@ -188,9 +188,9 @@ namespace App
         { return JsonHelper.AsDictionary(apiClient.Get(StringTable.aHc())); }
         public void SubmitTransaction(double z, string aa, string ab, string ac)
         {
-            var ad=new Dictionary<string,object>{{StringTable.mE(),z},{StringTable.aHD(),aa},{StringTable.mf(),ab}};
-            if(!string.IsNullOrEmpty(ac)) ad[StringTable.aHd()]=ac;
-            apiClient.Post(StringTable.aHE(),ad);
+            var body=new Dictionary<string,object>{{StringTable.mE(),z},{StringTable.aHD(),aa},{StringTable.mf(),ab}};
+            if(!string.IsNullOrEmpty(ac)) body[StringTable.aHd()]=ac;
+            apiClient.Post(StringTable.aHE(),body);
         }
         public void SubmitDetailedTransaction(double z, string aa, string ab, string ac, string ad, string ae)
         { apiClient.Post(StringTable.aHe(),new Dictionary<string,object>{{StringTable.mE(),z},{StringTable.mF(),aa},{StringTable.TD(),ab},{StringTable.Tl(),ac},{StringTable.TM(),ad},{StringTable.mf(),ae}}); }
@@ -200,23 +200,23 @@ namespace App
         { return JsonHelper.AsDictionary(apiClient.Get(StringTable.aHG())); }
         public Dictionary<string, object> QueryItems(string z, double aa, int ab)
         {
-            var ac=new Dictionary<string,object>{{StringTable.Mz(),z}};
+            var body=new Dictionary<string,object>{{StringTable.Mz(),z}};
             // Zero or negative values leave the optional fields out of the request.
-            if(aa>0) ac[StringTable.Mb()]=aa; if(ab>0) ac[StringTable.adw()]=ab;
-            return JsonHelper.AsDictionary(apiClient.Post(StringTable.aHg(),ac));
+            if(aa>0) body[StringTable.Mb()]=aa; if(ab>0) body[StringTable.adw()]=ab;
+            return JsonHelper.AsDictionary(apiClient.Post(StringTable.aHg(),body));
         }
         public string RequestToken(string z)
-        { var ab=JsonHelper.AsDictionary(apiClient.Post(StringTable.aHH(),new Dictionary<string,object>{{StringTable.dN(),z}})); return JsonHelper.GetString(ab,StringTable.agR()); }
-        public Dictionary<string, object> QueryPage(long z, long aa, int ab, int ac)
+        { var response=JsonHelper.AsDictionary(apiClient.Post(StringTable.aHH(),new Dictionary<string,object>{{StringTable.dN(),z}})); return JsonHelper.GetString(response,StringTable.agR()); }
+        public Dictionary<string, object> QueryPage(long from, long to, int ab, int ac)
         {
-            string ad=StringTable.aHh()+ac+StringTable.aHI()+ab;
-            if(z>0) ad+=StringTable.Xx()+z; if(aa>0) ad+=StringTable.XY()+aa;
-            return JsonHelper.AsDictionary(apiClient.Get(ad));
+            string path=StringTable.aHh()+ac+StringTable.aHI()+ab;
+            if(from>0) path+=StringTable.Xx()+from; if(to>0) path+=StringTable.XY()+to;
+            return JsonHelper.AsDictionary(apiClient.Get(path));
         }
-        public void Subscribe(Action<string,object> z, Action<string> aa)
-        { apiClient.StartStream(delegate(string name, object payload){ if(name.Length==0){ var aj=JsonHelper.AsDictionary(payload); if(aj!=null && aj.ContainsKey(StringTable.GetString4904())) ServerMessage=JsonHelper.GetString(aj,StringTable.GetString4904()); } else z(name,payload); }, aa); }
-        public void SetPresence(bool z)
-        { try{ apiClient.Post(StringTable.aHi(),new Dictionary<string,object>{{StringTable.aHJ(),StringTable.aHj()},{StringTable.aHK(),z},{StringTable.aHk(),z},{StringTable.aHL(),false}}); }catch{} }
+        public void Subscribe(Action<string,object> onEvent, Action<string> onStatus)
+        { apiClient.StartStream(delegate(string name, object payload){ if(name.Length==0){ var aj=JsonHelper.AsDictionary(payload); if(aj!=null && aj.ContainsKey(StringTable.GetString4904())) ServerMessage=JsonHelper.GetString(aj,StringTable.GetString4904()); } else onEvent(name,payload); }, onStatus); }
+        public void SetPresence(bool online)
+        { try{ apiClient.Post(StringTable.aHi(),new Dictionary<string,object>{{StringTable.aHJ(),StringTable.aHj()},{StringTable.aHK(),online},{StringTable.aHk(),online},{StringTable.aHL(),false}}); }catch{} }
         public void Disconnect()
         {
             // The final presence post is best effort. The stream is stopped even if it fails.
@@ -230,6 +230,6 @@ namespace App
     public class ApiException : Exception
     {
         public int StatusCode; public Dictionary<string, object> Payload;
-        public ApiException(int z, string aa, Dictionary<string, object> ab) : base(aa) { StatusCode=z; Payload=ab; }
+        public ApiException(int statusCode, string message, Dictionary<string, object> payload) : base(message) { StatusCode=statusCode; Payload=payload; }
     }
 }

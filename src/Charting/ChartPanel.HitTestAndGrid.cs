@@ -342,7 +342,7 @@ public partial class ChartPanel : Control
 		if (item.Tur == StringTable.GetString129())
 		{
 			item.Renk = Color.Gold.ToArgb();
-			item.A(NesneAyar.FiboSablon);
+			item.ApplyTemplate(NesneAyar.FiboSablon);
 		}
 		if (item.Tur == StringTable.GetString150())
 		{

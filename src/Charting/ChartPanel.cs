@@ -388,7 +388,7 @@ namespace Charting
             List<NesneAyar> list = new List<NesneAyar>(source.Count);
             foreach (NesneAyar nesneAyar in source)
             {
-                list.Add(nesneAyar.A());
+                list.Add(nesneAyar.Clone());
             }
             return list;
         }

@@ -138,7 +138,7 @@ namespace Charting
                 // restored is read from a stored string, not from the setting built above, so its
                 // fields do not reflect that object.
                 var restored = serializer.Deserialize<NesneAyar>(StringTable.ajD());
-                Log.AppendLine(StringTable.aOu() + restored.FiboEtiket + StringTable.aOV() + (restored.SeviyeRenk.HasValue ? StringTable.yp() : StringTable.LF()) + StringTable.aOv() + restored.A(1, 50d, StringTable.aOW()));
+                Log.AppendLine(StringTable.aOu() + restored.FiboEtiket + StringTable.aOV() + (restored.SeviyeRenk.HasValue ? StringTable.yp() : StringTable.LF()) + StringTable.aOv() + restored.FormatLevelLabel(1, 50d, StringTable.aOW()));
                 Log.AppendLine(StringTable.aOw() + string.Join(StringTable.jZ(), CurrentObject.FiboKullan.Select((level, index) => labeler.FormatAxisLabel(level, index)).ToArray()));
                 return Owner;
             }
@@ -165,7 +165,7 @@ namespace Charting
                     okButton.PerformClick();
                 }
                 var template = new NesneAyar() { Tur = StringTable.GetString129() };
-                template.A(NesneAyar.FiboSablon);
+                template.ApplyTemplate(NesneAyar.FiboSablon);
                 Log.AppendLine(StringTable.aOX() + (okButton != null) + StringTable.aOx() + (NesneAyar.FiboSablon != null) + StringTable.aOY() + (Owner.settings.FiboVarsayilan != null) + StringTable.aOy() + (template.FiboSeviye != null ? template.FiboSeviye.Length : 0) + StringTable.aOZ() + template.FiboEtiket + StringTable.aOz() + CurrentObject.FiboEtiket);
                 return CurrentForm;
             }

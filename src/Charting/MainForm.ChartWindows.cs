@@ -405,14 +405,14 @@ namespace Charting
         {
             return this.DockLeft.SelectedItems.Count > 0 ? this.DockLeft.SelectedItems[0].Tag as Dictionary<string, object> : null;
         }
-        public void NotifyUser(string text, string detail, int code)
+        public void ReportOrderResult(string description, string error, int elapsedMs)
         {
             string title = global::App.Translations.Translate(Resources.StringTable.GetString643());
-            // Without detail, the message carries the numeric code instead, and a different log
-            // level and sound are used.
-            string message = Resources.StringTable.GetString644() + this.session.ServerVersion + Resources.StringTable.GetString645() + text + (detail != null ? Resources.StringTable.GetString325() + detail : Resources.StringTable.GetString325() + global::App.Translations.Translate(Resources.StringTable.GetString646()) + Resources.StringTable.GetString647() + code + Resources.StringTable.GetString407());
-            this.AddLogEntry(title, message, detail != null ? Resources.StringTable.GetString320() : Resources.StringTable.GetString324());
-            this.PlayAlertSound(detail != null ? Resources.StringTable.GetString320() : Resources.StringTable.GetString648());
+            // Without an error, the message carries the request's time in milliseconds instead,
+            // and a different log level and sound are used.
+            string message = Resources.StringTable.GetString644() + this.session.ServerVersion + Resources.StringTable.GetString645() + description + (error != null ? Resources.StringTable.GetString325() + error : Resources.StringTable.GetString325() + global::App.Translations.Translate(Resources.StringTable.GetString646()) + Resources.StringTable.GetString647() + elapsedMs + Resources.StringTable.GetString407());
+            this.AddLogEntry(title, message, error != null ? Resources.StringTable.GetString320() : Resources.StringTable.GetString324());
+            this.PlayAlertSound(error != null ? Resources.StringTable.GetString320() : Resources.StringTable.GetString648());
             this.QueueBackgroundWork();
         }
         public void PlayAlertSound(string kind)

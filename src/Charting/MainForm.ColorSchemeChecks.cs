@@ -437,7 +437,7 @@ namespace Charting
                 // Checks that A copies FiboUzat from one object of the same type to another.
                 NesneAyar source = new NesneAyar() { Tur = StringTable.GetString129(), FiboUzat = 3 };
                 NesneAyar target = new NesneAyar() { Tur = StringTable.GetString129() };
-                target.A(source);
+                target.ApplyTemplate(source);
                 LogEntry(StringTable.aje(), target.FiboUzat == 3, target.FiboUzat.ToString());
 
                 ChartPanel chart = Owner.chartHost2.ActiveDocument;

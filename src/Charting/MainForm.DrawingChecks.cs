@@ -74,15 +74,15 @@ public partial class MainForm : Form {
         }
 
         public Form CheckPolylineShape() {
-            var qg = CreateChart();
-            ChartUpdated(qg);
+            var chart = CreateChart();
+            ChartUpdated(chart);
             // Relies on the last object in Nesneler being the one drawn by the previous check. An
             // empty list leaves null here and the next line throws.
-            LastObject = qg.Settings.Nesneler.LastOrDefault();
+            LastObject = chart.Settings.Nesneler.LastOrDefault();
             LastObject.Ad = Resources.StringTable.aJb();
-            qg.SelectedObject = LastObject;
-            ChartUpdated(qg);
-            List<PointF> pointFs2 = qg.GetObjectPoints(LastObject);
+            chart.SelectedObject = LastObject;
+            ChartUpdated(chart);
+            List<PointF> pointFs2 = chart.GetObjectPoints(LastObject);
             // The rest of this method indexes points 2 to 4, so it needs this count of 5.
             Report(Resources.StringTable.aJC(), pointFs2.Count == 5, pointFs2.Count.ToString());
             var qj = LastObject.T1;
@@ -91,45 +91,45 @@ public partial class MainForm : Form {
             var dd = LastObject.P2;
             var point = Point.Round(pointFs2[2]);
             var pm0 = new Point(point.X - 50, point.Y + 40);
-            qg.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, pm0, 0);
-            ChartUpdated(qg);
+            chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, pm0, 0);
+            ChartUpdated(chart);
             // Read while the button is still held, so the tooltip of the active drag is reported.
-            string str = qg.BuildTooltipText();
+            string str = chart.BuildTooltipText();
             Report(Resources.StringTable.aJc(), str != null, str ?? Resources.StringTable.qF());
-            using (Bitmap bitmap = qg.CaptureBitmap()) {
+            using (Bitmap bitmap = chart.CaptureBitmap()) {
                 bitmap.Save(Path.Combine(OutputFolder, Resources.StringTable.aJD()));
             }
-            qg.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, pm0, 0);
-            ChartUpdated(qg);
+            chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, pm0, 0);
+            ChartUpdated(chart);
             // Moving handle 2 left and down must change only T1 and P2; T2 and P1 must stay as
             // they were.
             Report(Resources.StringTable.aJd(), LastObject.T2 == l && LastObject.P1 == d && LastObject.T1 < qj && LastObject.P2 < dd, Resources.StringTable.GetString18());
-            pointFs2 = qg.GetObjectPoints(LastObject);
+            pointFs2 = chart.GetObjectPoints(LastObject);
             var point2 = Point.Round(pointFs2[3]);
             // The target is offset from handle 2, not from handle 3, pushing handle 3 past the
             // other end. Afterwards T2 must precede T1 and P1 must be below P2.
             var p1 = new Point((int) pointFs2[2].X - 60, (int) pointFs2[2].Y + 50);
-            qg.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point2, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, p1, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, p1, 0);
-            ChartUpdated(qg);
-            pointFs2 = qg.GetObjectPoints(LastObject);
+            chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point2, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, p1, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, p1, 0);
+            ChartUpdated(chart);
+            pointFs2 = chart.GetObjectPoints(LastObject);
             Report(Resources.StringTable.aJE(), LastObject.T2 < LastObject.T1 && LastObject.P1 < LastObject.P2 && pointFs2.Count == 5, Resources.StringTable.GetString18());
             var point3 = Point.Round(pointFs2[4]);
             var lr = LastObject.T1;
             var r = LastObject.T2;
             var p1_2 = LastObject.P1;
-            qg.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point3, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, new Point(point3.X + 64, point3.Y - 30), 0);
-            qg.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, new Point(point3.X + 64, point3.Y - 30), 0);
-            ChartUpdated(qg);
+            chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point3, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, new Point(point3.X + 64, point3.Y - 30), 0);
+            chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, new Point(point3.X + 64, point3.Y - 30), 0);
+            ChartUpdated(chart);
             // Handle 4 moves the whole shape: both times and P1 must increase, and the time span
             // must be kept within one bar. Times are compared in milliseconds, so a 15-minute
             // frame allows 900000.
-            Report(Resources.StringTable.aJe(), LastObject.T1 > lr && LastObject.T2 > r && LastObject.P1 > p1_2 && Math.Abs(LastObject.T2 - LastObject.T1 - (r - lr)) <= TimeFrames.PeriodToMinutes(qg.Settings.Tf) * 60000L, Resources.StringTable.GetString18());
-            qg.SelectedObject = LastObject;
-            ChartUpdated(qg);
+            Report(Resources.StringTable.aJe(), LastObject.T1 > lr && LastObject.T2 > r && LastObject.P1 > p1_2 && Math.Abs(LastObject.T2 - LastObject.T1 - (r - lr)) <= TimeFrames.PeriodToMinutes(chart.Settings.Tf) * 60000L, Resources.StringTable.GetString18());
+            chart.SelectedObject = LastObject;
+            ChartUpdated(chart);
             return Owner;
         }
 
@@ -139,10 +139,10 @@ public partial class MainForm : Form {
         }
 
         public Form CheckThreePointLine() {
-            var qg = CreateChart();
-            ChartUpdated(qg);
-            var qqz = qg.PlotArea();
-            List<Candle> qx = qg.Series.Bars;
+            var chart = CreateChart();
+            ChartUpdated(chart);
+            var qqz = chart.PlotArea();
+            List<Candle> qx = chart.Series.Bars;
             var qrc = qx.Count;
             // Indexes 70 and 50 bars back, so the series needs at least 70 candles or the indexing
             // throws.
@@ -150,18 +150,18 @@ public partial class MainForm : Form {
                 Tur = Resources.StringTable.GetString140(),
                 Ad = Resources.StringTable.aJF(),
                 T1 = qx[qrc - 70].Ts,
-                P1 = qg.GetValueAtPixelY(qqz.Top + 40),
+                P1 = chart.GetValueAtPixelY(qqz.Top + 40),
                 T2 = qx[qrc - 50].Ts,
-                P2 = qg.GetValueAtPixelY(qqz.Top + 120),
+                P2 = chart.GetValueAtPixelY(qqz.Top + 120),
                 Renk = Color.Orange.ToArgb()
             };
-            var qre = qg.IndexToPixelX(n1.T1);
-            var num6 = qg.IndexToPixelX(n1.T2);
-            var yy = qg.ValueToPixelY(Math.Max(n1.P1, n1.P2));
-            var num4 = qg.ValueToPixelY(Math.Min(n1.P1, n1.P2));
-            qg.Settings.Nesneler.Add(n1);
-            ChartUpdated(qg);
-            List<PointF> pointFs4 = qg.GetObjectPoints(n1);
+            var qre = chart.IndexToPixelX(n1.T1);
+            var num6 = chart.IndexToPixelX(n1.T2);
+            var yy = chart.ValueToPixelY(Math.Max(n1.P1, n1.P2));
+            var num4 = chart.ValueToPixelY(Math.Min(n1.P1, n1.P2));
+            chart.Settings.Nesneler.Add(n1);
+            ChartUpdated(chart);
+            List<PointF> pointFs4 = chart.GetObjectPoints(n1);
             // Expected handle layout: point 0 at the horizontal midpoint and at the pixel of the
             // higher price, point 1 at T2 and the lower price, and point 2 at T1's x. The midpoint
             // gets 1.5 px because of the halving.
@@ -171,42 +171,42 @@ public partial class MainForm : Form {
             var p2 = new Point(p1.X + 160, p1.Y + 110);
             // The same type string as n1's Tur, set before mouse-down so the drag creates that
             // kind of object.
-            qg.PendingLabel = Resources.StringTable.GetString140();
-            qg.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, p1, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, p2, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, p2, 0);
-            ChartUpdated(qg);
-            FirstLine = qg.Settings.Nesneler.LastOrDefault();
+            chart.PendingLabel = Resources.StringTable.GetString140();
+            chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, p1, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, p2, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, p2, 0);
+            ChartUpdated(chart);
+            FirstLine = chart.Settings.Nesneler.LastOrDefault();
             FirstLine.Ad = Resources.StringTable.aJG();
-            qg.SelectedObject = FirstLine;
-            ChartUpdated(qg);
-            pointFs4 = qg.GetObjectPoints(FirstLine);
+            chart.SelectedObject = FirstLine;
+            ChartUpdated(chart);
+            pointFs4 = chart.GetObjectPoints(FirstLine);
             Report(Resources.StringTable.aJg(), FirstLine.UcKose && pointFs4.Count == 3, pointFs4.Count.ToString());
             var qi = FirstLine.T1;
             var l = FirstLine.T2;
             var d = FirstLine.P1;
             var dd = FirstLine.P2;
             var point = new Point((int) pointFs4[2].X - 70, (int) pointFs4[2].Y + 40);
-            qg.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, Point.Round(pointFs4[2]), 0);
-            qg.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, point, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, point, 0);
-            ChartUpdated(qg);
-            pointFs4 = qg.GetObjectPoints(FirstLine);
+            chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, Point.Round(pointFs4[2]), 0);
+            chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, point, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, point, 0);
+            ChartUpdated(chart);
+            pointFs4 = chart.GetObjectPoints(FirstLine);
             // Dragging handle 2 must leave all four anchor values unchanged while the handle
             // follows the mouse within 2 px.
             Report(Resources.StringTable.aJH(), FirstLine.T1 == qi && FirstLine.P1 == d && FirstLine.T2 == l && FirstLine.P2 == dd && Math.Abs(pointFs4[2].X - point.X) <= 2.0 && Math.Abs(pointFs4[2].Y - point.Y) <= 2.0, Resources.StringTable.GetString18());
             point = new Point((int) pointFs4[0].X + 30, (int) pointFs4[0].Y - 25);
-            qg.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, Point.Round(pointFs4[0]), 0);
-            qg.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, point, 0);
-            qg.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, point, 0);
-            ChartUpdated(qg);
+            chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, Point.Round(pointFs4[0]), 0);
+            chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, point, 0);
+            chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, point, 0);
+            ChartUpdated(chart);
             // Moving handle 0 up must raise only P1, leaving T2 and P2 unchanged.
             Report(Resources.StringTable.aJh(), FirstLine.T2 == l && FirstLine.P2 == dd && FirstLine.P1 > d, Resources.StringTable.GetString18());
             var javaScriptSerializer2 = new JavaScriptSerializer();
             // A serialize/deserialize round trip must keep UcKose set.
             Report(Resources.StringTable.aJI(), javaScriptSerializer2.Deserialize<NesneAyar>(javaScriptSerializer2.Serialize(FirstLine)).UcKose, Resources.StringTable.GetString18());
-            qg.SelectedObject = FirstLine;
-            ChartUpdated(qg);
+            chart.SelectedObject = FirstLine;
+            ChartUpdated(chart);
             return Owner;
         }
 
@@ -226,28 +226,28 @@ public partial class MainForm : Form {
 
         public Form RunDialogAdjustTest()
         {
-            var qg = CreateChart();
-            qg.ClearHover();
-            ChartUpdated(qg);
-            List<Candle> qx = qg.Series.Bars;
+            var chart = CreateChart();
+            chart.ClearHover();
+            ChartUpdated(chart);
+            List<Candle> qx = chart.Series.Bars;
             var qrc = qx.Count;
-            var qqz = qg.PlotArea();
+            var qqz = chart.PlotArea();
             // P1 sits at two thirds of the height and P2 at half, so the line starts out rising.
             // Indexing 60 bars back needs at least 60 candles.
             SecondLine = new NesneAyar {
                                               Tur = Resources.StringTable.GetString122(),
                                               Ad = Resources.StringTable.aJL(),
                                               T1 = qx[qrc - 60].Ts,
-                                              P1 = qg.GetValueAtPixelY(qqz.Top + qqz.Height * 2 / 3),
+                                              P1 = chart.GetValueAtPixelY(qqz.Top + qqz.Height * 2 / 3),
                                               T2 = qx[qrc - 30].Ts,
-                                              P2 = qg.GetValueAtPixelY(qqz.Top + qqz.Height / 2),
+                                              P2 = chart.GetValueAtPixelY(qqz.Top + qqz.Height / 2),
                                               Renk = Color.Red.ToArgb(),
                                               Kalinlik = 2
                                            };
-            qg.Settings.Nesneler.Add(SecondLine);
-            qg.RequestReset();
-            ChartUpdated(qg);
-            var yy = new ObjectSettingsForm(SecondLine, qg.Instrument, qg) {
+            chart.Settings.Nesneler.Add(SecondLine);
+            chart.RequestReset();
+            ChartUpdated(chart);
+            var yy = new ObjectSettingsForm(SecondLine, chart.Instrument, chart) {
                                                           StartPosition = FormStartPosition.Manual,
                                                           Location = new Point(Owner.Left + 120, Owner.Top + 60)
                                                       };
@@ -255,7 +255,7 @@ public partial class MainForm : Form {
             yy.Show(Owner);
             Application.DoEvents();
             var num4 = (double) yy.AngleBox.Value;
-            var num6 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
+            var num6 = chart.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
             // The dialog's angle must match the chart's computed angle within 0.06.
             Report(Resources.StringTable.aJl(), yy.AngleBox != null && yy.AngleBox.Enabled && Math.Abs(num4 - num6) < 0.06, num4.ToString(Resources.StringTable.Kb(), Culture) + Resources.StringTable.aIb() + num6.ToString(Resources.StringTable.hg(), Culture));
             // The dialog is left open and returned. RunDragCycleTest closes it with OK, so it must
@@ -267,56 +267,56 @@ public partial class MainForm : Form {
 
         public Form RunDragCycleTest()
         {
-            var qg = CreateChart();
+            var chart = CreateChart();
             // Kept to confirm that an angle change moves only the end price, not the end time.
             var t = SecondLine.T2;
             CurrentForm.DialogResult = DialogResult.OK;
             CurrentForm.Close();
             CurrentForm.Dispose();
             CurrentForm = null;
-            ChartUpdated(qg);
-            var num8 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
+            ChartUpdated(chart);
+            var angle = chart.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
             // After 45° is applied, T2 must be unchanged and the end must be above the start.
-            Report(Resources.StringTable.aJM(), Math.Abs(num8 - 45.0) < 0.3 && SecondLine.T2 == t && SecondLine.P2 > SecondLine.P1, num8.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
-            var num9 = new ObjectSettingsForm(SecondLine, qg.Instrument, qg);
-            num9.Show(Owner);
-            num9.AngleBox.Value = -45;
+            Report(Resources.StringTable.aJM(), Math.Abs(angle - 45.0) < 0.3 && SecondLine.T2 == t && SecondLine.P2 > SecondLine.P1, angle.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
+            var angleDialog = new ObjectSettingsForm(SecondLine, chart.Instrument, chart);
+            angleDialog.Show(Owner);
+            angleDialog.AngleBox.Value = -45;
             Application.DoEvents();
-            num9.DialogResult = DialogResult.OK;
-            num9.Close();
-            num9.Dispose();
-            ChartUpdated(qg);
-            num8 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
-            Report(Resources.StringTable.aJm(), Math.Abs(num8 + 45.0) < 0.3 && SecondLine.P2 < SecondLine.P1, num8.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
-            var num10 = new ObjectSettingsForm(SecondLine, qg.Instrument, qg);
-            num10.Show(Owner);
-            var num12 = num10.AngleBox.Value;
+            angleDialog.DialogResult = DialogResult.OK;
+            angleDialog.Close();
+            angleDialog.Dispose();
+            ChartUpdated(chart);
+            angle = chart.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
+            Report(Resources.StringTable.aJm(), Math.Abs(angle + 45.0) < 0.3 && SecondLine.P2 < SecondLine.P1, angle.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
+            var endPriceDialog = new ObjectSettingsForm(SecondLine, chart.Instrument, chart);
+            endPriceDialog.Show(Owner);
+            var angleBefore = endPriceDialog.AngleBox.Value;
             // Raising the end price by 30 Resolution steps must raise the displayed angle before
             // the dialog closes.
-            num10.EndPriceBox.Value = num10.EndPriceBox.Value + (decimal) (qg.Resolution() * 30.0);
+            endPriceDialog.EndPriceBox.Value = endPriceDialog.EndPriceBox.Value + (decimal) (chart.Resolution() * 30.0);
             Application.DoEvents();
-            Report(Resources.StringTable.aJN(), num10.AngleBox.Value > num12, num12 + Resources.StringTable.KM() + num10.AngleBox.Value);
+            Report(Resources.StringTable.aJN(), endPriceDialog.AngleBox.Value > angleBefore, angleBefore + Resources.StringTable.KM() + endPriceDialog.AngleBox.Value);
             // The check below expects 30° once this typed text is applied on close.
-            num10.AngleBox.Text = Resources.StringTable.afJ();
-            num10.DialogResult = DialogResult.OK;
-            num10.Close();
-            num10.Dispose();
-            ChartUpdated(qg);
-            num8 = qg.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
-            Report(Resources.StringTable.aJn(), Math.Abs(num8 - 30.0) < 0.3, num8.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
-            var num14 = new ObjectSettingsForm(SecondLine, qg.Instrument, qg);
-            num14.Show(Owner);
+            endPriceDialog.AngleBox.Text = Resources.StringTable.afJ();
+            endPriceDialog.DialogResult = DialogResult.OK;
+            endPriceDialog.Close();
+            endPriceDialog.Dispose();
+            ChartUpdated(chart);
+            angle = chart.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
+            Report(Resources.StringTable.aJn(), Math.Abs(angle - 30.0) < 0.3, angle.ToString(Resources.StringTable.hg(), Culture) + Resources.StringTable.wW());
+            var checkBoxDialog = new ObjectSettingsForm(SecondLine, chart.Instrument, chart);
+            checkBoxDialog.Show(Owner);
             // With no matching check box, the failure is reported and the dialog is still closed
             // with OK.
-            var ek = FindControls(num14).OfType<CheckBox>().FirstOrDefault(CheckBoxTextMatches);
-            Report(Resources.StringTable.aJO(), ek != null, Resources.StringTable.GetString18());
-            if (ek != null) {
-                ek.Checked = true;
+            var checkBox = FindControls(checkBoxDialog).OfType<CheckBox>().FirstOrDefault(CheckBoxTextMatches);
+            Report(Resources.StringTable.aJO(), checkBox != null, Resources.StringTable.GetString18());
+            if (checkBox != null) {
+                checkBox.Checked = true;
             }
-            num14.DialogResult = DialogResult.OK;
-            num14.Close();
-            num14.Dispose();
-            ChartUpdated(qg);
+            checkBoxDialog.DialogResult = DialogResult.OK;
+            checkBoxDialog.Close();
+            checkBoxDialog.Dispose();
+            ChartUpdated(chart);
             Report(Resources.StringTable.aJo(), SecondLine.SagaUzat, Resources.StringTable.GetString18());
             return Owner;
         }
@@ -364,20 +364,20 @@ public partial class MainForm : Form {
 
         public Form CheckTextColors()
         {
-            var qg = CreateChart();
-            qg.ClearHover();
-            ChartUpdated(qg);
-            var blw = qg.PlotArea();
+            var chart = CreateChart();
+            chart.ClearHover();
+            ChartUpdated(chart);
+            var blw = chart.PlotArea();
             var line = new NesneAyar {
                                        Tur = Resources.StringTable.GetString120(),
                                        Ad = Resources.StringTable.aJP(),
-                                       P1 = qg.GetValueAtPixelY(blw.Top + blw.Height / 3),
+                                       P1 = chart.GetValueAtPixelY(blw.Top + blw.Height / 3),
                                        Renk = Color.Red.ToArgb()
                                    };
-            qg.Settings.Nesneler.Add(line);
-            var a = FindCrossings(qg, line);
+            chart.Settings.Nesneler.Add(line);
+            var a = FindCrossings(chart, line);
             line.YaziRenk = Color.Black.ToArgb();
-            var b = FindCrossings(qg, line);
+            var b = FindCrossings(chart, line);
             // With the default text colour, element 1 must exceed 10 and element 0 must stay under
             // 3. Setting black text must reverse this.
             Report(Resources.StringTable.aJp(), a[1] > 10 && a[0] < 3, Resources.StringTable.aJQ() + a[0] + Resources.StringTable.aJq() + a[1]);
@@ -427,8 +427,8 @@ public partial class MainForm : Form {
                                        };
             CurrentForm.Show(Owner);
             Application.DoEvents();
-            var qgx = FindControls(CurrentForm);
-            var num = qgx.FirstOrDefault(ControlTagMatches);
+            var controls = FindControls(CurrentForm);
+            var num = controls.FirstOrDefault(ControlTagMatches);
             var comboBox = FindControls(CurrentForm).OfType<ComboBox>().FirstOrDefault(ComboBoxTagMatches);
             var comboBox2 = FindControls(CurrentForm).OfType<ComboBox>().FirstOrDefault(ComboBoxTagMatchesAlt);
             Report(Resources.StringTable.aJs(), num != null && num.Controls.Count == 3, Resources.StringTable.GetString18());

@@ -99,7 +99,7 @@ namespace Charting
                     {
                         // A dM() topic always uses the dP() text; otherwise the text depends on
                         // whether the notice carried a subject.
-                        session.ReportError((topic == StringTable.dM()) ? Translations.Translate(StringTable.dP()) : ((subject.Length > 0) ? Translations.Translate(StringTable.@do()) : Translations.Translate(StringTable.dO())));
+                        session.ForceEndSession((topic == StringTable.dM()) ? Translations.Translate(StringTable.dP()) : ((subject.Length > 0) ? Translations.Translate(StringTable.@do()) : Translations.Translate(StringTable.dO())));
                     }
                 }
             }

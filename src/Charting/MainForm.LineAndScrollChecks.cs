@@ -176,7 +176,7 @@ namespace Charting
                 NesneAyar defaults = serializer.Deserialize<NesneAyar>(StringTable.aiJ());
                 LogCheck(StringTable.aij(), copy.CaprazRenk == SecondaryObjectSetting.CaprazRenk && !defaults.CaprazRenk.HasValue, string.Concat(copy.CaprazRenk));
                 var applied = new NesneAyar { Tur = StringTable.GetString129() };
-                applied.A(SecondaryObjectSetting);
+                applied.ApplyTemplate(SecondaryObjectSetting);
                 LogCheck(StringTable.aiK(), applied.CaprazRenk == SecondaryObjectSetting.CaprazRenk, StringTable.GetString18());
                 return Owner;
             }

@@ -111,7 +111,7 @@ namespace Charting
                 {
                     // Percent maps linearly from P2 at 0 to P1 at 100. With P2 = 100, P1 = 110 and
                     // percent 61.8 the price is 106.18.
-                    return this.Owner.CurrentObject.A(level, percent, this.Data.Instrument.FormatPrice(this.Owner.CurrentObject.P2 + (this.Owner.CurrentObject.P1 - this.Owner.CurrentObject.P2) * percent / 100.0));
+                    return this.Owner.CurrentObject.FormatLevelLabel(level, percent, this.Data.Instrument.FormatPrice(this.Owner.CurrentObject.P2 + (this.Owner.CurrentObject.P1 - this.Owner.CurrentObject.P2) * percent / 100.0));
                 }
             }
             private sealed class SettingLabeler
@@ -258,7 +258,7 @@ namespace Charting
                 public string Output;
                 public void ShowResult()
                 {
-                    this.Parent.Owner.NotifyUser(this.Parent.Title + ((this.Output != null && this.Output.Length > 0) ? ((StringTable.GetString172() + this.Output) + StringTable.GetString174()) : StringTable.GetString18()), this.ErrorMessage, this.ElapsedMs);
+                    this.Parent.Owner.ReportOrderResult(this.Parent.Title + ((this.Output != null && this.Output.Length > 0) ? ((StringTable.GetString172() + this.Output) + StringTable.GetString174()) : StringTable.GetString18()), this.ErrorMessage, this.ElapsedMs);
                     // The status line prefers the error, then the output, then the bare title.
                     this.Parent.Owner.statusLabel.Text = ((this.ErrorMessage == null) ? ((this.Output != null && this.Output.Length > 0) ? this.Output : this.Parent.Title) : this.ErrorMessage);
                 }

@@ -119,7 +119,7 @@ namespace Charting
                     {
                         levelGrid.Rows.Clear();
                         for (int i = 0; i < levels.Length; i++) levelGrid.Rows.Add((levels[i] / 100.0).ToString(StringTable.ww(), CultureInfo.InvariantCulture),
-                            descriptions != null && i < descriptions.Length && !string.IsNullOrEmpty(descriptions[i]) ? descriptions[i] : NesneAyar.A(levels[i]));
+                            descriptions != null && i < descriptions.Length && !string.IsNullOrEmpty(descriptions[i]) ? descriptions[i] : NesneAyar.LevelName(levels[i]));
                     };
                     fillLevels(settings.FiboKullan, settings.FiboAciklama);
                     this.Controls.Add(levelGrid); y += 174;
@@ -197,9 +197,9 @@ namespace Charting
                             // committing them to the object. It snapshots settings, runs every
                             // save action into settings, copies the result as the template, then
                             // restores every instance field from the snapshot.
-                            var original = settings.A();
+                            var original = settings.Clone();
                             foreach (var save in saveActions) save();
-                            var template = settings.A();
+                            var template = settings.Clone();
                             // The name, text and both extra fields are per-object, so they are
                             // blanked in the template rather than carried to new objects.
                             template.Ad = StringTable.GetString18();
@@ -243,7 +243,7 @@ namespace Charting
                                 var extendCheckBox = new CheckBox { Text = Translations.Translate(StringTable.uh()), Checked = settings.SagaUzat, AutoSize = true };
                                 addRow(StringTable.uI(), extendCheckBox); saveActions.Add(() => settings.SagaUzat = extendCheckBox.Checked);
                             }
-                            if (NesneAyar.A(settings.Tur)) this.AddLineTextRows(settings, ref y, addRow, saveActions);
+                            if (NesneAyar.SupportsLineText(settings.Tur)) this.AddLineTextRows(settings, ref y, addRow, saveActions);
                             {
                                 if (!isFlagged)
                                 {

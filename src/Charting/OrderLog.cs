@@ -6,6 +6,6 @@ namespace Charting
     /// </summary>
     public interface OrderLog
     {
-        void NotifyUser(string text, string detail, int code);
+        void ReportOrderResult(string description, string error, int elapsedMs);
     }
 }

@@ -734,7 +734,7 @@ namespace Charting {
                             statusLabel.Text = description + priceNote + StringTable.GetString325() + Translations.Translate(StringTable.GetString646()) + StringTable.GetString172() + elapsed + StringTable.GetString3879();
                         }
 
-                        orderLog.NotifyUser(description + priceNote, error, elapsed);
+                        orderLog.ReportOrderResult(description + priceNote, error, elapsed);
                         UpdateButtons();
                         if (error == null && !KeepOpen && !IsDisposed) {
                             Close();

@@ -102,7 +102,7 @@ namespace App.Tests
         private sealed class Journal : OrderLog
         {
             public readonly List<string> Lines = new List<string>();
-            public void NotifyUser(string text, string detail, int code) { Lines.Add(text); }
+            public void ReportOrderResult(string description, string error, int elapsedMs) { Lines.Add(description); }
         }
 
         [Fact]

@@ -192,7 +192,7 @@ public class Sayac : Expert
 
             var yeni = new NesneAyar { Tur = "fibo", Ad = "f2" };
             Assert.Equal(NesneAyar.FiboSeviyeleri, yeni.FiboKullan);
-            yeni.A(geri);
+            yeni.ApplyTemplate(geri);
             Assert.Equal(new object[] { "f2", 3, (int?)-16776961 }, new object[] { yeni.Ad, yeni.FiboUzat, yeni.CaprazRenk });
             geri.FiboSeviye[1] = 61.8;
             Assert.Equal(50, yeni.FiboKullan[1]);

@@ -200,7 +200,7 @@ namespace App.Tests
                 var pages = (TabbedPanel)Member(window, "BackupWorkspace");
                 Func<string, string[]> tab = name => ((ListView)pages.GetPageControl(pages.GetPageTexts().ToList().IndexOf(Translations.Translate(name)))).Items.Cast<ListViewItem>().Select(row => row.SubItems[2].Text).ToArray();
                 // An order's result as the order window reports it, and an expert's as its monitor raises it.
-                window.NotifyUser("sent by hand", null, 0);
+                window.ReportOrderResult("sent by hand", null, 0);
                 ((AccountMonitor)Member(window, "Selection")).RaiseMessageLogged("sent by the expert", StringTable.GetString324());
                 Until(() => tab("Experts").Contains("sent by the expert"));
                 Assert.Contains(tab("Journal"), text => text.Contains("sent by hand"));

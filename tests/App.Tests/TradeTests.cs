@@ -30,7 +30,7 @@ namespace App.Tests
 
         public void Dispose() { broker.Stop(); }
 
-        void OrderLog.NotifyUser(string text, string detail, int code) { log.Add(detail); }
+        void OrderLog.ReportOrderResult(string description, string error, int elapsedMs) { log.Add(error); }
 
         /// <summary>Opens TradeForm as the main window does, fills the tab and sends; returns the form's status text.</summary>
         string Send(TradeForm.OrderMode mode, Dictionary<string, object> order, string tab, int side, double volume, double stopLoss = 0, double takeProfit = 0, double price = 0)

@@ -24,7 +24,7 @@ namespace ZalvaRa.Ea
         protected int m_fontflags;
         protected double m_fontangle;
 
-        private static MqlBase P { get { return MqlBase.Aktif; } }
+        private static MqlBase Program { get { return MqlBase.Aktif; } }
 
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace ZalvaRa.Ea
             m_chart_id = chart_id;
             // With no active host, the buffer has already been sized but nothing is registered,
             // and the method returns false.
-            var b = P; if (b == null) return false;
+            var b = Program; if (b == null) return false;
             b._NesneOlustur(name, 26, subwin, time, price);          // 26 = BITMAP
             b._NesneMetin(name, 1034, m_rcname);                  // 1034 = BITMAPRESOURCE
             return Update();
@@ -84,7 +84,7 @@ namespace ZalvaRa.Ea
             if (!Create(name, width, height, clrfmt)) return false;
             m_objname = name;
             m_chart_id = chart_id;
-            var b = P; if (b == null) return false;
+            var b = Program; if (b == null) return false;
             b._NesneOlustur(name, 24, subwin, 0, 0);                 // 24 = BITMAP_LABEL
             b._NesneTam(name, 102, x);
             b._NesneTam(name, 103, y);
@@ -107,7 +107,7 @@ namespace ZalvaRa.Ea
         /// </summary>
         public void Destroy()
         {
-            var b = P;
+            var b = Program;
             if (b != null)
             {
                 // The chart object is deleted only when a Create* call named one. The resource is
@@ -153,7 +153,7 @@ namespace ZalvaRa.Ea
             // Existing pixels are not remapped, so after a width change the old rows land at
             // shifted positions. Callers usually Erase afterwards.
             m_pixels.Resize(width * height);
-            var b = P;
+            var b = Program;
             // The host size properties are updated only for a canvas that owns a chart object; a
             // bare Create has none.
             if (b != null && m_objname.Length > 0)
@@ -175,7 +175,7 @@ namespace ZalvaRa.Ea
         bool Update() { return Update_(); }
         bool Update_()
         {
-            var b = P;
+            var b = Program;
             return b != null && b._KaynakYaz(m_rcname, m_pixels, m_width, m_height, m_format);
         }
 
@@ -198,7 +198,7 @@ namespace ZalvaRa.Ea
             // Erase writes the raw value without blending, so a transparent color really clears
             // the pixels, unlike PixelSet.
             for (int i = 0; i < d.Length; i++) d[i] = clr;
-            var b = P;
+            var b = Program;
             // Queued text is cleared together with the pixels, so text from an earlier frame does
             // not reappear.
             if (b != null) b._DiziYaziTemizle(m_pixels);
@@ -552,7 +552,7 @@ namespace ZalvaRa.Ea
         /// </summary>
         public void TextOut(int x, int y, string text, int clr, int alignment = 0)
         {
-            var b = P; if (b == null) return;
+            var b = Program; if (b == null) return;
             // Text is queued for the host to render with the buffer, not rasterized into m_pixels
             // here. A flags value of 600 or more means bold.
             b._DiziYaziEkle(m_pixels, new ImageText { Metin = text ?? "", X = x, Y = y, Hiza = alignment, Renk = clr, Font = m_fontname, Boyut = m_fontsize, Kalin = (m_fontflags >= 600) ? 1 : 0, Aci = m_fontangle });

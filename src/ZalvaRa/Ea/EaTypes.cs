@@ -235,7 +235,7 @@ namespace ZalvaRa.Ea
         }
 
         /// <summary>Host'tan gösterge serisini alır; shift aralık dışındaysa NaN döner.</summary>
-        private double G(string kod, int[] ti, double[] di, string yontem, string fiyat, int tampon, int shift)
+        private double IndicatorValue(string kod, int[] ti, double[] di, string yontem, string fiyat, int tampon, int shift)
         {
             double[] serisi = host.Indicator(kod, ti, di, yontem, fiyat, tampon);
             // Shift is turned into an index from the end. A negative shift yields an index past
@@ -245,61 +245,61 @@ namespace ZalvaRa.Ea
         }
 
         // ---------------- Gösterge yardımcıları ----------------
-        private static string Y(MaMethod m) => m.ToString().ToLowerInvariant();
+        private static string MaMethodName(MaMethod m) => m.ToString().ToLowerInvariant();
         /// <summary>
         /// The host receives enum names in lower case, e.g. AppliedPrice.Close becomes "close".
         /// </summary>
-        private static string F(AppliedPrice p) => p.ToString().ToLowerInvariant();
+        private static string AppliedPriceName(AppliedPrice p) => p.ToString().ToLowerInvariant();
 
         /// <summary><b>iMA</b>(period, shift) — kapanış fiyatı üzerinden SMA.</summary>
         public double iMA(int period, int shift) => iMA(period, 0, MaMethod.Sma, AppliedPrice.Close, shift);
 
         /// <summary><b>iMA</b> — hareketli ortalama; yöntem ve fiyat küçük harfli adlarıyla iletilir. Tampon 0.</summary>
         public double iMA(int period, int maShift, MaMethod method, AppliedPrice price, int shift)
-            => G("ma", new[] { period, 0, 0, maShift }, Array.Empty<double>(), Y(method), F(price), 0, shift);
+            => IndicatorValue("ma", new[] { period, 0, 0, maShift }, Array.Empty<double>(), MaMethodName(method), AppliedPriceName(price), 0, shift);
 
         /// <summary><b>iRSI</b>(period, shift) — kapanış fiyatı üzerinden RSI.</summary>
         public double iRSI(int period, int shift) => iRSI(period, AppliedPrice.Close, shift);
 
         /// <summary><b>iRSI</b>(period, price, shift) — RSI serisi.</summary>
         public double iRSI(int period, AppliedPrice price, int shift)
-            => G("rsi", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", F(price), 0, shift);
+            => IndicatorValue("rsi", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", AppliedPriceName(price), 0, shift);
 
         /// <summary><b>iMACD</b>(fast, slow, signal, buffer, shift) — EMA tabanlı MACD, istenen tampon.</summary>
         public double iMACD(int fast, int slow, int signal, int buffer, int shift)
-            => G("macd", new[] { fast, slow, signal, 0 }, Array.Empty<double>(), "ema", "close", buffer, shift);
+            => IndicatorValue("macd", new[] { fast, slow, signal, 0 }, Array.Empty<double>(), "ema", "close", buffer, shift);
 
         /// <summary><b>iBands</b>(period, deviation, buffer, shift) — Bollinger bantları.</summary>
         public double iBands(int period, double deviation, int buffer, int shift)
-            => G("bb", new[] { period, 0, 0, 0 }, new[] { deviation }, "sma", "close", buffer, shift);
+            => IndicatorValue("bb", new[] { period, 0, 0, 0 }, new[] { deviation }, "sma", "close", buffer, shift);
 
         /// <summary><b>iStochastic</b>(%K, %D, slowing, buffer, shift) — stokastik osilatör.</summary>
         public double iStochastic(int kPeriod, int dPeriod, int slowing, int buffer, int shift)
-            => G("stoch", new[] { kPeriod, slowing, dPeriod, 0 }, Array.Empty<double>(), "sma", "close", buffer, shift);
+            => IndicatorValue("stoch", new[] { kPeriod, slowing, dPeriod, 0 }, Array.Empty<double>(), "sma", "close", buffer, shift);
 
         /// <summary><b>iATR</b> — Average True Range.</summary>
         public double iATR(int period, int shift)
-            => G("atr", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "close", 0, shift);
+            => IndicatorValue("atr", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "close", 0, shift);
 
         /// <summary><b>iCCI</b> — Commodity Channel Index (tipik fiyat).</summary>
         public double iCCI(int period, int shift)
-            => G("cci", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "typical", 0, shift);
+            => IndicatorValue("cci", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "typical", 0, shift);
 
         /// <summary><b>iMomentum</b> — momentum.</summary>
         public double iMomentum(int period, int shift)
-            => G("mom", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "close", 0, shift);
+            => IndicatorValue("mom", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "close", 0, shift);
 
         /// <summary><b>iWPR</b> — Williams' Percent Range (0..-100).</summary>
         public double iWPR(int period, int shift)
-            => G("wpr", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "close", 0, shift);
+            => IndicatorValue("wpr", new[] { period, 0, 0, 0 }, Array.Empty<double>(), "sma", "close", 0, shift);
 
         /// <summary><b>iSAR</b> — Parabolic SAR(step, maximum).</summary>
         public double iSAR(double step, double maximum, int shift)
-            => G("sar", new[] { 0, 0, 0, 0 }, new[] { 0.0, step, maximum }, "sma", "close", 0, shift);
+            => IndicatorValue("sar", new[] { 0, 0, 0, 0 }, new[] { 0.0, step, maximum }, "sma", "close", 0, shift);
 
         /// <summary><b>iAO</b> — Awesome Oscillator (medyan fiyat).</summary>
         public double iAO(int shift)
-            => G("ao", new[] { 0, 0, 0, 0 }, Array.Empty<double>(), "sma", "median", 0, shift);
+            => IndicatorValue("ao", new[] { 0, 0, 0, 0 }, Array.Empty<double>(), "sma", "median", 0, shift);
 
         // ================= ALIM–SATIM / POZİSYON / EMİR / HESAP —— MQL5 ÖZGÜN ADIYLA =================
 
@@ -352,7 +352,7 @@ namespace ZalvaRa.Ea
         public TradeResult LastResult { get; private set; }
 
         /// <summary>İşlemi host'a iletir ve sonucu LastResult'a yazar.</summary>
-        private TradeResult T(string yol, string metod, System.Collections.Generic.Dictionary<string, object> g)
+        private TradeResult SendTrade(string yol, string metod, System.Collections.Generic.Dictionary<string, object> g)
         {
             // LastResult is overwritten on every call, whether the trade succeeds or fails.
             TradeResult sonuc = host.Trade(yol, metod, g, Magic, TradeComment);
@@ -360,7 +360,7 @@ namespace ZalvaRa.Ea
             return sonuc;
         }
 
-        private static System.Collections.Generic.Dictionary<string, object> D(params object[] kv)
+        private static System.Collections.Generic.Dictionary<string, object> Args(params object[] kv)
         {
             var d = new System.Collections.Generic.Dictionary<string, object>();
             // Arguments are read as key/value pairs. Pairs with a null value are dropped so the
@@ -382,25 +382,25 @@ namespace ZalvaRa.Ea
 
         /// <summary><b>PositionOpen(symbol, type, volume, sl, tp)</b> — pozisyon aç. MQL5'te trade.PositionOpen.</summary>
         public TradeResult PositionOpen(string symbol, PositionType type, double volume, double sl, double tp)
-            => T(S.GetString1059(), "POST", D(
+            => SendTrade(S.GetString1059(), "POST", Args(
                 S.GetString386(), symbol, S.GetString654(), type == PositionType.Buy ? S.GetString651() : S.GetString650(),
                 S.GetString353(), volume, S.GetString668(), sl, S.GetString669(), tp));
 
         /// <summary><b>PositionClose(id|ticket)</b> — pozisyonu tamamen kapat.</summary>
         public TradeResult PositionClose(string positionId)
-            => T(S.GetString1066(), "POST", D(S.GetString667(), Kimlik(positionId)));
+            => SendTrade(S.GetString1066(), "POST", Args(S.GetString667(), Kimlik(positionId)));
 
         /// <summary><b>PositionClosePartial(id|ticket, volume)</b> — pozisyonu kısmi kapat.</summary>
         public TradeResult PositionClosePartial(string positionId, double volume)
-            => T(S.GetString2488(), "POST", D(S.GetString667(), Kimlik(positionId), S.GetString353(), volume));
+            => SendTrade(S.GetString2488(), "POST", Args(S.GetString667(), Kimlik(positionId), S.GetString353(), volume));
 
         /// <summary><b>PositionModify(id|ticket, sl, tp)</b> — pozisyonun SL/TP'sini düzenle.</summary>
         public TradeResult PositionModify(string positionId, double sl, double tp)
-            => T(S.GetString2489(), "POST", D(S.GetString667(), Kimlik(positionId), S.GetString668(), sl, S.GetString669(), tp));
+            => SendTrade(S.GetString2489(), "POST", Args(S.GetString667(), Kimlik(positionId), S.GetString668(), sl, S.GetString669(), tp));
 
         /// <summary><b>PositionCloseAll(filter)</b> — filtreye uyan tüm pozisyonları kapat (filtre yoksa "all").</summary>
         public TradeResult PositionCloseAll(string filter)
-            => T("/api/trade/close-all", "POST", D("filter", filter ?? "all"));
+            => SendTrade("/api/trade/close-all", "POST", Args("filter", filter ?? "all"));
 
         /// <summary><b>OrderPlace(type, volume, price, sl, tp)</b> — bu sembol için bekleyen emir ver (limit/stop).</summary>
         public TradeResult OrderPlace(OrderType type, double volume, double price, double sl, double tp)
@@ -411,7 +411,7 @@ namespace ZalvaRa.Ea
         {
             bool tekrarPimli = type == OrderType.BuyStopLimit || type == OrderType.SellStopLimit;
             string tur = OrderTypeText(type);
-            System.Collections.Generic.Dictionary<string, object> g = D(
+            System.Collections.Generic.Dictionary<string, object> g = Args(
                 S.GetString386(), symbol, S.GetString658(), tur,
                 S.GetString353(), volume, S.GetString659(), price, S.GetString668(), sl, S.GetString669(), tp);
             // limitPrice is added only for the two stop-limit types. For all other types stopLimit
@@ -420,7 +420,7 @@ namespace ZalvaRa.Ea
             // DateTime.MinValue means no expiration. Other values are sent as UTC Unix seconds,
             // and an Unspecified kind is treated as local time by ToUniversalTime.
             if (expiration > DateTime.MinValue) g[S.GetString1244()] = (long)(expiration.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
-            return T(S.GetString2487(), "POST", g);
+            return SendTrade(S.GetString2487(), "POST", g);
         }
 
         /// <summary>The server's text of an order type: the side word, then the kind: limit, stop or stop-limit.</summary>
@@ -429,12 +429,12 @@ namespace ZalvaRa.Ea
 
         /// <summary>OrderModify(ticket, price, sl, tp) — bekleyen emri düzenle.</summary>
         public TradeResult OrderModify(string orderId, double price, double sl, double tp)
-            => T(S.GetString671() + Uri.EscapeDataString(orderId), "PUT",
-                 D(S.GetString659(), price, S.GetString668(), sl, S.GetString669(), tp));
+            => SendTrade(S.GetString671() + Uri.EscapeDataString(orderId), "PUT",
+                 Args(S.GetString659(), price, S.GetString668(), sl, S.GetString669(), tp));
 
         /// <summary>OrderDelete(ticket) — bekleyen emri sil.</summary>
         public TradeResult OrderDelete(string orderId)
-            => T(S.GetString671() + Uri.EscapeDataString(orderId), "DELETE", null);
+            => SendTrade(S.GetString671() + Uri.EscapeDataString(orderId), "DELETE", null);
 
         /// <summary>
         /// A ticket is translated to its position Id when an open position matches it. Otherwise

@@ -331,12 +331,12 @@ namespace ZalvaRa.Ea
             TradeResult t;
             if (cmd == OP_BUY || cmd == OP_SELL)
             {
-                t = Trade("/api/trade/open", "POST", D("symbol", symbol, "direction", cmd == OP_BUY ? "BUY" : "SELL", "lot", volume, "stopLoss", sl, "takeProfit", tp), magic, comment);
+                t = Trade("/api/trade/open", "POST", Args("symbol", symbol, "direction", cmd == OP_BUY ? "BUY" : "SELL", "lot", volume, "stopLoss", sl, "takeProfit", tp), magic, comment);
             }
             else
             {
                 string tipTel = cmd == OP_BUYLIMIT ? "buyLimit" : cmd == OP_SELLLIMIT ? "sellLimit" : cmd == OP_BUYSTOP ? "buyStop" : "sellStop";
-                var f = D("symbol", symbol, "orderType", tipTel, "lot", volume, "price", price, "stopLoss", sl, "takeProfit", tp);
+                var f = Args("symbol", symbol, "orderType", tipTel, "lot", volume, "price", price, "stopLoss", sl, "takeProfit", tp);
                 // Expiration is sent only when positive. Market orders never send price or
                 // slippage, and arrow is never used.
                 if (expiration > 0) f["expiration"] = expiration;
@@ -365,7 +365,7 @@ namespace ZalvaRa.Ea
             // not an open position. Any other amount goes through partial close. Price and
             // slippage are not used.
             bool tumu = pos == null || Math.Abs(lots - pos.Volume) < 1e-9;
-            var t = tumu ? Trade("/api/trade/close", "POST", D("positionId", id), 0, "") : Trade("/api/trade/close-partial", "POST", D("positionId", id, "lot", lots), 0, "");
+            var t = tumu ? Trade("/api/trade/close", "POST", Args("positionId", id), 0, "") : Trade("/api/trade/close-partial", "POST", Args("positionId", id, "lot", lots), 0, "");
             if (!t.Ok) _sonHata = HataKodu(t);
             return t.Ok;
         }
@@ -377,7 +377,7 @@ namespace ZalvaRa.Ea
             // A pending order is changed by PUT including its price. A position only gets stop
             // loss and take profit, so price is ignored there. Expiration is never sent.
             bool bk = ActiveHost.Orders.Any(x => x.Id == id);
-            var t = bk ? Trade("/api/trade/pending/" + Uri.EscapeDataString(id), "PUT", D("price", price, "stopLoss", sl, "takeProfit", tp), 0, "") : Trade("/api/trade/edit-sltp", "POST", D("positionId", id, "stopLoss", sl, "takeProfit", tp), 0, "");
+            var t = bk ? Trade("/api/trade/pending/" + Uri.EscapeDataString(id), "PUT", Args("price", price, "stopLoss", sl, "takeProfit", tp), 0, "") : Trade("/api/trade/edit-sltp", "POST", Args("positionId", id, "stopLoss", sl, "takeProfit", tp), 0, "");
             if (!t.Ok) _sonHata = HataKodu(t);
             return t.Ok;
         }
@@ -393,7 +393,7 @@ namespace ZalvaRa.Ea
         protected bool OrderDelete(int ticket, int arrow) => OrderDelete(ticket);
 
         private TradeResult Trade(string yol, string metod, Dictionary<string, object> g, long magic, string yorum) => ActiveHost.Trade(yol, metod, g, magic, yorum);
-        private static Dictionary<string, object> D(params object[] kv)
+        private static Dictionary<string, object> Args(params object[] kv)
         {
             var g = new Dictionary<string, object>();
             // Keys and values alternate. Pairs with a null value are dropped, a trailing key

@@ -681,7 +681,7 @@ namespace ZalvaRa.Ea
 		}
 
 		/// <summary>Fiyatı verilen alt penceredeki dikey piksel koordinatına çevirir.</summary>
-		private double Y_(int sub, double fiyat)
+		private double PriceToY(int sub, double fiyat)
 		{
 			// Maps a price to a y pixel; higher prices give smaller y.
 			var g = _Grafik;
@@ -706,7 +706,7 @@ namespace ZalvaRa.Ea
 			// Bars are placed leftward from the right edge by spacing; e.g. 3 bars before the
 			// right index at spacing 8 sits 24 px left of SagX.
 			x = (int)Math.Round(g.SagX - (g.SagIndeks - IndeksZaman_(time)) * g.Aralik);
-			y = (int)Math.Round(Y_(sub, price));
+			y = (int)Math.Round(PriceToY(sub, price));
 			// Coordinates are computed anyway, but false is returned without a positive spacing.
 			return g.Aralik > 0;
 		}

@@ -63,32 +63,28 @@ namespace ZalvaRa.Terminal
         }
 
         /// <summary>Açıklaması olmayan seviyenin adı, örn. 61.8.</summary>
-        public static string A(double seviye)
+        public static string LevelName(double seviye)
         {
             return seviye.ToString("0.###", CultureInfo.InvariantCulture);
         }
 
         /// <summary>Çizgi metni taşıyabilen türler: dikey, yatay, trend ve açılı trend çizgisi.</summary>
-        public static bool A(string tur)
+        public static bool SupportsLineText(string tur)
         {
             return tur != null && (tur == Resources.StringTable.GetString119() || tur == Resources.StringTable.GetString120()
                 || tur == Resources.StringTable.GetString121() || tur == Resources.StringTable.GetString122());
         }
 
-        public static bool SupportsLineText(string tur) { return A(tur); }
-
         /// <summary>Bir seviyenin etiketi: açıklaması (yoksa seviyesi) ve fiyatı.</summary>
-        public string A(int indeks, double seviye, string fiyat)
+        public string FormatLevelLabel(int indeks, double seviye, string fiyat)
         {
             string ad = FiboAciklama != null && indeks >= 0 && indeks < FiboAciklama.Length && !string.IsNullOrEmpty(FiboAciklama[indeks])
-                ? FiboAciklama[indeks] : A(seviye);
+                ? FiboAciklama[indeks] : LevelName(seviye);
             return string.IsNullOrEmpty(fiyat) ? ad : ad + " (" + fiyat + ")";
         }
 
-        public string FormatLevelLabel(int indeks, double seviye, string fiyat) { return A(indeks, seviye, fiyat); }
-
         /// <summary>Derin kopya: diziler de kopyalanır.</summary>
-        public NesneAyar A()
+        public NesneAyar Clone()
         {
             var k = (NesneAyar)MemberwiseClone();
             if (TEk != null) k.TEk = (long[])TEk.Clone();
@@ -98,13 +94,11 @@ namespace ZalvaRa.Terminal
             return k;
         }
 
-        public NesneAyar Clone() { return A(); }
-
         /// <summary>
         /// Şablonun görünüş ayarlarını (renk, çizgi, seviyeler, etiket, uzatma) bu nesneye kopyalar;
         /// konum, ad ve metin nesnenin kendisinde kalır. Null şablon hiçbir şey değiştirmez.
         /// </summary>
-        public void A(NesneAyar sablon)
+        public void ApplyTemplate(NesneAyar sablon)
         {
             if (sablon == null) return;
             Renk = sablon.Renk; Stil = sablon.Stil; Kalinlik = sablon.Kalinlik;
