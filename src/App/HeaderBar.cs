@@ -72,12 +72,12 @@ namespace App
 			{
 				e.Graphics.FillRectangle(backBrush, ClientRectangle);
 			}
-			TextRenderer.DrawText(e.Graphics, Text, Font, new Rectangle(3, 0, Width - 24, Height), ThemeManager.currentTheme.E, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+			TextRenderer.DrawText(e.Graphics, Text, Font, new Rectangle(3, 0, Width - 24, Height), ThemeManager.currentTheme.InactiveCaptionText, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
 			DrawCross(e.Graphics, CloseButtonBounds);
 		}
 		public static void DrawCross(Graphics g, Rectangle bounds)
 		{
-			using (Pen pen = new Pen(ThemeManager.currentTheme.B, 1.6f))
+			using (Pen pen = new Pen(ThemeManager.currentTheme.Text, 1.6f))
 			{
 				// Anti-aliasing is turned on only for the cross and reset to Default afterwards,
 				// because the Graphics is shared with the caller.
@@ -163,7 +163,7 @@ namespace App
 			// bottom-to-top. Save/Restore undoes the transform.
 			g.TranslateTransform(1f, Height - 4);
 			g.RotateTransform(-90f);
-			using (SolidBrush textBrush = new SolidBrush(ThemeManager.currentTheme.E))
+			using (SolidBrush textBrush = new SolidBrush(ThemeManager.currentTheme.InactiveCaptionText))
 			{
 				g.DrawString(Text, Font, textBrush, 0f, 0f);
 			}

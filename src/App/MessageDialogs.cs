@@ -107,8 +107,8 @@ namespace App
                 StartPosition = FormStartPosition.CenterParent;
                 Font = new System.Drawing.Font(Resources.StringTable.GetString13(), 9f);
                 KeyPreview = true;
-                BackColor = ThemeManager.currentTheme.a;
-                ForeColor = ThemeManager.currentTheme.B;
+                BackColor = ThemeManager.currentTheme.Background;
+                ForeColor = ThemeManager.currentTheme.Text;
                 // This static field holds the most recently constructed dialog. It is not reset
                 // when the dialog closes.
                 MessageDialogs.ActiveForm = this;
@@ -142,11 +142,11 @@ namespace App
                     Size = new System.Drawing.Size(Math.Max(200, textSize.Width + 4), Math.Max(32, textSize.Height + 4)),
                     TextAlign = System.Drawing.ContentAlignment.MiddleLeft,
                     BackColor = System.Drawing.Color.Transparent,
-                    ForeColor = ThemeManager.currentTheme.B,
+                    ForeColor = ThemeManager.currentTheme.Text,
                 };
                 Controls.Add(label);
 
-                var buttonPanel = new Panel { Dock = DockStyle.Bottom, Height = 48, BackColor = ThemeManager.currentTheme.fwd };
+                var buttonPanel = new Panel { Dock = DockStyle.Bottom, Height = 48, BackColor = ThemeManager.currentTheme.Surface };
                 Controls.Add(buttonPanel);
                 // Each button takes 86 px plus an 8 px gap, so 94 per slot plus a 24 px margin.
                 // For example, three buttons need 3*94+24 = 306.

@@ -44,28 +44,14 @@ namespace App
         }
 
         // Named colours read by the forms. Each stands for one slot, so a name follows the light
-        // or dark palette it is read from. The single letters run A,a,B,b,... over the slots in
-        // order (a = ColorSlot02, B = ColorSlot03, ..., l = ColorSlot24).
-        public System.Drawing.Color fwd { get { return ColorSlot01; } }
-        public System.Drawing.Color a { get { return ColorSlot02; } }
-        public System.Drawing.Color B { get { return ColorSlot03; } }
-        public System.Drawing.Color b { get { return ColorSlot04; } }
-        public System.Drawing.Color C { get { return ColorSlot05; } }
-        public System.Drawing.Color c { get { return ColorSlot06; } }
-        public System.Drawing.Color D { get { return ColorSlot07; } }
-        public System.Drawing.Color d { get { return ColorSlot08; } }
-        public System.Drawing.Color E { get { return ColorSlot09; } }
-        public System.Drawing.Color e { get { return ColorSlot10; } }
-        public System.Drawing.Color G { get { return ColorSlot13; } }
-        public System.Drawing.Color g { get { return ColorSlot14; } }
-        public System.Drawing.Color H { get { return ColorSlot15; } }
-        public System.Drawing.Color h { get { return ColorSlot16; } }
-        public System.Drawing.Color i { get { return ColorSlot18; } }
-        public System.Drawing.Color fwe { get { return ColorSlot19; } }
-        public System.Drawing.Color j { get { return ColorSlot20; } }
-        public System.Drawing.Color K { get { return ColorSlot21; } }
-        public System.Drawing.Color k { get { return ColorSlot22; } }
-        public System.Drawing.Color L { get { return ColorSlot23; } }
+        // or dark palette it is read from.
+        public System.Drawing.Color Workspace { get { return ColorSlot05; } }
+        public System.Drawing.Color ActiveCaption { get { return ColorSlot06; } }
+        public System.Drawing.Color ActiveCaptionText { get { return ColorSlot07; } }
+        public System.Drawing.Color InactiveCaption { get { return ColorSlot08; } }
+        public System.Drawing.Color InactiveCaptionText { get { return ColorSlot09; } }
+        public System.Drawing.Color RisingPrice { get { return ColorSlot18; } }
+        public System.Drawing.Color FallingPrice { get { return ColorSlot19; } }
 
         public System.Drawing.Color Surface { get { return ColorSlot01; } }
         public System.Drawing.Color Panel { get { return ColorSlot01; } }

@@ -15,7 +15,7 @@ namespace App
     {
         private static readonly Color lowColor = Color.FromArgb(0, 102, 255);
         private static readonly Color highColor   = Color.FromArgb(240, 80, 80);
-        private static Color GridColor()  { return ThemeManager.SelectByTheme(gridBaseColor, ThemeManager.DarkPalette.g); }
+        private static Color GridColor()  { return ThemeManager.SelectByTheme(gridBaseColor, ThemeManager.DarkPalette.Grid); }
 
         public Instrument SelectedQuote;
         static readonly Color gridBaseColor = Color.FromArgb(225, 225, 225);
@@ -31,12 +31,12 @@ namespace App
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics graphics = e.Graphics;
-            graphics.Clear(ThemeManager.currentTheme.a);
+            graphics.Clear(ThemeManager.currentTheme.Background);
             Instrument instrument = SelectedQuote;
             if (instrument == null) return;
 
             // This font is created on every paint and not disposed.
-            TextRenderer.DrawText(graphics, instrument.Name, new Font(StringTable.GetString13(), 8.25f), new Point(3, 3), ThemeManager.currentTheme.B);
+            TextRenderer.DrawText(graphics, instrument.Name, new Font(StringTable.GetString13(), 8.25f), new Point(3, 3), ThemeManager.currentTheme.Text);
 
             List<PricePoint> history;
             // Copies History under its lock so painting works on a snapshot while the list may be
@@ -46,7 +46,7 @@ namespace App
             const int rightMargin = 46;
             const int bottomMargin = 18;
             var scale = new ChartScale { PlotArea = new Rectangle(0, 18, Width - rightMargin, Height - 18 - bottomMargin) };
-            using (Pen axisPen = new Pen(ThemeManager.currentTheme.B))
+            using (Pen axisPen = new Pen(ThemeManager.currentTheme.Text))
             {
                 graphics.DrawLine(axisPen, scale.PlotArea.Right, scale.PlotArea.Top, scale.PlotArea.Right, scale.PlotArea.Bottom);
                 graphics.DrawLine(axisPen, 0, scale.PlotArea.Bottom, scale.PlotArea.Right, scale.PlotArea.Bottom);
@@ -65,7 +65,7 @@ namespace App
             // Fewer than two points or a plot under 20 px shows a message instead of a chart.
             if (history.Count < 2 || scale.PlotArea.Width < 20 || scale.PlotArea.Height < 20)
             {
-                TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GetString315()), Font, scale.PlotArea, ThemeManager.currentTheme.b, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+                TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GetString315()), Font, scale.PlotArea, ThemeManager.currentTheme.MutedText, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
                 return;
             }
 
@@ -94,7 +94,7 @@ namespace App
                     double level = scale.MinValue + gridStep * line;
                     float y = toY(level);
                     graphics.DrawLine(gridPen, 0, y, scale.PlotArea.Right, y);
-                    TextRenderer.DrawText(graphics, (instrument).FormatPrice(level), Font, new Point(scale.PlotArea.Right + 3, (int)y - 6), ThemeManager.currentTheme.B);
+                    TextRenderer.DrawText(graphics, (instrument).FormatPrice(level), Font, new Point(scale.PlotArea.Right + 3, (int)y - 6), ThemeManager.currentTheme.Text);
                 }
                 for (int pointIndex = 0; pointIndex < visibleCount; pointIndex += 30)
                 {
@@ -103,7 +103,7 @@ namespace App
                     // Time labels are skipped for the last vertical grid line so they do not
                     // collide with the final timestamp label.
                     if (pointIndex + 30 < visibleCount)
-                        TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(visible[pointIndex].Time).Substring(11, 5), Font, new Point(x + 1, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.B);
+                        TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(visible[pointIndex].Time).Substring(11, 5), Font, new Point(x + 1, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.Text);
                 }
             }
             using (Pen lowPen = new Pen(lowColor))
@@ -125,7 +125,7 @@ namespace App
             PricePoint last = visible[visibleCount - 1];
             DrawPriceTag(graphics, (instrument).FormatPrice(last.High),   toY(last.High),   scale.PlotArea.Right, highColor);
             DrawPriceTag(graphics, (instrument).FormatPrice(last.Low), toY(last.Low), scale.PlotArea.Right, lowColor);
-            TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(last.Time).Substring(11), Font, new Point(scale.PlotArea.Right - 2, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.B);
+            TextRenderer.DrawText(graphics, Formatter.FormatTimestamp(last.Time).Substring(11), Font, new Point(scale.PlotArea.Right - 2, scale.PlotArea.Bottom + 3), ThemeManager.currentTheme.Text);
         }
 
         private void DrawPriceTag(Graphics graphics, string text, float y, int left, Color color)

@@ -107,7 +107,7 @@ namespace App
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics graphics = e.Graphics;
-            graphics.Clear(ThemeManager.currentTheme.a);
+            graphics.Clear(ThemeManager.currentTheme.Background);
             List<Instrument> items = ItemsProvider != null ? ItemsProvider() : new List<Instrument>();
             int columns = ColumnCount();
             // Ceiling division: 7 items in 3 columns need 3 rows.
@@ -150,12 +150,12 @@ namespace App
 
         private void DrawCard(Graphics graphics, Instrument instrument, Rectangle bounds)
         {
-            using (var borderPen = new Pen(ThemeManager.SelectByTheme(Color.FromArgb(0xA0, 0xA0, 0xA0), ThemeManager.DarkPalette.e))) graphics.DrawRectangle(borderPen, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
-            TextRenderer.DrawText(graphics, instrument.Name, titleFont, new Rectangle(bounds.X + 3, bounds.Y + 1, 120, 15), ThemeManager.currentTheme.B, TextFormatFlags.VerticalCenter);
+            using (var borderPen = new Pen(ThemeManager.SelectByTheme(Color.FromArgb(0xA0, 0xA0, 0xA0), ThemeManager.DarkPalette.Border))) graphics.DrawRectangle(borderPen, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
+            TextRenderer.DrawText(graphics, instrument.Name, titleFont, new Rectangle(bounds.X + 3, bounds.Y + 1, 120, 15), ThemeManager.currentTheme.Text, TextFormatFlags.VerticalCenter);
             // Substring(11) keeps only the part after position 11 of the formatted timestamp;
             // FormatTimestamp must return at least 11 characters.
             TextRenderer.DrawText(graphics, instrument.LastTimestamp > 0 ? Formatter.FormatTimestamp(instrument.LastTimestamp).Substring(11) : StringTable.GetString18(), textFont,
-                                  new Rectangle(bounds.Right - 70, bounds.Y + 1, 67, 15), ThemeManager.currentTheme.B, TextFormatFlags.Right | TextFormatFlags.VerticalCenter);
+                                  new Rectangle(bounds.Right - 70, bounds.Y + 1, 67, 15), ThemeManager.currentTheme.Text, TextFormatFlags.Right | TextFormatFlags.VerticalCenter);
 
             Color border, gradientTop, gradientBottom, buttonFill;
             GetDirectionColors(instrument.Direction, out border, out gradientTop, out gradientBottom, out buttonFill);
@@ -164,18 +164,18 @@ namespace App
             bool active = instrument.Direction != 0;
             var sellButton = new Rectangle(bounds.X + 3, bounds.Y + 22, 40, 20);
             var buyButton = new Rectangle(bounds.Right - 43, bounds.Y + 22, 40, 20);
-            DrawGradientBox(graphics, sellButton, ThemeManager.SelectByTheme(Color.FromArgb(0xAC, 0xAC, 0xAC), ThemeManager.DarkPalette.e), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xF0, 0xF0, 0xF0), ThemeManager.DarkPalette.L), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xE5, 0xE5, 0xE5), ThemeManager.DarkPalette.fwd));
-            DrawGradientBox(graphics, buyButton, ThemeManager.SelectByTheme(Color.FromArgb(0xAC, 0xAC, 0xAC), ThemeManager.DarkPalette.e), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xF0, 0xF0, 0xF0), ThemeManager.DarkPalette.L), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xE5, 0xE5, 0xE5), ThemeManager.DarkPalette.fwd));
-            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GN()), textFont, sellButton, active ? Color.White : ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.Gn()), textFont, buyButton, active ? Color.White : ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            DrawGradientBox(graphics, sellButton, ThemeManager.SelectByTheme(Color.FromArgb(0xAC, 0xAC, 0xAC), ThemeManager.DarkPalette.Border), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xF0, 0xF0, 0xF0), ThemeManager.DarkPalette.Disabled), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xE5, 0xE5, 0xE5), ThemeManager.DarkPalette.Surface));
+            DrawGradientBox(graphics, buyButton, ThemeManager.SelectByTheme(Color.FromArgb(0xAC, 0xAC, 0xAC), ThemeManager.DarkPalette.Border), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xF0, 0xF0, 0xF0), ThemeManager.DarkPalette.Disabled), active ? buttonFill : ThemeManager.SelectByTheme(Color.FromArgb(0xE5, 0xE5, 0xE5), ThemeManager.DarkPalette.Surface));
+            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GN()), textFont, sellButton, active ? Color.White : ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.Gn()), textFont, buyButton, active ? Color.White : ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 
             // Stepper fills the gap between the buttons with 2 px on each side; its 14 px end
             // cells are the minus and plus targets checked in OnMouseClick.
             var stepperBox = new Rectangle(sellButton.Right + 2, bounds.Y + 22, buyButton.Left - sellButton.Right - 4, 20);
-            DrawGradientBox(graphics, stepperBox, ThemeManager.SelectByTheme(Color.FromArgb(0xAC, 0xAC, 0xAC), ThemeManager.DarkPalette.e), ThemeManager.currentTheme.a, ThemeManager.currentTheme.a);
-            TextRenderer.DrawText(graphics, StringTable.tb(),  textFont, new Rectangle(stepperBox.X, stepperBox.Y, 14, 20), ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, StringTable.ado(),  textFont, new Rectangle(stepperBox.Right - 14, stepperBox.Y, 14, 20), ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, Formatter.FormatScaled(GetPrice(instrument), instrument.Multiplier),  textFont, new Rectangle(stepperBox.X + 14, stepperBox.Y, stepperBox.Width - 28, 20), ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            DrawGradientBox(graphics, stepperBox, ThemeManager.SelectByTheme(Color.FromArgb(0xAC, 0xAC, 0xAC), ThemeManager.DarkPalette.Border), ThemeManager.currentTheme.Background, ThemeManager.currentTheme.Background);
+            TextRenderer.DrawText(graphics, StringTable.tb(),  textFont, new Rectangle(stepperBox.X, stepperBox.Y, 14, 20), ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, StringTable.ado(),  textFont, new Rectangle(stepperBox.Right - 14, stepperBox.Y, 14, 20), ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, Formatter.FormatScaled(GetPrice(instrument), instrument.Multiplier),  textFont, new Rectangle(stepperBox.X + 14, stepperBox.Y, stepperBox.Width - 28, 20), ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 
             // Two price boxes with 3 px outer margins and a 1 px gap share the card width.
             int priceBoxWidth = (bounds.Width - 7) / 2;
@@ -192,15 +192,15 @@ namespace App
             var leftCell = new Rectangle(bounds.X + 3, footerTop, columnWidth, 15);
             var middleCell = new Rectangle(bounds.X + 3 + columnWidth, footerTop, columnWidth, 15);
             var rightCell = new Rectangle(bounds.X + 3 + 2 * columnWidth, footerTop, columnWidth, 15);
-            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.adP()), textFont, leftCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GetString3()) + StringTable.ds() + (instrument.Volume > 0 ? instrument.SpreadPoints.ToString() : StringTable.GetString239()), textFont, middleCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.adp()), textFont, rightCell, ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.adP()), textFont, leftCell, ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.GetString3()) + StringTable.ds() + (instrument.Volume > 0 ? instrument.SpreadPoints.ToString() : StringTable.GetString239()), textFont, middleCell, ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, Translations.Translate(StringTable.adp()), textFont, rightCell, ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 
             int valueTop = footerTop + 15;
-            using (Pen separatorPen = new Pen(ThemeManager.SelectByTheme(Color.FromArgb(0xC8, 0xC8, 0xC8), ThemeManager.DarkPalette.g))) { graphics.DrawLine(separatorPen, middleCell.X, footerTop, middleCell.X, valueTop + 14); graphics.DrawLine(separatorPen, rightCell.X, footerTop, rightCell.X, valueTop + 14); }
-            TextRenderer.DrawText(graphics, instrument.FormatPrice(instrument.MinPrice), textFont, new Rectangle(leftCell.X, valueTop, columnWidth, 14), ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, instrument.MaxPercent > 0 ? (StringTable.hP() + instrument.MaxPercent.ToString(StringTable.fK(), CultureInfo.InvariantCulture)) : StringTable.GetString18(), textFont, new Rectangle(middleCell.X, valueTop, columnWidth, 14), ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            TextRenderer.DrawText(graphics, instrument.FormatPrice(instrument.MaxPrice), textFont, new Rectangle(rightCell.X, valueTop, columnWidth, 14), ThemeManager.currentTheme.B, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            using (Pen separatorPen = new Pen(ThemeManager.SelectByTheme(Color.FromArgb(0xC8, 0xC8, 0xC8), ThemeManager.DarkPalette.Grid))) { graphics.DrawLine(separatorPen, middleCell.X, footerTop, middleCell.X, valueTop + 14); graphics.DrawLine(separatorPen, rightCell.X, footerTop, rightCell.X, valueTop + 14); }
+            TextRenderer.DrawText(graphics, instrument.FormatPrice(instrument.MinPrice), textFont, new Rectangle(leftCell.X, valueTop, columnWidth, 14), ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, instrument.MaxPercent > 0 ? (StringTable.hP() + instrument.MaxPercent.ToString(StringTable.fK(), CultureInfo.InvariantCulture)) : StringTable.GetString18(), textFont, new Rectangle(middleCell.X, valueTop, columnWidth, 14), ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, instrument.FormatPrice(instrument.MaxPrice), textFont, new Rectangle(rightCell.X, valueTop, columnWidth, 14), ThemeManager.currentTheme.Text, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace App
         /// </summary>
         private static void DrawSplitPrice(Graphics graphics, Instrument instrument, double price, Rectangle box, bool active)
         {
-            Color textColor = active ? Color.White : ThemeManager.currentTheme.B;
+            Color textColor = active ? Color.White : ThemeManager.currentTheme.Text;
             // Non-positive prices show a placeholder instead of digits.
             if (price <= 0) { TextRenderer.DrawText(graphics, StringTable.GetString239(), bigPriceFont, box, textColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter); return; }
             string text = instrument.FormatPrice(price), head, body, tail;

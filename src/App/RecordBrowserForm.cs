@@ -18,7 +18,7 @@ namespace App
         private readonly TextBox detailBox = new TextBox{Multiline=true, ReadOnly=true, ScrollBars=ScrollBars.Vertical, Dock=DockStyle.Fill,
             BackColor=SystemColors.Window, Font=new Font(StringTable.GetString13(),9.5f), WordWrap=true};
         private readonly Label headerLabel = new Label{Dock=DockStyle.Top, Height=28, Padding=new Padding(2,6,2,0), AutoEllipsis=true};
-        private readonly Label statusLabel = new Label{Dock=DockStyle.Fill, TextAlign=ContentAlignment.MiddleLeft, ForeColor=ThemeManager.Palette.b};
+        private readonly Label statusLabel = new Label{Dock=DockStyle.Fill, TextAlign=ContentAlignment.MiddleLeft, ForeColor=ThemeManager.Palette.MutedText};
         public string StatusMessage = StringTable.GetString18();
         /// <summary>
         /// Bumped on every selection. A detail response is applied only if the counter still
@@ -69,7 +69,7 @@ namespace App
 
         public void BeginLoad()
         {
-            statusLabel.Text = Translations.Translate(StringTable.GetString315()); statusLabel.ForeColor = ThemeManager.Palette.b;
+            statusLabel.Text = Translations.Translate(StringTable.GetString315()); statusLabel.ForeColor = ThemeManager.Palette.MutedText;
             // The network call runs off the UI thread. Only the result or the exception message is
             // handed back, and the form is checked for disposal before it is touched.
             System.Threading.ThreadPool.QueueUserWorkItem(delegate(object z)
@@ -88,7 +88,7 @@ namespace App
         private void ShowRecords(System.Collections.Generic.Dictionary<string, object> z, string aa)
         {
             recordList.Items.Clear(); detailBox.Text=StringTable.GetString18(); headerLabel.Text=StringTable.GetString18();
-            if (aa != null) { statusLabel.ForeColor = ThemeManager.Palette.K; statusLabel.Text=aa; StatusMessage=StringTable.nH()+aa; return; }
+            if (aa != null) { statusLabel.ForeColor = ThemeManager.Palette.Error; statusLabel.Text=aa; StatusMessage=StringTable.nH()+aa; return; }
             // Summary text keyed by record id. Only the first entry for a given id is kept, and
             // entries with an empty id are skipped.
             var ab = new System.Collections.Generic.Dictionary<string, string>();
@@ -112,7 +112,7 @@ namespace App
             // Empty result: the detail pane shows a message and nothing is selected.
             if (recordList.Items.Count==0) { detailBox.Text=Translations.Translate(StringTable.agL()); statusLabel.Text=StringTable.GetString18(); StatusMessage=StringTable.agl(); return; }
             statusLabel.Text=recordList.Items.Count + StringTable.GetString323() + Translations.Translate(StringTable.agM());
-            statusLabel.ForeColor=ThemeManager.Palette.b; StatusMessage=StringTable.agm()+recordList.Items.Count;
+            statusLabel.ForeColor=ThemeManager.Palette.MutedText; StatusMessage=StringTable.agm()+recordList.Items.Count;
             // Selecting index 0 raises SelectedIndexChanged, which starts the detail fetch for the
             // first record.
             recordList.SelectedIndex=0;
@@ -132,7 +132,7 @@ namespace App
                     // Drops the reply if the form is gone or the user has since picked another
                     // record.
                     if (IsDisposed || ab != requestCounter) return;
-                    if (ad != null) { detailBox.Text=StringTable.GetString18(); statusLabel.ForeColor=ThemeManager.Palette.K; statusLabel.Text=ad; StatusMessage=StringTable.nH()+ad; return; }
+                    if (ad != null) { detailBox.Text=StringTable.GetString18(); statusLabel.ForeColor=ThemeManager.Palette.Error; statusLabel.Text=ad; StatusMessage=StringTable.nH()+ad; return; }
                     // Two chained replacements normalise line breaks so the multiline TextBox
                     // shows them correctly.
                     string ae = JsonHelper.GetString(ac,StringTable.GetString150()).Replace(StringTable.GetString327(),StringTable.Es()).Replace(StringTable.Es(),StringTable.GetString327());

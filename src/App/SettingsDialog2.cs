@@ -65,7 +65,7 @@ namespace App
             {
                 Bounds = new Rectangle(8, en, 520, 326 - en),
                 AllowUserToAddRows = false, AllowUserToDeleteRows = false, AllowUserToResizeRows = false, RowHeadersVisible = false,
-                SelectionMode = DataGridViewSelectionMode.CellSelect, BackgroundColor = ThemeManager.Palette.a,
+                SelectionMode = DataGridViewSelectionMode.CellSelect, BackgroundColor = ThemeManager.Palette.Background,
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
                 EditMode = DataGridViewEditMode.EditOnEnter, BorderStyle = BorderStyle.FixedSingle
             };
@@ -83,15 +83,15 @@ namespace App
                 fiyatKutusu.SelectedIndex = Math.Max(0, Array.IndexOf(fiyatKaynaklari, ayar.Fiyat ?? Resources.StringTable.@is()));
                 girdi.Controls.Add(fiyatKutusu);
             }
-            if (girdiler.Count == 0) { girdi.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.aDv()), AutoSize = true, Location = new Point(14, en + 32), BackColor = ThemeManager.Palette.a }); }
+            if (girdiler.Count == 0) { girdi.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.aDv()), AutoSize = true, Location = new Point(14, en + 32), BackColor = ThemeManager.Palette.Background }); }
             GirdileriDoldur(false);
 
             // Renkler & kalınlık
             int y = 12;
-            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.aDW()), Bounds = new Rectangle(12, y, 180, 18), ForeColor = ThemeManager.Palette.b });
-            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.UW()), Bounds = new Rectangle(200, y, 90, 18), ForeColor = ThemeManager.Palette.b });
-            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.Uo()), Bounds = new Rectangle(300, y, 60, 18), ForeColor = ThemeManager.Palette.b });
-            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.Uv()), Bounds = new Rectangle(370, y, 120, 18), ForeColor = ThemeManager.Palette.b });
+            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.aDW()), Bounds = new Rectangle(12, y, 180, 18), ForeColor = ThemeManager.Palette.MutedText });
+            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.UW()), Bounds = new Rectangle(200, y, 90, 18), ForeColor = ThemeManager.Palette.MutedText });
+            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.Uo()), Bounds = new Rectangle(300, y, 60, 18), ForeColor = ThemeManager.Palette.MutedText });
+            renkler.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.Uv()), Bounds = new Rectangle(370, y, 120, 18), ForeColor = ThemeManager.Palette.MutedText });
             y += 22;
             foreach (OzelCizim cizim in meta.Cizimler)
             {
@@ -127,7 +127,7 @@ namespace App
             seviyeSekmesi.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.Up()) + Resources.StringTable.gn(), AutoSize = true, Location = new Point(12, 18) });
             seviyeKutusu = new TextBox { Bounds = new Rectangle(110, 14, 300, 23), Text = string.Join(Resources.StringTable.KZ(), (seviyeler ?? new double[0]).Select(SeviyeMetni).ToArray()) };
             seviyeSekmesi.Controls.Add(seviyeKutusu);
-            seviyeSekmesi.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.aDX()), ForeColor = ThemeManager.Palette.b, AutoSize = true, Location = new Point(110, 44) });
+            seviyeSekmesi.Controls.Add(new Label { Text = Translations.Translate(Resources.StringTable.aDX()), ForeColor = ThemeManager.Palette.MutedText, AutoSize = true, Location = new Point(110, 44) });
 
             var tamam = new Button { Text = Translations.Translate(Resources.StringTable.GetString330()), Bounds = new Rectangle(284, 382, 84, 28), DialogResult = DialogResult.OK };
             var iptal = new Button { Text = Translations.Translate(Resources.StringTable.gO()), Bounds = new Rectangle(374, 382, 84, 28), DialogResult = DialogResult.Cancel };

@@ -34,7 +34,7 @@ namespace Charting
         readonly BufferedPanel content = new BufferedPanel
         {
             Dock = DockStyle.Fill,
-            BackColor = ThemeManager.Palette.C,
+            BackColor = ThemeManager.Palette.Workspace,
         };
 
         readonly List<KeyValuePair<ChartPanel, Rectangle>> headers = new List<KeyValuePair<ChartPanel, Rectangle>>();
@@ -53,7 +53,7 @@ namespace Charting
 
         public DocumentTabPanel()
         {
-            this.BackColor = ThemeManager.Palette.C;
+            this.BackColor = ThemeManager.Palette.Workspace;
             Strip = new TabStrip(this) { Dock = DockStyle.Bottom };
             this.Controls.Add(content);
             this.Controls.Add(Strip);
@@ -371,10 +371,10 @@ namespace Charting
                 var bounds = entry.Value;
                 bool active = entry.Key == this.ActiveDocument;
 
-                using var fill = new SolidBrush(active ? ThemeManager.Palette.c : ThemeManager.Palette.d);
+                using var fill = new SolidBrush(active ? ThemeManager.Palette.ActiveCaption : ThemeManager.Palette.InactiveCaption);
                 g.FillRectangle(fill, bounds);
 
-                var text = active ? ThemeManager.Palette.D : ThemeManager.Palette.E;
+                var text = active ? ThemeManager.Palette.ActiveCaptionText : ThemeManager.Palette.InactiveCaptionText;
                 string seat = entry.Key.GetTitle();
                 var font = active ? boldFont : regularFont;
 
@@ -391,20 +391,20 @@ namespace Charting
             {
                 var bounds = entry.Value;
 
-                using var fill = new SolidBrush(ThemeManager.Palette.d);
+                using var fill = new SolidBrush(ThemeManager.Palette.InactiveCaption);
                 g.FillRectangle(fill, bounds);
-                using var pen = new Pen(ThemeManager.Palette.e);
+                using var pen = new Pen(ThemeManager.Palette.Border);
                 g.DrawRectangle(pen, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
 
                 string caption = entry.Key.GetTitle();
                 TextRenderer.DrawText(g, caption, regularFont,
                     new Rectangle(bounds.X + 6, bounds.Y, Math.Max(0, bounds.Width - 50), bounds.Height),
-                    ThemeManager.Palette.E, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);
+                    ThemeManager.Palette.InactiveCaptionText, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);
 
                 // In the tray the maximize position shows a restore icon. Clicking it restores the
                 // chart, because a left click anywhere except close restores.
-                DrawRestoreIcon(g, MaximizeButtonBounds(bounds), ThemeManager.Palette.E);
-                DrawButtonGlyph(g, CloseButtonBounds(bounds), true, ThemeManager.Palette.E, 4);
+                DrawRestoreIcon(g, MaximizeButtonBounds(bounds), ThemeManager.Palette.InactiveCaptionText);
+                DrawButtonGlyph(g, CloseButtonBounds(bounds), true, ThemeManager.Palette.InactiveCaptionText, 4);
             }
         }
 

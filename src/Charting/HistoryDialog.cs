@@ -17,7 +17,7 @@ namespace Charting
         /// labels.
         /// </summary>
         private readonly Button closeButton = new Button { Text = StringTable.GetString18(), AutoSize = true };
-        private readonly Label statusLabel = new Label { Dock = DockStyle.Bottom, Height = 20, Padding = new Padding(12, 0, 12, 0), ForeColor = ThemeManager.Palette.b };
+        private readonly Label statusLabel = new Label { Dock = DockStyle.Bottom, Height = 20, Padding = new Padding(12, 0, 12, 0), ForeColor = ThemeManager.Palette.MutedText };
 
         public HistoryDialog(ApiSession session)
         {
@@ -28,7 +28,7 @@ namespace Charting
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new Size(500, 340);
             Font = new Font(StringTable.GetString13(), 9f);
-            BackColor = ThemeManager.Palette.fwd;
+            BackColor = ThemeManager.Palette.Surface;
 
             newButton.Text = Translations.Translate(StringTable.GetString188()) + StringTable.he();
             closeButton.Text = Translations.Translate(StringTable.GetString12());
@@ -74,8 +74,8 @@ namespace Charting
                 {
                     // On error the current list is left untouched and only the status shows the
                     // message.
-                    if (error != null) { statusLabel.ForeColor = ThemeManager.Palette.K; statusLabel.Text = error; return; }
-                    statusLabel.ForeColor = ThemeManager.Palette.b; list.Items.Clear();
+                    if (error != null) { statusLabel.ForeColor = ThemeManager.Palette.Error; statusLabel.Text = error; return; }
+                    statusLabel.ForeColor = ThemeManager.Palette.MutedText; list.Items.Clear();
                     foreach (var entry in JsonHelper.AsArray(JsonHelper.GetValue(data, StringTable.aHf()))) {
                         var row = JsonHelper.AsDictionary(entry); if (row == null) continue;
                         var item = new ListViewItem(JsonHelper.GetString(row, StringTable.agv()));

@@ -57,9 +57,9 @@ namespace Charting
 
             codeBox = new TextBox { Location = new Point(146, 183), Width = 125, Visible = false };
 
-            statusLabel = new Label { AutoSize = false, ForeColor = ThemeManager.Palette.K, Location = new Point(18, 70), Size = new Size(385, 18) };
+            statusLabel = new Label { AutoSize = false, ForeColor = ThemeManager.Palette.Error, Location = new Point(18, 70), Size = new Size(385, 18) };
 
-            buttonPanel = new Panel { Dock = DockStyle.Bottom, Height = 40, BackColor = ThemeManager.Palette.fwd };
+            buttonPanel = new Panel { Dock = DockStyle.Bottom, Height = 40, BackColor = ThemeManager.Palette.Surface };
 
             loginButton = new Button { Size = new Size(90, 23) };
             cancelButton = new Button { Size = new Size(90, 23) };
@@ -321,7 +321,7 @@ namespace Charting
                 serverBox.Focus();
                 return;
             }
-            statusLabel.ForeColor = ThemeManager.Palette.b;
+            statusLabel.ForeColor = ThemeManager.Palette.MutedText;
             statusLabel.Text = Translations.Translate(StringTable.TW());
             loginButton.Enabled = false;
             Cursor = Cursors.WaitCursor;
@@ -404,7 +404,7 @@ namespace Charting
                     }
                     if (error != null)
                     {
-                        statusLabel.ForeColor = ThemeManager.Palette.K;
+                        statusLabel.ForeColor = ThemeManager.Palette.Error;
                         statusLabel.Text = error;
                         // The dialog grows by 32 pixels only the first time a code is requested.
                         // The Visible check stops repeated refusals from growing it again.

@@ -532,7 +532,7 @@ namespace Charting
                 }, record);
                 // Gains take the chart line color, losses the chart back color, and exactly zero
                 // the theme text color.
-                item.SubItems[13].ForeColor = changePercent > 0 ? ChartLineColor : changePercent < 0 ? ChartBackColor : ThemeManager.currentTheme.TextColor;
+                item.SubItems[13].ForeColor = changePercent > 0 ? RisingColor : changePercent < 0 ? FallingColor : ThemeManager.currentTheme.TextColor;
             }
 
             double deposits = 0, withdrawals = 0, bonus = 0;

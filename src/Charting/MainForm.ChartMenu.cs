@@ -426,12 +426,12 @@ namespace Charting
             infoPanel = new DetailsPanel { Dock = DockStyle.Right, Width = 240, Visible = false };
             infoPanel.AddRefreshedHandler(CloseDataWindow);
             //
-            BottomPanel = new Panel { Dock = DockStyle.Fill, BackColor = ThemeManager.currentTheme.C };
+            BottomPanel = new Panel { Dock = DockStyle.Fill, BackColor = ThemeManager.currentTheme.Workspace };
             // Windows Forms docks controls from the last added to the first. infoPanel takes the
             // right edge first, then the splitter sits beside it, and chartHost2 fills what is
             // left. Keep the fill control added first.
             BottomPanel.Controls.Add(chartHost2);
-            BottomPanel.Controls.Add(new Splitter { Dock = DockStyle.Right, Width = 4, BackColor = ThemeManager.currentTheme.fwd });
+            BottomPanel.Controls.Add(new Splitter { Dock = DockStyle.Right, Width = 4, BackColor = ThemeManager.currentTheme.Surface });
             BottomPanel.Controls.Add(infoPanel);
             //
             chartHost2.ActiveDocumentChanged += ResetTabView;

@@ -128,7 +128,7 @@ namespace Charting
 			{
 			}
 			this.Font = new Font(Resources.StringTable.GetString13(), 9f);
-			this.BackColor = ThemeManager.currentTheme.fwd;
+			this.BackColor = ThemeManager.currentTheme.Surface;
 			this.KeyPreview = true;
 			try
 			{

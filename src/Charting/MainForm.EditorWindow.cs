@@ -287,7 +287,7 @@ namespace Charting
             long received = this.session.apiClient.BytesReceived;
             // Integer division floors the kilobytes, so 5000 bytes shows as 4.
             this.StatusMessage.Text = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), StringTable.GetString21(), this.session.apiClient.RequestCount, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
-            this.StatusMessage.ForeColor = connected ? ThemeManager.currentTheme.j : ThemeManager.currentTheme.K;
+            this.StatusMessage.ForeColor = connected ? ThemeManager.currentTheme.Success : ThemeManager.currentTheme.Error;
             // A negative LastRefreshMs leaves that part out of the tooltip.
             this.ClockLabel.ToolTipText = connected ? string.Concat(new object[] { Translations.Translate(StringTable.dU()), (this.LastRefreshMs >= 0L) ? string.Concat(StringTable.GetString21(), this.LastRefreshMs, StringTable.dv()) : StringTable.GetString18(), StringTable.GetString21(), this.session.apiClient.RequestCount, StringTable.du(), received / 1024L, StringTable.dV() }) : Translations.Translate(StringTable.GetString308());
         }
@@ -346,7 +346,7 @@ namespace Charting
                 {
                     this.DocumentHost = new Panel();
                     this.DocumentHost.Size = new Size(230, 24);
-                    this.DocumentHost.BackColor = ThemeManager.currentTheme.a;
+                    this.DocumentHost.BackColor = ThemeManager.currentTheme.Background;
                     this.DocumentHost.Cursor = Cursors.Hand;
                     this.DocumentHost.BorderStyle = BorderStyle.FixedSingle;
                     Label title = new Label();
@@ -356,18 +356,18 @@ namespace Charting
                     title.Dock = DockStyle.Fill;
                     title.TextAlign = ContentAlignment.MiddleLeft;
                     title.Padding = new Padding(6, 0, 0, 0);
-                    title.ForeColor = ThemeManager.currentTheme.B;
+                    title.ForeColor = ThemeManager.currentTheme.Text;
                     title.Font = new Font(StringTable.GetString13(), 9f, FontStyle.Bold);
                     expand.Text = StringTable.dz();
                     expand.Dock = DockStyle.Right;
                     expand.Width = 24;
                     expand.TextAlign = ContentAlignment.MiddleCenter;
-                    expand.ForeColor = ThemeManager.currentTheme.B;
+                    expand.ForeColor = ThemeManager.currentTheme.Text;
                     close.Text = StringTable.EA();
                     close.Dock = DockStyle.Right;
                     close.Width = 24;
                     close.TextAlign = ContentAlignment.MiddleCenter;
-                    close.ForeColor = ThemeManager.currentTheme.B;
+                    close.ForeColor = ThemeManager.currentTheme.Text;
                     EventHandler handler = new EventHandler(this.OnAbClicked);
                     title.Click += handler;
                     expand.Click += handler;
@@ -540,7 +540,7 @@ namespace Charting
             // A non-top-level form can be hosted as a child control of BottomPanel.
             this.ChildForm.TopLevel = false;
             this.ChildForm.Font = new Font(StringTable.GetString13(), 9f);
-            this.ChildForm.BackColor = ThemeManager.currentTheme.fwd;
+            this.ChildForm.BackColor = ThemeManager.currentTheme.Surface;
             this.ChildForm.StartPosition = FormStartPosition.Manual;
             this.ChildForm.MinimumSize = new Size(480, 300);
             // The window is 88% of the panel's width and 90% of its height, at most 20 pixels

@@ -37,7 +37,7 @@ namespace Charting
                     Dock = DockStyle.Top,
                     Height = 58,
                     Padding = new Padding(10, 8, 10, 0),
-                    BackColor = ThemeManager.currentTheme.a,
+                    BackColor = ThemeManager.currentTheme.Background,
                     Text = Translations.Translate(StringTable.Hi()) + ": " + Branding.Company + "\r\n"
                          + Translations.Translate(StringTable.HJ()) + ": " + session.FullUserName + "\r\n"
                          + Translations.Translate(StringTable.GetString4()) + ": " + Formatter.FormatDateStringLong(JsonHelper.GetString(sinyal, StringTable.MA()))
@@ -48,7 +48,7 @@ namespace Charting
                     ReadOnly = true,
                     Dock = DockStyle.Fill,
                     ScrollBars = ScrollBars.Vertical,
-                    BackColor = ThemeManager.currentTheme.a,
+                    BackColor = ThemeManager.currentTheme.Background,
                     BorderStyle = BorderStyle.None,
                     Font = new Font("Segoe UI", 10F),
                     Text = JsonHelper.GetString(sinyal, "AlgoSinyal") + "\r\n\r\n" + JsonHelper.GetString(sinyal, "Icerik").Replace("\\n", "\r\n")
@@ -150,7 +150,7 @@ namespace Charting
             // Empty web or phone entries are left out. The platform line is always present.
             if (Branding.Website.Length > 0) bilgi.Add(Translations.Translate("Web") + ": " + Branding.Website);
             if (Branding.Phone.Length > 0) bilgi.Add(Translations.Translate("Telefon") + ": " + Branding.Phone);
-            var alt = new Label { Text = string.Join("\r\n", bilgi.ToArray()), AutoSize = true, Location = new Point(142, 52), ForeColor = ThemeManager.currentTheme.b };
+            var alt = new Label { Text = string.Join("\r\n", bilgi.ToArray()), AutoSize = true, Location = new Point(142, 52), ForeColor = ThemeManager.currentTheme.MutedText };
             // The link sits below the info lines, at 18 px per line plus 4. With three lines, y =
             // 52 + 54 + 4 = 110.
             var link = new LinkLabel { Text = server.Url, AutoSize = true, Location = new Point(142, 52 + 18 * bilgi.Count + 4) };
@@ -173,7 +173,7 @@ namespace Charting
             Outline.NavTree.ContextMenuStrip = CreateContextMenu();
             // Panel2 keeps its height when the split is resized, so the navigator does not grow
             // with the window.
-            SplitView = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterWidth = 4, FixedPanel = FixedPanel.Panel2, BackColor = ThemeManager.currentTheme.fwd };
+            SplitView = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterWidth = 4, FixedPanel = FixedPanel.Panel2, BackColor = ThemeManager.currentTheme.Surface };
             SplitView.Panel1.Controls.Add(LeftPanel);
             SplitView.Panel2.Controls.Add(Outline);
             SplitView.SplitterMoved += new SplitterEventHandler(OnSplitterMoved);

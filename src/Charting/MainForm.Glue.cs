@@ -402,7 +402,7 @@ namespace Charting
                 else { old.Remove(item); item.Tag = row; for (int i = 0; i < values.Length; i++) SortableListView.SetSubItemText(item, i, values[i], false); }
                 item.UseItemStyleForSubItems = false;
                 item.ImageKey = JsonHelper.GetString(row, StringTable.GetString654()) == StringTable.GetString650() ? StringTable.GetString761() : StringTable.GetString760();
-                item.SubItems[11].ForeColor = rowProfit >= 0 ? ChartLineColor : ChartBackColor;
+                item.SubItems[11].ForeColor = rowProfit >= 0 ? RisingColor : FallingColor;
             }
             foreach (ListViewItem gone in old) DockLeft.Items.Remove(gone);
             SelectedItem = DockLeft.CreateItem(Translations.Translate(StringTable.GetString1314()), Formatter.FormatNumber(profit));
@@ -428,7 +428,7 @@ namespace Charting
                 var instrument = itemCatalog.Find(JsonHelper.GetString(row, StringTable.GetString386()));
                 SortableListView.SetSubItemText(item, 8, Formatter.FormatFixed(EvaluateDefault(row), instrument != null ? instrument.Decimals : 5), false);
                 if (SortableListView.SetSubItemText(item, 11, Formatter.FormatNumber(rowProfit), false))
-                    item.SubItems[11].ForeColor = rowProfit >= 0 ? ChartLineColor : ChartBackColor;
+                    item.SubItems[11].ForeColor = rowProfit >= 0 ? RisingColor : FallingColor;
             }
             if (SelectedItem != null && SelectedItem.SubItems.Count > 11)
                 SortableListView.SetSubItemText(SelectedItem, 11, Formatter.FormatNumber(profit), false);

@@ -765,7 +765,7 @@ namespace Charting
                 // shown.
                 if (ErrorText != null)
                 {
-                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.GetString4794()) + StringTable.ds() + ErrorText) { ForeColor = ThemeManager.currentTheme.K });
+                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.GetString4794()) + StringTable.ds() + ErrorText) { ForeColor = ThemeManager.currentTheme.Error });
                     return;
                 }
                 Dictionary<string, object> row;
@@ -794,7 +794,7 @@ namespace Charting
                 // tree.
                 if (Owner.Outline.ArchiveRoot.Nodes.Count == 0)
                 {
-                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.b });
+                    Owner.Outline.ArchiveRoot.Nodes.Add(new TreeNode(Translations.Translate(StringTable.aFw())) { ForeColor = ThemeManager.currentTheme.MutedText });
                 }
                 Owner.Outline.NavTree.ShowNodeToolTips = true;
             }

@@ -82,12 +82,12 @@ namespace Charting
                 UpdateRow(cz, cy);
                 // While a search text is entered, hidden symbols still appear, and their name cell
                 // is recoloured to set them apart.
-                if (this.SearchText.Length > 0 && settings.GizliSemboller.Contains(cy.DefaultName)) { cz.SubItems[0].ForeColor = ThemeManager.currentTheme.b; }
+                if (this.SearchText.Length > 0 && settings.GizliSemboller.Contains(cy.DefaultName)) { cz.SubItems[0].ForeColor = ThemeManager.currentTheme.MutedText; }
                 cx.Add(cz);
             }
             // The footer row is left out of ListItemsByKey, so row refreshes never reach it. Its
             // null Tag makes GetSelectedSymbol return null while it is selected.
-            var db = new ListViewItem(new[] { StringTable.hf() + Translations.Translate(StringTable.hG()), StringTable.GetString18(), cw.Count + StringTable.du() + itemCatalog.Instruments.Count, StringTable.GetString18(), StringTable.GetString18(), StringTable.GetString18(), StringTable.GetString18(), StringTable.GetString18() }) { ForeColor = ThemeManager.currentTheme.b, UseItemStyleForSubItems = true, Tag = null };
+            var db = new ListViewItem(new[] { StringTable.hf() + Translations.Translate(StringTable.hG()), StringTable.GetString18(), cw.Count + StringTable.du() + itemCatalog.Instruments.Count, StringTable.GetString18(), StringTable.GetString18(), StringTable.GetString18(), StringTable.GetString18(), StringTable.GetString18() }) { ForeColor = ThemeManager.currentTheme.MutedText, UseItemStyleForSubItems = true, Tag = null };
             // Only the first 80 rows are added now. The footer goes in here only when every row
             // fits in this first batch; otherwise the last queued batch adds it.
             int dc = Math.Min(cx.Count, 80);
@@ -154,7 +154,7 @@ namespace Charting
         private void UpdateRow(ListViewItem cu, Instrument cv)
         {
             string[] cw = GetRowValues(cv);
-            Color cx = cv.Direction > 0 ? ChartLineColor : cv.Direction < 0 ? ChartBackColor : ThemeManager.currentTheme.B;
+            Color cx = cv.Direction > 0 ? RisingColor : cv.Direction < 0 ? FallingColor : ThemeManager.currentTheme.Text;
             String cz = cv.Direction > 0 ? StringTable.HN() : cv.Direction < 0 ? StringTable.Hn() : StringTable.dX();
             // da collects whether anything changed, so the row is invalidated only when it differs
             // from what is drawn.
@@ -162,17 +162,17 @@ namespace Charting
             if (cu.ImageKey != cz) { cu.ImageKey = cz; da = true; }
             da |= UpdateSubItem(cu, 1, cw[1], cx);
             da |= UpdateSubItem(cu, 2, cw[2], cx);
-            da |= UpdateSubItem(cu, 3, cw[3], ThemeManager.currentTheme.B);
-            da |= UpdateSubItem(cu, 4, cw[4], ThemeManager.currentTheme.B);
-            da |= UpdateSubItem(cu, 5, cw[5], ThemeManager.currentTheme.B);
-            da |= UpdateSubItem(cu, 6, cw[6], ThemeManager.currentTheme.B);
+            da |= UpdateSubItem(cu, 3, cw[3], ThemeManager.currentTheme.Text);
+            da |= UpdateSubItem(cu, 4, cw[4], ThemeManager.currentTheme.Text);
+            da |= UpdateSubItem(cu, 5, cw[5], ThemeManager.currentTheme.Text);
+            da |= UpdateSubItem(cu, 6, cw[6], ThemeManager.currentTheme.Text);
             double db = cv.ChangePercent;
             // The change column is coloured by the sign of ChangePercent, independently of
             // Direction.
-            da |= UpdateSubItem(cu, 7, cw[7], db > 0 ? ChartLineColor : db < 0 ? ChartBackColor : ThemeManager.currentTheme.B);
+            da |= UpdateSubItem(cu, 7, cw[7], db > 0 ? RisingColor : db < 0 ? FallingColor : ThemeManager.currentTheme.Text);
             if (cv.IsReadOnly || cv.IsHidden)
             {
-                if (cu.SubItems[0].ForeColor != ThemeManager.currentTheme.b) { cu.SubItems[0].ForeColor = ThemeManager.currentTheme.b; da = true; }
+                if (cu.SubItems[0].ForeColor != ThemeManager.currentTheme.MutedText) { cu.SubItems[0].ForeColor = ThemeManager.currentTheme.MutedText; da = true; }
             }
             if (da) { (cu.ListView as SortableListView)?.InvalidateItem(cu); }
         }
@@ -308,7 +308,7 @@ namespace Charting
             {
                 detailList.BeginUpdate();
                 detailList.Items.Clear();
-                var da = new ListViewItem(new[] { cy, StringTable.GetString18() }) { ForeColor = ThemeManager.currentTheme.k, UseItemStyleForSubItems = true };
+                var da = new ListViewItem(new[] { cy, StringTable.GetString18() }) { ForeColor = ThemeManager.currentTheme.Accent, UseItemStyleForSubItems = true };
                 detailList.Items.Add(da);
                 for (int i = 0; i < cx.Count; i++)
                 {
@@ -326,9 +326,9 @@ namespace Charting
                 // Index i+1 skips the title row.
                 var da = detailList.Items[i + 1];
                 if (da.ImageKey != cx[i][0]) { da.ImageKey = cx[i][0]; }
-                // The fourth entry of each row picks the value colour: hk gives ChartLineColor, hL
-                // gives ChartBackColor, and anything else the theme colour.
-                RefreshItem(da, UpdateSubItem(da, 1, cx[i][2], cx[i][3] == StringTable.hk() ? ChartLineColor : cx[i][3] == StringTable.hL() ? ChartBackColor : ThemeManager.currentTheme.B));
+                // The fourth entry of each row picks the value colour: hk gives RisingColor, hL
+                // gives FallingColor, and anything else the theme colour.
+                RefreshItem(da, UpdateSubItem(da, 1, cx[i][2], cx[i][3] == StringTable.hk() ? RisingColor : cx[i][3] == StringTable.hL() ? FallingColor : ThemeManager.currentTheme.Text));
             }
         }
 
@@ -338,7 +338,7 @@ namespace Charting
             cu.Items.Clear();
             // With no instrument the grid stays empty; EndUpdate still balances BeginUpdate.
             if (cv == null) { cu.EndUpdate(); return; }
-            cu.Items.Add(new ListViewItem(new[] { cv.Name + (cv.Suffix.Length > 0 ? StringTable.GetString333() + cv.Suffix : StringTable.GetString18()), StringTable.GetString18() }) { ForeColor = ThemeManager.currentTheme.k });
+            cu.Items.Add(new ListViewItem(new[] { cv.Name + (cv.Suffix.Length > 0 ? StringTable.GetString333() + cv.Suffix : StringTable.GetString18()), StringTable.GetString18() }) { ForeColor = ThemeManager.currentTheme.Accent });
             Action<string, string> cw = delegate (string cx, string cy) { cu.Items.Add(new ListViewItem(new[] { cx, cy })); };
             cw(StringTable.hp(), cv.Suffix);
             cw(StringTable.hQ(), cv.Decimals.ToString());

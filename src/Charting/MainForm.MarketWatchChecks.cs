@@ -63,10 +63,10 @@ namespace Charting
                 var siparisler = Owner.DockLeft.Items.Cast<ListViewItem>().Where(item => item.Tag is Dictionary<string, object>).ToList();
                 var ilkSiparis = siparisler.FirstOrDefault(item => JsonHelper.GetString((Dictionary<string, object>)item.Tag, StringTable.GP()) == StringTable.Gn());
                 var sonSiparis = siparisler.FirstOrDefault(item => JsonHelper.GetString((Dictionary<string, object>)item.Tag, StringTable.GP()) == StringTable.GN());
-                // Sub-item 11 must show the Palette.i colour for the Gn order and Palette.fwe for
-                // the GN order.
-                OnResult(ilkSiparis != null && ilkSiparis.SubItems[11].ForeColor == ThemeManager.currentTheme.i, StringTable.apb() + (ilkSiparis != null ? ilkSiparis.SubItems[11].Text + StringTable.GetString323() + ilkSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
-                OnResult(sonSiparis != null && sonSiparis.SubItems[11].ForeColor == ThemeManager.currentTheme.fwe, StringTable.apC() + (sonSiparis != null ? sonSiparis.SubItems[11].Text + StringTable.GetString323() + sonSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
+                // Sub-item 11 must show the Palette.RisingPrice colour for the Gn order and
+                // Palette.FallingPrice for the GN order.
+                OnResult(ilkSiparis != null && ilkSiparis.SubItems[11].ForeColor == ThemeManager.currentTheme.RisingPrice, StringTable.apb() + (ilkSiparis != null ? ilkSiparis.SubItems[11].Text + StringTable.GetString323() + ilkSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
+                OnResult(sonSiparis != null && sonSiparis.SubItems[11].ForeColor == ThemeManager.currentTheme.FallingPrice, StringTable.apC() + (sonSiparis != null ? sonSiparis.SubItems[11].Text + StringTable.GetString323() + sonSiparis.SubItems[11].ForeColor.Name : StringTable.GetString239()) + StringTable.GetString174());
             }
 
             public void RestoreSnapshot()

@@ -97,15 +97,15 @@ namespace Charting {
         /// <summary>
         /// The value is read from the current theme on each access, so it follows a theme change.
         /// </summary>
-        private static Color ChartLineColor {
+        private static Color RisingColor {
             get {
-                return ThemeManager.currentTheme.i;
+                return ThemeManager.currentTheme.RisingPrice;
             }
         }
 
-        private static Color ChartBackColor {
+        private static Color FallingColor {
             get {
-                return ThemeManager.currentTheme.fwe;
+                return ThemeManager.currentTheme.FallingPrice;
             }
         }
 

@@ -54,7 +54,7 @@ namespace Charting {
                 };
                 t2.Controls.Add(tekTik);
                 t2.Controls.Add(new Label {
-                    AutoSize = false, Bounds = new Rectangle(38, 44, 520, 48), ForeColor = ThemeManager.currentTheme.b,
+                    AutoSize = false, Bounds = new Rectangle(38, 44, 520, 48), ForeColor = ThemeManager.currentTheme.MutedText,
                     Text = Translations.Translate(StringTable.GetString710()),
                 });
                 var t3 = new TabPage(Translations.Translate(StringTable.GetString721()));
@@ -71,7 +71,7 @@ namespace Charting {
                 });
                 t3.Controls.Add(tema);
                 t3.Controls.Add(new Label {
-                    AutoSize = false, Bounds = new Rectangle(20, 56, 540, 40), ForeColor = ThemeManager.currentTheme.b,
+                    AutoSize = false, Bounds = new Rectangle(20, 56, 540, 40), ForeColor = ThemeManager.currentTheme.MutedText,
                     Text = Translations.Translate(StringTable.GetString723()) + StringTable.GetString401() + TAyar.YolGoster,
                 });
                 var t7 = new TabPage(Translations.Translate(StringTable.GetString724()));
@@ -81,7 +81,7 @@ namespace Charting {
                 };
                 t7.Controls.Add(sesAcik);
                 t7.Controls.Add(new Label {
-                    AutoSize = false, Bounds = new Rectangle(38, 44, 520, 40), ForeColor = ThemeManager.currentTheme.b,
+                    AutoSize = false, Bounds = new Rectangle(38, 44, 520, 40), ForeColor = ThemeManager.currentTheme.MutedText,
                     Text = Translations.Translate(StringTable.GetString726()),
                 });
                 var sesDenem = new Button {
@@ -160,7 +160,7 @@ namespace Charting {
                 t5.Controls.Add(vSev);
                 t5.Controls.Add(vOhlc);
                 t5.Controls.Add(new Label {
-                    AutoSize = false, Bounds = new Rectangle(20, 196, 560, 34), ForeColor = ThemeManager.currentTheme.b,
+                    AutoSize = false, Bounds = new Rectangle(20, 196, 560, 34), ForeColor = ThemeManager.currentTheme.MutedText,
                     Text = Translations.Translate(StringTable.GetString733()),
                 });
                 var t6 = new TabPage(Translations.Translate(StringTable.GetString442()));
@@ -185,7 +185,7 @@ namespace Charting {
                 t6.Controls.Add(algoProfil);
                 t6.Controls.Add(algoGrafik);
                 t6.Controls.Add(new Label {
-                    AutoSize = false, Bounds = new Rectangle(20, 136, 560, 48), ForeColor = ThemeManager.currentTheme.b,
+                    AutoSize = false, Bounds = new Rectangle(20, 136, 560, 48), ForeColor = ThemeManager.currentTheme.MutedText,
                     Text = Translations.Translate(StringTable.GetString738()),
                 });
                 var t8 = new TabPage(Translations.Translate(StringTable.GetString739()));
@@ -224,7 +224,7 @@ namespace Charting {
                     Text = Translations.Translate(StringTable.GetString727()), Location = new Point(190, 200), Size = new Size(90, 26),
                 };
                 eposta.StatusLabel = new Label {
-                    AutoSize = false, Bounds = new Rectangle(290, 204, 300, 40), ForeColor = ThemeManager.currentTheme.b,
+                    AutoSize = false, Bounds = new Rectangle(290, 204, 300, 40), ForeColor = ThemeManager.currentTheme.MutedText,
                 };
                 // The same builder serves the test button and the final save below.
                 eposta.Builder = eposta.BuildRecord;

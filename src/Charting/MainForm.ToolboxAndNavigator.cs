@@ -193,7 +193,7 @@ namespace Charting
                 var item = DockFloating.AddRow(new[] { Formatter.FormatTimestampLong(JsonHelper.GetDouble(task, StringTable.GetString380())), JsonHelper.GetString(task, StringTable.GetString1461()), JsonHelper.GetString(task, StringTable.GetString1317()), level >= 3 ? StringTable.GetString765() : level == 2 ? StringTable.GetString9() : StringTable.GetString766(), JsonHelper.GetString(task, StringTable.GetString1462()), JsonHelper.GetString(task, StringTable.GetString1463()), JsonHelper.GetString(task, StringTable.GetString1464()), JsonHelper.GetString(task, StringTable.GetString1465()) }, task);
                 // Index 3 is the level column, the fourth value in the row above. Its colour must
                 // follow the same thresholds as the label.
-                item.SubItems[3].ForeColor = level >= 3 ? Color.FromArgb(200, 0, 0) : level == 2 ? Color.FromArgb(210, 120, 0) : ThemeManager.currentTheme.b;
+                item.SubItems[3].ForeColor = level >= 3 ? Color.FromArgb(200, 0, 0) : level == 2 ? Color.FromArgb(210, 120, 0) : ThemeManager.currentTheme.MutedText;
                 // Index 5 holds the same field tested here and is bolded only when that field is
                 // non-empty.
                 if (JsonHelper.GetString(task, StringTable.GetString1463()).Length > 0)
@@ -268,7 +268,7 @@ namespace Charting
                 // default.
                 if (!isActive)
                 {
-                    item.ForeColor = ThemeManager.currentTheme.b;
+                    item.ForeColor = ThemeManager.currentTheme.MutedText;
                 }
             }
 

@@ -480,7 +480,7 @@ namespace Charting
             }
             public void OnSave(object sender, EventArgs e)
             {
-                this.StatusLabel.ForeColor = ThemeManager.currentTheme.b;
+                this.StatusLabel.ForeColor = ThemeManager.currentTheme.MutedText;
                 this.StatusLabel.Text = Translations.Translate(StringTable.aPc());
                 // The button stays disabled until the send reports back, so repeated clicks cannot
                 // queue more mails.
@@ -497,7 +497,7 @@ namespace Charting
                         this.SaveButton.Enabled = true;
                         // A null result counts as success. Any other text is shown as returned, in
                         // the other colour.
-                        this.StatusLabel.ForeColor = sonuc != null ? ThemeManager.currentTheme.K : ThemeManager.currentTheme.j;
+                        this.StatusLabel.ForeColor = sonuc != null ? ThemeManager.currentTheme.Error : ThemeManager.currentTheme.Success;
                         this.StatusLabel.Text = sonuc != null ? sonuc : Translations.Translate(StringTable.GetString4949());
                     });
                 });

@@ -536,7 +536,7 @@ namespace Charting
 				{
 					Location = new Point(12, 78),
 					Size = new Size(336, 30),
-					ForeColor = ThemeManager.currentTheme.b,
+					ForeColor = ThemeManager.currentTheme.MutedText,
 					Text = Translations.Translate(StringTable.GetString714())
 				};
 				Button button = new Button

@@ -45,7 +45,7 @@ namespace Charting
         public SearchBox(TAyar settings)
         {
             this.settings = settings;
-            BackColor = ThemeManager.currentTheme.a;
+            BackColor = ThemeManager.currentTheme.Background;
             Padding = new Padding(3, 3, 0, 2);
             inputBox = new TextBox
             {
@@ -382,7 +382,7 @@ namespace Charting
 
         private void OnBorderPaint(object sender, PaintEventArgs e)
         {
-            ControlPaint.DrawBorder(e.Graphics, base.ClientRectangle, ThemeManager.SelectByTheme(ThemeManager.SelectByTheme(SystemColors.ActiveBorder, ThemeManager.DarkPalette.e), ThemeManager.DarkPalette.e), ButtonBorderStyle.Solid);
+            ControlPaint.DrawBorder(e.Graphics, base.ClientRectangle, ThemeManager.SelectByTheme(ThemeManager.SelectByTheme(SystemColors.ActiveBorder, ThemeManager.DarkPalette.Border), ThemeManager.DarkPalette.Border), ButtonBorderStyle.Solid);
         }
 
         private void OnDisposed(object sender, EventArgs e)

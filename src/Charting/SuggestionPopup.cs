@@ -29,7 +29,7 @@ namespace Charting
             FormBorderStyle = FormBorderStyle.None;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
-            BackColor = ThemeManager.SelectByTheme(SystemColors.ActiveBorder, ThemeManager.DarkPalette.e);
+            BackColor = ThemeManager.SelectByTheme(SystemColors.ActiveBorder, ThemeManager.DarkPalette.Border);
             Padding = new Padding(1);
             Font = new System.Drawing.Font(StringTable.GetString13(), 9f);
             Controls.Add(listBox);
@@ -134,21 +134,21 @@ namespace Charting
             // Rows past Items are the note, drawn in italics and never highlighted.
             if (e.Index >= Items.Count)
             {
-                using (SolidBrush noteBrush = new SolidBrush(ThemeManager.currentTheme.a))
+                using (SolidBrush noteBrush = new SolidBrush(ThemeManager.currentTheme.Background))
                 {
                     e.Graphics.FillRectangle(noteBrush, e.Bounds);
                 }
-                TextRenderer.DrawText(e.Graphics, noteText, new System.Drawing.Font(Font, FontStyle.Italic), e.Bounds, ThemeManager.currentTheme.b, TextFormatFlags.VerticalCenter);
+                TextRenderer.DrawText(e.Graphics, noteText, new System.Drawing.Font(Font, FontStyle.Italic), e.Bounds, ThemeManager.currentTheme.MutedText, TextFormatFlags.VerticalCenter);
                 return;
             }
             TSunucu item = Items[e.Index];
             bool selected = !((e.State & DrawItemState.Selected) == 0);
-            using (SolidBrush backBrush = new SolidBrush(selected ? ThemeManager.currentTheme.H : ThemeManager.currentTheme.a))
+            using (SolidBrush backBrush = new SolidBrush(selected ? ThemeManager.currentTheme.SelectedBack : ThemeManager.currentTheme.Background))
             {
                 e.Graphics.FillRectangle(backBrush, e.Bounds);
             }
-            Color nameColor = selected ? ThemeManager.currentTheme.h : ThemeManager.currentTheme.B;
-            Color detailColor = selected ? ThemeManager.currentTheme.h : ThemeManager.currentTheme.b;
+            Color nameColor = selected ? ThemeManager.currentTheme.SelectedFore : ThemeManager.currentTheme.Text;
+            Color detailColor = selected ? ThemeManager.currentTheme.SelectedFore : ThemeManager.currentTheme.MutedText;
             Rectangle textBounds = new Rectangle(e.Bounds.X + 6, e.Bounds.Y, e.Bounds.Width - 12, e.Bounds.Height);
             using (System.Drawing.Font boldFont = new System.Drawing.Font(Font, FontStyle.Bold))
             {

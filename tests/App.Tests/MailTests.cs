@@ -46,7 +46,7 @@ namespace App.Tests
                 Assert.False(button.Enabled);
                 for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until && !button.Enabled; Thread.Sleep(20))
                     Application.DoEvents();
-                Assert.Equal(ThemeManager.currentTheme.j, status.ForeColor);
+                Assert.Equal(ThemeManager.currentTheme.Success, status.ForeColor);
                 Assert.Contains(Directory.GetFiles("/tmp/app-mail/new"), f => File.GetLastWriteTime(f) >= started.AddSeconds(-1) && File.ReadAllText(f).Contains("trader@localhost"));
             }
         }

@@ -18,7 +18,7 @@ namespace App.Hosting
 		{
 			get
 			{
-				return ThemeManager.SelectByTheme(Color.FromArgb(200, 200, 200), ThemeManager.DarkPalette.G);
+				return ThemeManager.SelectByTheme(Color.FromArgb(200, 200, 200), ThemeManager.DarkPalette.Track);
 			}
 		}
 
@@ -215,7 +215,7 @@ namespace App.Hosting
 				using (Font italicFont = new Font(this.Font, FontStyle.Italic))
 				{
 					TextRenderer.DrawText(g, EmptyMessage, italicFont, this.ClientRectangle,
-						ThemeManager.currentTheme.b, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+						ThemeManager.currentTheme.MutedText, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 				}
 			}
 		}
