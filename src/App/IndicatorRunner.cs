@@ -99,10 +99,10 @@ namespace App {
             // the whole recalculation.
             if (key == lastSyncKey) return;
             lastSyncKey = key;
-            // A symbol or timeframe change tears the indicator down with reason 3 and clears the
+            // A symbol or timeframe change tears the indicator down with REASON_CHARTCHANGE and clears the
             // failure, so the next Calculate builds a fresh instance for the new series.
             if (host.Symbol.Ad != expertHost.Symbol || host.Symbol.Tf != expertHost.Period) {
-                Deinitialize(3);
+                Deinitialize(ExpertBase.REASON_CHARTCHANGE);
                 failed = false;
                 LastError = null;
             }
@@ -161,7 +161,7 @@ namespace App {
             });
             result.Meta = initError != null ? new OzelSonuc { Hata = initError, Ad = host.Prefix, KisaAd = host.Prefix } : (failed ? LastResult : BuildResult());
             result.Kisa = hasShortCalculate;
-            Deinitialize(0);
+            Deinitialize(ExpertBase.REASON_PROGRAM);
             return result;
         }
 

@@ -54,7 +54,7 @@ namespace App
 
         public double LotSize
         {
-            get { return ContractSize > 0 ? ContractSize : 1000000.0; }
+            get { return ContractSize > 0 ? ContractSize : DefaultLotSize; }
         }
 
         public override string ToString()

@@ -70,7 +70,7 @@ namespace Charting
                 // 30 gives 0.3 and 80 gives 0.5.
                 case 101: Settings.KaydirmaOran = Math.Max(0.1, Math.Min(0.5, value / 100.0)); break;
                 // The value is truncated to an int and clamped to 0..5.
-                case 17: Settings.Olcek = Math.Max(0, Math.Min(5, (int)value)); break;
+                case 17: Settings.Olcek = Math.Max(0, Math.Min(MaxScale, (int)value)); break;
                 case 39: palette.Zemin = color(); break;
                 case 40: palette.OnPlan = color(); break;
                 case 41: palette.Izgara = color(); break;

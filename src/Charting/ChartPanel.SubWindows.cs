@@ -550,7 +550,7 @@ namespace Charting
 				{
 					panel.Bounds = rectangle;
 				}
-				int scale = Math.Max(0, Math.Min(5, (int)data[3]));
+				int scale = Math.Max(0, Math.Min(MaxScale, (int)data[3]));
 				if (panel.Settings.Olcek != scale)
 				{
 					panel.Settings.Olcek = scale;

@@ -350,7 +350,7 @@ namespace Charting
         /// </summary>
         public void ChangeScale(int delta)
         {
-            int scale = Math.Max(0, Math.Min(5, this.Settings.Olcek + delta));
+            int scale = Math.Max(0, Math.Min(MaxScale, this.Settings.Olcek + delta));
             bool flag = scale != this.Settings.Olcek;
             if (flag)
             {
@@ -691,17 +691,7 @@ namespace Charting
         /// </summary>
         private static double ClampZoom(double value)
         {
-            bool flag = double.IsNaN(value);
-            double result;
-            if (flag)
-            {
-                result = 0.1;
-            }
-            else
-            {
-                result = Math.Max(0.1, Math.Min(0.5, value));
-            }
-            return result;
+            return double.IsNaN(value) ? MinZoom : Math.Max(MinZoom, Math.Min(MaxZoom, value));
         }
 
         /// <summary>

@@ -16,8 +16,8 @@ namespace Charting
             // they are.
             if (script == null) { return; }
             // The dialog edits a copy, and the inputs dictionary is copied too. Cancel then leaves
-            // the chart's settings untouched, and line 55 can compare the old inputs with the new
-            // ones.
+            // the chart's settings untouched, and the change check below can compare the old inputs
+            // with the new ones.
             ZalvaRa.Terminal.UzmanAyar edited = new ZalvaRa.Terminal.UzmanAyar
             {
                 Dosya = chart.Settings.Uzman.Dosya,

@@ -230,8 +230,8 @@ namespace Charting
                     // this run makes.
                     context.Terminal.Settings.Nesneler.Clear();
                     context.Terminal.RequestReset();
-                    // The depth before any change is the baseline. Line 214 logs how many undo
-                    // entries the changes added.
+                    // The depth before any change is the baseline. The summary line after the
+                    // loop logs how many undo entries the changes added.
                     int initialDepth = context.Terminal.UndoDepth();
                     List<ZalvaRa.Terminal.Candle> candles = context.Terminal.Series.Bars;
                     int count = candles.Count;
@@ -485,8 +485,8 @@ namespace Charting
                 Log.AppendLine(StringTable.GetString3960() + Math.Round((Owner.Owner.session.GetTokenExpiry() - worker.StartMillis) / 60000d, 1));
                 string originalToken = Owner.Owner.session.apiClient.SessionToken;
                 // The token must have at least three characters, or Substring throws. Its last
-                // three characters are swapped for a fixed suffix, and line 407 logs whether the
-                // token still differs from the original.
+                // three characters are swapped for a fixed suffix, and a later report line logs
+                // whether the token still differs from the original.
                 Owner.Owner.session.apiClient.SessionToken = originalToken.Substring(0, originalToken.Length - 3) + StringTable.GetString3961();
                 worker.CurrentTerminal = Owner.Owner.chartHost2.ActiveDocument;
                 // Without a chart or formatter, the queries use a fixed key.

@@ -151,7 +151,7 @@ namespace Charting {
             localTracked = new HashSet<string>();
             localUntracked = new HashSet<string>();
             returnsTrackedType = false;
-            // A name is tracked if any tracked type declares it. Lines 122 and 123 then remove any
+            // A name is tracked if any tracked type declares it. The two loops after that remove any
             // name that also has a declaration of another shape, so a reused name ends up
             // untracked.
             foreach (string typeName in trackedTypes) {

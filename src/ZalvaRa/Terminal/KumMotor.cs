@@ -200,7 +200,7 @@ namespace ZalvaRa.Terminal
                     {
                         // Deinit failures of the old runner are swallowed so they cannot block
                         // creating its replacement.
-                        if (k.Value != null) { try { k.Value.Deinitialize(5); } catch { } }
+                        if (k.Value != null) { try { k.Value.Deinitialize(ExpertBase.REASON_PARAMETERS); } catch { } }
                         k = new KeyValuePair<string, IndicatorRunner>(anahtar, new IndicatorRunner(asm, ad, null));
                         IndicatorCache.IndicatorsByHandle[id] = k;
                         sifirla = true;
@@ -238,7 +238,7 @@ namespace ZalvaRa.Terminal
             lock (IndicatorCache.IndicatorsByHandle) { if (!IndicatorCache.IndicatorsByHandle.TryGetValue(id, out x)) return; IndicatorCache.IndicatorsByHandle.Remove(id); }
             // The handle is removed under the lock first, so no other call can reach the runner
             // while it is deinitialized.
-            try { x.Value.Deinitialize(1); } catch { }
+            try { x.Value.Deinitialize(ExpertBase.REASON_REMOVE); } catch { }
         }
 
         // iCustom kaynak hattı.
