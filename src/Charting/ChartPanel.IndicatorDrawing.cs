@@ -16,8 +16,7 @@ namespace Charting
 		/// </summary>
 		private void DrawIndicator(Graphics graphics, Rectangle rectangle, GostergeAyar gostergeAyar, int firstBar, int lastBar)
 		{
-			bool flag = IndicatorCatalog.IsCustom(gostergeAyar);
-			if (flag)
+			if (IndicatorCatalog.IsCustom(gostergeAyar))
 			{
 				this.DrawSeries(graphics, rectangle, gostergeAyar, this.GetIndicatorResult(gostergeAyar), firstBar, lastBar, (double p0) => this.PriceToY(p0), false);
 			}
@@ -61,12 +60,10 @@ namespace Charting
 							// may run beyond the data.
 							for (int i = firstBar; i <= lastBar; i++)
 							{
-								bool flag2 = i < list[0].Length;
-								if (flag2)
+								if (i < list[0].Length)
 								{
 									double value = list[0][i];
-									bool flag3 = !double.IsNaN(value);
-									if (flag3)
+									if (!double.IsNaN(value))
 									{
 										graphics.FillEllipse(solidBrush, (float)(this.BarX(rectangle, i) - 2), this.PriceToY(value) - 2f, 4f, 4f);
 									}
@@ -182,8 +179,7 @@ namespace Charting
 								if (flag4)
 								{
 									double value2 = array2[l];
-									bool flag5 = !double.IsNaN(value2);
-									if (flag5)
+									if (!double.IsNaN(value2))
 									{
 										float num4 = this.PriceToY(value2);
 										// Each value is drawn as a flat tick one step wide,
@@ -194,8 +190,7 @@ namespace Charting
 							}
 							// The label goes next to the last visible bar, and only if that bar
 							// has a value.
-							bool flag6 = lastBar < array2.Length && !double.IsNaN(array2[lastBar]);
-							if (flag6)
+							if (lastBar < array2.Length && !double.IsNaN(array2[lastBar]))
 							{
 								DrawLabelIfVisible(graphics, rectangle, array[k], this.Font, new Point(this.BarX(rectangle, lastBar) + 4, (int)this.PriceToY(array2[lastBar]) - 6), this.IndicatorColor(gostergeAyar));
 							}
@@ -220,11 +215,9 @@ namespace Charting
 							// long as list[0].
 							for (int m = firstBar; m <= lastBar; m++)
 							{
-								bool flag7 = m < list[0].Length;
-								if (flag7)
+								if (m < list[0].Length)
 								{
-									bool flag8 = !double.IsNaN(list[0][m]);
-									if (flag8)
+									if (!double.IsNaN(list[0][m]))
 									{
 										int num5 = this.BarX(rectangle, m);
 										float num6 = this.PriceToY(list[0][m]) - 6f;
@@ -235,8 +228,7 @@ namespace Charting
 											new PointF((float)(num5 - 4), num6 + 2f)
 										});
 									}
-									bool flag9 = !double.IsNaN(list[1][m]);
-									if (flag9)
+									if (!double.IsNaN(list[1][m]))
 									{
 										int num7 = this.BarX(rectangle, m);
 										float num8 = this.PriceToY(list[1][m]) + 6f;
@@ -264,13 +256,11 @@ namespace Charting
 					default:
 					{
 						this.DrawPolyline(graphics, rectangle, list[0], firstBar, lastBar, 0, pen, (double p0) => this.PriceToY(p0));
-						bool flag12 = list.Count > 1;
-						if (flag12)
+						if (list.Count > 1)
 						{
 							this.DrawPolyline(graphics, rectangle, list[1], firstBar, lastBar, 0, pen2, (double p0) => this.PriceToY(p0));
 						}
-						bool flag13 = list.Count > 2;
-						if (flag13)
+						if (list.Count > 2)
 						{
 							this.DrawPolyline(graphics, rectangle, list[2], firstBar, lastBar, 0, pen3, (double p0) => this.PriceToY(p0));
 						}
@@ -286,13 +276,11 @@ namespace Charting
 					{
 						disposable3.Dispose();
 					}
-					bool flag10 = pen2 != null;
-					if (flag10)
+					if (pen2 != null)
 					{
 						pen2.Dispose();
 					}
-					bool flag11 = pen3 != null;
-					if (flag11)
+					if (pen3 != null)
 					{
 						pen3.Dispose();
 					}
@@ -320,8 +308,7 @@ namespace Charting
 				for (int i = Math.Max(1, firstBar - num3); i <= lastBar; i++)
 				{
 					// Only array's length is checked, so array2 must be at least as long as array.
-					bool flag = i < array.Length && !double.IsNaN(array[i]) && !double.IsNaN(array2[i]) && !double.IsNaN(array[i - 1]) && !double.IsNaN(array2[i - 1]);
-					if (flag)
+					if (i < array.Length && !double.IsNaN(array[i]) && !double.IsNaN(array2[i]) && !double.IsNaN(array[i - 1]) && !double.IsNaN(array2[i - 1]))
 					{
 						PointF[] points = new PointF[]
 						{
@@ -380,11 +367,9 @@ namespace Charting
 				{
 					for (int i = firstBar; i <= lastBar; i++)
 					{
-						bool flag2 = i < array.Length;
-						if (flag2)
+						if (i < array.Length)
 						{
-							bool flag3 = !double.IsNaN(array[i]);
-							if (flag3)
+							if (!double.IsNaN(array[i]))
 							{
 								axis.MinValue = Math.Min(axis.MinValue, array[i]);
 								axis.MaxValue = Math.Max(axis.MaxValue, array[i]);
@@ -392,50 +377,43 @@ namespace Charting
 						}
 					}
 				}
-				bool flag = axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.UA();
-				if (flag)
+				if (axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.UA())
 				{
 					// These types are drawn from a zero line, so the range must include 0.
 					axis.MinValue = Math.Min(axis.MinValue, 0.0);
 				}
 				// Fixed bounds from the model replace the computed ones. They are applied after
 				// the zero adjustment, so they override it.
-				bool flag4 = axis.Model.Min != null;
-				if (flag4)
+				if (axis.Model.Min != null)
 				{
 					axis.MinValue = axis.Model.Min.Value;
 				}
-				bool flag5 = axis.Model.Max != null;
-				if (flag5)
+				if (axis.Model.Max != null)
 				{
 					axis.MaxValue = axis.Model.Max.Value;
 				}
 				// MinValue still at double.MaxValue means no finite value was visible. A 0..1
 				// range is used so that ToY has a real span.
-				bool flag6 = axis.MinValue == 1.7976931348623157E+308;
-				if (flag6)
+				if (axis.MinValue == 1.7976931348623157E+308)
 				{
 					axis.MinValue = 0.0;
 					axis.MaxValue = 1.0;
 				}
 				// A flat series, for example all values 50, is widened to 50 ± 1e-6 so that the
 				// span is never zero.
-				bool flag7 = axis.MaxValue - axis.MinValue < 1E-12;
-				if (flag7)
+				if (axis.MaxValue - axis.MinValue < 1E-12)
 				{
 					axis.MaxValue += 1E-06;
 					axis.MinValue -= 1E-06;
 				}
-				bool flag8 = axis.Model.Min == null && axis.Model.Max == null;
-				if (flag8)
+				if (axis.Model.Min == null && axis.Model.Max == null)
 				{
 					// Adds 8% headroom when neither bound is fixed. A range of 10..20 becomes
 					// 9.2..20.8. For the first zero-based type only the top is padded, so its
 					// floor stays at 0.
 					double num4 = (axis.MaxValue - axis.MinValue) * 0.08;
 					axis.MaxValue += num4;
-					bool flag9 = axis.Indicator.Tur != Resources.StringTable.tz();
-					if (flag9)
+					if (axis.Indicator.Tur != Resources.StringTable.tz())
 					{
 						axis.MinValue -= num4;
 					}
@@ -462,8 +440,7 @@ namespace Charting
 				};
 				try
 				{
-					bool flag10 = axis.Indicator.Seviyeler != null;
-					if (flag10)
+					if (axis.Indicator.Seviyeler != null)
 					{
 						double[] seviyeler = axis.Indicator.Seviyeler;
 						for (int i = 0; i < seviyeler.Length; i++)
@@ -492,14 +469,12 @@ namespace Charting
 				graphics.SetClip(axis.Bounds);
 				// Bar width is at least 1 px, so the histogram stays visible when zoomed far out.
 				int num7 = Math.Max(1, this.GetBarWidth());
-				bool flag12 = axis.Indicator.Tur == Resources.StringTable.wd();
-				if (flag12)
+				if (axis.Indicator.Tur == Resources.StringTable.wd())
 				{
 					float num8 = func(0.0);
 					for (int j = 0; j < 2; j++)
 					{
-						bool flag13 = j >= list.Count;
-						if (flag13)
+						if (j >= list.Count)
 						{
 							break;
 						}
@@ -509,11 +484,9 @@ namespace Charting
 						{
 							for (int i = firstBar; i <= lastBar; i++)
 							{
-								bool flag14 = i < array2.Length;
-								if (flag14)
+								if (i < array2.Length)
 								{
-									bool flag15 = !double.IsNaN(array2[i]);
-									if (flag15)
+									if (!double.IsNaN(array2[i]))
 									{
 										float num9 = func(array2[i]);
 										// Each bar runs from the zero line to the value and is at
@@ -535,18 +508,15 @@ namespace Charting
 				}
 				else
 				{
-					bool flag16 = axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.UA() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.wE() || axis.Indicator.Tur == Resources.StringTable.we() || axis.Indicator.Tur == Resources.StringTable.wF();
-					if (flag16)
+					if (axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.UA() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.wE() || axis.Indicator.Tur == Resources.StringTable.we() || axis.Indicator.Tur == Resources.StringTable.wF())
 					{
 						double[] array3 = list[0];
 						float num10 = func(0.0);
 						for (int i = firstBar; i <= lastBar; i++)
 						{
-							bool flag17 = i < array3.Length;
-							if (flag17)
+							if (i < array3.Length)
 							{
-								bool flag18 = !double.IsNaN(array3[i]);
-								if (flag18)
+								if (!double.IsNaN(array3[i]))
 								{
 									bool flag19 = axis.Indicator.Tur == Resources.StringTable.ty() || i == 0 || double.IsNaN(array3[i - 1]);
 									// Both branches make the same test. The bar takes Renk when
@@ -571,8 +541,7 @@ namespace Charting
 								}
 							}
 						}
-						bool flag21 = axis.Indicator.Tur == Resources.StringTable.ty();
-						if (flag21)
+						if (axis.Indicator.Tur == Resources.StringTable.ty())
 						{
 							Pen pen2 = new Pen(this.ToColor(axis.Indicator.Renk2), (float)axis.Indicator.Kalinlik);
 							pen2.DashStyle = DashStyle.Dot;
@@ -607,8 +576,7 @@ namespace Charting
 								disposable5.Dispose();
 							}
 						}
-						bool flag22 = list.Count > 1;
-						if (flag22)
+						if (list.Count > 1)
 						{
 							Pen pen4 = new Pen(this.ToColor(axis.Indicator.Renk2), (float)axis.Indicator.Kalinlik)
 							{
@@ -627,8 +595,7 @@ namespace Charting
 								}
 							}
 						}
-						bool flag23 = list.Count > 2;
-						if (flag23)
+						if (list.Count > 2)
 						{
 							Pen pen5 = new Pen(this.ToColor(axis.Indicator.Renk3), (float)axis.Indicator.Kalinlik)
 							{
@@ -655,8 +622,7 @@ namespace Charting
 				{
 					// For each line that has a value at the hovered bar, that value is appended to
 					// the caption. A hoverBar below 0 leaves only the name.
-					bool flag24 = hoverBar >= 0 && hoverBar < array4.Length && !double.IsNaN(array4[hoverBar]);
-					if (flag24)
+					if (hoverBar >= 0 && hoverBar < array4.Length && !double.IsNaN(array4[hoverBar]))
 					{
 						text = string.Concat(new string[]
 						{
@@ -745,13 +711,11 @@ namespace Charting
 						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString670()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Instrument.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString670());
 						// The stop line is drawn when its stored value is above 0, or while it is
 						// being edited even if still 0.
-						bool flag5 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString663());
-						if (flag5)
+						if (App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString663()))
 						{
 							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString663()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wI(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString663());
 						}
-						bool flag6 = App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString664());
-						if (flag6)
+						if (App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString664()))
 						{
 							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString664()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wi(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString664());
 						}
@@ -828,8 +792,7 @@ namespace Charting
 		public void SetPanelVisible(bool value)
 		{
 			this.TradePanel.Visible = value;
-			bool flag = value;
-			if (flag)
+			if (value)
 			{
 				this.PositionPanel(this.TradePanel.Location);
 				this.UpdateButtonTexts();
@@ -892,8 +855,7 @@ namespace Charting
 			try
 			{
 				// Values below 0.01 are ignored, which matches the input's lowest step.
-				bool flag = value >= 0.01;
-				if (flag)
+				if (value >= 0.01)
 				{
 					this.Volume = value;
 					this.UpdateVolumeRange();

@@ -201,8 +201,7 @@ namespace Charting
         /// </summary>
         private static Cursor LoadCustomCursor()
         {
-            bool flag = ChartPanel.customCursor == null;
-            if (flag)
+            if (ChartPanel.customCursor == null)
             {
                 try
                 {
@@ -227,8 +226,7 @@ namespace Charting
         private bool HitTestLegend(Point point)
         {
             bool result;
-            bool flag = this.plotBounds.Contains(point);
-            if (flag)
+            if (this.plotBounds.Contains(point))
             {
                 result = true;
             }
@@ -236,8 +234,7 @@ namespace Charting
             {
                 foreach (KeyValuePair<Rectangle, GostergeAyar> keyValuePair in this.indicatorPanels)
                 {
-                    bool flag2 = keyValuePair.Key.Contains(point);
-                    if (flag2)
+                    if (keyValuePair.Key.Contains(point))
                     {
                         return true;
                     }
@@ -269,18 +266,15 @@ namespace Charting
         public ChartPanel(GrafikAyar settings)
         {
             this.Settings = settings;
-            bool flag = this.Settings.Renk == null;
-            if (flag)
+            if (this.Settings.Renk == null)
             {
                 this.Settings.Renk = GrafikRenk.FromName(this.Settings.Sema);
             }
-            bool flag2 = this.Settings.Gostergeler == null;
-            if (flag2)
+            if (this.Settings.Gostergeler == null)
             {
                 this.Settings.Gostergeler = new List<GostergeAyar>();
             }
-            bool flag3 = this.Settings.Nesneler == null;
-            if (flag3)
+            if (this.Settings.Nesneler == null)
             {
                 this.Settings.Nesneler = new List<NesneAyar>();
             }
@@ -294,8 +288,7 @@ namespace Charting
         public string GetTitle()
         {
             string kod;
-            bool flag = this.Instrument != null;
-            if (flag)
+            if (this.Instrument != null)
             {
                 kod = this.Instrument.Name;
             }
@@ -351,8 +344,7 @@ namespace Charting
         public void ChangeScale(int delta)
         {
             int scale = Math.Max(0, Math.Min(MaxScale, this.Settings.Olcek + delta));
-            bool flag = scale != this.Settings.Olcek;
-            if (flag)
+            if (scale != this.Settings.Olcek)
             {
                 this.Settings.Olcek = scale;
                 Invalidate();
@@ -362,8 +354,7 @@ namespace Charting
 
         private void RaiseRefreshed()
         {
-            bool flag = this.Refreshed != null;
-            if (flag)
+            if (this.Refreshed != null)
             {
                 this.Refreshed(this);
             }
@@ -376,8 +367,7 @@ namespace Charting
         private void RaiseReset()
         {
             this.PushUndoState();
-            bool flag = this.Reset != null;
-            if (flag)
+            if (this.Reset != null)
             {
                 this.Reset(this);
             }
@@ -412,12 +402,10 @@ namespace Charting
         {
             List<NesneAyar> list = ChartPanel.CloneObjects(this.Settings.Nesneler);
             string text = ChartPanel.JsonSerializer.Serialize(list);
-            bool flag = this.previousObjects != null && text != this.previousSnapshot;
-            if (flag)
+            if (this.previousObjects != null && text != this.previousSnapshot)
             {
                 this.undoStack.Add(this.previousObjects);
-                bool flag2 = this.undoStack.Count > 50;
-                if (flag2)
+                if (this.undoStack.Count > 50)
                 {
                     this.undoStack.RemoveAt(0);
                 }
@@ -457,8 +445,7 @@ namespace Charting
                 Invalidate();
                 // Reset is raised directly rather than through RaiseReset, because RaiseReset
                 // would call PushUndoState first.
-                bool flag2 = this.Reset != null;
-                if (flag2)
+                if (this.Reset != null)
                 {
                     this.Reset(this);
                 }
@@ -520,8 +507,7 @@ namespace Charting
                 foreach (NesneAyar nesneAyar in list)
                 {
                     this.Settings.Nesneler.Remove(nesneAyar);
-                    bool flag2 = this.SelectedObject == nesneAyar;
-                    if (flag2)
+                    if (this.SelectedObject == nesneAyar)
                     {
                         this.SelectedObject = null;
                     }
@@ -546,8 +532,7 @@ namespace Charting
             bool flag = this.Series == null || this.Series.Bars.Count == 0;
             if (!flag)
             {
-                bool flag2 = this.hoverIndex < 0;
-                if (flag2)
+                if (this.hoverIndex < 0)
                 {
                     this.hoverIndex = this.Series.Bars.Count - 1;
                 }
@@ -612,8 +597,7 @@ namespace Charting
         public void RemoveObject(NesneAyar obj)
         {
             this.Settings.Nesneler.Remove(obj);
-            bool flag = this.SelectedObject == obj;
-            if (flag)
+            if (this.SelectedObject == obj)
             {
                 this.SelectedObject = null;
             }
@@ -623,8 +607,7 @@ namespace Charting
 
         public void RemoveLastObject()
         {
-            bool flag = this.Settings.Nesneler.Count > 0;
-            if (flag)
+            if (this.Settings.Nesneler.Count > 0)
             {
                 this.RemoveObject(this.Settings.Nesneler[this.Settings.Nesneler.Count - 1]);
             }
@@ -863,15 +846,13 @@ namespace Charting
             // With auto-scroll on, a hover within two bars of the end snaps to the newest bar, so
             // new bars stay in view. This does not happen while the mouse is down or an object is
             // being drawn.
-            bool flag = this.Settings.OtoKaydir && !this.isMouseDown && this.LastObject == null && this.hoverIndex >= count - 2;
-            if (flag)
+            if (this.Settings.OtoKaydir && !this.isMouseDown && this.LastObject == null && this.hoverIndex >= count - 2)
             {
                 this.hoverIndex = count - 1;
             }
             // An unset or stale index falls back to the last bar. With no bars this gives -1, and
             // first becomes 0.
-            bool flag2 = this.hoverIndex < 0 || this.hoverIndex >= count;
-            if (flag2)
+            if (this.hoverIndex < 0 || this.hoverIndex >= count)
             {
                 this.hoverIndex = count - 1;
             }

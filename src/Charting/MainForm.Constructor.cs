@@ -180,13 +180,11 @@ namespace Charting
 		{
 			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(Translations.Translate(text));
 			// Keys.None leaves ShortcutKeys unset, so the item has no key binding.
-			bool flag = shortcut != Keys.None;
-			if (flag)
+			if (shortcut != Keys.None)
 			{
 				toolStripMenuItem.ShortcutKeys = shortcut;
 			}
-			bool flag2 = handler != null;
-			if (flag2)
+			if (handler != null)
 			{
 				toolStripMenuItem.Click += handler;
 			}

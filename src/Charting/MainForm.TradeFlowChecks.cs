@@ -738,8 +738,7 @@ public partial class MainForm : Form
 			Color foreColor = control.ForeColor;
 			// A light background is flagged when it is opaque, has luminance above 0.55 and has
 			// weak chroma. Picture boxes and custom-painted tab controls are exempt.
-			bool flag = backColor.A > 0 && GetLuminance(backColor) > 0.55 && !HasStrongChroma(backColor) && !(control is PictureBox) && (!(control is TabControl) || !ThemeManager.IsCustomPaintTab((TabControl)control));
-			if (flag)
+			if (backColor.A > 0 && GetLuminance(backColor) > 0.55 && !HasStrongChroma(backColor) && !(control is PictureBox) && (!(control is TabControl) || !ThemeManager.IsCustomPaintTab((TabControl)control)))
 			{
 				Warnings.Add(StringTable.GetString4773() + BuildControlPath(control) + StringTable.fj() + backColor.Name);
 			}
