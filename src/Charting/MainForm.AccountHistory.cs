@@ -381,7 +381,7 @@ namespace Charting
             finally
             {
                 // Disposing in finally releases the dialog on every exit, including cancel.
-                if (dialog != null) ((IDisposable) dialog).Dispose();
+                if (dialog != null) dialog.Dispose();
             }
         }
 

@@ -874,7 +874,7 @@ public partial class MainForm : Form
 				{
 					if (dialog != null)
 					{
-						((IDisposable)dialog).Dispose();
+						dialog.Dispose();
 					}
 				}
 			}

@@ -318,7 +318,7 @@ namespace Charting
 				// here.
 				if (form != null)
 				{
-					((IDisposable)form).Dispose();
+					form.Dispose();
 				}
 			}
 			return result;
@@ -602,7 +602,7 @@ namespace Charting
 			{
 				if (form != null)
 				{
-					((IDisposable)form).Dispose();
+					form.Dispose();
 				}
 			}
 		}

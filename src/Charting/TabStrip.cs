@@ -87,7 +87,7 @@ namespace Charting
                 {
                     if (b2 != null)
                     {
-                        ((IDisposable)(SolidBrush)b2).Dispose();
+                        b2.Dispose();
                     }
                 }
                 if (isActive)
@@ -103,7 +103,7 @@ namespace Charting
                     {
                         if (p != null)
                         {
-                            ((IDisposable)p).Dispose();
+                            p.Dispose();
                         }
                     }
                 }
@@ -118,7 +118,7 @@ namespace Charting
                     {
                         if (p2 != null)
                         {
-                            ((IDisposable)p2).Dispose();
+                            p2.Dispose();
                         }
                     }
                 }
@@ -136,7 +136,7 @@ namespace Charting
                     {
                         if (b8 != null)
                         {
-                            ((IDisposable)(SolidBrush)b8).Dispose();
+                            b8.Dispose();
                         }
                     }
                 }
@@ -161,7 +161,7 @@ namespace Charting
                     {
                         if (b9 != null)
                         {
-                            ((IDisposable)(SolidBrush)b9).Dispose();
+                            b9.Dispose();
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace Charting
             {
                 if (sepPen != null)
                 {
-                    ((IDisposable)sepPen).Dispose();
+                    sepPen.Dispose();
                 }
             }
         }

@@ -108,7 +108,7 @@ namespace App.Hosting
 			finally
 			{
 				if (backBrush != null)
-					((IDisposable)backBrush).Dispose();
+					backBrush.Dispose();
 			}
 
 			boldFont = new Font(Font, FontStyle.Bold);
@@ -135,7 +135,7 @@ namespace App.Hosting
 						finally
 						{
 							if (cellBrush != null)
-								((IDisposable)cellBrush).Dispose();
+								cellBrush.Dispose();
 						}
 
 						// Text is inset 3 px on each side, after the full cell has been filled.
@@ -149,7 +149,7 @@ namespace App.Hosting
 			finally
 			{
 				if (boldFont != null)
-					((IDisposable)boldFont).Dispose();
+					boldFont.Dispose();
 			}
 		}
 
@@ -199,7 +199,7 @@ namespace App.Hosting
 			finally
 			{
 				if (brush != null)
-					((IDisposable)brush).Dispose();
+					brush.Dispose();
 			}
 		}
 
