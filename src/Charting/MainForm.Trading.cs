@@ -347,23 +347,13 @@ namespace Charting
 				this.statusLabel.Text = Translations.Translate(StringTable.GetString705());
 				return;
 			}
-			object[] array = new object[4];
-			array[0] = Translations.Translate(caption);
-			array[1] = StringTable.GetString172();
-			array[2] = deleter.Names.Count;
-			array[3] = StringTable.GetString706();
-			if (!this.ConfirmAction(string.Concat(array)))
+			if (!this.ConfirmAction(Translations.Translate(caption) + StringTable.GetString172() + deleter.Names.Count + StringTable.GetString706()))
 			{
 				return;
 			}
 			// This uses the same caption and count as the question above, with a different suffix,
 			// to form the title of the background task.
-			object[] array2 = new object[4];
-			array2[0] = Translations.Translate(caption);
-			array2[1] = StringTable.GetString172();
-			array2[2] = deleter.Names.Count;
-			array2[3] = StringTable.GetString174();
-			this.ProcessFilteredRecords(string.Concat(array2), new Func<object>(deleter.DeleteAll));
+			this.ProcessFilteredRecords(Translations.Translate(caption) + StringTable.GetString172() + deleter.Names.Count + StringTable.GetString174(), new Func<object>(deleter.DeleteAll));
 		}
 
 		private void SendEntryDetails(Dictionary<string, object> entry)
@@ -375,17 +365,7 @@ namespace Charting
 				return;
 			}
 			request.Name = JsonHelper.GetString(entry, StringTable.GetString661());
-			string[] array = new string[9];
-			array[0] = Translations.Translate(StringTable.GetString12());
-			array[1] = StringTable.GetString666();
-			array[2] = JsonHelper.GetString(entry, StringTable.GetString662());
-			array[3] = StringTable.GetString323();
-			array[4] = JsonHelper.GetString(entry, StringTable.GetString654()).ToLowerInvariant();
-			array[5] = StringTable.GetString323();
-			array[6] = global::App.Formatter.FormatScaled(JsonHelper.GetDouble(entry, StringTable.GetString353()), this.GetEntryValue(entry));
-			array[7] = StringTable.GetString323();
-			array[8] = JsonHelper.GetString(entry, StringTable.GetString707());
-			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(request.Send));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString12()) + StringTable.GetString666() + JsonHelper.GetString(entry, StringTable.GetString662()) + StringTable.GetString323() + JsonHelper.GetString(entry, StringTable.GetString654()).ToLowerInvariant() + StringTable.GetString323() + global::App.Formatter.FormatScaled(JsonHelper.GetDouble(entry, StringTable.GetString353()), this.GetEntryValue(entry)) + StringTable.GetString323() + JsonHelper.GetString(entry, StringTable.GetString707()), new Func<object>(request.Send));
 		}
 
 		private double GetEntryValue(Dictionary<string, object> entry)
@@ -429,17 +409,9 @@ namespace Charting
 			// The amount is remembered per name in settings before the request is queued, so it is
 			// kept even if the send later fails.
 			this.settings.SonLot[request.Name] = request.Amount;
-			string[] array = new string[7];
-			array[0] = Translations.Translate(StringTable.GetString655());
-			array[1] = StringTable.GetString323();
 			// Only a positive direction selects the first label. Zero and negatives both take the
 			// other one.
-			array[2] = ((request.Flag > 0) ? StringTable.GetString657() : StringTable.GetString656());
-			array[3] = StringTable.GetString323();
-			array[4] = global::App.Formatter.FormatScaled(request.Amount, instrument.Multiplier);
-			array[5] = StringTable.GetString323();
-			array[6] = instrument.Name;
-			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(request.Send));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString655()) + StringTable.GetString323() + ((request.Flag > 0) ? StringTable.GetString657() : StringTable.GetString656()) + StringTable.GetString323() + global::App.Formatter.FormatScaled(request.Amount, instrument.Multiplier) + StringTable.GetString323() + instrument.Name, new Func<object>(request.Send));
 		}
 
 		private void SetFeatureEnabled(bool enabled)
@@ -588,15 +560,8 @@ namespace Charting
 				}
 				updater.Name = chosen.DefaultName;
 				updater.Id = ((record != null) ? JsonHelper.GetString(record, StringTable.GetString661()) : StringTable.GetString18());
-				string[] array = new string[6];
 				// When Id is empty, the title omits the GetString665 prefix.
-				array[0] = ((updater.Id.Length > 0) ? Translations.Translate(StringTable.GetString665()) + StringTable.GetString323() : StringTable.GetString18());
-				array[1] = Translations.Translate(StringTable.GetString716());
-				array[2] = StringTable.GetString323();
-				array[3] = chosen.Name;
-				array[4] = StringTable.GetString323();
-				array[5] = chosen.FormatPrice(updater.Amount);
-				this.ProcessFilteredRecords(string.Concat(array), new Func<object>(updater.Send));
+				this.ProcessFilteredRecords(((updater.Id.Length > 0) ? Translations.Translate(StringTable.GetString665()) + StringTable.GetString323() : StringTable.GetString18()) + Translations.Translate(StringTable.GetString716()) + StringTable.GetString323() + chosen.Name + StringTable.GetString323() + chosen.FormatPrice(updater.Amount), new Func<object>(updater.Send));
 			}
 			finally
 			{
@@ -637,14 +602,7 @@ namespace Charting
 				.Where(new Func<Dictionary<string, object>, bool>(MainForm.HasValue))
 				.Select(new Func<Dictionary<string, object>, string>(MainForm.GetDisplayText))
 				.ToList<string>();
-			object[] array = new object[6];
-			array[0] = Translations.Translate(StringTable.GetString543());
-			array[1] = StringTable.GetString323();
-			array[2] = Translations.Translate(StringTable.GetString716());
-			array[3] = StringTable.GetString172();
-			array[4] = remover.Ids.Count;
-			array[5] = StringTable.GetString174();
-			this.ProcessFilteredRecords(string.Concat(array), new Func<object>(remover.RemoveAll));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString543()) + StringTable.GetString323() + Translations.Translate(StringTable.GetString716()) + StringTable.GetString172() + remover.Ids.Count + StringTable.GetString174(), new Func<object>(remover.RemoveAll));
 		}
 	}
 }
