@@ -84,7 +84,7 @@ namespace Charting
                 // The name-to-case map is built once and then reused by every later dialog. The
                 // numbers it stores are the case labels of the switch below, so both must change
                 // together.
-                if (IdTables.NameIdMap5 == null)
+                if (IdTables.SettingsDialogTypeCases == null)
                 {
                      System.Collections.Generic.Dictionary<string,int> dictionary = new System.Collections.Generic.Dictionary<string, int>(13);
                     dictionary.Add(Resources.StringTable.GetString2072(), 0);
@@ -100,10 +100,10 @@ namespace Charting
                     dictionary.Add(Resources.StringTable.GetString2082(), 10);
                     dictionary.Add(Resources.StringTable.GetString2083(), 11);
                     dictionary.Add(Resources.StringTable.GetString2084(), 12);
-                    IdTables.NameIdMap5 = dictionary;
+                    IdTables.SettingsDialogTypeCases = dictionary;
                 }
                 // A null or unlisted type leaves typeIndex at -1 and falls to the default branch.
-                if (!IdTables.NameIdMap5.TryGetValue(indicatorType, out typeIndex))
+                if (!IdTables.SettingsDialogTypeCases.TryGetValue(indicatorType, out typeIndex))
                     typeIndex = -1;
             }
             switch (typeIndex)

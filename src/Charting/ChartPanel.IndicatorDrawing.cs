@@ -30,7 +30,7 @@ namespace Charting
 				{
 					// The name-to-case table is built once on first use and shared after that.
 					// Each key must be unique, or Add throws.
-					if (IdTables.NameIdMap8 == null)
+					if (IdTables.IndicatorDrawCases == null)
 					{
 						Dictionary<string, int> dictionary = new Dictionary<string, int>(7);
 						dictionary.Add(Resources.StringTable.tx(), 0);
@@ -40,12 +40,12 @@ namespace Charting
 						dictionary.Add(Resources.StringTable.UB(), 4);
 						dictionary.Add(Resources.StringTable.WZ(), 5);
 						dictionary.Add(Resources.StringTable.Wz(), 6);
-						IdTables.NameIdMap8 = dictionary;
+						IdTables.IndicatorDrawCases = dictionary;
 					}
 					int num3;
 					// A null or unknown Tur maps to -1, which falls to the default case and draws
 					// up to three plain lines.
-					if (gostergeAyar.Tur == null || !IdTables.NameIdMap8.TryGetValue(gostergeAyar.Tur, out num3))
+					if (gostergeAyar.Tur == null || !IdTables.IndicatorDrawCases.TryGetValue(gostergeAyar.Tur, out num3))
 					{
 						num3 = -1;
 					}
@@ -644,8 +644,8 @@ namespace Charting
 			string text;
 			if ((text = tur) != null)
 			{
-				// Built once, like NameIdMap8.
-				if (IdTables.NameIdMap9 == null)
+				// Built once, like IndicatorDrawCases.
+				if (IdTables.SupportedTypeCases == null)
 				{
 					Dictionary<string, int> dictionary = new Dictionary<string, int>(11);
 					dictionary.Add(Resources.StringTable.wf(), 0);
@@ -660,10 +660,10 @@ namespace Charting
 					dictionary.Add(Resources.StringTable.wd(), 9);
 					dictionary.Add(Resources.StringTable.wF(), 10);
 					
-					IdTables.NameIdMap9 = dictionary;
+					IdTables.SupportedTypeCases = dictionary;
 				}
 				int num;
-				if (IdTables.NameIdMap9.TryGetValue(text, out num))
+				if (IdTables.SupportedTypeCases.TryGetValue(text, out num))
 				{
 					switch (num)
 					{

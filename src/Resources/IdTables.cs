@@ -9,11 +9,11 @@ internal class IdTables
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap2;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap3;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap4;
-internal static System.Collections.Generic.Dictionary<string, int> NameIdMap5;
+internal static System.Collections.Generic.Dictionary<string, int> SettingsDialogTypeCases;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap6;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap7;
-internal static System.Collections.Generic.Dictionary<string, int> NameIdMap8;
-internal static System.Collections.Generic.Dictionary<string, int> NameIdMap9;
+internal static System.Collections.Generic.Dictionary<string, int> IndicatorDrawCases;
+internal static System.Collections.Generic.Dictionary<string, int> SupportedTypeCases;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap10;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap11;
 internal static System.Collections.Generic.Dictionary<string, int> NameIdMap12;
