@@ -43,9 +43,9 @@ namespace App
             var response = JsonHelper.AsDictionary(client.Get(StringTable.GetString3288() + Uri.EscapeDataString(((query as string) ?? StringTable.GetString18()))));
             // Array elements that are not objects become null and are filtered out before mapping.
             return JsonHelper.AsArray(JsonHelper.GetValue(response, StringTable.GetString3289()))
-                .Select(new Func<object, Dictionary<string, object>>(ToDictionary))
+                .Select(ToDictionary)
                 .Where(delegate (Dictionary<string, object> item) { return item != null; })
-                .Select(new Func<Dictionary<string, object>, SymbolInfo>(ToSymbolInfo))
+                .Select(ToSymbolInfo)
                 .ToList();
         }
 
@@ -210,11 +210,11 @@ namespace App
 
             Dictionary<string, object> chart = JsonHelper.AsDictionary(JsonHelper.GetValue(root, StringTable.GetString3302()));
             // Only the first layout entry is read, and any further layouts are ignored.
-            Dictionary<string, object> layout = JsonHelper.AsArray(JsonHelper.GetValue(chart, StringTable.GetString385())).Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary)).FirstOrDefault();
+            Dictionary<string, object> layout = JsonHelper.AsArray(JsonHelper.GetValue(chart, StringTable.GetString385())).Select(JsonHelper.AsDictionary).FirstOrDefault();
 
-            foreach (Dictionary<string, object> pane in JsonHelper.AsArray(JsonHelper.GetValue(layout, StringTable.GetString3303())).Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary)))
+            foreach (Dictionary<string, object> pane in JsonHelper.AsArray(JsonHelper.GetValue(layout, StringTable.GetString3303())).Select(JsonHelper.AsDictionary))
             {
-                foreach (Dictionary<string, object> source in JsonHelper.AsArray(JsonHelper.GetValue(pane, StringTable.GetString3304())).Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary)))
+                foreach (Dictionary<string, object> source in JsonHelper.AsArray(JsonHelper.GetValue(pane, StringTable.GetString3304())).Select(JsonHelper.AsDictionary))
                 {
                     // Sources whose type does not match this value are not indicators and are
                     // passed over.
@@ -256,7 +256,7 @@ namespace App
 
                     Dictionary<string, object> inputValues = JsonHelper.AsDictionary(JsonHelper.GetValue(state, StringTable.GetString3308()));
                     List<double> values = new List<double>();
-                    foreach (Dictionary<string, object> input in JsonHelper.AsArray(JsonHelper.GetValue(definition, StringTable.GetString3308())).Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary)))
+                    foreach (Dictionary<string, object> input in JsonHelper.AsArray(JsonHelper.GetValue(definition, StringTable.GetString3308())).Select(JsonHelper.AsDictionary))
                     {
                         string inputId = JsonHelper.GetString(input, StringTable.GetString661());
                         string inputType = JsonHelper.GetString(input, StringTable.GetString1299());
@@ -269,7 +269,7 @@ namespace App
                     // NaN entries are dropped here, so a skipped or unreadable input shifts every
                     // later value one slot to the left. The positional reads below depend on this
                     // compacted order.
-                    values = values.Where(new Func<double, bool>(IsNumber)).ToList();
+                    values = values.Where(IsNumber).ToList();
 
                     // When the list runs short of an index, the indicator's existing default is
                     // kept instead of a zero.
@@ -311,7 +311,7 @@ namespace App
 
             int objectIndex = 0;
             // Drawings are read from the root object, independent of panes.
-            foreach (Dictionary<string, object> drawing in JsonHelper.AsArray(JsonHelper.GetValue(root, StringTable.GetString3315())).Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary)))
+            foreach (Dictionary<string, object> drawing in JsonHelper.AsArray(JsonHelper.GetValue(root, StringTable.GetString3315())).Select(JsonHelper.AsDictionary))
             {
                 string drawingType = JsonHelper.GetString(drawing, StringTable.GetString2617());
                 string kind;
@@ -322,7 +322,7 @@ namespace App
                 bool extendRight = kind.EndsWith(StringTable.GetString1159());
                 kind = kind.TrimEnd('>');
 
-                List<Dictionary<string, object>> points = JsonHelper.AsArray(JsonHelper.GetValue(drawing, StringTable.GetString697())).Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary)).Where(new Func<Dictionary<string, object>, bool>(IsNotNull)).ToList();
+                List<Dictionary<string, object>> points = JsonHelper.AsArray(JsonHelper.GetValue(drawing, StringTable.GetString697())).Select(JsonHelper.AsDictionary).Where(IsNotNull).ToList();
                 // A drawing with no usable points is reported as missing and not added, because
                 // the time/price lookups below index into the point list.
                 if (points.Count == 0) { result.MissingNames.Add(drawingType); continue; }

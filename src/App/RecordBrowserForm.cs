@@ -92,13 +92,13 @@ namespace App
             // Summary text keyed by record id. Only the first entry for a given id is kept, and
             // entries with an empty id are skipped.
             var ab = new System.Collections.Generic.Dictionary<string, string>();
-            foreach (var ac in System.Linq.Enumerable.Select(JsonHelper.AsArray(JsonHelper.GetValue(z,StringTable.agI())), new Func<object, System.Collections.Generic.Dictionary<string, object>>(JsonHelper.AsDictionary))
+            foreach (var ac in System.Linq.Enumerable.Select(JsonHelper.AsArray(JsonHelper.GetValue(z,StringTable.agI())), JsonHelper.AsDictionary)
                 .Where(delegate(System.Collections.Generic.Dictionary<string, object> c){return c!=null;})) {
                 string ad=JsonHelper.GetString(ac,StringTable.agi());
                 if (ad.Length > 0 && !ab.ContainsKey(ad))
                     ab[ad] = Translations.Translate(StringTable.agJ()) + StringTable.GetString323() + ((int)JsonHelper.GetDouble(ac,StringTable.NS())) + StringTable.IL() + FormatDate(JsonHelper.GetValue(ac,StringTable.GS()));
             }
-            foreach (var ae in System.Linq.Enumerable.Select(JsonHelper.AsArray(JsonHelper.GetValue(z,StringTable.agj())), new Func<object, System.Collections.Generic.Dictionary<string, object>>(JsonHelper.AsDictionary))
+            foreach (var ae in System.Linq.Enumerable.Select(JsonHelper.AsArray(JsonHelper.GetValue(z,StringTable.agj())), JsonHelper.AsDictionary)
                 .Where(delegate(System.Collections.Generic.Dictionary<string, object> c){return c!=null;}))
             {
                 // Missing fields come back from JsonHelper as empty strings or zero rather than

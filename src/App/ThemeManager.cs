@@ -309,7 +309,7 @@ namespace App
 			// The delegate is kept in a static field so the garbage collector cannot reclaim it
 			// while native code still holds the callback pointer; a collected delegate would crash
 			// on the next hooked message.
-			_hookProc = new HookProcedure(HookCallback);
+			_hookProc = HookCallback;
 
 			// * WH_CALLWNDPROC on the UI thread
 			_hookHandle = SetWindowsHookEx(4, _hookProc, IntPtr.Zero, GetCurrentThreadId());

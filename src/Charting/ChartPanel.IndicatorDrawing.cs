@@ -425,11 +425,11 @@ namespace Charting
 					axis.MinValue,
 					axis.MaxValue
 				};
-				Func<double, float> func = new Func<double, float>(axis.ToY);
+				Func<double, float> func = axis.ToY;
 				// The current clip is saved so it can be put back once the series have been drawn
 				// inside axis.Bounds.
 				Region clip = graphics.Clip;
-				Func<double, string> func2 = new Func<double, string>(axis.FormatLabel);
+				Func<double, string> func2 = axis.FormatLabel;
 				// The scale labels sit to the right of Bounds. They are drawn before the clip is
 				// set, so the clip does not cut them off.
 				TextRenderer.DrawText(graphics, func2(axis.MaxValue), this.Font, new Point(axis.Bounds.Right + 5, axis.Bounds.Top), color);
@@ -902,7 +902,7 @@ namespace Charting
 			// counts as a dark background, and the panel colours are taken from the background
 			// instead of fixed light greys.
 			bool flag = (double)shade.BaseColor.R * 0.299 + (double)shade.BaseColor.G * 0.587 + (double)shade.BaseColor.B * 0.114 < 128.0;
-			Func<int, Color> darken = new Func<int, Color>(shade.Shade);
+			Func<int, Color> darken = shade.Shade;
 
 			TradePanel.BackColor = flag ? darken(34) : Color.FromArgb(246, 246, 246);
 			VolumeInput.BackColor = flag ? darken(14) : Color.White;

@@ -416,7 +416,7 @@ namespace Charting
 			this.RangeEnd = max;
 			this.isLogScale = (this.Settings.Log && min > 0.0);
 			this.UpdateRenderState(rectangle, first, last);
-			Func<double, float> priceToY = new Func<double, float>(this.PriceToY);
+			Func<double, float> priceToY = this.PriceToY;
 			// Aims for a grid line about every 40 px, and at least 2 lines.
 			double step = NiceStep((max - min) / (double)Math.Max(2, rectangle.Height / 40));
 			List<float> gridLines = new List<float>();
@@ -490,7 +490,7 @@ namespace Charting
 			}
 			// Objects flagged as background are drawn before the candles, and the rest after the
 			// indicators, so they stay in front.
-			this.DrawObjects(graphics, rectangle, this.CollectObjects(), new Func<double, float>(this.PriceToY), true, false);
+			this.DrawObjects(graphics, rectangle, this.CollectObjects(), this.PriceToY, true, false);
 			this.DrawObjects(graphics, rectangle, true);
 			graphics.SmoothingMode = SmoothingMode.None;
 			this.DrawCandles(graphics, rectangle, first, last);
@@ -505,7 +505,7 @@ namespace Charting
 			}
 			this.DrawRows(graphics, rectangle, min, max);
 			this.DrawObjects(graphics, rectangle, false);
-			this.DrawObjects(graphics, rectangle, this.CollectObjects(), new Func<double, float>(this.PriceToY), false, false);
+			this.DrawObjects(graphics, rectangle, this.CollectObjects(), this.PriceToY, false, false);
 			this.DrawTrendLines(graphics, rectangle);
 			graphics.Clip = clip;
 			graphics.SmoothingMode = SmoothingMode.None;

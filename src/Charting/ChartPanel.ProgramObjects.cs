@@ -551,7 +551,7 @@ namespace Charting
                         ReleaseTimer = new Timer();
                         // The timer fires every 250 ms and is created once and reused.
                         ReleaseTimer.Interval = 250;
-                        ReleaseTimer.Tick += new EventHandler(this.OnHoldTimerTick);
+                        ReleaseTimer.Tick += this.OnHoldTimerTick;
                     }
                     if (ReleaseTimer.Enabled == false)
                         ReleaseTimer.Start();

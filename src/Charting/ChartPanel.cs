@@ -591,7 +591,7 @@ namespace Charting
 
         private List<GostergeAyar> GetVisibleIndicators()
         {
-            return this.Settings.Gostergeler.FindAll(new Predicate<GostergeAyar>(this.IsIndicatorVisible));
+            return this.Settings.Gostergeler.FindAll(this.IsIndicatorVisible);
         }
 
         public void RemoveObject(NesneAyar obj)
@@ -654,7 +654,7 @@ namespace Charting
                 axisHeight = 18;
             }
             int height = Math.Max(20, this.Height - axisHeight);
-            List<GostergeAyar> list = this.Settings.Gostergeler.FindAll(new Predicate<GostergeAyar>(this.ShouldShowIndicator));
+            List<GostergeAyar> list = this.Settings.Gostergeler.FindAll(this.ShouldShowIndicator);
             int[] heights = this.ComputePanelHeights(height, list);
             int mainHeight = heights[0];
             panels.Clear();

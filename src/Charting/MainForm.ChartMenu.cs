@@ -325,7 +325,7 @@ namespace Charting
             // graph factory.
             baglayici.Context.GraphFactory = baglayici.LoadContext;
             baglayici.Context.TextRequested = ApplyItemToTab;
-            baglayici.Context.AddScrolled(new Action<ChartPanel>(UpdateTabStatus));
+            baglayici.Context.AddScrolled(UpdateTabStatus);
             baglayici.Context.AddObjectSelected(ApplyObjectSettings);
             baglayici.Context.AddIndicatorChanged(ApplyIndicatorSettings);
             baglayici.Context.AddKeyPressed(ProcessTypedCharacter);

@@ -442,7 +442,7 @@ namespace Charting {
                     // Numbering starts at 1 because of the pre-increment.
                     ToolStripMenuItem item = new ToolStripMenuItem(string.Concat(new object[] { StringTable.aBn(), ++number, StringTable.GetString323(), chart.GetTitle() }));
                     item.Checked = chart == Host.chartHost2.ActiveDocument;
-                    item.Click += new EventHandler(handler.OnClick);
+                    item.Click += handler.OnClick;
                     RecentChartsMenu.DropDownItems.Add(item);
                 }
             }
@@ -475,7 +475,7 @@ namespace Charting {
                     // Entries whose code is not found in itemCatalog show the raw code and are
                     // disabled, so OpenChart is never called without an instrument.
                     ToolStripMenuItem item = new ToolStripMenuItem((instrument != null ? instrument.Name : deleted.Kod) + StringTable.fn() + TimeFrames.GetPeriodUnitName(deleted.Tf)) { Enabled = instrument != null };
-                    item.Click += new EventHandler(handler.OnClick);
+                    item.Click += handler.OnClick;
                     DeletedMenu.DropDownItems.Add(item);
                 }
                 // A disabled placeholder is added when the list is empty, so the drop-down never
@@ -539,10 +539,10 @@ namespace Charting {
                     handler.Owner = this;
                     handler.Timeframe = code;
                     ToolStripMenuItem item = new ToolStripMenuItem(Translations.Translate(TimeFrames.FormatPeriodLabel(code))) { Checked = Chart.Settings.Tf == code };
-                    item.Click += new EventHandler(handler.OnClick);
+                    item.Click += handler.OnClick;
                     timeframeMenu.DropDownItems.Add(item);
                 }
-                ToolStripMenuItem chartMenu = MainForm.CreateSubmenu(StringTable.GetString54(), new ToolStripItem[] { MainForm.CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.gb(), new EventHandler(OnOpenChartWindow)) });
+                ToolStripMenuItem chartMenu = MainForm.CreateSubmenu(StringTable.GetString54(), new ToolStripItem[] { MainForm.CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.gb(), OnOpenChartWindow) });
                 // Price-level items need an instrument and both Zoom and Instrument.Bid above zero.
                 // When Zoom is below Low(), the first pair of kinds is used, otherwise the second
                 // pair.
@@ -560,11 +560,11 @@ namespace Charting {
                         handler.Holder = price;
                         handler.Owner = this;
                         handler.Kind = kind;
-                        chartMenu.DropDownItems.Add(new ToolStripMenuItem(string.Concat(CaseConverter.ToSpacedWords(handler.Kind), StringTable.GetString323(), priceText), (Image)null, new EventHandler(handler.OnClick)));
+                        chartMenu.DropDownItems.Add(new ToolStripMenuItem(string.Concat(CaseConverter.ToSpacedWords(handler.Kind), StringTable.GetString323(), priceText), (Image)null, handler.OnClick));
                     }
                 }
                 // Undo is added disabled when the chart reports no undo history.
-                ToolStripMenuItem undoItem = CreateMenuItem(StringTable.Yl(), StringTable.aOH(), new Action(UndoChart), false);
+                ToolStripMenuItem undoItem = CreateMenuItem(StringTable.Yl(), StringTable.aOH(), UndoChart, false);
                 undoItem.Enabled = Chart.HasUndo();
                 ContextMenu.Items.AddRange(new ToolStripItem[] {
                     chartMenu,
@@ -572,38 +572,38 @@ namespace Charting {
                     undoItem,
                     MainForm.CreateSeparator(),
                     MainForm.CreateMenuItemWithShortcutText(StringTable.GetString216(), StringTable.Fi(), (EventHandler)null),
-                    CreateMenuItem(StringTable.aOh(), StringTable.GetString18(), new Action(OnToggleOrderPanel), Host.settings.IslemPaneli),
-                    CreateMenuItem(StringTable.Ff(), StringTable.aOI(), new Action(OnToggleSingleClick), Host.settings.TekTik),
-                    CreateMenuItem(StringTable.FJ(), StringTable.eO(), new Action(OnShowSeriesSummary), false),
-                    CreateMenuItem(StringTable.Fj(), StringTable.aOi(), new Action(OnShowIndicatorDialog), false),
+                    CreateMenuItem(StringTable.aOh(), StringTable.GetString18(), OnToggleOrderPanel, Host.settings.IslemPaneli),
+                    CreateMenuItem(StringTable.Ff(), StringTable.aOI(), OnToggleSingleClick, Host.settings.TekTik),
+                    CreateMenuItem(StringTable.FJ(), StringTable.eO(), OnShowSeriesSummary, false),
+                    CreateMenuItem(StringTable.Fj(), StringTable.aOi(), OnShowIndicatorDialog, false),
                     Host.CreateExpertMenu(Chart),
                     MainForm.CreateSeparator(),
-                    CreateMenuItem(StringTable.GetString258(), StringTable.aOJ(), new Action(SetFirstChartType), Chart.Settings.Tur == StringTable.GetString257()),
-                    CreateMenuItem(StringTable.GetString260(), StringTable.aOj(), new Action(SetSecondChartType), Chart.Settings.Tur == StringTable.GetString259()),
-                    CreateMenuItem(StringTable.GetString262(), StringTable.aOK(), new Action(SetThirdChartType), Chart.Settings.Tur == StringTable.GetString261()),
-                    CreateMenuItem(StringTable.GetString264(), StringTable.aOk(), new Action(SetFourthChartType), Chart.Settings.Tur == StringTable.Fe()),
-                    CreateMenuItem(StringTable.FG(), StringTable.GetString18(), new Action(ToggleLog), Chart.Settings.Log),
+                    CreateMenuItem(StringTable.GetString258(), StringTable.aOJ(), SetFirstChartType, Chart.Settings.Tur == StringTable.GetString257()),
+                    CreateMenuItem(StringTable.GetString260(), StringTable.aOj(), SetSecondChartType, Chart.Settings.Tur == StringTable.GetString259()),
+                    CreateMenuItem(StringTable.GetString262(), StringTable.aOK(), SetThirdChartType, Chart.Settings.Tur == StringTable.GetString261()),
+                    CreateMenuItem(StringTable.GetString264(), StringTable.aOk(), SetFourthChartType, Chart.Settings.Tur == StringTable.Fe()),
+                    CreateMenuItem(StringTable.FG(), StringTable.GetString18(), ToggleLog, Chart.Settings.Log),
                     MainForm.CreateSeparator(),
                     timeframeMenu,
                     Host.BuildDynamicMenu(),
-                    CreateMenuItem(StringTable.EM(), StringTable.GetString18(), new Action(ReloadChart), false),
+                    CreateMenuItem(StringTable.EM(), StringTable.GetString18(), ReloadChart, false),
                     MainForm.CreateSeparator(),
-                    CreateMenuItem(StringTable.Fg(), StringTable.aOL(), new Action(ToggleGrid), Chart.Settings.Izgara),
-                    CreateMenuItem(StringTable.GetString272(), StringTable.GetString18(), new Action(ToggleAutoScroll), Chart.Settings.OtoKaydir),
-                    CreateMenuItem(StringTable.GetString274(), StringTable.GetString18(), new Action(ToggleScrolling), Chart.Settings.Kaydirma),
+                    CreateMenuItem(StringTable.Fg(), StringTable.aOL(), ToggleGrid, Chart.Settings.Izgara),
+                    CreateMenuItem(StringTable.GetString272(), StringTable.GetString18(), ToggleAutoScroll, Chart.Settings.OtoKaydir),
+                    CreateMenuItem(StringTable.GetString274(), StringTable.GetString18(), ToggleScrolling, Chart.Settings.Kaydirma),
                     MainForm.CreateSeparator(),
                     MainForm.CreateMenuItemWithShortcutText(StringTable.eA(), StringTable.FO(), (EventHandler)null),
-                    CreateMenuItem(StringTable.FH(), StringTable.aOl(), new Action(ToggleVolume), Chart.Settings.Hacim),
-                    CreateMenuItem(StringTable.Fh(), StringTable.GetString18(), new Action(ToggleTradeLevels), Chart.Settings.IslemSeviyeleri),
-                    CreateMenuItem(StringTable.Fo(), StringTable.GetString18(), new Action(OnToggleHistoryChart), Host.settings.GecmisGrafikte),
+                    CreateMenuItem(StringTable.FH(), StringTable.aOl(), ToggleVolume, Chart.Settings.Hacim),
+                    CreateMenuItem(StringTable.Fh(), StringTable.GetString18(), ToggleTradeLevels, Chart.Settings.IslemSeviyeleri),
+                    CreateMenuItem(StringTable.Fo(), StringTable.GetString18(), OnToggleHistoryChart, Host.settings.GecmisGrafikte),
                     MainForm.CreateSeparator(),
-                    CreateMenuItem(StringTable.GetString266(), StringTable.FP(), new Action(ScaleUp), false),
-                    CreateMenuItem(StringTable.GetString268(), StringTable.GetString239(), new Action(ScaleDown), false),
-                    CreateMenuItem(StringTable.Fp(), StringTable.aOM(), new Action(OnMoveHoverNext), false),
+                    CreateMenuItem(StringTable.GetString266(), StringTable.FP(), ScaleUp, false),
+                    CreateMenuItem(StringTable.GetString268(), StringTable.GetString239(), ScaleDown, false),
+                    CreateMenuItem(StringTable.Fp(), StringTable.aOM(), OnMoveHoverNext, false),
                     MainForm.CreateSeparator(),
-                    CreateMenuItem(StringTable.GetString181(), StringTable.GetString18(), new Action(OnSaveChartImage), false),
+                    CreateMenuItem(StringTable.GetString181(), StringTable.GetString18(), OnSaveChartImage, false),
                     MainForm.CreateSeparator(),
-                    CreateMenuItem(StringTable.FQ(), StringTable.aOm(), new Action(OnShowChartSettings), false)
+                    CreateMenuItem(StringTable.FQ(), StringTable.aOm(), OnShowChartSettings, false)
                 });
             }
 

@@ -305,7 +305,7 @@ namespace Charting
                 labeler.Data.SimulateClick(MouseButtons.Left, false, new Point(labeler.Data.Width / 2 - 260, labeler.Data.Height / 3));
                 var first = labeler.Data.Settings.Nesneler.FirstOrDefault(setting => IsTypeTwo(setting));
                 var second = labeler.Data.Settings.Nesneler.FirstOrDefault(setting => IsTypeThree(setting));
-                var describe = new Func<NesneAyar, string>(labeler.DescribeSetting);
+                var describe = labeler.DescribeSetting;
                 Log.AppendLine(StringTable.aoP() + countBefore + StringTable.aoE() + labeler.Data.Settings.Nesneler.Count + StringTable.jZ() + describe(first) + StringTable.jZ() + describe(second));
                 if (first != null)
                 {
@@ -370,7 +370,7 @@ namespace Charting
                 calculator.Period = calculator.Measurements.Count;
                 var candles = calculator.Measurements;
                 var count = calculator.Period;
-                Func<string, int, double> seriesValue = new Func<string, int, double>(calculator.ComputeSeriesValue);
+                Func<string, int, double> seriesValue = calculator.ComputeSeriesValue;
                 var high = double.MinValue;
                 var low = double.MaxValue;
                 // Last 20 bars; compared with values 1 and 2 of the same series.
@@ -381,7 +381,7 @@ namespace Charting
                 }
                 Log.AppendLine(StringTable.aoQ() + seriesValue(StringTable.UO(), 1) + StringTable.aoq() + high + StringTable.aoR() + seriesValue(StringTable.UO(), 2) + StringTable.aoq() + low);
                 calculator.Averager = WeightedAverage;
-                Func<int, double> trend = new Func<int, double>(calculator.ComputeTrend);
+                Func<int, double> trend = calculator.ComputeTrend;
                 Log.AppendLine(StringTable.aor() + seriesValue(StringTable.UN(), 0) + StringTable.aoq() + calculator.Averager(trend, 3, count - 1));
                 // Needs at least 401 candles: the range seed reads candles[count - 401] as the
                 // previous close. The average is seeded with the close 400 bars back and then

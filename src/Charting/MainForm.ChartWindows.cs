@@ -19,12 +19,12 @@ namespace Charting
             RecentChartsMenuUpdater updater = new RecentChartsMenuUpdater();
             updater.Host = this;
             updater.RecentChartsMenu = CreateSubmenu(Resources.StringTable.GetString491(), new ToolStripItem[] {
-                CreateMenuItem(Resources.StringTable.GetString270(), Keys.R | Keys.Alt, new EventHandler(OnTileWindowsClick)), CreateSeparator(),
-                CreateMenuItem(Resources.StringTable.GetString576(), Keys.None, new EventHandler(OnSingleWindowClick)),
-                CreateMenuItem(Resources.StringTable.GetString577(), Keys.None, new EventHandler(OnStackWindowsClick)),
-                CreateMenuItem(Resources.StringTable.GetString578(), Keys.None, new EventHandler(OnTileVerticallyClick)),
-                CreateMenuItem(Resources.StringTable.GetString579(), Keys.None, new EventHandler(OnArrangeIconsClick)),
-                CreateMenuItem(Resources.StringTable.GetString580(), Keys.None, new EventHandler(OnResetLayoutClick)) });
+                CreateMenuItem(Resources.StringTable.GetString270(), Keys.R | Keys.Alt, OnTileWindowsClick), CreateSeparator(),
+                CreateMenuItem(Resources.StringTable.GetString576(), Keys.None, OnSingleWindowClick),
+                CreateMenuItem(Resources.StringTable.GetString577(), Keys.None, OnStackWindowsClick),
+                CreateMenuItem(Resources.StringTable.GetString578(), Keys.None, OnTileVerticallyClick),
+                CreateMenuItem(Resources.StringTable.GetString579(), Keys.None, OnArrangeIconsClick),
+                CreateMenuItem(Resources.StringTable.GetString580(), Keys.None, OnResetLayoutClick) });
             // The updater keeps a reference to this trailing separator. OnDropDownOpening then
             // runs each time the submenu opens.
             updater.Separator = CreateSeparator();
@@ -85,17 +85,17 @@ namespace Charting
             ChartPanel chart = new ChartPanel(setting) { Instrument = instrument, Visible = false };
             chart.RowProvider = BuildChartDataRows;
             chart.ContextMenuStrip = this.CreateChartContextMenu(chart);
-            chart.AddSelectionChanged(new Action<ChartPanel>(this.ActivateAndConfigureExpert));
-            chart.AddHoverIndexChanged(new Action<ChartPanel, int>(this.OnHoverIndexChanged));
-            chart.AddRowAction(new Action<ChartPanel, Dictionary<string, object>, string, double>(this.SendUsageRecord));
-            chart.AddTradeRequested(new Action<ChartPanel, bool, double>(this.ConfirmTrade));
+            chart.AddSelectionChanged(this.ActivateAndConfigureExpert);
+            chart.AddHoverIndexChanged(this.OnHoverIndexChanged);
+            chart.AddRowAction(this.SendUsageRecord);
+            chart.AddTradeRequested(this.ConfirmTrade);
             chart.SetPanelLocation(new Point(settings.IslemPaneliX, settings.IslemPaneliY));
             chart.SetPanelVisible(settings.IslemPaneli);
             chart.TradeHistoryRows = settings.GecmisGrafikte ? HistoryChartRows : null;
-            chart.AddTradePanelMoved(new Action<ChartPanel, Point>(this.SyncPanelPosition));
+            chart.AddTradePanelMoved(this.SyncPanelPosition);
             // Restores the last traded amount for this symbol as the chart's trade volume.
             double lastLot; if (instrument != null && settings.SonLot.TryGetValue(instrument.DefaultName, out lastLot)) chart.SetVolume(lastLot);
-            chart.AddRefreshed(new Action<ChartPanel>(this.OnTabActivated));
+            chart.AddRefreshed(this.OnTabActivated);
             this.WireChartCallbacks(chart);
             this.chartHost2.AddDocument(chart);
             // Called last, after the callbacks are wired and the panel is added to the host. This
@@ -270,7 +270,7 @@ namespace Charting
             if (chartHost2.Charts.Count > 0) chartHost2.ActivateDocument(chartHost2.Charts[Math.Max(0, Math.Min(settings.AktifGrafik, chartHost2.Charts.Count - 1))]);
             chartHost2.SetLayout(settings.GrafikDuzen ?? Resources.StringTable.GetString608());
             UpdateViewVisibility(); RefreshMenuState(); this.BuildWindowTitle(); UpdateProfileLabel();
-            if (!ZalvaRa.Terminal.TAyar.SinamaModu) { SettingsSync.AddChangeListener(new Action<string>(SetStatusTextAsync)); SettingsSync.StartSync(session.apiClient, server.Ad + Resources.StringTable.GetString609() + session.UserCode); }
+            if (!ZalvaRa.Terminal.TAyar.SinamaModu) { SettingsSync.AddChangeListener(SetStatusTextAsync); SettingsSync.StartSync(session.apiClient, server.Ad + Resources.StringTable.GetString609() + session.UserCode); }
         }
         private void SaveChartLayout()
         {

@@ -99,8 +99,8 @@ namespace Charting
 			// This overwrites the stored value with the current ServerVersion. It must stay after
 			// the comparison above, or the check would always match.
 			this.settings.SonAlgoHesap = this.session.ServerVersion;
-			this.session.AddTokenRefreshedListener(new Action(this.QueueTitleUpdate));
-			this.session.AddSessionEndedListener(new Action<string>(this.ShowStatusOnUi));
+			this.session.AddTokenRefreshedListener(this.QueueTitleUpdate);
+			this.session.AddSessionEndedListener(this.ShowStatusOnUi);
 			// This timer is held only by a local, but it starts at once and calls
 			// CheckLicenseExpiry every 60 seconds.
 			Timer timer = new Timer

@@ -77,7 +77,7 @@ namespace Charting
             else if (topic == StringTable.GetString339())
             {
                 // UI work is posted through UiDispatch rather than done here.
-                UiDispatch.BeginInvokeSafe(this, new Action(this.MarkPendingRefresh));
+                UiDispatch.BeginInvokeSafe(this, this.MarkPendingRefresh);
             }
             else
             {
@@ -245,13 +245,13 @@ namespace Charting
             if (!IsClosing)
             {
                 this.ActiveIndex++;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(this.CacheSnapshot));
+                ThreadPool.QueueUserWorkItem(this.CacheSnapshot);
                 // Ticks alternate: three of every four queue RunBackgroundRefresh and the fourth
                 // starts a cache sync check. Tick 40 runs the sync check and both the detail and
                 // summary queries, but not the background refresh.
                 if ((this.ActiveIndex % 4) != 0)
                 {
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(this.RunBackgroundRefresh));
+                    ThreadPool.QueueUserWorkItem(this.RunBackgroundRefresh);
                 }
                 if ((this.ActiveIndex % 4) == 0)
                 {
@@ -276,7 +276,7 @@ namespace Charting
             checker.Owner = this;
             // Each checker gets a distinct, increasing Counter value.
             checker.Counter = ++this.RetryCount;
-            ThreadPool.QueueUserWorkItem(new WaitCallback(checker.RunAsync));
+            ThreadPool.QueueUserWorkItem(checker.RunAsync);
         }
 
         private void UpdateConnectionStatus()
@@ -368,11 +368,11 @@ namespace Charting
                     close.Width = 24;
                     close.TextAlign = ContentAlignment.MiddleCenter;
                     close.ForeColor = ThemeManager.currentTheme.Text;
-                    EventHandler handler = new EventHandler(this.OnAbClicked);
+                    EventHandler handler = this.OnAbClicked;
                     title.Click += handler;
                     expand.Click += handler;
                     this.DocumentHost.Click += handler;
-                    close.Click += new EventHandler(this.OnCloseChildForm);
+                    close.Click += this.OnCloseChildForm;
                     // Docking runs from the last-added control back to the first, so close docks
                     // rightmost, expand sits to its left, and the fill-docked title takes what
                     // remains.
@@ -380,7 +380,7 @@ namespace Charting
                     this.DocumentHost.Controls.Add(expand);
                     this.DocumentHost.Controls.Add(close);
                     this.BottomPanel.Controls.Add(this.DocumentHost);
-                    this.BottomPanel.Resize += new EventHandler(this.OnRefreshViews);
+                    this.BottomPanel.Resize += this.OnRefreshViews;
                 }
                 this.ChildForm.Hide();
                 this.PositionDocumentHost();
@@ -484,13 +484,13 @@ namespace Charting
                 holder.Result = new CodeEditor(fileName, path, cached) {
                     Dock = DockStyle.Fill
                 };
-                holder.Result.ProblemProvider = new Func<CodeEditor, List<string>>(this.CheckDocument);
+                holder.Result.ProblemProvider = this.CheckDocument;
                 tabState.Page = new TabPage(holder.Result.Title());
                 tabState.Page.Tag = holder.Result;
                 tabState.Page.ToolTipText = path;
                 tabState.Page.Padding = new Padding(0);
                 tabState.Page.Controls.Add(holder.Result);
-                holder.Result.AddSavedHandler(new Action<CodeEditor>(tabState.UpdateTab));
+                holder.Result.AddSavedHandler(tabState.UpdateTab);
                 this.editorTabs.TabPages.Add(tabState.Page);
                 this.Documents[key] = holder.Result;
                 this.RefreshFileTree();
@@ -526,7 +526,7 @@ namespace Charting
             state.Host = this;
             if (WaitCallbackHandler == null)
             {
-                WaitCallbackHandler = new WaitCallback(RunBootstrap);
+                WaitCallbackHandler = RunBootstrap;
             }
             ThreadPool.QueueUserWorkItem(WaitCallbackHandler);
             Rectangle clientRectangle = this.BottomPanel.ClientRectangle;
@@ -553,8 +553,8 @@ namespace Charting
             this.editorTabs.Dock = DockStyle.Fill;
             this.editorTabs.Padding = new Point(12, 4);
             this.editorTabs.ShowToolTips = true;
-            this.editorTabs.SelectedIndexChanged += new EventHandler(this.OnFocusActiveDocument);
-            this.editorTabs.MouseUp += new MouseEventHandler(this.OnTabMouseClick);
+            this.editorTabs.SelectedIndexChanged += this.OnFocusActiveDocument;
+            this.editorTabs.MouseUp += this.OnTabMouseClick;
             state.Splitter = new SplitContainer();
             state.Splitter.Dock = DockStyle.Fill;
             state.Splitter.FixedPanel = FixedPanel.Panel1;
@@ -562,7 +562,7 @@ namespace Charting
             state.Splitter.Panel1.Controls.Add(this.BuildFileTree());
             state.Splitter.Panel2.Controls.Add(this.editorTabs);
             this.ChildForm.Controls.Add(state.Splitter);
-            this.ChildForm.Shown += new EventHandler(state.SetSplitterDistance);
+            this.ChildForm.Shown += state.SetSplitterDistance;
             // Setting the distance can throw when the splitter cannot fit 230 pixels at its
             // current size. The failure is ignored; state.SetSplitterDistance is hooked to Shown
             // above.
@@ -573,17 +573,17 @@ namespace Charting
             catch
             {
             }
-            this.ChildForm.KeyDown += new KeyEventHandler(this.OnCtrlWCloseTab);
-            this.ChildForm.FormClosing += new FormClosingEventHandler(this.ConfirmSaveOnClose);
-            this.ChildForm.Resize += new EventHandler(this.OnChildFormRestored);
-            this.ChildForm.FormClosed += new FormClosedEventHandler(this.OnDocPanelClosed);
-            this.ChildForm.FormClosed += new FormClosedEventHandler(this.ResetDocumentState);
+            this.ChildForm.KeyDown += this.OnCtrlWCloseTab;
+            this.ChildForm.FormClosing += this.ConfirmSaveOnClose;
+            this.ChildForm.Resize += this.OnChildFormRestored;
+            this.ChildForm.FormClosed += this.OnDocPanelClosed;
+            this.ChildForm.FormClosed += this.ResetDocumentState;
             // IsDirty ensures the main form's FormClosing handler is attached at most once, even
             // if the editor window is built again.
             if (!this.IsDirty)
             {
                 this.IsDirty = true;
-                FormClosing += new FormClosingEventHandler(this.ConfirmDiscardOnClose);
+                FormClosing += this.ConfirmDiscardOnClose;
             }
         }
 
@@ -615,7 +615,7 @@ namespace Charting
                 }
             }
             // The editor must be registered in Documents, or First throws.
-            string key = Enumerable.First<KeyValuePair<string, CodeEditor>>(this.Documents, new Func<KeyValuePair<string, CodeEditor>, bool>(matcher.MatchesTarget)).Key;
+            string key = Enumerable.First<KeyValuePair<string, CodeEditor>>(this.Documents, matcher.MatchesTarget).Key;
             this.Documents.Remove(key);
             // The focus leaves the page first: Mono's TabControl throws when the page holding it is removed.
             this.editorTabs.Focus();
@@ -660,7 +660,7 @@ namespace Charting
             {
                 if (StringFilter == null)
                 {
-                    StringFilter = new Func<string, bool>(ContainsMarker);
+                    StringFilter = ContainsMarker;
                 }
                 // A failed load always returns at least one problem. A generic entry is added when
                 // none of the collected ones passes ContainsMarker.
@@ -687,15 +687,15 @@ namespace Charting
             // The tree shares the outline's ImageList, so the image keys used below resolve
             // against it.
             this.NavTree.ImageList = this.Outline.NavTree.ImageList;
-            this.NavTree.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(this.OnNavNodeClicked);
-            this.NavTree.KeyDown += new KeyEventHandler(this.OnTreeKeyDown);
+            this.NavTree.NodeMouseDoubleClick += this.OnNavNodeClicked;
+            this.NavTree.KeyDown += this.OnTreeKeyDown;
             ToolStrip strip = new ToolStrip();
             strip.Dock = DockStyle.Top;
             strip.GripStyle = ToolStripGripStyle.Hidden;
             strip.RenderMode = ToolStripRenderMode.System;
             builder.DropDown = new ToolStripDropDownButton(Translations.Translate(StringTable.Ee()));
             builder.DropDown.DisplayStyle = ToolStripItemDisplayStyle.Text;
-            Action<string, string, string> action = new Action<string, string, string>(builder.AddDropDownItem);
+            Action<string, string, string> action = builder.AddDropDownItem;
             action.Invoke(StringTable.EF(), StringTable.Ef(), global::App.FileExtensions.Mql5);
             action.Invoke(StringTable.Eg(), StringTable.Ef(), global::App.FileExtensions.Mql4);
             action.Invoke(StringTable.Eh(), StringTable.Ef(), global::App.FileExtensions.CSharp);
@@ -708,7 +708,7 @@ namespace Charting
             action.Invoke(StringTable.El(), StringTable.EL(), global::App.FileExtensions.Mql4);
             ToolStripButton button = new ToolStripButton(Translations.Translate(StringTable.EM()));
             button.DisplayStyle = ToolStripItemDisplayStyle.Text;
-            button.Click += new EventHandler(this.OnRefreshFileTreeClick);
+            button.Click += this.OnRefreshFileTreeClick;
             strip.Items.Add(builder.DropDown);
             strip.Items.Add(button);
             panel.Controls.Add(this.NavTree);
@@ -780,7 +780,7 @@ namespace Charting
                 {
                     // The delegate reads walk.Index each time it runs, so creating it once still
                     // matches against the current path segment.
-                    predicate = new Func<TreeNode, bool>(walk.MatchesNode);
+                    predicate = walk.MatchesNode;
                 }
                 TreeNode node2 = node.Nodes.Cast<TreeNode>().FirstOrDefault<TreeNode>(predicate);
                 if (node2 == null)
@@ -848,7 +848,7 @@ namespace Charting
         {
             // Only letters and digits are kept. An empty result, or one starting with a digit,
             // gets the StringTable.ET() prefix; for example, "9 ma" becomes ET() + "9ma".
-            string className = new string(Enumerable.Where<char>(name, new Func<char, bool>(char.IsLetterOrDigit)).ToArray<char>());
+            string className = new string(Enumerable.Where<char>(name, char.IsLetterOrDigit).ToArray<char>());
             if ((className.Length == 0) || char.IsDigit(className[0]))
             {
                 className = StringTable.ET() + className;

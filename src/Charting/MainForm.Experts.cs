@@ -81,7 +81,7 @@ namespace Charting
         }
         private void ReloadItems()
         {
-            RunInBackground(new Func<Dictionary<string, object>>(FetchTaskRecord), new Action<Dictionary<string, object>>(FillTaskList));
+            RunInBackground(FetchTaskRecord, FillTaskList);
         }
 
         private void CheckAlertThresholds(HashSet<string> algoSemboller)
@@ -136,7 +136,7 @@ namespace Charting
         #region Alarmlar
         private void ReloadWatchedItems()
         {
-            RunInBackground(new Func<Dictionary<string, object>>(FetchCounters), new Action<Dictionary<string, object>>(FillAlertList));
+            RunInBackground(FetchCounters, FillAlertList);
         }
         #endregion
 
@@ -163,7 +163,7 @@ namespace Charting
         private Control CreateContentPanel()
         {
             Outline = new NavigationPanel(Branding.Company) { Dock = DockStyle.Fill };
-            Outline.InfoBar.AddCloseHandler(new Action(CollapseNavigation));
+            Outline.InfoBar.AddCloseHandler(CollapseNavigation);
             Outline.PageActivated += OnNavigatorPageActivated;
             Outline.FolderActivated += OnNavigatorFolderActivated;
             Outline.ItemActivated += OnNavigatorItemActivated;
@@ -176,7 +176,7 @@ namespace Charting
             SplitView = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterWidth = 4, FixedPanel = FixedPanel.Panel2, BackColor = ThemeManager.currentTheme.Surface };
             SplitView.Panel1.Controls.Add(LeftPanel);
             SplitView.Panel2.Controls.Add(Outline);
-            SplitView.SplitterMoved += new SplitterEventHandler(OnSplitterMoved);
+            SplitView.SplitterMoved += OnSplitterMoved;
             SplitView.SizeChanged += OnSplitViewSizeChanged;
             return SplitView;
         }
@@ -243,12 +243,12 @@ namespace Charting
             Selection = new AccountMonitor(session, itemCatalog);
             Selection.IsBusy = settings.AlgoAcik;
             Selection.IsRunning = session.HasPermission(StringTable.GZ());
-            Selection.TradeNotified = new Action<ExpertHost, string, string>(OpenNodeDocument);
-            Selection.MessageLogged = new Action<string, string>(OpenRecordAt);
-            Selection.PositionNotified = new Action<ExpertHost, string>(ApplyNodeName);
-            Selection.DealNotified = new Action<ExpertHost>(ProcessNode);
-            Selection.SnapshotReceived = new Action<Dictionary<string, object>>(SetPendingData);
-            ThreadPool.QueueUserWorkItem(new WaitCallback(OnSelectionChanged));
+            Selection.TradeNotified = OpenNodeDocument;
+            Selection.MessageLogged = OpenRecordAt;
+            Selection.PositionNotified = ApplyNodeName;
+            Selection.DealNotified = ProcessNode;
+            Selection.SnapshotReceived = SetPendingData;
+            ThreadPool.QueueUserWorkItem(OnSelectionChanged);
             // Extraction runs before RefreshSuggestions so bundled files appear in the tree on the
             // first build.
             ExtractEmbeddedResources();
@@ -342,8 +342,8 @@ namespace Charting
         private void RefreshSuggestions()
         {
             if (Outline == null) return;
-            Outline.RebuildPathTree(ExpertCompiler.ListExpertFiles(), new Func<string, string>(GetConfigValue));
-            Outline.RebuildNestedFileTree(ResultCache.GetCachedFiles(), new Func<string, string>(GetPrefixedConfigValue));
+            Outline.RebuildPathTree(ExpertCompiler.ListExpertFiles(), GetConfigValue);
+            Outline.RebuildNestedFileTree(ResultCache.GetCachedFiles(), GetPrefixedConfigValue);
         }
 
         public void RefreshAccounts()
@@ -357,7 +357,7 @@ namespace Charting
             {
                 var asm = System.Reflection.Assembly.GetExecutingAssembly();
                 var adlar = asm.GetManifestResourceNames();
-                foreach (var ad in adlar.Where(new Func<string, bool>(StartsWithPrefix)))
+                foreach (var ad in adlar.Where(StartsWithPrefix))
                 {
                     // Drops the first six characters of the resource name. A "Strateji\\" prefix
                     // (9 characters) is then removed and the file goes under the En subfolder. For
@@ -390,8 +390,8 @@ namespace Charting
             algo.Enabled = true;
             // Removing before adding keeps exactly one handler across repeated calls. Otherwise
             // one click would toggle several times and could cancel itself out.
-            algo.Click -= new EventHandler(ToggleAlgorithm);
-            algo.Click += new EventHandler(ToggleAlgorithm);
+            algo.Click -= ToggleAlgorithm;
+            algo.Click += ToggleAlgorithm;
             UpdateAlgoButton();
         }
 
@@ -447,7 +447,7 @@ namespace Charting
                         cozucu.Motor = SandboxHost.GetOrCreateMotor();
                         // Resolving is limited to 5000 ms. A null result becomes a definition that
                         // carries the error text, so the check below treats it as a failure.
-                        kum = ResultCache.Alinmazken(new Func<KumTanim>(cozucu.ResolveTanim), 5000, out hata) ?? new KumTanim { Meta = new OzelSonuc { Hata = hata } };
+                        kum = ResultCache.Alinmazken(cozucu.ResolveTanim, 5000, out hata) ?? new KumTanim { Meta = new OzelSonuc { Hata = hata } };
                     }
                     if (kum.Meta != null && kum.Meta.Hata != null)
                     {
@@ -470,13 +470,13 @@ namespace Charting
             {
                 Cursor = Cursors.Default;
             }
-            int uyari = altin.Count(new Func<string, bool>(ContainsNyToken));
+            int uyari = altin.Count(ContainsNyToken);
             // Adds one to the total when loading failed and no message passed ContainsNyMarker, so
             // such a failure still counts.
-            int hata2 = (sonuc == null && !altin.Any(new Func<string, bool>(ContainsNyMarker))) ? 1 : 0;
+            int hata2 = (sonuc == null && !altin.Any(ContainsNyMarker)) ? 1 : 0;
             int toplam = uyari + hata2;
 
-            int indeks = altin.Count(new Func<string, bool>(ContainsIqMarker));
+            int indeks = altin.Count(ContainsIqMarker);
             Aliases[dosya] = (sonuc == null) ? StringTable.GetString320() : (string)null;
 
             TabOrder = altin;
@@ -540,7 +540,7 @@ namespace Charting
             lock (PublicPanels) PublicPanels.Add(p);
             // The account snapshot is rebuilt before Start so the host begins with current account
             // state.
-            Selection.Snapshot = Selection.BuildAccountSnapshot(StateMap, new Func<Dictionary<string, object>, double>(EvaluateCurrent), new Func<Dictionary<string, object>, double>(EvaluateDefault));
+            Selection.Snapshot = Selection.BuildAccountSnapshot(StateMap, EvaluateCurrent, EvaluateDefault);
             p.Start(AccountMonitor.BuildSymbolInfo(grafik.Instrument, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
             Caption = "UzmanUygulamaGeriye";
         }
@@ -552,7 +552,7 @@ namespace Charting
         {
             // Only one catalog window exists at a time. A second request activates it.
             if (VariableEditor != null && !VariableEditor.IsDisposed) { VariableEditor.Activate(); return; }
-            VariableEditor = new VariableEditorForm(new Func<string, string, string>(PromptForName));
+            VariableEditor = new VariableEditorForm(PromptForName);
             VariableEditor.Show(this);
         }
 
@@ -601,12 +601,12 @@ namespace Charting
 
             var p = new ExpertHost(Selection, grafik, grafik.Settings.Uzman, uzman);
             ExtraMap[grafik] = p;
-            Selection.Snapshot = Selection.BuildAccountSnapshot(StateMap, new Func<Dictionary<string, object>, double>(EvaluateCurrent), new Func<Dictionary<string, object>, double>(EvaluateDefault));
+            Selection.Snapshot = Selection.BuildAccountSnapshot(StateMap, EvaluateCurrent, EvaluateDefault);
             grafik.StatusText = null;
             grafik.Objects = null;
             // Chart actions are forwarded to this host from now on. StopExpert and
             // HandleExpertFinished set this back to null.
-            grafik.ActionInvoked = new Action<int, long, double, string, string>(p.QueueGraphEvent);
+            grafik.ActionInvoked = p.QueueGraphEvent;
             grafik.Caption = p.ProgramName;
             p.Start(AccountMonitor.BuildSymbolInfo(grafik.Instrument, grafik.Settings.Tf), grafik.Series.Bars.ToArray());
             UpdateExpertState(grafik);

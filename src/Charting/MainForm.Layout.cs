@@ -152,7 +152,7 @@ namespace Charting {
             menuHandlers.buttonFactory = this.CreateToolButton;
             var createButton = menuHandlers.buttonFactory;
             // Each call passes a key list together with the items of one toolbar group.
-            var action = new Action<List<string>, ToolStripItem[]>(this.SaveToolItemOrder);
+            var action = this.SaveToolItemOrder;
             this.DropDownButton = new ToolStripDropDownButton(IconFactory.GetIcon(StringTable.GetString233())) {
                 Name = StringTable.GetString233(),
                 ToolTipText = Translations.Translate(StringTable.GetString176()),
@@ -207,7 +207,7 @@ namespace Charting {
             this.ButtonsByKey[StringTable.GetString252()].Enabled = true;
             this.ButtonsByKey[StringTable.GetString252()].Click+=this.OnSymbolsClick;
 			// Takes a key, the button text and the codes of the drop-down entries.
-			var createSplitButton = new Func<string, string, string[], ToolStripSplitButton>(this.CreateSplitButton);
+			var createSplitButton = this.CreateSplitButton;
 			var firstSplit = createSplitButton(StringTable.GetString277(), StringTable.GetString278(), new [] {
 				StringTable.GetString122(),
 				StringTable.GetString279(),

@@ -28,7 +28,7 @@ namespace Charting {
             } catch (Exception h) {
                 _ = MessageBox.Show(h.Message);
             }
-            exporter.Lookup = new Func<string, Instrument>(this.FindInstrumentByName);
+            exporter.Lookup = this.FindInstrumentByName;
             var dosyalar = new string[] { StringTable.GetString750(), StringTable.GetString751(), StringTable.GetString752(), StringTable.GetString604() };
             exporter.Queue = new Queue<Action>();
             exporter.Current = null;
@@ -212,11 +212,11 @@ namespace Charting {
             this.detailList.Sortable = false;
             this.detailList.ContextMenuStrip = SortableListView.BuildContextMenu((SortableListView)this.detailList, null);
             this.quoteGrid = new QuoteGrid();
-            this.quoteGrid.ItemsProvider = new Func<List<Instrument>>(this.GetAllRecords);
+            this.quoteGrid.ItemsProvider = this.GetAllRecords;
             this.quoteGrid.ItemSelected += this.SelectRecord;
             this.quoteGrid.TradeRequested += this.OpenRecordAt;
-            this.quoteGrid.ValueProvider = new Func<Instrument, double>(this.GetRecordWeight);
-            this.quoteGrid.IsDarkTheme = new Func<bool>(this.IsTekTikEnabled);
+            this.quoteGrid.ValueProvider = this.GetRecordWeight;
+            this.quoteGrid.IsDarkTheme = this.IsTekTikEnabled;
             this.InfoView = new PriceChart();
             this.Workspace = new TabbedPanel {
                 Dock = DockStyle.Fill,
@@ -227,7 +227,7 @@ namespace Charting {
             this.Workspace.AddPage(Translations.Translate(StringTable.GetString788()), this.InfoView);
             // Tab indices passed to SwitchMainTab follow the AddPage order: 0 PrimaryPane, 1
             // detailList, 2 quoteGrid, 3 InfoView.
-            this.Workspace.AddTabSelectedHandler(new Action<int>(this.SwitchMainTab));
+            this.Workspace.AddTabSelectedHandler(this.SwitchMainTab);
         }
 
         private void ToggleSymbolWindow() {
@@ -238,7 +238,7 @@ namespace Charting {
                 this.QuoteMonitor = null;
                 return;
             }
-            this.QuoteMonitor = new QuoteMonitorForm(this.settings, new Func<List<Instrument>>(this.GetSortedSymbols));
+            this.QuoteMonitor = new QuoteMonitorForm(this.settings, this.GetSortedSymbols);
             this.QuoteMonitor.Show(this);
         }
 

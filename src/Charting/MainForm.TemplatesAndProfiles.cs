@@ -29,28 +29,28 @@ namespace Charting
 			context.Steps = new List<Action>();
 			context.StepIndex = 0;
 			context.StepTimer = null;
-			Action<Action> addStep = new Action<Action>(context.AddStep);
-			addStep(new Action(context.CaptureMenuState));
-			addStep(new Action(HidePopup));
-			addStep(new Action(context.CaptureFormState));
-			addStep(new Action(context.TestListFiltering));
+			Action<Action> addStep = context.AddStep;
+			addStep(context.CaptureMenuState);
+			addStep(HidePopup);
+			addStep(context.CaptureFormState);
+			addStep(context.TestListFiltering);
 			context.OutputPath = null;
 			context.ExistingKeys = new HashSet<string>();
-			addStep(new Action(context.AutoConfirmDialog));
-			addStep(new Action(context.DeleteStaleFiles));
-			addStep(new Action(context.TestPositionClosing));
-			addStep(new Action(context.CloseAllPositions));
+			addStep(context.AutoConfirmDialog);
+			addStep(context.DeleteStaleFiles);
+			addStep(context.TestPositionClosing);
+			addStep(context.CloseAllPositions);
 			// The timer is created and started only after all steps are queued and OutputPath and
 			// ExistingKeys are set, so those values are in place before the first tick five
 			// seconds later.
 			context.StepTimer = new Timer { Interval = 5000 };
-			context.StepTimer.Tick += new EventHandler(context.OnStepTick);
+			context.StepTimer.Tick += context.OnStepTick;
 			context.StepTimer.Start();
 		}
 
 		private void WatchCacheFolder()
 		{
-			ResultCache.AddLogHandler(new Action<string, string, string>(PostToUi));
+			ResultCache.AddLogHandler(PostToUi);
 			ResultCache.ReloadPending();
 			try
 			{
@@ -83,11 +83,11 @@ namespace Charting
 					NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite,
 					SynchronizingObject = this
 				};
-				FileSystemEventHandler changedHandler = new FileSystemEventHandler(OnFileChanged);
+				FileSystemEventHandler changedHandler = OnFileChanged;
 				FileWatcher.Changed += changedHandler;
 				FileWatcher.Created += changedHandler;
 				FileWatcher.Deleted += changedHandler;
-				FileWatcher.Renamed += new RenamedEventHandler(OnFileRenamed);
+				FileWatcher.Renamed += OnFileRenamed;
 				FileWatcher.EnableRaisingEvents = true;
 			}
 			catch
@@ -262,7 +262,7 @@ namespace Charting
 			context.Owner = this;
 			context.Menu = CreateSubmenu(StringTable.GetString924(), new ToolStripItem[0]);
 			context.Menu.DropDownItems.Add(new ToolStripMenuItem(StringTable.GetString789()) { Enabled = false });
-			context.Menu.DropDownOpening += new EventHandler(context.Populate);
+			context.Menu.DropDownOpening += context.Populate;
 			return context.Menu;
 		}
 
@@ -302,7 +302,7 @@ namespace Charting
 			MenuContext context = new MenuContext();
 			context.Owner = this;
 			items.Clear();
-			ToolStripMenuItem saveItem = CreateMenuItem(StringTable.GetString926(), Keys.None, new EventHandler(OnRefreshClicked));
+			ToolStripMenuItem saveItem = CreateMenuItem(StringTable.GetString926(), Keys.None, OnRefreshClicked);
 			saveItem.Enabled = chartHost2.ActiveDocument != null;
 			items.Add(saveItem);
 			List<string> names = ChartStorage.ListNames(StringTable.iv());
@@ -313,7 +313,7 @@ namespace Charting
 				OpenLinkHandler handler = new OpenLinkHandler();
 				handler.Context = context;
 				handler.Link = name;
-				openMenu.DropDownItems.Add(new ToolStripMenuItem(handler.Link, (Image)null, new EventHandler(handler.OpenLink)));
+				openMenu.DropDownItems.Add(new ToolStripMenuItem(handler.Link, (Image)null, handler.OpenLink));
 			}
 			openMenu.Enabled = names.Count > 0;
 			items.Add(openMenu);
@@ -327,7 +327,7 @@ namespace Charting
 					GraphicItemContext itemContext = new GraphicItemContext();
 					itemContext.Context = context;
 					itemContext.ItemName = name;
-					items.Add(new ToolStripMenuItem(itemContext.ItemName, (Image)null, new EventHandler(itemContext.Apply)) { Enabled = chartHost2.ActiveDocument != null });
+					items.Add(new ToolStripMenuItem(itemContext.ItemName, (Image)null, itemContext.Apply) { Enabled = chartHost2.ActiveDocument != null });
 				}
 			}
 			context.Position = chartHost2.ActiveDocument;
@@ -339,7 +339,7 @@ namespace Charting
 				menuContext.Context = context;
 				menuContext.HistoryMenu = CreateSubmenu(StringTable.GetString929(), new ToolStripItem[0]);
 				menuContext.HistoryMenu.DropDownItems.Add(new ToolStripMenuItem(Translations.Translate(StringTable.GetString315())) { Enabled = false });
-				menuContext.HistoryMenu.DropDownOpening += new EventHandler(menuContext.Populate);
+				menuContext.HistoryMenu.DropDownOpening += menuContext.Populate;
 				items.Add(CreateSeparator());
 				items.Add(menuContext.HistoryMenu);
 			}
@@ -415,7 +415,7 @@ namespace Charting
 			DropDownPopulateHandler handler = new DropDownPopulateHandler();
 			handler.Owner = this;
 			handler.Menu = CreateSubmenu(StringTable.GetString238(), new ToolStripItem[0]);
-			handler.Menu.DropDownOpening += new EventHandler(handler.PopulateDropDown);
+			handler.Menu.DropDownOpening += handler.PopulateDropDown;
 			MenuItems.Add(handler.Menu);
 			return handler.Menu;
 		}
@@ -466,17 +466,17 @@ namespace Charting
 			DropDownSaveHandler handler = new DropDownSaveHandler();
 			handler.Owner = this;
 			handler.Menu = CreateSubmenu(StringTable.GetString235(), new ToolStripItem[0]);
-			handler.Menu.DropDownOpening += new EventHandler(handler.SaveItems);
+			handler.Menu.DropDownOpening += handler.SaveItems;
 			return handler.Menu;
 		}
 
 		private void BuildProfileMenu(ToolStripItemCollection items)
 		{
 			items.Clear();
-			items.Add(CreateMenuItemWithShortcutText(StringTable.GetString943(), StringTable.GetString944(), new EventHandler(OnZoomIn)));
-			items.Add(CreateMenuItemWithShortcutText(StringTable.GetString945(), StringTable.GetString946(), new EventHandler(OnZoomOut)));
-			items.Add(CreateMenuItem(StringTable.GetString180(), Keys.None, new EventHandler(OnOpenProfile)));
-			items.Add(CreateMenuItem(StringTable.GetString947(), Keys.None, new EventHandler(OnSaveProfileAs)));
+			items.Add(CreateMenuItemWithShortcutText(StringTable.GetString943(), StringTable.GetString944(), OnZoomIn));
+			items.Add(CreateMenuItemWithShortcutText(StringTable.GetString945(), StringTable.GetString946(), OnZoomOut));
+			items.Add(CreateMenuItem(StringTable.GetString180(), Keys.None, OnOpenProfile));
+			items.Add(CreateMenuItem(StringTable.GetString947(), Keys.None, OnSaveProfileAs));
 			List<string> profiles = GetProfileNames();
 			ToolStripMenuItem submenu = CreateSubmenu(StringTable.GetString948(), new ToolStripItem[0]);
 			foreach (string profile in profiles)
@@ -484,7 +484,7 @@ namespace Charting
 				ProfileContext context = new ProfileContext();
 				context.Owner = this;
 				context.ProfileName = profile;
-				ToolStripMenuItem item = new ToolStripMenuItem(context.ProfileName, (Image)null, new EventHandler(context.SelectProfile));
+				ToolStripMenuItem item = new ToolStripMenuItem(context.ProfileName, (Image)null, context.SelectProfile);
 				// The current profile and the default profile cannot be chosen from this list.
 				item.Enabled = context.ProfileName != settings.Profil && context.ProfileName != StringTable.GetString314();
 				submenu.DropDownItems.Add(item);
@@ -497,7 +497,7 @@ namespace Charting
 				ProfileDeleteHandler handler = new ProfileDeleteHandler();
 				handler.Owner = this;
 				handler.ProfileName = profile;
-				items.Add(new ToolStripMenuItem(handler.ProfileName, (Image)null, new EventHandler(handler.RemoveProfile)) { Checked = handler.ProfileName == settings.Profil });
+				items.Add(new ToolStripMenuItem(handler.ProfileName, (Image)null, handler.RemoveProfile) { Checked = handler.ProfileName == settings.Profil });
 			}
 		}
 
@@ -659,12 +659,12 @@ namespace Charting
 				GraphicPickerHandlers handlers = new GraphicPickerHandlers();
 				handlers.Holder = holder;
 				handlers.ProfileList = new ListBox { Bounds = new Rectangle(12, 12, 260, 276), IntegralHeight = false };
-				handlers.OnDeleted = new Action(handlers.LoadProfiles);
+				handlers.OnDeleted = handlers.LoadProfiles;
 				Button okButton = new Button { Text = Translations.Translate(StringTable.GetString841()), Bounds = new Rectangle(282, 12, 86, 26), DialogResult = DialogResult.OK };
 				Button deleteButton = new Button { Text = Translations.Translate(StringTable.GetString543()), Bounds = new Rectangle(282, 44, 86, 26) };
 				Button cancelButton = new Button { Text = Translations.Translate(StringTable.GetString704()), Bounds = new Rectangle(282, 262, 86, 26), DialogResult = DialogResult.Cancel };
-				deleteButton.Click += new EventHandler(handlers.DeleteSelected);
-				handlers.ProfileList.DoubleClick += new EventHandler(handlers.ConfirmSelection);
+				deleteButton.Click += handlers.DeleteSelected;
+				handlers.ProfileList.DoubleClick += handlers.ConfirmSelection;
 				holder.Window.Controls.AddRange(new Control[] { handlers.ProfileList, okButton, deleteButton, cancelButton });
 				holder.Window.AcceptButton = okButton;
 				holder.Window.CancelButton = cancelButton;

@@ -144,7 +144,7 @@ namespace Charting
                 {
                     // Twice the 4-bar weighted close minus the 9-bar one, so index must be at
                     // least 8. When both averages are 100 the result is 100.
-                    return 2.0 * this.Averager(new Func<int, double>(this.GetFirstValue), 4, index) - this.Averager(new Func<int, double>(this.GetSecondValue), 9, index);
+                    return 2.0 * this.Averager(this.GetFirstValue, 4, index) - this.Averager(this.GetSecondValue, 9, index);
                 }
 
                 public double GetFirstValue(int index)
@@ -247,7 +247,7 @@ namespace Charting
                 Owner.StoreRecordForSync(JsonHelper.AsDictionary(response));
                 // Controls may only be touched on the thread that created them, so the result is
                 // shown through BeginInvoke.
-                UiDispatch.BeginInvokeSafe(Owner, new Action(result.ShowResult));
+                UiDispatch.BeginInvokeSafe(Owner, result.ShowResult);
             }
 
             private sealed class TimedActionResult

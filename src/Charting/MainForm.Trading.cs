@@ -54,7 +54,7 @@ namespace Charting
 					{ StringTable.GetString668(), (kind == StringTable.GetString663()) ? rounded : JsonHelper.GetDouble(record, StringTable.GetString668()) },
 					{ StringTable.GetString669(), (kind == StringTable.GetString664()) ? rounded : JsonHelper.GetDouble(record, StringTable.GetString669()) }
 				};
-				this.ProcessFilteredRecords(title, new global::System.Func<object>(fetcher.Fetch));
+				this.ProcessFilteredRecords(title, fetcher.Fetch);
 				return;
 			}
 			NamedFetcher namedFetcher = new NamedFetcher();
@@ -68,7 +68,7 @@ namespace Charting
 			// The id is percent-escaped so reserved characters in it cannot change the structure
 			// of the request name.
 			namedFetcher.Name = StringTable.GetString671() + Uri.EscapeDataString(id);
-			this.ProcessFilteredRecords(title, new global::System.Func<object>(namedFetcher.Fetch));
+			this.ProcessFilteredRecords(title, namedFetcher.Fetch);
 		}
 
 		/// <summary>
@@ -83,7 +83,7 @@ namespace Charting
 			action.Work = work;
 			action.Owner = this;
 			action.StartTime = DateTime.Now;
-			ThreadPool.QueueUserWorkItem(new global::System.Threading.WaitCallback(action.Run));
+			ThreadPool.QueueUserWorkItem(action.Run);
 		}
 
 		private void StoreRecordForSync(Dictionary<string, object> record)
@@ -161,27 +161,27 @@ namespace Charting
 				Checked = true
 			};
 			modeSwitch.OptionTwo = new ToolStripMenuItem(Translations.Translate(StringTable.GetString678()));
-			modeSwitch.OptionOne.Click += new global::System.EventHandler(modeSwitch.SelectFirstMode);
-			modeSwitch.OptionTwo.Click += new global::System.EventHandler(modeSwitch.SelectSecondMode);
+			modeSwitch.OptionOne.Click += modeSwitch.SelectFirstMode;
+			modeSwitch.OptionTwo.Click += modeSwitch.SelectSecondMode;
 			b.DropDownItems.Add(modeSwitch.OptionOne);
 			b.DropDownItems.Add(modeSwitch.OptionTwo);
 			b.Tag = true;
-			ToolStripMenuItem toolStripMenuItem3 = CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.GetString679(), new global::System.EventHandler(this.OnLoadSelectedSymbol));
+			ToolStripMenuItem toolStripMenuItem3 = CreateMenuItemWithShortcutText(StringTable.GetString221(), StringTable.GetString679(), this.OnLoadSelectedSymbol);
 			toolStripMenuItem3.Tag = true;
-			ToolStripMenuItem toolStripMenuItem4 = CreateMenuItem(StringTable.GetString680(), Keys.None, new global::System.EventHandler(this.OnSymbolActivated));
-			ToolStripMenuItem toolStripMenuItem5 = CreateMenuItem(StringTable.GetString681(), Keys.None, new global::System.EventHandler(this.OnUpdateStatusFlag));
-			Func<string, string, string, ToolStripMenuItem> func = new Func<string, string, string, ToolStripMenuItem>(this.CreateTaggedMenuItem);
-			Func<string, Func<string, bool>, ToolStripMenuItem> func2 = new Func<string, Func<string, bool>, ToolStripMenuItem>(this.CreateFilteredMenuItem);
+			ToolStripMenuItem toolStripMenuItem4 = CreateMenuItem(StringTable.GetString680(), Keys.None, this.OnSymbolActivated);
+			ToolStripMenuItem toolStripMenuItem5 = CreateMenuItem(StringTable.GetString681(), Keys.None, this.OnUpdateStatusFlag);
+			Func<string, string, string, ToolStripMenuItem> func = this.CreateTaggedMenuItem;
+			Func<string, Func<string, bool>, ToolStripMenuItem> func2 = this.CreateFilteredMenuItem;
 			ToolStripMenuItem toolStripMenuItem6 = CreateSubmenu(StringTable.GetString682(), new ToolStripItem[]
 			{
 				func(StringTable.GetString683(), StringTable.GetString684(), StringTable.GetString685()),
 				func(StringTable.GetString686(), StringTable.GetString687(), StringTable.GetString688()),
 				func(StringTable.GetString689(), StringTable.GetString690(), StringTable.GetString691()),
 				CreateSeparator(),
-				func2(StringTable.GetString692(), new Func<string, bool>(MainForm.AcceptAllText)),
-				func2(StringTable.GetString693(), new Func<string, bool>(MainForm.MatchesSearchTerm)),
-				func2(StringTable.GetString694(), new Func<string, bool>(MainForm.MatchesAltTerm)),
-				func2(StringTable.GetString695(), new Func<string, bool>(MainForm.IsExcludedText))
+				func2(StringTable.GetString692(), MainForm.AcceptAllText),
+				func2(StringTable.GetString693(), MainForm.MatchesSearchTerm),
+				func2(StringTable.GetString694(), MainForm.MatchesAltTerm),
+				func2(StringTable.GetString695(), MainForm.IsExcludedText)
 			});
 			toolStripMenuItem6.Tag = true;
 			ToolStripMenuItem toolStripMenuItem7 = CreateSubmenu(StringTable.GetString696(), new ToolStripItem[0]);
@@ -194,17 +194,17 @@ namespace Charting
 				setter.Switch = modeSwitch;
 				setter.Mode = array[i];
 				ToolStripMenuItem toolStripMenuItem8 = new ToolStripMenuItem(setter.Mode + StringTable.GetString323() + Translations.Translate(StringTable.GetString697()));
-				toolStripMenuItem8.Click += new global::System.EventHandler(setter.SetMode);
+				toolStripMenuItem8.Click += setter.SetMode;
 				toolStripMenuItem7.DropDownItems.Add(toolStripMenuItem8);
 			}
 			toolStripMenuItem7.DropDownItems.Add(CreateSeparator());
-			toolStripMenuItem7.DropDownItems.Add(CreateMenuItem(StringTable.GetString698(), Keys.None, new global::System.EventHandler(this.OnSelectItemAtIndex)));
+			toolStripMenuItem7.DropDownItems.Add(CreateMenuItem(StringTable.GetString698(), Keys.None, this.OnSelectItemAtIndex));
 			ToolStripMenuItem toolStripMenuItem9 = new ToolStripMenuItem(Translations.Translate(StringTable.GetString531()))
 			{
 				Checked = this.settings.TekTik
 			};
 			toolStripMenuItem9.Tag = true;
-			toolStripMenuItem9.Click += new global::System.EventHandler(this.OnToggleTekTik);
+			toolStripMenuItem9.Click += this.OnToggleTekTik;
 			return new ToolStripItem[]
 			{
 				toolStripMenuItem3,
@@ -219,7 +219,7 @@ namespace Charting
 				toolStripMenuItem9,
 				CreateSubmenu(StringTable.GetString699(), new ToolStripItem[]
 				{
-					CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), new global::System.EventHandler(this.OnShowHistoryClick))
+					CreateMenuItemWithShortcutText(StringTable.GetString700(), StringTable.GetString701(), this.OnShowHistoryClick)
 				})
 			};
 		}
@@ -236,7 +236,7 @@ namespace Charting
 				return;
 			}
 			sender.Name = JsonHelper.GetString(selected, StringTable.GetString661());
-			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString696()) + StringTable.GetString666() + JsonHelper.GetString(selected, StringTable.GetString662()) + StringTable.GetString323() + sender.Value + StringTable.GetString323() + Translations.Translate(StringTable.GetString697()), new global::System.Func<object>(sender.Send));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString696()) + StringTable.GetString666() + JsonHelper.GetString(selected, StringTable.GetString662()) + StringTable.GetString323() + sender.Value + StringTable.GetString323() + Translations.Translate(StringTable.GetString697()), sender.Send);
 		}
 
 		private int PromptRowLimit()
@@ -299,7 +299,7 @@ namespace Charting
 				form.CancelButton = button2;
 				// Focus is deferred to Shown because controls cannot take focus before the form is
 				// visible.
-				form.Shown += new global::System.EventHandler(selector.SelectAndFocus);
+				form.Shown += selector.SelectAndFocus;
 				// Cancel returns 0. OK stores the chosen value in DragIndex so the next prompt
 				// starts from it.
 				if (form.ShowDialog(this) != DialogResult.OK)
@@ -336,9 +336,9 @@ namespace Charting
 			// Names are collected before the prompt. The deletion acts on the list as it was when
 			// the count was shown, not on later changes to StateMap.
 			deleter.Names = ((IEnumerable<object>)JsonHelper.AsArray(JsonHelper.GetValue(this.StateMap, StringTable.GetString583())))
-				.Select(new Func<object, Dictionary<string, object>>(JsonHelper.AsDictionary))
-				.Where(new Func<Dictionary<string, object>, bool>(deleter.MatchesRecord))
-				.Select(new Func<Dictionary<string, object>, string>(MainForm.GetSymbolName))
+				.Select(JsonHelper.AsDictionary)
+				.Where(deleter.MatchesRecord)
+				.Select(MainForm.GetSymbolName)
 				.ToList<string>();
 			// When nothing matches, only a status message is shown. No prompt appears and no work
 			// is queued.
@@ -353,7 +353,7 @@ namespace Charting
 			}
 			// This uses the same caption and count as the question above, with a different suffix,
 			// to form the title of the background task.
-			this.ProcessFilteredRecords(Translations.Translate(caption) + StringTable.GetString172() + deleter.Names.Count + StringTable.GetString174(), new Func<object>(deleter.DeleteAll));
+			this.ProcessFilteredRecords(Translations.Translate(caption) + StringTable.GetString172() + deleter.Names.Count + StringTable.GetString174(), deleter.DeleteAll);
 		}
 
 		private void SendEntryDetails(Dictionary<string, object> entry)
@@ -365,7 +365,7 @@ namespace Charting
 				return;
 			}
 			request.Name = JsonHelper.GetString(entry, StringTable.GetString661());
-			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString12()) + StringTable.GetString666() + JsonHelper.GetString(entry, StringTable.GetString662()) + StringTable.GetString323() + JsonHelper.GetString(entry, StringTable.GetString654()).ToLowerInvariant() + StringTable.GetString323() + global::App.Formatter.FormatScaled(JsonHelper.GetDouble(entry, StringTable.GetString353()), this.GetEntryValue(entry)) + StringTable.GetString323() + JsonHelper.GetString(entry, StringTable.GetString707()), new Func<object>(request.Send));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString12()) + StringTable.GetString666() + JsonHelper.GetString(entry, StringTable.GetString662()) + StringTable.GetString323() + JsonHelper.GetString(entry, StringTable.GetString654()).ToLowerInvariant() + StringTable.GetString323() + global::App.Formatter.FormatScaled(JsonHelper.GetDouble(entry, StringTable.GetString353()), this.GetEntryValue(entry)) + StringTable.GetString323() + JsonHelper.GetString(entry, StringTable.GetString707()), request.Send);
 		}
 
 		private double GetEntryValue(Dictionary<string, object> entry)
@@ -411,7 +411,7 @@ namespace Charting
 			this.settings.SonLot[request.Name] = request.Amount;
 			// Only a positive direction selects the first label. Zero and negatives both take the
 			// other one.
-			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString655()) + StringTable.GetString323() + ((request.Flag > 0) ? StringTable.GetString657() : StringTable.GetString656()) + StringTable.GetString323() + global::App.Formatter.FormatScaled(request.Amount, instrument.Multiplier) + StringTable.GetString323() + instrument.Name, new Func<object>(request.Send));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString655()) + StringTable.GetString323() + ((request.Flag > 0) ? StringTable.GetString657() : StringTable.GetString656()) + StringTable.GetString323() + global::App.Formatter.FormatScaled(request.Amount, instrument.Multiplier) + StringTable.GetString323() + instrument.Name, request.Send);
 		}
 
 		private void SetFeatureEnabled(bool enabled)
@@ -487,7 +487,7 @@ namespace Charting
 						updater.Selector.Items.Add(item);
 					}
 				}
-				updater.Selector.Format += new ListControlConvertEventHandler(MainForm.OnFormatListItem);
+				updater.Selector.Format += MainForm.OnFormatListItem;
 				updater.Selector.SelectedItem = instrument;
 				// Maximum is set before Value so large starting amounts are accepted. The starting
 				// value must still stay at or below 100,000,000, or NumericUpDown throws.
@@ -503,7 +503,7 @@ namespace Charting
 				};
 				// This is attached only after SelectedItem is set, so the initial selection does
 				// not run OnSelectionChanged.
-				updater.Selector.SelectedIndexChanged += new global::System.EventHandler(updater.OnSelectionChanged);
+				updater.Selector.SelectedIndexChanged += updater.OnSelectionChanged;
 				Label label = new Label
 				{
 					Location = new Point(12, 78),
@@ -561,7 +561,7 @@ namespace Charting
 				updater.Name = chosen.DefaultName;
 				updater.Id = ((record != null) ? JsonHelper.GetString(record, StringTable.GetString661()) : StringTable.GetString18());
 				// When Id is empty, the title omits the GetString665 prefix.
-				this.ProcessFilteredRecords(((updater.Id.Length > 0) ? Translations.Translate(StringTable.GetString665()) + StringTable.GetString323() : StringTable.GetString18()) + Translations.Translate(StringTable.GetString716()) + StringTable.GetString323() + chosen.Name + StringTable.GetString323() + chosen.FormatPrice(updater.Amount), new Func<object>(updater.Send));
+				this.ProcessFilteredRecords(((updater.Id.Length > 0) ? Translations.Translate(StringTable.GetString665()) + StringTable.GetString323() : StringTable.GetString18()) + Translations.Translate(StringTable.GetString716()) + StringTable.GetString323() + chosen.Name + StringTable.GetString323() + chosen.FormatPrice(updater.Amount), updater.Send);
 			}
 			finally
 			{
@@ -598,11 +598,11 @@ namespace Charting
 			// Rows without a value are dropped before display texts are collected. Unlike the
 			// filtered bulk delete, this queues RemoveAll without a confirmation prompt.
 			remover.Ids = this.DockHidden.SelectedItems.Cast<ListViewItem>()
-				.Select(new Func<ListViewItem, Dictionary<string, object>>(MainForm.GetItemDictionary))
-				.Where(new Func<Dictionary<string, object>, bool>(MainForm.HasValue))
-				.Select(new Func<Dictionary<string, object>, string>(MainForm.GetDisplayText))
+				.Select(MainForm.GetItemDictionary)
+				.Where(MainForm.HasValue)
+				.Select(MainForm.GetDisplayText)
 				.ToList<string>();
-			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString543()) + StringTable.GetString323() + Translations.Translate(StringTable.GetString716()) + StringTable.GetString172() + remover.Ids.Count + StringTable.GetString174(), new Func<object>(remover.RemoveAll));
+			this.ProcessFilteredRecords(Translations.Translate(StringTable.GetString543()) + StringTable.GetString323() + Translations.Translate(StringTable.GetString716()) + StringTable.GetString172() + remover.Ids.Count + StringTable.GetString174(), remover.RemoveAll);
 		}
 	}
 }

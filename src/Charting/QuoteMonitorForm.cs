@@ -39,7 +39,7 @@ namespace Charting
             Bounds = bounds;
             // If the restored rectangle touches no screen's working area, as after a monitor is
             // removed, the window is moved to 120,120 so it stays reachable.
-            if (!Screen.AllScreens.Any(new Func<Screen, bool>(this.IntersectsScreen))) Location = new Point(120, 120);
+            if (!Screen.AllScreens.Any(this.IntersectsScreen)) Location = new Point(120, 120);
 
             TopMost = settings.AcilirUstte;
             listView.Dock = DockStyle.Fill;

@@ -71,10 +71,10 @@ namespace Charting
             searchTimer.Interval = 300;
             searchTimer.Tick += this.OnSearchTimerTick;
             inputBox.KeyDown += this.OnInputKeyDown;
-            inputBox.LostFocus += new EventHandler(this.OnInputLostFocus);
-            popup.AddItemChosen(new Action<TSunucu>(this.OnPopupItemChosen));
-            Paint += new PaintEventHandler(this.OnBorderPaint);
-            Disposed += new EventHandler(this.OnDisposed);
+            inputBox.LostFocus += this.OnInputLostFocus;
+            popup.AddItemChosen(this.OnPopupItemChosen);
+            Paint += this.OnBorderPaint;
+            Disposed += this.OnDisposed;
         }
 
         protected override void OnGotFocus(EventArgs e)

@@ -81,7 +81,7 @@ namespace Charting
             // The user name is hashed into the known-keys file name, so each account keeps its own
             // record of synced keys.
             userHash = HashName(user ?? StringTable.GetString18());
-            ThreadPool.QueueUserWorkItem(new WaitCallback(SyncInBackground));
+            ThreadPool.QueueUserWorkItem(SyncInBackground);
         }
 
         /// <summary>Sunucudaki dosya adını oluşturur: '.', '_', '-' korunur, geri kalanı '-' olur; sona adın özeti eklenir.</summary>

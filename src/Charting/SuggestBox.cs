@@ -120,7 +120,7 @@ namespace Charting
                     if (name.StartsWith(prefix)) startsWith.Add(g);
                     else if (name.Contains(prefix) || Normalize(g.Suffix).StartsWith(prefix)) contains.Add(g);
                 }
-                Comparison<Instrument> sort = new Comparison<Instrument>(CompareByName);
+                Comparison<Instrument> sort = CompareByName;
                 startsWith.Sort(sort);
                 contains.Sort(sort);
                 foreach (Instrument g in startsWith.Concat(contains))

@@ -33,9 +33,9 @@ namespace Charting
             Padding = new Padding(1);
             Font = new System.Drawing.Font(StringTable.GetString13(), 9f);
             Controls.Add(listBox);
-            listBox.DrawItem += new DrawItemEventHandler(this.OnListDrawItem);
-            listBox.MouseDown += new MouseEventHandler(this.OnListMouseDown);
-            listBox.MouseMove += new MouseEventHandler(this.OnListMouseMove);
+            listBox.DrawItem += this.OnListDrawItem;
+            listBox.MouseDown += this.OnListMouseDown;
+            listBox.MouseMove += this.OnListMouseMove;
         }
 
         /// <summary>
