@@ -32,24 +32,24 @@ namespace Charting
 					// Each key must be unique, or Add throws.
 					if (IdTables.IndicatorDrawCases == null)
 					{
-						Dictionary<string, int> dictionary = new Dictionary<string, int>(7);
-						dictionary.Add(Resources.StringTable.tx(), 0);
-						dictionary.Add(Resources.StringTable.tX(), 1);
-						dictionary.Add(Resources.StringTable.tw(), 2);
-						dictionary.Add(Resources.StringTable.tY(), 3);
-						dictionary.Add(Resources.StringTable.UB(), 4);
-						dictionary.Add(Resources.StringTable.WZ(), 5);
-						dictionary.Add(Resources.StringTable.Wz(), 6);
-						IdTables.IndicatorDrawCases = dictionary;
+						Dictionary<string, int> drawCases = new Dictionary<string, int>(7);
+						drawCases.Add(Resources.StringTable.tx(), 0);
+						drawCases.Add(Resources.StringTable.tX(), 1);
+						drawCases.Add(Resources.StringTable.tw(), 2);
+						drawCases.Add(Resources.StringTable.tY(), 3);
+						drawCases.Add(Resources.StringTable.UB(), 4);
+						drawCases.Add(Resources.StringTable.WZ(), 5);
+						drawCases.Add(Resources.StringTable.Wz(), 6);
+						IdTables.IndicatorDrawCases = drawCases;
 					}
-					int num3;
+					int drawCase;
 					// A null or unknown Tur maps to -1, which falls to the default case and draws
 					// up to three plain lines.
-					if (gostergeAyar.Tur == null || !IdTables.IndicatorDrawCases.TryGetValue(gostergeAyar.Tur, out num3))
+					if (gostergeAyar.Tur == null || !IdTables.IndicatorDrawCases.TryGetValue(gostergeAyar.Tur, out drawCase))
 					{
-						num3 = -1;
+						drawCase = -1;
 					}
-					switch (num3)
+					switch (drawCase)
 					{
 					case 0:
 					{
@@ -154,7 +154,7 @@ namespace Charting
 					}
 					case 4:
 					{
-						string[] array = new string[]
+						string[] lineLabels = new string[]
 						{
 							Resources.StringTable.wA(),
 							Resources.StringTable.wa(),
@@ -167,32 +167,32 @@ namespace Charting
 						// Stops at whichever is shorter, the lines or the label names, so extra
 						// lines get no label and are not drawn.
 						int k = 0;
-						while (k < list.Count && k < array.Length)
+						while (k < list.Count && k < lineLabels.Length)
 						{
 							// Line 0 uses the main pen. Odd lines use pen2 and even lines from 2
 							// up use pen3, so the pens alternate around the first line.
 							Pen pen4 = ((k == 0) ? pen : (((k % 2 == 1) ? pen2 : pen3)));
-							double[] array2 = list[k];
+							double[] lineValues = list[k];
 							for (int l = firstBar; l <= lastBar; l++)
 							{
-								bool flag4 = l < array2.Length;
+								bool flag4 = l < lineValues.Length;
 								if (flag4)
 								{
-									double value2 = array2[l];
+									double value2 = lineValues[l];
 									if (!double.IsNaN(value2))
 									{
-										float num4 = this.PriceToY(value2);
+										float tickY = this.PriceToY(value2);
 										// Each value is drawn as a flat tick one step wide,
 										// centred on its bar, not as a joined line.
-										graphics.DrawLine(pen4, (float)this.BarX(rectangle, l) - this.GetStepWidth() / 2f, num4, (float)this.BarX(rectangle, l) + this.GetStepWidth() / 2f, num4);
+										graphics.DrawLine(pen4, (float)this.BarX(rectangle, l) - this.GetStepWidth() / 2f, tickY, (float)this.BarX(rectangle, l) + this.GetStepWidth() / 2f, tickY);
 									}
 								}
 							}
 							// The label goes next to the last visible bar, and only if that bar
 							// has a value.
-							if (lastBar < array2.Length && !double.IsNaN(array2[lastBar]))
+							if (lastBar < lineValues.Length && !double.IsNaN(lineValues[lastBar]))
 							{
-								DrawLabelIfVisible(graphics, rectangle, array[k], this.Font, new Point(this.BarX(rectangle, lastBar) + 4, (int)this.PriceToY(array2[lastBar]) - 6), this.IndicatorColor(gostergeAyar));
+								DrawLabelIfVisible(graphics, rectangle, lineLabels[k], this.Font, new Point(this.BarX(rectangle, lastBar) + 4, (int)this.PriceToY(lineValues[lastBar]) - 6), this.IndicatorColor(gostergeAyar));
 							}
 							k++;
 						}
@@ -219,24 +219,24 @@ namespace Charting
 								{
 									if (!double.IsNaN(list[0][m]))
 									{
-										int num5 = this.BarX(rectangle, m);
-										float num6 = this.PriceToY(list[0][m]) - 6f;
+										int upMarkerX = this.BarX(rectangle, m);
+										float upMarkerY = this.PriceToY(list[0][m]) - 6f;
 										graphics.FillPolygon(solidBrush2, new PointF[]
 										{
-											new PointF((float)num5, num6 - 5f),
-											new PointF((float)(num5 + 4), num6 + 2f),
-											new PointF((float)(num5 - 4), num6 + 2f)
+											new PointF((float)upMarkerX, upMarkerY - 5f),
+											new PointF((float)(upMarkerX + 4), upMarkerY + 2f),
+											new PointF((float)(upMarkerX - 4), upMarkerY + 2f)
 										});
 									}
 									if (!double.IsNaN(list[1][m]))
 									{
-										int num7 = this.BarX(rectangle, m);
-										float num8 = this.PriceToY(list[1][m]) + 6f;
+										int downMarkerX = this.BarX(rectangle, m);
+										float downMarkerY = this.PriceToY(list[1][m]) + 6f;
 										graphics.FillPolygon(solidBrush2, new PointF[]
 										{
-											new PointF((float)num7, num8 + 5f),
-											new PointF((float)(num7 + 4), num8 - 2f),
-											new PointF((float)(num7 - 4), num8 - 2f)
+											new PointF((float)downMarkerX, downMarkerY + 5f),
+											new PointF((float)(downMarkerX + 4), downMarkerY - 2f),
+											new PointF((float)(downMarkerX - 4), downMarkerY - 2f)
 										});
 									}
 								}
@@ -296,31 +296,31 @@ namespace Charting
 		private void DrawCloud(Graphics graphics, Rectangle rectangle, GostergeAyar gostergeAyar, int firstBar, int lastBar)
 		{
 			List<double[]> list = this.GetIndicatorLines(gostergeAyar);
-			int num3 = gostergeAyar.Periyot2;
-			double[] array = list[2];
-			double[] array2 = list[3];
+			int forwardShift = gostergeAyar.Periyot2;
+			double[] cloudLineA = list[2];
+			double[] cloudLineB = list[3];
 			SolidBrush solidBrush = new SolidBrush(Color.FromArgb(70, this.ToColor(gostergeAyar.Renk3)));
 			SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(70, Color.Thistle));
 			try
 			{
 				// Starts Periyot2 bars before firstBar, because those bars are shifted into view.
 				// It starts at 1 at the lowest, because each quad also reads index i - 1.
-				for (int i = Math.Max(1, firstBar - num3); i <= lastBar; i++)
+				for (int i = Math.Max(1, firstBar - forwardShift); i <= lastBar; i++)
 				{
 					// Only array's length is checked, so array2 must be at least as long as array.
-					if (i < array.Length && !double.IsNaN(array[i]) && !double.IsNaN(array2[i]) && !double.IsNaN(array[i - 1]) && !double.IsNaN(array2[i - 1]))
+					if (i < cloudLineA.Length && !double.IsNaN(cloudLineA[i]) && !double.IsNaN(cloudLineB[i]) && !double.IsNaN(cloudLineA[i - 1]) && !double.IsNaN(cloudLineB[i - 1]))
 					{
 						PointF[] points = new PointF[]
 						{
-							new PointF((float)this.BarX(rectangle, i - 1 + num3), this.PriceToY(array[i - 1])),
-							new PointF((float)this.BarX(rectangle, i + num3), this.PriceToY(array[i])),
-							new PointF((float)this.BarX(rectangle, i + num3), this.PriceToY(array2[i])),
-							new PointF((float)this.BarX(rectangle, i - 1 + num3), this.PriceToY(array2[i - 1]))
+							new PointF((float)this.BarX(rectangle, i - 1 + forwardShift), this.PriceToY(cloudLineA[i - 1])),
+							new PointF((float)this.BarX(rectangle, i + forwardShift), this.PriceToY(cloudLineA[i])),
+							new PointF((float)this.BarX(rectangle, i + forwardShift), this.PriceToY(cloudLineB[i])),
+							new PointF((float)this.BarX(rectangle, i - 1 + forwardShift), this.PriceToY(cloudLineB[i - 1]))
 						};
 						// Colour follows the order of the two lines at bar i alone, so the quad
 						// where they cross takes one colour.
-						bool flag2 = array[i] >= array2[i];
-						graphics.FillPolygon(flag2 ? solidBrush : solidBrush2, points);
+						bool lineAOnTop = cloudLineA[i] >= cloudLineB[i];
+						graphics.FillPolygon(lineAOnTop ? solidBrush : solidBrush2, points);
 					}
 				}
 			}
@@ -363,16 +363,16 @@ namespace Charting
 				// Starts inverted so that the first finite value sets both ends.
 				axis.MinValue = double.MaxValue;
 				axis.MaxValue = double.MinValue;
-				foreach (double[] array in list)
+				foreach (double[] rangeLine in list)
 				{
 					for (int i = firstBar; i <= lastBar; i++)
 					{
-						if (i < array.Length)
+						if (i < rangeLine.Length)
 						{
-							if (!double.IsNaN(array[i]))
+							if (!double.IsNaN(rangeLine[i]))
 							{
-								axis.MinValue = Math.Min(axis.MinValue, array[i]);
-								axis.MaxValue = Math.Max(axis.MaxValue, array[i]);
+								axis.MinValue = Math.Min(axis.MinValue, rangeLine[i]);
+								axis.MaxValue = Math.Max(axis.MaxValue, rangeLine[i]);
 							}
 						}
 					}
@@ -411,11 +411,11 @@ namespace Charting
 					// Adds 8% headroom when neither bound is fixed. A range of 10..20 becomes
 					// 9.2..20.8. For the first zero-based type only the top is padded, so its
 					// floor stays at 0.
-					double num4 = (axis.MaxValue - axis.MinValue) * 0.08;
-					axis.MaxValue += num4;
+					double headroom = (axis.MaxValue - axis.MinValue) * 0.08;
+					axis.MaxValue += headroom;
 					if (axis.Indicator.Tur != Resources.StringTable.tz())
 					{
-						axis.MinValue -= num4;
+						axis.MinValue -= headroom;
 					}
 				}
 				// Stores the final range per indicator so that other code can map values in this
@@ -445,15 +445,15 @@ namespace Charting
 						double[] seviyeler = axis.Indicator.Seviyeler;
 						for (int i = 0; i < seviyeler.Length; i++)
 						{
-							double num5 = seviyeler[i];
+							double level = seviyeler[i];
 							// Levels on or outside the range are skipped, so a level equal to a
 							// fixed bound draws no line.
-							bool flag11 = num5 <= axis.MinValue || num5 >= axis.MaxValue;
-							if (!flag11)
+							bool outsideRange = level <= axis.MinValue || level >= axis.MaxValue;
+							if (!outsideRange)
 							{
-								float num6 = func(num5);
-								graphics.DrawLine(pen, 0f, num6, (float)axis.Bounds.Right, num6);
-								TextRenderer.DrawText(graphics, func2(num5), this.Font, new Point(axis.Bounds.Right + 5, (int)num6 - 6), color);
+								float levelY = func(level);
+								graphics.DrawLine(pen, 0f, levelY, (float)axis.Bounds.Right, levelY);
+								TextRenderer.DrawText(graphics, func2(level), this.Font, new Point(axis.Bounds.Right + 5, (int)levelY - 6), color);
 							}
 						}
 					}
@@ -468,30 +468,30 @@ namespace Charting
 				}
 				graphics.SetClip(axis.Bounds);
 				// Bar width is at least 1 px, so the histogram stays visible when zoomed far out.
-				int num7 = Math.Max(1, this.GetBarWidth());
+				int barWidth = Math.Max(1, this.GetBarWidth());
 				if (axis.Indicator.Tur == Resources.StringTable.wd())
 				{
-					float num8 = func(0.0);
+					float zeroY = func(0.0);
 					for (int j = 0; j < 2; j++)
 					{
 						if (j >= list.Count)
 						{
 							break;
 						}
-						double[] array2 = list[j];
+						double[] histogramLine = list[j];
 						SolidBrush solidBrush = new SolidBrush(this.ToColor((j == 0) ? axis.Indicator.Renk : axis.Indicator.Renk2));
 						try
 						{
 							for (int i = firstBar; i <= lastBar; i++)
 							{
-								if (i < array2.Length)
+								if (i < histogramLine.Length)
 								{
-									if (!double.IsNaN(array2[i]))
+									if (!double.IsNaN(histogramLine[i]))
 									{
-										float num9 = func(array2[i]);
+										float histogramY = func(histogramLine[i]);
 										// Each bar runs from the zero line to the value and is at
 										// least 1 px tall, so a zero value still shows.
-										graphics.FillRectangle(solidBrush, (float)(this.BarX(axis.Bounds, i) - num7 / 2), Math.Min(num9, num8), (float)num7, Math.Max(1f, Math.Abs(num8 - num9)));
+										graphics.FillRectangle(solidBrush, (float)(this.BarX(axis.Bounds, i) - barWidth / 2), Math.Min(histogramY, zeroY), (float)barWidth, Math.Max(1f, Math.Abs(zeroY - histogramY)));
 									}
 								}
 							}
@@ -510,25 +510,25 @@ namespace Charting
 				{
 					if (axis.Indicator.Tur == Resources.StringTable.tz() || axis.Indicator.Tur == Resources.StringTable.UA() || axis.Indicator.Tur == Resources.StringTable.ty() || axis.Indicator.Tur == Resources.StringTable.wE() || axis.Indicator.Tur == Resources.StringTable.we() || axis.Indicator.Tur == Resources.StringTable.wF())
 					{
-						double[] array3 = list[0];
-						float num10 = func(0.0);
+						double[] barValues = list[0];
+						float baselineY = func(0.0);
 						for (int i = firstBar; i <= lastBar; i++)
 						{
-							if (i < array3.Length)
+							if (i < barValues.Length)
 							{
-								if (!double.IsNaN(array3[i]))
+								if (!double.IsNaN(barValues[i]))
 								{
-									bool flag19 = axis.Indicator.Tur == Resources.StringTable.ty() || i == 0 || double.IsNaN(array3[i - 1]);
+									bool forceMainColor = axis.Indicator.Tur == Resources.StringTable.ty() || i == 0 || double.IsNaN(barValues[i - 1]);
 									// Both branches make the same test. The bar takes Renk when
 									// the value rose or held and Renk2 when it fell. The first
 									// bar, or one after a gap, always takes Renk.
-									bool flag20 = flag19 || ((axis.Indicator.Tur == Resources.StringTable.tz()) ? (array3[i] >= array3[i - 1]) : (array3[i] >= array3[i - 1]));
-									Color color2 = ((axis.Indicator.Tur == Resources.StringTable.ty()) ? ToColor(axis.Indicator.Renk) : (flag20 ? ToColor(axis.Indicator.Renk) : ToColor(axis.Indicator.Renk2)));
-									float num11 = func(array3[i]);
+									bool useMainColor = forceMainColor || ((axis.Indicator.Tur == Resources.StringTable.tz()) ? (barValues[i] >= barValues[i - 1]) : (barValues[i] >= barValues[i - 1]));
+									Color color2 = ((axis.Indicator.Tur == Resources.StringTable.ty()) ? ToColor(axis.Indicator.Renk) : (useMainColor ? ToColor(axis.Indicator.Renk) : ToColor(axis.Indicator.Renk2)));
+									float barValueY = func(barValues[i]);
 									SolidBrush solidBrush2 = new SolidBrush(color2);
 									try
 									{
-										graphics.FillRectangle(solidBrush2, (float)(this.BarX(axis.Bounds, i) - num7 / 2), Math.Min(num11, num10), (float)num7, Math.Max(1f, Math.Abs(num10 - num11)));
+										graphics.FillRectangle(solidBrush2, (float)(this.BarX(axis.Bounds, i) - barWidth / 2), Math.Min(barValueY, baselineY), (float)barWidth, Math.Max(1f, Math.Abs(baselineY - barValueY)));
 									}
 									finally
 									{
@@ -617,22 +617,22 @@ namespace Charting
 					}
 				}
 				graphics.Clip = clip;
-				string text = IndicatorCatalog.BuildLabel(axis.Indicator);
-				foreach (double[] array4 in list)
+				string labelText = IndicatorCatalog.BuildLabel(axis.Indicator);
+				foreach (double[] captionLine in list)
 				{
 					// For each line that has a value at the hovered bar, that value is appended to
 					// the caption. A hoverBar below 0 leaves only the name.
-					if (hoverBar >= 0 && hoverBar < array4.Length && !double.IsNaN(array4[hoverBar]))
+					if (hoverBar >= 0 && hoverBar < captionLine.Length && !double.IsNaN(captionLine[hoverBar]))
 					{
-						text = string.Concat(new string[]
+						labelText = string.Concat(new string[]
 						{
-							text,
+							labelText,
 							Resources.StringTable.GetString323(),
-							func2(array4[hoverBar])
+							func2(captionLine[hoverBar])
 						});
 					}
 				}
-				TextRenderer.DrawText(graphics, text, this.Font, new Point(4, axis.Bounds.Top + 2), color);
+				TextRenderer.DrawText(graphics, labelText, this.Font, new Point(4, axis.Bounds.Top + 2), color);
 			}
 		}
 
@@ -641,31 +641,31 @@ namespace Charting
 		/// </summary>
 		private static bool IsSupportedType(string tur)
 		{
-			string text;
-			if ((text = tur) != null)
+			string typeName;
+			if ((typeName = tur) != null)
 			{
 				// Built once, like IndicatorDrawCases.
 				if (IdTables.SupportedTypeCases == null)
 				{
-					Dictionary<string, int> dictionary = new Dictionary<string, int>(11);
-					dictionary.Add(Resources.StringTable.wf(), 0);
-					dictionary.Add(Resources.StringTable.ty(), 1);
-					dictionary.Add(Resources.StringTable.UA(), 2);
-					dictionary.Add(Resources.StringTable.wE(), 3);
-					dictionary.Add(Resources.StringTable.we(), 4);
-					dictionary.Add(Resources.StringTable.wG(), 5);
-					dictionary.Add(Resources.StringTable.wg(), 6);
-					dictionary.Add(Resources.StringTable.wH(), 7);
-					dictionary.Add(Resources.StringTable.wh(), 8);
-					dictionary.Add(Resources.StringTable.wd(), 9);
-					dictionary.Add(Resources.StringTable.wF(), 10);
+					Dictionary<string, int> typeCases = new Dictionary<string, int>(11);
+					typeCases.Add(Resources.StringTable.wf(), 0);
+					typeCases.Add(Resources.StringTable.ty(), 1);
+					typeCases.Add(Resources.StringTable.UA(), 2);
+					typeCases.Add(Resources.StringTable.wE(), 3);
+					typeCases.Add(Resources.StringTable.we(), 4);
+					typeCases.Add(Resources.StringTable.wG(), 5);
+					typeCases.Add(Resources.StringTable.wg(), 6);
+					typeCases.Add(Resources.StringTable.wH(), 7);
+					typeCases.Add(Resources.StringTable.wh(), 8);
+					typeCases.Add(Resources.StringTable.wd(), 9);
+					typeCases.Add(Resources.StringTable.wF(), 10);
 					
-					IdTables.SupportedTypeCases = dictionary;
+					IdTables.SupportedTypeCases = typeCases;
 				}
-				int num;
-				if (IdTables.SupportedTypeCases.TryGetValue(text, out num))
+				int caseIndex;
+				if (IdTables.SupportedTypeCases.TryGetValue(typeName, out caseIndex))
 				{
-					switch (num)
+					switch (caseIndex)
 					{
 					case 0:
 					case 1:
@@ -689,35 +689,35 @@ namespace Charting
 		{
 			// Nothing is drawn when trade levels are off or when the row source or formatter is
 			// not set.
-			bool flag2 = !this.Settings.IslemSeviyeleri || this.RowProvider == null || this.Instrument == null;
-			if (!flag2)
+			bool levelsHidden = !this.Settings.IslemSeviyeleri || this.RowProvider == null || this.Instrument == null;
+			if (!levelsHidden)
 			{
 				List<Dictionary<string, object>> list2 = this.RowProvider();
 				foreach (Dictionary<string, object> current2 in list2)
 				{
 					// Only rows whose name matches the formatter's DefaultName are drawn.
-					bool flag3 = App.JsonHelper.GetString(current2, Resources.StringTable.GetString386()) != this.Instrument.DefaultName;
-					if (!flag3)
+					bool isOtherSymbol = App.JsonHelper.GetString(current2, Resources.StringTable.GetString386()) != this.Instrument.DefaultName;
+					if (!isOtherSymbol)
 					{
 						bool isPinned = App.JsonHelper.GetBool(current2, Resources.StringTable.GetString584());
-						string text = isPinned ? CaseConverter.ToSpacedWords(App.JsonHelper.GetString(current2, Resources.StringTable.GetString658())) : App.JsonHelper.GetString(current2, Resources.StringTable.GetString654()).ToLowerInvariant();
-						double num = isPinned ? App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString659()) : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString1239());
+						string orderType = isPinned ? CaseConverter.ToSpacedWords(App.JsonHelper.GetString(current2, Resources.StringTable.GetString658())) : App.JsonHelper.GetString(current2, Resources.StringTable.GetString654()).ToLowerInvariant();
+						double orderPrice = isPinned ? App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString659()) : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString1239());
 						// The key is cut to at most 8 characters for the label. Substring with
 						// Math.Min does not throw on shorter keys.
-						string text2 = isPinned ? App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()).Substring(0, Math.Min(8, App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()).Length)) : App.JsonHelper.GetString(current2, Resources.StringTable.GetString662());
+						string ticketLabel = isPinned ? App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()).Substring(0, Math.Min(8, App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()).Length)) : App.JsonHelper.GetString(current2, Resources.StringTable.GetString662());
 						// The row being edited draws at activeValue instead of its stored value,
 						// so the line follows the drag before it is saved.
-						bool flag4 = this.isActive && App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()) == this.activeKey;
-						this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString670()) ? this.activeValue : num, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + text2 + Resources.StringTable.GetString323() + text + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Instrument.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString670());
+						bool isEditedRow = this.isActive && App.JsonHelper.GetString(current2, Resources.StringTable.GetString661()) == this.activeKey;
+						this.DrawHorizontalLine(graphics, rectangle, (isEditedRow && this.activeTarget == Resources.StringTable.GetString670()) ? this.activeValue : orderPrice, Color.FromArgb(0, 170, 0), Resources.StringTable.JL() + ticketLabel + Resources.StringTable.GetString323() + orderType + Resources.StringTable.GetString323() + App.Formatter.FormatScaled(App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString353()), this.Instrument.Multiplier), baslangicMaliyetSeviyesi, takipZararSeviyesi, isEditedRow && this.activeTarget == Resources.StringTable.GetString670());
 						// The stop line is drawn when its stored value is above 0, or while it is
 						// being edited even if still 0.
-						if (App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString663()))
+						if (App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()) > 0.0 || (isEditedRow && this.activeTarget == Resources.StringTable.GetString663()))
 						{
-							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString663()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wI(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString663());
+							this.DrawHorizontalLine(graphics, rectangle, (isEditedRow && this.activeTarget == Resources.StringTable.GetString663()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString668()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + ticketLabel + Resources.StringTable.wI(), baslangicMaliyetSeviyesi, takipZararSeviyesi, isEditedRow && this.activeTarget == Resources.StringTable.GetString663());
 						}
-						if (App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()) > 0.0 || (flag4 && this.activeTarget == Resources.StringTable.GetString664()))
+						if (App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()) > 0.0 || (isEditedRow && this.activeTarget == Resources.StringTable.GetString664()))
 						{
-							this.DrawHorizontalLine(graphics, rectangle, (flag4 && this.activeTarget == Resources.StringTable.GetString664()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + text2 + Resources.StringTable.wi(), baslangicMaliyetSeviyesi, takipZararSeviyesi, flag4 && this.activeTarget == Resources.StringTable.GetString664());
+							this.DrawHorizontalLine(graphics, rectangle, (isEditedRow && this.activeTarget == Resources.StringTable.GetString664()) ? this.activeValue : App.JsonHelper.GetDouble(current2, Resources.StringTable.GetString669()), this.ToColor(this.Settings.Renk.StopSeviye), Resources.StringTable.JL() + ticketLabel + Resources.StringTable.wi(), baslangicMaliyetSeviyesi, takipZararSeviyesi, isEditedRow && this.activeTarget == Resources.StringTable.GetString664());
 						}
 					}
 				}
@@ -805,13 +805,13 @@ namespace Charting
 		/// </summary>
 		private void UpdateVolumeRange()
 		{
-			Decimal num = (App.Formatter.IsScaled && this.Instrument != null && this.Instrument.Multiplier > 0.0) ? new Decimal(this.Instrument.Multiplier) : new Decimal(1);
+			Decimal divisor = (App.Formatter.IsScaled && this.Instrument != null && this.Instrument.Multiplier > 0.0) ? new Decimal(this.Instrument.Multiplier) : new Decimal(1);
 			// Returns early when the divisor is unchanged, so the input is not reset on every
 			// read.
-			bool flag = num == this.VolumeDivisor;
-			if (!flag)
+			bool divisorUnchanged = divisor == this.VolumeDivisor;
+			if (!divisorUnchanged)
 			{
-				this.VolumeDivisor = num;
+				this.VolumeDivisor = divisor;
 				// IsSyncing marks these changes as coming from code, so the input's change
 				// handling can tell them from user edits.
 				this.IsSyncing = true;
@@ -820,22 +820,22 @@ namespace Charting
 					// Minimum is dropped to 0 first. NumericUpDown throws if Value is set below
 					// Minimum, so the real minimum is only put in after Value.
 					this.VolumeInput.Minimum = new Decimal(0);
-					this.VolumeInput.Maximum = 100000m * num;
-					this.VolumeInput.Increment = new Decimal(1, 0, 0, false, 2) * num;
-					int num2 = 0;
+					this.VolumeInput.Maximum = 100000m * divisor;
+					this.VolumeInput.Increment = new Decimal(1, 0, 0, false, 2) * divisor;
+					int decimalPlaces = 0;
 					// Counts the decimals the step needs, up to 6. With divisor 1 the step is 0.01
 					// and 2 decimals are used. With divisor 1000 the step is 10 and 0 decimals are
 					// used.
-					while (num2 < 6 && Decimal.Remainder(this.VolumeInput.Increment * new Decimal(Math.Pow(10.0, (double)num2)), new Decimal(1)) != new Decimal(0))
+					while (decimalPlaces < 6 && Decimal.Remainder(this.VolumeInput.Increment * new Decimal(Math.Pow(10.0, (double)decimalPlaces)), new Decimal(1)) != new Decimal(0))
 					{
-						num2++;
+						decimalPlaces++;
 					}
-					this.VolumeInput.DecimalPlaces = ((num == new Decimal(1)) ? 2 : num2);
-					this.VolumeInput.ThousandsSeparator = (num != new Decimal(1));
+					this.VolumeInput.DecimalPlaces = ((divisor == new Decimal(1)) ? 2 : decimalPlaces);
+					this.VolumeInput.ThousandsSeparator = (divisor != new Decimal(1));
 					// Clamped to Maximum so the setter does not throw when the zoom is too big for
 					// the new range.
-					this.VolumeInput.Value = Math.Min(this.VolumeInput.Maximum, (Decimal)this.Volume * num);
-					this.VolumeInput.Minimum = new Decimal(1, 0, 0, false, 2) * num;
+					this.VolumeInput.Value = Math.Min(this.VolumeInput.Maximum, (Decimal)this.Volume * divisor);
+					this.VolumeInput.Minimum = new Decimal(1, 0, 0, false, 2) * divisor;
 				}
 				finally
 				{
@@ -901,14 +901,14 @@ namespace Charting
 			// Perceived brightness is worked out with the 0.299/0.587/0.114 weights. Below 128
 			// counts as a dark background, and the panel colours are taken from the background
 			// instead of fixed light greys.
-			bool flag = (double)shade.BaseColor.R * 0.299 + (double)shade.BaseColor.G * 0.587 + (double)shade.BaseColor.B * 0.114 < 128.0;
+			bool isDarkBackground = (double)shade.BaseColor.R * 0.299 + (double)shade.BaseColor.G * 0.587 + (double)shade.BaseColor.B * 0.114 < 128.0;
 			Func<int, Color> darken = shade.Shade;
 
-			TradePanel.BackColor = flag ? darken(34) : Color.FromArgb(246, 246, 246);
-			VolumeInput.BackColor = flag ? darken(14) : Color.White;
-			VolumeInput.ForeColor = flag ? Color.FromArgb(235, 235, 235) : Color.Black;
-			GripDotColor = flag ? darken(95) : Color.FromArgb(150, 150, 150);
-			GripBorderColor = flag ? darken(70) : Color.FromArgb(160, 160, 160);
+			TradePanel.BackColor = isDarkBackground ? darken(34) : Color.FromArgb(246, 246, 246);
+			VolumeInput.BackColor = isDarkBackground ? darken(14) : Color.White;
+			VolumeInput.ForeColor = isDarkBackground ? Color.FromArgb(235, 235, 235) : Color.Black;
+			GripDotColor = isDarkBackground ? darken(95) : Color.FromArgb(150, 150, 150);
+			GripBorderColor = isDarkBackground ? darken(70) : Color.FromArgb(160, 160, 160);
 			try
 			{
 				// The input's first child control gets a different window theme for dark and light
@@ -917,7 +917,7 @@ namespace Charting
 				if (VolumeInput.Controls.Count > 0)
 				{
 					Control control = VolumeInput.Controls[0];
-					SetWindowTheme(control.Handle, flag ? Resources.StringTable.wj() : Resources.StringTable.wJ(), null);
+					SetWindowTheme(control.Handle, isDarkBackground ? Resources.StringTable.wj() : Resources.StringTable.wJ(), null);
 					control.Invalidate();
 				}
 			}

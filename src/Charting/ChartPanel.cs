@@ -232,9 +232,9 @@ namespace Charting
             }
             else
             {
-                foreach (KeyValuePair<Rectangle, GostergeAyar> keyValuePair in this.indicatorPanels)
+                foreach (KeyValuePair<Rectangle, GostergeAyar> panelEntry in this.indicatorPanels)
                 {
-                    if (keyValuePair.Key.Contains(point))
+                    if (panelEntry.Key.Contains(point))
                     {
                         return true;
                     }
@@ -401,8 +401,8 @@ namespace Charting
         private void PushUndoState()
         {
             List<NesneAyar> list = ChartPanel.CloneObjects(this.Settings.Nesneler);
-            string text = ChartPanel.JsonSerializer.Serialize(list);
-            if (this.previousObjects != null && text != this.previousSnapshot)
+            string currentSnapshot = ChartPanel.JsonSerializer.Serialize(list);
+            if (this.previousObjects != null && currentSnapshot != this.previousSnapshot)
             {
                 this.undoStack.Add(this.previousObjects);
                 if (this.undoStack.Count > 50)
@@ -413,7 +413,7 @@ namespace Charting
             // The current state becomes the baseline for the next comparison. The first call, from
             // the constructor, only sets this baseline and never pushes.
             this.previousObjects = list;
-            this.previousSnapshot = text;
+            this.previousSnapshot = currentSnapshot;
         }
 
         /// <summary>
@@ -422,9 +422,9 @@ namespace Charting
         /// </summary>
         public bool Undo()
         {
-            bool flag = this.undoStack.Count == 0;
+            bool historyEmpty = this.undoStack.Count == 0;
             bool result;
-            if (flag)
+            if (historyEmpty)
             {
                 result = false;
             }
@@ -501,8 +501,8 @@ namespace Charting
         public void RemoveObjects(IEnumerable<NesneAyar> objects)
         {
             List<NesneAyar> list = new List<NesneAyar>(objects);
-            bool flag = list.Count == 0;
-            if (!flag)
+            bool nothingToRemove = list.Count == 0;
+            if (!nothingToRemove)
             {
                 foreach (NesneAyar nesneAyar in list)
                 {
@@ -529,8 +529,8 @@ namespace Charting
         /// </summary>
         public void MoveHoverNext()
         {
-            bool flag = this.Series == null || this.Series.Bars.Count == 0;
-            if (!flag)
+            bool noBars = this.Series == null || this.Series.Bars.Count == 0;
+            if (!noBars)
             {
                 if (this.hoverIndex < 0)
                 {
@@ -619,8 +619,8 @@ namespace Charting
         /// </summary>
         private int MeasureYAxisWidth(Graphics graphics)
         {
-            string text = (this.Instrument != null) ? this.Instrument.FormatPrice((this.Instrument.Bid > 0.0) ? (this.Instrument.Bid * 10.0) : 100000.0) : Resources.StringTable.Wx();
-            return TextRenderer.MeasureText(graphics, text, this.Font).Width + 10;
+            string samplePrice = (this.Instrument != null) ? this.Instrument.FormatPrice((this.Instrument.Bid > 0.0) ? (this.Instrument.Bid * 10.0) : 100000.0) : Resources.StringTable.Wx();
+            return TextRenderer.MeasureText(graphics, samplePrice, this.Font).Width + 10;
         }
 
         /// <summary>
@@ -719,8 +719,8 @@ namespace Charting
         {
             // Hover is kept during any drag, drawing, pointer mode or edit, so the view does not
             // jump under the cursor.
-            bool flag = !this.Settings.OtoKaydir || this.isMouseDown || this.LastObject != null || this.DraggedObject != null || this.IsMeasuring || this.pointerMode != 0 || this.isOnPlan || this.isActive;
-            if (!flag)
+            bool keepHover = !this.Settings.OtoKaydir || this.isMouseDown || this.LastObject != null || this.DraggedObject != null || this.IsMeasuring || this.pointerMode != 0 || this.isOnPlan || this.isActive;
+            if (!keepHover)
             {
                 this.hoverIndex = -1;
             }
@@ -782,15 +782,15 @@ namespace Charting
         /// </summary>
         public static void ApplyDashStyle(Pen pen, int style)
         {
-            int num = style;
-            int num2 = num;
-            if (num2 != 1)
+            int requestedStyle = style;
+            int styleIndex = requestedStyle;
+            if (styleIndex != 1)
             {
-                if (num2 != 2)
+                if (styleIndex != 2)
                 {
-                    if (num2 != 3)
+                    if (styleIndex != 3)
                     {
-                        if (num2 != 4)
+                        if (styleIndex != 4)
                         {
                             pen.DashStyle = DashStyle.Solid;
                         }

@@ -88,7 +88,7 @@ public partial class MainForm : Form {
             var qj = LastObject.T1;
             var l = LastObject.T2;
             var d = LastObject.P1;
-            var dd = LastObject.P2;
+            var originalP2 = LastObject.P2;
             var point = Point.Round(pointFs2[2]);
             var pm0 = new Point(point.X - 50, point.Y + 40);
             chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, point, 0);
@@ -104,7 +104,7 @@ public partial class MainForm : Form {
             ChartUpdated(chart);
             // Moving handle 2 left and down must change only T1 and P2; T2 and P1 must stay as
             // they were.
-            Report(Resources.StringTable.aJd(), LastObject.T2 == l && LastObject.P1 == d && LastObject.T1 < qj && LastObject.P2 < dd, Resources.StringTable.GetString18());
+            Report(Resources.StringTable.aJd(), LastObject.T2 == l && LastObject.P1 == d && LastObject.T1 < qj && LastObject.P2 < originalP2, Resources.StringTable.GetString18());
             pointFs2 = chart.GetObjectPoints(LastObject);
             var point2 = Point.Round(pointFs2[3]);
             // The target is offset from handle 2, not from handle 3, pushing handle 3 past the
@@ -156,16 +156,16 @@ public partial class MainForm : Form {
                 Renk = Color.Orange.ToArgb()
             };
             var qre = chart.IndexToPixelX(n1.T1);
-            var num6 = chart.IndexToPixelX(n1.T2);
+            var endX = chart.IndexToPixelX(n1.T2);
             var yy = chart.ValueToPixelY(Math.Max(n1.P1, n1.P2));
-            var num4 = chart.ValueToPixelY(Math.Min(n1.P1, n1.P2));
+            var lowPriceY = chart.ValueToPixelY(Math.Min(n1.P1, n1.P2));
             chart.Settings.Nesneler.Add(n1);
             ChartUpdated(chart);
             List<PointF> pointFs4 = chart.GetObjectPoints(n1);
             // Expected handle layout: point 0 at the horizontal midpoint and at the pixel of the
             // higher price, point 1 at T2 and the lower price, and point 2 at T1's x. The midpoint
             // gets 1.5 px because of the halving.
-            var q = pointFs4.Count == 3 && Math.Abs(pointFs4[0].X - (qre + num6) / 2f) <= 1.5 && Math.Abs(pointFs4[0].Y - yy) <= 1.0 && Math.Abs(pointFs4[1].X - num6) <= 1.0 && Math.Abs(pointFs4[1].Y - num4) <= 1.0 && Math.Abs(pointFs4[2].X - qre) <= 1.0;
+            var q = pointFs4.Count == 3 && Math.Abs(pointFs4[0].X - (qre + endX) / 2f) <= 1.5 && Math.Abs(pointFs4[0].Y - yy) <= 1.0 && Math.Abs(pointFs4[1].X - endX) <= 1.0 && Math.Abs(pointFs4[1].Y - lowPriceY) <= 1.0 && Math.Abs(pointFs4[2].X - qre) <= 1.0;
             Report(Resources.StringTable.aJf(), n1.UcKose && q, string.Join(Resources.StringTable.GetString323(), pointFs4.Select(FormatPoint)));
             var p1 = new Point(qqz.Left + qqz.Width / 2, qqz.Top + 60);
             var p2 = new Point(p1.X + 160, p1.Y + 110);
@@ -185,7 +185,7 @@ public partial class MainForm : Form {
             var qi = FirstLine.T1;
             var l = FirstLine.T2;
             var d = FirstLine.P1;
-            var dd = FirstLine.P2;
+            var originalP2 = FirstLine.P2;
             var point = new Point((int) pointFs4[2].X - 70, (int) pointFs4[2].Y + 40);
             chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, Point.Round(pointFs4[2]), 0);
             chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, point, 0);
@@ -194,14 +194,14 @@ public partial class MainForm : Form {
             pointFs4 = chart.GetObjectPoints(FirstLine);
             // Dragging handle 2 must leave all four anchor values unchanged while the handle
             // follows the mouse within 2 px.
-            Report(Resources.StringTable.aJH(), FirstLine.T1 == qi && FirstLine.P1 == d && FirstLine.T2 == l && FirstLine.P2 == dd && Math.Abs(pointFs4[2].X - point.X) <= 2.0 && Math.Abs(pointFs4[2].Y - point.Y) <= 2.0, Resources.StringTable.GetString18());
+            Report(Resources.StringTable.aJH(), FirstLine.T1 == qi && FirstLine.P1 == d && FirstLine.T2 == l && FirstLine.P2 == originalP2 && Math.Abs(pointFs4[2].X - point.X) <= 2.0 && Math.Abs(pointFs4[2].Y - point.Y) <= 2.0, Resources.StringTable.GetString18());
             point = new Point((int) pointFs4[0].X + 30, (int) pointFs4[0].Y - 25);
             chart.SimulateMouseEvent(Resources.StringTable.Xd(), MouseButtons.Left, Point.Round(pointFs4[0]), 0);
             chart.SimulateMouseEvent(Resources.StringTable.XE(), MouseButtons.Left, point, 0);
             chart.SimulateMouseEvent(Resources.StringTable.Xe(), MouseButtons.Left, point, 0);
             ChartUpdated(chart);
             // Moving handle 0 up must raise only P1, leaving T2 and P2 unchanged.
-            Report(Resources.StringTable.aJh(), FirstLine.T2 == l && FirstLine.P2 == dd && FirstLine.P1 > d, Resources.StringTable.GetString18());
+            Report(Resources.StringTable.aJh(), FirstLine.T2 == l && FirstLine.P2 == originalP2 && FirstLine.P1 > d, Resources.StringTable.GetString18());
             var javaScriptSerializer2 = new JavaScriptSerializer();
             // A serialize/deserialize round trip must keep UcKose set.
             Report(Resources.StringTable.aJI(), javaScriptSerializer2.Deserialize<NesneAyar>(javaScriptSerializer2.Serialize(FirstLine)).UcKose, Resources.StringTable.GetString18());
@@ -212,15 +212,15 @@ public partial class MainForm : Form {
 
         public Form CountObjectChanges() {
             var qh = CreateChart();
-            var num = qh.Settings.Nesneler.Count(MatchesPrefix);
+            var initialCount = qh.Settings.Nesneler.Count(MatchesPrefix);
             ApplyView(qh);
-            var num2 = qh.Settings.Nesneler.Count(MatchesPrefixAlt);
+            var countAfterView = qh.Settings.Nesneler.Count(MatchesPrefixAlt);
             OnProgress(3000);
             var list = CreateChart().Settings.Nesneler;
-            var num3 = list.Count(MatchesPrefixThird);
+            var countAfterWait = list.Count(MatchesPrefixThird);
             // Passes only when both later counts are zero. The detail also records whether
             // CreateChart returned the same panel again.
-            Report(Resources.StringTable.aJi(), num2 == 0 && num3 == 0, "" + num + Resources.StringTable.KM() + num2 + Resources.StringTable.aJJ() + num3 + Resources.StringTable.aJj() + (qh == CreateChart()) + Resources.StringTable.aJK() + CreateChart().Settings.Nesneler.Count + Resources.StringTable.aJk() + string.Join(Resources.StringTable.fn(), CreateChart().Settings.Nesneler.Select(GetObjectName)));
+            Report(Resources.StringTable.aJi(), countAfterView == 0 && countAfterWait == 0, "" + initialCount + Resources.StringTable.KM() + countAfterView + Resources.StringTable.aJJ() + countAfterWait + Resources.StringTable.aJj() + (qh == CreateChart()) + Resources.StringTable.aJK() + CreateChart().Settings.Nesneler.Count + Resources.StringTable.aJk() + string.Join(Resources.StringTable.fn(), CreateChart().Settings.Nesneler.Select(GetObjectName)));
             return Owner;
         }
 
@@ -254,10 +254,10 @@ public partial class MainForm : Form {
             CurrentForm = yy;
             yy.Show(Owner);
             Application.DoEvents();
-            var num4 = (double) yy.AngleBox.Value;
-            var num6 = chart.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
+            var dialogAngle = (double) yy.AngleBox.Value;
+            var chartAngle = chart.GetAngle(SecondLine.T1, SecondLine.P1, SecondLine.T2, SecondLine.P2);
             // The dialog's angle must match the chart's computed angle within 0.06.
-            Report(Resources.StringTable.aJl(), yy.AngleBox != null && yy.AngleBox.Enabled && Math.Abs(num4 - num6) < 0.06, num4.ToString(Resources.StringTable.Kb(), Culture) + Resources.StringTable.aIb() + num6.ToString(Resources.StringTable.hg(), Culture));
+            Report(Resources.StringTable.aJl(), yy.AngleBox != null && yy.AngleBox.Enabled && Math.Abs(dialogAngle - chartAngle) < 0.06, dialogAngle.ToString(Resources.StringTable.Kb(), Culture) + Resources.StringTable.aIb() + chartAngle.ToString(Resources.StringTable.hg(), Culture));
             // The dialog is left open and returned. RunDragCycleTest closes it with OK, so it must
             // run next, because it dereferences CurrentForm.
             yy.AngleBox.Value = 45;
@@ -336,21 +336,21 @@ public partial class MainForm : Form {
         {
             ChartUpdated(emf);
             var blw = emf.PlotArea();
-            var num = (int) Math.Round(emf.ValueToPixelY(n.P1));
-            var num2 = 0;
-            var num3 = 0;
+            var lineY = (int) Math.Round(emf.ValueToPixelY(n.P1));
+            var darkCount = 0;
+            var lightCount = 0;
             using (var bitmap = emf.CaptureBitmap()) {
                 for (var i = blw.Right + 3; i < emf.Width - 2; i++) {
                     for (var j = -5; j <= 5; j++) {
                         // Rows above or below the bitmap are skipped, so a line near the edge
                         // yields smaller counts.
-                        if (num + j >= 0 && num + j < bitmap.Height) {
-                            Color pixel = bitmap.GetPixel(i, num + j);
+                        if (lineY + j >= 0 && lineY + j < bitmap.Height) {
+                            Color pixel = bitmap.GetPixel(i, lineY + j);
                             if (pixel.R < 70 && pixel.G < 70 && pixel.B < 70) {
-                                num2++;
+                                darkCount++;
                             }
                             if (pixel.R > 230 && pixel.G > 230 && pixel.B > 230) {
-                                num3++;
+                                lightCount++;
                             }
                         }
                     }
@@ -358,7 +358,7 @@ public partial class MainForm : Form {
             }
             return new[]
                        {
-                           num2, num3
+                           darkCount, lightCount
                        };
         }
 
@@ -428,10 +428,10 @@ public partial class MainForm : Form {
             CurrentForm.Show(Owner);
             Application.DoEvents();
             var controls = FindControls(CurrentForm);
-            var num = controls.FirstOrDefault(ControlTagMatches);
+            var taggedControl = controls.FirstOrDefault(ControlTagMatches);
             var comboBox = FindControls(CurrentForm).OfType<ComboBox>().FirstOrDefault(ComboBoxTagMatches);
             var comboBox2 = FindControls(CurrentForm).OfType<ComboBox>().FirstOrDefault(ComboBoxTagMatchesAlt);
-            Report(Resources.StringTable.aJs(), num != null && num.Controls.Count == 3, Resources.StringTable.GetString18());
+            Report(Resources.StringTable.aJs(), taggedControl != null && taggedControl.Controls.Count == 3, Resources.StringTable.GetString18());
             // Both combo boxes must list the same 5 styles drawn above and be owner-drawn.
             Report(Resources.StringTable.aJT(), comboBox != null && comboBox.Items.Count == 5 && comboBox.DrawMode == DrawMode.OwnerDrawFixed && comboBox2 != null && comboBox2.Items.Count == 5 && comboBox2.DrawMode == DrawMode.OwnerDrawFixed, Resources.StringTable.GetString18());
             var textBox = FindControls(CurrentForm).OfType<TextBox>().FirstOrDefault(TextBoxTagMatches);

@@ -96,27 +96,27 @@ public partial class MainForm : Form
 			{
 				StepTimer.Stop();
 				StringBuilder stringBuilder = new StringBuilder();
-				int num = 0;
-				int num2 = 0;
+				int missingCount = 0;
+				int filledCount = 0;
 				foreach (KeyValuePair<string, ListViewItem> item in Owner.ListItemsByKey)
 				{
 					// Items with empty text in sub-item 6 are counted as missing. Only the first
 					// 10 are listed by key, but the header totals count all of them.
 					if (item.Value.SubItems[6].Text.Length == 0)
 					{
-						num++;
-						if (num <= 10)
+						missingCount++;
+						if (missingCount <= 10)
 						{
 							stringBuilder.AppendLine(StringTable.GetString4732() + item.Key);
 						}
 					}
 					else
 					{
-						num2++;
+						filledCount++;
 					}
 				}
-				stringBuilder.Insert(0, StringTable.GetString4733() + num2 + StringTable.GetString4734() + num + StringTable.GetString327());
-				SortableListView[] array = new SortableListView[11]
+				stringBuilder.Insert(0, StringTable.GetString4733() + filledCount + StringTable.GetString4734() + missingCount + StringTable.GetString327());
+				SortableListView[] listViews = new SortableListView[11]
 				{
 					Owner.PrimaryPane,
 					Owner.detailList,
@@ -130,18 +130,18 @@ public partial class MainForm : Form
 					Owner.ExpertsLogGrid,
 					Owner.JournalGrid
 				};
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < listViews.Length; i++)
 				{
-					SortableListView list = array[i];
-					int num3 = 0;
+					SortableListView list = listViews[i];
+					int totalColumnWidth = 0;
 					// The column widths are summed and compared with the client width. For
 					// example, columns of 200, 150 and 120 give 470, which is flagged against a
 					// 450-pixel client area.
 					foreach (ColumnHeader column in list.Columns)
 					{
-						num3 += column.Width;
+						totalColumnWidth += column.Width;
 					}
-					stringBuilder.AppendLine(string.Format(StringTable.GetString4735(), list.StateKey, list.AutoFit(), num3, list.ClientSize.Width, num3 > list.ClientSize.Width));
+					stringBuilder.AppendLine(string.Format(StringTable.GetString4735(), list.StateKey, list.AutoFit(), totalColumnWidth, list.ClientSize.Width, totalColumnWidth > list.ClientSize.Width));
 				}
 				// A failed report write is ignored, so the window still closes.
 				try
@@ -297,9 +297,9 @@ public partial class MainForm : Form
 			{
 				return false;
 			}
-			string text = ActiveWindow.StatusText;
-			bool passed = text.Contains(Translations.Translate(StringTable.GL()));
-			Logger(name, passed, text);
+			string statusText = ActiveWindow.StatusText;
+			bool passed = statusText.Contains(Translations.Translate(StringTable.GL()));
+			Logger(name, passed, statusText);
 			StatusReporter(name + StringTable.GetString4739());
 			ActiveWindow.Close();
 			ActiveWindow = null;
@@ -393,11 +393,11 @@ public partial class MainForm : Form
 
 		public bool SetTargetBand()
 		{
-			double num = Instrument.Bid;
+			double bidPrice = Instrument.Bid;
 			ActiveWindow = Owner.OpenOrderWindowForRow(SelectedRow, StringTable.nl());
 			// This sets a band 0.005 either side of Low, rounded to Instrument.Decimals with
 			// banker's rounding. For example, Low 1.2345 with 4 decimals gives 1.2295 and 1.2395.
-			ActiveWindow.Prefill(StringTable.nl(), 0.0, Math.Round(num - 0.005, Instrument.Decimals), Math.Round(num + 0.005, Instrument.Decimals), 0.0);
+			ActiveWindow.Prefill(StringTable.nl(), 0.0, Math.Round(bidPrice - 0.005, Instrument.Decimals), Math.Round(bidPrice + 0.005, Instrument.Decimals), 0.0);
 			StatusReporter(StringTable.GetString4747());
 			return true;
 		}
@@ -417,14 +417,14 @@ public partial class MainForm : Form
 		{
 			// The selected row is re-read by key because the earlier copy can be stale. The check
 			// waits until its GW value is above zero.
-			Dictionary<string, object> dictionary = GetPrimaryRows().FirstOrDefault((Dictionary<string, object> row) => JsonHelper.GetString(row, StringTable.Gs()) == JsonHelper.GetString(SelectedRow, StringTable.Gs()));
-			if (dictionary == null || JsonHelper.GetDouble(dictionary, StringTable.GW()) <= 0.0)
+			Dictionary<string, object> currentRow = GetPrimaryRows().FirstOrDefault((Dictionary<string, object> row) => JsonHelper.GetString(row, StringTable.Gs()) == JsonHelper.GetString(SelectedRow, StringTable.Gs()));
+			if (currentRow == null || JsonHelper.GetDouble(currentRow, StringTable.GW()) <= 0.0)
 			{
 				Owner.QueueBackgroundWork();
 				return false;
 			}
-			Logger(StringTable.GetString4749(), arg2: true, StringTable.GetString4750() + JsonHelper.GetDouble(dictionary, StringTable.GW()) + StringTable.GetString4751() + JsonHelper.GetDouble(dictionary, StringTable.Gw()));
-			SelectedRow = dictionary;
+			Logger(StringTable.GetString4749(), arg2: true, StringTable.GetString4750() + JsonHelper.GetDouble(currentRow, StringTable.GW()) + StringTable.GetString4751() + JsonHelper.GetDouble(currentRow, StringTable.Gw()));
+			SelectedRow = currentRow;
 			return true;
 		}
 
@@ -444,16 +444,16 @@ public partial class MainForm : Form
 
 		public bool SelectNextRow()
 		{
-			Dictionary<string, object> dictionary = (from row in GetPrimaryRows().Concat(GetSecondaryRows())
+			Dictionary<string, object> nextRow = (from row in GetPrimaryRows().Concat(GetSecondaryRows())
 				where !SeenKeys.Contains(JsonHelper.GetString(row, StringTable.Gs())) && JsonHelper.GetString(row, StringTable.dL()) == Instrument.DefaultName
 				select row).FirstOrDefault();
-			if (dictionary == null)
+			if (nextRow == null)
 			{
 				Owner.QueueBackgroundWork();
 				return false;
 			}
-			Logger(StringTable.GetString4754(), arg2: true, StringTable.JL() + JsonHelper.GetString(SelectedRow, StringTable.GT()) + StringTable.GetString4755() + JsonHelper.GetString(dictionary, StringTable.GT()) + StringTable.GetString4745() + JsonHelper.GetDouble(dictionary, StringTable.GetString353()));
-			SelectedRow = dictionary;
+			Logger(StringTable.GetString4754(), arg2: true, StringTable.JL() + JsonHelper.GetString(SelectedRow, StringTable.GT()) + StringTable.GetString4755() + JsonHelper.GetString(nextRow, StringTable.GT()) + StringTable.GetString4745() + JsonHelper.GetDouble(nextRow, StringTable.GetString353()));
+			SelectedRow = nextRow;
 			return true;
 		}
 
@@ -534,15 +534,15 @@ public partial class MainForm : Form
 		{
 			// The next row is an unseen row of this instrument whose price differs, compared
 			// exactly, from the current pending row.
-			Dictionary<string, object> dictionary = GetSecondaryRows().FirstOrDefault((Dictionary<string, object> row) => IsUnseenRow(row) && JsonHelper.GetDouble(row, StringTable.Gr()) != JsonHelper.GetDouble(PendingRow, StringTable.Gr()));
-			if (dictionary == null)
+			Dictionary<string, object> nextPendingRow = GetSecondaryRows().FirstOrDefault((Dictionary<string, object> row) => IsUnseenRow(row) && JsonHelper.GetDouble(row, StringTable.Gr()) != JsonHelper.GetDouble(PendingRow, StringTable.Gr()));
+			if (nextPendingRow == null)
 			{
 				Owner.QueueBackgroundWork();
 				return false;
 			}
-			Logger(StringTable.GetString4765(), arg2: true, string.Concat(JsonHelper.GetDouble(PendingRow, StringTable.Gr()), StringTable.KM(), JsonHelper.GetDouble(dictionary, StringTable.Gr())));
-			dictionary[StringTable.fG()] = true;
-			PendingRow = dictionary;
+			Logger(StringTable.GetString4765(), arg2: true, string.Concat(JsonHelper.GetDouble(PendingRow, StringTable.Gr()), StringTable.KM(), JsonHelper.GetDouble(nextPendingRow, StringTable.Gr())));
+			nextPendingRow[StringTable.fG()] = true;
+			PendingRow = nextPendingRow;
 			return true;
 		}
 
@@ -596,17 +596,17 @@ public partial class MainForm : Form
 			else
 			{
 				DeferredAction check = Checks[CheckIndex];
-				bool flag = false;
+				bool checkFinished = false;
 				try
 				{
-					flag = check.Condition();
+					checkFinished = check.Condition();
 				}
 				catch (Exception ex)
 				{
 					Logger(check.Label, arg2: false, StringTable.GetString4770() + ex.Message);
-					flag = true;
+					checkFinished = true;
 				}
-				if (flag)
+				if (checkFinished)
 				{
 					CheckIndex++;
 					CheckStart = DateTime.Now;
@@ -858,13 +858,13 @@ public partial class MainForm : Form
 		{
 			// This prefers an expert file whose name contains StringTable.aGe(), ignoring case,
 			// and otherwise takes the first one. If there are no files, no dialog is shown.
-			string text = ExpertCompiler.ListExpertFiles().FirstOrDefault((string file) => file.IndexOf(StringTable.aGe(), StringComparison.OrdinalIgnoreCase) >= 0) ?? ExpertCompiler.ListExpertFiles().FirstOrDefault();
-			ScriptRecord record = ((text != null) ? Owner.LoadExpertFile(text, false, false) : null);
+			string expertFile = ExpertCompiler.ListExpertFiles().FirstOrDefault((string file) => file.IndexOf(StringTable.aGe(), StringComparison.OrdinalIgnoreCase) >= 0) ?? ExpertCompiler.ListExpertFiles().FirstOrDefault();
+			ScriptRecord record = ((expertFile != null) ? Owner.LoadExpertFile(expertFile, false, false) : null);
 			if (record != null)
 			{
 				SettingsDialog dialog = new SettingsDialog(new UzmanAyar
 				{
-					Dosya = text
+					Dosya = expertFile
 				}, record.Definition, Chart.GetTitle());
 				try
 				{
