@@ -15,8 +15,8 @@ namespace Charting
         {
             if (e.KeyCode == Keys.Return && NavTree.SelectedNode != null)
             {
-                var cw = NavTree.SelectedNode.Tag as String;
-                if (cw != null)
+                var nodeTag = NavTree.SelectedNode.Tag as String;
+                if (nodeTag != null)
                 {
                     // This is only reached for nodes whose Tag is a string; other nodes let Return
                     // through untouched.
@@ -25,7 +25,7 @@ namespace Charting
                     // two characters are dropped before the value is passed on, and the prefix
                     // check decides the second argument. SuppressKeyPress keeps Return from going
                     // on to the tree as a key press.
-                    this.OpenEditor(cw.Substring(2), cw.StartsWith(Resources.StringTable.EB()));
+                    this.OpenEditor(nodeTag.Substring(2), nodeTag.StartsWith(Resources.StringTable.EB()));
                 }
             }
         }
@@ -35,48 +35,48 @@ namespace Charting
             this.RefreshFileTree();
         }
 
-        private ToolStripMenuItem CreateObjectToolMenuItem(String cu)
+        private ToolStripMenuItem CreateObjectToolMenuItem(String objectType)
         {
             // Each item's lambda captures its own object type.
-            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.ChartObjectTypes.Translate(cu)), null, (_cu, _cv) => this.SetDrawingMode(cu));
+            return new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.ChartObjectTypes.Translate(objectType)), null, (_cu, _cv) => this.SetDrawingMode(objectType));
         }
 
-        private void ApplyItemToTab(ChartPanel chart, String cv, String cw)
+        private void ApplyItemToTab(ChartPanel chart, String symbolName, String timeframe)
         {
-            global::App.Instrument cx;
+            global::App.Instrument instrument;
             lock (itemCatalog.SyncRoot)
             {
                 // The lookup runs under the catalog's SyncRoot, like every other read of
                 // SortedInstruments here. An exact Name match in the sorted list wins, and only when
                 // there is none does it fall back to itemCatalog.Find.
-                cx = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Name == cv) ?? itemCatalog.Find(cv);
+                instrument = itemCatalog.SortedInstruments.FirstOrDefault(gss => gss.Name == symbolName) ?? itemCatalog.Find(symbolName);
             }
             // An unknown symbol shows a message and leaves the chart as it was.
-            if (cx == null)
+            if (instrument == null)
             {
-                this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + cv + Resources.StringTable.GJ(), Resources.StringTable.dw());
+                this.AddLogEntry(global::App.Translations.Translate(Resources.StringTable.GI()), Resources.StringTable.Ny() + symbolName + Resources.StringTable.GJ(), Resources.StringTable.dw());
                 return;
             }
             // The symbol counts as changed when the chart has no formatter yet or its DefaultName
             // differs. The timeframe counts as changed only when a non-empty value different from
             // the current Tf is given, so a null or empty timeframe means keep the current one.
-            var cz = chart.Instrument == null || chart.Instrument.DefaultName != cx.DefaultName;
-            var da = !String.IsNullOrEmpty(cw) && cw != chart.Settings.Tf;
-            if (cz)
+            var symbolChanged = chart.Instrument == null || chart.Instrument.DefaultName != instrument.DefaultName;
+            var timeframeChanged = !String.IsNullOrEmpty(timeframe) && timeframe != chart.Settings.Tf;
+            if (symbolChanged)
             {
-                chart.Instrument = cx;
-                chart.Settings.Kod = cx.DefaultName;
-                double db;
-                // A stored zoom is applied only when settings hold a value for this instrument's
-                // DefaultName; otherwise the chart keeps its present zoom.
-                if (settings.SonLot.TryGetValue(cx.DefaultName, out db)) chart.SetVolume(db);
+                chart.Instrument = instrument;
+                chart.Settings.Kod = instrument.DefaultName;
+                double lastLot;
+                // A stored lot is applied only when settings hold a value for this instrument's
+                // DefaultName; otherwise the chart keeps its present trade volume.
+                if (settings.SonLot.TryGetValue(instrument.DefaultName, out lastLot)) chart.SetVolume(lastLot);
             }
-            if (cz || da)
+            if (symbolChanged || timeframeChanged)
             {
                 // A symbol change alone still goes through ChangeChartTimeframe, with the current
                 // Tf, so both kinds of change share one path. The layout is saved and the chart
                 // repainted only when something actually changed.
-                this.ChangeChartTimeframe(chart, da ? cw : chart.Settings.Tf);
+                this.ChangeChartTimeframe(chart, timeframeChanged ? timeframe : chart.Settings.Tf);
                 SaveChartLayout();
                 chart.Invalidate();
             }
@@ -88,19 +88,19 @@ namespace Charting
             statusLabel.Text = global::App.Translations.Translate(Resources.StringTable.GetString313());
         }
 
-        private void ApplyObjectSettings(ChartPanel chart, ZalvaRa.Terminal.NesneAyar cv)
+        private void ApplyObjectSettings(ChartPanel chart, ZalvaRa.Terminal.NesneAyar objectSettings)
         {
-            this.OpenObjectSettings(chart, cv);
+            this.OpenObjectSettings(chart, objectSettings);
         }
 
-        private void ApplyIndicatorSettings(ChartPanel chart, ZalvaRa.Terminal.GostergeAyar cv)
+        private void ApplyIndicatorSettings(ChartPanel chart, ZalvaRa.Terminal.GostergeAyar indicatorSettings)
         {
-            this.OpenDisplaySettings(chart, cv);
+            this.OpenDisplaySettings(chart, indicatorSettings);
         }
 
-        private void ProcessTypedCharacter(ChartPanel chart, char cv)
+        private void ProcessTypedCharacter(ChartPanel chart, char typedChar)
         {
-            this.BeginPlacement(chart, cv);
+            this.BeginPlacement(chart, typedChar);
         }
 
         private ChartPanel GetActiveTab()
@@ -108,20 +108,20 @@ namespace Charting
             return chartHost2.ActiveDocument;
         }
         
-        private static ZalvaRa.Terminal.GostergeAyar CreateIndicator(String cu, int cv, string cw)
+        private static ZalvaRa.Terminal.GostergeAyar CreateIndicator(String indicatorType, int period, string method)
         {
-            var cx = global::Charting.IndicatorCatalog.CreateSettings(cu);
-            cx.Periyot = cv;
-            if (cw != null) cx.Yontem = cw;
-            return cx;
+            var indicatorSettings = global::Charting.IndicatorCatalog.CreateSettings(indicatorType);
+            indicatorSettings.Periyot = period;
+            if (method != null) indicatorSettings.Yontem = method;
+            return indicatorSettings;
         }
 
-        private void SetDefaultObjectTemplate(ZalvaRa.Terminal.NesneAyar cu)
+        private void SetDefaultObjectTemplate(ZalvaRa.Terminal.NesneAyar template)
         {
             // The template is stored both in settings and in the static FiboSablon, then
             // persisted.
-            settings.FiboVarsayilan = cu;
-            ZalvaRa.Terminal.NesneAyar.FiboSablon = cu;
+            settings.FiboVarsayilan = template;
+            ZalvaRa.Terminal.NesneAyar.FiboSablon = template;
             settings.Save();
         }
 
@@ -142,19 +142,19 @@ namespace Charting
             this.UpdateStatusLabels(chart, -1);
         }
 
-        private void StoreChartLayout(String cu)
+        private void StoreChartLayout(String chartLayout)
         {
-            settings.GrafikDuzen = cu;
+            settings.GrafikDuzen = chartLayout;
         }
 
-        private void BindToolbarButton(string cu, Action cv)
+        private void BindToolbarButton(string buttonKey, Action action)
         {
-            ToolStripButton cw;
+            ToolStripButton button;
             // An unknown key is ignored and the button is left as it is. Each call adds one more
             // Click handler, so binding the same key twice runs the action twice per click.
-            if (!ButtonsByKey.TryGetValue(cu, out cw)) return;
-            cw.Enabled = true;
-            cw.Click += (cx, cy) => cv();
+            if (!ButtonsByKey.TryGetValue(buttonKey, out button)) return;
+            button.Enabled = true;
+            button.Click += (cx, cy) => action();
         }
 
         private void RunPrimaryCommand()
@@ -179,14 +179,14 @@ namespace Charting
 
         private void ZoomInFromToolbar()
         {
-            var cu = chartHost2.ActiveDocument;
-            if (cu != null) cu.ChangeScale(+1);
+            var activeChart = chartHost2.ActiveDocument;
+            if (activeChart != null) activeChart.ChangeScale(+1);
         }
 
         private void ZoomOutFromToolbar()
         {
-            var cu = chartHost2.ActiveDocument;
-            if (cu != null) cu.ChangeScale(-1);
+            var activeChart = chartHost2.ActiveDocument;
+            if (activeChart != null) activeChart.ChangeScale(-1);
         }
 
         private void TileWindows()
@@ -208,11 +208,11 @@ namespace Charting
 
         private void ClearSelection()
         {
-            var cu = chartHost2.ActiveDocument;
-            if (cu != null)
+            var activeChart = chartHost2.ActiveDocument;
+            if (activeChart != null)
             {
-                cu.CrosshairMode = false;
-                cu.Invalidate();
+                activeChart.CrosshairMode = false;
+                activeChart.Invalidate();
             }
             // The drawing mode is cleared even when there is no active chart.
             this.SetDrawingMode(null);
@@ -220,31 +220,31 @@ namespace Charting
 
         private void ToggleCrosshair()
         {
-            var cu = chartHost2.ActiveDocument;
-            if (cu != null)
+            var activeChart = chartHost2.ActiveDocument;
+            if (activeChart != null)
             {
                 // Focus goes back to the chart so keyboard input reaches it after a toolbar or
                 // menu click.
-                cu.CrosshairMode = !cu.CrosshairMode;
-                cu.Invalidate();
-                cu.Focus();
+                activeChart.CrosshairMode = !activeChart.CrosshairMode;
+                activeChart.Invalidate();
+                activeChart.Focus();
             }
             RefreshMenuState();
         }
 
-        private ToolStripMenuItem AddMenuItem(String cu, String cv, Action cw)
+        private ToolStripMenuItem AddMenuItem(String menuText, String shortcutText, Action action)
         {
             // Every item built here is also collected in MenuItems.
-            var cx = CreateMenuItemWithShortcutText(cu, cv, (gst, gsu) => cw());
-            MenuItems.Add(cx);
-            return cx;
+            var menuItem = CreateMenuItemWithShortcutText(menuText, shortcutText, (gst, gsu) => action());
+            MenuItems.Add(menuItem);
+            return menuItem;
         }
 
-        private ToolStripMenuItem AddShortcutMenuItem(String cu, Keys cv, Action cw)
+        private ToolStripMenuItem AddShortcutMenuItem(String menuText, Keys shortcut, Action action)
         {
-            var cx = CreateMenuItem(cu, cv, (gst, gsu) => cw());
-            MenuItems.Add(cx);
-            return cx;
+            var menuItem = CreateMenuItem(menuText, shortcut, (gst, gsu) => action());
+            MenuItems.Add(menuItem);
+            return menuItem;
         }
 
         private void RunPrimaryMenuCommand()
@@ -314,29 +314,29 @@ namespace Charting
 
         private void DeleteSelectedObject()
         {
-            var cu = chartHost2.ActiveDocument;
-            if (cu != null && cu.SelectedObject != null) cu.RemoveObject(cu.SelectedObject);
+            var activeChart = chartHost2.ActiveDocument;
+            if (activeChart != null && activeChart.SelectedObject != null) activeChart.RemoveObject(activeChart.SelectedObject);
         }
 
         private void DeleteAllKnownObjects()
         {
-            var cv = chartHost2.ActiveDocument;
-            this.RemoveObjectsWhere(cv, gse => global::Charting.ChartObjectTypes.AllTypes.Contains(gse.Tur));
+            var activeChart = chartHost2.ActiveDocument;
+            this.RemoveObjectsWhere(activeChart, gse => global::Charting.ChartObjectTypes.AllTypes.Contains(gse.Tur));
         }
 
         private void DeleteAllObjects()
         {
-            var cv = chartHost2.ActiveDocument;
-            this.RemoveObjectsWhere(cv, gse => true);
+            var activeChart = chartHost2.ActiveDocument;
+            this.RemoveObjectsWhere(activeChart, gse => true);
         }
 
         private void ClearActiveSelection()
         {
-            var cu = chartHost2.ActiveDocument;
-            if (cu != null)
+            var activeChart = chartHost2.ActiveDocument;
+            if (activeChart != null)
             {
-                cu.SelectedObject = null;
-                cu.Invalidate();
+                activeChart.SelectedObject = null;
+                activeChart.Invalidate();
             }
         }
 
@@ -373,12 +373,12 @@ namespace Charting
             this.ShowChartSettings(chartHost2.ActiveDocument);
         }
         
-        private ToolStripMenuItem CreateTimeframeMenuItem(string cu)
+        private ToolStripMenuItem CreateTimeframeMenuItem(string periodCode)
         {
             // The Tag keeps the raw period code, while the item shows its translated label.
-            var cv = new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TimeFrames.FormatPeriodLabel(cu))) { Tag = cu };
-            cv.Click += (cw, cx) => this.SetActiveTimeframe(cu);
-            return cv;
+            var menuItem = new ToolStripMenuItem(global::App.Translations.Translate(global::Charting.TimeFrames.FormatPeriodLabel(periodCode))) { Tag = periodCode };
+            menuItem.Click += (cw, cx) => this.SetActiveTimeframe(periodCode);
+            return menuItem;
         }
 
         private void OnTileWindowsClick(object sender, EventArgs e)
@@ -418,28 +418,28 @@ namespace Charting
             this.ConfigureExpert(chart);
         }
 
-        private void OnHoverIndexChanged(ChartPanel chart, int cv)
+        private void OnHoverIndexChanged(ChartPanel chart, int hoverIndex)
         {
             // The details panel is refreshed only when it is visible and the event comes from the
             // active chart. selectedIndex always tracks the active chart only, and events from
             // other charts are dropped.
-            if (this.infoPanel.Visible && chart == chartHost2.ActiveDocument) this.infoPanel.ShowDetails(chart, cv);
+            if (this.infoPanel.Visible && chart == chartHost2.ActiveDocument) this.infoPanel.ShowDetails(chart, hoverIndex);
             if (chart == chartHost2.ActiveDocument)
             {
-                this.selectedIndex = cv;
-                this.UpdateStatusLabels(chart, cv);
+                this.selectedIndex = hoverIndex;
+                this.UpdateStatusLabels(chart, hoverIndex);
             }
         }
 
-        private void SyncPanelPosition(ChartPanel chart, Point cv)
+        private void SyncPanelPosition(ChartPanel chart, Point location)
         {
-            settings.IslemPaneliX = cv.X;
-            settings.IslemPaneliY = cv.Y;
+            settings.IslemPaneliX = location.X;
+            settings.IslemPaneliY = location.Y;
             settings.Save();
             // The position is persisted before it is sent out. The chart it came from is skipped
             // because it is already at that point.
-            foreach (ChartPanel cw in chartHost2.Charts)
-                if (cw != chart) cw.SetPanelLocation(cv);
+            foreach (ChartPanel otherChart in chartHost2.Charts)
+                if (otherChart != chart) otherChart.SetPanelLocation(location);
         }
 
         private void OnTabActivated(ChartPanel chart)
@@ -447,19 +447,19 @@ namespace Charting
             this.RefreshMenuState();
         }
 
-        private static string GetStatusText(ToolStripStatusLabel cu)
+        private static string GetStatusText(ToolStripStatusLabel label)
         {
-            return cu.Text;
+            return label.Text;
         }
 
-        private void SetStatusTextAsync(String cu)
+        private void SetStatusTextAsync(String message)
         {
             // The label is set on the UI thread. Update repaints the strip at once, so the text
             // shows even if the UI thread stays busy right after. The parent is null while the
             // label sits on no strip, so that repaint is skipped then.
             global::App.UiDispatch.BeginInvokeSafe(this, () =>
             {
-                statusLabel.Text = cu;
+                statusLabel.Text = message;
                 if (statusLabel.GetCurrentParent() != null) statusLabel.GetCurrentParent().Update();
             });
         }
@@ -474,35 +474,35 @@ namespace Charting
         /// comes first in the result, and children come out in reverse order of their Controls
         /// collection because the stack pops the last one pushed.
         /// </summary>
-        private static IEnumerable<Control> GetAllControls(Form cu)
+        private static IEnumerable<Control> GetAllControls(Form form)
         {
-            var cv = new List<Control>();
-            var cw = new Stack<Control>();
-            cw.Push(cu);
-            while (cw.Count > 0)
+            var allControls = new List<Control>();
+            var stack = new Stack<Control>();
+            stack.Push(form);
+            while (stack.Count > 0)
             {
-                var cx = cw.Pop();
-                cv.Add(cx);
-                foreach (Control cy in cx.Controls)
+                var control = stack.Pop();
+                allControls.Add(control);
+                foreach (Control child in control.Controls)
                 {
-                    cw.Push(cy);
+                    stack.Push(child);
                 }
             }
-            return cv;
+            return allControls;
         }
 
         private String BuildWorkspaceSnapshot()
         {
-            var cu = new StringBuilder();
+            var builder = new StringBuilder();
             // The header gives the chart count, the active chart (or a fixed placeholder when
             // there is none) and the layout. Each open chart then adds one line with its type,
             // scheme, background colour, scale, indicators and objects.
-            cu.Append(Resources.StringTable.na() + chartHost2.Charts.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.GetTitle() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
-            foreach (ChartPanel cv in chartHost2.Charts)
+            builder.Append(Resources.StringTable.na() + chartHost2.Charts.Count + Resources.StringTable.nB() + (chartHost2.ActiveDocument != null ? chartHost2.ActiveDocument.GetTitle() : Resources.StringTable.GetString239()) + Resources.StringTable.nb() + chartHost2.CurrentLayout + Resources.StringTable.GetString327());
+            foreach (ChartPanel chart in chartHost2.Charts)
             {
-                cu.Append(Resources.StringTable.fj() + cv.GetTitle() + Resources.StringTable.nC() + cv.Settings.Tur + Resources.StringTable.nc() + cv.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(cv.Settings.Renk.Zemin) + Resources.StringTable.nd() + cv.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), cv.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), cv.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
+                builder.Append(Resources.StringTable.fj() + chart.GetTitle() + Resources.StringTable.nC() + chart.Settings.Tur + Resources.StringTable.nc() + chart.Settings.Sema + Resources.StringTable.nD() + global::Charting.ColorPickerControl.ColorName(chart.Settings.Renk.Zemin) + Resources.StringTable.nd() + chart.Settings.Olcek + Resources.StringTable.nE() + string.Join(Resources.StringTable.fn(), chart.Settings.Gostergeler.Select(gsf => GetIndicatorText(gsf)).ToArray()) + Resources.StringTable.ne() + string.Join(Resources.StringTable.fn(), chart.Settings.Nesneler.Select(gsg => GetObjectDisplayName(gsg)).ToArray()) + Resources.StringTable.nF());
             }
-            return cu.ToString();
+            return builder.ToString();
         }
 
         private Form RemoveActiveAndSavedCharts()
@@ -520,14 +520,14 @@ namespace Charting
                 // Any exception from the request, the JSON conversion or the per-entry text is
                 // returned as a message string, so the caller always gets text and never an
                 // exception.
-                var cu = global::App.JsonHelper.AsDictionary(session.apiClient.Get(Resources.StringTable.nG()));
+                var response = global::App.JsonHelper.AsDictionary(session.apiClient.Get(Resources.StringTable.nG()));
                 // Only entries whose text passes HasStartPrefix are kept, joined with one
                 // separator.
-                return string.Join(Resources.StringTable.GetString333(), global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(cu, Resources.StringTable.ng())).Select(cv => GetObjectText(cv)).Where(cw => HasStartPrefix(cw)).ToArray());
+                return string.Join(Resources.StringTable.GetString333(), global::App.JsonHelper.AsArray(global::App.JsonHelper.GetValue(response, Resources.StringTable.ng())).Select(cv => GetObjectText(cv)).Where(cw => HasStartPrefix(cw)).ToArray());
             }
-            catch (Exception cx)
+            catch (Exception ex)
             {
-                return Resources.StringTable.nH() + cx.Message;
+                return Resources.StringTable.nH() + ex.Message;
             }
         }
 
@@ -551,50 +551,50 @@ namespace Charting
 
         private Form PrepareChartForLogStep()
         {
-            var cu = chartHost2.ActiveDocument;
+            var activeChart = chartHost2.ActiveDocument;
             this.ApplyChartStyle(Resources.StringTable.GetString259());
             this.SetActiveTimeframe(Resources.StringTable.fb());
             // Log is set after the style and timeframe calls, and the chart is repainted last.
-            if (cu != null)
+            if (activeChart != null)
             {
-                cu.Settings.Log = true;
-                cu.Invalidate();
+                activeChart.Settings.Log = true;
+                activeChart.Invalidate();
             }
             return this;
         }
 
-        private static string GetIndicatorText(ZalvaRa.Terminal.GostergeAyar cu)
+        private static string GetIndicatorText(ZalvaRa.Terminal.GostergeAyar indicatorSettings)
         {
-            return global::Charting.IndicatorCatalog.BuildLabel(cu);
+            return global::Charting.IndicatorCatalog.BuildLabel(indicatorSettings);
         }
 
-        private static string GetObjectDisplayName(ZalvaRa.Terminal.NesneAyar cu)
+        private static string GetObjectDisplayName(ZalvaRa.Terminal.NesneAyar objectSettings)
         {
             // For one specific object type, the label and the length of FiboKullan are added.
             // Every other type gets a fixed suffix.
-            return cu.Tur + (cu.Tur == Resources.StringTable.GetString129() ? Resources.StringTable.ni() + cu.FiboEtiket + Resources.StringTable.nJ() + cu.FiboKullan.Length : Resources.StringTable.GetString18());
+            return objectSettings.Tur + (objectSettings.Tur == Resources.StringTable.GetString129() ? Resources.StringTable.ni() + objectSettings.FiboEtiket + Resources.StringTable.nJ() + objectSettings.FiboKullan.Length : Resources.StringTable.GetString18());
         }
 
-        private static string GetObjectText(object cu)
+        private static string GetObjectText(object entry)
         {
-            return global::App.JsonHelper.GetString(global::App.JsonHelper.AsDictionary(cu), Resources.StringTable.nj());
+            return global::App.JsonHelper.GetString(global::App.JsonHelper.AsDictionary(entry), Resources.StringTable.nj());
         }
 
-        private static bool HasStartPrefix(string cu)
+        private static bool HasStartPrefix(string entryText)
         {
-            return cu.StartsWith(Resources.StringTable.nK());
+            return entryText.StartsWith(Resources.StringTable.nK());
         }
 
         /// <summary>
         /// Any failure is swallowed, and LatestSnapshot then keeps its previous value. The new
         /// value is only stored under cacheLock.
         /// </summary>
-        private void CacheSnapshot(object cu)
+        private void CacheSnapshot(object state)
         {
             try
             {
-                var cv = session.GetStatusWithRetry();
-                lock (cacheLock) LatestSnapshot = cv;
+                var snapshot = session.GetStatusWithRetry();
+                lock (cacheLock) LatestSnapshot = snapshot;
             }
             catch
             {
@@ -603,80 +603,80 @@ namespace Charting
 
         private void OnLoadSelectedSymbol(object sender, EventArgs e)
         {
-            var cw = this.GetSelectedWatchData();
+            var watchData = this.GetSelectedWatchData();
             // With no watch row selected, OpenChartWindow still runs, with a null instrument.
-            OpenOrderWindow(cw != null ? this.itemCatalog.Find(global::App.JsonHelper.GetString(cw, Resources.StringTable.dL())) : null, null);
+            OpenOrderWindow(watchData != null ? this.itemCatalog.Find(global::App.JsonHelper.GetString(watchData, Resources.StringTable.dL())) : null, null);
         }
 
         private void OnSymbolActivated(object sender, EventArgs e)
         {
-            var cw = this.GetSelectedWatchData();
-            if (cw == null) return;
+            var watchData = this.GetSelectedWatchData();
+            if (watchData == null) return;
             // The pending-order flag takes priority. Without it, the TekTik setting sends the entry details
             // directly instead of opening a chart.
-            if (global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584())) this.OpenOrderWindowForRow(cw, Resources.StringTable.GetString1425());
-            else if (settings.TekTik) this.SendEntryDetails(cw);
-            else this.OpenOrderWindowForRow(cw, Resources.StringTable.GetString1426());
+            if (global::App.JsonHelper.GetBool(watchData, Resources.StringTable.GetString584())) this.OpenOrderWindowForRow(watchData, Resources.StringTable.GetString1425());
+            else if (settings.TekTik) this.SendEntryDetails(watchData);
+            else this.OpenOrderWindowForRow(watchData, Resources.StringTable.GetString1426());
         }
 
         private void OnUpdateStatusFlag(object sender, EventArgs e)
         {
-            var cw = this.GetSelectedWatchData();
-            if (cw != null) this.OpenOrderWindowForRow(cw, global::App.JsonHelper.GetBool(cw, Resources.StringTable.GetString584()) ? Resources.StringTable.GetString1428() : Resources.StringTable.GetString1427());
+            var watchData = this.GetSelectedWatchData();
+            if (watchData != null) this.OpenOrderWindowForRow(watchData, global::App.JsonHelper.GetBool(watchData, Resources.StringTable.GetString584()) ? Resources.StringTable.GetString1428() : Resources.StringTable.GetString1427());
         }
 
-        private ToolStripMenuItem CreateTaggedMenuItem(String cu, String cv, String cw)
+        private ToolStripMenuItem CreateTaggedMenuItem(String menuText, String cv, String cw)
         {
-            var cx = CreateMenuItem(cu, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
+            var menuItem = CreateMenuItem(menuText, Keys.None, (cy, cz) => this.SendEntryDetails(new Dictionary<string, object>
             {
                 { Resources.StringTable.Gs(), cv },
                 { Resources.StringTable.JO(), cw }
             }));
-            cx.Tag = true;
-            return cx;
+            menuItem.Tag = true;
+            return menuItem;
         }
 
-        private ToolStripMenuItem CreateFilteredMenuItem(String cu, Func<String, bool> cv)
+        private ToolStripMenuItem CreateFilteredMenuItem(String menuText, Func<String, bool> nameFilter)
         {
             // The item's own text is the caption of the bulk action over the records whose name
             // passes the filter.
-            var cw = CreateMenuItem(cu, Keys.None, (cx, cy) => this.ProcessFilteredRecords(cu, cv));
-            cw.Tag = true;
-            return cw;
+            var menuItem = CreateMenuItem(menuText, Keys.None, (cx, cy) => this.ProcessFilteredRecords(menuText, nameFilter));
+            menuItem.Tag = true;
+            return menuItem;
         }
 
-        private static bool AcceptAllText(String cu)
+        private static bool AcceptAllText(String recordName)
         {
             return true;
         }
 
-        private static bool MatchesSearchTerm(String cu)
+        private static bool MatchesSearchTerm(String recordName)
         {
             // This is a case-insensitive substring test, and names carrying the CaseConverter
             // marker are always rejected.
-            return cu.IndexOf(Resources.StringTable.lN(), StringComparison.OrdinalIgnoreCase) >= 0 && !global::Charting.CaseConverter.ContainsMarker(cu);
+            return recordName.IndexOf(Resources.StringTable.lN(), StringComparison.OrdinalIgnoreCase) >= 0 && !global::Charting.CaseConverter.ContainsMarker(recordName);
         }
 
-        private static bool MatchesAltTerm(string cu)
+        private static bool MatchesAltTerm(string recordName)
         {
-            return cu.IndexOf(Resources.StringTable.nm(), StringComparison.OrdinalIgnoreCase) >= 0 && !global::Charting.CaseConverter.ContainsMarker(cu);
+            return recordName.IndexOf(Resources.StringTable.nm(), StringComparison.OrdinalIgnoreCase) >= 0 && !global::Charting.CaseConverter.ContainsMarker(recordName);
         }
 
         /// <summary>
         /// This is the exact opposite of the marker test in the two matchers above.
         /// </summary>
-        private static bool IsExcludedText(string cu)
+        private static bool IsExcludedText(string recordName)
         {
-            return global::Charting.CaseConverter.ContainsMarker(cu);
+            return global::Charting.CaseConverter.ContainsMarker(recordName);
         }
 
         private void OnSelectItemAtIndex(object sender, EventArgs e)
         {
-            var cw = this.GetSelectedWatchData();
+            var watchData = this.GetSelectedWatchData();
             // Rows flagged with fG are skipped. A prompt result of zero or less sends nothing.
-            if (cw == null || global::App.JsonHelper.GetBool(cw, Resources.StringTable.fG())) return;
-            var cx = PromptRowLimit();
-            if (cx > 0) this.SendRowLimitRequest(cx);
+            if (watchData == null || global::App.JsonHelper.GetBool(watchData, Resources.StringTable.fG())) return;
+            var rowLimit = PromptRowLimit();
+            if (rowLimit > 0) this.SendRowLimitRequest(rowLimit);
         }
 
         private void OnToggleTekTik(object sender, EventArgs e)
@@ -689,30 +689,30 @@ namespace Charting
             this.ShowHistory();
         }
 
-        private static String GetSymbolName(Dictionary<string, object> cu)
+        private static String GetSymbolName(Dictionary<string, object> record)
         {
-            return global::App.JsonHelper.GetString(cu, Resources.StringTable.Gs());
+            return global::App.JsonHelper.GetString(record, Resources.StringTable.Gs());
         }
 
         private static void OnFormatListItem(object sender, ListControlConvertEventArgs e)
         {
-            var cw = e.ListItem as global::App.Instrument;
-            if (cw != null) e.Value = cw.Name;
+            var instrument = e.ListItem as global::App.Instrument;
+            if (instrument != null) e.Value = instrument.Name;
         }
 
-        private static Dictionary<string, object> GetItemDictionary(ListViewItem cu)
+        private static Dictionary<string, object> GetItemDictionary(ListViewItem row)
         {
-            return cu.Tag as Dictionary<string, object>;
+            return row.Tag as Dictionary<string, object>;
         }
 
-        private static bool HasValue(Dictionary<string, object> cu)
+        private static bool HasValue(Dictionary<string, object> record)
         {
-            return cu != null;
+            return record != null;
         }
 
-        private static String GetDisplayText(Dictionary<string, object> cu)
+        private static String GetDisplayText(Dictionary<string, object> record)
         {
-            return global::App.JsonHelper.GetString(cu, Resources.StringTable.Gs());
+            return global::App.JsonHelper.GetString(record, Resources.StringTable.Gs());
         }
 
         private static void PlayAlertSound(object sender, EventArgs e)
@@ -727,41 +727,41 @@ namespace Charting
             }
         }
 
-        private static TextBox CreateInputBox(int cu)
+        private static TextBox CreateInputBox(int top)
         {
             // Every input box gets the same x position and width; only the vertical position
             // varies.
-            return new TextBox { Location = new Point(190, cu), Width = 260 };
+            return new TextBox { Location = new Point(190, top), Width = 260 };
         }
 
-        private global::App.Instrument FindInstrumentByName(String cu)
+        private global::App.Instrument FindInstrumentByName(String symbolName)
         {
             lock (itemCatalog.SyncRoot)
             {
                 // Unlike ApplyItemToTab, there is no fallback to Find here: null comes back unless
                 // Name matches exactly.
-                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Name == cu);
+                return itemCatalog.SortedInstruments.FirstOrDefault(gwg => gwg.Name == symbolName);
             }
         }
 
         private void OnSelectedItemChanged(object sender, EventArgs e)
         {
-            var cw = this.GetSelectedSymbol();
-            if (cw != null)
+            var instrument = this.GetSelectedSymbol();
+            if (instrument != null)
             {
                 // The selected name goes into settings but is not saved here. The details and
                 // quote view are refreshed after it is set.
-                this.settings.MwSecili = cw.DefaultName;
+                this.settings.MwSecili = instrument.DefaultName;
                 this.ShowDetails();
-                this.InfoView.SelectedQuote = cw;
+                this.InfoView.SelectedQuote = instrument;
                 InfoView.Invalidate();
             }
         }
 
         private void OnItemDoubleClick(object sender, EventArgs e)
         {
-            var cw = this.GetSelectedSymbol();
-            if (cw != null) this.OpenOrderWindow(cw, null);
+            var instrument = this.GetSelectedSymbol();
+            if (instrument != null) this.OpenOrderWindow(instrument, null);
         }
 
         private void OnDeleteKeyPressed(object sender, KeyEventArgs e)

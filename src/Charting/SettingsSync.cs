@@ -66,10 +66,10 @@ namespace Charting
 
         private static string FindCategory(string folder)
         {
-            foreach (string[] array in folderMap)
+            foreach (string[] mapping in folderMap)
             {
-                if (array[0] == folder)
-                    return array[1];
+                if (mapping[0] == folder)
+                    return mapping[1];
             }
             return null;
         }
@@ -88,10 +88,10 @@ namespace Charting
         public static string BuildFileName(string category, string name)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            string text = (name ?? StringTable.GetString18()).ToLowerInvariant();
-            for (int i = 0; i < text.Length; i++)
+            string lowerName = (name ?? StringTable.GetString18()).ToLowerInvariant();
+            for (int i = 0; i < lowerName.Length; i++)
             {
-                char c = text[i];
+                char c = lowerName[i];
                 switch (c)
                 {
                 case 'ı':
@@ -115,16 +115,16 @@ namespace Charting
                 }
                 stringBuilder.Append((c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '.' || c == '_' || c == '-' ? c : '-');
             }
-            string text2 = stringBuilder.ToString();
-            string str = StringTable.GetString1424() + category + StringTable.GetString239();
+            string cleanName = stringBuilder.ToString();
+            string prefix = StringTable.GetString1424() + category + StringTable.GetString239();
             // The readable part is cut so that prefix, category, separator and name part stay
             // within 64 characters, with 9 set aside for the hash suffix. With a 20-character
             // prefix the name keeps at most 35 characters.
-            if (text2.Length > 64 - str.Length - 9)
-                text2 = text2.Substring(0, 64 - str.Length - 9);
+            if (cleanName.Length > 64 - prefix.Length - 9)
+                cleanName = cleanName.Substring(0, 64 - prefix.Length - 9);
             // The hash is taken from the original name, so two names that become the same after
             // cleaning or cutting still give different keys.
-            return str + text2 + StringTable.GetString1943() + HashName(name ?? StringTable.GetString18());
+            return prefix + cleanName + StringTable.GetString1943() + HashName(name ?? StringTable.GetString18());
         }
 
         /// <summary>
@@ -133,13 +133,13 @@ namespace Charting
         /// </summary>
         private static string HashName(string value)
         {
-            uint num = 2166136261u;
+            uint hash = 2166136261u;
             foreach (char c in value)
             {
-                num ^= c;
-                num *= 16777619u;
+                hash ^= c;
+                hash *= 16777619u;
             }
-            return num.ToString(StringTable.GetString1944());
+            return hash.ToString(StringTable.GetString1944());
         }
 
         private static string LocalPath(string folder, string name)
@@ -213,32 +213,32 @@ namespace Charting
             string path = LocalPath(folder, name);
             if (!File.Exists(path))
                 return false;
-            string text = File.ReadAllText(path);
+            string content = File.ReadAllText(path);
             // Files over 1,000,000 UTF-8 bytes are skipped with a status message and are not sent.
-            if (Encoding.UTF8.GetByteCount(text) > 1000000)
+            if (Encoding.UTF8.GetByteCount(content) > 1000000)
             {
                 SetStatus(StringTable.GetString1947() + name + StringTable.GetString1948());
                 return false;
             }
-            Dictionary<string, object> dictionary = new Dictionary<string, object>
+            Dictionary<string, object> fileData = new Dictionary<string, object>
             {
                 { StringTable.GetString1949(), category },
                 { StringTable.GetString777(), name },
-                { StringTable.GetString1950(), text }
+                { StringTable.GetString1950(), content }
             };
-            Dictionary<string, object> dictionary2 = JsonHelper.AsDictionary(api.Put(StringTable.GetString1416(), new Dictionary<string, object>
+            Dictionary<string, object> response = JsonHelper.AsDictionary(api.Put(StringTable.GetString1416(), new Dictionary<string, object>
             {
                 { StringTable.GetString1423(), BuildFileName(category, name) },
-                { StringTable.GetString1951(), dictionary }
+                { StringTable.GetString1951(), fileData }
             }));
             // The server timestamp, in Unix milliseconds, is copied onto the local file so the
             // next full sync sees both sides as equal.
-            long num = (long)JsonHelper.GetDouble(dictionary2, StringTable.GetString660());
-            if (num > 0L)
+            long serverTimeMs = (long)JsonHelper.GetDouble(response, StringTable.GetString660());
+            if (serverTimeMs > 0L)
             {
                 try
                 {
-                    File.SetLastWriteTimeUtc(path, TimeFrames.FromUnixMs(num));
+                    File.SetLastWriteTimeUtc(path, TimeFrames.FromUnixMs(serverTimeMs));
                 }
                 catch
                 {
@@ -279,14 +279,14 @@ namespace Charting
 
         private static void MarkKnown(string key, bool known)
         {
-            HashSet<string> hashSet = LoadKnownKeys();
-            if (hashSet == null)
+            HashSet<string> knownKeys = LoadKnownKeys();
+            if (knownKeys == null)
                 return;
             if (known)
-                hashSet.Add(key);
+                knownKeys.Add(key);
             else
-                hashSet.Remove(key);
-            SaveKnownKeys(hashSet);
+                knownKeys.Remove(key);
+            SaveKnownKeys(knownKeys);
         }
 
         private static void SetStatus(string message)
@@ -312,93 +312,93 @@ namespace Charting
             // alongside them.
             lock (syncLock)
             {
-                Dictionary<string, object> dictionary = JsonHelper.AsDictionary(api.Get(StringTable.GetString1416()));
-                Dictionary<string, long> dictionary2 = new Dictionary<string, long>();
-                foreach (object item in JsonHelper.AsArray(JsonHelper.GetValue(dictionary, StringTable.GetString1417())))
+                Dictionary<string, object> listResponse = JsonHelper.AsDictionary(api.Get(StringTable.GetString1416()));
+                Dictionary<string, long> remoteTimes = new Dictionary<string, long>();
+                foreach (object item in JsonHelper.AsArray(JsonHelper.GetValue(listResponse, StringTable.GetString1417())))
                 {
-                    Dictionary<string, object> dictionary3 = JsonHelper.AsDictionary(item);
-                    string text = JsonHelper.GetString(dictionary3, StringTable.GetString1423());
+                    Dictionary<string, object> remoteEntry = JsonHelper.AsDictionary(item);
+                    string remoteKey = JsonHelper.GetString(remoteEntry, StringTable.GetString1423());
                     // Only remote keys with the sync prefix are considered; other entries on the
                     // account are left alone.
-                    if (text.StartsWith(StringTable.GetString1424()))
-                        dictionary2[text] = (long)JsonHelper.GetDouble(dictionary3, StringTable.GetString660());
+                    if (remoteKey.StartsWith(StringTable.GetString1424()))
+                        remoteTimes[remoteKey] = (long)JsonHelper.GetDouble(remoteEntry, StringTable.GetString660());
                 }
-                HashSet<string> hashSet = LoadKnownKeys() ?? new HashSet<string>();
+                HashSet<string> knownKeys = LoadKnownKeys() ?? new HashSet<string>();
                 // The new known set starts as everything now on the server and only grows with
                 // this run's uploads, so keys removed remotely drop out.
-                HashSet<string> hashSet2 = new HashSet<string>(dictionary2.Keys);
-                int num = 0;
-                int num2 = 0;
-                int num3 = 0;
-                Dictionary<string, string[]> dictionary4 = new Dictionary<string, string[]>();
-                foreach (string[] array in folderMap)
+                HashSet<string> newKnownKeys = new HashSet<string>(remoteTimes.Keys);
+                int downloadedCount = 0;
+                int uploadedCount = 0;
+                int deletedCount = 0;
+                Dictionary<string, string[]> localFiles = new Dictionary<string, string[]>();
+                foreach (string[] mapping in folderMap)
                 {
-                    foreach (string text2 in ChartStorage.ListNames(array[0]))
+                    foreach (string localName in ChartStorage.ListNames(mapping[0]))
                     {
-                        dictionary4[BuildFileName(array[1], text2)] = new string[] { array[0], text2, array[1] };
+                        localFiles[BuildFileName(mapping[1], localName)] = new string[] { mapping[0], localName, mapping[1] };
                     }
                 }
-                foreach (KeyValuePair<string, long> keyValuePair in dictionary2)
+                foreach (KeyValuePair<string, long> remoteFile in remoteTimes)
                 {
-                    string[] value = null;
-                    long num4 = 0L;
-                    if (dictionary4.TryGetValue(keyValuePair.Key, out value))
+                    string[] localEntry = null;
+                    long localTimeMs = 0L;
+                    if (localFiles.TryGetValue(remoteFile.Key, out localEntry))
                     {
                         // Local time is measured in Unix milliseconds to compare directly with the
                         // server value.
-                        TimeSpan timeSpan = File.GetLastWriteTimeUtc(LocalPath(value[0], value[1])) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                        num4 = (long)timeSpan.TotalMilliseconds;
+                        TimeSpan localAge = File.GetLastWriteTimeUtc(LocalPath(localEntry[0], localEntry[1])) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        localTimeMs = (long)localAge.TotalMilliseconds;
                     }
                     // A 2000 ms tolerance absorbs file-time rounding; local is uploaded only if it
                     // is more than 2 s newer, for example local 10500 against remote 8000.
-                    if (value != null && num4 > keyValuePair.Value + 2000L)
+                    if (localEntry != null && localTimeMs > remoteFile.Value + 2000L)
                     {
-                        if (Upload(value[0], value[2], value[1]))
-                            num2++;
+                        if (Upload(localEntry[0], localEntry[2], localEntry[1]))
+                            uploadedCount++;
                     }
-                    else if (value == null || Math.Abs(num4 - keyValuePair.Value) > 2000L)
+                    else if (localEntry == null || Math.Abs(localTimeMs - remoteFile.Value) > 2000L)
                     {
-                        Dictionary<string, object> dictionary5 = JsonHelper.AsDictionary(JsonHelper.GetValue(JsonHelper.AsDictionary(api.Get(StringTable.GetString1952() + Uri.EscapeDataString(keyValuePair.Key))), StringTable.GetString1951()));
-                        if (dictionary5 != null)
+                        Dictionary<string, object> downloaded = JsonHelper.AsDictionary(JsonHelper.GetValue(JsonHelper.AsDictionary(api.Get(StringTable.GetString1952() + Uri.EscapeDataString(remoteFile.Key))), StringTable.GetString1951()));
+                        if (downloaded != null)
                         {
-                            string text3 = null;
-                            foreach (string[] array in folderMap)
+                            string localFolder = null;
+                            foreach (string[] mapping in folderMap)
                             {
-                                if (array[1] == JsonHelper.GetString(dictionary5, StringTable.GetString1949()))
-                                    text3 = array[0];
+                                if (mapping[1] == JsonHelper.GetString(downloaded, StringTable.GetString1949()))
+                                    localFolder = mapping[0];
                             }
-                            string text4 = ChartStorage.ToSafeFileName(JsonHelper.GetString(dictionary5, StringTable.GetString777()));
+                            string safeName = ChartStorage.ToSafeFileName(JsonHelper.GetString(downloaded, StringTable.GetString777()));
                             // Downloads are dropped when the category has no local folder or the
                             // cleaned name is the value rejected here.
-                            if (text3 != null && !(text4 == StringTable.GetString925()))
+                            if (localFolder != null && !(safeName == StringTable.GetString925()))
                             {
-                                string text5 = LocalPath(text3, text4);
-                                Directory.CreateDirectory(Path.GetDirectoryName(text5));
-                                File.WriteAllText(text5, JsonHelper.GetString(dictionary5, StringTable.GetString1950()));
+                                string localFilePath = LocalPath(localFolder, safeName);
+                                Directory.CreateDirectory(Path.GetDirectoryName(localFilePath));
+                                File.WriteAllText(localFilePath, JsonHelper.GetString(downloaded, StringTable.GetString1950()));
                                 try
                                 {
-                                    File.SetLastWriteTimeUtc(text5, TimeFrames.FromUnixMs(keyValuePair.Value));
+                                    File.SetLastWriteTimeUtc(localFilePath, TimeFrames.FromUnixMs(remoteFile.Value));
                                 }
                                 catch
                                 {
                                 }
-                                num++;
+                                downloadedCount++;
                             }
                         }
                     }
                 }
-                foreach (KeyValuePair<string, string[]> keyValuePair2 in dictionary4)
+                foreach (KeyValuePair<string, string[]> localFile in localFiles)
                 {
-                    if (!dictionary2.ContainsKey(keyValuePair2.Key))
+                    if (!remoteTimes.ContainsKey(localFile.Key))
                     {
                         // A local file absent from the server but recorded as synced before is
                         // treated as deleted elsewhere and removed locally.
-                        if (hashSet.Contains(keyValuePair2.Key))
+                        if (knownKeys.Contains(localFile.Key))
                         {
                             try
                             {
-                                File.Delete(LocalPath(keyValuePair2.Value[0], keyValuePair2.Value[1]));
-                                num3++;
+                                File.Delete(LocalPath(localFile.Value[0], localFile.Value[1]));
+                                deletedCount++;
                             }
                             catch
                             {
@@ -410,21 +410,21 @@ namespace Charting
                             // uploaded.
                             try
                             {
-                                if (Upload(keyValuePair2.Value[0], keyValuePair2.Value[2], keyValuePair2.Value[1]))
+                                if (Upload(localFile.Value[0], localFile.Value[2], localFile.Value[1]))
                                 {
-                                    hashSet2.Add(keyValuePair2.Key);
-                                    num2++;
+                                    newKnownKeys.Add(localFile.Key);
+                                    uploadedCount++;
                                 }
                             }
                             catch (Exception ex)
                             {
-                                SetStatus(StringTable.GetString1947() + keyValuePair2.Value[1] + StringTable.GetString401() + ex.Message);
+                                SetStatus(StringTable.GetString1947() + localFile.Value[1] + StringTable.GetString401() + ex.Message);
                             }
                         }
                     }
                 }
-                SaveKnownKeys(hashSet2);
-                SetStatus(StringTable.GetString1953() + dictionary2.Count + StringTable.GetString1954() + num + StringTable.GetString1955() + num2 + StringTable.GetString1956() + num3);
+                SaveKnownKeys(newKnownKeys);
+                SetStatus(StringTable.GetString1953() + remoteTimes.Count + StringTable.GetString1954() + downloadedCount + StringTable.GetString1955() + uploadedCount + StringTable.GetString1956() + deletedCount);
             }
         }
 

@@ -136,10 +136,10 @@ namespace Experts
         /// Start must be called only once. The first snapshot is taken inside Run, on the new
         /// thread.
         /// </summary>
-        public void Start(SembolAnlik hr, Candle[] hs)
+        public void Start(SembolAnlik symbol, Candle[] candles)
         {
-            pendingSymbol = hr;
-            pendingCandles = hs;
+            pendingSymbol = symbol;
+            pendingCandles = candles;
             thread = new Thread(Run)
             {
                 IsBackground = true,
@@ -153,17 +153,17 @@ namespace Experts
         /// actually scheduled. A tick dropped while another runs still refreshes prices for the
         /// running handler.
         /// </summary>
-        public void Tick(SembolAnlik ht, Candle[] hu)
+        public void Tick(SembolAnlik symbol, Candle[] candles)
         {
             if (!stopRequested)
             {
-                pendingSymbol = ht;
+                pendingSymbol = symbol;
                 // Both checks are needed: tickRunning drops ticks during a handler, and the
                 // CompareExchange keeps only the first of several ticks posted before the worker
                 // wakes.
                 if (Thread.VolatileRead(ref tickRunning) != 1 && Interlocked.CompareExchange(ref tickPending, 1, 0) != 1)
                 {
-                    pendingCandles = hu;
+                    pendingCandles = candles;
                     signal.Set();
                 }
             }
@@ -172,10 +172,10 @@ namespace Experts
         /// <summary>
         /// Updates the data without waking the worker; the next event of any kind picks it up.
         /// </summary>
-        public void SetData(SembolAnlik ht, Candle[] hu)
+        public void SetData(SembolAnlik symbol, Candle[] candles)
         {
-            pendingSymbol = ht;
-            pendingCandles = hu;
+            pendingSymbol = symbol;
+            pendingCandles = candles;
         }
 
         public void RequestRefresh()
@@ -188,15 +188,15 @@ namespace Experts
         }
 
         /// <summary>
-        /// dv becomes the reason passed to the deinit event and shown by DescribeStatus.
+        /// reason becomes the reason passed to the deinit event and shown by DescribeStatus.
         /// </summary>
-        public void Stop(int dv)
+        public void Stop(int reason)
         {
             if (thread == null)
             {
                 return;
             }
-            stopReason = dv;
+            stopReason = reason;
             stopRequested = true;
             signal.Set();
             // When called from the worker itself, for example from a strategy callback, joining
@@ -236,16 +236,16 @@ namespace Experts
             // locale.
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             TakeSnapshot();
-            string text;
+            string setupError;
             KumEaSonuc kumEaSonuc;
             try
             {
                 motor = SandboxHost.GetOrCreateMotor();
                 expertId = Interlocked.Increment(ref nextId);
-                text = motor.EaKur(expertId, script.Label, Settings.Girdiler, new KumEaGeri(this));
-                if (text != null)
+                setupError = motor.EaKur(expertId, script.Label, Settings.Girdiler, new KumEaGeri(this));
+                if (setupError != null)
                 {
-                    Fail(text, StringTable.GetString2648());
+                    Fail(setupError, StringTable.GetString2648());
                 }
                 else
                 {
@@ -296,19 +296,19 @@ namespace Experts
             }
             // Each pass handles refresh, chart events, tick and timer in that order. A stop is
             // checked after every step so a failing handler ends the loop at once.
-            int num;
-            double num2;
+            int waitMs;
+            double msUntilTimer;
             while (!stopRequested)
             {
-                num = -1;
+                waitMs = -1;
                 if (timerInterval > 0)
                 {
-                    num2 = (nextTimer - DateTime.UtcNow).TotalMilliseconds;
+                    msUntilTimer = (nextTimer - DateTime.UtcNow).TotalMilliseconds;
                     // Wait time until the next timer is clamped to 0..int.MaxValue ms. An overdue
                     // timer gives 0, so the loop fires it without blocking.
-                    num = (int)Math.Max(0.0, Math.Min(2147483647.0, num2));
+                    waitMs = (int)Math.Max(0.0, Math.Min(2147483647.0, msUntilTimer));
                 }
-                signal.WaitOne(num);
+                signal.WaitOne(waitMs);
                 if (stopRequested)
                 {
                     break;
@@ -365,9 +365,9 @@ namespace Experts
                 {
                     throw;
                 }
-                catch (Exception ex2)
+                catch (Exception deinitException)
                 {
-                    monitor.RaiseTradeNotified(this, StringTable.GetString4866() + ex2.Message, StringTable.GetString320());
+                    monitor.RaiseTradeNotified(this, StringTable.GetString4866() + deinitException.Message, StringTable.GetString320());
                 }
                 try
                 {
@@ -388,27 +388,27 @@ namespace Experts
         private void TakeSnapshot()
         {
             symbol = pendingSymbol;
-            Candle[] array = pendingCandles;
+            Candle[] latestCandles = pendingCandles;
             // The check is by reference, so callers must pass a new array when the bars change;
             // changing an existing array in place would leave the bars and indicators stale.
-            if (!ReferenceEquals(array, candles))
+            if (!ReferenceEquals(latestCandles, candles))
             {
-                candles = array;
+                candles = latestCandles;
                 indicatorCache.Clear();
-                Bar[] array2 = new Bar[array.Length];
-                for (int i = 0; i < array.Length; i++)
+                Bar[] newBars = new Bar[latestCandles.Length];
+                for (int i = 0; i < latestCandles.Length; i++)
                 {
-                    array2[i] = new Bar
+                    newBars[i] = new Bar
                     {
-                        Time = UnixTime.ToDateTime(array[i].Ts),
-                        Open = array[i].O,
-                        High = array[i].H,
-                        Low = array[i].L,
-                        Close = array[i].C,
-                        Volume = array[i].V
+                        Time = UnixTime.ToDateTime(latestCandles[i].Ts),
+                        Open = latestCandles[i].O,
+                        High = latestCandles[i].H,
+                        Low = latestCandles[i].L,
+                        Close = latestCandles[i].C,
+                        Volume = latestCandles[i].V
                     };
                 }
-                bars = array2;
+                bars = newBars;
             }
             account = monitor.Snapshot;
         }
@@ -417,14 +417,14 @@ namespace Experts
         /// Any error or exception in a handler stops the strategy through Fail. Thread aborts are
         /// rethrown so Stop can end the thread.
         /// </summary>
-        private void FireEvent(string text, int eventId)
+        private void FireEvent(string eventName, int eventId)
         {
             try
             {
                 KumEaSonuc kumEaSonuc = InvokeEvent(eventId, 0);
                 if (kumEaSonuc != null && kumEaSonuc.Hata != null)
                 {
-                    Fail(kumEaSonuc.Hata, text);
+                    Fail(kumEaSonuc.Hata, eventName);
                 }
             }
             catch (ThreadAbortException)
@@ -433,32 +433,32 @@ namespace Experts
             }
             catch (Exception ex)
             {
-                Fail(ex, text);
+                Fail(ex, eventName);
             }
         }
 
         private KumEaSonuc InvokeEvent(int n, int opts)
         {
             TakeSnapshot();
-            Candle[] array = candles ?? new Candle[0];
-            int num = array.Length;
+            Candle[] currentCandles = candles ?? new Candle[0];
+            int barCount = currentCandles.Length;
             // Full resend when there is no history, the series shrank, the first bar moved, or the
             // former last bar's timestamp no longer matches. Otherwise only bars from the former
             // last one onward are sent. Example: 100 bars before and 101 now with both ends
             // matching gives StartIndex 99 and 2 candles.
-            bool flag = lastBarCount == 0 || num < lastBarCount || num == 0 || array[0].Ts != firstBarTime || !(array[lastBarCount - 1].Ts == lastBarTime);
+            bool fullResend = lastBarCount == 0 || barCount < lastBarCount || barCount == 0 || currentCandles[0].Ts != firstBarTime || !(currentCandles[lastBarCount - 1].Ts == lastBarTime);
             // The former last bar is resent because it may have been still forming and changed
             // since.
-            int num2 = (flag ? 0 : (lastBarCount - 1));
+            int startIndex = (fullResend ? 0 : (lastBarCount - 1));
             KumEaVeri kumEaVeri = new KumEaVeri
             {
                 Symbol = symbol,
                 Hesap = account,
                 IslemIzni = TradeAllowed,
-                Candles = Slice(array, num2),
-                StartIndex = num2,
-                BarCount = num,
-                Sifirla = flag,
+                Candles = Slice(currentCandles, startIndex),
+                StartIndex = startIndex,
+                BarCount = barCount,
+                Sifirla = fullResend,
                 Grafik = Chart.LiveFeed
             };
             KumEaSonuc kumEaSonuc = motor.EaOlay(expertId, n, opts, kumEaVeri);
@@ -466,16 +466,16 @@ namespace Experts
             // event is then sent again with every bar and Sifirla set.
             if (kumEaSonuc != null && kumEaSonuc.TamVeri)
             {
-                kumEaVeri.Candles = Slice(array, 0);
+                kumEaVeri.Candles = Slice(currentCandles, 0);
                 kumEaVeri.StartIndex = 0;
                 kumEaVeri.Sifirla = true;
                 kumEaSonuc = motor.EaOlay(expertId, n, opts, kumEaVeri);
             }
             // Recorded after the call, so the next incremental slice is based on what was actually
             // delivered.
-            lastBarCount = num;
-            firstBarTime = ((num <= 0) ? 0 : array[0].Ts);
-            lastBarTime = ((num <= 0) ? 0 : array[num - 1].Ts);
+            lastBarCount = barCount;
+            firstBarTime = ((barCount <= 0) ? 0 : currentCandles[0].Ts);
+            lastBarTime = ((barCount <= 0) ? 0 : currentCandles[barCount - 1].Ts);
             ApplyResult(kumEaSonuc);
             return kumEaSonuc;
         }
@@ -564,17 +564,17 @@ namespace Experts
         {
             // Returns an empty array when from equals or exceeds the length, so an empty series
             // gives an empty slice instead of an exception.
-            Candle[] array = new Candle[Math.Max(0, source.Length - from)];
-            Array.Copy(source, from, array, 0, array.Length);
-            return array;
+            Candle[] tail = new Candle[Math.Max(0, source.Length - from)];
+            Array.Copy(source, from, tail, 0, tail.Length);
+            return tail;
         }
 
-        private void Fail(string text, string baslik)
+        private void Fail(string errorMessage, string baslik)
         {
             // Adds the error prefix only if the text does not already begin with one of the two
             // known prefixes, which avoids a doubled prefix.
-            monitor.RaiseTradeNotified(this, (text.StartsWith(Translations.Translate(StringTable.GetString4869())) || text.StartsWith(Translations.Translate(StringTable.GetString4870())) ? StringTable.GetString18() : (Translations.Translate(StringTable.GetString4869()) + StringTable.GetString401())) + text + StringTable.GetString4036() + baslik + StringTable.GetString171(), StringTable.GetString320());
-            LastError = text;
+            monitor.RaiseTradeNotified(this, (errorMessage.StartsWith(Translations.Translate(StringTable.GetString4869())) || errorMessage.StartsWith(Translations.Translate(StringTable.GetString4870())) ? StringTable.GetString18() : (Translations.Translate(StringTable.GetString4869()) + StringTable.GetString401())) + errorMessage + StringTable.GetString4036() + baslik + StringTable.GetString171(), StringTable.GetString320());
+            LastError = errorMessage;
             stopReason = 0;
             stopRequested = true;
         }
@@ -583,13 +583,13 @@ namespace Experts
         {
             // Errors thrown through reflection are unwrapped so the message shows the strategy's
             // own exception.
-            Exception ex2 = ((ex is TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex);
-            StackFrame[] frames = new StackTrace(ex2, fNeedFileInfo: true).GetFrames();
+            Exception rootException = ((ex is TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex);
+            StackFrame[] frames = new StackTrace(rootException, fNeedFileInfo: true).GetFrames();
             // Shows only the first frame with a line number, which needs debug symbols; otherwise
             // nothing is appended.
-            string text = ((frames != null) ? string.Join(StringTable.GetString18(), frames.Where(HasLineNumber).Take(1).Select(FormatFrame).ToArray()) : StringTable.GetString18());
-            monitor.RaiseTradeNotified(this, Translations.Translate(StringTable.GetString4869()) + StringTable.GetString647() + baslik + StringTable.GetString401() + ex2.GetType().Name + StringTable.GetString401() + ex2.Message + text, StringTable.GetString320());
-            LastError = ex2.Message;
+            string frameText = ((frames != null) ? string.Join(StringTable.GetString18(), frames.Where(HasLineNumber).Take(1).Select(FormatFrame).ToArray()) : StringTable.GetString18());
+            monitor.RaiseTradeNotified(this, Translations.Translate(StringTable.GetString4869()) + StringTable.GetString647() + baslik + StringTable.GetString401() + rootException.GetType().Name + StringTable.GetString401() + rootException.Message + frameText, StringTable.GetString320());
+            LastError = rootException.Message;
             stopReason = 0;
             stopRequested = true;
         }
@@ -600,8 +600,8 @@ namespace Experts
         /// </summary>
         public static string DescribeStatus(int status)
         {
-            int num = status;
-            switch (num)
+            int statusCode = status;
+            switch (statusCode)
             {
                 case 0:
                     return StringTable.GetString4871();
@@ -755,8 +755,8 @@ namespace Experts
         {
             // Key built from every parameter with invariant number formatting, so equal settings
             // hit the same cache entry whatever the locale.
-            string text = tur + StringTable.GetString609() + string.Join(StringTable.GetString599(), intP) + StringTable.GetString609() + string.Join(StringTable.GetString599(), dblP.Select(FormatDouble)) + StringTable.GetString609() + yontem + StringTable.GetString609() + fiyat;
-            if (indicatorCache.TryGetValue(text + StringTable.GetString609() + bileseni, out var value))
+            string cacheKey = tur + StringTable.GetString609() + string.Join(StringTable.GetString599(), intP) + StringTable.GetString609() + string.Join(StringTable.GetString599(), dblP.Select(FormatDouble)) + StringTable.GetString609() + yontem + StringTable.GetString609() + fiyat;
+            if (indicatorCache.TryGetValue(cacheKey + StringTable.GetString609() + bileseni, out var value))
             {
                 return value;
             }
@@ -787,7 +787,7 @@ namespace Experts
             // indicator skip the calculation.
             for (int i = 0; i < list.Count; i++)
             {
-                indicatorCache[text + StringTable.GetString609() + i] = list[i];
+                indicatorCache[cacheKey + StringTable.GetString609() + i] = list[i];
             }
             // An out-of-range component gives an empty array rather than an error.
             if (bileseni >= list.Count)
@@ -933,7 +933,7 @@ namespace Experts
 
         public TradeResult Trade(string islem, string kaynak, Dictionary<string, object> akn, long magic, string comment)
         {
-            string text = DescribeTrade(islem, akn);
+            string description = DescribeTrade(islem, akn);
             TradeResult tradeResult = new TradeResult();
             // Permission is checked on every order, not only at start, so turning off algo trading
             // blocks orders at once. The retcodes follow MetaTrader 5 trade-server numbering.
@@ -942,7 +942,7 @@ namespace Experts
                 tradeResult.Retcode = 10027;
                 tradeResult.Code = StringTable.GetString4880();
                 tradeResult.Message = Translations.Translate(StringTable.GetString4881());
-                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + text + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
+                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + description + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
                 return tradeResult;
             }
             if (!monitor.IsRunning)
@@ -950,7 +950,7 @@ namespace Experts
                 tradeResult.Retcode = 10006;
                 tradeResult.Code = StringTable.GetString4882();
                 tradeResult.Message = Translations.Translate(StringTable.GetString675());
-                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + text + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
+                monitor.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + description + StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171(), StringTable.GetString409());
                 return tradeResult;
             }
             DateTime utcNow = DateTime.UtcNow;
@@ -966,15 +966,15 @@ namespace Experts
                 tradeResult.Ok = true;
                 tradeResult.Retcode = 10009;
                 tradeResult.Message = JsonHelper.GetString(val, StringTable.GetString4265());
-                Dictionary<string, object> dictionary = JsonHelper.AsDictionary(JsonHelper.GetValue(val, StringTable.GetString672())) ?? JsonHelper.AsDictionary(JsonHelper.GetValue(val, StringTable.GetString673())) ?? JsonHelper.AsDictionary(JsonHelper.GetValue(val, StringTable.GetString4883()));
-                if (dictionary != null)
+                Dictionary<string, object> resultData = JsonHelper.AsDictionary(JsonHelper.GetValue(val, StringTable.GetString672())) ?? JsonHelper.AsDictionary(JsonHelper.GetValue(val, StringTable.GetString673())) ?? JsonHelper.AsDictionary(JsonHelper.GetValue(val, StringTable.GetString4883()));
+                if (resultData != null)
                 {
-                    tradeResult.PositionId = JsonHelper.GetString(dictionary, StringTable.GetString661());
-                    tradeResult.Ticket = JsonHelper.GetString(dictionary, StringTable.GetString662());
-                    tradeResult.OrderId = JsonHelper.GetString(dictionary, StringTable.GetString661());
+                    tradeResult.PositionId = JsonHelper.GetString(resultData, StringTable.GetString661());
+                    tradeResult.Ticket = JsonHelper.GetString(resultData, StringTable.GetString662());
+                    tradeResult.OrderId = JsonHelper.GetString(resultData, StringTable.GetString661());
                     // Uses the first price field when it is positive, else the second, so zero
                     // means neither field had a value.
-                    tradeResult.Price = ((JsonHelper.GetDouble(dictionary, StringTable.GetString1239()) > 0.0) ? JsonHelper.GetDouble(dictionary, StringTable.GetString1239()) : JsonHelper.GetDouble(dictionary, StringTable.GetString1273()));
+                    tradeResult.Price = ((JsonHelper.GetDouble(resultData, StringTable.GetString1239()) > 0.0) ? JsonHelper.GetDouble(resultData, StringTable.GetString1239()) : JsonHelper.GetDouble(resultData, StringTable.GetString1273()));
                 }
             }
             catch (ApiException ex)
@@ -985,23 +985,23 @@ namespace Experts
                 // 429 gives 10024; 400 gives 10013; any other status gives 10006.
                 tradeResult.Retcode = ((ex.StatusCode == 0) ? 10031 : ((tradeResult.Code == StringTable.GetString1074()) ? 10026 : ((ex.StatusCode == 429) ? 10024 : ((ex.StatusCode == 400) ? 10013 : 10006))));
             }
-            catch (Exception ex2)
+            catch (Exception unexpectedEx)
             {
                 tradeResult.Retcode = 10031;
-                tradeResult.Message = ex2.Message;
+                tradeResult.Message = unexpectedEx.Message;
             }
             // Elapsed time covers the whole request, including the JSON parsing.
-            int num = (int)(DateTime.UtcNow - utcNow).TotalMilliseconds;
+            int elapsedMs = (int)(DateTime.UtcNow - utcNow).TotalMilliseconds;
             AccountMonitor q = monitor;
-            q.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + text + (tradeResult.Ok ? (StringTable.GetString323() + Translations.Translate(StringTable.GetString646()) + ((tradeResult.Ticket != null && tradeResult.Ticket.Length > 0) ? (StringTable.GetString666() + tradeResult.Ticket) : StringTable.GetString18())) : (StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171())) + StringTable.GetString172() + num + StringTable.GetString4884() + ProgramName + StringTable.GetString174(), tradeResult.Ok ? StringTable.GetString324() : StringTable.GetString320());
+            q.RaiseMessageLogged(StringTable.GetString644() + monitor.ReadLogin + StringTable.GetString645() + description + (tradeResult.Ok ? (StringTable.GetString323() + Translations.Translate(StringTable.GetString646()) + ((tradeResult.Ticket != null && tradeResult.Ticket.Length > 0) ? (StringTable.GetString666() + tradeResult.Ticket) : StringTable.GetString18())) : (StringTable.GetString323() + Translations.Translate(StringTable.GetString942()) + StringTable.GetString4036() + tradeResult.Message + StringTable.GetString171())) + StringTable.GetString172() + elapsedMs + StringTable.GetString4884() + ProgramName + StringTable.GetString174(), tradeResult.Ok ? StringTable.GetString324() : StringTable.GetString320());
             if (tradeResult.Ok)
             {
-                string text2 = (islem.EndsWith(StringTable.GetString4885()) ? tradeResult.PositionId : ((islem.EndsWith(StringTable.GetString4886()) && kaynak == StringTable.GetString1070()) ? tradeResult.OrderId : null));
+                string metaTargetId = (islem.EndsWith(StringTable.GetString4885()) ? tradeResult.PositionId : ((islem.EndsWith(StringTable.GetString4886()) && kaynak == StringTable.GetString1070()) ? tradeResult.OrderId : null));
                 // Metadata is saved only when there is an id to attach it to and there is a magic
                 // number or a comment.
-                if (!string.IsNullOrEmpty(text2) && (magic != 0L || !string.IsNullOrEmpty(comment)))
+                if (!string.IsNullOrEmpty(metaTargetId) && (magic != 0L || !string.IsNullOrEmpty(comment)))
                 {
-                    monitor.SaveTradeMeta(text2, magic, comment ?? StringTable.GetString18(), ProgramName);
+                    monitor.SaveTradeMeta(metaTargetId, magic, comment ?? StringTable.GetString18(), ProgramName);
                 }
                 // The account is re-read right after a successful order so the strategy sees its
                 // new position in the same event.
