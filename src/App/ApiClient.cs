@@ -18,8 +18,7 @@ namespace App
         public Dictionary<string, object> Profile;      // профиль после входа
         public long RequestCount;        // запросов (метрика трафика)
         public long BytesReceived;       // входящих символов (метрика трафика)
-        volatile bool stopRequested;
-        volatile int streamGen;
+        volatile int streamGen; // moved on by every start and stop: a stream reader runs while it holds the newest
         public Func<string> TokenProvider;
         public Func<string, ApiException, bool> UnauthorizedHandler; // (path, ошибка) → true: повторить запрос
 
@@ -193,10 +192,9 @@ namespace App
         // Поток событий: построчное чтение, на обрыв — переподключение через 3 с.
         public void StartStreamWith(Func<string> makeUrl, Action<string,object> onEvent, Action<string> onStatus)
         {
-            stopRequested = false;
             int gen = ++streamGen;
             var th = new Thread(delegate() {
-                while (!stopRequested && gen == streamGen) {
+                while (gen == streamGen) {
                     try {
                         var r = Req(makeUrl(), StringTable.afA());
                         r.Timeout = -1; r.ReadWriteTimeout = -1; r.Accept = StringTable.GetString4905();
@@ -204,7 +202,7 @@ namespace App
                         using (var sr = new StreamReader(resp.GetResponseStream(), Encoding.UTF8)) {
                             onStatus(StringTable.dT());
                             string line;
-                            while (!stopRequested && gen == streamGen && (line = sr.ReadLine()) != null) {
+                            while (gen == streamGen && (line = sr.ReadLine()) != null) {
                                 if (!line.StartsWith(StringTable.GetString4827())) continue;
                                 Interlocked.Add(ref BytesReceived, line.Length);
                                 Dictionary<string, object> d = null;
@@ -214,22 +212,22 @@ namespace App
                             }
                         }
                     } catch (WebException wx) {
-                        if (!stopRequested && gen == streamGen) onStatus(StringTable.GetString4907() + wx.Message);
+                        if (gen == streamGen) onStatus(StringTable.GetString4907() + wx.Message);
                         var hr = wx.Response as HttpWebResponse;
                         var hook = UnauthorizedHandler;
-                        if (!stopRequested && gen == streamGen && hook != null && hr != null && hr.StatusCode == HttpStatusCode.Unauthorized) {
+                        if (gen == streamGen && hook != null && hr != null && hr.StatusCode == HttpStatusCode.Unauthorized) {
                             Dictionary<string, object> payload = null;
                             try { payload = JsonHelper.AsDictionary(Read(hr)); } catch { }
                             try { hook(StringTable.GetString4908(), new ApiException(401, wx.Message, payload)); } catch { }
                         }
                         if (wx.Response != null) wx.Response.Close();
-                    } catch (Exception ex) { if (!stopRequested && gen == streamGen) onStatus(StringTable.GetString4907() + ex.Message); }
-                    if (!stopRequested && gen == streamGen) { onStatus(StringTable.GetString165()); Thread.Sleep(3000); }
+                    } catch (Exception ex) { if (gen == streamGen) onStatus(StringTable.GetString4907() + ex.Message); }
+                    if (gen == streamGen) { onStatus(StringTable.GetString165()); Thread.Sleep(3000); }
                 }
             });
             th.IsBackground = true; th.Start();
         }
-        public void StopStream() { stopRequested = true; }
+        public void StopStream() { streamGen++; }
 
         string StreamPath()
         {
