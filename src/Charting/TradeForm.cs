@@ -242,10 +242,10 @@ namespace Charting {
             quantityBox.ThousandsSeparator = quantityScale != 1;
             quantityBox.Maximum = (Decimal)Math.Max(instrument.LotSize, 0.01) * quantityScale;
             if (mode == OrderMode.Advanced) {
+                quantityBox.Maximum = (Decimal)JsonHelper.GetDouble(order, StringTable.GetString353()) * quantityScale;
                 SetQuantity(JsonHelper.GetDouble(order, StringTable.GetString353()));
                 stopLossBox.Value = Clamp((Decimal)JsonHelper.GetDouble(order, StringTable.GetString668()), stopLossBox);
                 takeProfitBox.Value = Clamp((Decimal)JsonHelper.GetDouble(order, StringTable.GetString669()), takeProfitBox);
-                quantityBox.Maximum = (Decimal)JsonHelper.GetDouble(order, StringTable.GetString353()) * quantityScale;
             } else if (mode == OrderMode.Expert) {
                 SetQuantity(JsonHelper.GetDouble(order, StringTable.GetString353()));
                 priceBox.Value = Clamp((Decimal)JsonHelper.GetDouble(order, StringTable.GetString659()), priceBox);

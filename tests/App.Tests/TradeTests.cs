@@ -103,6 +103,12 @@ namespace App.Tests
                 Assert.Equal("2", report.metrics["ac_trades"]);
                 Assert.Equal(Formatter.FormatNumber(profit), report.metrics["ac_net"]);
             }
+
+            // A position above the instrument's lot size cap, opened outside the order window, closes whole by default.
+            instruments.Find("BTCUSD").ContractSize = 1;
+            session.apiClient.Post(StringTable.GetString1059(), new Dictionary<string, object> { { StringTable.GetString386(), "BTCUSD" }, { StringTable.GetString654(), StringTable.GetString651() }, { StringTable.GetString353(), 2.0 } });
+            Send(TradeForm.OrderMode.Advanced, Assert.Single(Rows(StringTable.GetString582())), StringTable.GetString1426(), 0, 0);
+            Assert.Empty(Rows(StringTable.GetString582()));
         }
 
         [Fact]
